@@ -1,0 +1,12 @@
+namespace HERE.Account
+{
+    /// <summary>
+    /// Tells the Facebook sign-in whether it is for sign-in or sign-up.
+    /// </summary>
+    public enum AuthenticationState
+    {
+        None,
+        SignIn,
+        SignUp
+    }
+}

@@ -1,0 +1,30 @@
+namespace CydeNo.Navigation
+{
+    /// <summary>
+    /// Kinds of navigation message; Unknown is first, so it is the default value of an unset field.
+    /// </summary>
+    public enum NavigationMessageType
+    {
+       Unknown,
+       Places,
+       PlaceDetails,
+       PlaceMedia,
+       PlaceGuide,
+       EditPlaceName,
+       Ads,
+       EditCollection,
+       CollectionsList,
+       Collections,
+       RoutePicker,
+       SearchPlace,
+       UploadPhoto,
+       AddReview,
+       Share,
+       Venue, 
+       ViewFTU,
+       ViewMap,
+       ViewRoute,
+       WalkGuidance,
+       RoutePickerResults
+    }
+}

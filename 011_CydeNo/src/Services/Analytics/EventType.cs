@@ -1,0 +1,11 @@
+namespace CydeNo.Services.Analytics
+{
+    /// <summary>
+    /// Analytics event category.
+    /// </summary>
+    public enum EventType
+    {
+        ActivityEvent,
+        PrimaryDataEvent
+    }
+}

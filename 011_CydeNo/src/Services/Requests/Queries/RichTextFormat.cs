@@ -1,0 +1,11 @@
+namespace CydeNo.Services.Requests.Queries
+{
+    /// <summary>
+    /// Text format requested for descriptions.
+    /// </summary>
+    public enum RichTextFormat
+    {
+        Html,
+        Plain
+    }
+}

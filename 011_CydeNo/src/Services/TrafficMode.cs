@@ -1,0 +1,11 @@
+namespace CydeNo.Services
+{
+    /// <summary>
+    /// Source of traffic data.
+    /// </summary>
+    public enum TrafficMode
+    {
+        TileSource,
+        MOS
+    }
+}

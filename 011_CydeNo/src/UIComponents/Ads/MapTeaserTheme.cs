@@ -1,0 +1,11 @@
+namespace CydeNo.UIComponents.Ads
+{
+    /// <summary>
+    /// Colour theme of the map teaser.
+    /// </summary>
+    public enum MapTeaserTheme
+    {
+        Light,
+        Dark,
+    }
+}

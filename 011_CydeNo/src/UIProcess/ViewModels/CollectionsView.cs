@@ -1,0 +1,16 @@
+namespace CydeNo.UIProcess.ViewModels
+{
+    /// <summary>
+    /// Which screen the collections page shows.
+    /// </summary>
+    public enum CollectionsView
+    {
+        PlacesView,
+        FtuView,
+        EmptyView,
+        LoadingView,
+        CollectionsListView,
+        SignInView,
+        SortView
+    }
+}

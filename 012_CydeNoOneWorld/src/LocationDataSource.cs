@@ -1,0 +1,18 @@
+namespace CydeNo.OneWorld
+{
+    /// <summary>
+    /// Represents location data source.
+    /// </summary>
+    public enum LocationDataSource
+    {
+        /// <summary>
+        /// Geo watcher.
+        /// </summary>
+        GeoWatcher,
+
+        /// <summary>
+        /// Simulator.
+        /// </summary>
+        Simulator
+    }
+}

@@ -1,0 +1,28 @@
+namespace CydeNo.OneWorld
+{
+    /// <summary>
+    /// Represents location status.
+    /// </summary>
+    public enum LocationStatus
+    {
+        /// <summary>
+        /// Disabled.
+        /// </summary>
+        Disabled,
+
+        /// <summary>
+        /// No fix.
+        /// </summary>
+        NoFix,
+
+        /// <summary>
+        /// Ready.
+        /// </summary>
+        Ready,
+
+        /// <summary>
+        /// Initializing.
+        /// </summary>
+        Initializing
+    }
+}

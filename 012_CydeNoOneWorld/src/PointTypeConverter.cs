@@ -1,0 +1,44 @@
+using System;
+using System.ComponentModel;
+using System.Globalization;
+using System.Windows;
+
+namespace CydeNo.OneWorld
+{
+    public class PointTypeConverter : TypeConverter
+    {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        /// <summary>
+        /// Accepts "x,y", e.g. "10,20"; null or empty text yields (0,0).
+        /// </summary>
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            var point = new Point();
+            var strValue = value as string;
+
+            if (!string.IsNullOrEmpty(strValue) && strValue.Length > 0)
+            {
+                var values = strValue.Split(new[]
+                        { 
+                            ',', 
+                        });
+
+                // Any count other than two parts throws.
+                if (values.Length != 2)
+                {
+                    throw new ArgumentException("Invalid point specified.");
+                }
+
+                // Parses in the current culture, ignoring the culture argument.
+                point.X = Double.Parse(values[0]);
+                point.Y = Double.Parse(values[1]);
+            }
+
+            return point;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace CydeNo.OneWorld
+{
+    /// <summary>
+    /// Specifies sensor status.
+    /// </summary>
+    public enum SensorStatus
+    {
+        /// <summary>
+        /// Waiting.
+        /// </summary>
+        Waiting,
+
+        /// <summary>
+        /// Ready.
+        /// </summary>
+        Ready,
+
+        /// <summary>
+        /// Error.
+        /// </summary>
+        Error
+    }
+}

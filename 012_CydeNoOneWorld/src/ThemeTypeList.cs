@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace CydeNo.OneWorld
+{
+    /// <summary>
+    /// Theme types list for <see cref="Map"/>.
+    /// </summary>
+    public class ThemeTypeList : List<ThemeType>
+    {
+    }
+}

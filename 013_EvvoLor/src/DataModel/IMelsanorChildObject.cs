@@ -1,0 +1,13 @@
+namespace EvvoLor.DataModel
+{
+    /// <summary>
+    /// Marks objects that belong to a parent record.
+    /// </summary>
+    internal interface IMelsanorChildObject
+    {
+        /// <summary>
+        /// Parent link; child retrieval matches on parent type and id.
+        /// </summary>
+        Parent parent { get; set; }
+    }
+}
