@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace GALNOLIA.Common
+namespace HERE.Common
 {
 	public static class TaskHelper
 	{

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using GALNOLIA.Common;
+using HERE.Common;
 
 namespace GALNOLIA.Analytics.Util
 {
