@@ -240,6 +240,41 @@ namespace HERE.Common
             }
         }
 
+        private Task _registeredTask;
+        private Task<bool> _executionTask = Task.FromResult(false);
+
+        /// <summary>
+        /// The run started by the latest <see cref="RequestExecution"/>: true once the registered
+        /// task has run, false while none has run or when a newer request superseded it.
+        /// </summary>
+        public Task<bool> ExecutionTask
+        {
+            get { return _executionTask; }
+        }
+
+        /// <summary>
+        /// Sets the unstarted task that the next <see cref="RequestExecution"/> runs.
+        /// </summary>
+        public void RegisterTask(Task task)
+        {
+            _registeredTask = task;
+        }
+
+        /// <summary>
+        /// Starts the registered task through this executor, cancelling an earlier request that has
+        /// not started yet.
+        /// </summary>
+        public void RequestExecution()
+        {
+            var task = _registeredTask;
+            _executionTask = ExecuteAsync(async token =>
+            {
+                task.Start();
+                await task;
+                return true;
+            });
+        }
+
         /// <summary>
         /// Count 1: only one taskWithToken runs at a time per executor, across every overload and
         /// owner.
