@@ -6,13 +6,11 @@ namespace HERE.Analytics
     public class Config
     {
         /// <summary>
-        /// Placeholder host of the analytics backend; the app sets its own.
+        /// A placeholder host until the app sets its own.
         /// </summary>
-        public const string DefaultHost = "https://analytics.example";
-
         public Config()
         {
-            Host = DefaultHost;
+            Host = "https://analytics.example";
         }
 
         /// <summary>

@@ -42,35 +42,30 @@ namespace PCLStorage
     /// <summary>
     /// Entry point: <see cref="Current"/> gives the app's local storage folder.
     /// </summary>
-    public abstract class FileSystem
+    public sealed class FileSystem
     {
-        private static readonly FileSystem Instance = new LocalFileSystem();
+        private static readonly FileSystem Instance = new FileSystem();
 
         public static FileSystem Current
         {
             get { return Instance; }
         }
 
-        public abstract IFolder LocalStorage { get; }
-
         /// <summary>
-        /// The local folder is the phone's isolated storage folder: PHONE_ISOLATED_STORAGE, or
-        /// "IsolatedStorage" under the current directory.
+        /// The phone's isolated storage folder: PHONE_ISOLATED_STORAGE, or "IsolatedStorage" under
+        /// the current directory.
         /// </summary>
-        private sealed class LocalFileSystem : FileSystem
+        public IFolder LocalStorage
         {
-            public override IFolder LocalStorage
+            get
             {
-                get
+                string root = Environment.GetEnvironmentVariable("PHONE_ISOLATED_STORAGE");
+                if (string.IsNullOrEmpty(root))
                 {
-                    string root = Environment.GetEnvironmentVariable("PHONE_ISOLATED_STORAGE");
-                    if (string.IsNullOrEmpty(root))
-                    {
-                        root = System.IO.Path.Combine(Directory.GetCurrentDirectory(), "IsolatedStorage");
-                    }
-                    Directory.CreateDirectory(root);
-                    return new FileSystemFolder(root);
+                    root = System.IO.Path.Combine(Directory.GetCurrentDirectory(), "IsolatedStorage");
                 }
+                Directory.CreateDirectory(root);
+                return new FileSystemFolder(root);
             }
         }
     }
