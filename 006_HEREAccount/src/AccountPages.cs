@@ -20,6 +20,33 @@ namespace HERE.Account
         FinishFtuPage,
         HereWhatsNewPage,
         ApplicationMainPage,
-        EOFPage
+        EOFPage,
+        None,
+        AccountMyAccount,
+        SettingsPage,
+        Authentication,
+        Account,
+
+        // Names other callers use for the pages above.
+        Welcome = WelcomePage,
+        FacebookLogin = FacebookSignupPage,
+        FacebookFtu = FacebookSignupPage,
+        AlmostDone = HereAlmostDonePage,
+        ChooseLoginMethod = HereLoginChoicePage,
+        ChooseSignInOption = HereLoginChoicePage,
+        NoticesAndSafety = HereNoticesAndSafetyPage,
+        Login = HereSignInPage,
+        SignIn = HereSignInPage,
+        FtuSignIn = HereSignInPage,
+        AccountsSignInPopUp = HereSignInPage,
+        Signup = HereSignupPage,
+        ForgotPassword = HereForgotPasswordPage,
+        PasswordReset = HerePasswordResetConfirmationPage,
+        TermsAndConditions = HereTermsAndConditionsChangePage,
+        FinishSignup = FinishFtuPage,
+        WhatsNew = HereWhatsNewPage,
+        ApplicationEntry = ApplicationMainPage,
+        EndOfLife = EOFPage,
+        MapsAndNavEndOfLifeMessage = EOFPage
     }
 }

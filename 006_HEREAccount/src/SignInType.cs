@@ -7,5 +7,6 @@ namespace HERE.Account
     {
         Normal,
         Silent,
+        NonSilent = Normal
     }
 }

@@ -37,5 +37,10 @@ namespace HERE.Account.Exceptions
         /// Gets or sets whether terms acceptance is optional
         /// </summary>
         public bool IsOptional { get; set; }
+
+        /// <summary>
+        /// Gets or sets which terms changed
+        /// </summary>
+        public TermsType TermsType { get; set; }
     }
 }

@@ -9,6 +9,7 @@ namespace HERE.Account.Implementation
     using Exceptions;
 
     using HERE.Account.Model;
+    using Model = HERE.Account.Model;
 
     using HERE.Common;
 

@@ -10,8 +10,8 @@ namespace HERE.Account.Network
         /// TRequestErrorType. successStatus is the status counted as success.
         /// </summary>
         Task<TReturnType> RequestAsync<TReturnType, TRequestErrorType>(string url, JsonRequestType type,
-            object requestData, string authorizationScheme, string autorizationToken, RequestStatus successStatus,
-            CancellationToken cancellationToken);
+            object requestData = null, string authInfoScheme = null, string authInfoToken = null, RequestStatus requestStatus = RequestStatus.Successful,
+            CancellationToken cancellationToken = default(CancellationToken));
     }
 
     public enum JsonRequestType

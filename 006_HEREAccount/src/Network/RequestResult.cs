@@ -13,7 +13,8 @@ namespace HERE.Account.Network
     public enum RequestStatus
     {
         Successful,
-        Created
+        Created,
+        Updated = Successful
     }
 
     /// <summary>
