@@ -150,7 +150,7 @@ namespace HERE.Account.Implementation
             }
 
             // Handle category of HTTP status code
-            switch (exception.StatusCode)
+            switch ((RequestErrorCategory)exception.StatusCode)
             {
                 case RequestErrorCategory.TermsReacceptanceRequired:
                     HandleTermsReacceptanceRequired(error);

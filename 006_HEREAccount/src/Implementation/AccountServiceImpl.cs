@@ -16,6 +16,7 @@ namespace HERE.Account.Implementation
     using Network;
 
     using Analytics;
+    using HERE.Analytics;
 
     /// <summary>
     /// The service that handles accounts
@@ -259,7 +260,7 @@ namespace HERE.Account.Implementation
                         throw new AccountAlreadyExistsException();
 
                     default:
-                        switch (exception.StatusCode)
+                        switch ((RequestErrorCategory)exception.StatusCode)
                         {
                             // A conflict status without the AccountAlreadyExists error type is
                             // mapped to the same exception.
@@ -913,7 +914,7 @@ namespace HERE.Account.Implementation
                         return;
                 }
 
-                switch (exception.StatusCode)
+                switch ((RequestErrorCategory)exception.StatusCode)
                 {
                     case RequestErrorCategory.AuthenticationError:
                         return;
