@@ -7,6 +7,9 @@ namespace HERE.Account
     {
         None,
         SignIn,
-        SignUp
+        SignUp,
+        FTU,
+        Activating,
+        SignedOut
     }
 }
