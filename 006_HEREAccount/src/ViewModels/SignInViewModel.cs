@@ -29,7 +29,11 @@ namespace HERE.Account.ViewModels
             UserLocked = 4,
             InvalidEmail = 5,
 
-            InternalError = 6
+            InternalError = 6,
+
+            // Set by the sign-in page: the account's state needs a new sign-in, or no error.
+            DisplayAccountStateError = 7,
+            Reset = None
         }
 
         private readonly IAccountService _accountService;
