@@ -1,0 +1,76 @@
+// Stand-in for the phone platform: Microsoft.Phone.Controls (PhoneApplicationFrame, PhoneApplicationPage, orientation).
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Navigation;
+using Microsoft.Phone.Shell;
+
+namespace Microsoft.Phone.Controls
+{
+    [Flags]
+    public enum PageOrientation { None = 0, Portrait = 1, Landscape = 2, PortraitUp = 5, PortraitDown = 9, LandscapeLeft = 18, LandscapeRight = 34 }
+    public enum SupportedPageOrientation { Portrait = 1, Landscape = 2, PortraitOrLandscape = 3 }
+
+    public class OrientationChangedEventArgs : EventArgs
+    {
+        public OrientationChangedEventArgs(PageOrientation orientation) { Orientation = orientation; }
+        public PageOrientation Orientation { get; }
+    }
+
+    /// <summary>The phone's frame: navigation plus the back key and orientation.</summary>
+    public class PhoneApplicationFrame : Frame
+    {
+        public PageOrientation Orientation { get; internal set; } = PageOrientation.PortraitUp;
+        public event EventHandler<CancelEventArgs> BackKeyPress;
+        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
+        public event EventHandler<ObscuredEventArgs> Obscured;
+        public event EventHandler Unobscured;
+
+        /// <summary>The back key: the page and the frame may cancel it; else back, or false when there is nothing to go back to.</summary>
+        internal bool PressBack()
+        {
+            var e = new CancelEventArgs();
+            if (Content is PhoneApplicationPage page) page.BackKeyPressCore(e);
+            BackKeyPress?.Invoke(this, e);
+            if (e.Cancel) return true;
+            if (!CanGoBack) return false;
+            GoBack();
+            return true;
+        }
+
+        internal void ChangeOrientation(PageOrientation orientation)
+        {
+            Orientation = orientation;
+            var e = new OrientationChangedEventArgs(orientation);
+            OrientationChanged?.Invoke(this, e);
+            (Content as PhoneApplicationPage)?.OrientationChangedCore(e);
+        }
+    }
+
+    public class ObscuredEventArgs : EventArgs { public bool IsLocked { get; set; } }
+
+    public class PhoneApplicationPage : Page
+    {
+        public static readonly DependencyProperty ApplicationBarProperty = DependencyProperty.Register("ApplicationBar", typeof(IApplicationBar), typeof(PhoneApplicationPage), null);
+        public static readonly DependencyProperty SupportedOrientationsProperty = DependencyProperty.Register("SupportedOrientations", typeof(SupportedPageOrientation), typeof(PhoneApplicationPage), new PropertyMetadata(SupportedPageOrientation.Portrait));
+        public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(PageOrientation), typeof(PhoneApplicationPage), new PropertyMetadata(PageOrientation.PortraitUp));
+
+        public IApplicationBar ApplicationBar { get => (IApplicationBar)GetValue(ApplicationBarProperty); set => SetValue(ApplicationBarProperty, value); }
+        public SupportedPageOrientation SupportedOrientations { get => (SupportedPageOrientation)GetValue(SupportedOrientationsProperty); set => SetValue(SupportedOrientationsProperty, value); }
+        public PageOrientation Orientation { get => (PageOrientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
+        /// <summary>The page's state kept while the program is deactivated.</summary>
+        public IDictionary<string, object> State { get; } = new Dictionary<string, object>();
+        public event EventHandler<CancelEventArgs> BackKeyPress;
+        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
+
+        protected virtual void OnBackKeyPress(CancelEventArgs e) { }
+        protected virtual void OnOrientationChanged(OrientationChangedEventArgs e) { }
+        protected virtual void OnRemovedFromJournal(JournalEntryRemovedEventArgs e) { }
+
+        internal void BackKeyPressCore(CancelEventArgs e) { OnBackKeyPress(e); BackKeyPress?.Invoke(this, e); }
+        internal void OrientationChangedCore(OrientationChangedEventArgs e) { Orientation = e.Orientation; OnOrientationChanged(e); OrientationChanged?.Invoke(this, e); }
+        internal override void RemovedFromJournal(JournalEntryRemovedEventArgs e) => OnRemovedFromJournal(e);
+    }
+}
