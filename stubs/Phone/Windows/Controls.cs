@@ -751,6 +751,24 @@ namespace System.Windows.Shapes
 
     public sealed class Ellipse : Shape { }
 
+    public sealed class Line : Shape
+    {
+        public double X1 { get; set; }
+        public double Y1 { get; set; }
+        public double X2 { get; set; }
+        public double Y2 { get; set; }
+    }
+
+    public sealed class Polygon : Shape
+    {
+        public PointCollection Points { get; set; } = new PointCollection();
+    }
+
+    public sealed class Polyline : Shape
+    {
+        public PointCollection Points { get; set; } = new PointCollection();
+    }
+
     public sealed class Path : Shape
     {
         public static readonly DependencyProperty DataProperty = DependencyProperty.Register("Data", typeof(Geometry), typeof(Path), null);

@@ -157,6 +157,8 @@ namespace System.Windows.Media
 
     public abstract class Geometry : DependencyObject { }
 
+    public sealed class PointCollection : List<Point> { }
+
     public sealed class RectangleGeometry : Geometry
     {
         public static readonly DependencyProperty RectProperty = DependencyProperty.Register("Rect", typeof(Rect), typeof(RectangleGeometry), null);

@@ -86,6 +86,13 @@ namespace System.Windows.Xaml
             if (t == typeof(KeyTime)) return KeyTime.FromTimeSpan(TimeSpan.Parse(s, Inv));
             if (t == typeof(RepeatBehavior)) return s == "Forever" ? RepeatBehavior.Forever : new RepeatBehavior(Double(s.TrimEnd('x')));
             if (t == typeof(PropertyPath)) return new PropertyPath(s);
+            if (t == typeof(PointCollection))
+            {
+                var n = Numbers(s);
+                var pc = new PointCollection();
+                for (int i = 0; i + 1 < n.Length; i += 2) pc.Add(new Point(n[i], n[i + 1]));
+                return pc;
+            }
             if (t == typeof(Input.InputScope))
                 return new Input.InputScope { Names = { new Input.InputScopeName { NameValue = Enum.TryParse<Input.InputScopeNameValue>(s, out var v) ? v : Input.InputScopeNameValue.Default } } };
             if (typeof(IConvertible).IsAssignableFrom(t)) return System.Convert.ChangeType(s, t, Inv);
