@@ -246,6 +246,9 @@ namespace System.Windows.Controls
         protected internal virtual void OnLostFocus(RoutedEventArgs e) { }
         protected internal virtual void OnMouseLeftButtonDown(MouseButtonEventArgs e) { }
         protected internal virtual void OnMouseLeftButtonUp(MouseButtonEventArgs e) { }
+        protected internal virtual void OnMouseMove(MouseEventArgs e) { }
+        protected internal virtual void OnMouseEnter(MouseEventArgs e) { }
+        protected internal virtual void OnMouseLeave(MouseEventArgs e) { }
 
         internal override IEnumerable<UIElement> VisualChildren => TemplateRoot == null ? Enumerable.Empty<UIElement>() : new UIElement[] { TemplateRoot };
     }

@@ -130,7 +130,7 @@ namespace System.Windows
         internal void RaiseMouseLeftButtonUp(MouseButtonEventArgs e) => Route(e, u => { (u as Control)?.OnMouseLeftButtonUp(e); u.MouseLeftButtonUp?.Invoke(u, e); });
         internal void RaiseGotFocus(RoutedEventArgs e) => Route(e, u => { (u as Control)?.OnGotFocus(e); u.GotFocus?.Invoke(u, e); });
         internal void RaiseLostFocus(RoutedEventArgs e) => Route(e, u => { (u as Control)?.OnLostFocus(e); u.LostFocus?.Invoke(u, e); });
-        internal void RaiseMouseMove(MouseEventArgs e) => Route(e, u => u.MouseMove?.Invoke(u, e));
+        internal void RaiseMouseMove(MouseEventArgs e) => Route(e, u => { (u as Control)?.OnMouseMove(e); u.MouseMove?.Invoke(u, e); });
 
         void Route(RoutedEventArgs e, Action<UIElement> raise)
         {
