@@ -714,7 +714,8 @@ namespace System.Windows.Documents
         public event RoutedEventHandler Click;
     }
 
-    public sealed class Paragraph : DependencyObject
+    [ContentProperty("Inlines")]
+    public sealed class Paragraph : Block
     {
         public Paragraph() { Inlines = new InlineCollection(null); }
         public InlineCollection Inlines { get; }

@@ -116,8 +116,6 @@ namespace System.Windows
         public DependencyObject LoadContent() => Build(null);
     }
 
-    public sealed class ItemsPanelTemplate : FrameworkTemplate { }
-
     public class VisualStateChangedEventArgs : EventArgs
     {
         public VisualState OldState { get; set; }
@@ -204,6 +202,8 @@ namespace System.Windows
 
 namespace System.Windows.Controls
 {
+    public sealed class ItemsPanelTemplate : FrameworkTemplate { }
+
     [ContentProperty("VisualTree")]
     public sealed class ControlTemplate : FrameworkTemplate
     {

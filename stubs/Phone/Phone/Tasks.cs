@@ -1,0 +1,260 @@
+// Stand-in for the phone platform: launchers and choosers (Microsoft.Phone.Tasks), tiles, scheduled agents and push channels (Microsoft.Phone.Shell, Scheduler, Notification).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows;
+
+namespace Microsoft.Phone.Tasks
+{
+    public enum TaskResult { None, OK, Cancel }
+    public enum MarketplaceContentType { Applications = 1, Music = 2 }
+
+    /// <summary>What the program asked the phone to open (the host reads it; nothing is opened).</summary>
+    public static class ShownTasks
+    {
+        public static List<object> Shown { get; } = new List<object>();
+        internal static void Add(object task) { lock (Shown) Shown.Add(task); }
+    }
+
+    public sealed class WebBrowserTask { public Uri Uri { get; set; } public void Show() => ShownTasks.Add(this); }
+    public sealed class EmailComposeTask
+    {
+        public string To { get; set; }
+        public string Cc { get; set; }
+        public string Bcc { get; set; }
+        public string Subject { get; set; }
+        public string Body { get; set; }
+        public void Show() => ShownTasks.Add(this);
+    }
+    public sealed class SmsComposeTask { public string To { get; set; } public string Body { get; set; } public void Show() => ShownTasks.Add(this); }
+    public sealed class ShareLinkTask { public string Title { get; set; } public Uri LinkUri { get; set; } public string Message { get; set; } public void Show() => ShownTasks.Add(this); }
+    public sealed class ShareStatusTask { public string Status { get; set; } public void Show() => ShownTasks.Add(this); }
+    public sealed class MarketplaceDetailTask { public string ContentIdentifier { get; set; } public MarketplaceContentType ContentType { get; set; } public void Show() => ShownTasks.Add(this); }
+    public sealed class MarketplaceReviewTask { public void Show() => ShownTasks.Add(this); }
+    public sealed class MapUpdaterTask { public void Show() => ShownTasks.Add(this); }
+    public sealed class MapDownloaderTask { public void Show() => ShownTasks.Add(this); }
+    public sealed class PhoneCallTask { public string PhoneNumber { get; set; } public string DisplayName { get; set; } public void Show() => ShownTasks.Add(this); }
+    public sealed class ConnectionSettingsTask { public ConnectionSettingsType ConnectionSettingsType { get; set; } public void Show() => ShownTasks.Add(this); }
+    public enum ConnectionSettingsType { WiFi, Bluetooth, Cellular, AirplaneMode }
+
+    public class TaskEventArgs : EventArgs
+    {
+        public TaskEventArgs() { }
+        public TaskEventArgs(TaskResult taskResult) { TaskResult = taskResult; }
+        public TaskResult TaskResult { get; set; }
+        public Exception Error { get; set; }
+    }
+
+    public class PhotoResult : TaskEventArgs
+    {
+        public PhotoResult() { }
+        public PhotoResult(TaskResult taskResult) : base(taskResult) { }
+        public Stream ChosenPhoto { get; set; }
+        public string OriginalFileName { get; set; }
+    }
+
+    /// <summary>A chooser: the host has no camera or photos, so each ends cancelled.</summary>
+    public abstract class ChooserBase<TTaskEventArgs> where TTaskEventArgs : TaskEventArgs, new()
+    {
+        public event EventHandler<TTaskEventArgs> Completed;
+        public void Show()
+        {
+            ShownTasks.Add(this);
+            Deployment.Current.Dispatcher.BeginInvoke(() => Completed?.Invoke(this, new TTaskEventArgs { TaskResult = TaskResult.Cancel }));
+        }
+    }
+
+    public sealed class CameraCaptureTask : ChooserBase<PhotoResult> { }
+    public sealed class PhotoChooserTask : ChooserBase<PhotoResult>
+    {
+        public bool ShowCamera { get; set; }
+        public int PixelWidth { get; set; }
+        public int PixelHeight { get; set; }
+    }
+}
+
+namespace Microsoft.Phone.Shell
+{
+    public abstract class ShellTileData
+    {
+        public string Title { get; set; }
+        public Uri BackgroundImage { get; set; }
+        public int? Count { get; set; }
+    }
+
+    public class StandardTileData : ShellTileData
+    {
+        public string BackTitle { get; set; }
+        public string BackContent { get; set; }
+        public Uri BackBackgroundImage { get; set; }
+    }
+
+    public class FlipTileData : ShellTileData
+    {
+        public string BackTitle { get; set; }
+        public string BackContent { get; set; }
+        public string WideBackContent { get; set; }
+        public Uri BackBackgroundImage { get; set; }
+        public Uri SmallBackgroundImage { get; set; }
+        public Uri WideBackgroundImage { get; set; }
+        public Uri WideBackBackgroundImage { get; set; }
+    }
+
+    public class IconicTileData : ShellTileData
+    {
+        public Uri IconImage { get; set; }
+        public Uri SmallIconImage { get; set; }
+        public string WideContent1 { get; set; }
+        public string WideContent2 { get; set; }
+        public string WideContent3 { get; set; }
+        public System.Windows.Media.Color BackgroundColor { get; set; }
+    }
+
+    /// <summary>Start screen tiles: the first is the program's own; pinned ones are kept by navigation URI.</summary>
+    public sealed class ShellTile
+    {
+        static readonly List<ShellTile> tiles = new List<ShellTile> { new ShellTile(new Uri("/", UriKind.Relative), null) };
+        ShellTile(Uri uri, ShellTileData data) { NavigationUri = uri; Data = data; }
+
+        public Uri NavigationUri { get; }
+        /// <summary>What the tile shows now.</summary>
+        public ShellTileData Data { get; private set; }
+        public static IEnumerable<ShellTile> ActiveTiles { get { lock (tiles) return tiles.ToList(); } }
+
+        public static void Create(Uri navigationUri, ShellTileData initialData) => Create(navigationUri, initialData, false);
+        public static void Create(Uri navigationUri, ShellTileData initialData, bool supportsWideTile)
+        {
+            lock (tiles)
+            {
+                if (tiles.Any(t => t.NavigationUri.OriginalString == navigationUri.OriginalString)) throw new InvalidOperationException("Tiles can only be created once for each unique NavigationUri.");
+                tiles.Add(new ShellTile(navigationUri, initialData));
+            }
+        }
+        public void Update(ShellTileData data) => Data = data;
+        public void Delete() { lock (tiles) tiles.Remove(this); }
+    }
+}
+
+namespace Microsoft.Phone.Scheduler
+{
+    public abstract class ScheduledAction
+    {
+        protected ScheduledAction(string name) { Name = name; }
+        public string Name { get; }
+        public DateTime BeginTime { get; set; } = DateTime.Now;
+        public DateTime ExpirationTime { get; set; } = DateTime.Now.AddDays(14);
+        public bool IsEnabled { get; internal set; } = true;
+        public bool IsScheduled { get; internal set; }
+    }
+
+    public abstract class ScheduledTask : ScheduledAction
+    {
+        protected ScheduledTask(string name) : base(name) { }
+        public string Description { get; set; }
+        public DateTime LastScheduledTime { get; internal set; }
+        public AgentExitReason LastExitReason { get; internal set; }
+    }
+
+    public sealed class PeriodicTask : ScheduledTask { public PeriodicTask(string name) : base(name) { } }
+    public sealed class ResourceIntensiveTask : ScheduledTask { public ResourceIntensiveTask(string name) : base(name) { } }
+
+    public enum AgentExitReason { None, Completed, Aborted, MemoryQuotaExceeded, ExecutionTimeExceeded, UnhandledException, Terminated, Other }
+
+    public class SchedulerServiceException : Exception { public SchedulerServiceException(string message) : base(message) { } }
+
+    /// <summary>The scheduled actions the program added; the host runs agents when it wants (LaunchForTest records the wish).</summary>
+    public static class ScheduledActionService
+    {
+        static readonly Dictionary<string, ScheduledAction> actions = new Dictionary<string, ScheduledAction>();
+        /// <summary>Names asked to run soon by LaunchForTest, with the delay.</summary>
+        public static List<(string name, TimeSpan delay)> TestLaunches { get; } = new List<(string, TimeSpan)>();
+
+        public static void Add(ScheduledAction action)
+        {
+            lock (actions)
+            {
+                if (actions.ContainsKey(action.Name)) throw new InvalidOperationException("A scheduled action named " + action.Name + " already exists.");
+                action.IsScheduled = true;
+                actions[action.Name] = action;
+            }
+        }
+        public static ScheduledAction Find(string name) { lock (actions) return actions.TryGetValue(name, out var a) ? a : null; }
+        public static void Remove(string name)
+        {
+            lock (actions)
+            {
+                if (!actions.TryGetValue(name, out var a)) throw new InvalidOperationException("No scheduled action named " + name + ".");
+                a.IsScheduled = false;
+                actions.Remove(name);
+            }
+        }
+        public static void Replace(ScheduledAction action) { lock (actions) actions[action.Name] = action; }
+        public static IEnumerable<T> GetActions<T>() where T : ScheduledAction { lock (actions) return actions.Values.OfType<T>().ToList(); }
+        public static void LaunchForTest(string name, TimeSpan delay) { lock (TestLaunches) TestLaunches.Add((name, delay)); }
+    }
+
+    public abstract class BackgroundAgent
+    {
+        /// <summary>Set when the agent said it is done (NotifyComplete) or gave up (Abort).</summary>
+        public bool IsCompleted { get; private set; }
+        public bool IsAborted { get; private set; }
+        protected void NotifyComplete() => IsCompleted = true;
+        protected void Abort() { IsAborted = true; IsCompleted = true; }
+    }
+
+    public abstract class ScheduledTaskAgent : BackgroundAgent
+    {
+        protected internal abstract void OnInvoke(ScheduledTask task);
+        /// <summary>What the phone does to run the agent for a task.</summary>
+        public void Invoke(ScheduledTask task) => OnInvoke(task);
+    }
+}
+
+namespace Microsoft.Phone.Notification
+{
+    public enum ChannelErrorType { ChannelOpenFailed, PayloadFormatError, MessageBadContent, NotificationRateTooHigh, PowerLevelChanged, Unknown }
+
+    public class NotificationChannelUriEventArgs : EventArgs
+    {
+        public NotificationChannelUriEventArgs(Uri uri) { ChannelUri = uri; }
+        public Uri ChannelUri { get; }
+    }
+
+    public class NotificationChannelErrorEventArgs : EventArgs
+    {
+        public NotificationChannelErrorEventArgs(ChannelErrorType type, string message) { ErrorType = type; Message = message; }
+        public ChannelErrorType ErrorType { get; }
+        public string Message { get; }
+        public int ErrorCode { get; set; }
+    }
+
+    /// <summary>A push channel: there is no push service here, so opening it fails with an error event.</summary>
+    public sealed class HttpNotificationChannel : IDisposable
+    {
+        static readonly Dictionary<string, HttpNotificationChannel> channels = new Dictionary<string, HttpNotificationChannel>();
+        public HttpNotificationChannel(string channelName) { ChannelName = channelName; }
+        public HttpNotificationChannel(string channelName, string serviceName) : this(channelName) { }
+        public string ChannelName { get; }
+        public Uri ChannelUri { get; private set; }
+        public bool IsShellTileBound { get; private set; }
+        public bool IsShellToastBound { get; private set; }
+        public event EventHandler<NotificationChannelUriEventArgs> ChannelUriUpdated;
+        public event EventHandler<NotificationChannelErrorEventArgs> ErrorOccurred;
+        public event EventHandler<EventArgs> ShellToastNotificationReceived;
+        public event EventHandler<EventArgs> HttpNotificationReceived;
+
+        public static HttpNotificationChannel Find(string channelName) { lock (channels) return channels.TryGetValue(channelName, out var c) ? c : null; }
+        public void Open()
+        {
+            lock (channels) channels[ChannelName] = this;
+            Deployment.Current.Dispatcher.BeginInvoke(() => ErrorOccurred?.Invoke(this, new NotificationChannelErrorEventArgs(ChannelErrorType.ChannelOpenFailed, "No push notification service.")));
+        }
+        public void Close() { lock (channels) channels.Remove(ChannelName); }
+        public void BindToShellTile() => IsShellTileBound = true;
+        public void BindToShellToast() => IsShellToastBound = true;
+        public void UnbindToShellTile() => IsShellTileBound = false;
+        public void UnbindToShellToast() => IsShellToastBound = false;
+        public void Dispose() => Close();
+    }
+}
