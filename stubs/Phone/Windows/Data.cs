@@ -109,7 +109,7 @@ namespace System.Windows.Data
             if (b.RelativeSource?.Mode == RelativeSourceMode.Self) return target;
             if (b.RelativeSource?.Mode == RelativeSourceMode.TemplatedParent) return TemplatedParent;
             if (targetProperty == FrameworkElement.DataContextProperty) return (target as UIElement)?.ParentObject?.GetValue(FrameworkElement.DataContextProperty);
-            return target is FrameworkElement ? target.GetValue(FrameworkElement.DataContextProperty) : null;
+            return target is FrameworkElement || target.InheritanceParent != null ? target.GetValue(FrameworkElement.DataContextProperty) : null;
         }
 
         /// <summary>Reads the source again and sets the target.</summary>

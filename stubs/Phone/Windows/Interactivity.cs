@@ -70,7 +70,9 @@ namespace System.Windows.Interactivity
             Actions.Owner = dependencyObject;
             foreach (var a in Actions) a.Attach(dependencyObject);
             OnAttached();
+            RefreshBindings();
         }
+        internal override DependencyObject InheritanceParent => AssociatedObject;
         public void Detach() { OnDetaching(); foreach (var a in Actions) a.Detach(); AssociatedObject = null; }
         protected virtual void OnAttached() { }
         protected virtual void OnDetaching() { }
@@ -131,6 +133,47 @@ namespace System.Windows.Interactivity
             var c = (TriggerCollection)obj.GetValue(TriggersProperty);
             if (c == null) obj.SetValue(TriggersProperty, c = new TriggerCollection { Owner = obj });
             return c;
+        }
+    }
+}
+
+namespace Microsoft.Expression.Interactivity.Core
+{
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Interactivity;
+
+    /// <summary>Runs its actions when its bound value (read through the associated element's DataContext) equals Value.</summary>
+    public class DataTrigger : TriggerBase
+    {
+        public static readonly DependencyProperty BindingProperty = DependencyProperty.Register("Binding", typeof(object), typeof(DataTrigger), new PropertyMetadata((d, e) => ((DataTrigger)d).Evaluate()));
+        public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(object), typeof(DataTrigger), new PropertyMetadata((d, e) => ((DataTrigger)d).Evaluate()));
+        public object Binding { get => GetValue(BindingProperty); set => SetValue(BindingProperty, value); }
+        public object Value { get => GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
+
+        protected override void OnAttached()
+        {
+            AssociatedObject.AnyPropertyChanged += OnAssociatedChanged;
+        }
+        protected override void OnDetaching() => AssociatedObject.AnyPropertyChanged -= OnAssociatedChanged;
+        void OnAssociatedChanged(DependencyObject d, DependencyProperty dp) { if (dp == FrameworkElement.DataContextProperty) RefreshBindings(); }
+
+        void Evaluate()
+        {
+            if (AssociatedObject != null && Binding != null && Equals(Binding.ToString(), Value?.ToString())) InvokeActions(Binding);
+        }
+    }
+
+    /// <summary>Moves the nearest control around the associated element that has the state into it.</summary>
+    public class GoToStateAction : TriggerAction<FrameworkElement>
+    {
+        public string StateName { get; set; }
+        public bool UseTransitions { get; set; } = true;
+
+        protected override void Invoke(object parameter)
+        {
+            foreach (var u in AssociatedObject.AncestorsAndSelf())
+                if (u is Control c && VisualStateManager.GoToState(c, StateName, UseTransitions)) return;
         }
     }
 }
