@@ -34,8 +34,8 @@ namespace System.Windows
 
         public static Application Current { get; private set; }
 
-        ResourceDictionary resources = new ResourceDictionary();
-        public ResourceDictionary Resources { get => resources; set => resources = value ?? new ResourceDictionary(); }
+        ResourceDictionary resources = new ResourceDictionary { WithTheme = true };
+        public ResourceDictionary Resources { get => resources; set { resources = value ?? new ResourceDictionary(); resources.WithTheme = true; } }
 
         UIElement rootVisual;
         /// <summary>The element the phone shows; can be set once.</summary>

@@ -25,11 +25,14 @@ namespace System.Windows
             set { source = value; if (value != null) Xaml.XamlLoader.LoadInto(this, value); }
         }
 
+        /// <summary>The application's dictionary: it falls back to the phone's theme resources.</summary>
+        internal bool WithTheme;
+
         internal bool TryFind(object key, out object value)
         {
             if (items.TryGetValue(key, out value)) return true;
             for (int i = MergedDictionaries.Count - 1; i >= 0; i--) if (MergedDictionaries[i].TryFind(key, out value)) return true;
-            return false;
+            return WithTheme && PhoneTheme.Resources.TryFind(key, out value);
         }
 
         public object this[object key]

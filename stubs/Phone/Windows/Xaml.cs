@@ -449,7 +449,7 @@ namespace System.Windows.Xaml
                     if (setter.Property == null) setter.PropertyName = a.Value;
                     return;
                 }
-                if (local == "Value") { setter.Value = a.Value.StartsWith("{") ? Markup(a.Value, el, ctx, null) : a.Value; return; }
+                if (local == "Value") { var v = a.Value.StartsWith("{") ? Markup(a.Value, el, ctx, null) : a.Value; if (v != DependencyProperty.UnsetValue) setter.Value = v; return; }
             }
             if (local == "Name" && obj is FrameworkElement) { Register(obj, a.Value, ctx); return; }
 
@@ -462,6 +462,7 @@ namespace System.Windows.Xaml
                 string prop = local.Substring(dot + 1);
                 var dp = DependencyProperty.Find(owner, prop);
                 object value = a.Value.StartsWith("{") && !a.Value.StartsWith("{}") ? Markup(a.Value, el, ctx, dp?.PropertyType) : a.Value;
+                if (value == DependencyProperty.UnsetValue) return;
                 if (dp != null)
                 {
                     if (value is Binding b) d.SetBindingExpression(dp, new BindingExpression(b) { TemplatedParent = ctx.TemplatedParent });
@@ -481,6 +482,7 @@ namespace System.Windows.Xaml
             {
                 var dp = obj is DependencyObject ? DependencyProperty.Find(obj.GetType(), local) : null;
                 var value = Markup(a.Value, el, ctx, dp?.PropertyType ?? obj.GetType().GetProperty(local)?.PropertyType);
+                if (value == DependencyProperty.UnsetValue) return;
                 if (value is Binding b)
                 {
                     if (dp != null) ((DependencyObject)obj).SetBindingExpression(dp, new BindingExpression(b) { TemplatedParent = ctx.TemplatedParent });
@@ -552,14 +554,14 @@ namespace System.Windows.Xaml
                             case "Path": b.Path = new PropertyPath(v); break;
                             case "Mode": b.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), v); break;
                             case "Converter": b.Converter = Markup(v, el, ctx, null) as IValueConverter; break;
-                            case "ConverterParameter": b.ConverterParameter = v.StartsWith("{") ? Markup(v, el, ctx, null) : v; break;
-                            case "Source": b.Source = v.StartsWith("{") ? Markup(v, el, ctx, null) : v; break;
+                            case "ConverterParameter": b.ConverterParameter = Nested(v, el, ctx); break;
+                            case "Source": b.Source = Nested(v, el, ctx); break;
                             case "ElementName": b.ElementName = v; break;
                             case "RelativeSource": b.RelativeSource = Markup(v, el, ctx, null) as RelativeSource; break;
                             case "UpdateSourceTrigger": b.UpdateSourceTrigger = (UpdateSourceTrigger)Enum.Parse(typeof(UpdateSourceTrigger), v); break;
                             case "StringFormat": b.StringFormat = v; break;
-                            case "FallbackValue": b.FallbackValue = v.StartsWith("{") ? Markup(v, el, ctx, null) : v; break;
-                            case "TargetNullValue": b.TargetNullValue = v.StartsWith("{") ? Markup(v, el, ctx, null) : v; break;
+                            case "FallbackValue": b.FallbackValue = Nested(v, el, ctx); break;
+                            case "TargetNullValue": b.TargetNullValue = Nested(v, el, ctx); break;
                             case "ValidatesOnExceptions": b.ValidatesOnExceptions = bool.Parse(v); break;
                             case "NotifyOnValidationError": b.NotifyOnValidationError = bool.Parse(v); break;
                         }
@@ -573,6 +575,14 @@ namespace System.Windows.Xaml
             }
         }
 
+        /// <summary>A binding's setting: text, or a nested markup extension (a missing resource gives null).</summary>
+        static object Nested(string v, XElement el, Context ctx)
+        {
+            if (!v.StartsWith("{")) return v;
+            var r = Markup(v, el, ctx, null);
+            return r == DependencyProperty.UnsetValue ? null : r;
+        }
+
         static object FindResource(string key, Context ctx)
         {
             if (key == null) return null;
@@ -584,7 +594,7 @@ namespace System.Windows.Xaml
             }
             if (ctx.Root is FrameworkElement r && r.Resources.TryFind(key, out var rv)) return rv;
             if (Application.Current != null && Application.Current.Resources.TryFind(key, out var av)) return av;
-            return null;
+            return PhoneTheme.Resources.TryFind(key, out var tv) ? tv : DependencyProperty.UnsetValue;
         }
 
         static (string, List<string>, Dictionary<string, string>) ParseMarkup(string text)
