@@ -213,6 +213,8 @@ namespace System.Windows.Controls
 
         public bool ApplyTemplate()
         {
+            if (TemplateRoot == null && Template == null && DefaultStyleKey is Type key && Xaml.XamlLoader.ThemeStyle(key) is Style themeStyle)
+                themeStyle.ApplyTo(this);
             if (TemplateRoot != null || Template == null) return false;
             TemplateRoot = Template.LoadContent(this) as FrameworkElement;
             if (TemplateRoot == null) return false;
@@ -278,7 +280,8 @@ namespace System.Windows.Controls
         }
 
         protected virtual void OnContentChanged(object oldContent, object newContent) { }
-        internal override IEnumerable<UIElement> VisualChildren => base.VisualChildren.Concat(ContentElement == null ? Enumerable.Empty<UIElement>() : new[] { ContentElement });
+        /// <summary>The template (when applied) and the content, unless a presenter of the template holds it.</summary>
+        internal override IEnumerable<UIElement> VisualChildren => base.VisualChildren.Concat(ContentElement == null || ContentElement.ParentObject != this ? Enumerable.Empty<UIElement>() : new[] { ContentElement });
     }
 
     public class UserControl : Control
@@ -403,7 +406,7 @@ namespace System.Windows.Controls
         public ItemsControl()
         {
             Items = new ItemCollection();
-            Items.CollectionChanged += (s, e) => { if (!fromSource) Regenerate(); };
+            Items.CollectionChanged += (s, e) => { if (!fromSource) { Regenerate(); OnItemsChanged(e); } };
         }
 
         public ItemCollection Items { get; }

@@ -203,6 +203,7 @@ namespace System.Windows
 
         internal override void OnLoadedCore()
         {
+            if (Style == null && FindImplicitStyle() is Style implicitStyle) Style = implicitStyle;
             (this as Control)?.ApplyTemplate();
             Loaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
             LayoutUpdated?.Invoke(this, EventArgs.Empty);
@@ -223,6 +224,14 @@ namespace System.Windows
             }
         }
         static double ZeroIfNaN(double d) => double.IsNaN(d) ? 0 : d;
+
+        /// <summary>A style keyed by this element's type, in the resources above it or the application's.</summary>
+        Style FindImplicitStyle()
+        {
+            foreach (var u in AncestorsAndSelf())
+                if (u is FrameworkElement fe && fe.resources != null && fe.resources.TryFind(GetType(), out var s)) return s as Style;
+            return Application.Current != null && Application.Current.Resources.TryFind(GetType(), out var a) ? a as Style : null;
+        }
 
         /// <summary>Finds a named element (or named resource) in this element's name scope.</summary>
         public object FindName(string name)

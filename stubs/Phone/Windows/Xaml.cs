@@ -233,6 +233,20 @@ namespace System.Windows.Xaml
                 return s == null ? null : new StreamReader(s).ReadToEnd();
         }
 
+        static readonly Dictionary<Assembly, ResourceDictionary> themes = new Dictionary<Assembly, ResourceDictionary>();
+
+        /// <summary>The default style of a control type: from Themes/generic.xaml of the type's assembly.</summary>
+        internal static Style ThemeStyle(Type key)
+        {
+            var asm = key.Assembly;
+            if (!themes.TryGetValue(asm, out var dict))
+            {
+                var text = ReadText(new Uri("/" + asm.GetName().Name + ";component/Themes/generic.xaml", UriKind.Relative), asm);
+                themes[asm] = dict = text == null ? null : Load(text, new ResourceDictionary(), asm) as ResourceDictionary;
+            }
+            return dict != null && dict.TryFind(key, out var s) ? s as Style : null;
+        }
+
         // ---------- types and properties ----------
 
         internal static Type ResolveType(string xmlns, string name, Assembly preferred)
