@@ -1,4 +1,5 @@
 // Stand-in for the phone platform: what the phone itself does to a program (touch, typing, back key, lifecycle), for the host and tests.
+using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
@@ -41,10 +42,20 @@ namespace System.Windows
         /// <summary>The hardware back key; false when nothing handled it (the program would close).</summary>
         public static bool PressBack() => (Application.Current?.RootVisual as PhoneApplicationFrame)?.PressBack() ?? false;
 
-        public static void Launch() => PhoneApplicationService.Current?.RaiseLaunching();
-        public static void Activate(bool instancePreserved) => PhoneApplicationService.Current?.RaiseActivated(instancePreserved);
+        /// <summary>A fresh start: the application's services start, then Launching.</summary>
+        public static void Launch() { StartServices(); PhoneApplicationService.Current?.RaiseLaunching(); }
+        /// <summary>Back from the background (instance kept) or from tombstoning (a new instance): services start when new, then Activated.</summary>
+        public static void Activate(bool instancePreserved) { if (!instancePreserved) StartServices(); PhoneApplicationService.Current?.RaiseActivated(instancePreserved); }
         public static void Deactivate() => PhoneApplicationService.Current?.RaiseDeactivated();
-        public static void Close() => PhoneApplicationService.Current?.RaiseClosing();
+        /// <summary>The program closes: Closing, then the services stop.</summary>
+        public static void Close()
+        {
+            PhoneApplicationService.Current?.RaiseClosing();
+            foreach (var s in Services()) s.StopService();
+        }
+
+        static IApplicationService[] Services() => Application.Current?.ApplicationLifetimeObjects.OfType<IApplicationService>().ToArray() ?? new IApplicationService[0];
+        static void StartServices() { foreach (var s in Services()) s.StartService(new ApplicationServiceContext()); }
         public static void RotateTo(PageOrientation orientation) => (Application.Current?.RootVisual as PhoneApplicationFrame)?.ChangeOrientation(orientation);
     }
 }
