@@ -167,6 +167,25 @@ namespace System.Windows.Controls
             return entry;
         }
 
+        static readonly Uri External = new Uri("app://external/");
+
+        /// <summary>The program goes to the background: the page is left for the outside (app://external/).</summary>
+        internal void LeaveForExternal()
+        {
+            if (!(Content is Page page)) return;
+            page.OnNavigatingFrom(new NavigatingCancelEventArgs(External, NavigationMode.New));
+            page.OnNavigatedFrom(new NavigationEventArgs(null, External, NavigationMode.New, false));
+        }
+
+        /// <summary>The program is back (its instance kept): the page is returned to.</summary>
+        internal void ReturnFromExternal()
+        {
+            if (!(Content is Page page)) return;
+            var e = new NavigationEventArgs(page, CurrentSource, NavigationMode.Back, false);
+            Navigated?.Invoke(this, e);
+            page.OnNavigatedTo(e);
+        }
+
         void NavigateCore(Uri uri, NavigationMode mode)
         {
             var old = Content as Page;

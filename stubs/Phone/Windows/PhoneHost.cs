@@ -45,8 +45,18 @@ namespace System.Windows
         /// <summary>A fresh start: the application's services start, then Launching.</summary>
         public static void Launch() { StartServices(); PhoneApplicationService.Current?.RaiseLaunching(); }
         /// <summary>Back from the background (instance kept) or from tombstoning (a new instance): services start when new, then Activated.</summary>
-        public static void Activate(bool instancePreserved) { if (!instancePreserved) StartServices(); PhoneApplicationService.Current?.RaiseActivated(instancePreserved); }
-        public static void Deactivate() => PhoneApplicationService.Current?.RaiseDeactivated();
+        public static void Activate(bool instancePreserved)
+        {
+            if (!instancePreserved) StartServices();
+            PhoneApplicationService.Current?.RaiseActivated(instancePreserved);
+            if (instancePreserved) (Application.Current?.RootVisual as Frame)?.ReturnFromExternal();
+        }
+        /// <summary>To the background: the page is navigated from (to app://external/), then Deactivated.</summary>
+        public static void Deactivate()
+        {
+            (Application.Current?.RootVisual as Frame)?.LeaveForExternal();
+            PhoneApplicationService.Current?.RaiseDeactivated();
+        }
         /// <summary>The program closes: Closing, then the services stop.</summary>
         public static void Close()
         {

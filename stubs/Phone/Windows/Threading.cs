@@ -124,7 +124,9 @@ namespace System.Windows
 
         internal void Schedule(DispatcherTimer timer, long generation)
         {
-            lock (gate) { timers.Add((DateTime.UtcNow + timer.Interval, timer, generation)); Monitor.PulseAll(gate); }
+            // a timer ticks at most once a frame (60 per second)
+            var interval = timer.Interval < TimeSpan.FromMilliseconds(16) ? TimeSpan.FromMilliseconds(16) : timer.Interval;
+            lock (gate) { timers.Add((DateTime.UtcNow + interval, timer, generation)); Monitor.PulseAll(gate); }
         }
 
         void Loop()
