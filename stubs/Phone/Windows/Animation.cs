@@ -91,6 +91,7 @@ namespace System.Windows.Media.Animation
 
         void Finish(bool forever)
         {
+            PassTarget();
             foreach (var c in Children) c.ApplyEnd(c.NameScopeElement ?? scope);
             if (forever) return;
             state = FillBehavior == FillBehavior.HoldEnd ? ClockState.Filling : ClockState.Stopped;
@@ -98,7 +99,18 @@ namespace System.Windows.Media.Animation
             d.BeginInvoke(() => { RaiseCompleted(); foreach (var c in Children) c.RaiseCompleted(); });
         }
 
-        internal override void ApplyEnd(FrameworkElement s) { foreach (var c in Children) c.ApplyEnd(c.NameScopeElement ?? s); }
+        internal override void ApplyEnd(FrameworkElement s) { PassTarget(); foreach (var c in Children) c.ApplyEnd(c.NameScopeElement ?? s); }
+
+        /// <summary>Children without a target of their own animate the storyboard's target.</summary>
+        void PassTarget()
+        {
+            string name = GetTargetName(this);
+            foreach (var c in Children)
+            {
+                if (c.Target == null && GetTargetName(c) == null) { if (Target != null) c.Target = Target; else if (name != null) SetTargetName(c, name); }
+                if (GetTargetProperty(c) == null && GetTargetProperty(this) != null) SetTargetProperty(c, GetTargetProperty(this));
+            }
+        }
         internal override void Restore() { foreach (var c in Children) c.Restore(); }
 
         public void Stop() => Stop(true);
