@@ -51,6 +51,7 @@ namespace System.Windows
         }
 
         public List<object> ApplicationLifetimeObjects { get; } = new List<object>();
+        public Interop.SilverlightHost Host { get; } = new Interop.SilverlightHost();
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
         public event StartupEventHandler Startup;
         public event EventHandler Exit;
@@ -116,5 +117,32 @@ namespace System.Windows.Resources
         public StreamResourceInfo(Stream stream, string contentType) { Stream = stream; ContentType = contentType; }
         public Stream Stream { get; }
         public string ContentType { get; }
+    }
+}
+
+namespace System.Windows.Interop
+{
+    /// <summary>The phone's screen: a WVGA portrait screen (480 × 800 view pixels, scale 100) unless the host says otherwise.</summary>
+    public sealed class Content
+    {
+        public double ActualWidth { get; set; } = 480;
+        public double ActualHeight { get; set; } = 800;
+        public int ScaleFactor { get; set; } = 100;
+        public bool IsFullScreen { get; set; } = true;
+        public event EventHandler Resized;
+        public event EventHandler FullScreenChanged;
+    }
+
+    public sealed class Settings
+    {
+        public bool EnableFrameRateCounter { get; set; }
+        public bool EnableRedrawRegions { get; set; }
+        public bool EnableCacheVisualization { get; set; }
+    }
+
+    public sealed class SilverlightHost
+    {
+        public Content Content { get; } = new Content();
+        public Settings Settings { get; } = new Settings();
     }
 }
