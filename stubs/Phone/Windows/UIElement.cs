@@ -175,9 +175,24 @@ namespace System.Windows
         public double MinHeight { get => (double)GetValue(MinHeightProperty); set => SetValue(MinHeightProperty, value); }
         public double MaxWidth { get => (double)GetValue(MaxWidthProperty); set => SetValue(MaxWidthProperty, value); }
         public double MaxHeight { get => (double)GetValue(MaxHeightProperty); set => SetValue(MaxHeightProperty, value); }
-        /// <summary>No layout engine: the set width, else 0.</summary>
-        public double ActualWidth => double.IsNaN(Width) ? 0 : Width;
-        public double ActualHeight => double.IsNaN(Height) ? 0 : Height;
+        /// <summary>No layout engine: the set width; else, when stretched, the parent's less the margins (the screen's for the root); else 0.</summary>
+        public double ActualWidth => Actual(Width, HorizontalAlignment == HorizontalAlignment.Stretch && !(ParentObject is Controls.StackPanel sp && sp.Orientation == Controls.Orientation.Horizontal),
+            p => p.ActualWidth, Margin.Left + Margin.Right, MinWidth, MaxWidth, true);
+        public double ActualHeight => Actual(Height, VerticalAlignment == VerticalAlignment.Stretch && !(ParentObject is Controls.StackPanel sp && sp.Orientation == Controls.Orientation.Vertical),
+            p => p.ActualHeight, Margin.Top + Margin.Bottom, MinHeight, MaxHeight, false);
+
+        double Actual(double set, bool stretched, Func<FrameworkElement, double> parentSize, double margins, double min, double max, bool horizontal)
+        {
+            double v = 0;
+            if (!double.IsNaN(set)) v = set;
+            else if (stretched)
+            {
+                if (ParentObject is FrameworkElement p) v = parentSize(p) - margins;
+                else if (ParentObject == null && IsLive && Application.Current != null)
+                    v = (horizontal ? Application.Current.Host.Content.ActualWidth : Application.Current.Host.Content.ActualHeight) - margins;
+            }
+            return Math.Max(0, Math.Min(max, Math.Max(min, v)));
+        }
         public Thickness Margin { get => (Thickness)GetValue(MarginProperty); set => SetValue(MarginProperty, value); }
         public HorizontalAlignment HorizontalAlignment { get => (HorizontalAlignment)GetValue(HorizontalAlignmentProperty); set => SetValue(HorizontalAlignmentProperty, value); }
         public VerticalAlignment VerticalAlignment { get => (VerticalAlignment)GetValue(VerticalAlignmentProperty); set => SetValue(VerticalAlignmentProperty, value); }
