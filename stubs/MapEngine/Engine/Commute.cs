@@ -1,0 +1,328 @@
+// Stand-in for the vendor map engine: the commute engine (places, commutes, their tracks and suggestions).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Media;
+
+namespace Nokia.CALTATO
+{
+    public interface IAddress
+    {
+        string City { get; }
+        string Country { get; }
+        string CountryCode { get; }
+        string County { get; }
+        string District { get; }
+        string House { get; }
+        string Neighborhood { get; }
+        string PostalCode { get; }
+        string StateCode { get; }
+        string Street { get; }
+    }
+
+    internal class PlaceAddress : IAddress
+    {
+        internal PlaceAddress(PlaceRecord p)
+        {
+            City = p.City; Country = p.Country; CountryCode = p.CountryCode; County = p.State; District = p.District;
+            House = p.House; Neighborhood = p.District; PostalCode = p.PostalCode; StateCode = p.StateCode; Street = p.Street;
+        }
+
+        public string City { get; private set; }
+        public string Country { get; private set; }
+        public string CountryCode { get; private set; }
+        public string County { get; private set; }
+        public string District { get; private set; }
+        public string House { get; private set; }
+        public string Neighborhood { get; private set; }
+        public string PostalCode { get; private set; }
+        public string StateCode { get; private set; }
+        public string Street { get; private set; }
+    }
+
+    public interface IMyPlace
+    {
+        string Name { get; }
+        IGeoCoordinates Coordinates { get; }
+        IAddress Address { get; }
+        string FavouriteId { get; }
+    }
+
+    internal class MyPlace : IMyPlace
+    {
+        public string Name { get; set; }
+        public IGeoCoordinates Coordinates { get; set; }
+        public IAddress Address { get; set; }
+        public string FavouriteId { get; set; }
+    }
+
+    public interface ITrack
+    {
+        uint Id { get; }
+        string Name { get; }
+        /// <summary>Length in metres.</summary>
+        uint Length { get; }
+        TimeSpan TravelTime { get; }
+        TimeSpan EstimatedTime { get; }
+        bool IsBlocking { get; }
+        IList<int> TrafficLevelGraph { get; }
+    }
+
+    internal class Track : ITrack
+    {
+        public uint Id { get; set; }
+        public string Name { get; set; }
+        public uint Length { get; set; }
+        public TimeSpan TravelTime { get; set; }
+        public TimeSpan EstimatedTime { get; set; }
+        public bool IsBlocking { get; set; }
+        public IList<int> TrafficLevelGraph { get; set; }
+        internal IRoute Route { get; set; }
+    }
+
+    public interface ICommute
+    {
+        uint Id { get; }
+        IMyPlace Start { get; }
+        IMyPlace End { get; }
+        IList<ITrack> Tracks { get; }
+        string DestinationName { get; }
+        /// <summary>Unix time (seconds) the commute was made for.</summary>
+        long CreatedTime { get; }
+        TimeSpan AverageTime { get; }
+        IGeoRect BoundingBox { get; }
+    }
+
+    internal class Commute : ICommute
+    {
+        public uint Id { get; set; }
+        public IMyPlace Start { get; set; }
+        public IMyPlace End { get; set; }
+        public IList<ITrack> Tracks { get; set; }
+        public string DestinationName { get { return End.Name; } }
+        public long CreatedTime { get; set; }
+        public TimeSpan AverageTime { get { return Tracks.Count == 0 ? TimeSpan.Zero : TimeSpan.FromSeconds(Tracks.Average(t => t.TravelTime.TotalSeconds)); } }
+        public IGeoRect BoundingBox { get { return GeoRect.Around(new[] { Start.Coordinates, End.Coordinates }); } }
+    }
+
+    public interface ICommuteCreatedArgs
+    {
+        ICommute Commute { get; }
+        MyRouteError Error { get; }
+        bool UserCreatedCommute { get; }
+    }
+
+    internal class CommuteCreatedArgs : ICommuteCreatedArgs
+    {
+        public ICommute Commute { get; set; }
+        public MyRouteError Error { get; set; }
+        public bool UserCreatedCommute { get; set; }
+    }
+
+    public interface IAssistanceEnteredArgs { ICommute Commute { get; } }
+    public interface IAssistanceUpdatedArgs { IAssistanceTrackInfo TrackInfo { get; } }
+    public interface IAssistanceTrackInfo { bool IsBlocked { get; } TimeSpan RemainingTime { get; } }
+    public interface ITrafficUpdatedArgs { uint RequestId { get; } uint CommuteId { get; } MyRouteError Error { get; } }
+
+    internal class TrafficUpdatedArgs : ITrafficUpdatedArgs
+    {
+        public uint RequestId { get; set; }
+        public uint CommuteId { get; set; }
+        public MyRouteError Error { get; set; }
+    }
+
+    public interface IMyRoute
+    {
+        bool Enabled { get; set; }
+        IList<ICommute> Commutes { get; }
+        event EventHandler<ICommuteCreatedArgs> CommuteCreated;
+        event EventHandler<ICommuteCreatedArgs> CommuteCreatedEvent;
+        event EventHandler<MyRouteError> PullCompleted;
+        event EventHandler<MyRouteError> PushCompleted;
+        event EventHandler<MyRouteError> DeleteRemoteDataCompleted;
+        event EventHandler<MyRouteError> SynchronizeCanceled;
+        event EventHandler<MyRouteError> CatalogDownloadFinished;
+        event EventHandler<ITrafficUpdatedArgs> TrafficUpdated;
+        event EventHandler<IAssistanceEnteredArgs> AssistanceEnteredEvent;
+        event EventHandler<IAssistanceUpdatedArgs> AssistanceUpdatedEvent;
+        event EmptyEventHandler AssistanceLostEvent;
+        void Initialize(string folder);
+        void CreatePlace(GeoCoordinates center, string name, string favouriteId, out IMyPlace place);
+        IList<IMyPlace> GetPlaces();
+        void RenamePlace(IMyPlace place, string name);
+        void DeletePlace(IMyPlace place);
+        void SetPlaceFavourite(IMyPlace place, string favouriteId);
+        uint CreateCommute(IMyPlace start, IMyPlace end, long startTime);
+        void CancelCommuteCreation();
+        MyRouteError DeleteCommute(ICommute commute);
+        ICommute GetCommuteById(uint id);
+        IList<ICommute> GetCommutesStartingNear(GeoCoordinates position);
+        IList<ICommute> SuggestCommutes(IGeoCoordinates position, long unixTime);
+        uint UpdateTraffic(ICommute commute);
+        void CancelTraffic();
+        void CancelTraffic(uint requestId);
+        MyRouteError Pull();
+        MyRouteError Push();
+        MyRouteError DeleteRemoteData();
+        MyRouteError CancelSynchronize();
+        void DeleteLocalData();
+        MyRouteError Poll();
+        void SetScbeOptions(string url, string user, string token);
+        bool IsCatalogAvailable();
+        void RequestCatalogDownload();
+        long GetCatalogLastUpdateUtcDateTime();
+        bool GetMccAvailability();
+        void StartAssistance(ICommute commute);
+        void StopAssistance();
+        bool ShowTrackInAssistance(ITrack track, TrackOrder order);
+        bool HideTrackInAssistance(ITrack track);
+        void SetUserPreferredTrackInAssistance(ITrack track);
+        void SetTrackColorsInAssistance(Color primary, Color alternative1, Color alternative2);
+        void SetTrackColorsInOverview(Color primary, Color alternative1, Color alternative2);
+        void SetTrafficColorsInOverview(Color low, Color medium, Color high);
+    }
+
+    /// <summary>
+    /// Keeps the places and commutes it is given (in memory). A commute's track is the route between
+    /// its places; suggestions are the commutes that start within reach of a position, the one whose
+    /// time of day is nearest first. Synchronisation has no server: it answers NetworkError.
+    /// </summary>
+    public class MyRoute : IMyRoute
+    {
+        /// <summary>Distance in metres from a commute's start within which it is suggested.</summary>
+        public const double SuggestReach = 2000;
+        private readonly List<ICommute> commutes = new List<ICommute>();
+        private readonly List<IMyPlace> places = new List<IMyPlace>();
+        private uint lastId;
+        private ICommute assisted;
+
+        public bool Enabled { get; set; }
+        public IList<ICommute> Commutes { get { lock (commutes) return commutes.ToList(); } }
+        public event EventHandler<ICommuteCreatedArgs> CommuteCreated;
+        public event EventHandler<ICommuteCreatedArgs> CommuteCreatedEvent;
+        public event EventHandler<MyRouteError> PullCompleted;
+        public event EventHandler<MyRouteError> PushCompleted;
+        public event EventHandler<MyRouteError> DeleteRemoteDataCompleted;
+        public event EventHandler<MyRouteError> SynchronizeCanceled;
+        public event EventHandler<MyRouteError> CatalogDownloadFinished;
+        public event EventHandler<ITrafficUpdatedArgs> TrafficUpdated;
+        public event EventHandler<IAssistanceEnteredArgs> AssistanceEnteredEvent;
+        public event EventHandler<IAssistanceUpdatedArgs> AssistanceUpdatedEvent;
+        public event EmptyEventHandler AssistanceLostEvent;
+
+        public void Initialize(string folder) { Enabled = true; }
+
+        public void CreatePlace(GeoCoordinates center, string name, string favouriteId, out IMyPlace place)
+        {
+            place = new MyPlace { Coordinates = center, Name = name, FavouriteId = favouriteId, Address = new PlaceAddress(World.NearestPlace(center)) };
+            lock (places) places.Add(place);
+        }
+
+        public IList<IMyPlace> GetPlaces() { lock (places) return places.ToList(); }
+        public void RenamePlace(IMyPlace place, string name) { ((MyPlace)place).Name = name; }
+        public void DeletePlace(IMyPlace place) { lock (places) places.Remove(place); }
+        public void SetPlaceFavourite(IMyPlace place, string favouriteId) { ((MyPlace)place).FavouriteId = favouriteId; }
+
+        /// <summary>Makes the commute in the background; the answer comes with CommuteCreated.</summary>
+        public uint CreateCommute(IMyPlace start, IMyPlace end, long startTime)
+        {
+            uint id = ++lastId;
+            Task.Run(() =>
+            {
+                var args = new CommuteCreatedArgs { UserCreatedCommute = true };
+                var stops = new List<IGeoCoordinates> { start.Coordinates, end.Coordinates };
+                if (start.Coordinates.DistanceTo(end.Coordinates) < 100) args.Error = MyRouteError.RouteSamePoint;
+                else if (Router.Check(stops) != RouterError.None) args.Error = MyRouteError.NoRoute;
+                else
+                {
+                    var route = new Route(stops, new RouteOptions());
+                    var track = new Track { Id = id, Name = end.Name, Length = route.Length, TravelTime = TimeSpan.FromSeconds(route.Duration), EstimatedTime = TimeSpan.FromSeconds(route.Duration), TrafficLevelGraph = new List<int>(), Route = route };
+                    var commute = new Commute { Id = id, Start = start, End = end, CreatedTime = startTime, Tracks = new List<ITrack> { track } };
+                    lock (commutes) commutes.Add(commute);
+                    args.Commute = commute;
+                }
+                var h = CommuteCreated; if (h != null) h(this, args);
+                var h2 = CommuteCreatedEvent; if (h2 != null) h2(this, args);
+            });
+            return id;
+        }
+
+        public void CancelCommuteCreation() { }
+
+        public MyRouteError DeleteCommute(ICommute commute)
+        {
+            lock (commutes) return commutes.Remove(commute) ? MyRouteError.None : MyRouteError.UnknownError;
+        }
+
+        public ICommute GetCommuteById(uint id) { lock (commutes) return commutes.FirstOrDefault(c => c.Id == id); }
+
+        public IList<ICommute> GetCommutesStartingNear(GeoCoordinates position)
+        {
+            return Commutes.Where(c => c.Start.Coordinates.DistanceTo(position) <= SuggestReach).ToList();
+        }
+
+        public IList<ICommute> SuggestCommutes(IGeoCoordinates position, long unixTime)
+        {
+            double now = unixTime % 86400;
+            return Commutes.Where(c => c.Start.Coordinates.DistanceTo(position) <= SuggestReach)
+                .OrderBy(c => { double d = Math.Abs(c.CreatedTime % 86400 - now); return Math.Min(d, 86400 - d); })
+                .ToList();
+        }
+
+        /// <summary>Traffic has no source here: the tracks keep their times and the update reports done.</summary>
+        public uint UpdateTraffic(ICommute commute)
+        {
+            uint request = ++lastId;
+            Task.Run(() => { var h = TrafficUpdated; if (h != null) h(this, new TrafficUpdatedArgs { RequestId = request, CommuteId = commute.Id }); });
+            return request;
+        }
+
+        public void CancelTraffic() { }
+        public void CancelTraffic(uint requestId) { }
+        public MyRouteError Pull() { return Sync(PullCompleted); }
+        public MyRouteError Push() { return Sync(PushCompleted); }
+        public MyRouteError DeleteRemoteData() { return Sync(DeleteRemoteDataCompleted); }
+        public MyRouteError CancelSynchronize() { return Sync(SynchronizeCanceled); }
+
+        private MyRouteError Sync(EventHandler<MyRouteError> done)
+        {
+            Task.Run(() => { if (done != null) done(this, MyRouteError.NetworkError); });
+            return MyRouteError.None;
+        }
+
+        public void DeleteLocalData() { lock (commutes) commutes.Clear(); lock (places) places.Clear(); }
+        public MyRouteError Poll() { return MyRouteError.None; }
+        public void SetScbeOptions(string url, string user, string token) { }
+        public bool IsCatalogAvailable() { return false; }
+        public void RequestCatalogDownload() { Task.Run(() => { var h = CatalogDownloadFinished; if (h != null) h(this, MyRouteError.NetworkError); }); }
+        public long GetCatalogLastUpdateUtcDateTime() { return 0; }
+        public bool GetMccAvailability() { return true; }
+        public void StartAssistance(ICommute commute) { assisted = commute; }
+        public void StopAssistance() { assisted = null; var h = AssistanceLostEvent; if (h != null) h(); }
+        public bool ShowTrackInAssistance(ITrack track, TrackOrder order) { return assisted != null && assisted.Tracks.Contains(track); }
+        public bool HideTrackInAssistance(ITrack track) { return assisted != null && assisted.Tracks.Contains(track); }
+        public void SetUserPreferredTrackInAssistance(ITrack track) { }
+        public void SetTrackColorsInAssistance(Color primary, Color alternative1, Color alternative2) { }
+        public void SetTrackColorsInOverview(Color primary, Color alternative1, Color alternative2) { }
+        public void SetTrafficColorsInOverview(Color low, Color medium, Color high) { }
+    }
+
+    public interface ICommuteOverview
+    {
+        void ShowTrack(ITrack track, TrackOrder order);
+        void Update();
+    }
+
+    /// <summary>The tracks of a commute picked out for showing on the map.</summary>
+    public class CommuteOverview : ICommuteOverview
+    {
+        private readonly List<ITrack> shown = new List<ITrack>();
+
+        public static ICommuteOverview Create(IMyRoute myRoute) { return new CommuteOverview(); }
+
+        public IList<ITrack> ShownTracks { get { return shown; } }
+        public void ShowTrack(ITrack track, TrackOrder order) { shown.Remove(track); if (order == TrackOrder.TopMost) shown.Insert(0, track); else shown.Add(track); }
+        public void Update() { }
+    }
+}

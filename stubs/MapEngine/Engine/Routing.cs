@@ -1,0 +1,378 @@
+// Stand-in for the vendor map engine: route plans, the router and the routes it computes.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Windows.Foundation;
+
+namespace Nokia.CALTATO
+{
+    public interface IRoute
+    {
+        IList<IManeuver> Maneuvers { get; }
+        IList<IRouteElement> RouteElements { get; }
+        /// <summary>Travel time in seconds.</summary>
+        uint Duration { get; }
+        /// <summary>Length in metres.</summary>
+        uint Length { get; }
+        IList<IGeoCoordinates> Geometry { get; }
+        IGeoRect BoundingBox { get; }
+    }
+
+    public interface IRoadElement
+    {
+        string Id { get; }
+        string RoadName { get; }
+        string RouteName { get; }
+        IList<IGeoCoordinates> Geometry { get; }
+        FormOfWay Form { get; }
+        /// <summary>Speed in m/s.</summary>
+        double SpeedLimit { get; }
+        int AverageSpeed { get; }
+        int NumberOfLanes { get; }
+        bool IsPedestrian { get; }
+        bool IsPlural { get; }
+        Plural PluralType { get; }
+        /// <summary>Seconds to drive the element.</summary>
+        uint TravelTime { get; }
+        bool GetAttribute(RoadElementAttribute attribute);
+    }
+
+    public interface IRouteElement
+    {
+        string Id { get; }
+        RouteElementType ElementType { get; }
+        IList<IGeoCoordinates> Geometry { get; }
+        IRoadElement RoadElement { get; }
+        ITransitRouteElement TransitRouteElement { get; }
+        DrivingDirection DrivingDirection { get; }
+    }
+
+    public interface IManeuver
+    {
+        ActionId ActionId { get; }
+        IconId IconId { get; }
+        TurnId TurnId { get; }
+        TrafficDir TrafficDir { get; }
+        IGeoCoordinates GeoCoordinates { get; }
+        string RoadName { get; }
+        string RouteName { get; }
+        string NextRoadName { get; }
+        string NextRouteName { get; }
+        ISignpost Signpost { get; }
+        uint DistanceFromStart { get; }
+        uint DistanceFromPreviousManeuver { get; }
+        int Angle { get; }
+        int StartAngle { get; }
+        int EndAngle { get; }
+        IList<IRouteElement> RouteElements { get; }
+    }
+
+    public interface ISignpost
+    {
+        string ExitNumber { get; }
+        string ExitText { get; }
+        IIcon ExitIcon { get; }
+        uint ExitDirectionCount { get; }
+        string ExitDirectionAt(uint index);
+        System.Windows.Media.Color BackgroundColor { get; }
+        System.Windows.Media.Color ForegroundColor { get; }
+    }
+
+    internal class RoadElement : IRoadElement
+    {
+        public string Id { get; set; }
+        public string RoadName { get; set; }
+        public string RouteName { get; set; }
+        public IList<IGeoCoordinates> Geometry { get; set; }
+        public FormOfWay Form { get; set; }
+        public double SpeedLimit { get; set; }
+        public int AverageSpeed { get { return (int)SpeedLimit; } }
+        public int NumberOfLanes { get { return Form == FormOfWay.MOTORWAY ? 3 : Form == FormOfWay.MULTI_CARRIAGEWAY ? 2 : 1; } }
+        public bool IsPedestrian { get; set; }
+        public bool IsPlural { get { return false; } }
+        public Plural PluralType { get { return default(Plural); } }
+        public uint TravelTime { get; set; }
+        public bool GetAttribute(RoadElementAttribute attribute) { return false; }
+    }
+
+    internal class RouteElement : IRouteElement
+    {
+        public string Id { get; set; }
+        public RouteElementType ElementType { get; set; }
+        public IList<IGeoCoordinates> Geometry { get { return RoadElement.Geometry; } }
+        public IRoadElement RoadElement { get; set; }
+        public ITransitRouteElement TransitRouteElement { get { return null; } }
+        public DrivingDirection DrivingDirection { get { return DrivingDirection.Forwards; } }
+    }
+
+    internal class Maneuver : IManeuver
+    {
+        public ActionId ActionId { get; set; }
+        public IconId IconId { get; set; }
+        public TurnId TurnId { get; set; }
+        public TrafficDir TrafficDir { get; set; }
+        public IGeoCoordinates GeoCoordinates { get; set; }
+        public string RoadName { get; set; }
+        public string RouteName { get; set; }
+        public string NextRoadName { get; set; }
+        public string NextRouteName { get; set; }
+        public ISignpost Signpost { get { return null; } }
+        public uint DistanceFromStart { get; set; }
+        public uint DistanceFromPreviousManeuver { get; set; }
+        public int Angle { get; set; }
+        public int StartAngle { get; set; }
+        public int EndAngle { get; set; }
+        public IList<IRouteElement> RouteElements { get; set; }
+    }
+
+    /// <summary>
+    /// A computed route: one road element per leg between consecutive stopovers, its length the
+    /// great-circle distance and its time from the speed of the road class, and one maneuver at the
+    /// end of each leg (the last one arrives).
+    /// </summary>
+    public class Route : IRoute
+    {
+        internal Route(IList<IGeoCoordinates> stopovers, RouteOptions options)
+        {
+            var elements = new List<IRouteElement>();
+            var maneuvers = new List<IManeuver>();
+            var geometry = new List<IGeoCoordinates> { stopovers[0] };
+            double fromStart = 0, seconds = 0;
+            for (int i = 1; i < stopovers.Count; i++)
+            {
+                var a = stopovers[i - 1];
+                var b = stopovers[i];
+                double length = a.DistanceTo(b);
+                var form = RoadClass(length, options);
+                double speed = Speed(form, options);
+                var road = new RoadElement
+                {
+                    Id = "E" + i, Form = form, SpeedLimit = speed, IsPedestrian = options.RouteMode == TRouteMode.EModePedestrian,
+                    RoadName = World.NearestPlace(b).Street, RouteName = form == FormOfWay.MOTORWAY ? "A" + i : string.Empty,
+                    Geometry = new List<IGeoCoordinates> { a, b }, TravelTime = (uint)Math.Round(length / speed)
+                };
+                var element = new RouteElement { Id = road.Id, RoadElement = road, ElementType = default(RouteElementType) };
+                elements.Add(element);
+                geometry.Add(b);
+                fromStart += length;
+                seconds += length / speed;
+                int bearing = (int)GeoCoordinates.Bearing(a, b);
+                int next = i + 1 < stopovers.Count ? (int)GeoCoordinates.Bearing(b, stopovers[i + 1]) : bearing;
+                int turn = ((next - bearing) % 360 + 540) % 360 - 180;
+                bool last = i == stopovers.Count - 1;
+                maneuvers.Add(new Maneuver
+                {
+                    ActionId = last ? ActionId.ACTION_END : ActionId.ACTION_STOPOVER,
+                    IconId = last ? IconId.ID_ARROW_FINISH : turn > 30 ? IconId.ID_ARROW_RIGHT_1 : turn < -30 ? IconId.ID_ARROW_LEFT_1 : IconId.ID_ARROW_STRAIGHT,
+                    GeoCoordinates = b, RoadName = road.RoadName, RouteName = road.RouteName,
+                    NextRoadName = last ? string.Empty : World.NearestPlace(stopovers[i + 1]).Street,
+                    DistanceFromStart = (uint)Math.Round(fromStart), DistanceFromPreviousManeuver = (uint)Math.Round(length),
+                    Angle = turn, StartAngle = bearing, EndAngle = next, RouteElements = new List<IRouteElement> { element }
+                });
+            }
+            RouteElements = elements;
+            Maneuvers = maneuvers;
+            Geometry = geometry;
+            Length = (uint)Math.Round(fromStart);
+            Duration = (uint)Math.Round(seconds);
+            BoundingBox = GeoRect.Around(geometry);
+        }
+
+        public IList<IManeuver> Maneuvers { get; private set; }
+        public IList<IRouteElement> RouteElements { get; private set; }
+        public uint Duration { get; private set; }
+        public uint Length { get; private set; }
+        public IList<IGeoCoordinates> Geometry { get; private set; }
+        public IGeoRect BoundingBox { get; private set; }
+
+        /// <summary>Road class of a leg: long legs run on motorways (when allowed), middle ones on main roads.</summary>
+        internal static FormOfWay RoadClass(double length, RouteOptions options)
+        {
+            if (options.RouteMode == TRouteMode.EModePedestrian) return FormOfWay.PEDESTRIAN_WALKWAY;
+            if (length > 50000 && options.AllowHighways) return FormOfWay.MOTORWAY;
+            if (length > 5000) return FormOfWay.MULTI_CARRIAGEWAY;
+            return FormOfWay.SINGLE_CARRIAGEWAY;
+        }
+
+        /// <summary>Speed in m/s of a road class.</summary>
+        internal static double Speed(FormOfWay form, RouteOptions options)
+        {
+            switch (form)
+            {
+                case FormOfWay.MOTORWAY: return 110 / 3.6;
+                case FormOfWay.MULTI_CARRIAGEWAY: return 80 / 3.6;
+                case FormOfWay.PEDESTRIAN_WALKWAY: return 5 / 3.6;
+                default: return 50 / 3.6;
+            }
+        }
+    }
+
+    public class RouteOptions
+    {
+        private readonly Dictionary<TransitOption, bool> transitOptions = new Dictionary<TransitOption, bool>();
+        private readonly HashSet<TransitType> bannedTransit = new HashSet<TransitType>();
+
+        public RouteOptions()
+        {
+            AllowHighways = AllowTollRoads = AllowFerries = AllowTunnels = AllowDirtRoads = AllowRailFerries = AllowParks = true;
+        }
+
+        public bool AllowDirtRoads { get; set; }
+        public bool AllowFerries { get; set; }
+        public bool AllowHighways { get; set; }
+        public bool AllowParks { get; set; }
+        public bool AllowRailFerries { get; set; }
+        public bool AllowTollRoads { get; set; }
+        public bool AllowTunnels { get; set; }
+        public TRouteMode RouteMode { get; set; }
+        public TRouteType RouteType { get; set; }
+        public int StartDirection { get; set; }
+        public uint TransitMaximumChanges { get; set; }
+        public uint TransitMinimumChangeTime { get; set; }
+        public double TransitWalkTimeMultiplier { get; set; }
+
+        public void put_AllowDirtRoads(bool value) { AllowDirtRoads = value; }
+        public void put_AllowFerries(bool value) { AllowFerries = value; }
+        public void put_AllowHighways(bool value) { AllowHighways = value; }
+        public void put_AllowParks(bool value) { AllowParks = value; }
+        public void put_AllowRailFerries(bool value) { AllowRailFerries = value; }
+        public void put_AllowTollRoads(bool value) { AllowTollRoads = value; }
+        public void put_AllowTunnels(bool value) { AllowTunnels = value; }
+        public void put_RouteMode(TRouteMode value) { RouteMode = value; }
+        public void put_RouteType(TRouteType value) { RouteType = value; }
+        public void put_StartDirection(int value) { StartDirection = value; }
+        public void put_TransitMaximumChanges(uint value) { TransitMaximumChanges = value; }
+        public void put_TransitMinimumChangeTime(uint value) { TransitMinimumChangeTime = value; }
+        public void put_TransitWalkTimeMultiplier(double value) { TransitWalkTimeMultiplier = value; }
+        public bool GetTransitOption(TransitOption option) { bool v; return transitOptions.TryGetValue(option, out v) && v; }
+        public void SetTransitOption(TransitOption option, bool value) { transitOptions[option] = value; }
+        public bool GetTransitTypeAllowed(TransitType type) { return !bannedTransit.Contains(type); }
+        public void SetTransitTypeAllowed(TransitType type, bool allowed) { if (allowed) bannedTransit.Remove(type); else bannedTransit.Add(type); }
+    }
+
+    public interface IRoutePlan
+    {
+        void AddStopover(GeoCoordinates stopover);
+        void InsertStopover(GeoCoordinates stopover, uint index);
+        void RemoveStopover(uint index);
+        void RemoveAllStopovers();
+        int StopoversCount();
+        IGeoCoordinates GetStopoverAt(uint index);
+        void SetAllRouteOptions(RouteOptions options);
+        void SetRouteOptionsAt(RouteOptions options, uint index);
+        RouteOptions GetRouteOptionsAt(uint index);
+    }
+
+    /// <summary>The stopovers of a route and the options of each leg.</summary>
+    public class RoutePlan : IRoutePlan
+    {
+        private readonly List<IGeoCoordinates> stopovers = new List<IGeoCoordinates>();
+        private readonly List<RouteOptions> options = new List<RouteOptions>();
+        private RouteOptions all = new RouteOptions();
+
+        public void AddStopover(GeoCoordinates stopover) { stopovers.Add(stopover); options.Add(all); }
+        public void InsertStopover(GeoCoordinates stopover, uint index) { stopovers.Insert((int)index, stopover); options.Insert((int)index, all); }
+        public void RemoveStopover(uint index) { stopovers.RemoveAt((int)index); options.RemoveAt((int)index); }
+        public void RemoveAllStopovers() { stopovers.Clear(); options.Clear(); }
+        public int StopoversCount() { return stopovers.Count; }
+        public IGeoCoordinates GetStopoverAt(uint index) { return stopovers[(int)index]; }
+        public void SetAllRouteOptions(RouteOptions value) { all = value; for (int i = 0; i < options.Count; i++) options[i] = value; }
+        public void SetRouteOptionsAt(RouteOptions value, uint index) { options[(int)index] = value; }
+        public RouteOptions GetRouteOptionsAt(uint index) { return index < options.Count ? options[(int)index] : all; }
+        internal IList<IGeoCoordinates> Stopovers { get { return stopovers; } }
+    }
+
+    public interface IRoutingProgressArgs
+    {
+        RouterError ErrorCode { get; }
+        bool InProgress { get; }
+        int ProgressValue { get; }
+        IRoute Route { get; }
+        ViolatedOptions ViolatedOptions { get; }
+    }
+
+    internal class RoutingProgressArgs : IRoutingProgressArgs
+    {
+        public RouterError ErrorCode { get; set; }
+        public bool InProgress { get; set; }
+        public int ProgressValue { get; set; }
+        public IRoute Route { get; set; }
+        public ViolatedOptions ViolatedOptions { get; set; }
+    }
+
+    public interface IRouter
+    {
+        bool ForceOnline { get; }
+        bool UseTraffic { get; }
+        void put_ForceOnline(bool value);
+        void put_UseTraffic(bool value);
+        bool Calculate(IRoutePlan plan);
+        void Cancel();
+        event TypedEventHandler<IRouter, IRoutingProgressArgs> RoutingProgressChanged;
+    }
+
+    /// <summary>
+    /// Computes a route in the background and reports it with RoutingProgressChanged. A stopover off
+    /// the road network (no known place within reach) fails with InvalidStartPoint/InvalidDestination.
+    /// </summary>
+    public class Router : IRouter
+    {
+        private int run;
+
+        public bool ForceOnline { get; private set; }
+        public bool UseTraffic { get; private set; }
+        public void put_ForceOnline(bool value) { ForceOnline = value; }
+        public void put_UseTraffic(bool value) { UseTraffic = value; }
+        public event TypedEventHandler<IRouter, IRoutingProgressArgs> RoutingProgressChanged;
+
+        public bool Calculate(IRoutePlan plan)
+        {
+            var routePlan = plan as RoutePlan;
+            if (routePlan == null || routePlan.StopoversCount() < 2) return false;
+            var stopovers = routePlan.Stopovers.ToList();
+            var options = routePlan.GetRouteOptionsAt(0);
+            int mine = System.Threading.Interlocked.Increment(ref run);
+            Task.Run(() =>
+            {
+                var args = new RoutingProgressArgs { ErrorCode = Check(stopovers) };
+                if (args.ErrorCode == RouterError.None) args.Route = new Route(stopovers, options);
+                if (mine != run) args = new RoutingProgressArgs { ErrorCode = RouterError.RoutingCancelled };
+                var h = RoutingProgressChanged;
+                if (h != null) h(this, args);
+            });
+            return true;
+        }
+
+        internal static RouterError Check(IList<IGeoCoordinates> stopovers)
+        {
+            if (!World.OnRoads(stopovers[0])) return RouterError.InvalidStartPoint;
+            for (int i = 1; i < stopovers.Count; i++)
+                if (!World.OnRoads(stopovers[i])) return RouterError.InvalidDestination;
+            return RouterError.None;
+        }
+
+        public void Cancel() { System.Threading.Interlocked.Increment(ref run); }
+    }
+
+    /// <summary>Where one maneuver is and which route elements lead to it.</summary>
+    public class SimpleManeuverInfo
+    {
+        public SimpleManeuverInfo(IRoute route, IManeuver maneuver)
+        {
+            Location = maneuver.GeoCoordinates;
+            IconId = maneuver.IconId;
+            TurnId = maneuver.TurnId;
+            DistanceFromPrevious = maneuver.DistanceFromPreviousManeuver;
+            DistanceToEnd = route.Length - maneuver.DistanceFromStart;
+            RouteElementIds = maneuver.RouteElements.Select(e => e.Id).ToArray();
+        }
+
+        public IGeoCoordinates Location { get; private set; }
+        public IconId IconId { get; private set; }
+        public TurnId TurnId { get; private set; }
+        public uint DistanceFromPrevious { get; private set; }
+        public uint DistanceToEnd { get; private set; }
+        public string[] RouteElementIds { get; private set; }
+    }
+}
