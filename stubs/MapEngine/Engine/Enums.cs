@@ -155,6 +155,7 @@ namespace Nokia.CALTATO
     public enum GenderType
     {
         Female = 0,
+        Male = 1,
     }
 
     public enum GuidanceMode
@@ -846,7 +847,8 @@ namespace Nokia.CALTATO
     public enum VoiceList_Error
     {
         None = 0,
-        VL_NO_ERROR = 1,
+        VL_NO_ERROR = 0,
+        VL_ERROR_NOT_FOUND = 1,
     }
 
     public enum VoiceList_InstallationEvent
@@ -863,6 +865,8 @@ namespace Nokia.CALTATO
     {
         UPDATABLE = 0,
         Updated = 1,
+        NOT_INSTALLED = 2,
+        INSTALLED = 3,
     }
 
 }

@@ -1,0 +1,284 @@
+// Stand-in for the vendor map engine: the runtime, positioning (fixes from PHONE_POSITION or fed/simulated positions) and the map matcher.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Windows.Foundation;
+
+namespace Nokia.CALTATO
+{
+    public delegate void DispatchCallback();
+
+    public interface IUIThreadDispatcher
+    {
+        void Dispatch(DispatchCallback callback);
+    }
+
+    public class PositionArgs : EventArgs
+    {
+        public PositionArgs(IGeoCoordinates position) { Position = position; }
+        public IGeoCoordinates Position { get; private set; }
+    }
+
+    public interface ISensorsAccess
+    {
+        PositioningStatus Status { get; }
+        bool PositioningEnabled { get; set; }
+        bool NokiaPositioningEnabled { get; set; }
+        bool PositioningSimulation { get; set; }
+        /// <summary>The last position reported.</summary>
+        IGeoCoordinates Position { get; }
+        event TypedEventHandler<SensorsAccess, PositionArgs> PositionChanged;
+        event EventHandler<string> PropertyChanged;
+        void FeedSimulatedPosition(IGeoCoordinates position);
+        void FeedSimulatedPositionEx(IGeoCoordinates position, long timestamp);
+        bool ChinaShift(double latitude, double longitude, out double shiftedLatitude, out double shiftedLongitude);
+    }
+
+    /// <summary>
+    /// Positioning of the engine. When enabled it takes its fix from the environment setting
+    /// PHONE_POSITION ("lat,lon"); with simulation on, only fed positions (e.g. a route simulation) are reported.
+    /// </summary>
+    public class SensorsAccess : ISensorsAccess
+    {
+        private bool enabled, simulation;
+
+        public PositioningStatus Status { get; private set; }
+        public IGeoCoordinates Position { get; private set; }
+        public bool NokiaPositioningEnabled { get; set; }
+        public event TypedEventHandler<SensorsAccess, PositionArgs> PositionChanged;
+        public event EventHandler<string> PropertyChanged;
+
+        public SensorsAccess() { Status = PositioningStatus.Initializing; }
+
+        public bool PositioningEnabled
+        {
+            get { return enabled; }
+            set
+            {
+                enabled = value;
+                Changed("PositioningEnabled");
+                if (!value) { SetStatus(PositioningStatus.Disabled); return; }
+                if (simulation) return;
+                var fix = FixFromSetting();
+                if (fix == null) { SetStatus(PositioningStatus.NoFix); return; }
+                Report(fix);
+            }
+        }
+
+        public bool PositioningSimulation
+        {
+            get { return simulation; }
+            set { simulation = value; Changed("PositioningSimulation"); }
+        }
+
+        /// <summary>The fix named by PHONE_POSITION, or null when the setting is absent or unreadable.</summary>
+        public static GeoCoordinates FixFromSetting()
+        {
+            var text = Environment.GetEnvironmentVariable("PHONE_POSITION");
+            if (string.IsNullOrEmpty(text)) return null;
+            var parts = text.Split(',');
+            double lat, lon;
+            if (parts.Length < 2 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out lat)
+                || !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out lon)) return null;
+            return new GeoCoordinates(lat, lon) { HorizontalAccuracy = 10, VerticalAccuracy = 10 };
+        }
+
+        public void FeedSimulatedPosition(IGeoCoordinates position) { if (enabled || simulation) Report(position); }
+        public void FeedSimulatedPositionEx(IGeoCoordinates position, long timestamp) { FeedSimulatedPosition(position); }
+
+        /// <summary>No shifted coordinate system in the stand-in: coordinates stay as they are.</summary>
+        public bool ChinaShift(double latitude, double longitude, out double shiftedLatitude, out double shiftedLongitude)
+        {
+            shiftedLatitude = latitude;
+            shiftedLongitude = longitude;
+            return false;
+        }
+
+        private void Report(IGeoCoordinates position)
+        {
+            Position = position;
+            SetStatus(PositioningStatus.Ready);
+            var h = PositionChanged;
+            if (h != null) h(this, new PositionArgs(position));
+            Guidance.Instance().OnPosition(position);
+        }
+
+        private void SetStatus(PositioningStatus status)
+        {
+            if (Status == status) return;
+            Status = status;
+            Changed("Status");
+        }
+
+        private void Changed(string name)
+        {
+            var h = PropertyChanged;
+            if (h != null) h(this, name);
+        }
+    }
+
+    public interface IConnection
+    {
+        bool Online { get; set; }
+        void put_Online(bool value);
+    }
+
+    internal class Connection : IConnection
+    {
+        public bool Online { get; set; }
+        public void put_Online(bool value) { Online = value; }
+    }
+
+    public interface IConfiguration
+    {
+        string Language { get; }
+        bool IsChinaVariant { get; }
+        string ImsiMcc { get; }
+        string ImsiMnc { get; }
+    }
+
+    internal class Configuration : IConfiguration
+    {
+        public string Language { get { return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName; } }
+        public bool IsChinaVariant { get { return false; } }
+        public string ImsiMcc { get { return string.Empty; } }
+        public string ImsiMnc { get { return string.Empty; } }
+    }
+
+    public interface IMapSensor
+    {
+        void put_Enabled(bool value);
+        void ClearLocalData();
+        void SetConnectionType(NetworkType connectionType);
+    }
+
+    /// <summary>Collects nothing: there is no map sensor service to send to.</summary>
+    internal class MapSensor : IMapSensor
+    {
+        public bool Enabled { get; private set; }
+        public NetworkType ConnectionType { get; private set; }
+        public void put_Enabled(bool value) { Enabled = value; }
+        public void ClearLocalData() { }
+        public void SetConnectionType(NetworkType connectionType) { ConnectionType = connectionType; }
+    }
+
+    public interface IRuntime
+    {
+        ISensorsAccess Sensors { get; }
+        IConnection Connection { get; }
+        IConfiguration Configuration { get; }
+        IMapSensor MapSensor { get; }
+        string MapVersion { get; }
+        string Isbn { get; }
+        bool IsDetailedChinaMap { get; }
+        void Pause();
+        void Resume();
+        void Exit();
+    }
+
+    /// <summary>The engine's one runtime: positioning, connection state and configuration.</summary>
+    public class Runtime : IRuntime
+    {
+        private static Runtime instance;
+
+        private Runtime(IUIThreadDispatcher dispatcher)
+        {
+            Dispatcher = dispatcher;
+            Sensors = new SensorsAccess();
+            Connection = new Connection();
+            Configuration = new Configuration();
+            MapSensor = new MapSensor();
+        }
+
+        public static IRuntime GetInstance(IUIThreadDispatcher dispatcher, string version, int screenWidth, int screenHeight)
+        {
+            return instance ?? (instance = new Runtime(dispatcher));
+        }
+
+        /// <summary>The runtime once made, or null.</summary>
+        public static Runtime Current { get { return instance; } }
+        public IUIThreadDispatcher Dispatcher { get; private set; }
+        public ISensorsAccess Sensors { get; private set; }
+        public IConnection Connection { get; private set; }
+        public IConfiguration Configuration { get; private set; }
+        public IMapSensor MapSensor { get; private set; }
+        public string MapVersion { get { return "places-" + World.Places.Count; } }
+        public string Isbn { get { return string.Empty; } }
+        public bool IsDetailedChinaMap { get { return false; } }
+        public bool Paused { get; private set; }
+        public void Pause() { Paused = true; }
+        public void Resume() { Paused = false; }
+        public void Exit() { instance = null; }
+    }
+
+    public interface IMapMatchedLocation
+    {
+        double Latitude { get; }
+        double Longitude { get; }
+        double Course { get; }
+        double Speed { get; }
+        double HorizontalAccuracy { get; }
+        double VerticalAccuracy { get; }
+        bool IsOnStreet { get; }
+        int MapMatchFitness { get; }
+        int PositionType { get; }
+        long Time { get; }
+        IRoadElement Road { get; }
+    }
+
+    internal class MapMatchedLocation : IMapMatchedLocation
+    {
+        internal MapMatchedLocation(IGeoCoordinates p, IRoadElement road)
+        {
+            Latitude = p.Latitude; Longitude = p.Longitude; Course = p.Course; Speed = p.Speed;
+            HorizontalAccuracy = p.HorizontalAccuracy; VerticalAccuracy = p.VerticalAccuracy;
+            Road = road; IsOnStreet = road != null; MapMatchFitness = road != null ? 100 : 0;
+            Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        }
+
+        public double Latitude { get; private set; }
+        public double Longitude { get; private set; }
+        public double Course { get; private set; }
+        public double Speed { get; private set; }
+        public double HorizontalAccuracy { get; private set; }
+        public double VerticalAccuracy { get; private set; }
+        public bool IsOnStreet { get; private set; }
+        public int MapMatchFitness { get; private set; }
+        public int PositionType { get; private set; }
+        public long Time { get; private set; }
+        public IRoadElement Road { get; private set; }
+    }
+
+    public interface IMapMatcherObserver
+    {
+        IGeoCoordinates Location { get; }
+        IGeoCoordinates InputLocation { get; }
+        MapMatcherMode Mode { get; set; }
+        event EventHandler<string> PropertyChanged;
+    }
+
+    /// <summary>Follows the positions of the runtime's sensors; the matched location is the input as given.</summary>
+    public class MapMatcherObserver : IMapMatcherObserver
+    {
+        public MapMatcherObserver()
+        {
+            Location = new GeoCoordinates { IsUnknown = true, Latitude = 1000, Longitude = 1000 };
+            var runtime = Runtime.Current;
+            if (runtime != null) ((SensorsAccess)runtime.Sensors).PositionChanged += (s, e) => Update(e.Position);
+        }
+
+        public IGeoCoordinates Location { get; private set; }
+        public IGeoCoordinates InputLocation { get; private set; }
+        public MapMatcherMode Mode { get; set; }
+        public event EventHandler<string> PropertyChanged;
+
+        private void Update(IGeoCoordinates position)
+        {
+            InputLocation = position;
+            Location = position;
+            var h = PropertyChanged;
+            if (h != null) h(this, "Location");
+        }
+    }
+}
