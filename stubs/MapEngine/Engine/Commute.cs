@@ -43,6 +43,7 @@ namespace Nokia.CALTATO
 
     public interface IMyPlace
     {
+        uint Id { get; }
         string Name { get; }
         IGeoCoordinates Coordinates { get; }
         IAddress Address { get; }
@@ -51,6 +52,7 @@ namespace Nokia.CALTATO
 
     internal class MyPlace : IMyPlace
     {
+        public uint Id { get; set; }
         public string Name { get; set; }
         public IGeoCoordinates Coordinates { get; set; }
         public IAddress Address { get; set; }
@@ -121,8 +123,8 @@ namespace Nokia.CALTATO
     }
 
     public interface IAssistanceEnteredArgs { ICommute Commute { get; } }
-    public interface IAssistanceUpdatedArgs { IAssistanceTrackInfo TrackInfo { get; } }
-    public interface IAssistanceTrackInfo { bool IsBlocked { get; } TimeSpan RemainingTime { get; } }
+    public interface IAssistanceUpdatedArgs { IList<IAssistanceTrackInfo> Esimations { get; } }
+    public interface IAssistanceTrackInfo { ITrack Track { get; } bool IsBlocked { get; } TimeSpan RemainingTime { get; } double RemainingDistance { get; } }
     public interface ITrafficUpdatedArgs { uint RequestId { get; } uint CommuteId { get; } MyRouteError Error { get; } }
 
     internal class TrafficUpdatedArgs : ITrafficUpdatedArgs
@@ -178,9 +180,9 @@ namespace Nokia.CALTATO
         bool ShowTrackInAssistance(ITrack track, TrackOrder order);
         bool HideTrackInAssistance(ITrack track);
         void SetUserPreferredTrackInAssistance(ITrack track);
-        void SetTrackColorsInAssistance(Color primary, Color alternative1, Color alternative2);
-        void SetTrackColorsInOverview(Color primary, Color alternative1, Color alternative2);
-        void SetTrafficColorsInOverview(Color low, Color medium, Color high);
+        void SetTrackColorsInAssistance(TrackOrder track, Color fill, Color outline);
+        void SetTrackColorsInOverview(TrackOrder track, Color fill, Color outline);
+        void SetTrafficColorsInOverview(TrafficLevel level, Color fill, Color outline);
     }
 
     /// <summary>
@@ -196,6 +198,7 @@ namespace Nokia.CALTATO
         private readonly List<IMyPlace> places = new List<IMyPlace>();
         private uint lastId;
         private ICommute assisted;
+        private readonly Dictionary<string, Color[]> colors = new Dictionary<string, Color[]>();
 
         public bool Enabled { get; set; }
         public IList<ICommute> Commutes { get { lock (commutes) return commutes.ToList(); } }
@@ -215,7 +218,7 @@ namespace Nokia.CALTATO
 
         public void CreatePlace(GeoCoordinates center, string name, string favouriteId, out IMyPlace place)
         {
-            place = new MyPlace { Coordinates = center, Name = name, FavouriteId = favouriteId, Address = new PlaceAddress(World.NearestPlace(center)) };
+            place = new MyPlace { Id = ++lastId, Coordinates = center, Name = name, FavouriteId = favouriteId, Address = new PlaceAddress(World.NearestPlace(center)) };
             lock (places) places.Add(place);
         }
 
@@ -303,9 +306,11 @@ namespace Nokia.CALTATO
         public bool ShowTrackInAssistance(ITrack track, TrackOrder order) { return assisted != null && assisted.Tracks.Contains(track); }
         public bool HideTrackInAssistance(ITrack track) { return assisted != null && assisted.Tracks.Contains(track); }
         public void SetUserPreferredTrackInAssistance(ITrack track) { }
-        public void SetTrackColorsInAssistance(Color primary, Color alternative1, Color alternative2) { }
-        public void SetTrackColorsInOverview(Color primary, Color alternative1, Color alternative2) { }
-        public void SetTrafficColorsInOverview(Color low, Color medium, Color high) { }
+        public void SetTrackColorsInAssistance(TrackOrder track, Color fill, Color outline) { colors["assistance." + track] = new[] { fill, outline }; }
+        public void SetTrackColorsInOverview(TrackOrder track, Color fill, Color outline) { colors["overview." + track] = new[] { fill, outline }; }
+        public void SetTrafficColorsInOverview(TrafficLevel level, Color fill, Color outline) { colors["traffic." + level] = new[] { fill, outline }; }
+        /// <summary>The colours set for drawing tracks and traffic, by use.</summary>
+        public IDictionary<string, Color[]> Colors { get { return colors; } }
     }
 
     public interface ICommuteOverview

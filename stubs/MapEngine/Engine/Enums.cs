@@ -34,6 +34,7 @@ namespace Nokia.CALTATO
         PanToTarget = 3,
         Parabolic = 4,
         Smart = 5,
+        lerp = 6,
     }
 
     [Flags]
@@ -624,12 +625,21 @@ namespace Nokia.CALTATO
         TrEconomic = 9,
         TrFastest = 10,
         TrShortest = 11,
+        TRouteFastest = 12,
+        TRouteOptimized = 13,
+        TRouteShortest = 14,
     }
 
     public enum TextFormat
     {
         Html = 0,
         Plain = 1,
+    }
+
+    public enum TrafficLevel
+    {
+        Low,
+        High,
     }
 
     public enum TrackOrder

@@ -3,8 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using System.Windows;
 using System.Windows.Media;
+using Windows.Foundation;
 
 namespace Nokia.CALTATO
 {
@@ -66,6 +66,26 @@ namespace Nokia.CALTATO
         public void put_AnchorPoint(Point value) { AnchorPoint = value; }
         public void put_IconSize(Size value) { IconSize = value; }
         public void put_Location(IGeoCoordinates value) { Location = value; }
+
+        public static MapIcon CreateMapIcon() { return new MapIcon(); }
+        public static MapIcon CreateMapIcon(byte[] bitmap) { var icon = new MapIcon(); icon.SetData(bitmap); return icon; }
+        public static MapIcon CreateMapIcon(string svg) { return new MapIcon { Svg = svg }; }
+        public static MapIcon CreateMapIcon(IIcon icon) { return CreateMapIcon(icon.BitmapSource()); }
+
+        /// <summary>An icon of a map category (its number kept as the icon's category).</summary>
+        public static MapIcon CreateMapIcon(uint category) { return new MapIcon { Category = category }; }
+
+        /// <summary>An icon from a pixel buffer of the given size.</summary>
+        public static MapIcon CreateMapIcon(uint width, uint height, byte[] data)
+        {
+            var pixels = new int[width * height];
+            Buffer.BlockCopy(data, 0, pixels, 0, Math.Min(data.Length, pixels.Length * 4));
+            var icon = CreateMapIcon(ImageUtils.BufferToBitmap(pixels, width, height));
+            icon.IconSize = new Size(width, height);
+            return icon;
+        }
+
+        public uint Category { get; private set; }
     }
 
     public interface IMapRoute : IMapUserObject
@@ -92,10 +112,12 @@ namespace Nokia.CALTATO
         Color Color { get; set; }
         CapStyle CapStyle { get; set; }
         JointStyle JointStyle { get; set; }
+        void put_Width(uint value);
     }
 
     public class LineAttributes : ILineAttributes
     {
+        public void put_Width(uint value) { Width = value; }
         public uint Width { get; set; }
         public Color Color { get; set; }
         public CapStyle CapStyle { get; set; }

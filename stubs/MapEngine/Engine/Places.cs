@@ -74,7 +74,7 @@ namespace Nokia.CALTATO
     }
 
     /// <summary>A request answered in the background from the place file.</summary>
-    public abstract class PlacesRequest : IPlacesRequest
+    public class PlacesRequest : IPlacesRequest
     {
         private readonly Dictionary<string, string> parameters = new Dictionary<string, string>();
         private int run;
@@ -94,8 +94,8 @@ namespace Nokia.CALTATO
 
         public ResultStatusCode Cancel() { Interlocked.Increment(ref run); return ResultStatusCode.Ok; }
         public virtual string StoreState() { return JsonConvert.SerializeObject(State()); }
-        internal abstract object Answer();
-        internal abstract void Deliver(object answer);
+        internal virtual object Answer() { return null; }
+        internal virtual void Deliver(object answer) { }
         internal virtual Dictionary<string, string> State() { return new Dictionary<string, string>(); }
         internal uint Count { get { return RequestParameters == null || RequestParameters.DesiredResultCount == 0 ? 10u : RequestParameters.DesiredResultCount; } }
     }

@@ -126,6 +126,7 @@ namespace Nokia.CALTATO
         string AffectedStreets { get; }
         string FirstAffectedStreet { get; }
         uint AffectedLength { get; }
+        IGeoRect AffectedArea { get; }
         IList<IRoadElement> AffectedRoadElements { get; }
         double SpeedLimit { get; }
         double EstimatedSpeedLimit { get; }
