@@ -246,6 +246,9 @@ namespace System.Windows.Controls
         protected internal virtual void OnLostFocus(RoutedEventArgs e) { }
         protected internal virtual void OnMouseLeftButtonDown(MouseButtonEventArgs e) { }
         protected internal virtual void OnMouseLeftButtonUp(MouseButtonEventArgs e) { }
+        protected internal virtual void OnMouseMove(MouseEventArgs e) { }
+        protected internal virtual void OnMouseEnter(MouseEventArgs e) { }
+        protected internal virtual void OnMouseLeave(MouseEventArgs e) { }
 
         internal override IEnumerable<UIElement> VisualChildren => TemplateRoot == null ? Enumerable.Empty<UIElement>() : new UIElement[] { TemplateRoot };
     }
@@ -750,6 +753,24 @@ namespace System.Windows.Shapes
     }
 
     public sealed class Ellipse : Shape { }
+
+    public sealed class Line : Shape
+    {
+        public double X1 { get; set; }
+        public double Y1 { get; set; }
+        public double X2 { get; set; }
+        public double Y2 { get; set; }
+    }
+
+    public sealed class Polygon : Shape
+    {
+        public PointCollection Points { get; set; } = new PointCollection();
+    }
+
+    public sealed class Polyline : Shape
+    {
+        public PointCollection Points { get; set; } = new PointCollection();
+    }
 
     public sealed class Path : Shape
     {
