@@ -13,3 +13,4 @@ namespace NokiaRegistryUtils { internal static class NamespaceMarker { } }
 namespace HereAccountPhoneNative { internal static class NamespaceMarker { } }
 namespace SQLiteComponent { internal static class NamespaceMarker { } }
 namespace ScbeLib { internal static class NamespaceMarker { } }
+namespace Nokia.OneWorld { internal static class NamespaceMarker { } }

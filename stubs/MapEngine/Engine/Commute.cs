@@ -3,7 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using System.IO;
 using System.Windows.Media;
+using Newtonsoft.Json;
 
 namespace Nokia.CALTATO
 {
@@ -21,24 +23,35 @@ namespace Nokia.CALTATO
         string Street { get; }
     }
 
+    /// <summary>Reads a stored interface-typed value as the given class.</summary>
+    internal class ConcreteConverter<T> : JsonConverter
+    {
+        public override bool CanConvert(Type objectType) { return true; }
+        public override bool CanWrite { get { return false; } }
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { }
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) { return serializer.Deserialize<T>(reader); }
+    }
+
     internal class PlaceAddress : IAddress
     {
+        public PlaceAddress() { }
+
         internal PlaceAddress(PlaceRecord p)
         {
             City = p.City; Country = p.Country; CountryCode = p.CountryCode; County = p.State; District = p.District;
             House = p.House; Neighborhood = p.District; PostalCode = p.PostalCode; StateCode = p.StateCode; Street = p.Street;
         }
 
-        public string City { get; private set; }
-        public string Country { get; private set; }
-        public string CountryCode { get; private set; }
-        public string County { get; private set; }
-        public string District { get; private set; }
-        public string House { get; private set; }
-        public string Neighborhood { get; private set; }
-        public string PostalCode { get; private set; }
-        public string StateCode { get; private set; }
-        public string Street { get; private set; }
+        public string City { get; set; }
+        public string Country { get; set; }
+        public string CountryCode { get; set; }
+        public string County { get; set; }
+        public string District { get; set; }
+        public string House { get; set; }
+        public string Neighborhood { get; set; }
+        public string PostalCode { get; set; }
+        public string StateCode { get; set; }
+        public string Street { get; set; }
     }
 
     public interface IMyPlace
@@ -54,8 +67,8 @@ namespace Nokia.CALTATO
     {
         public uint Id { get; set; }
         public string Name { get; set; }
-        public IGeoCoordinates Coordinates { get; set; }
-        public IAddress Address { get; set; }
+        [JsonConverter(typeof(ConcreteConverter<GeoCoordinates>))] public IGeoCoordinates Coordinates { get; set; }
+        [JsonConverter(typeof(ConcreteConverter<PlaceAddress>))] public IAddress Address { get; set; }
         public string FavouriteId { get; set; }
     }
 
@@ -68,7 +81,20 @@ namespace Nokia.CALTATO
         TimeSpan TravelTime { get; }
         TimeSpan EstimatedTime { get; }
         bool IsBlocking { get; }
-        IList<int> TrafficLevelGraph { get; }
+        IList<ITrafficLevelSection> TrafficLevelGraph { get; }
+    }
+
+    /// <summary>A stretch of a track with one traffic level, as a share of the track's length.</summary>
+    public interface ITrafficLevelSection
+    {
+        TrafficLevel Level { get; }
+        double PercentLength { get; }
+    }
+
+    internal class TrafficLevelSection : ITrafficLevelSection
+    {
+        public TrafficLevel Level { get; set; }
+        public double PercentLength { get; set; }
     }
 
     internal class Track : ITrack
@@ -79,7 +105,7 @@ namespace Nokia.CALTATO
         public TimeSpan TravelTime { get; set; }
         public TimeSpan EstimatedTime { get; set; }
         public bool IsBlocking { get; set; }
-        public IList<int> TrafficLevelGraph { get; set; }
+        public IList<ITrafficLevelSection> TrafficLevelGraph { get; set; }
         internal IRoute Route { get; set; }
     }
 
@@ -196,6 +222,9 @@ namespace Nokia.CALTATO
         public const double SuggestReach = 2000;
         private readonly List<ICommute> commutes = new List<ICommute>();
         private readonly List<IMyPlace> places = new List<IMyPlace>();
+        private string store;
+
+        public MyRoute() { Initialize("MyRoute"); }
         private uint lastId;
         private ICommute assisted;
         private readonly Dictionary<string, Color[]> colors = new Dictionary<string, Color[]>();
@@ -214,18 +243,88 @@ namespace Nokia.CALTATO
         public event EventHandler<IAssistanceUpdatedArgs> AssistanceUpdatedEvent;
         public event EmptyEventHandler AssistanceLostEvent;
 
-        public void Initialize(string folder) { Enabled = true; }
+        /// <summary>
+        /// Keeps the data in the folder named last in the given path (e.g. "...\Local\MyRoute\"), under
+        /// PHONE_ISOLATED_STORAGE, and loads what is there.
+        /// </summary>
+        public void Initialize(string folder)
+        {
+            var name = (folder ?? string.Empty).Replace('\\', '/').TrimEnd('/');
+            name = name.Substring(name.LastIndexOf('/') + 1);
+            store = Path.Combine(NokiaRegistryUtils.Registry.Folder, string.IsNullOrEmpty(name) ? "MyRoute" : name, "myroute.json");
+            Enabled = true;
+            Load();
+        }
+
+        /// <summary>The file the places and commutes are kept in.</summary>
+        public string StorePath { get { return store; } }
+
+        private class Stored
+        {
+            public List<MyPlace> Places = new List<MyPlace>();
+            public List<StoredCommute> Commutes = new List<StoredCommute>();
+            public uint LastId;
+        }
+
+        private class StoredCommute
+        {
+            public uint Id, Start, End;
+            public long CreatedTime;
+        }
+
+        private void Load()
+        {
+            lock (commutes)
+            {
+                commutes.Clear();
+                places.Clear();
+                if (!File.Exists(store)) return;
+                var stored = JsonConvert.DeserializeObject<Stored>(File.ReadAllText(store));
+                places.AddRange(stored.Places);
+                lastId = stored.LastId;
+                foreach (var c in stored.Commutes)
+                {
+                    var start = stored.Places.First(p => p.Id == c.Start);
+                    var end = stored.Places.First(p => p.Id == c.End);
+                    commutes.Add(MakeCommute(c.Id, start, end, c.CreatedTime));
+                }
+            }
+        }
+
+        private void Save()
+        {
+            lock (commutes)
+            {
+                var stored = new Stored { LastId = lastId, Places = places.Cast<MyPlace>().ToList() };
+                stored.Commutes = commutes.Select(c => new StoredCommute { Id = c.Id, Start = c.Start.Id, End = c.End.Id, CreatedTime = c.CreatedTime }).ToList();
+                foreach (var c in commutes)
+                    foreach (var p in new[] { (MyPlace)c.Start, (MyPlace)c.End })
+                        if (!stored.Places.Contains(p)) stored.Places.Add(p);
+                Directory.CreateDirectory(Path.GetDirectoryName(store));
+                File.WriteAllText(store, JsonConvert.SerializeObject(stored));
+            }
+        }
+
+        /// <summary>A commute with one track: the route between its places.</summary>
+        private static Commute MakeCommute(uint id, IMyPlace start, IMyPlace end, long createdTime)
+        {
+            var route = new Route(new List<IGeoCoordinates> { start.Coordinates, end.Coordinates }, new RouteOptions());
+            var graph = new List<ITrafficLevelSection> { new TrafficLevelSection { Level = TrafficLevel.Low, PercentLength = 100 } };
+            var track = new Track { Id = id, Name = end.Name, Length = route.Length, TravelTime = TimeSpan.FromSeconds(route.Duration), EstimatedTime = TimeSpan.FromSeconds(route.Duration), TrafficLevelGraph = graph, Route = route };
+            return new Commute { Id = id, Start = start, End = end, CreatedTime = createdTime, Tracks = new List<ITrack> { track } };
+        }
 
         public void CreatePlace(GeoCoordinates center, string name, string favouriteId, out IMyPlace place)
         {
             place = new MyPlace { Id = ++lastId, Coordinates = center, Name = name, FavouriteId = favouriteId, Address = new PlaceAddress(World.NearestPlace(center)) };
             lock (places) places.Add(place);
+            Save();
         }
 
         public IList<IMyPlace> GetPlaces() { lock (places) return places.ToList(); }
-        public void RenamePlace(IMyPlace place, string name) { ((MyPlace)place).Name = name; }
-        public void DeletePlace(IMyPlace place) { lock (places) places.Remove(place); }
-        public void SetPlaceFavourite(IMyPlace place, string favouriteId) { ((MyPlace)place).FavouriteId = favouriteId; }
+        public void RenamePlace(IMyPlace place, string name) { ((MyPlace)place).Name = name; Save(); }
+        public void DeletePlace(IMyPlace place) { lock (places) places.Remove(place); Save(); }
+        public void SetPlaceFavourite(IMyPlace place, string favouriteId) { ((MyPlace)place).FavouriteId = favouriteId; Save(); }
 
         /// <summary>Makes the commute in the background; the answer comes with CommuteCreated.</summary>
         public uint CreateCommute(IMyPlace start, IMyPlace end, long startTime)
@@ -239,10 +338,9 @@ namespace Nokia.CALTATO
                 else if (Router.Check(stops) != RouterError.None) args.Error = MyRouteError.NoRoute;
                 else
                 {
-                    var route = new Route(stops, new RouteOptions());
-                    var track = new Track { Id = id, Name = end.Name, Length = route.Length, TravelTime = TimeSpan.FromSeconds(route.Duration), EstimatedTime = TimeSpan.FromSeconds(route.Duration), TrafficLevelGraph = new List<int>(), Route = route };
-                    var commute = new Commute { Id = id, Start = start, End = end, CreatedTime = startTime, Tracks = new List<ITrack> { track } };
+                    var commute = MakeCommute(id, start, end, startTime);
                     lock (commutes) commutes.Add(commute);
+                    Save();
                     args.Commute = commute;
                 }
                 var h = CommuteCreated; if (h != null) h(this, args);
@@ -255,7 +353,10 @@ namespace Nokia.CALTATO
 
         public MyRouteError DeleteCommute(ICommute commute)
         {
-            lock (commutes) return commutes.Remove(commute) ? MyRouteError.None : MyRouteError.UnknownError;
+            bool removed;
+            lock (commutes) removed = commutes.Remove(commute);
+            if (removed) Save();
+            return removed ? MyRouteError.None : MyRouteError.UnknownError;
         }
 
         public ICommute GetCommuteById(uint id) { lock (commutes) return commutes.FirstOrDefault(c => c.Id == id); }
@@ -294,7 +395,7 @@ namespace Nokia.CALTATO
             return MyRouteError.None;
         }
 
-        public void DeleteLocalData() { lock (commutes) commutes.Clear(); lock (places) places.Clear(); }
+        public void DeleteLocalData() { lock (commutes) commutes.Clear(); lock (places) places.Clear(); Save(); }
         public MyRouteError Poll() { return MyRouteError.None; }
         public void SetScbeOptions(string url, string user, string token) { }
         public bool IsCatalogAvailable() { return false; }

@@ -170,6 +170,14 @@ namespace Nokia.CALTATO
         Vector3f P1 { get; set; }
     }
 
+    public interface IARLayoutAttributesItem
+    {
+        uint Uid { get; }
+        float Bearing { get; }
+        float PanDistance { get; }
+        float SpreadDistance { get; }
+    }
+
     public interface IPoseReading
     {
         double RotationX { get; }
