@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.IO;
-using System.Windows.Media;
+using Windows.UI;
 using Newtonsoft.Json;
 
 namespace Nokia.CALTATO
@@ -150,8 +150,20 @@ namespace Nokia.CALTATO
 
     public interface IAssistanceEnteredArgs { ICommute Commute { get; } }
     public interface IAssistanceUpdatedArgs { IList<IAssistanceTrackInfo> Esimations { get; } }
-    public interface IAssistanceTrackInfo { ITrack Track { get; } bool IsBlocked { get; } TimeSpan RemainingTime { get; } double RemainingDistance { get; } }
+    public interface IAssistanceTrackInfo { ITrack Track { get; } bool IsBlocked { get; } TimeSpan RemainingTime { get; } double RemainingDistance { get; } double RemainingDecisionPointDistance { get; } }
     public interface ITrafficUpdatedArgs { uint RequestId { get; } uint CommuteId { get; } MyRouteError Error { get; } }
+
+    internal class AssistanceEnteredArgs : IAssistanceEnteredArgs { public ICommute Commute { get; set; } }
+    internal class AssistanceUpdatedArgs : IAssistanceUpdatedArgs { public IList<IAssistanceTrackInfo> Esimations { get; set; } }
+
+    internal class AssistanceTrackInfo : IAssistanceTrackInfo
+    {
+        public ITrack Track { get; set; }
+        public bool IsBlocked { get { return Track.IsBlocking; } }
+        public TimeSpan RemainingTime { get; set; }
+        public double RemainingDistance { get; set; }
+        public double RemainingDecisionPointDistance { get; set; }
+    }
 
     internal class TrafficUpdatedArgs : ITrafficUpdatedArgs
     {
@@ -227,6 +239,7 @@ namespace Nokia.CALTATO
         public MyRoute() { Initialize("MyRoute"); }
         private uint lastId;
         private ICommute assisted;
+        private bool following;
         private readonly Dictionary<string, Color[]> colors = new Dictionary<string, Color[]>();
 
         public bool Enabled { get; set; }
@@ -402,8 +415,36 @@ namespace Nokia.CALTATO
         public void RequestCatalogDownload() { Task.Run(() => { var h = CatalogDownloadFinished; if (h != null) h(this, MyRouteError.NetworkError); }); }
         public long GetCatalogLastUpdateUtcDateTime() { return 0; }
         public bool GetMccAvailability() { return true; }
-        public void StartAssistance(ICommute commute) { assisted = commute; }
+        /// <summary>
+        /// Follows the commute with the runtime's positions: each position raises AssistanceUpdatedEvent
+        /// with each track's remaining distance and time to the commute's end; a position farther from
+        /// the end than the track is long loses the assistance.
+        /// </summary>
+        public void StartAssistance(ICommute commute)
+        {
+            assisted = commute;
+            var runtime = Runtime.Current;
+            if (runtime != null && !following) { ((SensorsAccess)runtime.Sensors).PositionChanged += (s, e) => OnPosition(e.Position); following = true; }
+            var h = AssistanceEnteredEvent;
+            if (h != null) h(this, new AssistanceEnteredArgs { Commute = commute });
+        }
+
         public void StopAssistance() { assisted = null; var h = AssistanceLostEvent; if (h != null) h(); }
+
+        internal void OnPosition(IGeoCoordinates position)
+        {
+            var commute = assisted;
+            if (commute == null) return;
+            double left = position.DistanceTo(commute.End.Coordinates);
+            if (commute.Tracks.All(t => left > t.Length)) { StopAssistance(); return; }
+            var estimations = commute.Tracks.Select(t =>
+            {
+                double speed = t.TravelTime.TotalSeconds > 0 ? t.Length / t.TravelTime.TotalSeconds : 1;
+                return (IAssistanceTrackInfo)new AssistanceTrackInfo { Track = t, RemainingDistance = left, RemainingTime = TimeSpan.FromSeconds(left / speed), RemainingDecisionPointDistance = -1 };
+            }).ToList();
+            var h = AssistanceUpdatedEvent;
+            if (h != null) h(this, new AssistanceUpdatedArgs { Esimations = estimations });
+        }
         public bool ShowTrackInAssistance(ITrack track, TrackOrder order) { return assisted != null && assisted.Tracks.Contains(track); }
         public bool HideTrackInAssistance(ITrack track) { return assisted != null && assisted.Tracks.Contains(track); }
         public void SetUserPreferredTrackInAssistance(ITrack track) { }

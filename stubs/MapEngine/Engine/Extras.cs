@@ -53,6 +53,13 @@ namespace Nokia.CALTATO
             });
         }
 
+        public void RequestImage(Size size, int timeout, RenderMode mode) { RequestImage(size, (uint)Math.Max(0, timeout), mode); }
+
+        public IViewImageProviderArgs RequestImageSync(Size size, int timeout, out bool success, RenderMode mode)
+        {
+            return RequestImageSync(size, (uint)Math.Max(0, timeout), out success, mode);
+        }
+
         public IViewImageProviderArgs RequestImageSync(Size size, uint timeout, out bool success, RenderMode mode)
         {
             success = Center != null;

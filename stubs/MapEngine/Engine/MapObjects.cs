@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using System.Windows.Media;
+using Windows.UI;
 using Windows.Foundation;
 
 namespace Nokia.CALTATO
@@ -38,6 +38,7 @@ namespace Nokia.CALTATO
         public bool Visible { get; set; }
         public uint ZIndex { get; set; }
         public void put_Visible(bool value) { Visible = value; }
+        public void put_ZIndex(uint value) { ZIndex = value; }
     }
 
     public interface IMapIcon : IMapUserObject
@@ -161,7 +162,7 @@ namespace Nokia.CALTATO
     public interface IMapTransitAccess : IMapObject
     {
         IGeoCoordinates Position { get; }
-        ITransitStopInfo TransitAccessInfo { get; }
+        ITransitAccessInfo TransitAccessInfo { get; }
     }
 
     public interface IMapTransitStop : IMapObject

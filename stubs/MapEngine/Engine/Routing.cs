@@ -75,8 +75,8 @@ namespace Nokia.CALTATO
         IIcon ExitIcon { get; }
         uint ExitDirectionCount { get; }
         string ExitDirectionAt(uint index);
-        System.Windows.Media.Color BackgroundColor { get; }
-        System.Windows.Media.Color ForegroundColor { get; }
+        Windows.UI.Color BackgroundColor { get; }
+        Windows.UI.Color ForegroundColor { get; }
     }
 
     internal class RoadElement : IRoadElement

@@ -1,7 +1,7 @@
 // Stand-in for the vendor map engine: transit and traffic data shapes (the stand-in map has no transit or traffic data).
 using System;
 using System.Collections.Generic;
-using System.Windows.Media;
+using Windows.UI;
 
 namespace Nokia.CALTATO
 {
@@ -11,7 +11,7 @@ namespace Nokia.CALTATO
         int Width { get; }
         int Height { get; }
         int BufferSize { get; }
-        System.Windows.Size PreferredSvgBufferSize { get; set; }
+        Windows.Foundation.Size PreferredSvgBufferSize { get; set; }
         byte[] BitmapSource();
     }
 
@@ -81,6 +81,11 @@ namespace Nokia.CALTATO
         IList<ITransitStopInfo> Transfers { get; }
         IOperatingHours OperatingHours { get; }
         IOperatingHours ParkingHours { get; }
+    }
+
+    public interface ITransitAccessInfo
+    {
+        ITransitStopInfo StopInfo { get; }
     }
 
     public class TransitRouteStop
