@@ -28,6 +28,7 @@ namespace Nokia.CALTATO
         event TrafficEventHandler RequestStateEvent;
         void Init();
         bool GetAvailability();
+        bool GetAvailability(IGeoCoordinates center);
         bool RequestTraffic(IList<IVicinity> vicinities);
         bool RequestTraffic(IGeoCoordinates center, uint radiusKm);
         IList<ITrafficEvent> RelevantTrafficEvents(IRoadElement roadElement, DrivingDirection direction);
