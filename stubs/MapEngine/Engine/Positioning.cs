@@ -212,14 +212,9 @@ namespace Nokia.CALTATO
         public void Exit() { instance = null; }
     }
 
-    public interface IMapMatchedLocation
+    /// <summary>A position as matched to the road it lies on.</summary>
+    public interface IMapMatchedLocation : IGeoCoordinates
     {
-        double Latitude { get; }
-        double Longitude { get; }
-        double Course { get; }
-        double Speed { get; }
-        double HorizontalAccuracy { get; }
-        double VerticalAccuracy { get; }
         bool IsOnStreet { get; }
         int MapMatchFitness { get; }
         int PositionType { get; }
@@ -227,22 +222,16 @@ namespace Nokia.CALTATO
         IRoadElement Road { get; }
     }
 
-    internal class MapMatchedLocation : IMapMatchedLocation
+    internal class MapMatchedLocation : GeoCoordinates, IMapMatchedLocation
     {
-        internal MapMatchedLocation(IGeoCoordinates p, IRoadElement road)
+        internal MapMatchedLocation(IGeoCoordinates p, IRoadElement road) : base(p.Latitude, p.Longitude)
         {
-            Latitude = p.Latitude; Longitude = p.Longitude; Course = p.Course; Speed = p.Speed;
+            Course = p.Course; Speed = p.Speed; Altitude = p.Altitude; IsUnknown = p.IsUnknown;
             HorizontalAccuracy = p.HorizontalAccuracy; VerticalAccuracy = p.VerticalAccuracy;
             Road = road; IsOnStreet = road != null; MapMatchFitness = road != null ? 100 : 0;
             Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
         }
 
-        public double Latitude { get; private set; }
-        public double Longitude { get; private set; }
-        public double Course { get; private set; }
-        public double Speed { get; private set; }
-        public double HorizontalAccuracy { get; private set; }
-        public double VerticalAccuracy { get; private set; }
         public bool IsOnStreet { get; private set; }
         public int MapMatchFitness { get; private set; }
         public int PositionType { get; private set; }
@@ -252,23 +241,23 @@ namespace Nokia.CALTATO
 
     public interface IMapMatcherObserver
     {
-        IGeoCoordinates Location { get; }
+        IMapMatchedLocation Location { get; }
         IGeoCoordinates InputLocation { get; }
         MapMatcherMode Mode { get; set; }
         event EventHandler<string> PropertyChanged;
     }
 
-    /// <summary>Follows the positions of the runtime's sensors; the matched location is the input as given.</summary>
+    /// <summary>Follows the positions of the runtime's sensors; the matched location is the input on the road guidance is on.</summary>
     public class MapMatcherObserver : IMapMatcherObserver
     {
         public MapMatcherObserver()
         {
-            Location = new GeoCoordinates { IsUnknown = true, Latitude = 1000, Longitude = 1000 };
+            Location = new MapMatchedLocation(new GeoCoordinates(1000, 1000) { IsUnknown = true }, null);
             var runtime = Runtime.Current;
             if (runtime != null) ((SensorsAccess)runtime.Sensors).PositionChanged += (s, e) => Update(e.Position);
         }
 
-        public IGeoCoordinates Location { get; private set; }
+        public IMapMatchedLocation Location { get; private set; }
         public IGeoCoordinates InputLocation { get; private set; }
         public MapMatcherMode Mode { get; set; }
         public event EventHandler<string> PropertyChanged;
@@ -276,7 +265,7 @@ namespace Nokia.CALTATO
         private void Update(IGeoCoordinates position)
         {
             InputLocation = position;
-            Location = position;
+            Location = new MapMatchedLocation(position, Guidance.Instance().CurrentLocation == null ? null : Guidance.Instance().CurrentLocation.Road);
             var h = PropertyChanged;
             if (h != null) h(this, "Location");
         }
