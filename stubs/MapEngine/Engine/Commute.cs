@@ -343,7 +343,7 @@ namespace Nokia.CALTATO
         public uint CreateCommute(IMyPlace start, IMyPlace end, long startTime)
         {
             uint id = ++lastId;
-            Task.Run(() =>
+            Runtime.Background(() =>
             {
                 var args = new CommuteCreatedArgs { UserCreatedCommute = true };
                 var stops = new List<IGeoCoordinates> { start.Coordinates, end.Coordinates };
@@ -391,7 +391,7 @@ namespace Nokia.CALTATO
         public uint UpdateTraffic(ICommute commute)
         {
             uint request = ++lastId;
-            Task.Run(() => { var h = TrafficUpdated; if (h != null) h(this, new TrafficUpdatedArgs { RequestId = request, CommuteId = commute.Id }); });
+            Runtime.Background(() => { var h = TrafficUpdated; if (h != null) h(this, new TrafficUpdatedArgs { RequestId = request, CommuteId = commute.Id }); });
             return request;
         }
 
@@ -404,7 +404,7 @@ namespace Nokia.CALTATO
 
         private MyRouteError Sync(EventHandler<MyRouteError> done)
         {
-            Task.Run(() => { if (done != null) done(this, MyRouteError.NetworkError); });
+            Runtime.Background(() => { if (done != null) done(this, MyRouteError.NetworkError); });
             return MyRouteError.None;
         }
 
@@ -412,7 +412,7 @@ namespace Nokia.CALTATO
         public MyRouteError Poll() { return MyRouteError.None; }
         public void SetScbeOptions(string url, string user, string token) { }
         public bool IsCatalogAvailable() { return false; }
-        public void RequestCatalogDownload() { Task.Run(() => { var h = CatalogDownloadFinished; if (h != null) h(this, MyRouteError.NetworkError); }); }
+        public void RequestCatalogDownload() { Runtime.Background(() => { var h = CatalogDownloadFinished; if (h != null) h(this, MyRouteError.NetworkError); }); }
         public long GetCatalogLastUpdateUtcDateTime() { return 0; }
         public bool GetMccAvailability() { return true; }
         /// <summary>

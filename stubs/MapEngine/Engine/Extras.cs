@@ -45,7 +45,7 @@ namespace Nokia.CALTATO
         public void RequestImage(Size size, uint timeout, RenderMode mode)
         {
             cancelled = false;
-            Task.Run(() =>
+            Runtime.Background(() =>
             {
                 var args = Render(size);
                 var h = ImageReadyEvent;
@@ -82,7 +82,7 @@ namespace Nokia.CALTATO
 
         public void CheckForUpdates()
         {
-            Task.Run(() => { var h = MapVersionUpToDate; if (h != null) h(); });
+            Runtime.Background(() => { var h = MapVersionUpToDate; if (h != null) h(); });
         }
     }
 

@@ -196,7 +196,7 @@ namespace Nokia.CALTATO
         private void Run(FinderRequest request)
         {
             lock (pending) pending.Add(request.Id);
-            Task.Run(() =>
+            Runtime.Background(() =>
             {
                 FinderError error;
                 var results = request.Answer(out error);

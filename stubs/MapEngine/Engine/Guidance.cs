@@ -151,7 +151,9 @@ namespace Nokia.CALTATO
                 travelled += Math.Max(1, speed);
                 var p = PointAlong(points, travelled);
                 p.Speed = speed;
-                OnPosition(p);
+                // Simulated positions go through positioning when there is a runtime, so every listener sees them.
+                var runtime = Runtime.Current;
+                Runtime.Background(() => { if (runtime != null) ((SensorsAccess)runtime.Sensors).Report(p); else OnPosition(p); });
                 if (GuidanceMode == GuidanceMode.MODE_NONE && simulation != null) simulation.Dispose();
             }, null, 1000, 1000);
         }

@@ -88,7 +88,7 @@ namespace Nokia.CALTATO
         public ResultStatusCode BeginRequest()
         {
             int mine = Interlocked.Increment(ref run);
-            Task.Run(() => { var answer = Answer(); if (mine == run) Deliver(answer); });
+            Runtime.Background(() => { var answer = Answer(); if (mine == run) Deliver(answer); });
             return ResultStatusCode.Ok;
         }
 

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using Windows.Foundation;
 
 namespace Nokia.CALTATO
@@ -95,7 +96,8 @@ namespace Nokia.CALTATO
             return false;
         }
 
-        private void Report(IGeoCoordinates position)
+        /// <summary>Reports a position to listeners and to guidance.</summary>
+        internal void Report(IGeoCoordinates position)
         {
             Position = position;
             SetStatus(PositioningStatus.Ready);
@@ -194,6 +196,17 @@ namespace Nokia.CALTATO
         public static IRuntime GetInstance(IUIThreadDispatcher dispatcher, string version, int screenWidth, int screenHeight)
         {
             return instance ?? (instance = new Runtime(dispatcher));
+        }
+
+        /// <summary>
+        /// Runs engine work after the call has returned: through the runtime's UI thread dispatcher when
+        /// a runtime was made, else on the thread pool.
+        /// </summary>
+        internal static void Background(Action work)
+        {
+            var dispatcher = instance == null ? null : instance.Dispatcher;
+            if (dispatcher != null) Task.Run(() => dispatcher.Dispatch(() => work()));
+            else Task.Run(work);
         }
 
         /// <summary>The runtime once made, or null.</summary>

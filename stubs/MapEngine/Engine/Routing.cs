@@ -333,7 +333,7 @@ namespace Nokia.CALTATO
             var stopovers = routePlan.Stopovers.ToList();
             var options = routePlan.GetRouteOptionsAt(0);
             int mine = System.Threading.Interlocked.Increment(ref run);
-            Task.Run(() =>
+            Runtime.Background(() =>
             {
                 var args = new RoutingProgressArgs { ErrorCode = Check(stopovers) };
                 if (args.ErrorCode == RouterError.None) args.Route = new Route(stopovers, options);

@@ -85,7 +85,7 @@ namespace Nokia.CALTATO
         private void Run()
         {
             SetState(RequestState.StateRequestingResp);
-            Task.Run(() =>
+            Runtime.Background(() =>
             {
                 SetState(RequestState.StateDecoding);
                 DecodingProgress = 1;

@@ -111,7 +111,7 @@ namespace Nokia.CALTATO
 
         public void UpdateCatalog()
         {
-            Task.Run(() => { var h = CatalogDownloadFinished; if (h != null) h(this, new InstallationEventArgs { Event = VoiceList_InstallationEvent.Finished }); });
+            Runtime.Background(() => { var h = CatalogDownloadFinished; if (h != null) h(this, new InstallationEventArgs { Event = VoiceList_InstallationEvent.Finished }); });
         }
 
         /// <summary>Installs in the background: progress 0..100, then the voice's folder and a finished event.</summary>
@@ -119,7 +119,7 @@ namespace Nokia.CALTATO
         {
             var voice = voices.FirstOrDefault(v => v.ID == voiceId);
             cancelled = false;
-            Task.Run(() =>
+            Runtime.Background(() =>
             {
                 if (voice == null) { Raise(voiceId, VoiceList_InstallationEvent.VL_INSTALLATION_EVENT_FINISHED, VoiceList_Error.VL_ERROR_NOT_FOUND); return; }
                 SetState(VoiceList_EngineState.VL_EN_INSTALLING);
