@@ -269,9 +269,6 @@ namespace Nokia.CALTATO
             Load();
         }
 
-        /// <summary>The file the places and commutes are kept in.</summary>
-        public string StorePath { get { return store; } }
-
         private class Stored
         {
             public List<MyPlace> Places = new List<MyPlace>();
