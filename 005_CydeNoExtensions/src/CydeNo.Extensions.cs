@@ -312,6 +312,18 @@ namespace CydeNo.Extensions
 		ACTION_PASS_JUNCTION = 14,
 		ACTION_HEAD_TO = 15,
 		ACTION_PASS_STATION = 16,
+		// Names the app uses for the values above.
+		Departure = ACTION_HEAD_TO,
+		Drive = ACTION_NO_ACTION,
+		Maneuver = ACTION_JUNCTION,
+		Station = ACTION_PASS_STATION,
+		Arrive = ACTION_END,
+		Arrival = ACTION_END,
+		Transit = 17,
+		PTRide = Transit,
+		PtEnd = 18,
+		JourneyInProgress = 19,
+		ArriveWithDirection = 20,
 	}
 	
 	/// <summary>
@@ -342,12 +354,17 @@ namespace CydeNo.Extensions
 		Offline = 0,
 		Online = 1,
 		Hybrid = 2,
+		// Names the app uses for the values above.
+		CacheOnly = Hybrid,
 	}
 	
 	public enum ManagedCookieSupport
 	{
 		Allowed = 0,
 		DoNotTrack = 1,
+		// Names the app uses for the values above.
+		Enabled = Allowed,
+		Disabled = DoNotTrack,
 	}
 	
 	public enum ManagedCoordinateGenerator
@@ -355,6 +372,11 @@ namespace CydeNo.Extensions
 		Map = 0,
 		Gps = 1,
 		Sgps = 2,
+		// Names the app uses for the values above.
+		Unknown = Map,
+		GPS = Gps,
+		Sensor = Gps,
+		Mixed = Sgps,
 	}
 	
 	public enum ManagedDiscoveryRequestType
@@ -363,6 +385,8 @@ namespace CydeNo.Extensions
 		Explore = 1,
 		DiscoverHere = 2,
 		DiscoverAround = 3,
+		// Names the app uses for the values above.
+		DiscoveryClassicExplore = DiscoverAround,
 	}
 	
 	public enum ManagedDiscoveryResultType
@@ -398,6 +422,8 @@ namespace CydeNo.Extensions
 		MODE_SIMULATION = 1,
 		MODE_NAVIGATION = 2,
 		MODE_TRACKING = 3,
+		// Names the app uses for the values above.
+		Normal = MODE_NAVIGATION,
 	}
 	
 	public enum ManagedGuidanceUpdateMode
@@ -407,6 +433,9 @@ namespace CydeNo.Extensions
 		GUIDANCE_POSITION = 2,
 		GUIDANCE_POSITION_ANIMATION = 3,
 		GUIDANCE_ROADVIEW = 4,
+		// Names the app uses for the values above.
+		Off = GUIDANCE_NONE,
+		Part = GUIDANCE_POSITION,
 	}
 	
 	public enum ManagedIconId
@@ -459,6 +488,55 @@ namespace CydeNo.Extensions
 		ICON_FERRY = 45,
 		ICON_PASS_STATION = 46,
 		ICON_HEAD_TO = 47,
+		// Names the app uses for the values above.
+		Unknown = ICON_UNDEFINED,
+		Ahead = ICON_GO_STRAIGHT,
+		UTurnRight = ICON_UTURN_RIGHT,
+		UTurnLeft = ICON_UTURN_LEFT,
+		TurnKeepRight = ICON_KEEP_RIGHT,
+		TurnSlightRight = ICON_LIGHT_RIGHT,
+		TurnRight = ICON_QUITE_RIGHT,
+		TurnSharpRight = ICON_HEAVY_RIGHT,
+		TurnKeepMiddle = ICON_KEEP_MIDDLE,
+		TurnKeepLeft = ICON_KEEP_LEFT,
+		TurnSlightLeft = ICON_LIGHT_LEFT,
+		TurnLeft = ICON_QUITE_LEFT,
+		TurnSharpLeft = ICON_HEAVY_LEFT,
+		EnterMotorwayFromRight = ICON_ENTER_MOTORWAY_RIGHT_LANE,
+		EnterMotorwayFromLeft = ICON_ENTER_MOTORWAY_LEFT_LANE,
+		LeaveMotorwayToRight = ICON_LEAVE_MOTORWAY_RIGHT_LANE,
+		LeaveMotorwayToLeft = ICON_LEAVE_MOTORWAY_LEFT_LANE,
+		MotorwayKeepRight = ICON_MOTORWAY_KEEP_RIGHT,
+		MotorwayKeepLeft = ICON_MOTORWAY_KEEP_LEFT,
+		ReverseClockwise_1 = ICON_ROUNDABOUT_1,
+		ReverseClockwise_2 = ICON_ROUNDABOUT_2,
+		ReverseClockwise_3 = ICON_ROUNDABOUT_3,
+		ReverseClockwise_4 = ICON_ROUNDABOUT_4,
+		ReverseClockwise_5 = ICON_ROUNDABOUT_5,
+		ReverseClockwise_6 = ICON_ROUNDABOUT_6,
+		ReverseClockwise_7 = ICON_ROUNDABOUT_7,
+		ReverseClockwise_8 = ICON_ROUNDABOUT_8,
+		ReverseClockwise_9 = ICON_ROUNDABOUT_9,
+		ReverseClockwise_10 = ICON_ROUNDABOUT_10,
+		ReverseClockwise_11 = ICON_ROUNDABOUT_11,
+		ReverseClockwise_12 = ICON_ROUNDABOUT_12,
+		Clockwise_1 = ICON_ROUNDABOUT_1_LH,
+		Clockwise_2 = ICON_ROUNDABOUT_2_LH,
+		Clockwise_3 = ICON_ROUNDABOUT_3_LH,
+		Clockwise_4 = ICON_ROUNDABOUT_4_LH,
+		Clockwise_5 = ICON_ROUNDABOUT_5_LH,
+		Clockwise_6 = ICON_ROUNDABOUT_6_LH,
+		Clockwise_7 = ICON_ROUNDABOUT_7_LH,
+		Clockwise_8 = ICON_ROUNDABOUT_8_LH,
+		Clockwise_9 = ICON_ROUNDABOUT_9_LH,
+		Clockwise_10 = ICON_ROUNDABOUT_10_LH,
+		Clockwise_11 = ICON_ROUNDABOUT_11_LH,
+		Clockwise_12 = ICON_ROUNDABOUT_12_LH,
+		Start = ICON_START,
+		End = ICON_END,
+		EnterFerry = ICON_FERRY,
+		PublicTransport = ICON_PASS_STATION,
+		HeadTo = ICON_HEAD_TO,
 	}
 	
 	public enum ManagedMapObjectType
@@ -542,6 +620,26 @@ namespace CydeNo.Extensions
 		NotAcceptable = 23,
 		ResourceGone = 24,
 		Timeout = 25,
+		// Names the app uses for the values above.
+		Success = Ok,
+		BadRequestMissingParameter = Created,
+		BadRequestWrongParameter = Accepted,
+		BadRequestWrongContent = NoContent,
+		CommunicationAborted = Cancelled,
+		RetryLaterBackOff = Busy,
+		DataUploadedOrUpdated = Incomplete,
+		CommunicationFailureNoNetwork = NetworkRequired,
+		CommunicationExceptionRetryLater = ServerConnectionError,
+		InternalError = ServerInternalError,
+		InternalErrorServiceUnavailable = ServiceUnavailable,
+		NoDataToUploadOrUpdate = MovedPermanently,
+		RequestDenied = BadRequest,
+		RequestDeniedAuthenticationFailed = Unauthorized,
+		RequestDeniedAuthorizationFailed = Forbidded,
+		RequestDispatchingFailedUnsupportedContentType = NotAcceptable,
+		RequestDispatchingFailedUnsupportedMethod = ResourceGone,
+		DataNotFound = NotFound,
+		RequestTimeout = Timeout,
 	}
 	
 	/// <summary>
@@ -576,6 +674,10 @@ namespace CydeNo.Extensions
 	{
 		ELEMENT_PUBLIC_TRANSPORT = 0,
 		ELEMENT_ROAD = 1,
+		// Names the app uses for the values above.
+		PublicTransit = ELEMENT_PUBLIC_TRANSPORT,
+		TransitLink = ELEMENT_PUBLIC_TRANSPORT,
+		Biking = 2,
 	}
 	
 	/// <summary>
@@ -597,6 +699,8 @@ namespace CydeNo.Extensions
 		RouteNotReadyFailedLocally = -8991,
 		RoutingCancelled = -8990,
 		ErrorNone = 0,
+		// Names the app uses for the values above.
+		NoError = ErrorNone,
 	}
 	
 	public enum ManagedTRouteMode
@@ -605,6 +709,10 @@ namespace CydeNo.Extensions
 		EModePedestrian = 1,
 		EModePedestrianWithTransit = 2,
 		EModeTrack = 3,
+		// Names the app uses for the values above.
+		Car = EModeCar,
+		Pedestrian = EModePedestrian,
+		PublicTransport = EModePedestrianWithTransit,
 	}
 	
 	public enum ManagedTRouteType
@@ -612,12 +720,16 @@ namespace CydeNo.Extensions
 		ETypeFastest = 0,
 		ETypeShortest = 1,
 		ETypeEconomic = 2,
+		// Names the app uses for the values above.
+		Fastest = ETypeFastest,
 	}
 	
 	public enum ManagedTextFormat
 	{
 		Html = 0,
 		Plain = 1,
+		// Names the app uses for the values above.
+		PlainText = Plain,
 	}
 	
 	public enum ManagedTrafficDir
@@ -744,6 +856,21 @@ namespace CydeNo.Extensions
 		TRANSIT_TYPE_INCLINED = 4096,
 		TRANSIT_TYPE_WATER = 8192,
 		TRANSIT_TYPE_AIRLINE = 16384,
+		// Names the app uses for the values above.
+		Bus = TRANSIT_TYPE_BUS_PUBLIC,
+		Metro = TRANSIT_TYPE_RAIL_METRO,
+		Subway = TRANSIT_TYPE_RAIL_METRO,
+		Tram = TRANSIT_TYPE_RAIL_LIGHT,
+		LightRail = TRANSIT_TYPE_RAIL_LIGHT,
+		Train = TRANSIT_TYPE_TRAIN_REGIONAL,
+		HighSpeed = TRANSIT_TYPE_TRAIN_HIGH_SPEED,
+		Monorail = TRANSIT_TYPE_MONORAIL,
+		Aerial = TRANSIT_TYPE_AERIAL,
+		Cable = TRANSIT_TYPE_AERIAL,
+		GondolaLift = TRANSIT_TYPE_AERIAL,
+		Chairlift = TRANSIT_TYPE_AERIAL,
+		Funicular = TRANSIT_TYPE_INCLINED,
+		Ship = TRANSIT_TYPE_WATER,
 	}
 	
 	public enum ManagedTurnId
@@ -772,6 +899,30 @@ namespace CydeNo.Extensions
 		TURN_ROUNDABOUT_10 = 21,
 		TURN_ROUNDABOUT_11 = 22,
 		TURN_ROUNDABOUT_12 = 23,
+		// Names the app uses for the values above.
+		Ahead = TURN_NO_TURN,
+		Keep_Middle = TURN_KEEP_MIDDLE,
+		Straight_Keep_Middle = 24,
+		Right_Keep_Right = TURN_KEEP_RIGHT,
+		Right_Slightly = TURN_LIGHT_RIGHT,
+		Right_Normally = TURN_QUITE_RIGHT,
+		Right_Sharply = TURN_HEAVY_RIGHT,
+		Left_Keep_Left = TURN_KEEP_LEFT,
+		Left_Slightly = TURN_LIGHT_LEFT,
+		Left_Normally = TURN_QUITE_LEFT,
+		Left_Sharply = TURN_HEAVY_LEFT,
+		Roundabout_Turn_Exit_Opposite_1 = TURN_ROUNDABOUT_1,
+		Roundabout_Turn_Exit_Opposite_2 = TURN_ROUNDABOUT_2,
+		Roundabout_Turn_Exit_Opposite_3 = TURN_ROUNDABOUT_3,
+		Roundabout_Turn_Exit_Opposite_4 = TURN_ROUNDABOUT_4,
+		Roundabout_Turn_Exit_Opposite_5 = TURN_ROUNDABOUT_5,
+		Roundabout_Turn_Exit_Opposite_6 = TURN_ROUNDABOUT_6,
+		Roundabout_Turn_Exit_Opposite_7 = TURN_ROUNDABOUT_7,
+		Roundabout_Turn_Exit_Opposite_8 = TURN_ROUNDABOUT_8,
+		Roundabout_Turn_Exit_Opposite_9 = TURN_ROUNDABOUT_9,
+		Roundabout_Turn_Exit_Opposite_10 = TURN_ROUNDABOUT_10,
+		Roundabout_Turn_Exit_Opposite_11 = TURN_ROUNDABOUT_11,
+		Roundabout_Turn_Exit_Opposite_12 = TURN_ROUNDABOUT_12,
 	}
 	
 	public enum ManagedUnitSystem
@@ -792,6 +943,13 @@ namespace CydeNo.Extensions
 		InstallationAvailable = 6,
 		InstallationSuccessful = 7,
 		InstallationFailed = 8,
+		// Names the app uses for the values above.
+		UpdatesAvailable = DownloadAvailable,
+		UpdatesReadyToInstall = InstallationAvailable,
+		Installed = InstallationSuccessful,
+		InstallError = InstallationFailed,
+		UpdateError = ConnectionError,
+		DownLoadingUpdates = 9,
 	}
 	
 	public enum ManagedViewType
@@ -799,6 +957,8 @@ namespace CydeNo.Extensions
 		Mercator = 0,
 		Equirectangular = 1,
 		Globe = 2,
+		// Names the app uses for the values above.
+		Map = Mercator,
 	}
 	
 	/// <summary>
