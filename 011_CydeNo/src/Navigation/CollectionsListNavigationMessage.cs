@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using System.Linq;
 using CydeNo.Services.Entities;
 using CydeNo.Services.Entities.Place;
-using CydeNo.UIComponents.CollectionListControl;
+using static CydeNo.UIComponents.CollectionListControl;
 using CydeNo.Services;
 
 namespace CydeNo.Navigation

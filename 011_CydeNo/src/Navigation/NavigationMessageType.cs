@@ -25,6 +25,15 @@ namespace CydeNo.Navigation
        ViewMap,
        ViewRoute,
        WalkGuidance,
-       RoutePickerResults
+       RoutePickerResults,
+       // Names the pages use for the values above, and two more.
+       Undefined = Unknown,
+       Directions = ViewRoute,
+       GetDirections = ViewRoute,
+       DirectionsFromMyLocation = ViewRoute,
+       ShowAndOpenDirections = ViewRoute,
+       DirectionsPicker = RoutePickerResults,
+       Open,
+       Out
     }
 }

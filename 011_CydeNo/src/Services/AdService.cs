@@ -14,7 +14,7 @@ using CydeNo.UIComponents;
 using CydeNo.UIComponents.Ads;
 using CydeNo.UIComponents.Helper;
 using CydeNo.UIComponents.InfoBubble.Data;
-using CydeNo.UIComponents.MapEngines.NMAA.AppLayers;
+using static CydeNo.UIComponents.MapEngines.NMAA.AppLayers;
 using CydeNo.UIProcess.Commands;
 using CydeNo.OneWorld;
 using CydeNo.OneWorld.ImageService.Transforms;

@@ -63,6 +63,12 @@ namespace CydeNo.Services
         /// Last entry; members take implicit sequential values, so adding or reordering entries
         /// shifts every value after the change.
         /// </summary>
-        PlaceCategory
+        PlaceCategory,
+        // Names the favourites service sets for the values above.
+        CheckFavoriteStatus = FavoriteExists,
+        CollectionMembersAdded = AddedToCollection,
+        CollectionMembersRemoved = RemovedFromCollection,
+        FavoritesRemoved = FavoriteRemoved,
+        CollectionUpdated = CollectionsUpdated
     }
 }

@@ -22,7 +22,8 @@ namespace CydeNo.Services
         {
             Initialize,
             Retry,
-            Cleanup            
+            Cleanup,
+            Created = Initialize
         }
 
         #region private members

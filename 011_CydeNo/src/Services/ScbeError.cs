@@ -14,6 +14,19 @@ namespace CydeNo.Services
         SyncAborted,
         InternalError,
         UnknownError,
-        AccountConflict
+        AccountConflict,
+        // Errors of the sync library, passed on as they are.
+        OK,
+        LocalError,
+        InvalidParameter,
+        InvalidOperation,
+        TypeOfItemIsNotSupported,
+        ItemNotFound,
+        DataStoreInconsistency,
+        SynchronizationPending,
+        AuthenticationNeeded,
+        AuthenticationChallenge,
+        Unauthorized,
+        AccountUnavailable
     }
 }

@@ -17,7 +17,7 @@ using EvvoLor.DataModel;
 
 using CydeNo.Extensions;
 using HERE.Account;
-using HERE.Account.Phone.AccountManager;
+using static HERE.Account.Phone.AccountManager;
 using CydeNo.OneWorld;
 
 namespace CydeNo.Services

@@ -191,6 +191,8 @@ namespace CydeNo.Services
                 matchingResult ?? result);
         }
 
+        // A repeat of GetAllCollectionsAsync in ScbeService-generated.cs: kept out of the build.
+#if SCBE_REPEAT
         /// <summary>Gets all registered collections.</summary>
         /// <returns>The asynchronous task.</returns>
         public async Task<IList<Collection>> GetAllCollectionsAsync()
@@ -222,6 +224,7 @@ namespace CydeNo.Services
                 return new List<Collection>();
             }
         }
+#endif
 
         /// <summary>Gets whether a collection with specified name exists.</summary>
         /// <param name="name">The name of the collection to look for.</param>
@@ -243,6 +246,8 @@ namespace CydeNo.Services
             return collectionsDict.Values.FirstOrDefault(coll => coll.Name == name);
         }
 
+        // A repeat of IsCollectionRegisteredAsync in ScbeService-generated.cs: kept out of the build.
+#if SCBE_REPEAT
         /// <summary>Gets whether the collection is already present on the server.</summary>
         /// <param name="collection">The given collection.</param>
         /// <returns>The asynchronous task.</returns>
@@ -260,7 +265,10 @@ namespace CydeNo.Services
 
             return IsCollectionRegistered(collection);
         }
+#endif
 
+        // A repeat of AddCollectionAsync in ScbeService-generated.cs: kept out of the build.
+#if SCBE_REPEAT
         /// <summary>Adds the specified collection to the remote server if it is not already there.</summary>
         /// <param name="collection">The specified collection.</param>
         /// <param name="forceSync">Whether the local and remote content should be merged.</param>
@@ -316,7 +324,10 @@ namespace CydeNo.Services
 
             return resultArgs;
         }
+#endif
 
+        // A repeat of RemoveCollectionAsync in ScbeService-generated.cs: kept out of the build.
+#if SCBE_REPEAT
         /// <summary>Removes the specified collection from the remote server.</summary>
         /// <param name="collection">The specified collection.</param>
         /// <param name="forceSync">Whether the local and remote content should be merged.</param>
@@ -347,6 +358,7 @@ namespace CydeNo.Services
 
             return resultArgs;
         }
+#endif
 
         /// <summary>Removes the specified collection from the remote server and remote places.</summary>
         /// <param name="collection">The specified collection.</param>
@@ -405,6 +417,8 @@ namespace CydeNo.Services
 
         }
 
+        // A repeat of DoRemoveCollectionAsync in ScbeService-generated.cs: kept out of the build.
+#if SCBE_REPEAT
         /// <summary>Removes the specified collection from the remote server.</summary>
         /// <param name="collection">The specified collection.</param>
         /// <returns>The asynchronous task.</returns>
@@ -435,6 +449,7 @@ namespace CydeNo.Services
             var resultArgs = new ScbeResultArgs(CommunicationRequestType.CollectionRemoved, false, collection);
             return resultArgs;
         }
+#endif
 
         #endregion
     }

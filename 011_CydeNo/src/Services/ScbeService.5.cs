@@ -227,6 +227,8 @@ namespace CydeNo.Services
             return result;
         }
 
+        // A repeat of RemoveFromCollectionAsync in ScbeService-generated.cs: kept out of the build.
+#if SCBE_REPEAT
         /// <summary>
         /// Remove the searchResult from the specified collection.
         /// </summary>
@@ -290,6 +292,7 @@ namespace CydeNo.Services
 
             return null;
         }
+#endif
     }
 }
 #endif

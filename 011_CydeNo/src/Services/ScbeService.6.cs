@@ -12,7 +12,7 @@ using EvvoLor.Async;
 using EvvoLor.DataModel;
 using System.Linq;
 using HERE.Account;
-using HERE.Account.Phone.AccountManager;
+using static HERE.Account.Phone.AccountManager;
 using HERE.Common;
 using CydeNo.Services.Entities.Place;
 
@@ -123,6 +123,8 @@ namespace CydeNo.Services
             return sra;
         }
 
+        // A repeat of RenameCollectionAsync in ScbeService-generated.cs: kept out of the build.
+#if SCBE_REPEAT
         async Task<ScbeResultArgs> RenameCollectionAsync(Entities.Collection collection)
         {
             // Only collections already known locally can be renamed; unknown ids fail without
@@ -153,6 +155,7 @@ namespace CydeNo.Services
                 return new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true, response.ErrorMessage,ScbeError.UnknownError);
             }    
         }
+#endif
 
         private async Task<bool> SynchronizeAsync(bool forceListUpdate)
         {
@@ -182,6 +185,8 @@ namespace CydeNo.Services
             }
         }
 
+        // A repeat of Sync in ScbeService.2.cs: kept out of the build.
+#if SCBE_REPEAT
         /// <summary>
         /// Synchronizes the local dictionary with the collection from SCBE.
         /// </summary>
@@ -272,6 +277,7 @@ namespace CydeNo.Services
 
             return syncOk;
         }
+#endif
 
         /// <summary>
         /// Retries at most once: on 401 Unauthorized, and only when allowed, a silent sign-in is

@@ -14,6 +14,8 @@ namespace CydeNo.Services
 {
 	public partial class ScbeService : IApplicationService, INotifyPropertyChanged, IScbeManager, HERE.Account.IScbeService
 	{
+		// A repeat of RemoveAllUserDataAsync in ScbeService-generated.cs: kept out of the build.
+#if SCBE_REPEAT
 		public async Task<bool> RemoveAllUserDataAsync()
 		{
 			if (ScbeClient == null)
@@ -25,6 +27,7 @@ namespace CydeNo.Services
 			bool[] results = await Task.WhenAll<bool>(new Task<bool>[] { RemoveAllUserFavoritesAsync(), RemoveAllUserCollectionsAsync() });
 			return results.All(x => x);
 		}
+#endif
 
 		/// <summary>
 		/// async void, so exceptions other than cancellation are not caught here and are not seen
@@ -106,6 +109,8 @@ namespace CydeNo.Services
 			return scbeResult;
 		}
 
+		// A repeat of DoAddFavoriteAsync in ScbeService-generated.cs: kept out of the build.
+#if SCBE_REPEAT
 		/// <summary>
 		/// Every path except a missing client raises FavoriteAdded, so listeners hear about
 		/// duplicates and failures too; with no client it returns null without notifying.
@@ -186,7 +191,10 @@ namespace CydeNo.Services
 			}
 			return scbeResult;
 		}
+#endif
 
+		// A repeat of DoAddFavoriteToCollectionAsync in ScbeService-generated.cs: kept out of the build.
+#if SCBE_REPEAT
 		private async Task<ScbeResultArgs> DoAddFavoriteToCollectionAsync(Collection collection, SearchResult searchResult)
 		{
 			if (collection == null || searchResult == null)
@@ -242,7 +250,10 @@ namespace CydeNo.Services
 				? new ScbeResultArgs(CommunicationRequestType.AddedToCollection, false, keyPair, ScbeError.UnknownError)
 				: new ScbeResultArgs(CommunicationRequestType.AddedToCollection, true, response.ErrorMessage, ScbeError.UnknownError);
 		}
+#endif
 
+		// A repeat of DoRemoveCollectionAsync in ScbeService-generated.cs: kept out of the build.
+#if SCBE_REPEAT
 		private async Task<ScbeResultArgs> DoRemoveCollectionAsync(Collection collection)
 		{
 			if (ScbeClient == null)
@@ -271,5 +282,6 @@ namespace CydeNo.Services
 			}
 			return scbeResult;
 		}
+#endif
 	}
 }

@@ -25,7 +25,7 @@ using CydeNo.Extensions;
 using CydeNo.UIComponents;
 using CydeNo.UIComponents.Helper;
 using CydeNo.UIComponents.LiveSight;
-using CydeNo.UIComponents.MapEngines.NMAA.AppLayers;
+using static CydeNo.UIComponents.MapEngines.NMAA.AppLayers;
 using CydeNo.UIComponents.Trends;
 using CydeNo.UIProcess.ViewModels;
 using CydeNo.UIProcess.Commands;

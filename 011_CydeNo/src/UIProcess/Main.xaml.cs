@@ -4,7 +4,7 @@ using CydeNo.Services;
 using CydeNo.Services.Analytics;
 using CydeNo.Services.Entities.Place;
 using CydeNo.Services.Events;
-using CydeNo.Services.Storage;
+using static CydeNo.Services.Storage;
 using CydeNo.UIComponents;
 using CydeNo.UIComponents.Helper;
 using CydeNo.UIComponents.InfoBubble.Data;

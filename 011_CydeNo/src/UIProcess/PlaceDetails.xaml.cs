@@ -6,7 +6,7 @@ namespace CydeNo.UIProcess
     using CydeNo.UIComponents;
     using CydeNo.UIComponents.Helper;
     using CydeNo.UIComponents.InfoBubble.Data;
-    using CydeNo.UIComponents.MapEngines.NMAA.AppLayers;
+    using static CydeNo.UIComponents.MapEngines.NMAA.AppLayers;
     using CydeNo.UIComponents.Routes;
     using CydeNo.UIProcess.Events;
     using CydeNo.UIProcess.ViewModels;

@@ -1,6 +1,6 @@
 using System;
 using HERE.Account;
-using HERE.Account.Phone.AccountManager;
+using static HERE.Account.Phone.AccountManager;
 using CydeNo.Navigation.Mapper.Protocol;
 using CydeNo.Services;
 

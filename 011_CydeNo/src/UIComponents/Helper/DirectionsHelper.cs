@@ -12,7 +12,7 @@ using CydeNo.Services.Entities.Place;
 using CydeNo.UIComponents.InfoBubble.Data;
 using CydeNo.UIComponents.Routes;
 using CydeNo.UIComponents.Routes.RouteEngines.NMAA;
-using CydeNo.UIComponents.Routes.RouteEngines.RouteProvider;
+using static CydeNo.UIComponents.Routes.RouteEngines.RouteProvider;
 using RoadTrafficInfo = CydeNo.Extensions.ManagedTrafficInfo;
 using Maneuver = CydeNo.Extensions.ManagedManeuver;
 

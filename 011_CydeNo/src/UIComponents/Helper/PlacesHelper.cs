@@ -2,7 +2,7 @@ namespace CydeNo.UIComponents.Helper
 {
     using CydeNo.Services;
     using CydeNo.UIComponents.InfoBubble.Data;
-    using CydeNo.UIComponents.MapEngines.NMAA.AppLayers;
+    using static CydeNo.UIComponents.MapEngines.NMAA.AppLayers;
     using CydeNo.UIProcess.Converters;
     using NMAAData = CydeNo.UIComponents.MapEngines.NMAA.AppLayers.Data;
     using CydeNo.Services.Entities.Place;

@@ -7,7 +7,7 @@
 namespace CydeNo.UIComponents.Routes
 {
     using System;
-    using RouteEngines.RouteProvider;
+    using static RouteEngines.RouteProvider;
 
     /// <summary>
     /// Arguments to change transport mode event.

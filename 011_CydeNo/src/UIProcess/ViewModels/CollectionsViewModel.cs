@@ -23,7 +23,7 @@ namespace CydeNo.UIProcess.ViewModels
     using UIComponents.ExpCompHeaders;
     using UIComponents.Helper;
     using UIComponents.InfoBubble.Data;
-    using UIComponents.MapEngines.NMAA.AppLayers;
+    using static UIComponents.MapEngines.NMAA.AppLayers;
     using UIProcess.Commands;
 
     /// <summary>

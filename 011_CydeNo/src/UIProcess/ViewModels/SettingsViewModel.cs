@@ -8,7 +8,7 @@ using System.Windows;
 using Microsoft.Phone.Tasks;
 using CydeNo.UIComponents.Helper;
 using CydeNo.Extensions;
-using HERE.Account.Phone.AccountManager;
+using static HERE.Account.Phone.AccountManager;
 
 namespace CydeNo.UIProcess.ViewModels
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using HERE.Account.Phone.AccountManager;
+using static HERE.Account.Phone.AccountManager;
 using HERE.Common;
 using HERE.Account;
 using CydeNo.Services;

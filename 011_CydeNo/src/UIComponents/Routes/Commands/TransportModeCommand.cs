@@ -8,7 +8,7 @@ namespace CydeNo.UIComponents.Routes.Commands
 {
     using System;
     using System.Windows.Input;
-    using RouteEngines.RouteProvider;
+    using static RouteEngines.RouteProvider;
 
     /// <summary>
     /// Command that will be attached to the UI.

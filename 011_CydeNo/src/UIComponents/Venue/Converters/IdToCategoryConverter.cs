@@ -2,7 +2,7 @@ using Microsoft.Phone.Maps.Controls;
 using CydeNo.OneWorld.Venue.Utils;
 using CydeNo.Services.Entities.Place;
 using CydeNo.Services.Extensions;
-using CydeNo.Services.Helper;
+using static CydeNo.Services.Helper;
 using CydeNo.UIComponents.Helper;
 using System;
 using System.Windows.Data;
