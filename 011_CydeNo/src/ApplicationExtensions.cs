@@ -145,7 +145,7 @@ namespace CydeNo
             Application.Current.RemoveCurrentPageAfterNavigation();
             rootFrame.Navigate(CydeNo.Navigation.Mapper.MapUriMapper.Uri);
             // Set after Navigate is called; the navigation itself completes asynchronously.
-            Maps.Navigation.Mapper.NokiaUriMapper.StartupUriHandled = true;
+            Navigation.Mapper.NokiaUriMapper.StartupUriHandled = true;
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace CydeNo.UIProcess
 
         protected override string GetPageTitle()
         {
-            return Maps.i18n.LocalizedResourceStrings.EDITPLACENAMEPAGE_TITLE;
+            return i18n.LocalizedResourceStrings.EDITPLACENAMEPAGE_TITLE;
         }
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
