@@ -9,12 +9,14 @@ namespace HERE.Account.Implementation
     using Exceptions;
 
     using HERE.Account.Model;
+    using Model = HERE.Account.Model;
 
     using HERE.Common;
 
     using Network;
 
     using Analytics;
+    using HERE.Analytics;
 
     /// <summary>
     /// The service that handles accounts
@@ -258,7 +260,7 @@ namespace HERE.Account.Implementation
                         throw new AccountAlreadyExistsException();
 
                     default:
-                        switch (exception.StatusCode)
+                        switch ((RequestErrorCategory)exception.StatusCode)
                         {
                             // A conflict status without the AccountAlreadyExists error type is
                             // mapped to the same exception.
@@ -912,7 +914,7 @@ namespace HERE.Account.Implementation
                         return;
                 }
 
-                switch (exception.StatusCode)
+                switch ((RequestErrorCategory)exception.StatusCode)
                 {
                     case RequestErrorCategory.AuthenticationError:
                         return;
