@@ -32,7 +32,7 @@ namespace EvvoLor
     /// MelsanorRequestHandle, report through the callback, and default to AutomaticScope. The
     /// collection queries and local operations return their results directly.
     /// </summary>
-    public interface IMelsanorClient
+    public interface IScbeClient
     {
         #region Request Tokens
         // Current Bearer Token
@@ -56,77 +56,77 @@ namespace EvvoLor
 
         #region CRUD Operations
         // Delete local and remote version of object
-        MelsanorRequestHandle Delete<T>(T localObject, Action<MelsanorResponse> callback, OperationScope scope = OperationScope.AutomaticScope) where T : MelsanorObject, new();
+        ScbeRequestHandle Delete<T>(T localObject, Action<ScbeResponse> callback, OperationScope scope = OperationScope.AutomaticScope) where T : ScbeObject, new();
 
         // Delete all data for user
-        MelsanorRequestHandle DeleteUserData<T>(Action<MelsanorResponse> callback, OperationScope scope = OperationScope.AutomaticScope) where T : MelsanorObject, new();
+        ScbeRequestHandle DeleteUserData<T>(Action<ScbeResponse> callback, OperationScope scope = OperationScope.AutomaticScope) where T : ScbeObject, new();
 
         // Register list of local objects (create in EvvoLor and at local if enabled)
-        MelsanorRequestHandle Register<T>(List<T> localObjects, Action<MelsanorMultiCreateResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : MelsanorObject, new();
+        ScbeRequestHandle Register<T>(List<T> localObjects, Action<ScbeMultiCreateResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : ScbeObject, new();
 
         // Register local object (create in EvvoLor and at local if enabled)
-        MelsanorRequestHandle Register<T>(T localObject, Action<MelsanorResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : MelsanorObject, new();
+        ScbeRequestHandle Register<T>(T localObject, Action<ScbeResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : ScbeObject, new();
 
         // Retrieve all instances of type T
-        MelsanorRequestHandle RetrieveAll<T>(Action<MelsanorListResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : MelsanorObject, new();
+        ScbeRequestHandle RetrieveAll<T>(Action<ScbeListResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : ScbeObject, new();
 
         // Retrieve instance of MelsanorObject of type T
-        MelsanorRequestHandle RetrieveById<T>(string id, Action<MelsanorResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : MelsanorObject, new();
+        ScbeRequestHandle RetrieveById<T>(string id, Action<ScbeResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : ScbeObject, new();
 
         // Update local and remote version of object
-        MelsanorRequestHandle Update<T>(T localObject, Action<MelsanorResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : MelsanorObject, new();
+        ScbeRequestHandle Update<T>(T localObject, Action<ScbeResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : ScbeObject, new();
         #endregion
 
         #region Collection Operations
         // Add a MelsanorObject to a given collection
-        MelsanorRequestHandle AddToCollection<T>(Collection collection, T localObject, Action<MelsanorResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : MelsanorObject, new();
+        ScbeRequestHandle AddToCollection<T>(Collection collection, T localObject, Action<ScbeResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : ScbeObject, new();
 
         // Remove a MelsanorObject from a given collection
-        MelsanorRequestHandle RemoveFromCollection<T>(Collection collection, T localObject, Action<MelsanorResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : MelsanorObject, new();
+        ScbeRequestHandle RemoveFromCollection<T>(Collection collection, T localObject, Action<ScbeResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : ScbeObject, new();
 
         // Retrieve local collections members
-        List<T> RetrieveCollectionMembers<T>(Collection collection) where T : MelsanorObject, new();
+        List<T> RetrieveCollectionMembers<T>(Collection collection) where T : ScbeObject, new();
 
         // Retrieve local collections for object
-        List<Collection> RetrieveCollections<T>(T localObject) where T : MelsanorObject, new();
+        List<Collection> RetrieveCollections<T>(T localObject) where T : ScbeObject, new();
         #endregion
 
         #region Synchronization
         // Synchronize local objects with backend server.
-        MelsanorRequestHandle Synchronize<T>(Action<MelsanorSynchronizeResponse<T>> callback) where T : MelsanorObject, new();
+        ScbeRequestHandle Synchronize<T>(Action<ScbeSynchronizeResponse<T>> callback) where T : ScbeObject, new();
         #endregion
 
         #region Advanced Use Cases
         // Retrieve all instances of type T with a given parent type and parent ID
-        MelsanorRequestHandle RetrieveChildren<T>(string parentType, string parentId, Action<MelsanorListResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : MelsanorObject, new();
+        ScbeRequestHandle RetrieveChildren<T>(string parentType, string parentId, Action<ScbeListResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : ScbeObject, new();
 
         // Retrieve collection
-        MelsanorRequestHandle RetrieveCollectionMembersUsingAccessKey<T>(string accessKeyId, Action<MelsanorListResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : MelsanorObject, new();
+        ScbeRequestHandle RetrieveCollectionMembersUsingAccessKey<T>(string accessKeyId, Action<ScbeListResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : ScbeObject, new();
 
         // Retrieve using access key
-        MelsanorRequestHandle RetrieveUsingAccessKey<T>(string accessKeyId, Action<MelsanorResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : MelsanorObject, new();
+        ScbeRequestHandle RetrieveUsingAccessKey<T>(string accessKeyId, Action<ScbeResponse<T>> callback, OperationScope scope = OperationScope.AutomaticScope) where T : ScbeObject, new();
 
         // Retrieves all instances of type T created by anyone with the creator_ignore field turned off.
-        MelsanorRequestHandle RetrieveShared<T>(Action<MelsanorListResponse<T>> callback) where T : MelsanorObject, new();
+        ScbeRequestHandle RetrieveShared<T>(Action<ScbeListResponse<T>> callback) where T : ScbeObject, new();
         #endregion
 
         #region Notifications
         // Request to receive Notifications
-        MelsanorRequestHandle RequestNotifications(string appChannelName, string emailAddress, string language, string phone, Action<MelsanorNotificationResponse> callback);
+        ScbeRequestHandle RequestNotifications(string appChannelName, string emailAddress, string language, string phone, Action<ScbeNotificationResponse> callback);
         #endregion
 
         #region Local Operations
         // Return count of objects of given type
-        int Count<T>() where T : MelsanorObject, new();
+        int Count<T>() where T : ScbeObject, new();
 
         // Local only version of RetrieveByID
-        T LocalMelsanorObject<T>(int localId) where T : MelsanorObject, new();
+        T LocalScbeObject<T>(int localId) where T : ScbeObject, new();
 
         // Local only version of LastSyncTime, requires synchronization to be active to decorate
-        long RetrieveLastSyncTime<T>() where T : MelsanorObject, new();
+        long RetrieveLastSyncTime<T>() where T : ScbeObject, new();
 
         // Update the last sync time
-        void UpdateLastSyncTimeLocal<T>(long lastSyncTime) where T : MelsanorObject, new();
+        void UpdateLastSyncTimeLocal<T>(long lastSyncTime) where T : ScbeObject, new();
         #endregion
 
     }

@@ -13,9 +13,9 @@ namespace EvvoLor
     /// Registers this device for push notifications and reports the outcome through Callback.
     /// ChannelName, ChannelUri and PushChannel are static, so every instance shares one channel.
     /// </summary>
-    public class MelsanorClientNotify
+    public class ScbeClientNotify
     {
-        public MelsanorClientNotify(MelsanorClient client, string emailAddress, string language, string phone, Action<MelsanorNotificationResponse> callback)
+        public ScbeClientNotify(ScbeClient client, string emailAddress, string language, string phone, Action<ScbeNotificationResponse> callback)
         {
             this.Client = client;
             this.EmailAddress = emailAddress;
@@ -24,8 +24,8 @@ namespace EvvoLor
             this.Callback = callback;
         }
 
-        internal MelsanorClient Client { get; set; }
-        internal Action<MelsanorNotificationResponse> Callback { get; set; }
+        internal ScbeClient Client { get; set; }
+        internal Action<ScbeNotificationResponse> Callback { get; set; }
         internal string EmailAddress { get; set; }
         internal string Language { get; set; }
         internal string Phone { get; set; }
@@ -113,7 +113,7 @@ namespace EvvoLor
             }
             catch(Exception ex)
             {
-                MelsanorResponseDispatcher.DispatchResponse(new MelsanorNotificationResponse() { ErrorException = new InvalidOperationException("Exception in ProcessNotificationSubscriber(): " + ex.Message) }, Callback);
+                ScbeResponseDispatcher.DispatchResponse(new ScbeNotificationResponse() { ErrorException = new InvalidOperationException("Exception in ProcessNotificationSubscriber(): " + ex.Message) }, Callback);
             }
             // Handlers detach after the first Uri or error, so later Uri changes are not reported
             // to this instance.
@@ -126,7 +126,7 @@ namespace EvvoLor
 
         private void PushChannel_ErrorOccurred(object sender, NotificationChannelErrorEventArgs e)
         {
-                MelsanorResponseDispatcher.DispatchResponse(new MelsanorNotificationResponse() { ErrorException = new InvalidOperationException(
+                ScbeResponseDispatcher.DispatchResponse(new ScbeNotificationResponse() { ErrorException = new InvalidOperationException(
                     string.Format("A push notification error occurred. ErrorType: {0} Message: {1} ErrorCode: {2} ErrorAdditionalData: {3}", e.ErrorType, e.Message, e.ErrorCode, e.ErrorAdditionalData)) }, Callback);
             if(PushChannel != null)
             {
@@ -150,7 +150,7 @@ namespace EvvoLor
             NS.channelName = null;
             Client.Update(NS, updateRemoteResponse =>
             {
-                if (updateRemoteResponse.Status != MelsanorResponseStatus.Completed)
+                if (updateRemoteResponse.Status != ScbeResponseStatus.Completed)
                 {
                     // For registration, the composite id is dropped and userId and channelName are
                     // sent instead.
@@ -162,7 +162,7 @@ namespace EvvoLor
                     {
                         if (Callback != null)
                         {
-                            MelsanorResponseDispatcher.DispatchResponse(CopyResponse(registerRemoteResponse), Callback);
+                            ScbeResponseDispatcher.DispatchResponse(CopyResponse(registerRemoteResponse), Callback);
                         }
                     }, OperationScope.RemoteScope);
                 }
@@ -170,19 +170,19 @@ namespace EvvoLor
                 {
                     if (Callback != null)
                     {
-                        MelsanorResponseDispatcher.DispatchResponse(CopyResponse(updateRemoteResponse), Callback);
+                        ScbeResponseDispatcher.DispatchResponse(CopyResponse(updateRemoteResponse), Callback);
                     }
                 }
             }, OperationScope.RemoteScope);
         }
 
-        private MelsanorNotificationResponse CopyResponse(MelsanorResponse<NotificationSubscriber> NSResponse)
+        private ScbeNotificationResponse CopyResponse(ScbeResponse<NotificationSubscriber> NSResponse)
         {
             // Attaches the shared channel as it stands at the moment the response is copied.
-            return new MelsanorNotificationResponse(NSResponse) { Data = NSResponse.Data, Channel = PushChannel };
+            return new ScbeNotificationResponse(NSResponse) { Data = NSResponse.Data, Channel = PushChannel };
         }
 
-        private NotificationSubscriber GetNewNS(MelsanorClient client, string channelUri)
+        private NotificationSubscriber GetNewNS(ScbeClient client, string channelUri)
         {
             // The id joins the user and channel name with a comma. For example, UserId "u7" and
             // ChannelName "places" give "u7,places", and a null UserId gives ",places".
@@ -194,7 +194,7 @@ namespace EvvoLor
             // Reusing a cached localId lets the local update below target the existing record.
             Client.RetrieveById(NS.id, retrieveLocalResponse =>
             {
-                if (retrieveLocalResponse.Status == MelsanorResponseStatus.Completed)
+                if (retrieveLocalResponse.Status == ScbeResponseStatus.Completed)
                 {
                     NS.localId = retrieveLocalResponse.Data.localId;
                 }
@@ -203,7 +203,7 @@ namespace EvvoLor
             {
                 // If the local update does not complete, the record is registered locally instead,
                 // and that result is ignored.
-                if (updateLocalResponse.Status != MelsanorResponseStatus.Completed)
+                if (updateLocalResponse.Status != ScbeResponseStatus.Completed)
                 {
                     Client.Register(NS, registerLocalResponse =>
                     {

@@ -3,7 +3,7 @@ namespace EvvoLor
     /// <summary>
     /// Selects which backend deployment the client talks to.
     /// </summary>
-    public enum MelsanorEnvironment
+    public enum ScbeEnvironment
     {
         /// <summary>
         /// Still usable but raises a compiler warning (error flag false), so existing callers keep

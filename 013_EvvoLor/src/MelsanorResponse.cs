@@ -10,7 +10,7 @@ namespace EvvoLor
     /// Type representing a pending server request.  Allows the client to subsequently abort
     /// the request.
     /// </summary>
-    public class MelsanorRequestHandle
+    public class ScbeRequestHandle
     {
         /// <summary>
         /// Package-internal use.  Contains the native web request handle.
@@ -35,7 +35,7 @@ namespace EvvoLor
     /// <summary>
     /// Response structure for completion of server calls that return one object.
     /// </summary>
-    public class MelsanorResponse<T> : MelsanorResponse
+    public class ScbeResponse<T> : ScbeResponse
     {
         /// <summary>
         /// A MelsanorObject that was returned as a server response.
@@ -46,12 +46,12 @@ namespace EvvoLor
     /// <summary>
     /// Response structure for completion of server calls that return a list of objects.
     /// </summary>
-    public class MelsanorListResponse<T> : MelsanorResponse
+    public class ScbeListResponse<T> : ScbeResponse
     {
         /// <summary>
         /// Creates a response with an empty list.
         /// </summary>
-        public MelsanorListResponse()
+        public ScbeListResponse()
         {
             // Starts non-null so callers can enumerate Data even when the server returned no
             // elements.
@@ -85,12 +85,12 @@ namespace EvvoLor
     /// call will retrieve server changes to the dataobject in either the creates, updates, or deletes lists
     /// depending on what happened to the data object on the server.
     /// </summary>
-    public class MelsanorSynchronizeResponse<T> : MelsanorResponse
+    public class ScbeSynchronizeResponse<T> : ScbeResponse
     {
         /// <summary>
         /// Create an empty response
         /// </summary>
-		public MelsanorSynchronizeResponse() : this(null)
+		public ScbeSynchronizeResponse() : this(null)
         {
         }
 
@@ -98,12 +98,12 @@ namespace EvvoLor
         /// Create a response from an existing basic response object
         /// </summary>
         /// <param name="other">The server response that initiated the operation on which this response object is based</param>
-        public MelsanorSynchronizeResponse(MelsanorResponse other)
+        public ScbeSynchronizeResponse(ScbeResponse other)
             : base(other)
         {
             // Only another synchronize response of the same element type carries lists to share;
             // any other response, or null, yields three fresh empty lists.
-            var copy = other as MelsanorSynchronizeResponse<T>;
+            var copy = other as ScbeSynchronizeResponse<T>;
             if (copy == null)
             {
                 // Never left null, so callers can iterate New, Updated and Deleted without
@@ -231,12 +231,12 @@ namespace EvvoLor
     /// <summary>
     /// Response structure from multi create call
     /// </summary>
-    public class MelsanorMultiCreateResponse<T> : MelsanorResponse
+    public class ScbeMultiCreateResponse<T> : ScbeResponse
     {
         /// <summary>
         /// Initialize the lists
         /// </summary>
-        public MelsanorMultiCreateResponse()
+        public ScbeMultiCreateResponse()
         {
             // Both lists start empty so a call with no failures leaves Errors empty rather than
             // null.

@@ -3,7 +3,7 @@ namespace EvvoLor
     /// <summary>
     /// None is zero, so a default-initialised status reads as not yet finished.
     /// </summary>
-    public enum MelsanorResponseStatus
+    public enum ScbeResponseStatus
     {
         None = 0,
         /// <summary>

@@ -17,16 +17,16 @@ namespace EvvoLor.Async
         /// </summary>
         private static async Task<T> RunSequentialOperationAsync<T>(Action<Action<T>> action)
         {
-            if (MelsanorClient.asyncTask != null)
-                await MelsanorClient.asyncTask.ConfigureAwait(continueOnCapturedContext: false);
+            if (ScbeClient.asyncTask != null)
+                await ScbeClient.asyncTask.ConfigureAwait(continueOnCapturedContext: false);
             var tcs = new TaskCompletionSource<T>();
             // The stored task is the Task.Run task, so a later caller waits until the client
             // method has returned and the action has finished.
-            MelsanorClient.asyncTask = Task.Run(() => action(response =>
+            ScbeClient.asyncTask = Task.Run(() => action(response =>
             {
                 // Cleared before SetResult, so code resumed by the result that starts the next
                 // operation finds no pending task to wait on.
-                MelsanorClient.asyncTask = null;
+                ScbeClient.asyncTask = null;
                 tcs.SetResult(response);
             }));
             await tcs.Task.ConfigureAwait(false);
@@ -34,87 +34,87 @@ namespace EvvoLor.Async
             return tcs.Task.Result;
         }
 
-        public static async Task<MelsanorResponse<T>> RegisterAsync<T>(this MelsanorClient client,
-            T localObject) where T : MelsanorObject, new()
+        public static async Task<ScbeResponse<T>> RegisterAsync<T>(this ScbeClient client,
+            T localObject) where T : ScbeObject, new()
         {
-            var response = await RunSequentialOperationAsync<MelsanorResponse<T>>(callback =>
+            var response = await RunSequentialOperationAsync<ScbeResponse<T>>(callback =>
                 client.Register(localObject, callback, OperationScope.LocalScope)).ConfigureAwait(false);
             return response;
         }
 
-        public static async Task<MelsanorMultiCreateResponse<T>> RegisterAsync<T>(this MelsanorClient client,
-            System.Collections.Generic.List<T> localObjects) where T : MelsanorObject, new()
+        public static async Task<ScbeMultiCreateResponse<T>> RegisterAsync<T>(this ScbeClient client,
+            System.Collections.Generic.List<T> localObjects) where T : ScbeObject, new()
         {
-            var response = await RunSequentialOperationAsync<MelsanorMultiCreateResponse<T>>(callback =>
+            var response = await RunSequentialOperationAsync<ScbeMultiCreateResponse<T>>(callback =>
                 client.Register(localObjects, callback, OperationScope.LocalScope)).ConfigureAwait(false);
             return response;
         }
 
-        public static async Task<MelsanorListResponse<T>> RetrieveAllAsync<T>(this MelsanorClient client) where T : MelsanorObject, new()
+        public static async Task<ScbeListResponse<T>> RetrieveAllAsync<T>(this ScbeClient client) where T : ScbeObject, new()
         {
-            var response = await RunSequentialOperationAsync<MelsanorListResponse<T>>(callback => 
+            var response = await RunSequentialOperationAsync<ScbeListResponse<T>>(callback => 
                 client.RetrieveAll<T>(callback, OperationScope.LocalScope)).ConfigureAwait(false);
             return response;
         }
 
-        public static async Task<MelsanorResponse<T>> RetrieveByIdAsync<T>(this MelsanorClient client,
-            string id) where T : MelsanorObject, new()
+        public static async Task<ScbeResponse<T>> RetrieveByIdAsync<T>(this ScbeClient client,
+            string id) where T : ScbeObject, new()
         {
-            var response = await RunSequentialOperationAsync<MelsanorResponse<T>>(callback => 
+            var response = await RunSequentialOperationAsync<ScbeResponse<T>>(callback => 
                 client.RetrieveById<T>(id, callback, OperationScope.LocalScope)).ConfigureAwait(false);
             return response;
         }
 
-        public static async Task<MelsanorResponse<T>> UpdateAsync<T>(this MelsanorClient client,
-            T localObject) where T : MelsanorObject, new()
+        public static async Task<ScbeResponse<T>> UpdateAsync<T>(this ScbeClient client,
+            T localObject) where T : ScbeObject, new()
         {
-            var response = await RunSequentialOperationAsync<MelsanorResponse<T>>(callback =>
+            var response = await RunSequentialOperationAsync<ScbeResponse<T>>(callback =>
                 client.Update(localObject, callback, OperationScope.LocalScope)).ConfigureAwait(false);
             return response;
         }
 
-        public static async Task<MelsanorResponse> DeleteAsync<T>(this MelsanorClient client,
-            T localObject) where T : MelsanorObject, new()
+        public static async Task<ScbeResponse> DeleteAsync<T>(this ScbeClient client,
+            T localObject) where T : ScbeObject, new()
         {
-            var response = await RunSequentialOperationAsync<MelsanorResponse>(callback =>
+            var response = await RunSequentialOperationAsync<ScbeResponse>(callback =>
                 client.Delete(localObject, callback, OperationScope.LocalScope)).ConfigureAwait(false);
             return response;
         }
 
-        public static async Task<MelsanorResponse> DeleteUserDataAsync<T>(this MelsanorClient client) where T : MelsanorObject, new()
+        public static async Task<ScbeResponse> DeleteUserDataAsync<T>(this ScbeClient client) where T : ScbeObject, new()
         {
-            var response = await RunSequentialOperationAsync<MelsanorResponse>(callback =>
+            var response = await RunSequentialOperationAsync<ScbeResponse>(callback =>
                 client.DeleteUserData<T>(callback, OperationScope.LocalScope)).ConfigureAwait(false);
             return response;
         }
 
-        public static async Task<MelsanorResponse<T>> AddToCollectionAsync<T>(this MelsanorClient client,
-            Collection collection, T localObject) where T : MelsanorObject, new()
+        public static async Task<ScbeResponse<T>> AddToCollectionAsync<T>(this ScbeClient client,
+            Collection collection, T localObject) where T : ScbeObject, new()
         {
-            var response = await RunSequentialOperationAsync<MelsanorResponse<T>>(callback =>
+            var response = await RunSequentialOperationAsync<ScbeResponse<T>>(callback =>
                 client.AddToCollection(collection, localObject, callback, OperationScope.LocalScope)).ConfigureAwait(false);
             return response;
         }
 
-        public static async Task<MelsanorResponse<T>> RemoveFromCollectionAsync<T>(this MelsanorClient client,
-            Collection collection, T localObject) where T : MelsanorObject, new()
+        public static async Task<ScbeResponse<T>> RemoveFromCollectionAsync<T>(this ScbeClient client,
+            Collection collection, T localObject) where T : ScbeObject, new()
         {
-            var response = await RunSequentialOperationAsync<MelsanorResponse<T>>(callback =>
+            var response = await RunSequentialOperationAsync<ScbeResponse<T>>(callback =>
                 client.RemoveFromCollection(collection, localObject, callback, OperationScope.LocalScope)).ConfigureAwait(false);
             return response;
         }
 
-        public static async Task<MelsanorSynchronizeResponse<T>> SynchronizeAsync<T>(this MelsanorClient client) where T : MelsanorObject, new()
+        public static async Task<ScbeSynchronizeResponse<T>> SynchronizeAsync<T>(this ScbeClient client) where T : ScbeObject, new()
         {
-            var response = await RunSequentialOperationAsync<MelsanorSynchronizeResponse<T>>(callback => 
+            var response = await RunSequentialOperationAsync<ScbeSynchronizeResponse<T>>(callback => 
                 client.Synchronize<T>(callback)).ConfigureAwait(false);
             return response;
         }
 
-        public static async Task<MelsanorNotificationResponse> RequestNotificationsAsync(this MelsanorClient client,
+        public static async Task<ScbeNotificationResponse> RequestNotificationsAsync(this ScbeClient client,
             string appChannelName, string emailAddress, string language, string phone)
         {
-            var response = await RunSequentialOperationAsync<MelsanorNotificationResponse>(callback =>
+            var response = await RunSequentialOperationAsync<ScbeNotificationResponse>(callback =>
                 client.RequestNotifications(appChannelName, emailAddress, language, phone, callback)).ConfigureAwait(false);
             return response;
         }

@@ -13,32 +13,32 @@ namespace EvvoLor.Backends
         /// <summary>
         /// Creates a single object. The callback receives the typed result.
         /// </summary>
-        void Register<T>(MelsanorRequestHandle melsanorReqHandle, T localObject, Action<MelsanorResponse<T>> callback) where T : MelsanorObject, new();
+        void Register<T>(ScbeRequestHandle melsanorReqHandle, T localObject, Action<ScbeResponse<T>> callback) where T : ScbeObject, new();
         /// <summary>
         /// Batch creation. The callback gets a multi-create response rather than one response per
         /// object.
         /// </summary>
-        void Register<T>(MelsanorRequestHandle melsanorReqHandle, List<T> localObjects, Action<MelsanorMultiCreateResponse<T>> callback) where T : MelsanorObject, new();
+        void Register<T>(ScbeRequestHandle melsanorReqHandle, List<T> localObjects, Action<ScbeMultiCreateResponse<T>> callback) where T : ScbeObject, new();
         /// <summary>
         /// The filter flags narrow the query, for example to deleted items, children of a parent,
         /// or access-key lookups.
         /// </summary>
-        void RetrieveAll<T>(MelsanorRequestHandle melsanorReqHandle, Action<MelsanorListResponse<T>> callback, FilterOptions filter) where T : MelsanorObject, new();
+        void RetrieveAll<T>(ScbeRequestHandle melsanorReqHandle, Action<ScbeListResponse<T>> callback, FilterOptions filter) where T : ScbeObject, new();
         /// <summary>
         /// Same filter semantics as RetrieveAll, applied to a single id.
         /// </summary>
-        void RetrieveById<T>(MelsanorRequestHandle melsanorReqHandle, string id, Action<MelsanorResponse<T>> callback, FilterOptions filter) where T : MelsanorObject, new();
-        void Update<T>(MelsanorRequestHandle melsanorReqHandle, T localObject, Action<MelsanorResponse<T>> callback) where T : MelsanorObject, new();
+        void RetrieveById<T>(ScbeRequestHandle melsanorReqHandle, string id, Action<ScbeResponse<T>> callback, FilterOptions filter) where T : ScbeObject, new();
+        void Update<T>(ScbeRequestHandle melsanorReqHandle, T localObject, Action<ScbeResponse<T>> callback) where T : ScbeObject, new();
         /// <summary>
         /// Delete and DeleteUserData report an untyped response, since no object is returned.
         /// </summary>
-        void Delete<T>(MelsanorRequestHandle melsanorReqHandle, T localObject, Action<MelsanorResponse> callback) where T : MelsanorObject, new();
-        void DeleteUserData<T>(MelsanorRequestHandle melsanorReqHandle, Action<MelsanorResponse> callback) where T : MelsanorObject, new();
+        void Delete<T>(ScbeRequestHandle melsanorReqHandle, T localObject, Action<ScbeResponse> callback) where T : ScbeObject, new();
+        void DeleteUserData<T>(ScbeRequestHandle melsanorReqHandle, Action<ScbeResponse> callback) where T : ScbeObject, new();
         /// <summary>
         /// Collection membership changes return the affected object through a typed response.
         /// </summary>
-        void AddToCollection<T>(MelsanorRequestHandle melsanorReqHandle, Collection collection, T localObject, Action<MelsanorResponse<T>> callback) where T : MelsanorObject, new();
-        void RemoveFromCollection<T>(MelsanorRequestHandle melsanorReqHandle, Collection collection, T localObject, Action<MelsanorResponse<T>> callback) where T : MelsanorObject, new();
+        void AddToCollection<T>(ScbeRequestHandle melsanorReqHandle, Collection collection, T localObject, Action<ScbeResponse<T>> callback) where T : ScbeObject, new();
+        void RemoveFromCollection<T>(ScbeRequestHandle melsanorReqHandle, Collection collection, T localObject, Action<ScbeResponse<T>> callback) where T : ScbeObject, new();
 
     }
 }

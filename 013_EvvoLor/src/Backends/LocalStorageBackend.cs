@@ -11,7 +11,7 @@ using EvvoLor.JsonConverter;
 using EvvoLor.Dispatch;
 namespace EvvoLor.Backends
 {
-    abstract class LocalStorageBackend : MelsanorBackend
+    abstract class LocalStorageBackend : ScbeBackend
     {
         protected ObjectCache businessObjectCache;
 
@@ -60,10 +60,10 @@ namespace EvvoLor.Backends
         /// Null ids and collection strings are stored as "", so the columns never hold null. The
         /// type column always comes from T, not from the object's runtime type.
         /// </summary>
-        protected static void SyncDataObjectWithBusinessObject<T>(IMelsanorDataObject dataObject, T businessObject) where T: MelsanorObject, new ()
+        protected static void SyncDataObjectWithBusinessObject<T>(IMelsanorDataObject dataObject, T businessObject) where T: ScbeObject, new ()
         {
             dataObject.creatorId = businessObject.creatorId == null ? "" : businessObject.creatorId;
-            dataObject.type = EvvoLor.DataModel.MelsanorObject.MelsanorTypeName(typeof(T));
+            dataObject.type = EvvoLor.DataModel.ScbeObject.ScbeTypeName(typeof(T));
             dataObject.id = businessObject.id == null ? "" : businessObject.id;
             dataObject.clientId = businessObject.clientId;
             dataObject.deleted = businessObject.deleted;
@@ -71,10 +71,10 @@ namespace EvvoLor.Backends
             dataObject.localCollectionId = businessObject.localCollectionId == null ? "" : businessObject.localCollectionId;
             dataObject.localCollectionIdAdded = businessObject.localCollectionIdAdded == null ? "" : businessObject.localCollectionIdAdded;
             dataObject.localCollectionIdRemoved = businessObject.localCollectionIdRemoved == null ? "" : businessObject.localCollectionIdRemoved;
-            dataObject.data = EvvoLor.JsonConverter.MelsanorJsonConverter.Serialize(businessObject);
+            dataObject.data = EvvoLor.JsonConverter.ScbeJsonConverter.Serialize(businessObject);
         }
 
-        private static void SyncBusinessObjectWithDataObject<T>(T businessObject, IMelsanorDataObject dataObject) where T : MelsanorObject, new()
+        private static void SyncBusinessObjectWithDataObject<T>(T businessObject, IMelsanorDataObject dataObject) where T : ScbeObject, new()
         {
             businessObject.localId = dataObject.localId;
             businessObject.clientId = dataObject.clientId;
@@ -85,7 +85,7 @@ namespace EvvoLor.Backends
             businessObject.localCollectionIdRemoved = dataObject.localCollectionIdRemoved;
         }
 
-        private T melsanorDataObjectToBusinessObject<T>(IMelsanorDataObject dataObject) where T : MelsanorObject, new ()
+        private T melsanorDataObjectToBusinessObject<T>(IMelsanorDataObject dataObject) where T : ScbeObject, new ()
         {
             if (dataObject == null)
             {
@@ -102,7 +102,7 @@ namespace EvvoLor.Backends
                 businessObject = new T();
                 // The business object is rebuilt from the serialized data column, then the
                 // local-only fields are copied over from their own columns.
-                businessObject = MelsanorJsonConverter.Deserialize<T>(dataObject.data);
+                businessObject = ScbeJsonConverter.Deserialize<T>(dataObject.data);
                 SyncBusinessObjectWithDataObject(businessObject, dataObject);
                 businessObjectCache.Add(dataObject.clientId, businessObject);
             }
@@ -111,7 +111,7 @@ namespace EvvoLor.Backends
         }
 
         private List<T> melsanorDataObjectsToBusinessObjects<T>(List<IMelsanorDataObject> dataObjects)
-            where T : MelsanorObject, new ()
+            where T : ScbeObject, new ()
         {
             var localObjects = new List<T>();
             foreach (var obj in dataObjects)
@@ -127,19 +127,19 @@ namespace EvvoLor.Backends
         /// Set the field localId with an integer id
         /// Set the clientId field with a unique string
         /// </summary>
-        public override void Register<T>(MelsanorRequestHandle melsanorReqHandle, T localObject, Action<MelsanorResponse<T>> callback)
+        public override void Register<T>(ScbeRequestHandle melsanorReqHandle, T localObject, Action<ScbeResponse<T>> callback)
         {
-            var response = new MelsanorResponse<T>();
+            var response = new ScbeResponse<T>();
             response.RequestHandle = melsanorReqHandle;
-            response.Status = MelsanorResponseStatus.Completed;
+            response.Status = ScbeResponseStatus.Completed;
 
             // A positive localId marks an object that is already stored, so registering it again
             // is refused before anything is written.
             if (localObject.localId > 0)
             {
                 response.ErrorException = new ArgumentException("Attemping to register already registered object");
-                response.Status = MelsanorResponseStatus.Error;
-                MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+                response.Status = ScbeResponseStatus.Error;
+                ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
                 return;
             }
 
@@ -149,7 +149,7 @@ namespace EvvoLor.Backends
 
             // The limit is enforced here only when there is no web request, and with a margin of
             // 10, so offline registration does not trim on every insert.
-            if (MelsanorObject.SupportsMemberLimit(typeof(T)))
+            if (ScbeObject.SupportsMemberLimit(typeof(T)))
             {
                 if (melsanorReqHandle == null || melsanorReqHandle.WebRequest == null)
                 {
@@ -161,19 +161,19 @@ namespace EvvoLor.Backends
             localObject.localId = sdo.localId;
             localObject.clientId = sdo.clientId;
 
-            if (response.Status == MelsanorResponseStatus.Completed)
+            if (response.Status == ScbeResponseStatus.Completed)
             {
                 response.Data = localObject;
             }
 
-            MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+            ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
         }
 
-        public override void Register<T>(MelsanorRequestHandle melsanorReqHandle, List<T> localObjects, Action<MelsanorMultiCreateResponse<T>> callback)
+        public override void Register<T>(ScbeRequestHandle melsanorReqHandle, List<T> localObjects, Action<ScbeMultiCreateResponse<T>> callback)
         {
-            var response = new MelsanorMultiCreateResponse<T>();
+            var response = new ScbeMultiCreateResponse<T>();
             response.RequestHandle = melsanorReqHandle;
-            response.Status = MelsanorResponseStatus.Completed;
+            response.Status = ScbeResponseStatus.Completed;
 
             // All objects are checked before any insert, so a single registered object rejects the
             // whole batch and nothing is written.
@@ -182,8 +182,8 @@ namespace EvvoLor.Backends
                 if (localObject.localId > 0)
                 {
                     response.ErrorException = new ArgumentException("Attemping to register already registered object");
-                    response.Status = MelsanorResponseStatus.Error;
-                    MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+                    response.Status = ScbeResponseStatus.Error;
+                    ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
                     return;
                 }
             }
@@ -198,7 +198,7 @@ namespace EvvoLor.Backends
 
             InsertListDB(sdoList, response);
 
-            if (MelsanorObject.SupportsMemberLimit(typeof(T)))
+            if (ScbeObject.SupportsMemberLimit(typeof(T)))
             {
                 if (melsanorReqHandle == null || melsanorReqHandle.WebRequest == null)
                 {
@@ -218,17 +218,17 @@ namespace EvvoLor.Backends
             sdoList.Clear();
             sdoList = null;
 
-            if (response.Status == MelsanorResponseStatus.Completed)
+            if (response.Status == ScbeResponseStatus.Completed)
             {
                 response.Data = localObjects;
             }
 
-            MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+            ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
         }
 
-        public override void RetrieveAll<T>(MelsanorRequestHandle melsanorReqHandle, Action<MelsanorListResponse<T>> callback, FilterOptions filter)
+        public override void RetrieveAll<T>(ScbeRequestHandle melsanorReqHandle, Action<ScbeListResponse<T>> callback, FilterOptions filter)
         {
-            String typeName = MelsanorObject.MelsanorTypeName(typeof(T));
+            String typeName = ScbeObject.ScbeTypeName(typeof(T));
 
             List<IMelsanorDataObject> dataObjects = RetrieveAllDB(filter, typeName);
 
@@ -243,7 +243,7 @@ namespace EvvoLor.Backends
             // before limit trimming so duplicates do not count toward the kept items.
             localObjects = localObjects.GroupBy(x => x.clientId).Select(x => x.First()).ToList();
 
-            if (MelsanorObject.SupportsMemberLimit(typeof(T)))
+            if (ScbeObject.SupportsMemberLimit(typeof(T)))
             {
                 localObjects = EnforceMemberLimit<T>(localObjects);
             }
@@ -252,41 +252,41 @@ namespace EvvoLor.Backends
             // set before this flag is used.
             if ((filter & FilterOptions.ChildOfParent) != 0)
             {
-                if (MelsanorObject.IsAChild(typeof(T)))
+                if (ScbeObject.IsAChild(typeof(T)))
                 {
-                    localObjects = localObjects.Where(child => ((child is IMelsanorChildObject) &&
-                        (((IMelsanorChildObject)child).parent != null) &&
-                        (((IMelsanorChildObject)child).parent.id == MelsanorClient.parentFilterId) &&
-                        ((string)((IMelsanorChildObject)child).parent.type == MelsanorClient.parentFilterType))).ToList<T>();
+                    localObjects = localObjects.Where(child => ((child is IScbeChildObject) &&
+                        (((IScbeChildObject)child).parent != null) &&
+                        (((IScbeChildObject)child).parent.id == ScbeClient.parentFilterId) &&
+                        ((string)((IScbeChildObject)child).parent.type == ScbeClient.parentFilterType))).ToList<T>();
                 }
             }
 
-            MelsanorResponseDispatcher.DispatchResponse<T>(new MelsanorListResponse<T>()
+            ScbeResponseDispatcher.DispatchResponse<T>(new ScbeListResponse<T>()
             {
                 RequestHandle = melsanorReqHandle,
-                Status = MelsanorResponseStatus.Completed,
+                Status = ScbeResponseStatus.Completed,
                 Data = localObjects
             }, callback);
         }
 
         public int Count<T>(FilterOptions filter)
         {
-            String typeName = MelsanorObject.MelsanorTypeName(typeof(T));
+            String typeName = ScbeObject.ScbeTypeName(typeof(T));
 
             return CountDB((filter & FilterOptions.Deleted) != 0, typeName);
         }
 
         internal bool HasRemoteObjects<T>()
         {
-            String typeName = MelsanorObject.MelsanorTypeName(typeof(T));
+            String typeName = ScbeObject.ScbeTypeName(typeof(T));
 
             return HasRemoteObjectsDB(typeName);
         }
 
-        public void RetrieveLocallyModified<T>(MelsanorRequestHandle melsanorReqHandle, Action<MelsanorListResponse<T>> callback) 
-            where T : MelsanorObject, new()
+        public void RetrieveLocallyModified<T>(ScbeRequestHandle melsanorReqHandle, Action<ScbeListResponse<T>> callback) 
+            where T : ScbeObject, new()
         {
-            String typeName = MelsanorObject.MelsanorTypeName(typeof(T));
+            String typeName = ScbeObject.ScbeTypeName(typeof(T));
 
             List<IMelsanorDataObject> dataObjects = RetrieveLocallyModifiedDB(typeName);
 
@@ -295,17 +295,17 @@ namespace EvvoLor.Backends
             dataObjects.Clear();
             dataObjects = null;
 
-            MelsanorResponseDispatcher.DispatchResponse<T>(new MelsanorListResponse<T>()
+            ScbeResponseDispatcher.DispatchResponse<T>(new ScbeListResponse<T>()
             {
                 RequestHandle = melsanorReqHandle,
-                Status = MelsanorResponseStatus.Completed,
+                Status = ScbeResponseStatus.Completed,
                 Data = localObjects
             }, callback);
         }
 
-        internal int CountLocallyModified<T>() where T : MelsanorObject, new()
+        internal int CountLocallyModified<T>() where T : ScbeObject, new()
         {
-            String typeName = MelsanorObject.MelsanorTypeName(typeof(T));
+            String typeName = ScbeObject.ScbeTypeName(typeof(T));
 
             return CountLocallyModifiedDB(typeName);
         }
@@ -317,10 +317,10 @@ namespace EvvoLor.Backends
             // non-numeric value throws FormatException.
             formatId = formatId.Replace("\"", "");
             int localId = Convert.ToInt32(formatId);
-            return LocalMelsanorObject<Collection>(localId);
+            return LocalScbeObject<Collection>(localId);
         }
 
-        public bool LocalCollectionChanges<T>(T localObject) where T : MelsanorObject, new()
+        public bool LocalCollectionChanges<T>(T localObject) where T : ScbeObject, new()
         {            
             IMelsanorDataObject member = RetrieveDataObjectByLocalIdDB<T>(localObject.localId);
 
@@ -333,7 +333,7 @@ namespace EvvoLor.Backends
             return true;
         }
 
-        public void UpdateLocalCollectionAddedId<T>(T localObject, string formColId) where T : MelsanorObject, new()
+        public void UpdateLocalCollectionAddedId<T>(T localObject, string formColId) where T : ScbeObject, new()
         {
             // Get local database object
             IMelsanorDataObject member = RetrieveDataObjectByLocalIdDB<T>(localObject.localId);
@@ -351,7 +351,7 @@ namespace EvvoLor.Backends
             }
         }
 
-        public void UpdateLocalCollectionRemovedId<T>(T localObject, string formColId) where T : MelsanorObject, new()
+        public void UpdateLocalCollectionRemovedId<T>(T localObject, string formColId) where T : ScbeObject, new()
         {
             // Get local database object
             IMelsanorDataObject member = RetrieveDataObjectByLocalIdDB<T>(localObject.localId);
@@ -368,12 +368,12 @@ namespace EvvoLor.Backends
         }
 
         public List<T> RetrieveCollectionMembers<T>(Collection collection)
-            where T : MelsanorObject, new()
+            where T : ScbeObject, new()
         {
             if (collection == null)
                 return null;
 
-            string typeName = MelsanorObject.MelsanorTypeName(typeof(T));
+            string typeName = ScbeObject.ScbeTypeName(typeof(T));
 
             List<IMelsanorDataObject> dataObjects = RetrieveCollectionMembersDB(collection.formatId(), typeName);
 
@@ -385,9 +385,9 @@ namespace EvvoLor.Backends
             return localObjects;
         }
 
-        public List<T> RetrieveMembersWithCollectionChanges<T>() where T : MelsanorObject, new()
+        public List<T> RetrieveMembersWithCollectionChanges<T>() where T : ScbeObject, new()
         {
-            string typeName = MelsanorObject.MelsanorTypeName(typeof(T));
+            string typeName = ScbeObject.ScbeTypeName(typeof(T));
 
             List<IMelsanorDataObject> dataObjects = RetrieveLocalWithCollectionChangesDB(typeName);
 
@@ -399,7 +399,7 @@ namespace EvvoLor.Backends
             return localObjects;
         }
 
-        public List<Collection> RetrieveCollectionsChangesForMember<T>(T localObject, bool added) where T : MelsanorObject, new()
+        public List<Collection> RetrieveCollectionsChangesForMember<T>(T localObject, bool added) where T : ScbeObject, new()
         {
             String collectionIds = added ? localObject.localCollectionIdAdded : localObject.localCollectionIdRemoved;
 
@@ -424,7 +424,7 @@ namespace EvvoLor.Backends
             return collections;
         }
 
-        public List<Collection> RetrieveCollections<T>(T localObject) where T : MelsanorObject, new()
+        public List<Collection> RetrieveCollections<T>(T localObject) where T : ScbeObject, new()
         {
             String collectionIds = localObject.localCollectionId;
 
@@ -447,7 +447,7 @@ namespace EvvoLor.Backends
             return collections;
         }
 
-        internal T RetrieveObjectByMelsanorIdWithUserId<T>(string id, string userId, FilterOptions filter = 0) where T : MelsanorObject, new()
+        internal T RetrieveObjectByScbeIdWithUserId<T>(string id, string userId, FilterOptions filter = 0) where T : ScbeObject, new()
         {
             IMelsanorDataObject dataObject = RetrieveDataObjectByMelsanorIdDB<T>(filter, id, userId);
             // Get the business object with that server id
@@ -456,14 +456,14 @@ namespace EvvoLor.Backends
             return businessObject;
         }
 
-        public override void RetrieveById<T>(MelsanorRequestHandle melsanorReqHandle, string id, Action<MelsanorResponse<T>> callback, FilterOptions filter = 0)
+        public override void RetrieveById<T>(ScbeRequestHandle melsanorReqHandle, string id, Action<ScbeResponse<T>> callback, FilterOptions filter = 0)
         {
             IMelsanorDataObject dataObject = RetrieveDataObjectByMelsanorIdDB<T>(filter, id);
 
             // Get the business object with that server id
             T businessObject = melsanorDataObjectToBusinessObject<T>(dataObject);
 
-            var melsanorResponse = new MelsanorResponse<T>();
+            var melsanorResponse = new ScbeResponse<T>();
             melsanorResponse.RequestHandle = melsanorReqHandle;
             melsanorResponse.Data = businessObject;
             // Status is left at its default when nothing is found, and only ErrorException reports
@@ -474,12 +474,12 @@ namespace EvvoLor.Backends
             }
             else
             {
-                melsanorResponse.Status = MelsanorResponseStatus.Completed;
+                melsanorResponse.Status = ScbeResponseStatus.Completed;
             }
-            MelsanorResponseDispatcher.DispatchResponse<T>(melsanorResponse, callback);
+            ScbeResponseDispatcher.DispatchResponse<T>(melsanorResponse, callback);
         }
 
-        public T LocalMelsanorObject<T>(int id) where T: MelsanorObject, new()
+        public T LocalScbeObject<T>(int id) where T: ScbeObject, new()
         {
             IMelsanorDataObject dataObject = RetrieveDataObjectByLocalIdDB<T>(id);
 
@@ -487,7 +487,7 @@ namespace EvvoLor.Backends
             return businessObject;
         }
 
-        internal T LocalMelsanorObject<T>(string clientId) where T : MelsanorObject, new()
+        internal T LocalScbeObject<T>(string clientId) where T : ScbeObject, new()
         {
             if (string.IsNullOrEmpty(clientId))
             {
@@ -499,18 +499,18 @@ namespace EvvoLor.Backends
             return businessObject;
         }
 
-        public override void Update<T>(MelsanorRequestHandle melsanorReqHandle, T localObject, Action<MelsanorResponse<T>> callback)
+        public override void Update<T>(ScbeRequestHandle melsanorReqHandle, T localObject, Action<ScbeResponse<T>> callback)
         {
-            var response = new MelsanorResponse<T>();
+            var response = new ScbeResponse<T>();
             response.RequestHandle = melsanorReqHandle;
-            response.Status = MelsanorResponseStatus.Completed;
+            response.Status = ScbeResponseStatus.Completed;
             IMelsanorDataObject sdo = RetrieveDataObjectByLocalIdDB<T>(localObject.localId);
 
             if (sdo == null)
             {
                 response.ErrorException = new ArgumentException("Trying to update an object that has not been registered");
-                response.Status = MelsanorResponseStatus.Error;
-                MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+                response.Status = ScbeResponseStatus.Error;
+                ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
                 return;
             }
 
@@ -521,7 +521,7 @@ namespace EvvoLor.Backends
 
             response.Data = localObject;
 
-            MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+            ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
         }
 
         /// <summary>
@@ -529,11 +529,11 @@ namespace EvvoLor.Backends
         /// before any row is written, and a callback may be null, as in
         /// SyncServerCollectionInfoToDevice.
         /// </summary>
-        public void Update<T>(MelsanorRequestHandle melsanorReqHandle, List<T> localObjects, Action<MelsanorMultiCreateResponse<T>> callback) where T : MelsanorObject, new()
+        public void Update<T>(ScbeRequestHandle melsanorReqHandle, List<T> localObjects, Action<ScbeMultiCreateResponse<T>> callback) where T : ScbeObject, new()
         {
-            var response = new MelsanorMultiCreateResponse<T>();
+            var response = new ScbeMultiCreateResponse<T>();
             response.RequestHandle = melsanorReqHandle;
-            response.Status = MelsanorResponseStatus.Completed;
+            response.Status = ScbeResponseStatus.Completed;
             List<IMelsanorDataObject> sdoList = new List<IMelsanorDataObject>();
             foreach (T localObject in localObjects)
             {
@@ -542,8 +542,8 @@ namespace EvvoLor.Backends
                 if (sdo == null)
                 {
                     response.ErrorException = new ArgumentException("Trying to update an object that has not been registered");
-                    response.Status = MelsanorResponseStatus.Error;
-                    MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+                    response.Status = ScbeResponseStatus.Error;
+                    ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
                     return;
                 }
 
@@ -557,46 +557,46 @@ namespace EvvoLor.Backends
             sdoList.Clear();
             sdoList = null;
 
-            if (response.Status == MelsanorResponseStatus.Completed)
+            if (response.Status == ScbeResponseStatus.Completed)
             {
                 response.Data = localObjects;
             }
 
-            MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+            ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
         }
 
-        public override void Delete<T>(MelsanorRequestHandle melsanorReqHandle, T localObject, Action<MelsanorResponse> callback)
+        public override void Delete<T>(ScbeRequestHandle melsanorReqHandle, T localObject, Action<ScbeResponse> callback)
         {
-            var response = new MelsanorResponse();
+            var response = new ScbeResponse();
             response.RequestHandle = melsanorReqHandle;
-            response.Status = MelsanorResponseStatus.Completed;
+            response.Status = ScbeResponseStatus.Completed;
 
             IMelsanorDataObject sdo = RetrieveDataObjectByLocalIdDB<T>(localObject.localId);
 
             if (sdo == null)
             {
                 response.ErrorException = new ArgumentException("Trying to delete an object that has not been registered");
-                response.Status = MelsanorResponseStatus.Error;
-                MelsanorResponseDispatcher.DispatchResponse(response, callback);
+                response.Status = ScbeResponseStatus.Error;
+                ScbeResponseDispatcher.DispatchResponse(response, callback);
                 return;
             }
 
             DeleteItemDB(response, sdo);
 
-            MelsanorResponseDispatcher.DispatchResponse(response, callback);
+            ScbeResponseDispatcher.DispatchResponse(response, callback);
         }
 
 
-        public override void DeleteUserData<T>(MelsanorRequestHandle melsanorReqHandle, Action<MelsanorResponse> callback)
+        public override void DeleteUserData<T>(ScbeRequestHandle melsanorReqHandle, Action<ScbeResponse> callback)
         {
-            var response = new MelsanorResponse();
+            var response = new ScbeResponse();
             response.RequestHandle = melsanorReqHandle;
-            response.Status = MelsanorResponseStatus.Completed;
+            response.Status = ScbeResponseStatus.Completed;
 
-            String typeName = MelsanorObject.MelsanorTypeName(typeof(T));
+            String typeName = ScbeObject.ScbeTypeName(typeof(T));
             DeleteUserDataDB(typeName, response);
 
-            MelsanorResponseDispatcher.DispatchResponse(response, callback);
+            ScbeResponseDispatcher.DispatchResponse(response, callback);
         }
 
         /// <summary>
@@ -604,9 +604,9 @@ namespace EvvoLor.Backends
         /// RetrieveAll, whose list overload does the actual trimming, and discards the result. The
         /// margin lets a few extra items build up before a full trim.
         /// </summary>
-        internal void EnforceMemberLimit<T>(int deleteMargin = 0) where T : MelsanorObject, new()
+        internal void EnforceMemberLimit<T>(int deleteMargin = 0) where T : ScbeObject, new()
         {
-            int limit = MelsanorObject.GetMemberLimit(typeof(T));
+            int limit = ScbeObject.GetMemberLimit(typeof(T));
 
             int count = Count<T>(0);
 
@@ -625,9 +625,9 @@ namespace EvvoLor.Backends
         /// The descending part of the sort is it deletes objects beyond the member limit from
         /// the database and the returned list and globally available via GetDeletedMembersAboveLimit
         /// </summary>
-        internal List<T> EnforceMemberLimit<T>(List<T> dataObjects) where T : MelsanorObject, new()
+        internal List<T> EnforceMemberLimit<T>(List<T> dataObjects) where T : ScbeObject, new()
         {
-            int limit = MelsanorObject.GetMemberLimit(typeof(T));
+            int limit = ScbeObject.GetMemberLimit(typeof(T));
 
             int count = Count<T>(0);
 
@@ -636,7 +636,7 @@ namespace EvvoLor.Backends
             deletedMembersAboveLimit = null;
             if (count > 0)
             {
-                PropertyInfo prop = MelsanorObject.GetMemberLimitOrderProperty(typeof(T));
+                PropertyInfo prop = ScbeObject.GetMemberLimitOrderProperty(typeof(T));
                 // The order property is read through reflection and cast to long, so the member
                 // limit order property of T must hold a long value, or the cast throws.
                 var sorted = dataObjects.OrderByDescending(y => (long)prop.GetValue(y, null));
@@ -675,7 +675,7 @@ namespace EvvoLor.Backends
         /// Does the actual delete of member objects above the member limit.
         /// </summary>
         internal void DeleteMembersAboveLimit<T>(IEnumerable<T> deleteObjects)
-            where T : MelsanorObject, new()
+            where T : ScbeObject, new()
         {
             foreach (T obj in deleteObjects)
             {
@@ -722,11 +722,11 @@ namespace EvvoLor.Backends
             return originalIds;
         }
 
-        public override void AddToCollection<T>(MelsanorRequestHandle melsanorReqHandle, Collection collection, T localObject, Action<MelsanorResponse<T>> callback)
+        public override void AddToCollection<T>(ScbeRequestHandle melsanorReqHandle, Collection collection, T localObject, Action<ScbeResponse<T>> callback)
         {
-            var response = new MelsanorResponse<T>();
+            var response = new ScbeResponse<T>();
             response.RequestHandle = melsanorReqHandle;
-            response.Status = MelsanorResponseStatus.Completed;
+            response.Status = ScbeResponseStatus.Completed;
 
             IMelsanorDataObject sdoc = RetrieveDataObjectByLocalIdDB<Collection>(collection.localId);
             IMelsanorDataObject sdo = RetrieveDataObjectByLocalIdDB<T>(localObject.localId);
@@ -734,16 +734,16 @@ namespace EvvoLor.Backends
             if (sdoc == null)
             {
                 response.ErrorException = new ArgumentException("Trying to add to Collection that has not been registered");
-                response.Status = MelsanorResponseStatus.Error;
-                MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+                response.Status = ScbeResponseStatus.Error;
+                ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
                 return;
             }
 
             if (sdo == null)
             {
                 response.ErrorException = new ArgumentException("Trying to add an object to Collection that has not been registered");
-                response.Status = MelsanorResponseStatus.Error;
-                MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+                response.Status = ScbeResponseStatus.Error;
+                ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
                 return;
             }
 
@@ -751,8 +751,8 @@ namespace EvvoLor.Backends
             if (localObject.localCollectionId != null && localObject.localCollectionId.Contains(collection.formatId()))
             {
                 response.ErrorException = new ArgumentException("Attemping to add an object to Collection that already contains this object");
-                response.Status = MelsanorResponseStatus.Error;
-                MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+                response.Status = ScbeResponseStatus.Error;
+                ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
                 return;
             }
 
@@ -780,14 +780,14 @@ namespace EvvoLor.Backends
 
             response.Data = localObject;
 
-            MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+            ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
         }
 
-        public override void RemoveFromCollection<T>(MelsanorRequestHandle melsanorReqHandle, Collection collection, T localObject, Action<MelsanorResponse<T>> callback)
+        public override void RemoveFromCollection<T>(ScbeRequestHandle melsanorReqHandle, Collection collection, T localObject, Action<ScbeResponse<T>> callback)
         {
-            var response = new MelsanorResponse<T>();
+            var response = new ScbeResponse<T>();
             response.RequestHandle = melsanorReqHandle;
-            response.Status = MelsanorResponseStatus.Completed;
+            response.Status = ScbeResponseStatus.Completed;
 
             IMelsanorDataObject sdoc = RetrieveDataObjectByLocalIdDB<Collection>(collection.localId);
             IMelsanorDataObject sdo = RetrieveDataObjectByLocalIdDB<T>(localObject.localId);
@@ -795,16 +795,16 @@ namespace EvvoLor.Backends
             if (sdoc == null)
             {
                 response.ErrorException = new ArgumentException("Trying to remove from Collection that has not been registered");
-                response.Status = MelsanorResponseStatus.Error;
-                MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+                response.Status = ScbeResponseStatus.Error;
+                ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
                 return;
             }
 
             if (sdo == null)
             {
                 response.ErrorException = new ArgumentException("Trying to remove an object from Collection that has not been registered");
-                response.Status = MelsanorResponseStatus.Error;
-                MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+                response.Status = ScbeResponseStatus.Error;
+                ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
                 return;
             }
 
@@ -812,8 +812,8 @@ namespace EvvoLor.Backends
             if (localObject.localCollectionId == null || (localObject.localCollectionId != null && !localObject.localCollectionId.Contains(collection.formatId())))
             {
                 response.ErrorException = new ArgumentException("Attemping to remove an object from Collection that does not contain this object");
-                response.Status = MelsanorResponseStatus.Error;
-                MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+                response.Status = ScbeResponseStatus.Error;
+                ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
                 return;
             }
             
@@ -836,7 +836,7 @@ namespace EvvoLor.Backends
 
             response.Data = localObject;
 
-            MelsanorResponseDispatcher.DispatchResponse<T>(response, callback);
+            ScbeResponseDispatcher.DispatchResponse<T>(response, callback);
         }
 
         internal static String FormatId(int id)
@@ -852,7 +852,7 @@ namespace EvvoLor.Backends
         /// Handles removing local objectIds from Serverside objects while still maintaining local object Ids
         /// </summary>
         public bool UpdateLocalCollectionId<T>(T member)
-            where T : MelsanorObject, new()
+            where T : ScbeObject, new()
         {
             // Returns early only when there are neither local ids nor server ids. Otherwise a
             // member that is no longer in any collection still gets its list cleared.
@@ -900,9 +900,9 @@ namespace EvvoLor.Backends
         }
 
         public void SyncServerCollectionInfoToDevice<T>()
-            where T: MelsanorObject, new()
+            where T: ScbeObject, new()
         {
-            String typeName = MelsanorObject.MelsanorTypeName(typeof(T));
+            String typeName = ScbeObject.ScbeTypeName(typeof(T));
 
             List<IMelsanorDataObject> dataObjects = RetrieveAllDB(0, typeName);
 
@@ -932,17 +932,17 @@ namespace EvvoLor.Backends
             businessObjectCache.Clear();
         }
 
-        abstract protected IMelsanorDataObject businessObjectToMelsanorDataObject<T>(T businessObject) where T : MelsanorObject, new();
-        abstract protected void UpdateItemDB(MelsanorResponse response, IMelsanorDataObject sdo = null);
-        abstract protected void UpdateListDB(List<IMelsanorDataObject> dataObjects, MelsanorResponse response);
-        abstract protected void DeleteItemDB(MelsanorResponse response, IMelsanorDataObject sdo = null);
+        abstract protected IMelsanorDataObject businessObjectToMelsanorDataObject<T>(T businessObject) where T : ScbeObject, new();
+        abstract protected void UpdateItemDB(ScbeResponse response, IMelsanorDataObject sdo = null);
+        abstract protected void UpdateListDB(List<IMelsanorDataObject> dataObjects, ScbeResponse response);
+        abstract protected void DeleteItemDB(ScbeResponse response, IMelsanorDataObject sdo = null);
 
-        abstract protected IMelsanorDataObject RetrieveDataObjectByMelsanorIdDB<T>(FilterOptions filter, String id, String userId = null) where T : MelsanorObject, new();
-        abstract protected IMelsanorDataObject RetrieveDataObjectByClientIdDB<T>(String clientId) where T : MelsanorObject, new();
-        abstract protected IMelsanorDataObject RetrieveDataObjectByLocalIdDB<T>(int localid) where T : MelsanorObject, new();        
+        abstract protected IMelsanorDataObject RetrieveDataObjectByMelsanorIdDB<T>(FilterOptions filter, String id, String userId = null) where T : ScbeObject, new();
+        abstract protected IMelsanorDataObject RetrieveDataObjectByClientIdDB<T>(String clientId) where T : ScbeObject, new();
+        abstract protected IMelsanorDataObject RetrieveDataObjectByLocalIdDB<T>(int localid) where T : ScbeObject, new();        
 
-        abstract protected void InsertOneDB(IMelsanorDataObject dataObject, MelsanorResponse response);
-        abstract protected void InsertListDB(List<IMelsanorDataObject> dataObjects, MelsanorResponse response);
+        abstract protected void InsertOneDB(IMelsanorDataObject dataObject, ScbeResponse response);
+        abstract protected void InsertListDB(List<IMelsanorDataObject> dataObjects, ScbeResponse response);
         abstract protected List<IMelsanorDataObject> RetrieveAllDB(FilterOptions filter, String typeName);
 
         abstract protected int CountDB(bool filterdeleted, string typeName);
@@ -951,7 +951,7 @@ namespace EvvoLor.Backends
 
         abstract protected List<IMelsanorDataObject> RetrieveCollectionMembersDB(String formatId, String typeName);
         abstract protected List<IMelsanorDataObject> RetrieveLocalWithCollectionChangesDB(String typeName);
-        abstract protected void DeleteUserDataDB(string typeName, MelsanorResponse response);
+        abstract protected void DeleteUserDataDB(string typeName, ScbeResponse response);
         abstract protected int CountLocallyModifiedDB(string typeName);
         abstract internal long RetrieveLastSyncTime<T>(String userId);
         abstract internal void UpdateLastSyncTime<T>(String userId, long lastSyncTime);

@@ -9,7 +9,7 @@ namespace EvvoLor.Backends
     /// <summary>
     /// Main mechanism for the Melsanor Framework to read and write to a server
     /// </summary>
-    abstract class MelsanorBackend : MelsanorResponseDispatcher, IMelsanorBackend
+    abstract class ScbeBackend : ScbeResponseDispatcher, IMelsanorBackend
     {
         /// <summary>
         /// Create a new object on the server.
@@ -17,7 +17,7 @@ namespace EvvoLor.Backends
         /// <typeparam name="T">Type of object  being created</typeparam>
         /// <param name="localObject">MelsanorObject being created</param>
         /// <param name="callback">Delegate to call upon server response</param>
-        public abstract void Register<T>(MelsanorRequestHandle melsanorReqHandle, T localObject, Action<MelsanorResponse<T>> callback) where T : MelsanorObject, new();
+        public abstract void Register<T>(ScbeRequestHandle melsanorReqHandle, T localObject, Action<ScbeResponse<T>> callback) where T : ScbeObject, new();
 
         /// <summary>
         /// Create a new object on the server.
@@ -25,7 +25,7 @@ namespace EvvoLor.Backends
         /// <typeparam name="T">Type of object  being created</typeparam>
         /// <param name="localObject">MelsanorObject being created</param>
         /// <param name="callback">Delegate to call upon server response</param>
-        public abstract void Register<T>(MelsanorRequestHandle melsanorReqHandle, List<T> localObject, Action<MelsanorMultiCreateResponse<T>> callback) where T : MelsanorObject, new();
+        public abstract void Register<T>(ScbeRequestHandle melsanorReqHandle, List<T> localObject, Action<ScbeMultiCreateResponse<T>> callback) where T : ScbeObject, new();
 
 
         /// <summary>
@@ -36,9 +36,9 @@ namespace EvvoLor.Backends
         /// <param name="filter">Filter option for this query.  Use FilterOptions.Predefined to use manually added parameters.</param>
         ///     Otherwise pass a dynamously built filter list.
         public abstract void RetrieveAll<T>(
-            MelsanorRequestHandle melsanorReqHandle,
-            Action<MelsanorListResponse<T>> callback,
-            FilterOptions filter) where T : MelsanorObject, new();
+            ScbeRequestHandle melsanorReqHandle,
+            Action<ScbeListResponse<T>> callback,
+            FilterOptions filter) where T : ScbeObject, new();
 
 
         /// <summary>
@@ -50,10 +50,10 @@ namespace EvvoLor.Backends
         ///  <param name="filter">Filter option for this query.  Use FilterOptions.Predefined to use manually added parameters.</param>
         ///     Otherwise pass a dynamously built filter list.
         public abstract void RetrieveById<T>(
-            MelsanorRequestHandle melsanorReqHandle,
+            ScbeRequestHandle melsanorReqHandle,
             string id, 
-            Action<MelsanorResponse<T>> callback,
-            FilterOptions filter) where T : MelsanorObject, new();
+            Action<ScbeResponse<T>> callback,
+            FilterOptions filter) where T : ScbeObject, new();
 
         /// <summary>
         /// Requests an update of a server object with the information in a local copy.
@@ -62,7 +62,7 @@ namespace EvvoLor.Backends
         /// <param name="localObject">Local copy of object</param>
         /// <param name="callback">Delegate to call upon server response</param>
 
-        public abstract void Update<T>(MelsanorRequestHandle melsanorReqHandle, T localObject, Action<MelsanorResponse<T>> callback) where T : MelsanorObject, new();
+        public abstract void Update<T>(ScbeRequestHandle melsanorReqHandle, T localObject, Action<ScbeResponse<T>> callback) where T : ScbeObject, new();
 
         /// <summary>
         /// Removes the server object corresponding to a local copy.
@@ -70,14 +70,14 @@ namespace EvvoLor.Backends
         /// <typeparam name="T">Type of object being deleted</typeparam>
         /// <param name="localObject">Local copy of object</param>
         /// <param name="callback">Delegate to call uponserver response</param>
-        public abstract void Delete<T>(MelsanorRequestHandle melsanorReqHandle, T localObject, Action<MelsanorResponse> callback) where T : MelsanorObject, new();
+        public abstract void Delete<T>(ScbeRequestHandle melsanorReqHandle, T localObject, Action<ScbeResponse> callback) where T : ScbeObject, new();
 
         /// <summary>
         /// Removes any and all objects of the type T parameter from database
         /// </summary>
         /// <typeparam name="T">typeof(class) that we wish to remove</typeparam>
         /// <param name="callback"></param>
-        public abstract void DeleteUserData<T>(MelsanorRequestHandle melsanorReqHandle, Action<MelsanorResponse> callback) where T : MelsanorObject, new();
+        public abstract void DeleteUserData<T>(ScbeRequestHandle melsanorReqHandle, Action<ScbeResponse> callback) where T : ScbeObject, new();
 
         /// <summary>
         /// Associate a server object with a collection.
@@ -86,7 +86,7 @@ namespace EvvoLor.Backends
         /// <param name="collection">Collection of objects</param>
         /// <param name="localObject">Local copy of object</param>
         /// <param name="callback">Delegate to call upon server response</param>
-        public abstract void AddToCollection<T>(MelsanorRequestHandle melsanorReqHandle, Collection collection, T localObject, Action<MelsanorResponse<T>> callback) where T : MelsanorObject, new();
+        public abstract void AddToCollection<T>(ScbeRequestHandle melsanorReqHandle, Collection collection, T localObject, Action<ScbeResponse<T>> callback) where T : ScbeObject, new();
 
         /// <summary>
         /// Disassociate a server object from a collection.
@@ -95,6 +95,6 @@ namespace EvvoLor.Backends
         /// <param name="collection">Collection of objects</param>
         /// <param name="localObject">Local copy of object</param>
         /// <param name="callback">Delegate to call upon server response</param>
-        public abstract void RemoveFromCollection<T>(MelsanorRequestHandle melsanorReqHandle, Collection collection, T localObject, Action<MelsanorResponse<T>> callback) where T : MelsanorObject, new();
+        public abstract void RemoveFromCollection<T>(ScbeRequestHandle melsanorReqHandle, Collection collection, T localObject, Action<ScbeResponse<T>> callback) where T : ScbeObject, new();
     }
 }

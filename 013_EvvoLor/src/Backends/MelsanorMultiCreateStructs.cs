@@ -7,14 +7,14 @@ namespace EvvoLor.Backends
     /// Wraps the items sent to the backend in one batch under the single key "data".
     /// </summary>
     [DataContract]
-    internal class MelsanorMultiCreateRequestStructure<T>
+    internal class ScbeMultiCreateRequestStructure<T>
     {
         [DataMember]
         public List<T> data { get; set; }
     }
 
     [DataContract]
-    internal class MelsanorMultiCreateResponseStructure<T>
+    internal class ScbeMultiCreateResponseStructure<T>
     {
         /// <summary>
         /// Items the backend created; failures are reported separately in errors.
@@ -31,7 +31,7 @@ namespace EvvoLor.Backends
     /// within them.
     /// </summary>
     [DataContract]
-    internal class MelsanorListStructure<T>
+    internal class ScbeListStructure<T>
     {
         [DataMember]
         public int total { get; set; }

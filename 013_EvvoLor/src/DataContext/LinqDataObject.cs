@@ -274,7 +274,7 @@ namespace EvvoLor.DataContext
 		/// This overload leaves clientId and the three collection-link columns null. The localId
 		/// passed in is replaced by the database-generated value on insert.
 		/// </summary>
-		public LinqDataObject(int localId , string creatorId , string type , bool locallyModified , string id , bool deleted , string data, MelsanorObject melsanorObject)
+		public LinqDataObject(int localId , string creatorId , string type , bool locallyModified , string id , bool deleted , string data, ScbeObject melsanorObject)
 		{
 			// No handlers are attached during construction, so these setters raise no events.
 			this.localId = localId;

@@ -7,11 +7,11 @@ namespace EvvoLor.DataModel
     /// Type name "accessKey"; the false arguments go to MelsanorSoftDelete and
     /// MelsanorSynchronizeable.
     /// </summary>
-    [MelsanorType("accessKey")]
-    [MelsanorSoftDelete(false)]
-    [MelsanorSynchronizeable(false)]
+    [ScbeType("accessKey")]
+    [ScbeSoftDelete(false)]
+    [ScbeSynchronizeable(false)]
     [DataContract]
-    public class AccessKey : MelsanorObject, IMelsanorChildObject
+    public class AccessKey : ScbeObject, IScbeChildObject
     {
         private Parent _parent;
         private bool _enabled;
@@ -44,14 +44,14 @@ namespace EvvoLor.DataModel
         /// </summary>
         /// <param name="parentObject">This argument must be an existing MelsanorObject. You can also pass a part of a MelsanorObject (e.g. picture, serviceEntry, accessKey, etc.).</param>
         /// <remarks>Make sure that the MelsanorObject you declare here exists at the MelsanorServer, otherwise the AccessKey wont be created.</remarks>
-        public AccessKey(MelsanorObject parentObject)
-            : this(parentObject.id, parentObject.MelsanorTypeName()) {}
+        public AccessKey(ScbeObject parentObject)
+            : this(parentObject.id, parentObject.ScbeTypeName()) {}
 
         /// <summary>
         /// A null parent is left out of the JSON even though the property is marked required.
         /// </summary>
         [DataMember(EmitDefaultValue = false)]
-        [MelsanorRequiredProperty]
+        [ScbeRequiredProperty]
         public Parent parent
         {
             get

@@ -3,7 +3,7 @@ namespace EvvoLor.DataModel
     /// <summary>
     /// Marks objects that belong to a parent record.
     /// </summary>
-    internal interface IMelsanorChildObject
+    internal interface IScbeChildObject
     {
         /// <summary>
         /// Parent link; child retrieval matches on parent type and id.

@@ -12,10 +12,10 @@ namespace EvvoLor.DataModel
     /// type, so a subclass sets its own type name, soft delete, collection, member limit and sync
     /// settings by carrying those attributes.
     /// </summary>
-    [MelsanorType("melsanorObject")]
-    [MelsanorSoftDelete(false)]
+    [ScbeType("melsanorObject")]
+    [ScbeSoftDelete(false)]
     [DataContract]
-    public abstract class MelsanorObject : INotifyPropertyChanged, INotifyPropertyChanging
+    public abstract class ScbeObject : INotifyPropertyChanged, INotifyPropertyChanging
     {
         private int _localId;
         private bool _locallyModified;
@@ -256,24 +256,24 @@ namespace EvvoLor.DataModel
         /// Reads the attribute from the runtime type of this instance, not from the declared type.
         /// Returns null when the type has no MelsanorType attribute.
         /// </summary>
-        public String MelsanorTypeName() {
+        public String ScbeTypeName() {
             String typename = null;
-            var attrib = this.GetType().GetTypeInfo().GetCustomAttribute(typeof(MelsanorTypeAttribute));
+            var attrib = this.GetType().GetTypeInfo().GetCustomAttribute(typeof(ScbeTypeAttribute));
             if (attrib != null) {
-                MelsanorTypeAttribute melsanorTypeAttribute = (MelsanorTypeAttribute)attrib;
+                ScbeTypeAttribute melsanorTypeAttribute = (ScbeTypeAttribute)attrib;
                 typename = melsanorTypeAttribute.Name;
             }
 
             return typename;
         }
 
-        public static String MelsanorTypeName(Type type)
+        public static String ScbeTypeName(Type type)
         {
             String typename = null;
-            var attrib = type.GetTypeInfo().GetCustomAttribute(typeof(MelsanorTypeAttribute));
+            var attrib = type.GetTypeInfo().GetCustomAttribute(typeof(ScbeTypeAttribute));
             if (attrib != null)
             {
-                MelsanorTypeAttribute melsanorTypeAttribute = (MelsanorTypeAttribute)attrib;
+                ScbeTypeAttribute melsanorTypeAttribute = (ScbeTypeAttribute)attrib;
                 typename = melsanorTypeAttribute.Name;
             }
             return typename;
@@ -285,9 +285,9 @@ namespace EvvoLor.DataModel
         internal static bool SupportsCollections(Type type)
         {
             bool isCollection = false;
-            var attrib = type.GetTypeInfo().GetCustomAttribute(typeof(MelsanorCollectionMemberAttribute));
+            var attrib = type.GetTypeInfo().GetCustomAttribute(typeof(ScbeCollectionMemberAttribute));
             if (attrib != null) {
-                MelsanorCollectionMemberAttribute collectionAttribute = (MelsanorCollectionMemberAttribute)attrib;
+                ScbeCollectionMemberAttribute collectionAttribute = (ScbeCollectionMemberAttribute)attrib;
                 isCollection = collectionAttribute.SupportsCollections;
             }
 
@@ -300,11 +300,11 @@ namespace EvvoLor.DataModel
         internal static bool SupportsSoftDelete(Type type)
         {
             bool supportsSoftDelete = false;
-            var attrib = type.GetTypeInfo().GetCustomAttribute(typeof(MelsanorSoftDeleteAttribute));
+            var attrib = type.GetTypeInfo().GetCustomAttribute(typeof(ScbeSoftDeleteAttribute));
             
             if (attrib != null)
             {
-                MelsanorSoftDeleteAttribute dataModelAttribute = (MelsanorSoftDeleteAttribute)attrib;
+                ScbeSoftDeleteAttribute dataModelAttribute = (ScbeSoftDeleteAttribute)attrib;
                 supportsSoftDelete = dataModelAttribute.SupportsSoftDelete;
             }
 
@@ -330,9 +330,9 @@ namespace EvvoLor.DataModel
         /// </summary>
         internal static PropertyInfo GetMemberLimitOrderProperty(Type type) {
             PropertyInfo orderProperty = null;
-            var attrib = type.GetTypeInfo().GetCustomAttribute(typeof(MelsanorMemberLimitOrderFieldAttribute));
+            var attrib = type.GetTypeInfo().GetCustomAttribute(typeof(ScbeMemberLimitOrderFieldAttribute));
             if (attrib != null) {
-                MelsanorMemberLimitOrderFieldAttribute orderAttribute = (MelsanorMemberLimitOrderFieldAttribute)attrib;
+                ScbeMemberLimitOrderFieldAttribute orderAttribute = (ScbeMemberLimitOrderFieldAttribute)attrib;
                 orderProperty = type.GetTypeInfo().GetDeclaredProperty(orderAttribute.orderField);
             }
             return orderProperty;
@@ -341,11 +341,11 @@ namespace EvvoLor.DataModel
         internal static int GetMemberLimit(Type type)
         {
             int maxCount = 0;
-            var attrib = type.GetTypeInfo().GetCustomAttribute(typeof(MelsanorMemberLimitAttribute));
+            var attrib = type.GetTypeInfo().GetCustomAttribute(typeof(ScbeMemberLimitAttribute));
             
             if (attrib != null)
             {
-                MelsanorMemberLimitAttribute limitAttrib = (MelsanorMemberLimitAttribute)attrib;
+                ScbeMemberLimitAttribute limitAttrib = (ScbeMemberLimitAttribute)attrib;
                 maxCount = limitAttrib.MemberLimit;
             }
 
@@ -359,11 +359,11 @@ namespace EvvoLor.DataModel
         internal static bool SupportsSync(Type type)
         {
             bool supportsSync = true;
-            var attrib = type.GetTypeInfo().GetCustomAttribute(typeof(MelsanorSynchronizeable));
+            var attrib = type.GetTypeInfo().GetCustomAttribute(typeof(ScbeSynchronizeable));
             
             if (attrib != null)
             {
-                MelsanorSynchronizeable dataModelAttribute = (MelsanorSynchronizeable)attrib;
+                ScbeSynchronizeable dataModelAttribute = (ScbeSynchronizeable)attrib;
                 supportsSync = dataModelAttribute.SupportsSync;
             }
 
@@ -374,7 +374,7 @@ namespace EvvoLor.DataModel
         /// A type counts as a child only when it has a public "parent" property marked as required.
         /// </summary>
         internal static bool IsAChild(Type type) {
-            return MelsanorObject.IsRequiredProperty(type, "parent");
+            return ScbeObject.IsRequiredProperty(type, "parent");
         }
 
         /// <summary>
@@ -386,11 +386,11 @@ namespace EvvoLor.DataModel
             bool isRequiredProperty = false;
             var prop = type.GetProperty(propertyName);
             if (prop != null) {
-                object[] attributes = prop.GetCustomAttributes(typeof(MelsanorRequiredPropertyAttribute),
+                object[] attributes = prop.GetCustomAttributes(typeof(ScbeRequiredPropertyAttribute),
                                      true);
                 foreach (var attrib in attributes)
                 {
-                    MelsanorRequiredPropertyAttribute requiredProperty = attrib as MelsanorRequiredPropertyAttribute;
+                    ScbeRequiredPropertyAttribute requiredProperty = attrib as ScbeRequiredPropertyAttribute;
                     if (requiredProperty != null)
                     {
                         isRequiredProperty = true;

@@ -9,9 +9,9 @@ namespace EvvoLor.DataModel
     /// serialized form while it is null, which lets callers send partial records.
     /// </summary>
     [DataContract]
-    [MelsanorType("notificationSubscriber")]
-    [MelsanorSoftDelete(false)]
-    public class NotificationSubscriber : MelsanorObject
+    [ScbeType("notificationSubscriber")]
+    [ScbeSoftDelete(false)]
+    public class NotificationSubscriber : ScbeObject
     {
         private string _channelName;
         private string _channelUri;

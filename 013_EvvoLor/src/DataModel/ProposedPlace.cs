@@ -9,9 +9,9 @@ namespace EvvoLor.DataModel
     /// serialized.
     /// </summary>
     [DataContract]
-	[MelsanorType("proposedPlace")]
-    [MelsanorSoftDelete(true)]
-	public class ProposedPlace : MelsanorObject
+	[ScbeType("proposedPlace")]
+    [ScbeSoftDelete(true)]
+	public class ProposedPlace : ScbeObject
 	{
         private List<Category> _categories;
         private Contacts _contacts;

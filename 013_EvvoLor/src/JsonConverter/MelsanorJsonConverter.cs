@@ -3,7 +3,7 @@ using System.Runtime.Serialization.Json;
 
 namespace EvvoLor.JsonConverter
 {
-    class MelsanorJsonConverter
+    class ScbeJsonConverter
     {
         /// <summary>
         /// Returns null for null input rather than the JSON text "null".

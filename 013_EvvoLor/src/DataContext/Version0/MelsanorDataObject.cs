@@ -123,9 +123,9 @@ namespace EvvoLor.DataContext.Version0
 			}
 		}
 
-		private MelsanorObject _melsanorObject;
+		private ScbeObject _melsanorObject;
 
-		public MelsanorObject melsanorObject
+		public ScbeObject melsanorObject
 		{
 			get
 			{

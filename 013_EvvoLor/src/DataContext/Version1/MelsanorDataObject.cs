@@ -15,7 +15,7 @@ namespace EvvoLor.DataContext.Version1
 		/// <summary>
 		/// Unlike versions 2 and 3, this constructor stores melsanorObject on the instance.
 		/// </summary>
-		public MelsanorDataObject(int localId, String creatorId, String type, bool locallyModified, String id, bool deleted, String data, MelsanorObject melsanorObject)
+		public MelsanorDataObject(int localId, String creatorId, String type, bool locallyModified, String id, bool deleted, String data, ScbeObject melsanorObject)
 		{
 			this.localId = localId; 
 			this.creatorId = creatorId;
@@ -157,12 +157,12 @@ namespace EvvoLor.DataContext.Version1
 			}
 		}
 
-		private MelsanorObject _melsanorObject;
+		private ScbeObject _melsanorObject;
 
 		/// <summary>
 		/// Not a mapped column, so it is lost when the row is saved and loaded again.
 		/// </summary>
-		public MelsanorObject melsanorObject
+		public ScbeObject melsanorObject
 		{
 			get
 			{

@@ -18,7 +18,7 @@ namespace EvvoLor.DataContext.Version2
 		/// The last argument is not stored; it is accepted only so callers can use the same
 		/// argument list as version 1.
 		/// </summary>
-		public MelsanorDataObject(int localId, String creatorId, String type, bool locallyModified, String id, bool deleted, String data, DataModel.MelsanorObject melsanorObject)
+		public MelsanorDataObject(int localId, String creatorId, String type, bool locallyModified, String id, bool deleted, String data, DataModel.ScbeObject melsanorObject)
 		{
 			this.localId = localId;
 			this.creatorId = creatorId;

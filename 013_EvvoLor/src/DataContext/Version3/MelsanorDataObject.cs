@@ -20,7 +20,7 @@ namespace EvvoLor.DataContext.Version3
         /// The last argument is accepted to keep the same signature as version 1 but is not stored;
         /// clientId and the collection columns stay null.
         /// </summary>
-        public MelsanorDataObject(int localId, String creatorId, String type, bool locallyModified, String id, bool deleted, String data, DataModel.MelsanorObject melsanorObject)
+        public MelsanorDataObject(int localId, String creatorId, String type, bool locallyModified, String id, bool deleted, String data, DataModel.ScbeObject melsanorObject)
         {
             this.localId = localId;
             this.creatorId = creatorId;
