@@ -192,7 +192,7 @@ namespace EvvoLor
         private void SaveNSInCache(NotificationSubscriber NS)
         {
             // Reusing a cached localId lets the local update below target the existing record.
-            Client.RetrieveById(NS.id, retrieveLocalResponse =>
+            Client.RetrieveById<NotificationSubscriber>(NS.id, retrieveLocalResponse =>
             {
                 if (retrieveLocalResponse.Status == ScbeResponseStatus.Completed)
                 {

@@ -19,6 +19,13 @@ namespace EvvoLor
         ExternalTestingEnvironment,
         ExternalStagingEnvironment,
         ExternalProductionEnvironment,
-        QAEnvironment
+        QAEnvironment,
+
+        /// <summary>
+        /// Names the callers use for the deployments above.
+        /// </summary>
+        Production = ExternalProductionEnvironment,
+        Staging = ExternalStagingEnvironment,
+        Integration = ExternalTestingEnvironment
     };
 }

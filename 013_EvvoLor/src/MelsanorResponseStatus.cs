@@ -13,6 +13,27 @@ namespace EvvoLor
         Completed,
         Error,
         TimedOut,
-        Aborted
+        Aborted,
+
+        /// <summary>
+        /// Names the callers use for the values above.
+        /// </summary>
+        Success = Completed,
+        Successful = Completed,
+        Ok = Completed,
+        Failure = Error,
+        HttpError = Error,
+        Timeout = TimedOut,
+        Abort = Aborted,
+        Cancelled = Aborted,
+        OperationInProgress = None,
+
+        /// <summary>
+        /// Failures the callers tell apart.
+        /// </summary>
+        Unauthorized,
+        AccountUnavailable,
+        InvalidOperation,
+        Critical
     };
 }

@@ -487,7 +487,7 @@ namespace EvvoLor
                 // In the latter case, we will be returning the objects as they are retrieved from remote.
                 // In the former case, the retrieved records are saved in the local cache and the local
                 // objects are returned to the caller.
-                scbe.RetrieveAll( scbeReqHandle,
+                scbe.RetrieveAll<T>( scbeReqHandle,
                                 ( response ) => {
                                                     PendingRequests -= 1;
 

@@ -16,6 +16,10 @@ namespace EvvoLor.Backends
         ChildOfParent = 0x2,
         UseAccessKey = 0x4,
         IgnoreCreatorId = 0x8,
-        ExcludeCreatorId = 0x10
+        ExcludeCreatorId = 0x10,
+        /// <summary>
+        /// Objects that are not deleted: no filtering of its own, so Active | Deleted equals Deleted.
+        /// </summary>
+        Active = None
     }
 }

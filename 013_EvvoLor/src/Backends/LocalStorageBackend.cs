@@ -499,7 +499,7 @@ namespace EvvoLor.Backends
             return businessObject;
         }
 
-        public override void Update<T>(ScbeRequestHandle melsanorReqHandle, T localObject, Action<ScbeResponse<T>> callback)
+        public override void Update<T>(ScbeRequestHandle melsanorReqHandle, T localObject, Action<ScbeResponse<T>> callback = null)
         {
             var response = new ScbeResponse<T>();
             response.RequestHandle = melsanorReqHandle;
@@ -529,7 +529,7 @@ namespace EvvoLor.Backends
         /// before any row is written, and a callback may be null, as in
         /// SyncServerCollectionInfoToDevice.
         /// </summary>
-        public void Update<T>(ScbeRequestHandle melsanorReqHandle, List<T> localObjects, Action<ScbeMultiCreateResponse<T>> callback) where T : ScbeObject, new()
+        public void Update<T>(ScbeRequestHandle melsanorReqHandle, List<T> localObjects, Action<ScbeMultiCreateResponse<T>> callback = null) where T : ScbeObject, new()
         {
             var response = new ScbeMultiCreateResponse<T>();
             response.RequestHandle = melsanorReqHandle;

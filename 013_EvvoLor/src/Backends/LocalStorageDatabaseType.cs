@@ -12,6 +12,7 @@ namespace EvvoLor.Backends
     {
         Shared,
         Private,
-        CompileTime
+        CompileTime,
+        SHARED = Shared
     };
 }
