@@ -31,7 +31,7 @@ namespace HERE.Account.Phone.Services
         /// </remarks>
         private const string VaultFileFileName = "HERE_Maps_Shared.bin";
         private const int FileVaultTimeoutMs = 5000;
-        private static readonly Semaphore VaultFileSemaphore = new Semaphore(1, 1, "HEREMapsIO");
+        private static readonly Semaphore VaultFileSemaphore = new Semaphore(1, 1);
 
         /// <remarks>
         /// The underlying dictionary storage for this vault service. These are statics in-process to avoid multithreaded issues.
