@@ -195,7 +195,7 @@ namespace CydeNo.UIProcess.ViewModels {
 
             // While the list component is open, a list teaser is removed and hidden unless the ad
             // is being restored.
-            if (tData.Spot == TeaserType.List && this.ExpandableComponent.IsOpen == true && isRestoring == false) {
+            if (tData.Spot == TeaserSpotType.List && this.ExpandableComponent.IsOpen == true && isRestoring == false) {
                 adService.RemoveAd();
 
                 this.AdListTeaserVisibility = Visibility.Collapsed;
@@ -203,7 +203,7 @@ namespace CydeNo.UIProcess.ViewModels {
             }
 
             // Only list placements are shown here.
-            if (tData.Spot != TeaserType.List)
+            if (tData.Spot != TeaserSpotType.List)
                 return false;
 
             BitmapSource bitmap = await adService.GetListIcon(advertisment);
