@@ -1026,7 +1026,7 @@ namespace CydeNo.i18n {
         /// before the first property is read, because GetString invokes it directly without
         /// checking it.
         /// </summary>
-        private static GetStringSignature localizedString;
+        private static GetStringSignature localizedString = AppResources.ResourceManager.GetString;
 
         private static bool fallbackToDefaultLanguage;
         /// <summary>

@@ -590,7 +590,7 @@ namespace CydeNo.UIComponents.Helper
         /// </summary>
         /// <param name="result">The result.</param>
         /// <param name="location">The location.</param>
-        public static void UpdateDistanceThroughBinding(SearchResult result, GeoCoordinate location = null)
+        public static void UpdateDistanceThroughBinding(this SearchResult result, GeoCoordinate location = null)
         {
             if (result == null)
             {

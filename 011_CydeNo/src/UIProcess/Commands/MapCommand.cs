@@ -232,7 +232,7 @@ namespace CydeNo.UIProcess.Commands
             {
                 parameters.Add(AnalyticsService.HACObjectKeys.ShowNearbyOnSearchPage, true);
                 NavigationMessage.Current = new SearchNavigationMessage(
-                        LocalizedResourceStrings.SEARCH_NEARBY_PLACES.ToUpper(),
+                        i18n.LocalizedResourceStrings.SEARCH_NEARBY_PLACES.ToUpper(),
                         Uri.EscapeDataString(Uri.UnescapeDataString(placeViewModel.NearbyTitle)),
                         placeViewModel.NearbyPlaceResults)
                 {
