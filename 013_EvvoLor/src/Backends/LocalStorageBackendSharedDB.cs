@@ -10,7 +10,7 @@ namespace EvvoLor.Backends
     /// <summary>
     /// Local store in the application's LINQ to SQL database (melsanor.sdf), migrated to the
     /// current schema when opened. Rows belong to the current UserId; rows without a creator
-    /// (made offline) belong to every user.
+    /// (made without a user or migrated from before creators) belong to every user.
     /// </summary>
     class LocalStorageBackendSharedDB : LocalStorageBackend
     {
@@ -81,10 +81,15 @@ namespace EvvoLor.Backends
         }
 
         /// <summary>
-        /// The new row also caches the business object under its clientId.
+        /// The new row also caches the business object under its clientId. An object without
+        /// creator becomes the current user's.
         /// </summary>
         protected override IMelsanorDataObject businessObjectToMelsanorDataObject<T>(T businessObject)
         {
+            if (string.IsNullOrEmpty(businessObject.creatorId) && UserId != "")
+            {
+                businessObject.creatorId = UserId;
+            }
             var dataObject = new LinqDataObject();
             SyncDataObjectWithBusinessObject<T>(dataObject, businessObject);
             businessObjectCache.Add(businessObject.clientId, businessObject);

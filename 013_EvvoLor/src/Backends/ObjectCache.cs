@@ -18,9 +18,15 @@ namespace EvvoLor.Backends
             return clientId != null && objects.TryGetValue(clientId, out cached) ? cached as T : null;
         }
 
+        /// <summary>
+        /// An object without clientId (a row from before clientIds) is not cached.
+        /// </summary>
         public void Add(string clientId, object businessObject)
         {
-            objects[clientId] = businessObject;
+            if (clientId != null)
+            {
+                objects[clientId] = businessObject;
+            }
         }
 
         public void Clear()

@@ -12,18 +12,17 @@ namespace System.IO.IsolatedStorage
     {
         private IsolatedStorageFile()
         {
-            Directory.CreateDirectory(RootPath);
         }
 
         /// <summary>
-        /// Full path of the store's folder.
+        /// Full path of the store's folder, created when missing.
         /// </summary>
         public static string RootPath
         {
             get
             {
                 var folder = Environment.GetEnvironmentVariable("PHONE_ISOLATED_STORAGE");
-                return Path.GetFullPath(string.IsNullOrEmpty(folder) ? "IsolatedStorage" : folder);
+                return Directory.CreateDirectory(Path.GetFullPath(string.IsNullOrEmpty(folder) ? "IsolatedStorage" : folder)).FullName;
             }
         }
 
