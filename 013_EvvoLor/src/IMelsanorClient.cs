@@ -24,7 +24,13 @@ namespace EvvoLor
         /// Both bits set, so any check for either LocalScope or RemoteScope succeeds; this is the
         /// default for every scoped operation below.
         /// </summary>
-        AutomaticScope = LocalScope | RemoteScope
+        AutomaticScope = LocalScope | RemoteScope,
+        /// <summary>
+        /// Names the callers use for the scope of both.
+        /// </summary>
+        All = AutomaticScope,
+        Default = AutomaticScope,
+        Synchronized = AutomaticScope
     }
 
     /// <summary>
