@@ -26,11 +26,14 @@ namespace EvvoLor.Backends
 
         internal CancellationTokenSource Cancellation { get; private set; }
 
+        internal bool Aborted { get; private set; }
+
         /// <summary>
         /// Cancels the request; its callback is not called.
         /// </summary>
         internal void Abort()
         {
+            Aborted = true;
             Cancellation.Cancel();
         }
     }

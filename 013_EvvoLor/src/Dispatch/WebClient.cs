@@ -68,7 +68,7 @@ namespace EvvoLor.Dispatch
         public async void ExecuteAsync(WebRequest request, Action<HttpResponse> callback)
         {
             var response = await Send(request);
-            if (!request.Cancellation.IsCancellationRequested && callback != null)
+            if (!request.Aborted && callback != null)
             {
                 callback(response);
             }
