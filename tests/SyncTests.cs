@@ -16,8 +16,18 @@ using V0 = EvvoLor.DataContext.Version0;
 namespace Tests
 {
     /// <summary>
+    /// Tests that point PHONE_ISOLATED_STORAGE (a process-wide setting) at a folder of their own
+    /// run alone, not beside other tests.
+    /// </summary>
+    [CollectionDefinition("IsolatedStorage", DisableParallelization = true)]
+    public class IsolatedStorageCollection
+    {
+    }
+
+    /// <summary>
     /// The sync library: the local store, its schema migration and the web service backend.
     /// </summary>
+    [Collection("IsolatedStorage")]
     public class SyncTests : IDisposable
     {
         private readonly string store = Path.Combine(Path.GetTempPath(), "sync-" + Guid.NewGuid().ToString("N"));
