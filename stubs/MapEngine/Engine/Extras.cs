@@ -53,6 +53,13 @@ namespace Nokia.CALTATO
             });
         }
 
+        public void RequestImage(Size size, int timeout, RenderMode mode) { RequestImage(size, (uint)Math.Max(0, timeout), mode); }
+
+        public IViewImageProviderArgs RequestImageSync(Size size, int timeout, out bool success, RenderMode mode)
+        {
+            return RequestImageSync(size, (uint)Math.Max(0, timeout), out success, mode);
+        }
+
         public IViewImageProviderArgs RequestImageSync(Size size, uint timeout, out bool success, RenderMode mode)
         {
             success = Center != null;
@@ -168,6 +175,14 @@ namespace Nokia.CALTATO
         float Bearing { get; set; }
         float Distance { get; set; }
         Vector3f P1 { get; set; }
+    }
+
+    public interface IARLayoutAttributesItem
+    {
+        uint Uid { get; }
+        float Bearing { get; }
+        float PanDistance { get; }
+        float SpreadDistance { get; }
     }
 
     public interface IPoseReading
