@@ -19,14 +19,14 @@ namespace System.Data.Linq
 
     /// <summary>
     /// Rows are read from the file on first use; queries run over them in memory. Rows read stay
-    /// tracked, so changed values are written by the next SubmitChanges.
+    /// tracked, so changed values are written by the next SubmitChanges. Columns of the stored
+    /// table that T does not map are kept as they are.
     /// </summary>
     public sealed class Table<TEntity> : IQueryable<TEntity>, ITable where TEntity : class
     {
         private readonly DataContext context;
         private readonly Dictionary<string, PropertyInfo> columns;
         private List<TEntity> rows;
-        private Dictionary<TEntity, JObject> stored;
         private IQueryable<TEntity> query;
         private readonly List<TEntity> inserts = new List<TEntity>();
         private readonly List<TEntity> deletes = new List<TEntity>();
@@ -78,7 +78,6 @@ namespace System.Data.Linq
                 throw new InvalidOperationException("The column name is not valid: " + Name + "." + missing);
             }
             rows = new List<TEntity>();
-            stored = new Dictionary<TEntity, JObject>();
             foreach (JObject row in table["rows"])
             {
                 var entity = (TEntity)Activator.CreateInstance(typeof(TEntity), true);
@@ -91,12 +90,15 @@ namespace System.Data.Linq
                     }
                 }
                 rows.Add(entity);
-                stored[entity] = row;
             }
             query = rows.AsQueryable();
             return query;
         }
 
+        /// <summary>
+        /// Writes the changes into the table as stored now, row by primary key, so rows that
+        /// another context wrote meanwhile stay.
+        /// </summary>
         void ITable.Submit(JObject table)
         {
             if (query == null && inserts.Count == 0 && deletes.Count == 0)
@@ -104,10 +106,18 @@ namespace System.Data.Linq
                 return;
             }
             Load();
+            var stored = (JArray)table["rows"];
+            var key = columns.First(c => c.Value.GetCustomAttribute<ColumnAttribute>().IsPrimaryKey);
+            Func<TEntity, JObject> rowOf = entity => stored.Cast<JObject>()
+                .FirstOrDefault(r => JToken.DeepEquals(r[key.Key], JToken.FromObject(key.Value.GetValue(entity))));
             foreach (var entity in deletes)
             {
                 rows.Remove(entity);
-                stored.Remove(entity);
+                var row = rowOf(entity);
+                if (row != null)
+                {
+                    row.Remove();
+                }
             }
             var nextId = (int)table["nextId"];
             foreach (var entity in inserts)
@@ -118,27 +128,32 @@ namespace System.Data.Linq
                 }
                 nextId++;
                 rows.Add(entity);
-                stored[entity] = new JObject(table["columns"].Values<string>().Select(c => new JProperty(c, null)));
+                var row = new JObject(table["columns"].Values<string>().Select(c => new JProperty(c, null)));
+                row[key.Key] = JToken.FromObject(key.Value.GetValue(entity));
+                stored.Add(row);
             }
             inserts.Clear();
             deletes.Clear();
+            table["nextId"] = nextId;
             foreach (var entity in rows)
             {
+                var row = rowOf(entity);
+                if (row == null)
+                {
+                    continue;
+                }
                 foreach (var column in columns)
                 {
                     var value = column.Value.GetValue(entity);
-                    stored[entity][column.Key] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+                    row[column.Key] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
                 }
             }
-            table["nextId"] = nextId;
-            table["rows"] = new JArray(rows.Select(r => stored[r]));
         }
 
         void ITable.Reset()
         {
             query = null;
             rows = null;
-            stored = null;
         }
 
         public Type ElementType
