@@ -5,10 +5,10 @@ namespace CydeNo.Services
     /// </summary>
     public class ScbeResultArgs : System.EventArgs
     {
-        private readonly bool failed;
+        private bool failed;
         private readonly object data;
         private readonly CommunicationRequestType requestType;
-        private readonly ScbeError error;
+        private ScbeError error;
 
         /// <summary>
         /// The defaults describe a success with no data. The error defaults to UnknownError even
@@ -45,5 +45,41 @@ namespace CydeNo.Services
         {
             get { return error; }
         }
-    }
+    
+        /// <summary>
+        /// The flag as passed to the constructor, under the name the generated piece of the
+        /// favourites service reads it (that piece passes true on success).
+        /// </summary>
+        public bool Status
+        {
+            get { return failed; }
+        }
+
+        /// <summary>
+        /// The data, under the name the generated piece of the favourites service reads it.
+        /// </summary>
+        public object ReturnValue
+        {
+            get { return data; }
+        }
+
+        public bool IsError
+        {
+            get { return failed; }
+            set { failed = value; }
+        }
+
+        public ScbeError Error
+        {
+            get { return error; }
+            set { error = value; }
+        }
+
+        public string ErrorMessage { get; set; }
+
+        /// <summary>
+        /// Set when the local store is found inconsistent, so the caller may build it anew.
+        /// </summary>
+        public bool TryRecreateDatabase { get; set; }
+}
 }

@@ -29,6 +29,7 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using HERE.Common;
 using Collection = CydeNo.Services.Entities.Collection;
+using Place = CydeNo.Services.Entities.Place.Place;
 /* End additional imports*/
  
 namespace CydeNo.Services
@@ -502,7 +503,7 @@ namespace CydeNo.Services
 					this.ScbeClient.TryUnlinkAllCollectionMembers<FavoritePlace>();
 					this.ScbeClient.TryUnlinkAllFavoritePlacesMemberships();					
 					await DoAddFavoriteAsync(new Place()).ConfigureAwait(false);
-					this.HandleUnsortedState(new Place("My Place", new Coordinate(0.0, 0.0)), true);
+					this.HandleUnsortedState(new Place("My Place", new GeoCoordinate(0.0, 0.0)), true);
 					this.collectionsDict.Clear();
 					await this.SyncWhenReady(true).ConfigureAwait(false);
 					EventHandler<ScbeResultArgs> tmpEvent = this.tn;
@@ -537,7 +538,7 @@ namespace CydeNo.Services
 
                 ScbeClient.BeginUpdateDataStore();
                 ScbeClient.DeleteAll(fav);
-                this.HandleUnsortedState(new Place("My Place", new Coordinate(0.0, 0.0)), true);;
+                this.HandleUnsortedState(new Place("My Place", new GeoCoordinate(0.0, 0.0)), true);;
 				fav = (from f in favoritesDict.Values
 						   select FetchSCBEFavorite(f));
 				ScbeClient.BeginUpdateDataStore();

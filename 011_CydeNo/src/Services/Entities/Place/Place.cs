@@ -12,6 +12,19 @@ namespace CydeNo.Services.Entities.Place
         private string[] email;
         private string[] website;
 
+        public Place()
+        {
+        }
+
+        /// <summary>
+        /// A place known only by its title and position.
+        /// </summary>
+        public Place(string title, GeoCoordinate location)
+        {
+            Title = title;
+            Location = location;
+        }
+
         /// <summary>
         /// Gets or sets the alternative names.
         /// The value for the key is the request for the alternative language plus a slash:
