@@ -37,8 +37,6 @@ namespace CydeNo.Search { internal static class NamespaceMarker { } }
 namespace CydeNo.Services.Ads { internal static class NamespaceMarker { } }
 namespace CydeNo.Services.Common { internal static class NamespaceMarker { } }
 namespace CydeNo.Services.Communication { internal static class NamespaceMarker { } }
-namespace CydeNo.Services.Entities.GeoCoordinate { internal static class NamespaceMarker { } }
-namespace CydeNo.Services.Entities.Location { internal static class NamespaceMarker { } }
 namespace CydeNo.Services.Entities.LpaApi { internal static class NamespaceMarker { } }
 namespace CydeNo.Services.Entities.Positioning { internal static class NamespaceMarker { } }
 namespace CydeNo.Services.Exceptions { internal static class NamespaceMarker { } }
@@ -92,3 +90,9 @@ namespace EvvoLor.Logging { internal static class NamespaceMarker { } }
 namespace EvvoLor.SignInUi { internal static class NamespaceMarker { } }
 namespace HERE.Analytics.Service.VO { internal static class NamespaceMarker { } }
 namespace HERE.Common.PhoneInterop { internal static class NamespaceMarker { } }
+namespace EvvoLor.Async { internal static class NamespaceMarker { } }
+namespace CydeNo.Navigation.Controls { internal static class NamespaceMarker { } }
+namespace CydeNo.Navigation.Controls.InfoBubble { internal static class NamespaceMarker { } }
+namespace CydeNo.Navigation.Controls.UIPrimitives { internal static class NamespaceMarker { } }
+namespace CydeNo.Navigation.Commands { internal static class NamespaceMarker { } }
+namespace CydeNo.Navigation.Helpers { internal static class NamespaceMarker { } }

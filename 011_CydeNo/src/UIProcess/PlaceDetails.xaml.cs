@@ -362,7 +362,7 @@ namespace CydeNo.UIProcess
                             bubbleData.MarkerImage = null;
                         }
 
-                        Storage.SetState(new DefaultMapNavigationMessage(false, control != null ? control.ZoomLevel : Map.DefaultZoom, place.Location, place.BoundingBox, bubbleData));
+                        Storage.SetState(new DefaultMapNavigationMessage(false, control != null ? control.ZoomLevel : OneWorld.Map.DefaultZoom, place.Location, place.BoundingBox, bubbleData));
                     }
                     else
                     {

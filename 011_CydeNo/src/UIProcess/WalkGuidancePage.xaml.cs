@@ -994,7 +994,7 @@ namespace CydeNo.UIProcess
         /// <summary>
         ///     Uses for post-readjust the map view if needed.
         /// </summary>
-        private void OnViewChanged(object sender, MapViewChangedEventArgs args)
+        private void OnViewChanged(object sender, OneWorld.MapViewChangedEventArgs args)
         {
             // This is a one-shot handler. It detaches first so that its own SetView calls below do
             // not trigger it again.

@@ -1839,7 +1839,7 @@ namespace CydeNo.UIProcess.ViewModels
             this.OnPropertyChanged("PlacesResults");
         }
         
-        private void OnMyPositionCentered(object sender, MapViewChangedEventArgs mapViewChangedEventArgs)
+        private void OnMyPositionCentered(object sender, OneWorld.MapViewChangedEventArgs mapViewChangedEventArgs)
         {
             this.MapControl.ViewChanged -= this.OnMyPositionCentered;
             ILocationSource source = this.MapControl.LocationSource;

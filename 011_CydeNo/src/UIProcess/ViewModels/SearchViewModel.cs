@@ -443,7 +443,7 @@ namespace CydeNo.UIProcess.ViewModels
             }
         }
 
-        private void OnViewChangedRequestAd(object sender, MapViewChangedEventArgs args)
+        private void OnViewChangedRequestAd(object sender, OneWorld.MapViewChangedEventArgs args)
         {
             // Intermediate view changes are ignored so the handler stays attached until the final,
             // settled view arrives.

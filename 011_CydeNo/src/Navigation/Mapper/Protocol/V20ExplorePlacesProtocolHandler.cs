@@ -64,7 +64,7 @@ namespace CydeNo.Navigation.Mapper.Protocol
             }
 
             // The zoom is always set to the default map zoom; the link cannot supply one.
-            parameters.Add("zoom", Map.DefaultZoom.ToString(CultureInfo.InvariantCulture));
+            parameters.Add("zoom", OneWorld.Map.DefaultZoom.ToString(CultureInfo.InvariantCulture));
             
             return parameters;
         }

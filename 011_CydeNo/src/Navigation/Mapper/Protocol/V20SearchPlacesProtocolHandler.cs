@@ -59,7 +59,7 @@ namespace CydeNo.Navigation.Mapper.Protocol
                 parameters.Add("searchterm", queryParams[TermKey]);
             }
 
-            parameters.Add("zoom", Map.DefaultZoom.ToString(CultureInfo.InvariantCulture));
+            parameters.Add("zoom", OneWorld.Map.DefaultZoom.ToString(CultureInfo.InvariantCulture));
 
             return Helper.FormatQueryString(new Uri("/Search", UriKind.Relative), parameters);
         }

@@ -69,7 +69,7 @@ namespace CydeNo.UIComponents.MapEngines.Layers
             {
                 // The zoom handler is attached only when the threshold can be reached. Otherwise
                 // zoom changes never alter visibility after construction.
-                if (DisplayZoomLevel >= Map.MinimumZoom)
+                if (DisplayZoomLevel >= OneWorld.Map.MinimumZoom)
                 {
                     MapService.Current.MapControl.ZoomLevelChanged += OnMapControlZoomLevelChanged;
                 }

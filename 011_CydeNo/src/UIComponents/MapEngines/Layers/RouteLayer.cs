@@ -487,7 +487,7 @@ namespace CydeNo.UIComponents.MapEngines.Layers
 
         #region Event Handlers
 
-        private void OnMapControlZoomLevelChanged(object sender, MapZoomLevelChangedEventArgs args)
+        private void OnMapControlZoomLevelChanged(object sender, OneWorld.MapZoomLevelChangedEventArgs args)
         {
             if (MapRouteLayer == null)
             {
