@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using Windows.Foundation;
 
 namespace Nokia.CALTATO
@@ -95,7 +96,8 @@ namespace Nokia.CALTATO
             return false;
         }
 
-        private void Report(IGeoCoordinates position)
+        /// <summary>Reports a position to listeners and to guidance.</summary>
+        internal void Report(IGeoCoordinates position)
         {
             Position = position;
             SetStatus(PositioningStatus.Ready);
@@ -196,6 +198,17 @@ namespace Nokia.CALTATO
             return instance ?? (instance = new Runtime(dispatcher));
         }
 
+        /// <summary>
+        /// Runs engine work after the call has returned: through the runtime's UI thread dispatcher when
+        /// a runtime was made, else on the thread pool.
+        /// </summary>
+        internal static void Background(Action work)
+        {
+            var dispatcher = instance == null ? null : instance.Dispatcher;
+            if (dispatcher != null) Task.Run(() => dispatcher.Dispatch(() => work()));
+            else Task.Run(work);
+        }
+
         /// <summary>The runtime once made, or null.</summary>
         public static Runtime Current { get { return instance; } }
         public IUIThreadDispatcher Dispatcher { get; private set; }
@@ -212,14 +225,9 @@ namespace Nokia.CALTATO
         public void Exit() { instance = null; }
     }
 
-    public interface IMapMatchedLocation
+    /// <summary>A position as matched to the road it lies on.</summary>
+    public interface IMapMatchedLocation : IGeoCoordinates
     {
-        double Latitude { get; }
-        double Longitude { get; }
-        double Course { get; }
-        double Speed { get; }
-        double HorizontalAccuracy { get; }
-        double VerticalAccuracy { get; }
         bool IsOnStreet { get; }
         int MapMatchFitness { get; }
         int PositionType { get; }
@@ -227,22 +235,16 @@ namespace Nokia.CALTATO
         IRoadElement Road { get; }
     }
 
-    internal class MapMatchedLocation : IMapMatchedLocation
+    internal class MapMatchedLocation : GeoCoordinates, IMapMatchedLocation
     {
-        internal MapMatchedLocation(IGeoCoordinates p, IRoadElement road)
+        internal MapMatchedLocation(IGeoCoordinates p, IRoadElement road) : base(p.Latitude, p.Longitude)
         {
-            Latitude = p.Latitude; Longitude = p.Longitude; Course = p.Course; Speed = p.Speed;
+            Course = p.Course; Speed = p.Speed; Altitude = p.Altitude; IsUnknown = p.IsUnknown;
             HorizontalAccuracy = p.HorizontalAccuracy; VerticalAccuracy = p.VerticalAccuracy;
             Road = road; IsOnStreet = road != null; MapMatchFitness = road != null ? 100 : 0;
             Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
         }
 
-        public double Latitude { get; private set; }
-        public double Longitude { get; private set; }
-        public double Course { get; private set; }
-        public double Speed { get; private set; }
-        public double HorizontalAccuracy { get; private set; }
-        public double VerticalAccuracy { get; private set; }
         public bool IsOnStreet { get; private set; }
         public int MapMatchFitness { get; private set; }
         public int PositionType { get; private set; }
@@ -252,23 +254,23 @@ namespace Nokia.CALTATO
 
     public interface IMapMatcherObserver
     {
-        IGeoCoordinates Location { get; }
+        IMapMatchedLocation Location { get; }
         IGeoCoordinates InputLocation { get; }
         MapMatcherMode Mode { get; set; }
         event EventHandler<string> PropertyChanged;
     }
 
-    /// <summary>Follows the positions of the runtime's sensors; the matched location is the input as given.</summary>
+    /// <summary>Follows the positions of the runtime's sensors; the matched location is the input on the road guidance is on.</summary>
     public class MapMatcherObserver : IMapMatcherObserver
     {
         public MapMatcherObserver()
         {
-            Location = new GeoCoordinates { IsUnknown = true, Latitude = 1000, Longitude = 1000 };
+            Location = new MapMatchedLocation(new GeoCoordinates(1000, 1000) { IsUnknown = true }, null);
             var runtime = Runtime.Current;
             if (runtime != null) ((SensorsAccess)runtime.Sensors).PositionChanged += (s, e) => Update(e.Position);
         }
 
-        public IGeoCoordinates Location { get; private set; }
+        public IMapMatchedLocation Location { get; private set; }
         public IGeoCoordinates InputLocation { get; private set; }
         public MapMatcherMode Mode { get; set; }
         public event EventHandler<string> PropertyChanged;
@@ -276,7 +278,7 @@ namespace Nokia.CALTATO
         private void Update(IGeoCoordinates position)
         {
             InputLocation = position;
-            Location = position;
+            Location = new MapMatchedLocation(position, Guidance.Instance().CurrentLocation == null ? null : Guidance.Instance().CurrentLocation.Road);
             var h = PropertyChanged;
             if (h != null) h(this, "Location");
         }
