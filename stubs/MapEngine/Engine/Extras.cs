@@ -45,12 +45,19 @@ namespace Nokia.CALTATO
         public void RequestImage(Size size, uint timeout, RenderMode mode)
         {
             cancelled = false;
-            Task.Run(() =>
+            Runtime.Background(() =>
             {
                 var args = Render(size);
                 var h = ImageReadyEvent;
                 if (!cancelled && h != null) h(this, args);
             });
+        }
+
+        public void RequestImage(Size size, int timeout, RenderMode mode) { RequestImage(size, (uint)Math.Max(0, timeout), mode); }
+
+        public IViewImageProviderArgs RequestImageSync(Size size, int timeout, out bool success, RenderMode mode)
+        {
+            return RequestImageSync(size, (uint)Math.Max(0, timeout), out success, mode);
         }
 
         public IViewImageProviderArgs RequestImageSync(Size size, uint timeout, out bool success, RenderMode mode)
@@ -75,7 +82,7 @@ namespace Nokia.CALTATO
 
         public void CheckForUpdates()
         {
-            Task.Run(() => { var h = MapVersionUpToDate; if (h != null) h(); });
+            Runtime.Background(() => { var h = MapVersionUpToDate; if (h != null) h(); });
         }
     }
 
