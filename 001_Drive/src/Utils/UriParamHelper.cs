@@ -11,7 +11,7 @@ namespace Drive.Utils
 {
     public static class UriParamHelper
     {
-        public static string GetString(IDictionary<string, string> uriParams, string paramName)
+        public static string GetString(this IDictionary<string, string> uriParams, string paramName)
         {
             string param = null;
             // Keys are looked up lower-cased, matching ParseQueryString, which lower-cases names.
@@ -19,7 +19,7 @@ namespace Drive.Utils
             return param;
         }
 
-        public static double? GetDouble(IDictionary<string, string> uriParams, string paramName)
+        public static double? GetDouble(this IDictionary<string, string> uriParams, string paramName)
         {
             var param = GetString(uriParams, paramName);
             double res = 0;
@@ -37,7 +37,7 @@ namespace Drive.Utils
             return null;
         }
 
-        public static bool? GetBoolean(IDictionary<string, string> uriParams, string paramName)
+        public static bool? GetBoolean(this IDictionary<string, string> uriParams, string paramName)
         {
             var param = GetString(uriParams, paramName);
             bool res;
@@ -48,7 +48,7 @@ namespace Drive.Utils
             return null;
         }
 
-        public static GeoCoordinate GetCoordinate(IDictionary<string, string> uriParams, string latitudeKey, string longitudeKey)
+        public static GeoCoordinate GetCoordinate(this IDictionary<string, string> uriParams, string latitudeKey, string longitudeKey)
         {
             var lat = GetDouble(uriParams, latitudeKey);
             var lon = GetDouble(uriParams, longitudeKey);
@@ -68,7 +68,7 @@ namespace Drive.Utils
         /// Expects "lat,lon" with exactly one comma, invariant culture only. Comma-decimal numbers
         /// therefore give null.
         /// </summary>
-        public static GeoCoordinate GetCoordinate(IDictionary<string, string> uriParams, string latlonKey)
+        public static GeoCoordinate GetCoordinate(this IDictionary<string, string> uriParams, string latlonKey)
         {
             const char separator = ',';
             var str = GetString(uriParams, latlonKey);
