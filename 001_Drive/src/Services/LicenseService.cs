@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Drive.ApplicationContext;
+using static Drive.ApplicationContext;
 using Drive.Services.Interfaces;
 using Drive.FrameworkExtensions;
 using Drive.Utils;
 using Drive.Utils.Model;
+using Device = Drive.FrameworkExtensions.Device;
 
 namespace Drive.Services
 {

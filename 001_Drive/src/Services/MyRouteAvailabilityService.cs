@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
-using Drive.ApplicationContext;
+using static Drive.ApplicationContext;
 using Drive.FrameworkExtensions;
 using Drive.Services.Interfaces;
 using Drive.Utils;

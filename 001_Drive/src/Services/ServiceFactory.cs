@@ -18,7 +18,7 @@ namespace Drive.Services
     /// <para/>
     /// Creates services that are application wide singletons and returns same instance for all parts of the program.
     /// </summary>
-    public class ServiceFactory : IServiceFactory
+    public class ServiceFactory : Interfaces.IServiceFactory
     {
         /// <summary>
         /// Keyed by the calling property's name, not by type, so two properties returning the same

@@ -4,7 +4,7 @@ namespace Drive.Services
 {
     using System.Device.Location;
     using System.Linq;
-    using Drive.ApplicationContext;
+    using static Drive.ApplicationContext;
     using Drive.FrameworkExtensions;
     using Drive.Services.Interfaces;
 

@@ -28,7 +28,7 @@ namespace Drive.Utils
         private static readonly IMapSettingsService mapSettings;
         private static readonly IVoiceService voiceService;
         private static readonly IAccountService accountService;
-        private static readonly IAnalyticsService analytics;
+        private static readonly Services.Interfaces.IAnalyticsService analytics;
         private static readonly IMyRouteAvailabilityService myRouteAvailability;
         private static readonly ITrafficSettingsService trafficSettings;
 

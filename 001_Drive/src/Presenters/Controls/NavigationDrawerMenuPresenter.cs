@@ -24,7 +24,7 @@ namespace Drive.Presenters.Controls
     /// </summary>
     public class NavigationDrawerMenuPresenter
     {
-        private IServiceFactory factory;
+        private Services.Interfaces.IServiceFactory factory;
         private IRichMapPresenter mapPresenter;
         private INavigationPage navigationPage;
 
@@ -57,7 +57,7 @@ namespace Drive.Presenters.Controls
             get { return factory.AppSettings; }
         }
 
-        public NavigationDrawerMenuPresenter(IServiceFactory factory, INavigationPage navigationPage, IRichMapPresenter mapPresenter)
+        public NavigationDrawerMenuPresenter(Services.Interfaces.IServiceFactory factory, INavigationPage navigationPage, IRichMapPresenter mapPresenter)
         {
             this.navigationPage = navigationPage;
             this.mapPresenter = mapPresenter;

@@ -19,7 +19,7 @@ namespace Drive.Presenters.Pages
     public class ImprovementProgramPagePresenter : ApplicationPagePresenter
     {
         private IImprovementProgramPage improvementProgramPage;
-        private IAnalyticsService analytics;
+        private Services.Interfaces.IAnalyticsService analytics;
         private bool analyticsEnabled;
 
         #region IScbePagePresenter implementation

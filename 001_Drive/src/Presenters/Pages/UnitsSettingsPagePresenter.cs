@@ -67,7 +67,7 @@ namespace Drive.Presenters.Pages
         /// Returns straight to the first page only when the new unit was accepted; otherwise the
         /// page reselects the stored unit and stays open.
         /// </summary>
-        private void SetUnitSystemAndGoToMap(UnitSystem unit)
+        private void SetUnitSystemAndGoToMap(Entities.UnitSystem unit)
         {
             appSettings.Unit = unit;
 

@@ -1,4 +1,4 @@
-using Drive.ApplicationContext;
+using static Drive.ApplicationContext;
 using Drive.Services.Interfaces;
 using Drive.FrameworkExtensions;
 using Drive.Utils;

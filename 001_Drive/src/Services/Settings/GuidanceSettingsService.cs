@@ -1,7 +1,7 @@
 namespace Drive.Services.Settings
 {
     using System;
-    using Drive.ApplicationContext;
+    using static Drive.ApplicationContext;
     using Drive.Presenters.Controls.Interfaces;
     using Drive.Services.Interfaces;
     using Drive.Utils;

@@ -3,7 +3,7 @@ namespace Drive.Services.Settings
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Drive.ApplicationContext;
+    using static Drive.ApplicationContext;
     using Drive.Model;
     using Drive.Model.Interfaces;
     using Drive.Services.Interfaces;

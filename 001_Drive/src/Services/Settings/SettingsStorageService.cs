@@ -1,4 +1,4 @@
-using Drive.ApplicationContext;
+using static Drive.ApplicationContext;
 using Drive.Model;
 using Drive.Model.Interfaces;
 using Drive.Utils;
