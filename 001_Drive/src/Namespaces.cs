@@ -1,6 +1,5 @@
 // The program's namespaces that its files import but where no type of the program stands.
 // A namespace exists for the compiler once a type stands in it; these markers keep the imports valid.
-namespace Drive.Common.Configuration { internal static class NamespaceMarker { } }
 namespace Drive.Common.Trace { internal static class NamespaceMarker { } }
 namespace Drive.Core { internal static class NamespaceMarker { } }
 namespace Drive.Entities.Enums { internal static class NamespaceMarker { } }
@@ -28,3 +27,11 @@ namespace Drive.Utils.Analytics.Events { internal static class NamespaceMarker {
 namespace Drive.Utils.Logger { internal static class NamespaceMarker { } }
 namespace HERE.Common.Location { internal static class NamespaceMarker { } }
 namespace HERE.Account.Phone.AccountSelector { internal static class NamespaceMarker { } }
+namespace Drive.Extensions.Base { internal static class NamespaceMarker { } }
+namespace Drive.Pages.MapSearch.Interfaces { internal static class NamespaceMarker { } }
+namespace Drive.UI.Controls { internal static class NamespaceMarker { } }
+namespace Drive.MapsBackend.Interfaces { internal static class NamespaceMarker { } }
+namespace Drive.Managers.Interfaces { internal static class NamespaceMarker { } }
+namespace Drive.FrameworkExtensions.Wrappers { internal static class NamespaceMarker { } }
+// A third-party theme library that two files import without using a type of it.
+namespace JeffWilcox.PhoneThemeManager { internal static class NamespaceMarker { } }

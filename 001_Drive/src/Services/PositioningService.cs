@@ -1,6 +1,5 @@
 namespace Drive.Services
 {
-    using Drive.EventArgs;
     using Drive.FrameworkExtensions;
     using Drive.Services.Interfaces;
     using Drive.Utils;
