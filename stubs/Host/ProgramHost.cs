@@ -1,0 +1,187 @@
+// The start program's logic: does the phone's part for one program (launch, first navigation from the app manifest, typed commands).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Xml.Linq;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+
+namespace Host
+{
+    /// <summary>
+    /// Loads the program's app class on the phone stand-in's UI thread, raises launching, navigates to the
+    /// manifest's start page, then runs the typed commands; each call answers with the text it prints.
+    /// </summary>
+    public sealed class ProgramHost
+    {
+        public const string DefaultApp = "Drive.App";
+        /// <summary>The phone's OS version the programs check (8.1).</summary>
+        static readonly Version PhoneOsVersion = new Version(8, 10, 14219, 0);
+
+        readonly string appClass;
+        readonly UiThread ui = UiThread.Default;
+        readonly StringBuilder output = new StringBuilder();
+
+        public ProgramHost(string appClass = DefaultApp)
+        {
+            this.appClass = appClass;
+            MessageBox.Shown += (text, caption) => output.AppendLine("message: " + (string.IsNullOrEmpty(caption) ? text : caption + ": " + text));
+        }
+
+        public Application App { get; private set; }
+        public bool IsClosed { get; private set; }
+
+        /// <summary>The app's root frame (its RootFrame, or the root visual once it is set).</summary>
+        public Frame Frame => App?.RootVisual as Frame ?? App?.GetType().GetProperty("RootFrame")?.GetValue(App) as Frame;
+
+        public Page CurrentPage => ui.Invoke(() => Frame?.Content as Page);
+
+        /// <summary>Starts the program as the phone launches it from its tile.</summary>
+        public string Start()
+        {
+            PrepareDevice();
+            var type = FindType(appClass) ?? throw new InvalidOperationException("No app class " + appClass);
+            return Settle(() =>
+            {
+                App = (Application)Activator.CreateInstance(type);
+                foreach (var service in App.ApplicationLifetimeObjects.OfType<IApplicationService>())
+                    service.StartService(new ApplicationServiceContext());
+                System.Windows.PhoneHost.Launch();
+                if (!App.IsTerminated) Frame.Navigate(new Uri("/" + StartPage(type.Assembly), UriKind.Relative));
+            });
+        }
+
+        /// <summary>Runs one typed command: nav, tap, type, back, deactivate, activate, close, wait, show.</summary>
+        public string Execute(string line)
+        {
+            var parts = line.Trim().Split(new[] { ' ' }, 2);
+            string arg = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (parts[0])
+            {
+                case "": return "";
+                case "nav": return Settle(() => Frame.Navigate(new Uri(arg, arg.StartsWith("/") || !arg.Contains(":") ? UriKind.Relative : UriKind.Absolute)));
+                case "tap": return Settle(() => Tap(arg));
+                case "type":
+                    var words = arg.Split(new[] { ' ' }, 2);
+                    return Settle(() => System.Windows.PhoneHost.Type(Find(words[0]) as Control ?? throw new ArgumentException("No text box " + words[0]), words.Length > 1 ? words[1] : ""));
+                case "back": return Settle(() => { if (!System.Windows.PhoneHost.PressBack()) Close(); });
+                case "deactivate": return Settle(System.Windows.PhoneHost.Deactivate);
+                case "activate": return Settle(() => System.Windows.PhoneHost.Activate(true));
+                case "close": return Settle(Close);
+                case "wait":
+                    ui.Wait(TimeSpan.FromMilliseconds(int.Parse(arg)));
+                    return Settle(() => { });
+                case "show": return ui.Invoke(Show);
+                default: return "unknown command: " + parts[0] + Environment.NewLine;
+            }
+        }
+
+        /// <summary>
+        /// What the phone is to the program: a phone OS version, the isolated storage folder (made absolute, so it stays
+        /// put), and the install folder as the current directory (the program opens its files by relative paths).
+        /// </summary>
+        static void PrepareDevice()
+        {
+            typeof(Environment).GetField("s_osVersion", BindingFlags.NonPublic | BindingFlags.Static)
+                ?.SetValue(null, new OperatingSystem(PlatformID.WinCE, PhoneOsVersion));
+            var storage = Environment.GetEnvironmentVariable("PHONE_ISOLATED_STORAGE");
+            Environment.SetEnvironmentVariable("PHONE_ISOLATED_STORAGE", Path.GetFullPath(string.IsNullOrEmpty(storage) ? "IsolatedStorage" : storage));
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+        }
+
+        static Type FindType(string name)
+        {
+            int dot = name.LastIndexOf('.');
+            if (dot > 0)
+                try { Assembly.Load(new AssemblyName(name.Substring(0, dot))); } catch (FileNotFoundException) { }
+            return AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name, false)).FirstOrDefault(t => t != null);
+        }
+
+        /// <summary>The default task's page in the app manifest (WMAppManifest.xml in the install folder).</summary>
+        static string StartPage(Assembly program)
+        {
+            var own = Path.Combine(program.GetName().Name, "WMAppManifest.xml");
+            var manifest = XDocument.Load(File.Exists(own) ? own : "WMAppManifest.xml");
+            return manifest.Descendants().First(e => e.Name.LocalName == "DefaultTask").Attribute("NavigationPage").Value;
+        }
+
+        void Close()
+        {
+            System.Windows.PhoneHost.Close();
+            IsClosed = true;
+        }
+
+        /// <summary>Runs the action on the UI thread, lets the program settle, and answers what it printed.</summary>
+        string Settle(Action action)
+        {
+            try
+            {
+                ui.Invoke(action);
+                ui.WaitIdle();
+            }
+            catch (Exception e)
+            {
+                output.AppendLine("error: " + (e is AggregateException a ? a.InnerException : e));
+            }
+            if (App != null && App.IsTerminated) IsClosed = true;
+            if (IsClosed) output.AppendLine("closed");
+            var text = output.ToString();
+            output.Clear();
+            return text;
+        }
+
+        void Tap(string nameOrText)
+        {
+            var element = Find(nameOrText) ?? Visible(Frame?.Content as UIElement).FirstOrDefault(u => Text(u) == nameOrText);
+            if (element != null) { System.Windows.PhoneHost.Tap(element); return; }
+            var item = AppBarItems().FirstOrDefault(i => i.Text == nameOrText) ?? throw new ArgumentException("Nothing to tap: " + nameOrText);
+            System.Windows.PhoneHost.Tap(item);
+        }
+
+        /// <summary>A visible element of the page by its name.</summary>
+        UIElement Find(string name) => Visible(Frame?.Content as UIElement).FirstOrDefault(u => (u as FrameworkElement)?.Name == name);
+
+        IEnumerable<ApplicationBarMenuItem> AppBarItems()
+        {
+            var bar = (Frame?.Content as PhoneApplicationPage)?.ApplicationBar;
+            if (bar == null || !bar.IsVisible) return Enumerable.Empty<ApplicationBarMenuItem>();
+            return bar.Buttons.OfType<ApplicationBarMenuItem>().Concat(bar.MenuItems.OfType<ApplicationBarMenuItem>());
+        }
+
+        /// <summary>The page's class, its visible texts and its named elements.</summary>
+        string Show()
+        {
+            var page = Frame?.Content as UIElement;
+            var s = new StringBuilder();
+            s.AppendLine("page: " + (page == null ? "(none)" : page.GetType().FullName));
+            foreach (var u in Visible(page))
+            {
+                var text = Text(u);
+                if (!string.IsNullOrWhiteSpace(text)) s.AppendLine("text: " + text);
+            }
+            foreach (var item in AppBarItems()) s.AppendLine("text: " + item.Text);
+            foreach (var u in Visible(page).OfType<FrameworkElement>().Where(f => !string.IsNullOrEmpty(f.Name)))
+                s.AppendLine("named: " + u.Name + " (" + u.GetType().Name + ")");
+            return s.ToString();
+        }
+
+        static string Text(UIElement u) =>
+            u is TextBlock t ? t.Text : u is TextBox b ? b.Text : u is ContentControl c && c.Content is string content ? content : null;
+
+        /// <summary>The element and its descendants that are shown (collapsed subtrees left out).</summary>
+        static IEnumerable<UIElement> Visible(UIElement root)
+        {
+            if (root == null || root.Visibility != Visibility.Visible) yield break;
+            yield return root;
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
+                foreach (var u in Visible(VisualTreeHelper.GetChild(root, i) as UIElement))
+                    yield return u;
+        }
+    }
+}
