@@ -4,6 +4,7 @@ namespace Drive.FrameworkExtensions
     using System.Collections.Generic;
     using System.Linq;
     using System.Windows;
+    using System.Windows.Controls;
     using System.Windows.Navigation;
     using Drive.Presenters.Pages;
     using Microsoft.Phone.Controls;
@@ -14,7 +15,7 @@ namespace Drive.FrameworkExtensions
     /// named by Presenter; when the XAML does not set it, the page XPage is paired with the page presenter
     /// XPagePresenter of the presenters' namespace.
     /// </summary>
-    public class ApplicationPage : PhoneApplicationPage, IPage
+    public class ApplicationPage : PhoneApplicationPage, IPage, IDialogPage
     {
         public static readonly DependencyProperty PresenterProperty =
             DependencyProperty.Register("Presenter", typeof(string), typeof(ApplicationPage), null);
@@ -60,6 +61,26 @@ namespace Drive.FrameworkExtensions
         }
 
         public Uri Uri { get; private set; }
+
+        /// <summary>
+        /// The grid the page's dialogs are shown in: the page's root grid, or one put around the page's content.
+        /// </summary>
+        public Grid DialogContainer
+        {
+            get
+            {
+                var grid = Content as Grid;
+                if (grid == null)
+                {
+                    var content = Content;
+                    Content = null;
+                    grid = new Grid();
+                    if (content != null) grid.Children.Add(content);
+                    Content = grid;
+                }
+                return grid;
+            }
+        }
 
         public void FireResumingFromBackgroundEvent()
         {
