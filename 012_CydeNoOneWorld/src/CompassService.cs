@@ -47,6 +47,8 @@ namespace CydeNo.OneWorld
             Unknown = 0,
             Calibrated = 1,
             NotCalibrated = 2,
+            Calibrating = 3,
+            NotSupported = 4,
         }
 
         internal delegate void CompassCalibrationStateChangedEventHandler(object sender, CompassCalibrationStateChangedEventArgs args);

@@ -64,6 +64,11 @@ namespace CydeNo.OneWorld
     /// </summary>
     internal class GenericCommand : GenericCommand<object>
     {
+        public GenericCommand(Action action)
+            : base(parameter => action())
+        {
+        }
+
         public override void Execute(object parameter)
         {
             Action(null);

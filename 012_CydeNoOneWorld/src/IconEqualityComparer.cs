@@ -7,9 +7,9 @@ namespace CydeNo.OneWorld
     /// Map objects are equal when their Ids are equal, so different instances with the same Id
     /// collapse into one key.
     /// </summary>
-    internal class IconEqualityComparer : IEqualityComparer<IMapObject>
+    internal class IconEqualityComparer : IEqualityComparer<Nokia.CALTATO.IMapObject>
     {
-        public bool Equals(IMapObject x, IMapObject y)
+        public bool Equals(Nokia.CALTATO.IMapObject x, Nokia.CALTATO.IMapObject y)
         {
             if (object.ReferenceEquals(x, y))
             {
@@ -19,7 +19,7 @@ namespace CydeNo.OneWorld
             return x.Id == y.Id;
         }
 
-        public int GetHashCode(IMapObject obj)
+        public int GetHashCode(Nokia.CALTATO.IMapObject obj)
         {
             return obj.Id.GetHashCode();
         }

@@ -38,6 +38,11 @@ namespace CydeNo.OneWorld
         /// <summary>
         /// live sight changed by the back key.
         /// </summary>
-        Back
+        Back,
+
+        /// <summary>
+        /// live sight changed because a sensor stopped.
+        /// </summary>
+        Sensor
     }
 }

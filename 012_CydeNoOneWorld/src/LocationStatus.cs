@@ -23,6 +23,16 @@ namespace CydeNo.OneWorld
         /// <summary>
         /// Initializing.
         /// </summary>
-        Initializing
+        Initializing,
+
+        /// <summary>
+        /// No location source is available.
+        /// </summary>
+        NotAvailable,
+
+        /// <summary>
+        /// Same as <see cref="NotAvailable"/>.
+        /// </summary>
+        Unavailable = NotAvailable
     }
 }

@@ -341,7 +341,7 @@ namespace CydeNo.OneWorld
         /// <summary>
         /// Stops this instance.
         /// </summary>
-        private void Stop()
+        public void Stop()
         {
             if (this.sensors != null)
             {

@@ -202,8 +202,8 @@ namespace CydeNo.OneWorld
             if (virtualScreenSize.IsEmpty)
             {
                 transform = new ScaleTransform(
-                    widthScale: ScreenHelper.CurrentToWvgaScale,
-                    heightScale: ScreenHelper.CurrentToWvgaScale);
+                    scaleX: ScreenHelper.CurrentToWvgaScale,
+                    scaleY: ScreenHelper.CurrentToWvgaScale);
             }
             else
             {

@@ -18,6 +18,16 @@ namespace CydeNo.OneWorld
         /// <summary>
         /// Error.
         /// </summary>
-        Error
+        Error,
+
+        /// <summary>
+        /// Operating.
+        /// </summary>
+        Operating,
+
+        /// <summary>
+        /// Disabled.
+        /// </summary>
+        Disabled
     }
 }

@@ -53,7 +53,7 @@ namespace CydeNo.OneWorld
             return migratedThemeType;
         }
 
-        internal static IReadOnlyCollection<ThemeType> MigrateThemeTypeList(IReadOnlyCollection<ThemeType> input)
+        internal static IReadOnlyCollection<ThemeType> MigrateThemeTypeList(this IReadOnlyCollection<ThemeType> input)
         {
             // Null or empty input is returned as is.
             if (input == null || !input.Any())
@@ -187,8 +187,9 @@ namespace CydeNo.OneWorld
             return true;
         }
 
-        internal static bool ToTypedList<T>(IEnumerable<string> input, ref List<T> output, StringToTypeConverter<T> stringToTypeConverter) where T : struct
+        internal static bool ToTypedList<T>(this IEnumerable<string> input, out List<T> output, StringToTypeConverter<T> stringToTypeConverter) where T : struct
         {
+            output = null;
             // An array is used directly. Any other sequence is copied once so it is enumerated
             // only a single time.
             var inputArray = input as string[] ?? input.ToArray();

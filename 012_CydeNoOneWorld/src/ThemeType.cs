@@ -34,6 +34,11 @@ namespace CydeNo.OneWorld
         SatelliteDay = 16,
 
         /// <summary>
+        /// The plain map view (the map style theme).
+        /// </summary>
+        MapView = Map,
+
+        /// <summary>
         /// Configuration to have all themes.
         /// </summary>
         All = Map | Transit | Satellite | Traffic | SatelliteDay

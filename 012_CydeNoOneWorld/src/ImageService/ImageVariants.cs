@@ -91,6 +91,17 @@ namespace CydeNo.OneWorld.ImageService
             return await task;
         }
 
+        /// <summary>
+        /// Drops the cached transformed variants; requests still running are kept.
+        /// </summary>
+        internal void Clear()
+        {
+            lock (this.imageDataSyncRoot)
+            {
+                this.transformedBuffers.Clear();
+            }
+        }
+
         internal void AddVariant(ImageTransform transform, ImageData buffer)
         {
             lock (this.imageDataSyncRoot)

@@ -7,7 +7,7 @@ using System.Linq;
 
 using CydeNo.OneWorld.AugmentedReality.Entities;
 using CydeNo.OneWorld.AugmentedReality.Services;
-using CydeNo.OneWorld.AugmentedReality.Services.Sensors;
+using static CydeNo.OneWorld.AugmentedReality.Services.Sensors;
 using CydeNo.OneWorld.I18n;
 using Nokia.CALTATO;
 

@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using Microsoft.Phone.Maps.Controls;
 using CydeNo.OneWorld.AugmentedReality.Controls;
 using CydeNo.OneWorld.AugmentedReality.Events;
-using CydeNo.OneWorld.AugmentedReality.Services.Camera;
+using CydeNo.OneWorld.AugmentedReality.Services;
 
 namespace CydeNo.OneWorld.AugmentedReality.Entities
 {
