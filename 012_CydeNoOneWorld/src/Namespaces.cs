@@ -5,8 +5,8 @@ namespace CydeNo.OneWorld.Entities.Routing { internal static class NamespaceMark
 namespace CydeNo.OneWorld.Entities.Search { internal static class NamespaceMarker { } }
 namespace CydeNo.OneWorld.Extended { internal static class NamespaceMarker { } }
 namespace CydeNo.OneWorld.ImageService.DataProvider { internal static class NamespaceMarker { } }
-namespace CydeNo.OneWorld.Lib.MapExtensions { internal static class NamespaceMarker { } }
-namespace CydeNo.OneWorld.Lib.PalApi.Common { internal static class NamespaceMarker { } }
+namespace OneWorld.Lib.MapExtensions { internal static class NamespaceMarker { } }
+namespace OneWorld.Lib.PalApi.Common { internal static class NamespaceMarker { } }
 namespace CydeNo.OneWorld.MapsControlSource.Telemetry { internal static class NamespaceMarker { } }
 namespace CydeNo.OneWorld.MapsControlSource.Utils { internal static class NamespaceMarker { } }
 namespace CydeNo.OneWorld.Objects.Routing { internal static class NamespaceMarker { } }

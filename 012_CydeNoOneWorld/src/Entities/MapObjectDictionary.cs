@@ -13,7 +13,7 @@ namespace CydeNo.OneWorld.Entities
     internal class MapObjectDictionary<TKey, TValue> : IDictionary<TKey, TValue>,
         ICollection<KeyValuePair<TKey, TValue>>,
         IEnumerable<KeyValuePair<TKey, TValue>>
-        where TKey : IMapObject
+        where TKey : CydeNo.OneWorld.IMapObject
         where TValue : IMapUserObject
     {
         private readonly object thisLock = new object();

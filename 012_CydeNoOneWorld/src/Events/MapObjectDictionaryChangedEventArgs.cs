@@ -8,7 +8,7 @@ namespace CydeNo.OneWorld.Events
     /// Used to encapsulate TKey or TValue change associated with a MapObjectDictionary.
     /// </summary>
     internal class MapObjectDictionaryChangedEventArgs<TKey, TValue> : EventArgs
-        where TKey : IMapObject
+        where TKey : CydeNo.OneWorld.IMapObject
         where TValue : IMapUserObject
     {
         /// <summary>

@@ -11,5 +11,5 @@ namespace CydeNo.OneWorld.Events
     /// <param name="sender">The event sender.</param>
     /// <param name="args">Event data</param>
     internal delegate void MapObjectDictionaryChangedEventHandler<TKey, TValue>(object sender, MapObjectDictionaryChangedEventArgs<TKey, TValue> args)
-        where TKey : IMapObject where TValue : IMapUserObject;
+        where TKey : CydeNo.OneWorld.IMapObject where TValue : IMapUserObject;
 }
