@@ -54,7 +54,6 @@ namespace Windows.Graphics.Display { internal static class NamespaceMarker { } }
 namespace Windows.Phone.Devices.Power { internal static class NamespaceMarker { } }
 namespace Windows.Phone.Media.Capture { internal static class NamespaceMarker { } }
 namespace Windows.Storage { internal static class NamespaceMarker { } }
-namespace Windows.Storage.Streams { internal static class NamespaceMarker { } }
 namespace Windows.System { internal static class NamespaceMarker { } }
 namespace Windows.System.Threading { internal static class NamespaceMarker { } }
 namespace Windows.UI { internal static class NamespaceMarker { } }

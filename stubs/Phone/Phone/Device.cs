@@ -152,6 +152,50 @@ namespace Microsoft.Xna.Framework
         public float Z;
         public float Length() => (float)Math.Sqrt(X * X + Y * Y + Z * Z);
     }
+
+    public struct Vector2
+    {
+        public Vector2(float x, float y) { X = x; Y = y; }
+        public float X;
+        public float Y;
+    }
+
+    /// <summary>The files shipped with the program.</summary>
+    public static class TitleContainer
+    {
+        public static Stream OpenStream(string name)
+            => System.Windows.Xaml.XamlLoader.OpenResource(new Uri(name, UriKind.Relative)) ?? throw new FileNotFoundException("No file " + name + " in the program.", name);
+    }
+}
+
+namespace Microsoft.Xna.Framework.Audio
+{
+    /// <summary>A sound read from a wave file; the host has no speaker, so playing it is silent.</summary>
+    public sealed class SoundEffect
+    {
+        SoundEffect(TimeSpan duration) { Duration = duration; }
+        public TimeSpan Duration { get; }
+
+        /// <summary>Reads a PCM wave file: its length comes from the format and data chunks.</summary>
+        public static SoundEffect FromStream(Stream stream)
+        {
+            var r = new BinaryReader(stream);
+            if (new string(r.ReadChars(4)) != "RIFF") throw new ArgumentException("Not a wave file.", nameof(stream));
+            r.ReadInt32();
+            if (new string(r.ReadChars(4)) != "WAVE") throw new ArgumentException("Not a wave file.", nameof(stream));
+            int bytesPerSecond = 0;
+            while (true)
+            {
+                string id = new string(r.ReadChars(4));
+                int size = r.ReadInt32();
+                if (id == "fmt ") { var fmt = r.ReadBytes(size); bytesPerSecond = BitConverter.ToInt32(fmt, 8); }
+                else if (id == "data") return new SoundEffect(TimeSpan.FromSeconds(bytesPerSecond > 0 ? (double)size / bytesPerSecond : 0));
+                else r.ReadBytes(size);
+            }
+        }
+
+        public bool Play() => true;
+    }
 }
 
 namespace Microsoft.Devices

@@ -19,6 +19,8 @@ namespace Microsoft.Phone.Maps
     public static class MapsSettings
     {
         public static MapsApplicationContext ApplicationContext { get; } = new MapsApplicationContext();
+        /// <summary>Whether the user turned maps off on the phone: they are on here.</summary>
+        public static bool IsMapsDisabled => false;
     }
 }
 
@@ -111,7 +113,11 @@ namespace Microsoft.Phone.Maps.Controls
     public class MapPitchChangedEventArgs : EventArgs { }
     public class MapTransformCenterChangedEventArgs : EventArgs { }
     public class MapResolveCompletedEventArgs : EventArgs { }
-    public class MapViewChangedEventArgs : EventArgs { }
+    public class MapViewChangedEventArgs : EventArgs
+    {
+        /// <summary>Whether the change was broken off before it ended (view changes here end at once).</summary>
+        public bool Canceled { get; internal set; }
+    }
     public class MapViewChangingEventArgs : EventArgs { }
 
     /// <summary>
@@ -133,6 +139,11 @@ namespace Microsoft.Phone.Maps.Controls
         public double Pitch { get => (double)GetValue(PitchProperty); set => SetValue(PitchProperty, value); }
         public MapCartographicMode CartographicMode { get => (MapCartographicMode)GetValue(CartographicModeProperty); set => SetValue(CartographicModeProperty, value); }
         public MapColorMode ColorMode { get => (MapColorMode)GetValue(ColorModeProperty); set => SetValue(ColorModeProperty, value); }
+        /// <summary>The pitch the map shows now: the set one, as nothing animates here.</summary>
+        public double ActualPitch => Pitch;
+        /// <summary>A number of its own for each map control.</summary>
+        public int UniqueId { get; } = System.Threading.Interlocked.Increment(ref ids);
+        static int ids;
         public bool LandmarksEnabled { get; set; }
         public bool PedestrianFeaturesEnabled { get; set; }
         public Point TransformCenter { get; set; } = new Point(0.5, 0.5);

@@ -90,12 +90,9 @@ namespace Microsoft.Phone.Shell
         public Uri BackBackgroundImage { get; set; }
     }
 
-    public class FlipTileData : ShellTileData
+    public class FlipTileData : StandardTileData
     {
-        public string BackTitle { get; set; }
-        public string BackContent { get; set; }
         public string WideBackContent { get; set; }
-        public Uri BackBackgroundImage { get; set; }
         public Uri SmallBackgroundImage { get; set; }
         public Uri WideBackgroundImage { get; set; }
         public Uri WideBackBackgroundImage { get; set; }
@@ -214,6 +211,7 @@ namespace Microsoft.Phone.Scheduler
 namespace Microsoft.Phone.Notification
 {
     public enum ChannelErrorType { ChannelOpenFailed, PayloadFormatError, MessageBadContent, NotificationRateTooHigh, PowerLevelChanged, Unknown }
+    public enum ChannelConnectionStatus { Connected, Disconnected }
 
     public class NotificationChannelUriEventArgs : EventArgs
     {
@@ -227,6 +225,7 @@ namespace Microsoft.Phone.Notification
         public ChannelErrorType ErrorType { get; }
         public string Message { get; }
         public int ErrorCode { get; set; }
+        public int ErrorAdditionalData { get; set; }
     }
 
     /// <summary>A push channel: there is no push service here, so opening it fails with an error event.</summary>
@@ -239,6 +238,8 @@ namespace Microsoft.Phone.Notification
         public Uri ChannelUri { get; private set; }
         public bool IsShellTileBound { get; private set; }
         public bool IsShellToastBound { get; private set; }
+        /// <summary>Never connected: there is no push service to connect to.</summary>
+        public ChannelConnectionStatus ConnectionStatus => ChannelConnectionStatus.Disconnected;
         public event EventHandler<NotificationChannelUriEventArgs> ChannelUriUpdated;
         public event EventHandler<NotificationChannelErrorEventArgs> ErrorOccurred;
         public event EventHandler<EventArgs> ShellToastNotificationReceived;
@@ -252,6 +253,8 @@ namespace Microsoft.Phone.Notification
         }
         public void Close() { lock (channels) channels.Remove(ChannelName); }
         public void BindToShellTile() => IsShellTileBound = true;
+        /// <summary>Binds to tiles whose remote images come from the given hosts.</summary>
+        public void BindToShellTile(System.Collections.ObjectModel.Collection<Uri> baseUri) => IsShellTileBound = true;
         public void BindToShellToast() => IsShellToastBound = true;
         public void UnbindToShellTile() => IsShellTileBound = false;
         public void UnbindToShellToast() => IsShellToastBound = false;

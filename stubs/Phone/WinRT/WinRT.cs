@@ -211,6 +211,68 @@ namespace Windows.Storage
             => AsyncInfo.Run(c => Directory.Exists(path) ? Task.FromResult(new StorageFolder(path)) : Task.FromException<StorageFolder>(new FileNotFoundException("No folder " + path)));
         public IAsyncOperation<StorageFolder> CreateFolderAsync(string desiredName, CreationCollisionOption options)
             => AsyncInfo.Run(c => Task.FromResult(new StorageFolder(Directory.CreateDirectory(global::System.IO.Path.Combine(Path, desiredName)).FullName)));
+
+        /// <summary>The file of that name in this folder; fails when there is none.</summary>
+        public IAsyncOperation<StorageFile> GetFileAsync(string name)
+        {
+            string file = global::System.IO.Path.Combine(Path, name);
+            return AsyncInfo.Run(c => File.Exists(file) ? Task.FromResult(new StorageFile(file)) : Task.FromException<StorageFile>(new FileNotFoundException("No file " + file)));
+        }
+
+        /// <summary>Creates the file in this folder, or what the option says when it is there already.</summary>
+        public IAsyncOperation<StorageFile> CreateFileAsync(string desiredName, CreationCollisionOption options)
+        {
+            string file = global::System.IO.Path.Combine(Path, desiredName);
+            return AsyncInfo.Run(c =>
+            {
+                if (File.Exists(file))
+                {
+                    if (options == CreationCollisionOption.FailIfExists) return Task.FromException<StorageFile>(new IOException("File exists: " + file));
+                    if (options == CreationCollisionOption.GenerateUniqueName)
+                    {
+                        string stem = global::System.IO.Path.GetFileNameWithoutExtension(desiredName), ext = global::System.IO.Path.GetExtension(desiredName);
+                        for (int i = 2; File.Exists(file); i++) file = global::System.IO.Path.Combine(Path, stem + " (" + i + ")" + ext);
+                    }
+                    else if (options == CreationCollisionOption.OpenIfExists) return Task.FromResult(new StorageFile(file));
+                }
+                File.WriteAllBytes(file, new byte[0]);
+                return Task.FromResult(new StorageFile(file));
+            });
+        }
+    }
+
+    /// <summary>A file of the file system.</summary>
+    public sealed class StorageFile
+    {
+        internal StorageFile(string path) { Path = path; }
+        public string Path { get; }
+        public string Name => global::System.IO.Path.GetFileName(Path);
+        public IAsyncAction DeleteAsync() => AsyncInfo.Run(c => { File.Delete(Path); return Task.CompletedTask; });
+        public IAsyncOperation<Windows.Storage.Streams.IRandomAccessStream> OpenAsync(FileAccessMode accessMode)
+            => AsyncInfo.Run(c => Task.FromResult<Windows.Storage.Streams.IRandomAccessStream>(new Windows.Storage.Streams.FileRandomAccessStream(
+                new FileStream(Path, FileMode.Open, accessMode == FileAccessMode.ReadWrite ? FileAccess.ReadWrite : FileAccess.Read))));
+    }
+}
+
+namespace Windows.Storage.Streams
+{
+    /// <summary>A stream of a file opened through the WinRT storage classes.</summary>
+    public interface IRandomAccessStream : IDisposable { }
+
+    internal sealed class FileRandomAccessStream : IRandomAccessStream
+    {
+        internal FileRandomAccessStream(Stream stream) { Stream = stream; }
+        internal Stream Stream { get; }
+        public void Dispose() => Stream.Dispose();
+    }
+}
+
+namespace System.IO
+{
+    /// <summary>WinRT streams as .NET streams.</summary>
+    public static class WindowsRuntimeStreamExtensions
+    {
+        public static Stream AsStream(this global::Windows.Storage.Streams.IRandomAccessStream windowsRuntimeStream) => ((global::Windows.Storage.Streams.FileRandomAccessStream)windowsRuntimeStream).Stream;
     }
 }
 

@@ -410,6 +410,8 @@ namespace System.Windows.Controls
         }
 
         public ItemCollection Items { get; }
+        /// <summary>Finds the containers made for the items.</summary>
+        public ItemContainerGenerator ItemContainerGenerator => new ItemContainerGenerator(this);
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public ItemsPanelTemplate ItemsPanel { get => (ItemsPanelTemplate)GetValue(ItemsPanelProperty); set => SetValue(ItemsPanelProperty, value); }
@@ -474,6 +476,15 @@ namespace System.Windows.Controls
         object DisplayValue(object item) => string.IsNullOrEmpty(DisplayMemberPath) || item == null ? item : item.GetType().GetProperty(DisplayMemberPath)?.GetValue(item);
 
         internal override IEnumerable<UIElement> VisualChildren => base.VisualChildren.Concat(Containers);
+    }
+
+    /// <summary>The containers of an items control's items.</summary>
+    public sealed class ItemContainerGenerator
+    {
+        readonly ItemsControl owner;
+        internal ItemContainerGenerator(ItemsControl owner) { this.owner = owner; }
+        public DependencyObject ContainerFromItem(object item) => owner.ContainerFromItem(item);
+        public DependencyObject ContainerFromIndex(int index) => owner.ContainerFromIndex(index);
     }
 
     public class ListBoxItem : ContentControl

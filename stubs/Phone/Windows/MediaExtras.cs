@@ -217,9 +217,27 @@ namespace Windows.Phone.Media.Capture
         public static Guid ExposureTime { get; } = new Guid("b8b3f5f1-2b6e-4e1e-a6a1-0c6a6c6e0002");
     }
 
-    /// <summary>No camera on the host: no sensor location is available and opening fails.</summary>
-    public sealed class PhotoCaptureDevice : IDisposable
+    /// <summary>A camera that delivers preview frames.</summary>
+    public interface ICameraCaptureDevice
     {
+        event TypedEventHandler<ICameraCaptureDevice, object> PreviewFrameAvailable;
+        uint GetPreviewBufferYCbCr(byte[] pixels);
+    }
+
+    /// <summary>No camera on the host: no sensor location is available and opening fails.</summary>
+    public sealed class PhotoCaptureDevice : ICameraCaptureDevice, IDisposable
+    {
+        readonly Dictionary<Guid, object> properties = new Dictionary<Guid, object>();
+        public Windows.Foundation.Size CaptureResolution { get; private set; }
+        public Windows.Foundation.Size PreviewResolution { get; private set; }
+        public double SensorRotationInDegrees => 90;
+        public event TypedEventHandler<ICameraCaptureDevice, object> PreviewFrameAvailable;
+        public IAsyncAction SetPreviewResolutionAsync(Windows.Foundation.Size value)
+            => global::System.Runtime.InteropServices.WindowsRuntime.AsyncInfo.Run(c => { PreviewResolution = value; return Task.CompletedTask; });
+        public IAsyncOperation<CameraFocusStatus> ResetFocusAsync() => Task.FromResult(CameraFocusStatus.NotLocked).AsAsyncOperation();
+        public void SetProperty(Guid propertyId, object value) => properties[propertyId] = value;
+        /// <summary>Copies the last preview frame: no frame was ever taken, so nothing is copied.</summary>
+        public uint GetPreviewBufferYCbCr(byte[] pixels) => 0;
         public static IReadOnlyList<CameraSensorLocation> AvailableSensorLocations => new CameraSensorLocation[0];
         public static bool IsFocusSupported(CameraSensorLocation sensor) => false;
         public static IReadOnlyList<Windows.Foundation.Size> GetAvailablePreviewResolutions(CameraSensorLocation sensor) => new Windows.Foundation.Size[0];

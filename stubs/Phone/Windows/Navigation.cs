@@ -123,7 +123,13 @@ namespace System.Windows.Controls
     /// path and raises, on the UI thread after the call: the old page's OnNavigatingFrom, Navigating, the old
     /// page's OnNavigatedFrom, Navigated, the new page's OnNavigatedTo, then its Loaded. Back returns to the kept page.
     /// </summary>
-    public class Frame : ContentControl
+    /// <summary>What can be navigated to a URI.</summary>
+    public interface INavigate
+    {
+        bool Navigate(Uri source);
+    }
+
+    public class Frame : ContentControl, INavigate
     {
         readonly List<JournalEntry> backStack = new List<JournalEntry>();
         public Frame() { Service = new NavigationService(this); }

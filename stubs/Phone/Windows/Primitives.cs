@@ -160,6 +160,7 @@ namespace System.Windows
     public static class FontStretches
     {
         public static FontStretch Condensed => new FontStretch { Stretch = 3 };
+        public static FontStretch SemiCondensed => new FontStretch { Stretch = 4 };
         public static FontStretch Normal => new FontStretch { Stretch = 5 };
         public static FontStretch Expanded => new FontStretch { Stretch = 7 };
     }
@@ -181,6 +182,13 @@ namespace System.Windows
     public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
     public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
     public delegate void ExceptionRoutedEventHandler(object sender, ExceptionRoutedEventArgs e);
+
+    /// <summary>A routed event, for handlers added with UIElement.AddHandler.</summary>
+    public sealed class RoutedEvent
+    {
+        internal RoutedEvent(string name) { Name = name; }
+        internal string Name { get; }
+    }
 
     public class RoutedEventArgs : EventArgs
     {

@@ -28,6 +28,16 @@ namespace System.Windows
         public Geometry Clip { get => (Geometry)GetValue(ClipProperty); set => SetValue(ClipProperty, value); }
         public CacheMode CacheMode { get => (CacheMode)GetValue(CacheModeProperty); set => SetValue(CacheModeProperty, value); }
         public bool UseLayoutRounding { get; set; } = true;
+        public static readonly RoutedEvent KeyUpEvent = new RoutedEvent("KeyUp");
+        readonly List<(RoutedEvent routedEvent, Delegate handler, bool handledEventsToo)> added = new List<(RoutedEvent, Delegate, bool)>();
+
+        /// <summary>Adds a handler of a routed event; with handledEventsToo it also hears the event once handled.</summary>
+        public void AddHandler(RoutedEvent routedEvent, Delegate handler, bool handledEventsToo) => added.Add((routedEvent, handler, handledEventsToo));
+        void RaiseAdded(RoutedEvent routedEvent, RoutedEventArgs e)
+        {
+            foreach (var a in added.ToList())
+                if (a.routedEvent == routedEvent && (a.handledEventsToo || !(e is IHandled h && h.Handled))) a.handler.DynamicInvoke(this, e);
+        }
 
         public event EventHandler<GestureEventArgs> Tap;
         public event EventHandler<GestureEventArgs> DoubleTap;
@@ -125,7 +135,7 @@ namespace System.Windows
         internal void RaiseManipulationDelta(ManipulationDeltaEventArgs e) => Route(e, u => { (u as Control)?.OnManipulationDelta(e); u.ManipulationDelta?.Invoke(u, e); });
         internal void RaiseManipulationCompleted(ManipulationCompletedEventArgs e) => Route(e, u => { (u as Control)?.OnManipulationCompleted(e); u.ManipulationCompleted?.Invoke(u, e); });
         internal void RaiseKeyDown(KeyEventArgs e) => Route(e, u => { (u as Control)?.OnKeyDown(e); u.KeyDown?.Invoke(u, e); });
-        internal void RaiseKeyUp(KeyEventArgs e) => Route(e, u => { (u as Control)?.OnKeyUp(e); u.KeyUp?.Invoke(u, e); });
+        internal void RaiseKeyUp(KeyEventArgs e) => Route(e, u => { (u as Control)?.OnKeyUp(e); u.KeyUp?.Invoke(u, e); u.RaiseAdded(KeyUpEvent, e); });
         internal void RaiseMouseLeftButtonDown(MouseButtonEventArgs e) => Route(e, u => { (u as Control)?.OnMouseLeftButtonDown(e); u.MouseLeftButtonDown?.Invoke(u, e); });
         internal void RaiseMouseLeftButtonUp(MouseButtonEventArgs e) => Route(e, u => { (u as Control)?.OnMouseLeftButtonUp(e); u.MouseLeftButtonUp?.Invoke(u, e); });
         internal void RaiseGotFocus(RoutedEventArgs e) => Route(e, u => { (u as Control)?.OnGotFocus(e); u.GotFocus?.Invoke(u, e); });
@@ -166,6 +176,8 @@ namespace System.Windows
         public static readonly DependencyProperty FlowDirectionProperty = DependencyProperty.Register("FlowDirection", typeof(FlowDirection), typeof(FrameworkElement), null);
         public static readonly DependencyProperty LanguageProperty = DependencyProperty.Register("Language", typeof(Markup.XmlLanguage), typeof(FrameworkElement), null);
 
+        /// <summary>Whether manipulations go to this element alone (a routing hint; every element is reached here).</summary>
+        public bool UseOptimizedManipulationRouting { get; set; } = true;
         public string Name { get => (string)GetValue(NameProperty); set => SetValue(NameProperty, value); }
         public object DataContext { get => GetValue(DataContextProperty); set => SetValue(DataContextProperty, value); }
         public object Tag { get => GetValue(TagProperty); set => SetValue(TagProperty, value); }
