@@ -132,9 +132,14 @@ namespace Microsoft.Phone.Controls
     public class LongListMultiSelector : Control
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IList), typeof(LongListMultiSelector), null);
-        public static readonly DependencyProperty IsSelectionEnabledProperty = DependencyProperty.Register("IsSelectionEnabled", typeof(bool), typeof(LongListMultiSelector), null);
+        public static readonly DependencyProperty IsSelectionEnabledProperty = DependencyProperty.Register("IsSelectionEnabled", typeof(bool), typeof(LongListMultiSelector),
+            new PropertyMetadata((d, e) => ((LongListMultiSelector)d).IsSelectionEnabledChanged?.Invoke(d, e)));
+        /// <summary>Keeps selection mode on (set true, it turns IsSelectionEnabled on).</summary>
+        public static readonly DependencyProperty EnforceIsSelectionEnabledProperty = DependencyProperty.Register("EnforceIsSelectionEnabled", typeof(bool), typeof(LongListMultiSelector),
+            new PropertyMetadata((d, e) => { if ((bool)e.NewValue) ((LongListMultiSelector)d).IsSelectionEnabled = true; }));
         public IList ItemsSource { get => (IList)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public bool IsSelectionEnabled { get => (bool)GetValue(IsSelectionEnabledProperty); set => SetValue(IsSelectionEnabledProperty, value); }
+        public bool EnforceIsSelectionEnabled { get => (bool)GetValue(EnforceIsSelectionEnabledProperty); set => SetValue(EnforceIsSelectionEnabledProperty, value); }
         public DataTemplate ItemTemplate { get; set; }
         public IList SelectedItems { get; } = new List<object>();
         public event SelectionChangedEventHandler SelectionChanged;
