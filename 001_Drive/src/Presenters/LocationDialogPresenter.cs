@@ -23,7 +23,7 @@ namespace Drive.Presenters
                     // other close counts as back.
                     if (closeReason != CloseReason.Programmatic)
                     {
-                        if (closeReason == CloseReason.LeftBtn)
+                        if (closeReason == CloseReason.FirstButton)
                             confirmAction();
                         else
                             backAction();

@@ -440,6 +440,37 @@ namespace Drive.Services
 			StartGuidance(route);
 		}
 
+		/// <summary>
+		/// Guides along the route to its last point, listening to the engine's guidance events
+		/// until Stop.
+		/// </summary>
+		public void StartGuidance(IRoute route)
+		{
+			destination = route.Geometry.Last();
+			SetGuidanceEventsSubscribed(false);
+			SetGuidanceEventsSubscribed(true);
+			guidance.Navigate(route);
+			if (NavigationStarted != null) { NavigationStarted(this, new EventArgs<IRoute>(route)); }
+		}
+
+		/// <summary>
+		/// Ends guidance, any simulation and any recovery routing.
+		/// </summary>
+		public void Stop()
+		{
+			SetGuidanceEventsSubscribed(false);
+			if (routePositioningSimulator != null)
+			{
+				routePositioningSimulator.Stop();
+				routePositioningSimulator = null;
+			}
+			StopRemainderRouteCalculation();
+			SilentlyStopAndResetRecoveryGuidance();
+			trafficTimer.Stop();
+			Rerouting = false;
+			if (NavigationStopped != null) { NavigationStopped(this, new EventArgs()); }
+		}
+
 		// Method is used for re-starting paused guidance
 		public void StartAssistance()
 		{
@@ -546,6 +577,33 @@ namespace Drive.Services
 			}
 
 			return follow;
+		}
+
+		private void SetGuidanceEventsSubscribed(bool subscribe)
+		{
+			if (subscribe)
+			{
+				guidance.ManeuverAvailableEvent += OnManeuverAvailable;
+				guidance.GuidanceUpdatedEvent += OnManeuverDistanceChanged;
+				guidance.RerouteBeginEvent += OnRerouteBegin;
+				guidance.RerouteEndEvent += OnRerouteEnd;
+				guidance.RerouteFailedEvent += OnRerouteFailed;
+				guidance.DestinationReachedEvent += OnDestinationReached;
+			}
+			else
+			{
+				guidance.ManeuverAvailableEvent -= OnManeuverAvailable;
+				guidance.GuidanceUpdatedEvent -= OnManeuverDistanceChanged;
+				guidance.RerouteBeginEvent -= OnRerouteBegin;
+				guidance.RerouteEndEvent -= OnRerouteEnd;
+				guidance.RerouteFailedEvent -= OnRerouteFailed;
+				guidance.DestinationReachedEvent -= OnDestinationReached;
+			}
+		}
+
+		private void OnDestinationReached()
+		{
+			if (DestinationReached != null) { DestinationReached(this, new EventArgs()); }
 		}
 
 		private void OnRerouteFailed()

@@ -211,6 +211,22 @@ namespace Drive.Services
             UpdateStatus();
         }
 
+        /// <summary>
+        /// Undoes Start and saves the last fix; the status is worked out again.
+        /// </summary>
+        public void Stop()
+        {
+            this.isRunning = false;
+
+            mapMatcherObserver.PropertyChanged -= OnMapMatcherPropertyChanged;
+            SensorsPositioning.PositionChanged -= OnSensorsPositionChanged;
+
+            SensorsPositioning.Stop();
+            SavePosition();
+
+            UpdateStatus();
+        }
+
         public void Suspend(IDictionary<string, object> state)
         {
             SavePosition();

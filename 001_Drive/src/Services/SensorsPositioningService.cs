@@ -43,6 +43,15 @@ namespace Drive.Services
             sensors.PositionChanged += OnPositionChanged;
         }
 
+        /// <summary>
+        /// Undoes Start: no more fixes are taken or passed on.
+        /// </summary>
+        public void Stop()
+        {
+            sensors.PositionChanged -= OnPositionChanged;
+            sensors.PositioningEnabled = false;
+        }
+
         private void OnPositionChanged(Nokia.CALTATO.SensorsAccess sender, PositionArgs args)
         {
             // Null or unknown fixes are dropped, so Position keeps the last known coordinate.

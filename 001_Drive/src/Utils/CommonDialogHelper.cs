@@ -23,7 +23,7 @@ namespace Drive.Utils
                 {
                     // okAction is optional, so any other close reason or a missing action does
                     // nothing.
-                    if (closeReason == CloseReason.FirstButtonClick && okAction != null)
+                    if (closeReason == CloseReason.FirstButton && okAction != null)
                     {
                         okAction();
                     }
@@ -57,7 +57,7 @@ namespace Drive.Utils
                 CloseCallbackAfterAnimation = closeCallbackAfterAnimation,
                 CloseCallback = (CloseReason closeReason) =>
                 {
-                    if (closeReason == CloseReason.FirstButtonClick)
+                    if (closeReason == CloseReason.FirstButton)
                     {
                         // The stay-online choice is applied before okAction so the action already
                         // sees Online set; an unchecked box leaves the setting untouched rather

@@ -8,7 +8,7 @@ namespace Drive.Utils
 {
     public class LocationHelper
     {
-        private static IApplicationModel applicationModel = Model.ApplicationModel.Instance;
+        private static IApplicationModel applicationModel = Drive.Model.ApplicationModel.Instance;
 
         public static Destination ConvertToDestination(ILocation location)
         {
@@ -18,7 +18,7 @@ namespace Drive.Utils
         {
             // Falls back to the last map centre whenever positioning reports no position.
             var position = (ApplicationContext.Services.Positioning.Position ??
-                Model.ApplicationModel.Instance.LastKnownMapCenter);
+                Drive.Model.ApplicationModel.Instance.LastKnownMapCenter);
             return position;
         }
         private static Destination GetDestinationFromFinderResult(ILocation location)

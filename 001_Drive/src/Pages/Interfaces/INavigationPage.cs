@@ -6,7 +6,7 @@ namespace Drive.Pages.Interfaces
     using Drive.Controls;
     using Drive.Controls.Interfaces;
     using Drive.FrameworkExtensions;
-    using Drive.Model.ApplicationModel;
+    using static Drive.Model.ApplicationModel;
 
     /// <summary>
     /// Navigation page interface

@@ -689,7 +689,7 @@ namespace Drive.Presenters.Controls
                 {
                     switch (closeReason)
                     {
-                        case CloseReason.OkKey:
+                        case CloseReason.FirstButton:
                         {
                             var queryString = panel.ParentPage.NavigationContext.QueryString;
                             queryString["pushGuidance"] = "1";

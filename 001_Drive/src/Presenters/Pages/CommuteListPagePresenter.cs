@@ -165,7 +165,7 @@ namespace Drive.Presenters.Pages
                 SecondButtonText = StringResources.wp7_drive_no_btn_short,
                 CloseCallback = (closeReason) =>
                 {
-                    if (closeReason == CloseReason.FirstButtonClick)
+                    if (closeReason == CloseReason.FirstButton)
                     {
                         ICommute commuteToDelete = myRouteStorage.GetCommuteById(commuteItem.CommuteId);
 

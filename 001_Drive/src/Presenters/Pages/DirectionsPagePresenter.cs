@@ -128,7 +128,7 @@ namespace Drive.Presenters.Pages
                         // started.
                         if (closeReason != CloseReason.BackKey)
                         {
-                            if (closeReason == CloseReason.OkButton)
+                            if (closeReason == CloseReason.FirstButton)
                             {
                                 IDictionary<string, string> queryString = this.directionsPage.NavigationContext.QueryString;
                                 // Tells the voice download page to start guidance after the

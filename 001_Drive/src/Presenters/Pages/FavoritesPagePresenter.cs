@@ -112,7 +112,7 @@ namespace Drive.Presenters.Pages
                 Message = StringResources.wp7_drive_go_online_to_synch_favs_dlg,
                 CloseCallback = closeReason =>
                 {
-                    if (closeReason == CloseReason.First)
+                    if (closeReason == CloseReason.FirstButton)
                     {
                         SyncronizeFavorites();
                     }
@@ -317,7 +317,7 @@ namespace Drive.Presenters.Pages
                     Message = StringResources.wp7_drive_delete_this_favourite_dlg,
                     CloseCallback = closeReason =>
                     {
-                        if (closeReason == CloseReason.First)
+                        if (closeReason == CloseReason.FirstButton)
                         {
                             favoritesService.Remove(destination);
                             favoritesPage.UpdateScrollButtons();

@@ -36,6 +36,14 @@ namespace Drive.Services.Debug
             this.geoWatcherService.Start();
         }
 
+        /// <summary>
+        /// Stops the watcher that Start started.
+        /// </summary>
+        public void Stop()
+        {
+            this.geoWatcherService.Stop();
+        }
+
         void OnMapMatcherPropertyChanged(string propName) 
         {
             // Map-matched output and its input are logged under separate tags, so they can be

@@ -367,7 +367,7 @@ namespace Drive.Presenters.Pages.FTU
                     FirstButtonText = StringResources.wp_drive_button_1,
                     CloseCallback = (closeReason) =>
                     {
-                        if (closeReason == CloseReason.FirstButtonClicked)
+                        if (closeReason == CloseReason.FirstButton)
                         {
                             okAction.Invoke();
                         }
@@ -386,7 +386,7 @@ namespace Drive.Presenters.Pages.FTU
                 Message = StringResources.wp7_maploader_cancel_confirmation_txt,
                 CloseCallback = (closeReason) =>
                 {
-                    if (closeReason == CloseReason.FirstButtonClicked)
+                    if (closeReason == CloseReason.FirstButton)
                     {
                         CancelVoiceInstallation(true);
                     }
