@@ -1,0 +1,11 @@
+namespace Drive.Pages.Interfaces
+{
+    using Drive.FrameworkExtensions;
+
+    /// <summary>
+    /// DiskFullError page interface
+    /// </summary>
+    public interface IDiskFullErrorPage : IPage
+    {
+    }
+}
