@@ -12,7 +12,7 @@ using CydeNo.OneWorld.I18n;
 using Nokia.CALTATO;
 
 using ARPoint = Windows.Foundation.Point;
-using NMAAPoint = Nokia.CALTATO.Point;
+using NMAAPoint = Windows.Foundation.Point;
 using Point = System.Windows.Point;
 using SysMath = System.Math;
 #endregion
