@@ -133,17 +133,17 @@ namespace CydeNo.OneWorld
             switch (obj)
             {
                 case LineCapStyle.ButtCap:
-                    return CapStyle.CAP_BUTT;
+                    return Nokia.CALTATO.CapStyle.CAP_BUTT;
 
                 case LineCapStyle.RoundCap:
-                    return CapStyle.CAP_ROUND;
+                    return Nokia.CALTATO.CapStyle.CAP_ROUND;
 
                 case LineCapStyle.SquareCap:
-                    return CapStyle.CAP_SQUARE;
+                    return Nokia.CALTATO.CapStyle.CAP_SQUARE;
 
                 // Unknown values fall back to butt cap in both directions.
                 default:
-                    return CapStyle.CAP_BUTT;
+                    return Nokia.CALTATO.CapStyle.CAP_BUTT;
             }
         }
 
@@ -151,13 +151,13 @@ namespace CydeNo.OneWorld
         {
             switch (obj)
             {
-                case CapStyle.CAP_BUTT:
+                case Nokia.CALTATO.CapStyle.CAP_BUTT:
                     return LineCapStyle.ButtCap;
 
-                case CapStyle.CAP_ROUND:
+                case Nokia.CALTATO.CapStyle.CAP_ROUND:
                     return LineCapStyle.RoundCap;
 
-                case CapStyle.CAP_SQUARE:
+                case Nokia.CALTATO.CapStyle.CAP_SQUARE:
                     return LineCapStyle.SquareCap;
 
                 default:
@@ -170,17 +170,17 @@ namespace CydeNo.OneWorld
             switch (obj)
             {
                 case LineJointStyle.BevelJoint:
-                    return JointStyle.JOINT_BEVEL;
+                    return Nokia.CALTATO.JointStyle.JOINT_BEVEL;
 
                 case LineJointStyle.MiterJoint:
-                    return JointStyle.JOINT_MITER;
+                    return Nokia.CALTATO.JointStyle.JOINT_MITER;
 
                 case LineJointStyle.RoundJoint:
-                    return JointStyle.JOINT_ROUND;
+                    return Nokia.CALTATO.JointStyle.JOINT_ROUND;
 
                 // Unknown joint values fall back to miter in both directions.
                 default:
-                    return JointStyle.JOINT_MITER;
+                    return Nokia.CALTATO.JointStyle.JOINT_MITER;
             }
         }
 
@@ -188,13 +188,13 @@ namespace CydeNo.OneWorld
         {
             switch (obj)
             {
-                case JointStyle.JOINT_BEVEL:
+                case Nokia.CALTATO.JointStyle.JOINT_BEVEL:
                     return LineJointStyle.BevelJoint;
 
-                case JointStyle.JOINT_MITER:
+                case Nokia.CALTATO.JointStyle.JOINT_MITER:
                     return LineJointStyle.MiterJoint;
 
-                case JointStyle.JOINT_ROUND:
+                case Nokia.CALTATO.JointStyle.JOINT_ROUND:
                     return LineJointStyle.RoundJoint;
 
                 default:

@@ -1232,7 +1232,7 @@ namespace CydeNo.OneWorld
         {
             // Only builds before 8.0.10322 need the workaround; on later builds it is never
             // applied.
-            return Environment.OSVersion.Version < new Version(8, 0, 10322, 0);
+            return System.Environment.OSVersion.Version < new Version(8, 0, 10322, 0);
         }
 
         /// <summary>

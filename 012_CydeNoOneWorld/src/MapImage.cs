@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using Microsoft.Phone.Maps.Controls;
 using Nokia.CALTATO;
+using NMAA = Nokia.CALTATO;
 using CydeNo.OneWorld.Venue;
 using CydeNo.OneWorld.Venue.ViewModels;
 using CydeNo.OneWorld.Venue.Controls;

@@ -103,7 +103,7 @@ namespace CydeNo.OneWorld.AugmentedReality.Services
             {
                 // Access can be denied when the capability is missing; IsSupported then keeps its
                 // default of false.
-                IsSupported = Microsoft.Devices.Camera.IsCameraTypeSupported(CameraType.Primary);
+                IsSupported = Microsoft.Devices.Camera.IsCameraTypeSupported(Microsoft.Devices.CameraType.Primary);
             }
             catch (UnauthorizedAccessException)
             {

@@ -23,6 +23,14 @@ namespace CydeNo.OneWorld.Venue.Controls
     using Nokia.CALTATO;
     using CydeNo.OneWorld.Venue.Controls.Base;
     using Windows.System.Threading;
+    using IMapObject = CydeNo.OneWorld.IMapObject;
+    using Map = CydeNo.OneWorld.Map;
+    using MapCenterChangedEventArgs = CydeNo.OneWorld.MapCenterChangedEventArgs;
+    using MapPolygon = Nokia.CALTATO.MapPolygon;
+    using MapPolyline = Nokia.CALTATO.MapPolyline;
+    using MapZoomLevelChangedEventArgs = CydeNo.OneWorld.MapZoomLevelChangedEventArgs;
+    using Polygon = CydeNo.OneWorld.Polygon;
+    using Polyline = CydeNo.OneWorld.Polyline;
 
     /// <summary>
     /// Manages the calls to <see cref="Microsoft.Phone.Maps.Controls.Map"/> to display the places of interests coming from a service.
