@@ -43,6 +43,36 @@ namespace CydeNo.OneWorld
         /// <summary>
         /// live sight changed because a sensor stopped.
         /// </summary>
-        Sensor
+        Sensor,
+
+        /// <summary>
+        /// live sight hidden because its view model was deactivated.
+        /// </summary>
+        ViewModelDeactivated,
+
+        /// <summary>
+        /// live sight double tapped in the application.
+        /// </summary>
+        AppLiveSightDoubleClick,
+
+        /// <summary>
+        /// Same as <see cref="Bubble"/>: opened from outside the map options.
+        /// </summary>
+        External = Bubble,
+
+        /// <summary>
+        /// Same as <see cref="MapOptions"/>: opened by the user's choice.
+        /// </summary>
+        User = MapOptions,
+
+        /// <summary>
+        /// Same as <see cref="MapTapped"/>.
+        /// </summary>
+        Tap = MapTapped,
+
+        /// <summary>
+        /// Same as <see cref="Sensor"/>.
+        /// </summary>
+        SensorsFailed = Sensor
     }
 }

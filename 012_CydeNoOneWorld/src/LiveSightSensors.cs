@@ -18,6 +18,11 @@ namespace CydeNo.OneWorld
         /// <summary>
         /// Device positioning resource.
         /// </summary>
-        Positioning
+        Positioning,
+
+        /// <summary>
+        /// Same as <see cref="Positioning"/>.
+        /// </summary>
+        Gps = Positioning
     }
 }

@@ -28,6 +28,21 @@ namespace CydeNo.OneWorld
         /// <summary>
         /// Disabled.
         /// </summary>
-        Disabled
+        Disabled,
+
+        /// <summary>
+        /// Same as <see cref="Operating"/>.
+        /// </summary>
+        Available = Operating,
+
+        /// <summary>
+        /// Same as <see cref="Disabled"/>.
+        /// </summary>
+        Unavailable = Disabled,
+
+        /// <summary>
+        /// Same as <see cref="Error"/>.
+        /// </summary>
+        Failed = Error
     }
 }
