@@ -51,6 +51,10 @@ namespace Windows.Foundation
         public double Height { get; set; }
         public static Size Empty => new Size(double.NegativeInfinity, double.NegativeInfinity);
         public bool IsEmpty => Width < 0;
+        public static bool operator ==(Size a, Size b) => a.Width == b.Width && a.Height == b.Height;
+        public static bool operator !=(Size a, Size b) => !(a == b);
+        public override bool Equals(object o) => o is Size s && s == this;
+        public override int GetHashCode() => Width.GetHashCode() ^ Height.GetHashCode();
     }
 
     public struct Rect
