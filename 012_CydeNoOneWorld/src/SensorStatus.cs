@@ -18,6 +18,31 @@ namespace CydeNo.OneWorld
         /// <summary>
         /// Error.
         /// </summary>
-        Error
+        Error,
+
+        /// <summary>
+        /// Operating.
+        /// </summary>
+        Operating,
+
+        /// <summary>
+        /// Disabled.
+        /// </summary>
+        Disabled,
+
+        /// <summary>
+        /// Same as <see cref="Operating"/>.
+        /// </summary>
+        Available = Operating,
+
+        /// <summary>
+        /// Same as <see cref="Disabled"/>.
+        /// </summary>
+        Unavailable = Disabled,
+
+        /// <summary>
+        /// Same as <see cref="Error"/>.
+        /// </summary>
+        Failed = Error
     }
 }

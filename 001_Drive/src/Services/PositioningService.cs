@@ -1,6 +1,5 @@
 namespace Drive.Services
 {
-    using Drive.EventArgs;
     using Drive.FrameworkExtensions;
     using Drive.Services.Interfaces;
     using Drive.Utils;
@@ -208,6 +207,22 @@ namespace Drive.Services
             SensorsPositioning.PositionChanged += OnSensorsPositionChanged;
 
             SensorsPositioning.Start();
+
+            UpdateStatus();
+        }
+
+        /// <summary>
+        /// Undoes Start and saves the last fix; the status is worked out again.
+        /// </summary>
+        public void Stop()
+        {
+            this.isRunning = false;
+
+            mapMatcherObserver.PropertyChanged -= OnMapMatcherPropertyChanged;
+            SensorsPositioning.PositionChanged -= OnSensorsPositionChanged;
+
+            SensorsPositioning.Stop();
+            SavePosition();
 
             UpdateStatus();
         }

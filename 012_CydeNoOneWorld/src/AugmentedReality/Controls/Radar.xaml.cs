@@ -7,12 +7,12 @@ using System.Linq;
 
 using CydeNo.OneWorld.AugmentedReality.Entities;
 using CydeNo.OneWorld.AugmentedReality.Services;
-using CydeNo.OneWorld.AugmentedReality.Services.Sensors;
+using static CydeNo.OneWorld.AugmentedReality.Services.Sensors;
 using CydeNo.OneWorld.I18n;
 using Nokia.CALTATO;
 
 using ARPoint = Windows.Foundation.Point;
-using NMAAPoint = Nokia.CALTATO.Point;
+using NMAAPoint = Windows.Foundation.Point;
 using Point = System.Windows.Point;
 using SysMath = System.Math;
 #endregion
