@@ -46,7 +46,12 @@ namespace Host
         public string Start()
         {
             PrepareDevice();
-            var type = FindType(appClass) ?? throw new InvalidOperationException("No app class " + appClass);
+            var type = FindType(appClass);
+            if (type == null)
+            {
+                IsClosed = true;
+                return "error: no app class " + appClass + Environment.NewLine;
+            }
             return Settle(() =>
             {
                 App = (Application)Activator.CreateInstance(type);
