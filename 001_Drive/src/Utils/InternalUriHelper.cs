@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Device.Location;
 using System.Globalization;
+using System.Net;
 using Nokia.CALTATO;
 using Drive.Services.Interfaces;
 

@@ -84,7 +84,7 @@ namespace Drive.Common.Utils
             }
             else if (estimatedTime != TimeSpan.Zero)
             {
-                title = isBlocking ? StringResources.WP_Drive_MyCommute_Status_blocked : TimeHelper.GetReadableTimeString(estimatedTime.TotalSeconds);
+                title = isBlocking ? StringResources.WP_Drive_MyCommute_Status_blocked : TimeHelper.GetReadableTimeString(estimatedTime.TotalSeconds, true);
                 content = String.Format("{0} {1}", StringResources.WP_Drive_MyCommute_to, destinationName);
             }
             else
