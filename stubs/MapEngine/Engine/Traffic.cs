@@ -28,6 +28,7 @@ namespace Nokia.CALTATO
         event TrafficEventHandler RequestStateEvent;
         void Init();
         bool GetAvailability();
+        bool GetAvailability(IGeoCoordinates center);
         bool RequestTraffic(IList<IVicinity> vicinities);
         bool RequestTraffic(IGeoCoordinates center, uint radiusKm);
         IList<ITrafficEvent> RelevantTrafficEvents(IRoadElement roadElement, DrivingDirection direction);
@@ -84,7 +85,7 @@ namespace Nokia.CALTATO
         private void Run()
         {
             SetState(RequestState.StateRequestingResp);
-            Task.Run(() =>
+            Runtime.Background(() =>
             {
                 SetState(RequestState.StateDecoding);
                 DecodingProgress = 1;
