@@ -13,7 +13,8 @@ namespace CydeNo.OneWorld
             Opened,
             Closed,
             Opening,
-            Closing
+            Closing,
+            Close = Closed
         }
 
         internal InfoBubbleStatusEventArgs(Status status, IFlippable data, bool animated)

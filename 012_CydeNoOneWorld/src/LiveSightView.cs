@@ -18,6 +18,11 @@ namespace CydeNo.OneWorld
         /// <summary>
         /// In 2D playback view.
         /// </summary>
-        Playback
+        Playback,
+
+        /// <summary>
+        /// Same as <see cref="Playback"/>.
+        /// </summary>
+        PlayBack = Playback
     }
 }
