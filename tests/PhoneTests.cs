@@ -27,8 +27,8 @@ namespace Tests
         [Fact]
         public void XamlViewBuildsTreeBindsTwoWayAndRunsItsClickHandler()
         {
-            WriteXaml("PhoneTests/SignInView.xaml", "<UserControl " + Ns + ">" +
-                "<UserControl.Resources><Storyboard x:Name=\"FadeOut\"><DoubleAnimation Storyboard.TargetName=\"LayoutRoot\" Storyboard.TargetProperty=\"(UIElement.Opacity)\" To=\"0\" Duration=\"0:0:0.05\"/></Storyboard></UserControl.Resources>" +
+            WriteXaml("PhoneTests/SignInView.xaml", "<UserControl " + Ns + "xmlns:sys=\"clr-namespace:System;assembly=mscorlib\">" +
+                "<UserControl.Resources><sys:Int32 x:Key=\"Count\">12</sys:Int32><Thickness x:Key=\"Pad\">4,0</Thickness><Storyboard x:Name=\"FadeOut\"><DoubleAnimation Storyboard.TargetName=\"LayoutRoot\" Storyboard.TargetProperty=\"(UIElement.Opacity)\" To=\"0\" Duration=\"0:0:0.05\"/></Storyboard></UserControl.Resources>" +
                 "<Grid x:Name=\"LayoutRoot\"><Grid.RowDefinitions><RowDefinition Height=\"Auto\"/><RowDefinition/></Grid.RowDefinitions>" +
                 "<TextBox x:Name=\"EmailBox\" Text=\"{Binding Account.Email, Mode=TwoWay}\"/>" +
                 "<TextBlock x:Name=\"Echo\" Grid.Row=\"1\" Text=\"{Binding Text, ElementName=EmailBox}\"/>" +
@@ -41,6 +41,8 @@ namespace Tests
             {
                 Assert.Same(view.EmailBox, view.FindName("EmailBox"));
                 Assert.Equal(1, Grid.GetRow(view.SignIn));
+                Assert.Equal(12, view.Resources["Count"]);
+                Assert.Equal(new Thickness(4, 0, 4, 0), view.Resources["Pad"]);
                 PhoneHost.Type(view.EmailBox, "a@b.example");
                 Assert.Equal("a@b.example", vm.Account.Email);
                 vm.Account.Email = "c@d.example";

@@ -329,6 +329,8 @@ namespace System.Windows.Xaml
             if (obj == null)
             {
                 if (type == typeof(string)) return el.Value;
+                // a value written as the element's text: <sys:Int32>12</sys:Int32>, <Thickness>4,0</Thickness>, <FontFamily>Segoe WP</FontFamily>
+                if ((type.IsValueType || type == typeof(FontFamily)) && !el.HasElements && !string.IsNullOrWhiteSpace(el.Value)) return ValueConverter.Convert(el.Value, type);
                 try { obj = Activator.CreateInstance(type, true); }
                 catch (Exception e) when (e is MissingMethodException || e is TargetInvocationException || e is MemberAccessException) { return null; }
             }
