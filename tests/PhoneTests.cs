@@ -27,12 +27,12 @@ namespace Tests
         [Fact]
         public void XamlViewBuildsTreeBindsTwoWayAndRunsItsClickHandler()
         {
-            WriteXaml("PhoneTests/SignInView.xaml", "<UserControl " + Ns + "xmlns:sys=\"clr-namespace:System;assembly=mscorlib\">" +
+            WriteXaml("PhoneTests/SignInView.xaml", "<UserControl " + Ns + "xmlns:sys=\"clr-namespace:System;assembly=mscorlib\" xmlns:toolkit=\"clr-namespace:Drive.Controls.Toolkit;assembly=Drive\">" +
                 "<UserControl.Resources><sys:Int32 x:Key=\"Count\">12</sys:Int32><Thickness x:Key=\"Pad\">4,0</Thickness><Storyboard x:Name=\"FadeOut\"><DoubleAnimation Storyboard.TargetName=\"LayoutRoot\" Storyboard.TargetProperty=\"(UIElement.Opacity)\" To=\"0\" Duration=\"0:0:0.05\"/></Storyboard></UserControl.Resources>" +
                 "<Grid x:Name=\"LayoutRoot\"><Grid.RowDefinitions><RowDefinition Height=\"Auto\"/><RowDefinition/></Grid.RowDefinitions>" +
                 "<TextBox x:Name=\"EmailBox\" Text=\"{Binding Account.Email, Mode=TwoWay}\"/>" +
                 "<TextBlock x:Name=\"Echo\" Grid.Row=\"1\" Text=\"{Binding Text, ElementName=EmailBox}\"/>" +
-                "<Button x:Name=\"SignIn\" Grid.Row=\"1\" Content=\"Sign in\" Click=\"SignIn_Click\"/></Grid></UserControl>");
+                "<Button x:Name=\"SignIn\" Grid.Row=\"1\" Content=\"Sign in\" Click=\"SignIn_Click\"><toolkit:ContextMenuService.ContextMenu><toolkit:ContextMenu/></toolkit:ContextMenuService.ContextMenu></Button></Grid></UserControl>");
             var ui = UiThread.Default;
             var vm = new SignInModel();
             var view = ui.Invoke(() => new SignInView { DataContext = vm });
@@ -43,6 +43,7 @@ namespace Tests
                 Assert.Equal(1, Grid.GetRow(view.SignIn));
                 Assert.Equal(12, view.Resources["Count"]);
                 Assert.Equal(new Thickness(4, 0, 4, 0), view.Resources["Pad"]);
+                Assert.IsType<Drive.Controls.Toolkit.ContextMenu>(Drive.Controls.Toolkit.ContextMenuService.GetContextMenu(view.SignIn));
                 PhoneHost.Type(view.EmailBox, "a@b.example");
                 Assert.Equal("a@b.example", vm.Account.Email);
                 vm.Account.Email = "c@d.example";

@@ -304,6 +304,10 @@ namespace System.Windows.Xaml
             return ownerType == null ? null : DependencyProperty.Find(ownerType, prop);
         }
 
+        /// <summary>The attached property Owner.Name: registered by the owner, or held in its static NameProperty field (registered by another type).</summary>
+        static DependencyProperty AttachedProperty(Type owner, string prop) =>
+            DependencyProperty.Find(owner, prop) ?? owner.GetField(prop + "Property", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) as DependencyProperty;
+
         static string ContentPropertyName(Type t)
         {
             var attr = t.GetCustomAttributes(typeof(ContentPropertyAttribute), true).OfType<ContentPropertyAttribute>().FirstOrDefault();
@@ -425,8 +429,9 @@ namespace System.Windows.Xaml
                     foreach (var v in values) list.Add(v.value);
                     return;
                 }
-                var dp = DependencyProperty.Find(ownerType, prop);
+                var dp = AttachedProperty(ownerType, prop);
                 if (dp != null && values.Count > 0) d.SetValue(dp, ValueConverter.Convert(values[0].value, dp.PropertyType));
+                else if (values.Count > 0) SetAttached(ownerType, prop, obj, values[0].value);
                 return;
             }
             if (clr == null) return;
@@ -476,7 +481,7 @@ namespace System.Windows.Xaml
                 var owner = ResolveType(ns.Length > 0 ? ns : el.GetDefaultNamespace().NamespaceName, local.Substring(0, dot), ctx.Assembly);
                 if (owner == null || !(obj is DependencyObject d)) return;
                 string prop = local.Substring(dot + 1);
-                var dp = DependencyProperty.Find(owner, prop);
+                var dp = AttachedProperty(owner, prop);
                 object value = a.Value.StartsWith("{") && !a.Value.StartsWith("{}") ? Markup(a.Value, el, ctx, dp?.PropertyType) : a.Value;
                 if (value == DependencyProperty.UnsetValue) return;
                 if (dp != null)
@@ -485,10 +490,7 @@ namespace System.Windows.Xaml
                     else d.SetValue(dp, ValueConverter.Convert(value, dp.PropertyType));
                     return;
                 }
-                var setterMethod = owner.GetMethod("Set" + prop, BindingFlags.Public | BindingFlags.Static);
-                var ps = setterMethod?.GetParameters();
-                if (ps != null && ps.Length == 2 && ps[0].ParameterType.IsInstanceOfType(obj) && !(value is Binding))
-                    setterMethod.Invoke(null, new[] { obj, ValueConverter.Convert(value, ps[1].ParameterType) });
+                if (!(value is Binding)) SetAttached(owner, prop, obj, value);
                 return;
             }
 
@@ -509,6 +511,15 @@ namespace System.Windows.Xaml
                 return;
             }
             SetMember(obj, local, a.Value.StartsWith("{}") ? a.Value.Substring(2) : a.Value, ctx);
+        }
+
+        /// <summary>An attached value without a dependency property: through the owner's static Set method.</summary>
+        static void SetAttached(Type owner, string prop, object obj, object value)
+        {
+            var setterMethod = owner.GetMethod("Set" + prop, BindingFlags.Public | BindingFlags.Static);
+            var ps = setterMethod?.GetParameters();
+            if (ps != null && ps.Length == 2 && ps[0].ParameterType.IsInstanceOfType(obj))
+                setterMethod.Invoke(null, new[] { obj, ValueConverter.Convert(value, ps[1].ParameterType) });
         }
 
         static void Register(object obj, string name, Context ctx)
