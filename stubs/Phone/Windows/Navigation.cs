@@ -28,11 +28,13 @@ namespace System.Windows.Navigation
 
     public class NavigatingCancelEventArgs : CancelEventArgs
     {
-        public NavigatingCancelEventArgs(Uri uri, NavigationMode mode) { Uri = uri; NavigationMode = mode; }
+        public NavigatingCancelEventArgs(Uri uri, NavigationMode mode) : this(uri, mode, true, true) { }
+        public NavigatingCancelEventArgs(Uri uri, NavigationMode mode, bool isCancelable, bool isNavigationInitiator)
+        { Uri = uri; NavigationMode = mode; IsCancelable = isCancelable; IsNavigationInitiator = isNavigationInitiator; }
         public Uri Uri { get; }
         public NavigationMode NavigationMode { get; }
-        public bool IsCancelable { get; } = true;
-        public bool IsNavigationInitiator { get; } = true;
+        public bool IsCancelable { get; }
+        public bool IsNavigationInitiator { get; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
@@ -175,12 +177,16 @@ namespace System.Windows.Controls
 
         static readonly Uri External = new Uri("app://external/");
 
-        /// <summary>The program goes to the background: the page is left for the outside (app://external/).</summary>
+        /// <summary>The program goes to the background: the page is left for the outside (app://external/), which can't be cancelled.</summary>
         internal void LeaveForExternal()
         {
             if (!(Content is Page page)) return;
-            page.OnNavigatingFrom(new NavigatingCancelEventArgs(External, NavigationMode.New));
-            page.OnNavigatedFrom(new NavigationEventArgs(null, External, NavigationMode.New, false));
+            var navigating = new NavigatingCancelEventArgs(External, NavigationMode.New, false, false);
+            page.OnNavigatingFrom(navigating);
+            Navigating?.Invoke(this, navigating);
+            var e = new NavigationEventArgs(null, External, NavigationMode.New, false);
+            page.OnNavigatedFrom(e);
+            Navigated?.Invoke(this, e);
         }
 
         /// <summary>The program is back (its instance kept): the page is returned to.</summary>
