@@ -55,8 +55,6 @@ namespace Host
             return Settle(() =>
             {
                 App = (Application)Activator.CreateInstance(type);
-                foreach (var service in App.ApplicationLifetimeObjects.OfType<IApplicationService>())
-                    service.StartService(new ApplicationServiceContext());
                 System.Windows.PhoneHost.Launch();
                 if (!App.IsTerminated) Frame.Navigate(new Uri("/" + StartPage(type.Assembly), UriKind.Relative));
             });
