@@ -151,6 +151,18 @@ namespace Drive.FrameworkExtensions
         }
 
         /// <summary>
+        /// Shows the dialog; with DialogMode.Off the page behind it is not darkened.
+        /// </summary>
+        public void Show(IDialogPage invokingPage, DialogMode showGlassBackground)
+        {
+            if (showGlassBackground == DialogMode.Off)
+            {
+                LayoutRoot.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Transparent);
+            }
+            Show(invokingPage);
+        }
+
+        /// <summary>
         /// Displays the dialog on the currently open page.
         /// </summary>
         public void Show(IDialogPage invokingPage, int selfCloseTimeMs = 0)
