@@ -188,7 +188,7 @@ namespace Drive.Presenters.Pages
                 {
                     eventProperties["PlaceId"] = placeId;
                 }
-                this.analyticsService.LogEvent("NavigationStarted", ApplicationModel.DriveMode.Guidance, eventProperties);
+                this.analyticsService.LogEvent("NavigationStarted", (int)ApplicationModel.DriveMode.Guidance, eventProperties);
             }
         }
 
