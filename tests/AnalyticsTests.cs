@@ -17,6 +17,7 @@ using EventType = HERE.Analytics.AnalyticsEvent.EventType;
 
 namespace Tests
 {
+    [Collection("IsolatedStorage")]
     public class AnalyticsTests
     {
         private sealed class TestPlatform : IPlatformInformationService

@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Device.Location;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Drive.Entities;
 using Drive.ProtocolHandlers;
+using Drive.Services;
 using Drive.Utils;
 using Xunit;
 
@@ -71,6 +75,84 @@ namespace Tests
             Assert.Equal(9000284, destination.CategoryId);
             Assert.Equal("p-42", destination.PlaceId);
             Assert.Equal(string.Empty, destination.Address.HouseNumber);
+        }
+    }
+
+    /// <summary>
+    /// Stores of the navigation program that live in isolated storage; they run alone because the
+    /// storage folder is a process-wide setting.
+    /// </summary>
+    [Collection("IsolatedStorage")]
+    public class DriveStorageTests : IDisposable
+    {
+        private readonly string store = Path.Combine(Path.GetTempPath(), "drive-" + Guid.NewGuid().ToString("N"));
+
+        public DriveStorageTests()
+        {
+            Environment.SetEnvironmentVariable("PHONE_ISOLATED_STORAGE", store);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(store, true);
+        }
+
+        [Fact]
+        public void RecentDestinationsAreKeptAcrossAReopenNewestFirst()
+        {
+            var older = new Destination { Title = "Office", Type = "Street", CategoryId = -1, Position = new GeoCoordinate(48.137, 11.575), Address = new Address { City = "Munich", CountryCode = "DEU" } };
+            var newer = new Destination { Title = "Airport", Type = "POI", CategoryId = 9000284, Position = new GeoCoordinate(48.353, 11.786), Address = new Address { City = "Freising", StateCode = "BY" } };
+            new RecentDestinationsDB().Add(older);
+            Thread.Sleep(20);
+            new RecentDestinationsDB().Add(newer);
+
+            var recents = new RecentDestinationsDB().GetRecents().ToList();
+
+            Assert.Equal(new[] { "Airport", "Office" }, recents.Select(x => x.Title));
+            Assert.Equal(48.353, recents[0].Position.Latitude);
+            Assert.Equal("BY", recents[0].Address.StateCode);
+            Assert.Null(recents[1].Address.StateCode);
+        }
+
+        [Fact]
+        public void SearchHistoryIsKeptAcrossAReopen()
+        {
+            SearchHistoryDB.Save(new List<SearchHistoryItem> { new SearchHistoryItem("pizza"), new SearchHistoryItem("Main Street 5") });
+
+            var history = new List<SearchHistoryItem>();
+            SearchHistoryDB.Read(history);
+
+            Assert.Equal(new[] { "pizza", "Main Street 5" }, history.Select(x => x.ToString()));
+            Assert.False(SearchHistoryDB.IsEmpty());
+        }
+    }
+
+    /// <summary>
+    /// Distances and durations as the program shows them.
+    /// </summary>
+    public class DriveUnitsTests
+    {
+        [Fact]
+        public void DistancesAreRoundedPerUnitSystem()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+
+            Assert.Equal("12.3" + DistanceHelper.UNIT_KILOMETERS, DistanceHelper.GetReadableDistance(12345, UnitSystem.Metric));
+            Assert.Equal("640" + DistanceHelper.UNIT_METERS, DistanceHelper.GetReadableDistance(643, UnitSystem.Metric));
+            Assert.Equal("7.7" + DistanceHelper.UNIT_MILES, DistanceHelper.GetReadableDistance(12345, UnitSystem.ImperialUS));
+            Assert.Equal("330" + DistanceHelper.UNIT_FEET, DistanceHelper.GetReadableDistance(100, UnitSystem.ImperialUS));
+            Assert.Equal("165" + DistanceHelper.UNIT_YARDS, DistanceHelper.GetReadableDistance(150, UnitSystem.ImperialUK));
+        }
+
+        [Fact]
+        public void SpeedsAndDurationsAreShownInTheirUnits()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+
+            Assert.Equal("36" + MeasureHelper.UNIT_KILOMETERSPERHOUR, MeasureHelper.GetReadableSpeed(10, true));
+            Assert.Equal("22" + MeasureHelper.UNIT_MILESPERHOUR, MeasureHelper.GetReadableSpeed(10, false));
+            Assert.Equal("45", MeasureHelper.GetReadableElapsedTime(45).Value);
+            Assert.Equal("1:05", MeasureHelper.GetReadableTimeToDestination(3900).Value);
         }
     }
 }
