@@ -6,7 +6,7 @@ namespace CydeNo.UIProcess
     using CydeNo.UIComponents;
     using CydeNo.UIComponents.Helper;
     using CydeNo.UIComponents.InfoBubble.Data;
-    using CydeNo.UIComponents.MapEngines.NMAA.AppLayers;
+    using static CydeNo.UIComponents.MapEngines.NMAA.AppLayers;
     using CydeNo.UIComponents.Routes;
     using CydeNo.UIProcess.Events;
     using CydeNo.UIProcess.ViewModels;
@@ -362,7 +362,7 @@ namespace CydeNo.UIProcess
                             bubbleData.MarkerImage = null;
                         }
 
-                        Storage.SetState(new DefaultMapNavigationMessage(false, control != null ? control.ZoomLevel : Map.DefaultZoom, place.Location, place.BoundingBox, bubbleData));
+                        Storage.SetState(new DefaultMapNavigationMessage(false, control != null ? control.ZoomLevel : OneWorld.Map.DefaultZoom, place.Location, place.BoundingBox, bubbleData));
                     }
                     else
                     {

@@ -2,7 +2,7 @@ namespace CydeNo.UIComponents.Helper
 {
     using CydeNo.Services;
     using CydeNo.UIComponents.InfoBubble.Data;
-    using CydeNo.UIComponents.MapEngines.NMAA.AppLayers;
+    using static CydeNo.UIComponents.MapEngines.NMAA.AppLayers;
     using CydeNo.UIProcess.Converters;
     using NMAAData = CydeNo.UIComponents.MapEngines.NMAA.AppLayers.Data;
     using CydeNo.Services.Entities.Place;
@@ -590,7 +590,7 @@ namespace CydeNo.UIComponents.Helper
         /// </summary>
         /// <param name="result">The result.</param>
         /// <param name="location">The location.</param>
-        public static void UpdateDistanceThroughBinding(SearchResult result, GeoCoordinate location = null)
+        public static void UpdateDistanceThroughBinding(this SearchResult result, GeoCoordinate location = null)
         {
             if (result == null)
             {
