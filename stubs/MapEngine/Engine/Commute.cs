@@ -32,14 +32,19 @@ namespace Nokia.CALTATO
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) { return serializer.Deserialize<T>(reader); }
     }
 
-    internal class PlaceAddress : IAddress
+    /// <summary>
+    /// Address of a place. Seen only by the places wrappers (InternalsVisibleTo): the vendor ships it
+    /// with the places component, whose name would clash with the apps' own Address types elsewhere.
+    /// </summary>
+    internal class Address : IAddress
     {
-        public PlaceAddress() { }
+        public Address() { }
 
-        internal PlaceAddress(PlaceRecord p)
+        internal Address(PlaceRecord p)
         {
-            City = p.City; Country = p.Country; CountryCode = p.CountryCode; County = p.State; District = p.District;
+            City = p.City; Country = p.Country; CountryCode = p.CountryCode; County = p.State; District = p.District; State = p.State;
             House = p.House; Neighborhood = p.District; PostalCode = p.PostalCode; StateCode = p.StateCode; Street = p.Street;
+            Text = string.Join(", ", new[] { (p.Street + " " + p.House).Trim(), (p.PostalCode + " " + p.City).Trim(), p.Country }.Where(x => !string.IsNullOrEmpty(x)));
         }
 
         public string City { get; set; }
@@ -47,11 +52,15 @@ namespace Nokia.CALTATO
         public string CountryCode { get; set; }
         public string County { get; set; }
         public string District { get; set; }
+        public string Floor { get; set; }
         public string House { get; set; }
         public string Neighborhood { get; set; }
         public string PostalCode { get; set; }
+        public string State { get; set; }
         public string StateCode { get; set; }
         public string Street { get; set; }
+        public string Suite { get; set; }
+        public string Text { get; set; }
     }
 
     public interface IMyPlace
@@ -68,7 +77,7 @@ namespace Nokia.CALTATO
         public uint Id { get; set; }
         public string Name { get; set; }
         [JsonConverter(typeof(ConcreteConverter<GeoCoordinates>))] public IGeoCoordinates Coordinates { get; set; }
-        [JsonConverter(typeof(ConcreteConverter<PlaceAddress>))] public IAddress Address { get; set; }
+        [JsonConverter(typeof(ConcreteConverter<Address>))] public IAddress Address { get; set; }
         public string FavouriteId { get; set; }
     }
 
@@ -326,7 +335,7 @@ namespace Nokia.CALTATO
 
         public void CreatePlace(GeoCoordinates center, string name, string favouriteId, out IMyPlace place)
         {
-            place = new MyPlace { Id = ++lastId, Coordinates = center, Name = name, FavouriteId = favouriteId, Address = new PlaceAddress(World.NearestPlace(center)) };
+            place = new MyPlace { Id = ++lastId, Coordinates = center, Name = name, FavouriteId = favouriteId, Address = new Address(World.NearestPlace(center)) };
             lock (places) places.Add(place);
             Save();
         }

@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Windows.Foundation;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("CydeNo.Extensions")]
+
 namespace Nokia.CALTATO
 {
     public class RequestParameters
@@ -129,7 +131,7 @@ namespace Nokia.CALTATO
         public string Title { get; internal set; }
         public GeoCoordinates GeoCoordinate { get; internal set; }
         public GeoRect BoundingBox { get; internal set; }
-        public string Address { get; internal set; }
+        internal Address Address { get; set; }
         public bool Moved { get; internal set; }
     }
 
@@ -222,10 +224,11 @@ namespace Nokia.CALTATO
         public string Label { get; internal set; }
         public GeoCoordinates GeoCoordinate { get; internal set; }
         public GeoRect BoundingBox { get; internal set; }
-        public IAddress Address { get; internal set; }
+        internal Address Address { get; set; }
     }
 
     public interface IContactDetail { string Type { get; } string Label { get; } string Value { get; } }
+    public class ContactDetail : IContactDetail { public string Type { get; internal set; } public string Label { get; internal set; } public string Value { get; internal set; } }
     public interface IPlaceAttribute { string Id { get; } string Label { get; } string Text { get; } }
     public class PlaceAttribute : IPlaceAttribute { public string Id { get; internal set; } public string Label { get; internal set; } public string Text { get; internal set; } }
 
@@ -236,6 +239,14 @@ namespace Nokia.CALTATO
 
     public interface IMedia { string Attribution { get; } ILinkObject Supplier { get; } ILinkObject Via { get; } }
     public class Media : IMedia { public string Attribution { get; internal set; } public ILinkObject Supplier { get; internal set; } public ILinkObject Via { get; internal set; } }
+    /// <summary>An image of a place (places wrappers only, like Address).</summary>
+    internal class Image : Media
+    {
+        public ImageDimensions Dimensions { get; set; }
+        public string Id { get; set; }
+        public string Url { get; set; }
+        public ILinkObject User { get; set; }
+    }
     public class Editorial : Media { public string Description { get; internal set; } public string Language { get; internal set; } }
     public class Review : Media
     {
@@ -324,7 +335,7 @@ namespace Nokia.CALTATO
             var details = new PlaceDetails
             {
                 Id = i.ToString(), Name = p.Name, ViewUri = "place:" + i,
-                Location = new PlaceLocation { Id = i.ToString(), Label = p.Name, GeoCoordinate = p.Coordinates, Address = new PlaceAddress(p) },
+                Location = new PlaceLocation { Id = i.ToString(), Label = p.Name, GeoCoordinate = p.Coordinates, Address = new Address(p) },
                 Categories = new List<ICategory> { Categories.Of(p.Category) }, ContactDetails = new List<IContactDetail>(),
                 Attributes = new List<IPlaceAttribute>(), AlternativeNames = new Dictionary<string, IReadOnlyList<string>>(),
                 Ratings = new Ratings(), Images = empty(MediaCollectionType.MediaCollectionTypeImage), Reviews = empty(MediaCollectionType.MediaCollectionTypeReview),

@@ -31,7 +31,7 @@ namespace Nokia.CALTATO
         string CompanyRoutePlannerUrl { get; }
         string CompanyScheduleUrl { get; }
         IIcon CompanyLogo { get; }
-        IList<ITimeInterval> BicycleHours { get; }
+        IOperatingHours BicycleHours { get; }
     }
 
     public interface ITransitLineInfo
@@ -135,8 +135,10 @@ namespace Nokia.CALTATO
         IList<IRoadElement> AffectedRoadElements { get; }
         double SpeedLimit { get; }
         double EstimatedSpeedLimit { get; }
-        DateTimeOffset ActivationDate { get; }
-        DateTimeOffset UpdateDate { get; }
+        /// <summary>Unix time in seconds.</summary>
+        uint ActivationDate { get; }
+        /// <summary>Unix time in seconds.</summary>
+        uint UpdateDate { get; }
         IIcon IconOnRoute { get; }
         IIcon IconOffRoute { get; }
         bool IsOnRoute(IRoute route);
