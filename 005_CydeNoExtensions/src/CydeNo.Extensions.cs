@@ -44,7 +44,7 @@ namespace CydeNo.Extensions
 		{
 			get
 			{
-				return updateManager.Status;
+				return (ManagedUpdateStatus)updateManager.Status;
 			}
 		}
 		

@@ -20,7 +20,7 @@ namespace CydeNo.Extensions
 
         public ManagedResultStatusCode ResultStatus
         {
-            get { return args.ResultStatus; }
+            get { return (ManagedResultStatusCode)args.ResultStatus; }
         }
     }
 

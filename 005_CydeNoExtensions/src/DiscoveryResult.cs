@@ -66,7 +66,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public virtual ManagedDiscoveryResultType ResultType
         {
-            get { return discoveryResult.ResultType; }
+            get { return (ManagedDiscoveryResultType)discoveryResult.ResultType; }
         }
     }
 
@@ -90,7 +90,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public override ManagedDiscoveryResultType ResultType
         {
-            get { return result.ResultType; }
+            get { return (ManagedDiscoveryResultType)result.ResultType; }
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace CydeNo.Extensions
 
         public override ManagedDiscoveryResultType ResultType
         {
-            get { return discoveryPlaceResult.ResultType; }
+            get { return (ManagedDiscoveryResultType)discoveryPlaceResult.ResultType; }
         }
 
         public bool Sponsored

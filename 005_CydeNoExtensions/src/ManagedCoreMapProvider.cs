@@ -41,8 +41,8 @@ namespace CydeNo.Extensions
 
         public ManagedViewType ViewType 
         {
-            get { return mapProvider.ViewType; }
-            set { mapProvider.ViewType = value; }
+            get { return (ManagedViewType)mapProvider.ViewType; }
+            set { mapProvider.ViewType = (ViewType)value; }
         }
 
         public double ZoomLevel 
@@ -75,7 +75,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public void RequestImage(Size size, int timeout, ManagedRenderMode mode)
         {
-            RenderMode nmaaMode = mode;
+            RenderMode nmaaMode = (RenderMode)mode;
             mapProvider.RequestImage(size, (uint)timeout, nmaaMode);
         }
 
@@ -85,7 +85,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedIcon RequestImageSync(Size size, int maxBlockingTime, out Boolean isComplete, ManagedRenderMode mode)
         {
-            RenderMode nmaaMode = mode;
+            RenderMode nmaaMode = (RenderMode)mode;
             var result = mapProvider.RequestImageSync(size, (uint)maxBlockingTime, out isComplete, nmaaMode);
             return new ManagedIcon(result);
         }

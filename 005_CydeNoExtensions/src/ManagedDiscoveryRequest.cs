@@ -45,7 +45,7 @@ namespace CydeNo.Extensions
         public ManagedDiscoveryRequestType Type
         {
             // Read-only here. The type is whatever the native request reports.
-            get { return request.Type; }
+            get { return (ManagedDiscoveryRequestType)request.Type; }
         }
 
         protected void OnResultReady(DiscoveryRequest sender,

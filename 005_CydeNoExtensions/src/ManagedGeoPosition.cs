@@ -31,9 +31,9 @@ namespace CydeNo.Extensions
 
         public ManagedCoordinateGenerator CoordinateGenerator
         {
-            get { return geoPosition.CoordinateGenerator; }
+            get { return (ManagedCoordinateGenerator)geoPosition.CoordinateGenerator; }
             // The value is passed straight through to the native position.
-            set { geoPosition.CoordinateGenerator = value; }
+            set { geoPosition.CoordinateGenerator = (CoordinateGenerator)value; }
         }
 
         public GeoCoordinate GeoCoordinate

@@ -185,8 +185,8 @@ namespace CydeNo.Extensions
 
         public ManagedAudioEvents AudioOutputEvents
         {
-            get { return guidance.AudioOutputEvents; }
-            set { guidance.AudioOutputEvents = value; }
+            get { return (ManagedAudioEvents)guidance.AudioOutputEvents; }
+            set { guidance.AudioOutputEvents = (Nokia.CALTATO.AudioEvents)value; }
         }
 
         public double AverageSpeed
@@ -213,8 +213,8 @@ namespace CydeNo.Extensions
 
         public ManagedUnitSystem DistanceUnit
         {
-            get { return guidance.DistanceUnit; }
-            set { guidance.DistanceUnit = value; }
+            get { return (ManagedUnitSystem)guidance.DistanceUnit; }
+            set { guidance.DistanceUnit = (Nokia.CALTATO.UnitSystem)value; }
         }
 
         public int ElapsedDistance
@@ -229,7 +229,7 @@ namespace CydeNo.Extensions
 
         public ManagedGuidanceMode GuidanceMode
         {
-            get { return guidance.GuidanceMode; }
+            get { return (ManagedGuidanceMode)guidance.GuidanceMode; }
         }
 
         public bool JunctionViewEnabled

@@ -27,7 +27,7 @@ namespace CydeNo.Extensions
         {
             get
             {
-                return maneuver.ActionId;
+                return (ManagedActionId)maneuver.ActionId;
             }
         }
 
@@ -77,7 +77,7 @@ namespace CydeNo.Extensions
         {
             get
             {
-                return maneuver.IconId;
+                return (ManagedIconId)maneuver.IconId;
             }
         }
 
@@ -156,7 +156,7 @@ namespace CydeNo.Extensions
         {
             get
             {
-                return maneuver.TrafficDir;
+                return (ManagedTrafficDir)maneuver.TrafficDir;
             }
         }
 
@@ -164,7 +164,7 @@ namespace CydeNo.Extensions
         {
             get
             {
-                return maneuver.TurnId;
+                return (ManagedTurnId)maneuver.TurnId;
             }
         }
 

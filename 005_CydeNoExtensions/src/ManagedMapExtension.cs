@@ -32,8 +32,8 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedGuidanceUpdateMode GuidanceUpdateMode
         {
-            get { return mapExtension.GuidanceUpdateMode; }
-            set { mapExtension.GuidanceUpdateMode = value; }
+            get { return (ManagedGuidanceUpdateMode)mapExtension.GuidanceUpdateMode; }
+            set { mapExtension.GuidanceUpdateMode = (GuidanceUpdateMode)value; }
         }
 
         /// <summary>
@@ -41,8 +41,8 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedViewType ViewType
         {
-            get { return mapExtension.ViewType; }
-            set { mapExtension.ViewType = value; }
+            get { return (ManagedViewType)mapExtension.ViewType; }
+            set { mapExtension.ViewType = (ViewType)value; }
         }
 
         /// <summary>

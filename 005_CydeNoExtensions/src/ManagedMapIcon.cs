@@ -51,7 +51,7 @@ namespace CydeNo.Extensions
 
         public ManagedMapObjectType MapObjectType
         {
-            get { return mapIcon.MapObjectType; }
+            get { return (ManagedMapObjectType)mapIcon.MapObjectType; }
         }
 
 

@@ -82,7 +82,7 @@ namespace CydeNo.Extensions
 
         public ManagedMediaCollectionType Type 
         {
-            get { return page.Type; }
+            get { return (ManagedMediaCollectionType)page.Type; }
         }
 
         internal MediaCollectionPage MediaCollectionPage 

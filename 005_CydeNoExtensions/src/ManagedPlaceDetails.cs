@@ -196,7 +196,7 @@ namespace CydeNo.Extensions
         /// </summary>
         protected ManagedLinkObject ConvertResultType(Nokia.CALTATO.ILinkObject link)
         {
-            if (link is NMAA.IDiscoveryFilterCriteriaResult)
+            if (link is Nokia.CALTATO.IDiscoveryFilterCriteriaResult)
             {
                 return new ManagedDiscoveryFilterCriteriaResult((Nokia.CALTATO.IDiscoveryFilterCriteriaResult)link);
             }

@@ -81,7 +81,7 @@ namespace CydeNo.Extensions
         public ManagedDiscoveryRequest CreateExploreRequest(ManagedDiscoveryRequestType type, ManagedCategoryFilter categoryFilter, ManagedLocationContext context)
         {
             // Both the filter and the context may be null and are unwrapped independently.
-            return new ManagedDiscoveryRequest(placesApi.CreateExploreRequest(type, categoryFilter != null ? categoryFilter.CategoryFilter : null, context != null ? context.LocationContext : null));
+            return new ManagedDiscoveryRequest(placesApi.CreateExploreRequest((Nokia.CALTATO.DiscoveryRequestType)type, categoryFilter != null ? categoryFilter.CategoryFilter : null, context != null ? context.LocationContext : null));
         }
 
         /// <summary>

@@ -47,12 +47,12 @@ namespace CydeNo.Extensions
         {
             // Returns the native status code directly. In ManagedDiscoveryRequest the results
             // arrive later through ResultReady.
-            return placesRequest.BeginRequest();
+            return (ManagedResultStatusCode)placesRequest.BeginRequest();
         }
 
         public ManagedResultStatusCode Cancel()
         {
-            return placesRequest.Cancel();
+            return (ManagedResultStatusCode)placesRequest.Cancel();
         }
 
         public void ClearCustomGetRequestParameters()

@@ -57,8 +57,8 @@ namespace CydeNo.Extensions
         {
             // The managed and native enum types are used interchangeably here, so their values
             // must stay aligned.
-            get { return this.requestParameters.ConnectivityMode; }
-            set { this.requestParameters.put_ConnectivityMode(value); }
+            get { return (ManagedConnectivityMode)this.requestParameters.ConnectivityMode; }
+            set { this.requestParameters.put_ConnectivityMode((Nokia.CALTATO.ConnectivityMode)value); }
         }
 
         /// <summary>
@@ -66,8 +66,8 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedCookieSupport CookieSupport
         {
-            get { return this.requestParameters.CookieSupport; }
-            set { this.requestParameters.put_CookieSupport(value); }
+            get { return (ManagedCookieSupport)this.requestParameters.CookieSupport; }
+            set { this.requestParameters.put_CookieSupport((Nokia.CALTATO.CookieSupport)value); }
         }
 
         /// <summary>
@@ -87,8 +87,8 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedMobilityMode MobilityMode
         {
-            get { return this.requestParameters.MobilityMode; }
-            set { this.requestParameters.put_MobilityMode(value); }
+            get { return (ManagedMobilityMode)this.requestParameters.MobilityMode; }
+            set { this.requestParameters.put_MobilityMode((Nokia.CALTATO.MobilityMode)value); }
         }
 
         /// <summary>
@@ -96,8 +96,8 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedTextFormat TextFormat
         {
-            get { return this.requestParameters.TextFormat; }
-            set { this.requestParameters.put_TextFormat(value); }
+            get { return (ManagedTextFormat)this.requestParameters.TextFormat; }
+            set { this.requestParameters.put_TextFormat((Nokia.CALTATO.TextFormat)value); }
         }
 
         /// <summary>

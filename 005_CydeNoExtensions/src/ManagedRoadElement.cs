@@ -30,7 +30,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedFormOfWay Form
         {
-            get { return this.roadElement.Form; }
+            get { return (ManagedFormOfWay)this.roadElement.Form; }
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedPlural PluralType
         {
-            get { return this.roadElement.PluralType; }
+            get { return (ManagedPlural)this.roadElement.PluralType; }
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace CydeNo.Extensions
         {
             // Relies on an implicit conversion from the managed enum to the native one, so the two
             // enums must keep matching values.
-            Nokia.CALTATO.RoadElementAttribute nattrib = attrib;
+            Nokia.CALTATO.RoadElementAttribute nattrib = (Nokia.CALTATO.RoadElementAttribute)attrib;
             return this.roadElement.GetAttribute(nattrib);
         }
     }

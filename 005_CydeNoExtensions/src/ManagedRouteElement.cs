@@ -24,7 +24,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedRouteElementType ElementType
         {
-            get { return this.routeElement.ElementType; }
+            get { return (ManagedRouteElementType)this.routeElement.ElementType; }
         }
 
         /// <summary>

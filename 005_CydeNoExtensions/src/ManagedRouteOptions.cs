@@ -105,8 +105,8 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedTRouteMode RouteMode
         {
-            get { return routeOptions.RouteMode; }
-            set { routeOptions.put_RouteMode(value); }
+            get { return (ManagedTRouteMode)routeOptions.RouteMode; }
+            set { routeOptions.put_RouteMode((TRouteMode)value); }
         }
             
         /// <summary>
@@ -114,8 +114,8 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedTRouteType RouteType
         {
-            get { return routeOptions.RouteType; }
-            set { routeOptions.put_RouteType(value); }
+            get { return (ManagedTRouteType)routeOptions.RouteType; }
+            set { routeOptions.put_RouteType((TRouteType)value); }
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace CydeNo.Extensions
         {
             // The managed enum is converted implicitly to the native TransitOption before the
             // engine is called.
-            TransitOption option = transitOption;
+            TransitOption option = (TransitOption)transitOption;
 
             return routeOptions.GetTransitOption(option);
         }
@@ -191,7 +191,7 @@ namespace CydeNo.Extensions
         {
             // The managed enum is converted implicitly to the native TransitType before the engine
             // is called.
-            TransitType type = transitType;
+            TransitType type = (TransitType)transitType;
 
             return routeOptions.GetTransitTypeAllowed(type);
         }
@@ -205,7 +205,7 @@ namespace CydeNo.Extensions
         {
             // The option is converted the same way as in GetTransitOption, so a round trip through
             // set and get uses one mapping.
-            TransitOption option = transitOption;
+            TransitOption option = (TransitOption)transitOption;
 
             routeOptions.SetTransitOption(option, allow);
         }
@@ -220,7 +220,7 @@ namespace CydeNo.Extensions
         public void SetTransitTypeAllowed(ManagedTransitType transitType, bool allow)
         {
             // The transit type is converted the same way as in GetTransitTypeAllowed.
-            TransitType type = transitType;
+            TransitType type = (TransitType)transitType;
 
             routeOptions.SetTransitTypeAllowed(type, allow);
         }

@@ -20,7 +20,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedRouterError ErrorCode
         {
-            get { return args.ErrorCode; }
+            get { return (ManagedRouterError)args.ErrorCode; }
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedViolatedOptions ViolatedOptions
         {
-            get { return args.ViolatedOptions; }
+            get { return (ManagedViolatedOptions)args.ViolatedOptions; }
         }
     }
 }

@@ -66,7 +66,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedCameraType Type
         {
-            get { return safetySpot.Type; }
+            get { return (ManagedCameraType)safetySpot.Type; }
         }
     }
 

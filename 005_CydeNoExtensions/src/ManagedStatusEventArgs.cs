@@ -24,7 +24,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedUpdateStatus Status
         {
-            get { return args.Status; }
+            get { return (ManagedUpdateStatus)args.Status; }
         }
     }
 }

@@ -22,7 +22,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedTransitLineAttribute Attributes
         {
-            get { return transitLineInfo.Attributes; }
+            get { return (ManagedTransitLineAttribute)transitLineInfo.Attributes; }
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedTransitType TransitType
         {
-            get { return transitLineInfo.TransitType; }
+            get { return (ManagedTransitType)transitLineInfo.TransitType; }
         }
     }
 }

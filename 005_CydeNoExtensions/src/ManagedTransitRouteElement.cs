@@ -68,7 +68,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedTransitRouteElementAttribute ElementAttributes
         {
-            get { return transitRouteElement.ElementAttributes; }
+            get { return (ManagedTransitRouteElementAttribute)transitRouteElement.ElementAttributes; }
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedTransitRouteElementLineStyle LineStyle
         {
-            get { return transitRouteElement.LineStyle; }
+            get { return (ManagedTransitRouteElementLineStyle)transitRouteElement.LineStyle; }
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedTransitType TransitType
         {
-            get { return transitRouteElement.TransitType; }
+            get { return (ManagedTransitType)transitRouteElement.TransitType; }
         }
 
         /// <summary>

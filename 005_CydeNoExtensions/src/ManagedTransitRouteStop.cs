@@ -23,7 +23,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedTransitRouteStopAttribute Attributes
         {
-            get { return transitRouteStop.Attributes; }
+            get { return (ManagedTransitRouteStopAttribute)transitRouteStop.Attributes; }
         }
 
         /// <summary>

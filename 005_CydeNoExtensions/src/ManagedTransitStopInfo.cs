@@ -57,7 +57,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedTransitType LineTypes
         {
-            get { return transitStopInfo.LineTypes; }
+            get { return (ManagedTransitType)transitStopInfo.LineTypes; }
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedTransitStopParkingSize ParkingSize
         {
-            get { return transitStopInfo.ParkingSize; }
+            get { return (ManagedTransitStopParkingSize)transitStopInfo.ParkingSize; }
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public ManagedTransitStopAttribute StopAttributes
         {
-            get { return transitStopInfo.StopAttributes; }
+            get { return (ManagedTransitStopAttribute)transitStopInfo.StopAttributes; }
         }
 
         /// <summary>
