@@ -82,6 +82,7 @@ namespace CydeNo.UIProcess.Pages { internal static class NamespaceMarker { } }
 namespace CydeNo.UIProcess.Providers { internal static class NamespaceMarker { } }
 namespace CydeNo.UIProcess.Validators { internal static class NamespaceMarker { } }
 namespace CydeNo.UIProcess.Views { internal static class NamespaceMarker { } }
+namespace CydeNo.UITools { internal static class NamespaceMarker { } }
 namespace CydeNo.UIState { internal static class NamespaceMarker { } }
 namespace CydeNo.Utils { internal static class NamespaceMarker { } }
 namespace CydeNo.Venue { internal static class NamespaceMarker { } }

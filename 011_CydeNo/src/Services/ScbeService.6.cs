@@ -288,7 +288,7 @@ namespace CydeNo.Services
         {
             ScbeSynchronizeResponse<T> syncResponse = await this.scbeClient.SynchronizeAsync<T>();
             
-            if ((syncResponse.Status == ScbeResponseStatus.HttpError) && (syncResponse.HttpStatusCode == HttpStatusCode.Unauthorized) && refreshAccessTokenIfNeeded)
+            if ((syncResponse.Status == ScbeResponseStatus.HttpError) && (syncResponse.HttpStatusCode == (int)HttpStatusCode.Unauthorized) && refreshAccessTokenIfNeeded)
             {
                 bool silentSignInSuccessful = false;
                 try

@@ -372,7 +372,7 @@ namespace CydeNo.Services
                 }
 
                 // delete SCBE object
-                ScbeResponse<FavoritePlace> response = await this.ScbeClient.DeleteAsync(favoritePlace);
+                ScbeResponse response = await this.ScbeClient.DeleteAsync(favoritePlace);
 
                 // error or exception
                 this.ValidateResponse(response);

@@ -13,7 +13,7 @@ using CydeNo.UIComponents.InfoBubble.Data;
 using CydeNo.UIComponents.Routes;
 using CydeNo.UIComponents.Routes.RouteEngines.NMAA;
 using static CydeNo.UIComponents.Routes.RouteEngines.RouteProvider;
-using RoadTrafficInfo = CydeNo.Extensions.ManagedTrafficInfo;
+using RoadTrafficInfo = CydeNo.Extensions.ManagedTrafficEvent;
 using Maneuver = CydeNo.Extensions.ManagedManeuver;
 
 

@@ -7,7 +7,7 @@ namespace CydeNo.UIProcess.Commands
 {
     // This command opens the page that uploads a photo (parameter "photo") or the one that adds a
     // review of the shown place; the page gets the place's create link
-    public class AddPhotoOrReviewCommand : BaseCommand
+    internal class AddPhotoOrReviewCommand : BaseCommand
     {
         private readonly PlacesViewModel model;
 
