@@ -164,7 +164,7 @@ namespace CydeNo.UIComponents
 
 			GeoCoordinate centerLocation = new GeoCoordinate(MapService.Current.MapControl.Center.Latitude, MapService.Current.MapControl.Center.Longitude);
 			// Bearing from the map centre to the target, in degrees.
-			double angle = MapMathsHelper.RadianToDegree(MapMathsHelper.GetAngleBetweenGeoCoordinates(centerLocation, TargetCoordinate));
+			double angle = MapMathHelper.RadianToDegree(MapMathHelper.GetAngleBetweenGeoCoordinates(centerLocation, TargetCoordinate));
             Rect viewport = MapService.Current.MapControl.GetViewPixelBounds();
             Point p = MapService.Current.MapControl.ConvertGeoCoordinateToViewportPoint(TargetCoordinate);
 			
@@ -202,7 +202,7 @@ namespace CydeNo.UIComponents
             // The shift by -90 makes 0 degrees point up on screen (y grows downwards): 0 gives the
             // direction (0,-1) and 90 gives (1,0).
             angle = angle - 90;
-            angle = MapMathsHelper.DegreeToRadian(angle);
+            angle = MapMathHelper.DegreeToRadian(angle);
 
             // Unit direction of a ray cast from the centre of the control.
             double xComponent = Math.Cos(angle);

@@ -720,7 +720,7 @@ namespace CydeNo.UIProcess
 
 				// Bounds are computed for the target view before the map moves, so the request
 				// matches the view set below.
-				validBounds = MapMathsHelper.GetLocationRectangle(target, zoom,
+				validBounds = MapMathHelper.GetLocationRectangle(target, zoom,
 					MapService.Current.MapControl.TransformCenter, MapService.Current.MapControl.GetViewPixelBounds());
 
 				// request location list

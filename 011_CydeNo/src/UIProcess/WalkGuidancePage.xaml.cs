@@ -793,7 +793,7 @@ namespace CydeNo.UIProcess
             if (!this.mapHeadingFix && cmLocation != nmLocation)
             {
                 this.requestedOrientation =
-                    (int)MapMathsHelper.RadianToDegree(MapMathsHelper.GetAngleBetweenGeoCoordinates(cmLocation, nmLocation));
+                    (int)MapMathHelper.RadianToDegree(MapMathHelper.GetAngleBetweenGeoCoordinates(cmLocation, nmLocation));
 
                 // Negative angles are wrapped into the range 0 to 359. For example, -90 becomes
                 // (360 - 90) % 360 = 270, and 450 would become 90.

@@ -49,8 +49,8 @@ namespace CydeNo.UIComponents.Helper
             }
 
             //Direction information
-            bool clockwise = MapMathsHelper.ValueInRange(currentManeuver.StartAngle, 0, 90) ||
-                             MapMathsHelper.ValueInRange(currentManeuver.StartAngle, 270, 360);
+            bool clockwise = MapMathHelper.ValueInRange(currentManeuver.StartAngle, 0, 90) ||
+                             MapMathHelper.ValueInRange(currentManeuver.StartAngle, 270, 360);
 
             // A start angle within 90 degrees of north counts as heading north, so a destination
             // further east is on the right; when heading south, the sides swap.

@@ -242,11 +242,11 @@ namespace CydeNo.UIComponents.Helper
             MapService.Current.IsMapTracking = false;
 
             // check if search result lies within the exact map view or in the outer area of the map view
-            if (MapMathsHelper.WithinGeoBounds(MapMathsHelper.GetExtendedViewGeoBounds(map.GetViewGeoBounds(), 1), relevantResult.Location))
+            if (OneWorld.MapMathHelper.WithinGeoBounds(OneWorld.MapMathHelper.GetExtendedViewGeoBounds(map.GetViewGeoBounds(), 1), relevantResult.Location))
             {
                 // zoom level of 16 will be set, if the search result lies outside of the current map view:
                 // this prevents "flickering" if the user wants to pan the map which was ready opened at the most detailed zoom level
-                if (!MapMathsHelper.WithinGeoBounds(map.GetViewGeoBounds(), relevantResult.Location))
+                if (!OneWorld.MapMathHelper.WithinGeoBounds(map.GetViewGeoBounds(), relevantResult.Location))
                 {
                     double bestZoomLevel;
 
@@ -257,11 +257,11 @@ namespace CydeNo.UIComponents.Helper
                         // we include the map center here, because we always want the map center and the new center to stay visible at the same time
                         var rect = Microsoft.Phone.Maps.Controls.LocationRectangle.CreateBoundingRectangle(new List<GeoCoordinate> { relevantResult.BoundingBox.Northwest, relevantResult.BoundingBox.Southeast, map.Center });
 
-                        bestZoomLevel = MapMathsHelper.GetBestFitZoomLevel(rect.Northwest, rect.Southeast, map.ActualHeight, map.ActualWidth);
+                        bestZoomLevel = OneWorld.MapMathHelper.GetBestFitZoomLevel(rect.Northwest, rect.Southeast, map.ActualHeight, map.ActualWidth);
                     }
                     else
                     {
-                        bestZoomLevel = MapMathsHelper.GetBestFitZoomLevel(relevantResult.Location, map.Center, map.ActualHeight, map.ActualWidth);
+                        bestZoomLevel = OneWorld.MapMathHelper.GetBestFitZoomLevel(relevantResult.Location, map.Center, map.ActualHeight, map.ActualWidth);
                     }
 
                     // -1 from the fit means no zoom level can hold both points. Otherwise one
@@ -271,7 +271,7 @@ namespace CydeNo.UIComponents.Helper
                         bestZoomLevel--;
                         // The new center is the midpoint between the result and the old center, so
                         // both stay on screen after the move.
-                        var newCenter = MapMathsHelper.GetCenterBetweenGeoCoordinates(relevantResult.Location, map.Center);
+                        var newCenter = OneWorld.MapMathHelper.GetCenterBetweenGeoCoordinates(relevantResult.Location, map.Center);
 
                         if (callback != null)
                         {
@@ -334,7 +334,7 @@ namespace CydeNo.UIComponents.Helper
                 // Min keeps the result from being zoomed in closer than defaultZoom. For example,
                 // a default of 16 and a best fit of 18 gives 16. A best fit of -1 also wins the
                 // Min, so it is caught on the next line and the default is used instead.
-                var bestFitZoomLevel = Math.Min(retVal, MapMathsHelper.GetBestFitZoomLevel(rect.Northwest, rect.Southeast, map.ActualHeight, map.ActualWidth));
+                var bestFitZoomLevel = Math.Min(retVal, OneWorld.MapMathHelper.GetBestFitZoomLevel(rect.Northwest, rect.Southeast, map.ActualHeight, map.ActualWidth));
                 retVal = bestFitZoomLevel.Equals(-1) ? retVal : bestFitZoomLevel;
             }
             else if (result.Categories != null && result.Categories.Any())
@@ -392,11 +392,11 @@ namespace CydeNo.UIComponents.Helper
             Microsoft.Phone.Maps.Controls.LocationRectangle locationRect;
 
             // Nothing changes when the nearest place is already visible.
-            if (!MapMathsHelper.WithinGeoBounds(visible, shortestDistancePlace.Location))
+            if (!OneWorld.MapMathHelper.WithinGeoBounds(visible, shortestDistancePlace.Location))
             {
-                var extended = MapMathsHelper.GetExtendedViewGeoBounds(visible, 1);
+                var extended = OneWorld.MapMathHelper.GetExtendedViewGeoBounds(visible, 1);
 
-                if (MapMathsHelper.WithinGeoBounds(extended, shortestDistancePlace.Location))
+                if (OneWorld.MapMathHelper.WithinGeoBounds(extended, shortestDistancePlace.Location))
                 {
                     // the pin is visible in the exteded region, zoom to extended
                     locationRect = extended;
@@ -730,8 +730,8 @@ namespace CydeNo.UIComponents.Helper
                 {
                     if (results[i].Sponsored == false)
                     {
-                        var firstRelevantResultDistance = MapMathsHelper.GetDistanceBetweenGeoCoordinates(firstRelevantResult.Location, searchCenter);
-                        var distance = MapMathsHelper.GetDistanceBetweenGeoCoordinates(results[i].Location, searchCenter);
+                        var firstRelevantResultDistance = OneWorld.MapMathHelper.GetDistanceBetweenGeoCoordinates(firstRelevantResult.Location, searchCenter);
+                        var distance = OneWorld.MapMathHelper.GetDistanceBetweenGeoCoordinates(results[i].Location, searchCenter);
                         // The non-sponsored entry wins only if it is strictly closer to the search
                         // center than the last sponsored entry before it. Ties go to the sponsored
                         // one. Example: sponsored at 500 m and non-sponsored at 800 m gives the

@@ -915,7 +915,7 @@ namespace CydeNo.UIProcess.ViewModels
                     foreach (SearchResult placeResult in this.PlacesResults.Where(sr => sr.Location != null && !sr.Location.IsUnknown))
                     {
                         menuItemLocations.Add(placeResult.Location);
-                        double distance = MapMathsHelper.GetDistanceBetweenGeoCoordinates(placeResult.Location, center);
+                        double distance = MapMathHelper.GetDistanceBetweenGeoCoordinates(placeResult.Location, center);
 
                         if (furthestLocation == null || distance > bestDistance)
                         {
@@ -929,14 +929,14 @@ namespace CydeNo.UIProcess.ViewModels
                         // Need to zoom?
                         // Yes: If furthestLocation is not in view bounds or
                         //      If furthestLocation distance from center is less than threshold
-                        if (!MapMathsHelper.WithinGeoBounds(map.GetViewGeoBounds(), furthestLocation) ||
+                        if (!MapMathHelper.WithinGeoBounds(map.GetViewGeoBounds(), furthestLocation) ||
                             bestDistance / center.GetDistanceTo(map.GetViewGeoBounds().Northeast) < 0.20)
                         {
                             var boundingBox = LocationRectangle.CreateBoundingRectangle(menuItemLocations);
 
                             if (Helper.IsLocationRectangleValid(boundingBox))
                             {
-                                double zoomLevel = MapMathsHelper.GetBestFitZoomLevel(boundingBox.Northwest, boundingBox.Southeast, map.RenderSize.Height, map.RenderSize.Width);
+                                double zoomLevel = MapMathHelper.GetBestFitZoomLevel(boundingBox.Northwest, boundingBox.Southeast, map.RenderSize.Height, map.RenderSize.Width);
                                 // The fitted zoom never goes past the LiveSight default map zoom,
                                 // so a tight cluster of results does not zoom the map in too far.
                                 zoomLevel = Math.Min(MapService.Current.MapControl.LiveSight.Settings.LiveSightMapDefaultZoomLevel, zoomLevel);
@@ -1662,7 +1662,7 @@ namespace CydeNo.UIProcess.ViewModels
                         // range. For example, zoom 15.7 truncates to 15, so the retry uses 13; if
                         // the clamp leaves the zoom unchanged, nothing wider can be tried and the
                         // no-results path runs instead.
-                        int newZoom = (int)MapMathsHelper.Cut(currentZoom - 2, OneWorld.Map.MinimumZoom, OneWorld.Map.MaximumZoom);
+                        int newZoom = (int)MapMathHelper.Cut(currentZoom - 2, OneWorld.Map.MinimumZoom, OneWorld.Map.MaximumZoom);
 
                         // Return if there is no difference in zoom, means we are at Map.MaximumZoom
                         if (newZoom == currentZoom)
@@ -1672,7 +1672,7 @@ namespace CydeNo.UIProcess.ViewModels
                         }
 
                         GeoCoordinate currentCenter = MapService.Current.MapControl.Center;
-                        Point mercatorCenter = MapMathsHelper.GeoCoordinateToWorldPoint(currentCenter, newZoom);
+                        Point mercatorCenter = MapMathHelper.GeoCoordinateToWorldPoint(currentCenter, newZoom);
 
                         double viewportWidth = MapService.Current.MapControl.ActualWidth;
                         // The box height uses the map height minus HiddenMapMarginBottom, so the
@@ -1695,8 +1695,8 @@ namespace CydeNo.UIProcess.ViewModels
                             Y = mercatorCenter.Y - (currentHiddenMapMarginBottom / 2)
                         };
 
-                        GeoCoordinate nw = MapMathsHelper.PointToGeoCoordinate(pointNW, newZoom);
-                        GeoCoordinate se = MapMathsHelper.PointToGeoCoordinate(pointSE, newZoom);
+                        GeoCoordinate nw = MapMathHelper.PointToGeoCoordinate(pointNW, newZoom);
+                        GeoCoordinate se = MapMathHelper.PointToGeoCoordinate(pointSE, newZoom);
                         LocationRectangle newBbox = LocationRectangle.CreateBoundingRectangle(new GeoCoordinate[] { nw, se });
 
                         MapControl map = MapService.Current.MapControl;

@@ -381,7 +381,7 @@ namespace CydeNo.UIProcess.ViewModels
                 && this.searchLocation != null)
             {
                 var searchPosition = new LocationRectangle(this.searchLocation, 0.001, 0.001);
-                var searchResultsWithinRange = placesResults.Where(sr => MapMathsHelper.WithinGeoBounds(searchPosition, sr.Location))
+                var searchResultsWithinRange = placesResults.Where(sr => MapMathHelper.WithinGeoBounds(searchPosition, sr.Location))
                                                             .ToArray();
                 if (searchResultsWithinRange.Count() == 1)
                 {
