@@ -67,6 +67,9 @@ namespace Nokia.CALTATO
 
     public enum CapStyle
     {
+        CAP_BUTT = 0,
+        CAP_ROUND = 1,
+        CAP_SQUARE = 2,
     }
 
     public enum ConnectivityMode
@@ -294,6 +297,9 @@ namespace Nokia.CALTATO
 
     public enum JointStyle
     {
+        JOINT_BEVEL = 0,
+        JOINT_MITER = 1,
+        JOINT_ROUND = 2,
     }
 
     public enum LocationType

@@ -11,15 +11,14 @@ namespace Nokia.CALTATO
     {
         bool IsComplete { get; }
         DateTimeOffset CreationTime { get; }
-        /// <summary>The image as a bitmap (see ImageUtils).</summary>
-        byte[] MapImage { get; }
+        IIcon MapImage { get; }
     }
 
     internal class ViewImageProviderArgs : IViewImageProviderArgs
     {
         public bool IsComplete { get; set; }
         public DateTimeOffset CreationTime { get; set; }
-        public byte[] MapImage { get; set; }
+        public IIcon MapImage { get; set; }
     }
 
     /// <summary>Makes images of a map view off screen. Nothing is drawn: the image is a blank bitmap of the size asked for.</summary>
@@ -55,21 +54,21 @@ namespace Nokia.CALTATO
 
         public void RequestImage(Size size, int timeout, RenderMode mode) { RequestImage(size, (uint)Math.Max(0, timeout), mode); }
 
-        public IViewImageProviderArgs RequestImageSync(Size size, int timeout, out bool success, RenderMode mode)
+        public IIcon RequestImageSync(Size size, int timeout, out bool success, RenderMode mode)
         {
             return RequestImageSync(size, (uint)Math.Max(0, timeout), out success, mode);
         }
 
-        public IViewImageProviderArgs RequestImageSync(Size size, uint timeout, out bool success, RenderMode mode)
+        public IIcon RequestImageSync(Size size, uint timeout, out bool success, RenderMode mode)
         {
             success = Center != null;
-            return success ? Render(size) : null;
+            return success ? Render(size).MapImage : null;
         }
 
         private IViewImageProviderArgs Render(Size size)
         {
             uint w = (uint)Math.Max(1, size.Width), h = (uint)Math.Max(1, size.Height);
-            return new ViewImageProviderArgs { IsComplete = true, CreationTime = DateTimeOffset.Now, MapImage = ImageUtils.BufferToBitmap(new int[w * h], w, h) };
+            return new ViewImageProviderArgs { IsComplete = true, CreationTime = DateTimeOffset.Now, MapImage = new BitmapIcon(ImageUtils.BufferToBitmap(new int[w * h], w, h)) };
         }
     }
 
@@ -216,8 +215,6 @@ namespace Nokia.CALTATO
             Data = data; Width = width; Height = height; Format = format; Orientation = orientation; Timestamp = timestamp;
         }
     }
-
-    public interface ICameraCaptureDevice { }
 
     public interface IDriveSimulator { }
 }

@@ -15,6 +15,21 @@ namespace Nokia.CALTATO
         byte[] BitmapSource();
     }
 
+    /// <summary>An icon held as a bitmap (see ImageUtils).</summary>
+    internal class BitmapIcon : IIcon
+    {
+        private readonly byte[] bitmap;
+
+        internal BitmapIcon(byte[] bitmap) { this.bitmap = bitmap; }
+
+        public bool IsValid { get { return bitmap != null; } }
+        public int Width { get { return IsValid ? (int)ImageUtils.GetBitmapSize(bitmap).Width : -1; } }
+        public int Height { get { return IsValid ? (int)ImageUtils.GetBitmapSize(bitmap).Height : -1; } }
+        public int BufferSize { get { return IsValid ? bitmap.Length : 0; } }
+        public Windows.Foundation.Size PreferredSvgBufferSize { get; set; }
+        public byte[] BitmapSource() { return bitmap; }
+    }
+
     public interface ITransitSystemInfo
     {
         string SystemOfficialName { get; }
