@@ -34,6 +34,12 @@ namespace Nokia.CALTATO
         AudioEvents AudioOutputEvents { get; set; }
         UnitSystem DistanceUnit { get; set; }
         uint VoiceSkinId { get; set; }
+        event EventHandler<IManeuverAvailableArgs> ManeuverAvailableEvent;
+        event EmptyEventHandler GuidanceUpdatedEvent;
+        event EmptyEventHandler RerouteBeginEvent;
+        event EmptyEventHandler RerouteEndEvent;
+        event EmptyEventHandler RerouteFailedEvent;
+        event EmptyEventHandler DestinationReachedEvent;
         void Navigate(IRoute route);
         void StartTracking();
         void Repeat();
