@@ -13,7 +13,7 @@ using CydeNo.UIComponents.InfoBubble.Data;
 using CydeNo.UIComponents.Routes;
 using CydeNo.UIComponents.Routes.RouteEngines.NMAA;
 using static CydeNo.UIComponents.Routes.RouteEngines.RouteProvider;
-using RoadTrafficInfo = CydeNo.Extensions.ManagedTrafficInfo;
+using RoadTrafficInfo = CydeNo.Extensions.ManagedTrafficEvent;
 using Maneuver = CydeNo.Extensions.ManagedManeuver;
 
 
@@ -49,8 +49,8 @@ namespace CydeNo.UIComponents.Helper
             }
 
             //Direction information
-            bool clockwise = MapMathsHelper.ValueInRange(currentManeuver.StartAngle, 0, 90) ||
-                             MapMathsHelper.ValueInRange(currentManeuver.StartAngle, 270, 360);
+            bool clockwise = MapMathHelper.ValueInRange(currentManeuver.StartAngle, 0, 90) ||
+                             MapMathHelper.ValueInRange(currentManeuver.StartAngle, 270, 360);
 
             // A start angle within 90 degrees of north counts as heading north, so a destination
             // further east is on the right; when heading south, the sides swap.
