@@ -31,7 +31,7 @@ namespace EvvoLor
         /// <summary>
         /// Failures the callers tell apart.
         /// </summary>
-        Unauthorized,
+        Unauthorized = Aborted + 1,
         AccountUnavailable,
         InvalidOperation,
         Critical
