@@ -484,7 +484,7 @@ namespace HERE.Account.Phone
                         case TermsType.Tos:
                             break;
                         case TermsType.Meta:
-                            OverlayManager.ShowNpnPopupCore(AccountService, ex.State);
+                            OverlayManager.ShowNpnPopupCore(AccountService, ex.Token);
                             break;
                         default:
                             // Any other terms type throws inside the event handler, on the thread
