@@ -17,6 +17,7 @@ namespace Tests
     /// <summary>
     /// Account sign-in through AccountService against an account server served on 127.0.0.1.
     /// </summary>
+    [Collection("AccountServer")]
     public class AccountTests : IDisposable
     {
         private const string Email = "ann@mail.example";
