@@ -99,11 +99,11 @@ namespace HereAccountPhoneNative
             File.WriteAllBytes(p, data);
         }
 
-        public byte[] ReadNoaData(string name, int bufferSize, out int receivedBufferSize, out int receivedDataSize)
+        public string ReadNoaData(string name, int bufferSize, out int receivedBufferSize, out int receivedDataSize)
         {
             var data = ReadData(name);
             receivedBufferSize = receivedDataSize = data == null ? 0 : data.Length;
-            return data;
+            return data == null ? null : System.Text.Encoding.UTF8.GetString(data);
         }
 
         public string GetNoaKey(string imei, int length, out int receivedBufferSize, out int receivedDataSize)
