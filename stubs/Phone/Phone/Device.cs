@@ -112,7 +112,8 @@ namespace Microsoft.Phone.Net.NetworkInformation
         static bool hooked;
 
         public static bool IsNetworkAvailable => SysNet.NetworkInterface.GetIsNetworkAvailable();
-        public static bool IsWiFiEnabled => new NetworkInterfaceList().Any(n => n.InterfaceSubtype == NetworkInterfaceSubType.WiFi && n.InterfaceState == ConnectState.Connected);
+        // The phone's Wi-Fi radio counts as switched on while the machine has a connection of any kind.
+        public static bool IsWiFiEnabled => new NetworkInterfaceList().Any(n => n.InterfaceType != NetworkInterfaceType.Loopback && n.InterfaceState == ConnectState.Connected);
         public static bool IsCellularDataEnabled => false;
         public static bool IsCellularDataRoamingEnabled => false;
         public static string CellularMobileOperator => "";
