@@ -35,3 +35,4 @@ namespace Drive.Managers.Interfaces { internal static class NamespaceMarker { } 
 namespace Drive.FrameworkExtensions.Wrappers { internal static class NamespaceMarker { } }
 // A third-party theme library that two files import without using a type of it.
 namespace JeffWilcox.PhoneThemeManager { internal static class NamespaceMarker { } }
+namespace Drive.Providers { internal static class NamespaceMarker { } }
