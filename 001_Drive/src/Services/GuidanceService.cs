@@ -877,7 +877,7 @@ namespace Drive.Services
 
 			var change = false;
 			var maneuvers = route.Maneuvers;
-			for (var storedManeuverIndex = storedManeuvers.Length - 1, maneuverIndex = maneuvers.Count - 1;
+			for (int storedManeuverIndex = storedManeuvers.Length - 1, maneuverIndex = maneuvers.Count - 1;
 						storedManeuverIndex >= threshold && maneuverIndex >= 0;
 						storedManeuverIndex--, maneuverIndex--)
 			{

@@ -51,7 +51,7 @@ namespace Drive.Utils
         /// <summary>
         /// No null check, so a null argument throws. Uses plain ==, so NaN never matches.
         /// </summary>
-        public static bool SimpleGeoCoordinatesEqual(IGeoCoordinates coordinate1, IGeoCoordinates coordinate2)
+        public static bool SimpleGeoCoordinatesEqual(this IGeoCoordinates coordinate1, IGeoCoordinates coordinate2)
         {
             return coordinate1.Latitude == coordinate2.Latitude &&
                             coordinate1.Longitude == coordinate2.Longitude;
@@ -377,7 +377,7 @@ namespace Drive.Utils
             return EARTH_RADIUS * c;
         }
 
-        public static double GetPreciseDistanceBetween(IGeoCoordinates point1, IGeoCoordinates point2)
+        public static double GetPreciseDistanceBetween(this IGeoCoordinates point1, IGeoCoordinates point2)
         {
             var lat1 = DegreeToRadian(point1.Latitude);
             var lon1 = DegreeToRadian(point1.Longitude);
@@ -404,7 +404,7 @@ namespace Drive.Utils
             return dist;
         }
 
-        public static double GetAngleBetween(IGeoCoordinates point1, IGeoCoordinates point2)
+        public static double GetAngleBetween(this IGeoCoordinates point1, IGeoCoordinates point2)
         {
             var lat1 = DegreeToRadian(point1.Latitude);
             var lon1 = DegreeToRadian(point1.Longitude);
@@ -424,7 +424,7 @@ namespace Drive.Utils
             return degreeBearing;
         }
 
-        public static IGeoCoordinates GetCoordinatesByDistance(IGeoCoordinates point, double bearing, double distance)
+        public static IGeoCoordinates GetCoordinatesByDistance(this IGeoCoordinates point, double bearing, double distance)
         {
             var lat1 = DegreeToRadian(point.Latitude);
             var lon1 = DegreeToRadian(point.Longitude);

@@ -23,7 +23,7 @@ namespace Drive.Utils
             // Wraps the event-based Pull/PullCompleted pair in a task; the handler is attached
             // before Pull is called and detached afterwards, and a result other than
             // MyRouteError.None counts as a failure.
-            return await AsyncHelper.ExecuteAsync(
+            return await AsyncHelper.ExecuteAsync<MyRouteError>(
                 error => error == MyRouteError.None,
                 () => myRoute.Pull(),
                 handler => myRoute.PullCompleted += handler,
@@ -36,7 +36,7 @@ namespace Drive.Utils
         /// </summary>
         public static async Task<MyRouteError> PushAsync(this IMyRoute myRoute)
         {
-            return await AsyncHelper.ExecuteAsync(
+            return await AsyncHelper.ExecuteAsync<MyRouteError>(
                 error => error == MyRouteError.None,
                 () => myRoute.Push(),
                 handler => myRoute.PushCompleted += handler,
@@ -48,7 +48,7 @@ namespace Drive.Utils
         /// </summary>
         public static async Task<MyRouteError> DeleteRemoteDataAsync(this IMyRoute myRoute)
         {
-            return await AsyncHelper.ExecuteAsync(
+            return await AsyncHelper.ExecuteAsync<MyRouteError>(
                 error => error == MyRouteError.None,
                 () => myRoute.DeleteRemoteData(),
                 handler => myRoute.DeleteRemoteDataCompleted += handler,
@@ -62,7 +62,7 @@ namespace Drive.Utils
         {
             // The predicate is inverted compared with the other calls here, so for a cancel the
             // completion counts as a success only when the error is not MyRouteError.None.
-            return await AsyncHelper.ExecuteAsync(
+            return await AsyncHelper.ExecuteAsync<MyRouteError>(
                 error => error != MyRouteError.None,
                 () => myRoute.CancelSynchronize(),
                 handler => myRoute.SynchronizeCanceled += handler,
@@ -76,7 +76,7 @@ namespace Drive.Utils
         {
             // Success here is judged by UserCreatedCommute on the event args rather than by an
             // error code.
-            return await AsyncHelper.ExecuteAsync(
+            return await AsyncHelper.ExecuteAsync<ICommuteCreatedArgs>(
                 args => args.UserCreatedCommute,
                 () => myRoute.CreateCommute(startPlace, endPlace, startTime),
                 handler => myRoute.CommuteCreated += handler,
