@@ -233,7 +233,7 @@ namespace Drive.Services
             {
                 IMyRouteAvailabilityService availabilityService = ApplicationContext.Services.MyRouteAvailability;
 
-                await HERE.Common.TaskHelper.UntilWithEventAsync(
+                await HERE.Common.TaskHelper.UntilWithEventAsync<EventArgs<MyRouteAvailabilityState>>(
                  (stateArgs) => availabilityService.IsReady && (availabilityService.State != MyRouteAvailabilityState.StateCheckPending), //anything apart fro pending is fine
                  (handler) => availabilityService.AvailabilityStateChanged += handler,
                  (handler) => availabilityService.AvailabilityStateChanged -= handler,

@@ -67,7 +67,7 @@ namespace Drive.Services
             var eventArgs = await AsyncHelper.ExecuteAsync<IFinder, IFinderResultArgs>(
                 e => e.Id == request.Id,
                 () => finder.DoRequest(request),
-                SubscribeResultAvailable, aii);
+                SubscribeResultAvailable, UnsubscribeResultAvailable);
             return new ReverseGeoCodeResult(eventArgs);
         }
 
@@ -76,6 +76,12 @@ namespace Drive.Services
             // The handler is attached to the finder that is current when subscribing.
             var currentFinder = finder;
             currentFinder.ResultAvailableEvent += handler;
+        }
+
+        private void UnsubscribeResultAvailable(TypedEventHandler<IFinder, IFinderResultArgs> handler)
+        {
+            // The handler is detached from the finder that is current when the result arrives.
+            finder.ResultAvailableEvent -= handler;
         }
     }
 }
