@@ -36,3 +36,18 @@ namespace Drive.FrameworkExtensions.Wrappers { internal static class NamespaceMa
 // A third-party theme library that two files import without using a type of it.
 namespace JeffWilcox.PhoneThemeManager { internal static class NamespaceMarker { } }
 namespace Drive.Providers { internal static class NamespaceMarker { } }
+namespace Drive.Common.Extensions { internal static class NamespaceMarker { } }
+namespace Drive.Backend { internal static class NamespaceMarker { } }
+namespace Drive.ExtensionMethods.Structs { internal static class NamespaceMarker { } }
+namespace Drive.FrameworkExtensions.Types { internal static class NamespaceMarker { } }
+namespace Drive.HereMapUtils.Common { internal static class NamespaceMarker { } }
+namespace Drive.ClientComponents.Controls { internal static class NamespaceMarker { } }
+namespace Drive.Messages { internal static class NamespaceMarker { } }
+namespace Drive.Common.Messages { internal static class NamespaceMarker { } }
+namespace Drive.Infrastructure { internal static class NamespaceMarker { } }
+namespace Drive.Infrastructure.Common.Interfaces { internal static class NamespaceMarker { } }
+namespace Drive.Infrastructure.PhoneStorage.Interfaces { internal static class NamespaceMarker { } }
+namespace Drive.ViewModels { internal static class NamespaceMarker { } }
+namespace Drive.Pages.MapOptions.Component { internal static class NamespaceMarker { } }
+namespace Drive.Common.Enums { internal static class NamespaceMarker { } }
+namespace CydeNo.Positioning { internal static class NamespaceMarker { } }
