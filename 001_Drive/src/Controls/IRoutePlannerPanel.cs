@@ -7,6 +7,7 @@ using Drive.Controls.Interfaces;
 using Drive.Entities;
 using Drive.FrameworkExtensions;
 using Nokia.CALTATO;
+using UnitSystem = Drive.Entities.UnitSystem;
 
 namespace Drive.Controls
 {

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using UnitSystem = Drive.Entities.UnitSystem;
 
 namespace Drive.Controls
 {
