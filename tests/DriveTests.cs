@@ -76,6 +76,14 @@ namespace Tests
             Assert.Equal("p-42", destination.PlaceId);
             Assert.Equal(string.Empty, destination.Address.HouseNumber);
         }
+
+        [Fact]
+        public void FeatureSwitchesComeFromThePackageFile()
+        {
+            // Features.xml switches FullRouteSettings on and WriteLogOnCrash off.
+            Assert.True(FeatureSwitcher.IsEnabled(FeatureSwitcher.Feature.FullRouteSettings));
+            Assert.False(FeatureSwitcher.IsEnabled(FeatureSwitcher.Feature.WriteLogOnCrash));
+        }
     }
 
     /// <summary>

@@ -61,7 +61,7 @@ namespace Drive.Utils
         {
             features = new Dictionary<string, bool>();
 
-            var document = XDocument.Load(FEATURES_FILE);
+            var document = XDocument.Load(System.Windows.Application.GetResourceStream(new Uri(FEATURES_FILE, UriKind.Relative)).Stream);
             var result = document.Descendants("feature");
             foreach (var element in result)
             {
