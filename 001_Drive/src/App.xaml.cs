@@ -416,7 +416,7 @@ namespace Drive
             RootFrame.Background = ((Visibility)Resources["PhoneLightThemeVisibility"] == Visibility.Visible) ?
                 (Brush)Resources["UI_Application_Background_Brush"] : null;
 
-            LocalizedStrings.SetAccountEndOfLifeStrings();
+            Utils.LocalizedStrings.SetAccountEndOfLifeStrings();
 
             RootFrame.Navigated += CompleteInitializePhoneApplication;
             RootFrame.Navigated += OnRootFrameNavigated;

@@ -6,7 +6,7 @@ using Drive.Model;
 using Drive.Pages.Interfaces;
 using Drive.Services;
 using Drive.Utils;
-using HERE.Account.Phone.AccountManager;
+using static HERE.Account.Phone.AccountManager;
 using Microsoft.Phone;
 using Microsoft.Phone.Controls;
 using CydeNo.Positioning;

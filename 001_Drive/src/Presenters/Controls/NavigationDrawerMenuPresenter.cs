@@ -12,7 +12,7 @@ using Drive.Presenters.Pages.Interfaces;
 using Drive.Services;
 using Drive.Services.Interfaces;
 using HERE.Account;
-using HERE.Account.Phone.AccountManager;
+using static HERE.Account.Phone.AccountManager;
 using HERE.Analytics.Phone;
 using System.Threading;
 
