@@ -80,7 +80,7 @@ namespace CydeNo.OneWorld.AugmentedReality.Services
         /// </summary>
         static public float MapPitch(IPoseReading pose)
         {
-            return ToDegrees(pose.RotationX) + 90.0f;
+            return ToDegrees((float)pose.RotationX) + 90.0f;
         }
 
         /// <summary>

@@ -238,7 +238,7 @@ namespace CydeNo.OneWorld.Venue.Helpers
             };
         }
 
-        public static Polygon CreatePolygon(IEnumerable<double[]> path, Color color)
+        public static MapPolygon CreatePolygon(IEnumerable<double[]> path, Color color)
         {
 
             var locationPath = new Microsoft.Phone.Maps.Controls.GeoCoordinateCollection();
@@ -252,7 +252,7 @@ namespace CydeNo.OneWorld.Venue.Helpers
                     locationPath.Add(location);
                 }
             }
-            var polygon = new Polygon()
+            var polygon = new MapPolygon()
             {
                 Path = locationPath,
                 FillColor = color
