@@ -20,7 +20,6 @@ namespace Tests
     public class AgentTests : IDisposable
     {
         private readonly string store = Path.Combine(Path.GetTempPath(), "agent-" + Guid.NewGuid().ToString("N"));
-        private const string Waiting = "002's ScheduledAgent.cs is not in the build yet: it waits for ApplicationHelper and ToUnixTimestamp (Drive.FrameworkExtensions) in 001";
         private readonly ShellTile tile;
 
         public AgentTests()
@@ -69,7 +68,7 @@ namespace Tests
             ui.WaitIdle();
         }
 
-        [Fact(Skip = Waiting)]
+        [Fact]
         public void AgentShowsTheSuggestedCommuteOnThePinnedTile()
         {
             RunAgent(true);
@@ -80,7 +79,7 @@ namespace Tests
             Assert.Equal(1, IsolatedStorageSettings.ApplicationSettings["BackgroundAgentSuccessCount"]);
         }
 
-        [Fact(Skip = Waiting)]
+        [Fact]
         public void AgentShowsNoCommuteWhenTheUserSwitchedTheFeatureOff()
         {
             RunAgent(false);

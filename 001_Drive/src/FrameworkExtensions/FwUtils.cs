@@ -155,5 +155,13 @@ namespace Drive.FrameworkExtensions
         {
             state[key] = value;
         }
+
+        /// <summary>
+        /// Seconds since 1970-01-01 UTC.
+        /// </summary>
+        public static uint ToUnixTimestamp(this DateTime time)
+        {
+            return (uint)(time.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+        }
     }
 }

@@ -43,13 +43,5 @@ namespace Drive.Utils
             GenericMeasure measure = GetReadableMeasure(seconds, minutesOnly);
             return measure.Value + measure.Unit;
         }
-
-        /// <summary>
-        /// Seconds since 1970-01-01 UTC.
-        /// </summary>
-        public static uint ToUnixTimestamp(this DateTime time)
-        {
-            return (uint)(time.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
-        }
     }
 }
