@@ -11,6 +11,7 @@ using System.Windows.Media;
 using System.Xml.Linq;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
+using Microsoft.Phone.Scheduler;
 
 namespace Host
 {
@@ -60,7 +61,7 @@ namespace Host
             });
         }
 
-        /// <summary>Runs one typed command: nav, tap, type, back, deactivate, activate, close, wait, show.</summary>
+        /// <summary>Runs one typed command: nav, tap, type, back, deactivate, activate, close, wait, show, agent.</summary>
         public string Execute(string line)
         {
             var parts = line.Trim().Split(new[] { ' ' }, 2);
@@ -81,6 +82,11 @@ namespace Host
                     ui.Wait(TimeSpan.FromMilliseconds(int.Parse(arg)));
                     return Settle(() => { });
                 case "show": return ui.Invoke(Show);
+                case "agent":
+                    ScheduledTaskAgent agent = null;
+                    var started = Settle(() => agent = StartAgent());
+                    for (int i = 0; i < 250 && agent != null && !agent.IsCompleted; i++) ui.Wait(TimeSpan.FromMilliseconds(100));
+                    return started + (agent == null ? "" : agent.IsCompleted ? "agent completed" : "agent still running") + Environment.NewLine;
                 default: return "unknown command: " + parts[0] + Environment.NewLine;
             }
         }
@@ -109,9 +115,27 @@ namespace Host
         /// <summary>The default task's page in the app manifest (WMAppManifest.xml in the install folder).</summary>
         static string StartPage(Assembly program)
         {
+            return Manifest(program).Descendants().First(e => e.Name.LocalName == "DefaultTask").Attribute("NavigationPage").Value;
+        }
+
+        static XDocument Manifest(Assembly program)
+        {
             var own = Path.Combine(program.GetName().Name, "WMAppManifest.xml");
-            var manifest = XDocument.Load(File.Exists(own) ? own : "WMAppManifest.xml");
-            return manifest.Descendants().First(e => e.Name.LocalName == "DefaultTask").Attribute("NavigationPage").Value;
+            return XDocument.Load(File.Exists(own) ? own : "WMAppManifest.xml");
+        }
+
+        /// <summary>
+        /// What the phone does when a periodic task the program registered is due: makes the agent the manifest names
+        /// and invokes it with that task. The command then waits up to 25 s for the agent to complete.
+        /// </summary>
+        ScheduledTaskAgent StartAgent()
+        {
+            var entry = Manifest(App.GetType().Assembly).Descendants().First(e => e.Name.LocalName == "BackgroundServiceAgent");
+            var name = entry.Attribute("Name").Value;
+            var task = ScheduledActionService.Find(name) as ScheduledTask ?? throw new InvalidOperationException("no periodic task " + name + " registered");
+            var agent = (ScheduledTaskAgent)Activator.CreateInstance(Type.GetType(entry.Attribute("Type").Value + ", " + entry.Attribute("Source").Value, true));
+            agent.Invoke(task);
+            return agent;
         }
 
         void Close()
