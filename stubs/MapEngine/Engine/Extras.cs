@@ -10,14 +10,14 @@ namespace Nokia.CALTATO
     public interface IViewImageProviderArgs
     {
         bool IsComplete { get; }
-        DateTimeOffset CreationTime { get; }
+        uint CreationTime { get; }
         IIcon MapImage { get; }
     }
 
     internal class ViewImageProviderArgs : IViewImageProviderArgs
     {
         public bool IsComplete { get; set; }
-        public DateTimeOffset CreationTime { get; set; }
+        public uint CreationTime { get; set; }
         public IIcon MapImage { get; set; }
     }
 
@@ -68,7 +68,7 @@ namespace Nokia.CALTATO
         private IViewImageProviderArgs Render(Size size)
         {
             uint w = (uint)Math.Max(1, size.Width), h = (uint)Math.Max(1, size.Height);
-            return new ViewImageProviderArgs { IsComplete = true, CreationTime = DateTimeOffset.Now, MapImage = new BitmapIcon(ImageUtils.BufferToBitmap(new int[w * h], w, h)) };
+            return new ViewImageProviderArgs { IsComplete = true, CreationTime = (uint)DateTimeOffset.Now.ToUnixTimeSeconds(), MapImage = new BitmapIcon(ImageUtils.BufferToBitmap(new int[w * h], w, h)) };
         }
     }
 

@@ -102,7 +102,7 @@ namespace Nokia.CALTATO
         internal uint Count { get { return RequestParameters == null || RequestParameters.DesiredResultCount == 0 ? 10u : RequestParameters.DesiredResultCount; } }
     }
 
-    public interface IDiscoveryResult { DiscoveryResultType ResultType { get; } }
+    public interface IDiscoveryResult : ILinkObject { DiscoveryResultType ResultType { get; } }
 
     public class DiscoveryPlaceResult : IDiscoveryResult
     {
@@ -118,6 +118,11 @@ namespace Nokia.CALTATO
         public GeoRect BoundingBox { get; internal set; }
         public ICategory Category { get; internal set; }
         public PlaceDetailsRequest PlaceDetailsRequest { get { return new PlaceDetailsRequest { PlaceId = RefId }; } }
+        public string Id { get { return RefId; } }
+        public string Name { get { return Title; } }
+        public string Type { get { return "place"; } }
+        public string Link { get { return Url; } }
+        public IconInfo IconInfo { get { return null; } }
     }
 
     public interface IDiscoveryFilterCriteriaResult : IDiscoveryResult
@@ -307,7 +312,7 @@ namespace Nokia.CALTATO
         public MediaCollectionPage Images { get; internal set; }
         public MediaCollectionPage Reviews { get; internal set; }
         public MediaCollectionPage Editorials { get; internal set; }
-        public IDictionary<string, DiscoveryRequest> Related { get; internal set; }
+        public IDictionary<string, ILinkObject> Related { get; internal set; }
         public ILinkObject Supplier { get; internal set; }
     }
 
@@ -339,7 +344,7 @@ namespace Nokia.CALTATO
                 Categories = new List<ICategory> { Categories.Of(p.Category) }, ContactDetails = new List<IContactDetail>(),
                 Attributes = new List<IPlaceAttribute>(), AlternativeNames = new Dictionary<string, IReadOnlyList<string>>(),
                 Ratings = new Ratings(), Images = empty(MediaCollectionType.MediaCollectionTypeImage), Reviews = empty(MediaCollectionType.MediaCollectionTypeReview),
-                Editorials = empty(MediaCollectionType.MediaCollectionTypeEditorial), Related = new Dictionary<string, DiscoveryRequest>()
+                Editorials = empty(MediaCollectionType.MediaCollectionTypeEditorial), Related = new Dictionary<string, ILinkObject>()
             };
             return new PlaceDetailsEventArgs { ResultStatus = ResultStatusCode.Ok, PlaceDetails = details };
         }

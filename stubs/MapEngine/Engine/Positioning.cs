@@ -136,16 +136,16 @@ namespace Nokia.CALTATO
     {
         string Language { get; }
         bool IsChinaVariant { get; }
-        string ImsiMcc { get; }
-        string ImsiMnc { get; }
+        int ImsiMcc { get; }
+        int ImsiMnc { get; }
     }
 
     internal class Configuration : IConfiguration
     {
         public string Language { get { return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName; } }
         public bool IsChinaVariant { get { return false; } }
-        public string ImsiMcc { get { return string.Empty; } }
-        public string ImsiMnc { get { return string.Empty; } }
+        public int ImsiMcc { get { return 0; } }
+        public int ImsiMnc { get { return 0; } }
     }
 
     public interface IMapSensor

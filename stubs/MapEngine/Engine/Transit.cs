@@ -93,7 +93,7 @@ namespace Nokia.CALTATO
         IList<ITransitSystemInfo> Systems { get; }
         IList<ITransitSystemInfo> DepartingSystems { get; }
         IList<ITransitSystemInfo> TerminatingSystems { get; }
-        IList<ITransitStopInfo> Transfers { get; }
+        IList<ITransitLineInfo> Transfers { get; }
         IOperatingHours OperatingHours { get; }
         IOperatingHours ParkingHours { get; }
     }
