@@ -27,6 +27,9 @@ namespace CydeNo.OneWorld
     {
         None,
         Cropping, 
+        Rotate,
+        Slicing,
+        Default = Cropping,
     }
 
     /// <summary>

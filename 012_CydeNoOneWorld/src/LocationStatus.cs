@@ -33,6 +33,38 @@ namespace CydeNo.OneWorld
         /// <summary>
         /// Same as <see cref="NotAvailable"/>.
         /// </summary>
-        Unavailable = NotAvailable
+        Unavailable = NotAvailable,
+
+        /// <summary>
+        /// Names of <see cref="Ready"/>: a usable position.
+        /// </summary>
+        Available = Ready,
+        FinePosition = Ready,
+        Tracking = Ready,
+        Success = Ready,
+
+        /// <summary>
+        /// Names of <see cref="Initializing"/>: a position is being sought.
+        /// </summary>
+        AcquiringPosition = Initializing,
+        Searching = Initializing,
+        SearchingSatellite = Initializing,
+        Calibrating = Initializing,
+
+        /// <summary>
+        /// Names of <see cref="NoFix"/>: positioning runs without a fix.
+        /// </summary>
+        NoPosition = NoFix,
+        NoSatelliteSignal = NoFix,
+        RoughPosition = NoFix,
+        TemporarilyUnavailable = NoFix,
+
+        /// <summary>
+        /// Names of <see cref="NotAvailable"/>: no location source.
+        /// </summary>
+        OutOfService = NotAvailable,
+        InValid = NotAvailable,
+        NoSensors = NotAvailable,
+        SensorsforPositionNotAvailable = NotAvailable
     }
 }

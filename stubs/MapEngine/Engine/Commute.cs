@@ -127,7 +127,8 @@ namespace Nokia.CALTATO
         string DestinationName { get; }
         /// <summary>Unix time (seconds) the commute was made for.</summary>
         long CreatedTime { get; }
-        TimeSpan AverageTime { get; }
+        /// <summary>Mean travel time of the tracks in seconds.</summary>
+        double AverageTime { get; }
         IGeoRect BoundingBox { get; }
     }
 
@@ -139,7 +140,7 @@ namespace Nokia.CALTATO
         public IList<ITrack> Tracks { get; set; }
         public string DestinationName { get { return End.Name; } }
         public long CreatedTime { get; set; }
-        public TimeSpan AverageTime { get { return Tracks.Count == 0 ? TimeSpan.Zero : TimeSpan.FromSeconds(Tracks.Average(t => t.TravelTime.TotalSeconds)); } }
+        public double AverageTime { get { return Tracks.Count == 0 ? 0 : Tracks.Average(t => t.TravelTime.TotalSeconds); } }
         public IGeoRect BoundingBox { get { return GeoRect.Around(new[] { Start.Coordinates, End.Coordinates }); } }
     }
 
@@ -204,7 +205,7 @@ namespace Nokia.CALTATO
         void SetPlaceFavourite(IMyPlace place, string favouriteId);
         uint CreateCommute(IMyPlace start, IMyPlace end, long startTime);
         void CancelCommuteCreation();
-        MyRouteError DeleteCommute(ICommute commute);
+        bool DeleteCommute(ICommute commute);
         ICommute GetCommuteById(uint id);
         IList<ICommute> GetCommutesStartingNear(GeoCoordinates position);
         IList<ICommute> SuggestCommutes(IGeoCoordinates position, long unixTime);
@@ -221,7 +222,7 @@ namespace Nokia.CALTATO
         bool IsCatalogAvailable();
         void RequestCatalogDownload();
         long GetCatalogLastUpdateUtcDateTime();
-        bool GetMccAvailability();
+        bool GetMccAvailability(string mcc);
         void StartAssistance(ICommute commute);
         void StopAssistance();
         bool ShowTrackInAssistance(ITrack track, TrackOrder order);
@@ -370,12 +371,12 @@ namespace Nokia.CALTATO
 
         public void CancelCommuteCreation() { }
 
-        public MyRouteError DeleteCommute(ICommute commute)
+        public bool DeleteCommute(ICommute commute)
         {
             bool removed;
             lock (commutes) removed = commutes.Remove(commute);
             if (removed) Save();
-            return removed ? MyRouteError.None : MyRouteError.UnknownError;
+            return removed;
         }
 
         public ICommute GetCommuteById(uint id) { lock (commutes) return commutes.FirstOrDefault(c => c.Id == id); }
@@ -420,7 +421,8 @@ namespace Nokia.CALTATO
         public bool IsCatalogAvailable() { return false; }
         public void RequestCatalogDownload() { Runtime.Background(() => { var h = CatalogDownloadFinished; if (h != null) h(this, MyRouteError.NetworkError); }); }
         public long GetCatalogLastUpdateUtcDateTime() { return 0; }
-        public bool GetMccAvailability() { return true; }
+        /// <summary>Whether the downloaded catalog lists the country code: no catalog is ever downloaded here, so none is listed.</summary>
+        public bool GetMccAvailability(string mcc) { return IsCatalogAvailable() && !string.IsNullOrEmpty(mcc); }
         /// <summary>
         /// Follows the commute with the runtime's positions: each position raises AssistanceUpdatedEvent
         /// with each track's remaining distance and time to the commute's end; a position farther from

@@ -126,6 +126,8 @@ namespace Nokia.CALTATO
         None = 0,
         RequestCanceled = -6998,
         NoResults = -6999,
+        RequestFailedNoNetwork = -6997,
+        RequestFailedNotAuthenticated = -6996,
     }
 
     public enum FinderRetryMode
@@ -506,10 +508,11 @@ namespace Nokia.CALTATO
         StateRequestingResp = 7,
     }
 
-    public enum ResultError
+    /// <summary>The finder errors of failed online requests, under the names the callers compare with.</summary>
+    public static class ResultError
     {
-        RequestFailedNoNetwork = 0,
-        RequestFailedNotAuthenticated = 1,
+        public const FinderError RequestFailedNoNetwork = FinderError.RequestFailedNoNetwork;
+        public const FinderError RequestFailedNotAuthenticated = FinderError.RequestFailedNotAuthenticated;
     }
 
     public enum ResultStatusCode

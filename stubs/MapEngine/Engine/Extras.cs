@@ -186,7 +186,7 @@ namespace Nokia.CALTATO
 
     public interface IPoseReading
     {
-        double RotationX { get; }
+        float RotationX { get; }
         double RotationY { get; }
         double RotationZ { get; }
         ulong Timestamp { get; }
@@ -194,7 +194,7 @@ namespace Nokia.CALTATO
 
     public class PoseReading : IPoseReading
     {
-        public double RotationX { get; set; }
+        public float RotationX { get; set; }
         public double RotationY { get; set; }
         public double RotationZ { get; set; }
         public ulong Timestamp { get; set; }
@@ -217,4 +217,7 @@ namespace Nokia.CALTATO
     }
 
     public interface IDriveSimulator { }
+
+    /// <summary>Simulated drives are fed through SensorsAccess.FeedSimulatedPosition; the simulator itself holds nothing.</summary>
+    public class DriveSimulator : IDriveSimulator { }
 }

@@ -30,7 +30,7 @@ namespace Nokia.CALTATO
         /// <summary>The last position reported.</summary>
         IGeoCoordinates Position { get; }
         event TypedEventHandler<SensorsAccess, PositionArgs> PositionChanged;
-        event EventHandler<string> PropertyChanged;
+        event PropertyChangedHandler PropertyChanged;
         void FeedSimulatedPosition(IGeoCoordinates position);
         void FeedSimulatedPositionEx(IGeoCoordinates position, long timestamp);
         bool ChinaShift(double latitude, double longitude, out double shiftedLatitude, out double shiftedLongitude);
@@ -48,7 +48,7 @@ namespace Nokia.CALTATO
         public IGeoCoordinates Position { get; private set; }
         public bool NokiaPositioningEnabled { get; set; }
         public event TypedEventHandler<SensorsAccess, PositionArgs> PositionChanged;
-        public event EventHandler<string> PropertyChanged;
+        public event PropertyChangedHandler PropertyChanged;
 
         public SensorsAccess() { Status = PositioningStatus.Initializing; }
 
@@ -116,7 +116,7 @@ namespace Nokia.CALTATO
         private void Changed(string name)
         {
             var h = PropertyChanged;
-            if (h != null) h(this, name);
+            if (h != null) h(name);
         }
     }
 
@@ -257,7 +257,7 @@ namespace Nokia.CALTATO
         IMapMatchedLocation Location { get; }
         IGeoCoordinates InputLocation { get; }
         MapMatcherMode Mode { get; set; }
-        event EventHandler<string> PropertyChanged;
+        event PropertyChangedHandler PropertyChanged;
     }
 
     /// <summary>Follows the positions of the runtime's sensors; the matched location is the input on the road guidance is on.</summary>
@@ -273,14 +273,14 @@ namespace Nokia.CALTATO
         public IMapMatchedLocation Location { get; private set; }
         public IGeoCoordinates InputLocation { get; private set; }
         public MapMatcherMode Mode { get; set; }
-        public event EventHandler<string> PropertyChanged;
+        public event PropertyChangedHandler PropertyChanged;
 
         private void Update(IGeoCoordinates position)
         {
             InputLocation = position;
             Location = new MapMatchedLocation(position, Guidance.Instance().CurrentLocation == null ? null : Guidance.Instance().CurrentLocation.Road);
             var h = PropertyChanged;
-            if (h != null) h(this, "Location");
+            if (h != null) h("Location");
         }
     }
 }

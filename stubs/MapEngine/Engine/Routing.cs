@@ -363,16 +363,16 @@ namespace Nokia.CALTATO
             Location = maneuver.GeoCoordinates;
             IconId = maneuver.IconId;
             TurnId = maneuver.TurnId;
-            DistanceFromPrevious = maneuver.DistanceFromPreviousManeuver;
+            DistanceFromPrevious = (int)maneuver.DistanceFromPreviousManeuver;
             DistanceToEnd = route.Length - maneuver.DistanceFromStart;
-            RouteElementIds = maneuver.RouteElements.Select(e => e.Id).ToArray();
+            RouteElementIds = maneuver.RouteElements.Select(e => e.Id).ToList();
         }
 
         public IGeoCoordinates Location { get; private set; }
         public IconId IconId { get; private set; }
         public TurnId TurnId { get; private set; }
-        public uint DistanceFromPrevious { get; private set; }
+        public int DistanceFromPrevious { get; private set; }
         public uint DistanceToEnd { get; private set; }
-        public string[] RouteElementIds { get; private set; }
+        public IList<string> RouteElementIds { get; private set; }
     }
 }

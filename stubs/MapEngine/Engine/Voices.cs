@@ -16,9 +16,10 @@ namespace Nokia.CALTATO
         string Description { get; }
         GenderType Gender { get; }
         bool TTS { get; }
-        string Features { get; }
-        double DownloadSizeMB { get; }
-        double InstallSizeMB { get; }
+        /// <summary>Feature bits: 1 = speaks imperial US units.</summary>
+        int Features { get; }
+        float DownloadSizeMB { get; }
+        float InstallSizeMB { get; }
         VoiceState InstallationState { get; }
         string LocalizedGender { get; }
         string LocalizedLanguage { get; }
@@ -35,9 +36,9 @@ namespace Nokia.CALTATO
         public string Description { get { return LanguageName + (TTS ? " (text to speech)" : string.Empty); } }
         public GenderType Gender { get; set; }
         public bool TTS { get; set; }
-        public string Features { get { return TTS ? "tts" : "prerecorded"; } }
-        public double DownloadSizeMB { get { return TTS ? 12.5 : 3.2; } }
-        public double InstallSizeMB { get { return TTS ? 25 : 6.4; } }
+        public int Features { get { return LanguageCode.StartsWith("en-") ? 1 : 0; } }
+        public float DownloadSizeMB { get { return TTS ? 12.5f : 3.2f; } }
+        public float InstallSizeMB { get { return TTS ? 25f : 6.4f; } }
         public VoiceState InstallationState { get { return Directory.Exists(VoiceList.FolderOf(ID)) ? VoiceState.INSTALLED : VoiceState.NOT_INSTALLED; } }
         public string LocalizedGender { get { return Gender == GenderType.Female ? "female" : "male"; } }
         public string LocalizedLanguage { get { return new CultureInfo(LanguageCode).NativeName; } }
