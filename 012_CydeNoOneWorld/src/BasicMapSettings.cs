@@ -237,7 +237,7 @@ namespace CydeNo.OneWorld
             }
         }
 
-        internal void SetIsMyPositionInfoBubbleOpened(bool value, object source)
+        internal void SetIsMyPositionInfoBubbleOpened(bool value, object source = null)
         {
             this.SerializableSettings.SetValue(IsMyPositionInfoBubbleOpenedKey, value);
             

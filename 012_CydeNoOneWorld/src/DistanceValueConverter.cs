@@ -56,7 +56,10 @@ namespace CydeNo.OneWorld
         {
             Distance,
             DistanceTime,
-            Time
+            Time,
+            Default = Distance,
+            TranslationShortInfoBubble = Distance,
+            TimeToArrival = Time
         }
         /// <summary>
         /// Below this, Distance input uses exact metres or small imperial units, and DistanceTime

@@ -13,6 +13,16 @@ namespace CydeNo.OneWorld
         /// <summary>
         /// Pan & scan bubble mode.
         /// </summary>
-        PanAndScan
+        PanAndScan,
+
+        /// <summary>
+        /// Bubble of a collection item.
+        /// </summary>
+        Collection,
+
+        /// <summary>
+        /// Bubble of a reverse geocoded point.
+        /// </summary>
+        RevGeo
     }
 }

@@ -14,7 +14,9 @@ namespace CydeNo.OneWorld
             Undefined,
             Tilt,
             Drag,
-            PauseScene
+            PauseScene,
+            InfoBubble,
+            PanelExpComp
         }
 
         /// <summary>

@@ -13,6 +13,11 @@ namespace CydeNo.OneWorld
         /// <summary>
         /// Simulator.
         /// </summary>
-        Simulator
+        Simulator,
+
+        /// <summary>
+        /// Keeps the data source already in use.
+        /// </summary>
+        PreserveExisting
     }
 }

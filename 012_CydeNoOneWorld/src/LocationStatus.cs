@@ -42,6 +42,7 @@ namespace CydeNo.OneWorld
         FinePosition = Ready,
         Tracking = Ready,
         Success = Ready,
+        ValidSensors = Ready,
 
         /// <summary>
         /// Names of <see cref="Initializing"/>: a position is being sought.

@@ -348,6 +348,55 @@ namespace CydeNo.OneWorld
             };
         }
 
+        /// <summary>
+        /// Gets the point halfway between two GeoCoordinates.
+        /// </summary>
+        public static GeoCoordinate GetCenterBetweenGeoCoordinates(GeoCoordinate a, GeoCoordinate b)
+        {
+            return new GeoCoordinate((a.Latitude + b.Latitude) / 2.0, (a.Longitude + b.Longitude) / 2.0);
+        }
+
+        /// <summary>
+        /// Gets the initial great-circle bearing from one GeoCoordinate to another, in radians clockwise from north.
+        /// </summary>
+        public static double GetAngleBetweenGeoCoordinates(GeoCoordinate from, GeoCoordinate to)
+        {
+            double lat1 = DegreeToRadian(from.Latitude), lat2 = DegreeToRadian(to.Latitude), dLon = DegreeToRadian(to.Longitude - from.Longitude);
+            return Math.Atan2(Math.Sin(dLon) * Math.Cos(lat2), Math.Cos(lat1) * Math.Sin(lat2) - Math.Sin(lat1) * Math.Cos(lat2) * Math.Cos(dLon));
+        }
+
+        /// <summary>
+        /// Converts a GeoCoordinate to Web Mercator pixels on a 256 * 2^zoom world (y grows southwards).
+        /// </summary>
+        public static Point GeoCoordinateToWorldPoint(GeoCoordinate coordinate, double zoom)
+        {
+            double size = 256 * Math.Pow(2, zoom);
+            double sinLatitude = Math.Sin(DegreeToRadian(coordinate.Latitude));
+            return new Point(((coordinate.Longitude + 180) / 360) * size, (0.5 - Math.Log((1 + sinLatitude) / (1 - sinLatitude)) / (4 * Math.PI)) * size);
+        }
+
+        /// <summary>
+        /// Converts Web Mercator world pixels at a zoom level back to a GeoCoordinate.
+        /// </summary>
+        public static GeoCoordinate PointToGeoCoordinate(Point point, double zoom)
+        {
+            double size = 256 * Math.Pow(2, zoom);
+            return NormalizedToGeo(new Point(point.X / size, point.Y / size));
+        }
+
+        /// <summary>
+        /// Gets the area that the view pixel bounds show when the map puts the center at its transform center
+        /// (relative to the bounds' size) at the zoom level.
+        /// </summary>
+        public static LocationRectangle GetLocationRectangle(GeoCoordinate center, double zoom, Point transformCenter, Rect viewPixelBounds)
+        {
+            Point world = GeoCoordinateToWorldPoint(center, zoom);
+            double originX = world.X - viewPixelBounds.Width * transformCenter.X, originY = world.Y - viewPixelBounds.Height * transformCenter.Y;
+            GeoCoordinate northWest = PointToGeoCoordinate(new Point(originX + viewPixelBounds.Left, originY + viewPixelBounds.Top), zoom);
+            GeoCoordinate southEast = PointToGeoCoordinate(new Point(originX + viewPixelBounds.Right, originY + viewPixelBounds.Bottom), zoom);
+            return CreateBoundingRectangle(northWest.Latitude, northWest.Longitude, southEast.Latitude, southEast.Longitude);
+        }
+
         public static bool AreValidCoordinates(double lat, double lon)
         {
             return ValueInRange(lat, -90.0, 90.0) && ValueInRange(lon, -180.0, 180.0);

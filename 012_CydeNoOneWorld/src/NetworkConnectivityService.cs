@@ -38,7 +38,17 @@ namespace CydeNo.OneWorld
             /// <summary>
             /// Currently using network
             /// </summary>
-            Online
+            Online,
+
+            /// <summary>
+            /// Online over a cellular connection.
+            /// </summary>
+            Cellular,
+
+            None = Offline,
+            Off = Offline,
+            OFFLINE = Offline,
+            ONLINE = Online
         };
 
         /// <summary>

@@ -39,6 +39,41 @@ namespace CydeNo.OneWorld
         MapView = Map,
 
         /// <summary>
+        /// Night colours.
+        /// </summary>
+        Night = 32,
+
+        /// <summary>
+        /// Satellite images with the map drawn over them.
+        /// </summary>
+        Hybrid = 64,
+
+        /// <summary>
+        /// Light colours.
+        /// </summary>
+        Light = 128,
+
+        /// <summary>
+        /// Carbon (light grey) colours.
+        /// </summary>
+        Carbon = 256,
+
+        /// <summary>
+        /// Dark colours.
+        /// </summary>
+        Dark = 512,
+
+        /// <summary>
+        /// Colourful style, as on pinned tiles.
+        /// </summary>
+        Colorful = 1024,
+
+        /// <summary>
+        /// Style of live tile images.
+        /// </summary>
+        Tile = 2048,
+
+        /// <summary>
         /// Configuration to have all themes.
         /// </summary>
         All = Map | Transit | Satellite | Traffic | SatelliteDay
