@@ -1,11 +1,15 @@
+using System.Device.Location;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using CydeNo.Extensions;
 using Nokia.CALTATO;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>The map wrapper of part 004 over the engine: touch frames on the map become gestures.</summary>
+    /// <summary>The engine through the program's wrappers: 004's map gestures, 005's router.</summary>
     public class EngineTests
     {
         [Fact]
@@ -27,6 +31,29 @@ namespace Tests
                 Assert.Same(gestures, sender);
                 Assert.Equal(new Windows.Foundation.Point(100, 200), tap.Position);
             }
+        }
+
+        [Fact]
+        public async Task RouteThroughTwoLegsHasTheirGeodesicLengthAndAManeuverAtTheEndOfEach()
+        {
+            var plan = new ManagedRoutePlan();
+            plan.AddStopover(new GeoCoordinate(52.5219, 13.4132));
+            plan.AddStopover(new GeoCoordinate(52.5251, 13.3694));
+            plan.AddStopover(new GeoCoordinate(52.4043, 13.0384));
+            var router = new ManagedRouter();
+            var done = new TaskCompletionSource<ManagedRoutingProgressEventArgs>();
+            router.RoutingProgressChanged += (s, e) => done.TrySetResult(e);
+
+            Assert.True(router.Calculate(plan));
+            var args = await done.Task.WaitAsync(System.TimeSpan.FromSeconds(10));
+
+            // Great-circle legs on a 6371 km sphere: 2984.6 m and 26139.1 m.
+            Assert.Equal(ManagedRouterError.ErrorNone, args.ErrorCode);
+            Assert.Equal(29124, args.Route.Length);
+            var maneuvers = args.Route.Maneuvers.ToList();
+            Assert.Equal(new[] { 2985, 26139 }, maneuvers.Select(m => m.DistanceFromPreviousManeuver));
+            Assert.Equal(new[] { ManagedActionId.ACTION_STOPOVER, ManagedActionId.ACTION_END }, maneuvers.Select(m => m.ActionId));
+            Assert.Equal(52.4043, maneuvers[1].GeoCoordinates.Latitude, 6);
         }
     }
 }

@@ -31,5 +31,36 @@ namespace Tests
             Assert.IsType<KeyNotFoundException>(args.Error);
             Assert.Null(args.RevGeoEntity);
         }
+
+        [Fact]
+        public async Task PointOfThePlaceFileComesBackWithItsAddressInItsCountrysFormat()
+        {
+            var service = UiThread.Default.Invoke(() => new RevGeoCoderService(ReverseGeoCoderMode.Offline));
+
+            var entity = await service.GetReverseLookupAsync(new GeoCoordinate(41.882702, -87.619392)).WaitAsync(System.TimeSpan.FromSeconds(10));
+
+            Assert.Equal("201 East Randolph Street\r\nChicago, Illinois 60602\r\nUnited States", entity.Address.AddressFormatted);
+            Assert.Equal("201 East Randolph Street, Chicago, Illinois 60602", Address.GetFormattedAddress(entity.Address, "PlacesHeaderAddress")[0]);
+        }
+
+        [Fact]
+        public void MapTakesCenterAndZoomKeepsThemInItsSettingsAndCapsTheZoom()
+        {
+            UiThread.Default.Invoke(() =>
+            {
+                if (Application.Current == null) new Application();
+                var settings = EnablerSettings.Create();
+                var map = new Map(new NmaaLocationSource(settings), settings, () => false);
+                var center = new GeoCoordinate(60.170377, 24.95217);
+
+                map.Center = center;
+                map.ZoomLevel = Map.MaximumZoom + 5;
+
+                Assert.Equal(center, map.Center);
+                Assert.Equal(Map.MaximumZoom, map.ZoomLevel);
+                Assert.Equal(center, settings.Center);
+                Assert.Equal(Map.MaximumZoom, settings.ZoomLevel);
+            });
+        }
     }
 }
