@@ -18,7 +18,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task PointOffEveryRoadComesBackAsNotFound()
+        public async Task PointOffEveryRoadComesBackAsNotFoundAndNoPointIsRefused()
         {
             var service = UiThread.Default.Invoke(() => new RevGeoCoderService(ReverseGeoCoderMode.Offline));
             var result = new TaskCompletionSource<RevGeoEntityEventArgs>();
@@ -30,6 +30,7 @@ namespace Tests
             Assert.Equal(handle, args.RequestId);
             Assert.IsType<KeyNotFoundException>(args.Error);
             Assert.Null(args.RevGeoEntity);
+            Assert.Throws<System.NullReferenceException>(() => service.GetReverseLookup(null));
         }
 
         [Fact]
