@@ -704,6 +704,7 @@ namespace System.Windows.Documents
     {
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(Run), new PropertyMetadata(""));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public FlowDirection FlowDirection { get; set; }
         internal override string PlainText => Text;
     }
 
@@ -723,6 +724,7 @@ namespace System.Windows.Documents
     public sealed class Hyperlink : Span
     {
         public Uri NavigateUri { get; set; }
+        public string TargetName { get; set; }
         public ICommand Command { get; set; }
         public object CommandParameter { get; set; }
         public event RoutedEventHandler Click;
@@ -740,6 +742,8 @@ namespace System.Windows.Documents
     {
         readonly Controls.TextBlock owner;
         internal InlineCollection(Controls.TextBlock owner) { this.owner = owner; }
+        /// <summary>Adds the text as a run.</summary>
+        public void Add(string text) => Add(new Run { Text = text });
         void Sync() { if (owner != null) owner.Text = string.Concat(this.Select(i => i.PlainText)); }
         protected override void InsertItem(int index, Inline item) { base.InsertItem(index, item); Sync(); }
         protected override void RemoveItem(int index) { base.RemoveItem(index); Sync(); }
