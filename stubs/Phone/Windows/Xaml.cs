@@ -336,7 +336,8 @@ namespace System.Windows.Xaml
                 // a value written as the element's text: <sys:Int32>12</sys:Int32>, <Thickness>4,0</Thickness>, <FontFamily>Segoe WP</FontFamily>
                 if ((type.IsValueType || type == typeof(FontFamily)) && !el.HasElements && !string.IsNullOrWhiteSpace(el.Value)) return ValueConverter.Convert(el.Value, type);
                 try { obj = Activator.CreateInstance(type, true); }
-                catch (Exception e) when (e is MissingMethodException || e is TargetInvocationException || e is MemberAccessException) { return null; }
+                catch (Exception e) when (e is MissingMethodException || e is MemberAccessException) { return null; }
+                catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
             }
             if (obj is DependencyObject created) ctx.Created.Add(created);
             if (obj is Timeline tl) tl.NameScopeElement = ctx.Scopes.OfType<FrameworkElement>().LastOrDefault() ?? ctx.Root as FrameworkElement;
