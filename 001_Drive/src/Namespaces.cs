@@ -1,5 +1,6 @@
 // The program's namespaces that its files import but where no type of the program stands.
 // A namespace exists for the compiler once a type stands in it; these markers keep the imports valid.
+namespace Drive.View { internal static class NamespaceMarker { } }
 namespace Drive.Common.Trace { internal static class NamespaceMarker { } }
 namespace Drive.Core { internal static class NamespaceMarker { } }
 namespace Drive.Entities.Enums { internal static class NamespaceMarker { } }
@@ -11,11 +12,9 @@ namespace Drive.Filters { internal static class NamespaceMarker { } }
 namespace Drive.Framework { internal static class NamespaceMarker { } }
 namespace Drive.Managers { internal static class NamespaceMarker { } }
 namespace Drive.MapsBackend { internal static class NamespaceMarker { } }
-namespace Drive.Pages.Common { internal static class NamespaceMarker { } }
 namespace Drive.Pages.Interfaces.MapOptions { internal static class NamespaceMarker { } }
 namespace Drive.Pages.MapSearch { internal static class NamespaceMarker { } }
 namespace Drive.Pages.Settings { internal static class NamespaceMarker { } }
-namespace Drive.Presenters.Controls.Toolkit { internal static class NamespaceMarker { } }
 namespace Drive.Resources { internal static class NamespaceMarker { } }
 namespace Drive.Services.EventArguments { internal static class NamespaceMarker { } }
 namespace Drive.Services.MessageBus { internal static class NamespaceMarker { } }

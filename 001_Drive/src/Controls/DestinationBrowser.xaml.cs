@@ -396,7 +396,7 @@ namespace Drive.Controls
 		/// <summary>
 		/// Handles the destination browser flick.
 		/// </summary>
-		private void OnFlick(object sender, FlickGestureEventArgs e)
+		private void OnFlick(object sender, Microsoft.Phone.Controls.FlickGestureEventArgs e)
 		{
 			if (this.transitionInProgress)
 			{
@@ -676,7 +676,7 @@ namespace Drive.Controls
 		/// <summary>
 		/// Relocates each item according to the drag distance.
 		/// </summary>
-		private void OnDragDelta(object sender, DragDeltaGestureEventArgs e)
+		private void OnDragDelta(object sender, Microsoft.Phone.Controls.DragDeltaGestureEventArgs e)
 		{
 			if (this.IsLandscape() == false)
 			{

@@ -65,9 +65,9 @@ namespace Drive.Controls
             scrollButtons.UpdateOffsets();
         }
 
-        public void ScrollToIndex(int index)
+        public void ScrollToIndex(int index, bool useAnimation = true)
         {
-            scrollButtons.ScrollToIndex(index);
+            scrollButtons.ScrollToIndex(index, useAnimation);
         }
 
         public void SaveStateTo(IDictionary<string, object> state)

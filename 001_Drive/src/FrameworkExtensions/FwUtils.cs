@@ -39,7 +39,7 @@ namespace Drive.FrameworkExtensions
             RunInUiThread(action);
         }
 
-        public static bool IsLandscape(PageOrientation orientation)
+        public static bool IsLandscape(this PageOrientation orientation)
         {
             return (orientation & PageOrientation.Landscape) == PageOrientation.Landscape;
         }
@@ -115,7 +115,7 @@ namespace Drive.FrameworkExtensions
         /// <summary>
         /// Same colour, or both null.
         /// </summary>
-        public static bool AreEquals(SolidColorBrush first, SolidColorBrush second)
+        public static bool AreEquals(this SolidColorBrush first, SolidColorBrush second)
         {
             if (first == null || second == null)
                 return first == second;

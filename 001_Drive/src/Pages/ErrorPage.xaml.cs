@@ -45,7 +45,7 @@ namespace Drive.Pages
 
             // The dialog is shown after a deferral rather than immediately inside the navigation
             // event.
-            Deferred.Execute(() => dialog.Show(this), Duration.Passive);
+            Deferred.Execute(() => dialog.Show(this), 0);
         }
     }
 }

@@ -7,7 +7,7 @@ namespace Drive.Pages
     using Microsoft.Phone.Controls;
     using System;
     using System.Windows.Navigation;
-    using Common.Assets.i18n;
+    using Drive.Common.Assets.i18n;
     using Controls;
     using FrameworkExtensions;
     using Model;

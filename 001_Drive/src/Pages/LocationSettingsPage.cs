@@ -74,7 +74,7 @@ namespace Drive.Pages
 
         public void ShowGoOnlineDialog(Action action)
         {
-            CommonDialogHelper.ShowGoOnlineDialog(Common.Assets.i18n.StringResources.wp7_drive_go_online_to_open_internet_dlg,
+            CommonDialogHelper.ShowGoOnlineDialog(Drive.Common.Assets.i18n.StringResources.wp7_drive_go_online_to_open_internet_dlg,
                                                   action, this);
         }
 
@@ -98,8 +98,8 @@ namespace Drive.Pages
 
         private void OnChecked(object sender, RoutedEventArgs e)
         {
-            this.SwitchSubtitle.Text = Common.Assets.i18n.StringResources.wp7_drive_location_on_subitem;
-            this.ExplanationText.Text = Common.Assets.i18n.StringResources.wp_drive_settins_location_descripton1;
+            this.SwitchSubtitle.Text = Drive.Common.Assets.i18n.StringResources.wp7_drive_location_on_subitem;
+            this.ExplanationText.Text = Drive.Common.Assets.i18n.StringResources.wp_drive_settins_location_descripton1;
 
             // Deferred so the scroll buttons are measured after the new, longer or shorter
             // explanation text has been laid out.
@@ -108,8 +108,8 @@ namespace Drive.Pages
 
         private void OnUnchecked(object sender, RoutedEventArgs e)
         {
-            this.SwitchSubtitle.Text = Common.Assets.i18n.StringResources.wp7_drive_location_off_subitem;
-            this.ExplanationText.Text = Common.Assets.i18n.StringResources.wp_drive_settins_location_descripton2;
+            this.SwitchSubtitle.Text = Drive.Common.Assets.i18n.StringResources.wp7_drive_location_off_subitem;
+            this.ExplanationText.Text = Drive.Common.Assets.i18n.StringResources.wp_drive_settins_location_descripton2;
 
             Deferred.Execute(this.ScrollableContainer.UpdateScrollButtons);
         }

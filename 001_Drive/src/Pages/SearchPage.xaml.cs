@@ -247,7 +247,7 @@ namespace Drive.Pages
                 SearchField.Focus();
             };
 
-            CommonDialogHelper.ShowGoOnlineDialog(message, okAction, this, suppressCloseConfirmation: false,
+            CommonDialogHelper.ShowGoOnlineDialog(message, okAction, this, closeCallbackAfterAnimation: false,
                                                   cancelAction: cancelAction);
 
             // The keyboard is closed after the dialog is requested so it does not cover the

@@ -176,13 +176,13 @@ namespace Drive.Pages
 
         private void OnChecked(object sender, RoutedEventArgs e)
         {
-            this.EnabledItemTextBlock.Text = Common.Assets.i18n.StringResources.wp7_drive_speed_limit_alert_on_subitem;
+            this.EnabledItemTextBlock.Text = Drive.Common.Assets.i18n.StringResources.wp7_drive_speed_limit_alert_on_subitem;
             this.SetItemVisibilities(true);
         }
 
         private void OnUnchecked(object sender, RoutedEventArgs e)
         {
-            this.EnabledItemTextBlock.Text = Common.Assets.i18n.StringResources.wp7_drive_speed_limit_alert_off_subitem;
+            this.EnabledItemTextBlock.Text = Drive.Common.Assets.i18n.StringResources.wp7_drive_speed_limit_alert_off_subitem;
             this.SetItemVisibilities(false);
         }
 

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Navigation;
 using Drive.Common.Assets.i18n;
 using Drive.Controls;
+using Drive.Controls.Interfaces;
 using Drive.Entities;
 using Drive.FrameworkExtensions;
 using Drive.Model;

@@ -14,12 +14,12 @@ namespace Drive.Presenters
     using Windows.System;
 
     using Common.Assets.i18n;
-    using Controls;
-    using Controls.Interfaces;
+    using Drive.Controls;
+    using Drive.Controls.Interfaces;
     using Converters;
     using Entities;
     using FrameworkExtensions;
-    using Pages;
+    using Drive.Pages;
     using Services;
     using Services.Interfaces;
     using Utils;
@@ -27,7 +27,7 @@ namespace Drive.Presenters
     using GenericMeasure = Entities.GenericMeasure;
     using Point = Windows.Foundation.Point;
     using Rect = Windows.Foundation.Rect;
-    using NavigationPage = Pages.NavigationPage;
+    using NavigationPage = Drive.Pages.NavigationPage;
 
     public class TrafficPresenter
     {

@@ -35,8 +35,8 @@ namespace Drive.Services
             // way.
             if (result.Destination == null &&
                 mode == ReverseGeocodingMode.OfflineOnline &&
-                result.Error != ResultError.RequestFailedNoNetwork &&
-                result.Error != ResultError.RequestFailedNotAuthenticated)
+                result.Error != FinderError.RequestFailedNoNetwork &&
+                result.Error != FinderError.RequestFailedNotAuthenticated)
             {
                 result = await DoReverseGeoCode(geoCoordinates, true, onlineTimeoutMs);
             }

@@ -1,6 +1,7 @@
 using System;
 using HERE.Common;
 using CydeNo.OneWorld;
+using I18n = CydeNo.OneWorld.I18n;
 
 namespace WPCommon
 {

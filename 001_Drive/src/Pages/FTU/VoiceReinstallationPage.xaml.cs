@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Drive.App.Voices;
+//using Drive.App.Voices;
 using Drive.Common.Assets.i18n;
 using Drive.Controls;
 using Drive.Controls.Toolkit;

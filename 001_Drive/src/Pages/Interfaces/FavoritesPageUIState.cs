@@ -18,6 +18,11 @@ namespace Drive.Pages.Interfaces
         FavoritesShown,
 
         /// <summary>
+        /// Favorites are shown in the UI (the name the favorites presenter uses).
+        /// </summary>
+        Normal = FavoritesShown,
+
+        /// <summary>
         /// There are no favorite destinations stored.
         /// </summary>
         NoFavorites,

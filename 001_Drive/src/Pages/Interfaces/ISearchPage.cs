@@ -73,11 +73,11 @@ namespace Drive.Pages.Interfaces
     }
 
     /// <summary>
-    /// No explicit values, so Searching through Suggestions are 0 to 3 in this order.
+    /// No explicit values, so Initial (the state before any is set) through Suggestions are 0 to 4 in this order.
     /// </summary>
     public enum SearchPageStates
     {
-        Searching, Results, History, Suggestions
+        Initial, Searching, Results, History, Suggestions
     }
 
     /// <summary>

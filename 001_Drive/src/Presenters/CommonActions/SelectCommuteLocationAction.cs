@@ -26,7 +26,7 @@ namespace Drive.Presenters.CommonActions
         {
             // Favourites are read before the start or end point is written, so the favourite check
             // below reflects the stored list and not this edit.
-            IFavoritesService favorites = Drive.FrameworkExtensions.ApplicationContext.Services.FavoritesService;
+            IFavoritesService favorites = Drive.ApplicationContext.Services.FavoritesService;
             CommuteEditInfo commuteInfo = ApplicationModel.Instance.CommuteEditInfo;
 
             bool selectedLocationIsFavorite = FavoritesHelper.IsFavorite(favorites, selectedLocation);

@@ -180,7 +180,7 @@ namespace Drive.Presenters.Controls
                 }
             }
             // Reached both for a zero duration and when building or starting the storyboard threw.
-            maneuverPanel.Move(DrawerMenuState.FullscreenMap);
+            maneuverPanel.Move(DrawerMenuState.FullscreenMap, 0);
 
         }
         #endregion

@@ -207,7 +207,7 @@ namespace Drive.Presenters.Pages
 
             // A lookup cancelled on leaving the page must not overwrite the destination. Other
             // failures fall back to an undefined location at currentPostion.
-            if (result.Error != GeoCodeStatusCode.OperationAborted)
+            if (result.Error != Nokia.CALTATO.FinderError.RequestCanceled)
             {
                 this.currentDestination = result.Destination ?? FavoritesHelper.GetUndefinedLocation(this.favoritesService, this.currentPostion);
                 this.commuteEditLocationPage.UpdateItems(this.currentDestination, this.isStartPoint, true);

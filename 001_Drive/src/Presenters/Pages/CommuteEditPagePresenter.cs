@@ -458,7 +458,7 @@ namespace Drive.Presenters.Pages
                     // come from CancelAll when the page is left, so they never set a start point.
                     // Other errors still fall back to an undefined location at the current
                     // position.
-                    if ( !this.commuteEditInfo.HasStartPoint && result.Error != ReverseGeoCodeError.Aborted )
+                    if ( !this.commuteEditInfo.HasStartPoint && result.Error != FinderError.RequestCanceled )
                     {
                         this.commuteEditInfo.IsStartPointCurrentPosition = true;
                         // A null Destination from the geocoder is replaced by an undefined

@@ -107,7 +107,7 @@ namespace Drive.Presenters.Pages
                 RoutingErrorDialogPresenter.ShowStopCurrentNavigationDialog(
                     () => 
                     {
-                        AnalyticsHelper.LogNavigationDoneSearchEvent("NavigationCancelled", NavigationStatus.NavigationCanceled);
+                        AnalyticsHelper.LogNavigationDoneSearchEvent("NavigationCancelled", 1);
                         this.stopCurrentNavigation = true;
                         ApplicationModel.Instance.RestartGuidance = true;
                         this.PushGuidance();
@@ -233,7 +233,7 @@ namespace Drive.Presenters.Pages
                     double elementTravelTime = routeElement.RoadElement.TravelTime;
                     if (includeTraffic)
                     {
-                        var trafficEvents = this.trafficService.RelevantTrafficEvents(routeElement.RoadElement).Where(x => x.IsOnRoute(this.route));
+                        var trafficEvents = this.trafficService.RelevantTrafficEvents(routeElement.RoadElement, routeElement.DrivingDirection).Where(x => x.IsOnRoute(this.route));
                         var newIconTrafficEvent = trafficEvents.Where(x => x.IconOnRoute != null && x.IconOnRoute.IsValid).FirstOrDefault();
                         bool containsBrokenTrafficEvents = trafficEvents.Where(x => x.IconOnRoute == null || !x.IconOnRoute.IsValid).Any();
                         double speed = TrafficHelper.CalculateSpeedLimit(trafficEvents);

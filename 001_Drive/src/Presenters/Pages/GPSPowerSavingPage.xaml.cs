@@ -30,7 +30,7 @@ namespace Drive.Presenters.Pages
 
         private void OnGPSPowerSavingItemClick(object sender, RoutedEventArgs e)
         {
-            var currentToggleSwitch = sender as Controls.Toolkit.ToggleSwitch;
+            var currentToggleSwitch = sender as Drive.Controls.Toolkit.ToggleSwitch;
             // The toggle's value is written to the settings and then read back.
             var gpsPowerSavingValue = currentToggleSwitch.IsChecked.Value;
             appSettings.GPSPowerSavingEnabled = gpsPowerSavingValue;

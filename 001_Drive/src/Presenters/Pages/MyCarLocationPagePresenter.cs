@@ -388,7 +388,7 @@ namespace Drive.Presenters.Pages
         /// Tapping the car icon while panning leaves panning mode. A hit counts when an icon lies
         /// within 0.01 of the car in the units DistanceTo returns.
         /// </summary>
-        private void OnCarIconTapping(object sender, EventArgs<IEnumerable<IMapObject>> e)
+        private void OnCarIconTapping(object sender, EventArgs<IEnumerable<Nokia.CALTATO.IMapObject>> e)
         {
             if (isPanning && !myCarLocationPage.PanoramaDrawer.IsOpen && e.Value != null && model.CarLocation != null)
             {

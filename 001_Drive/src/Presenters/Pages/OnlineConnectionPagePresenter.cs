@@ -32,7 +32,7 @@ namespace Drive.Presenters.Pages
 
         private void OnOnlineConnectionItemClick(object sender, RoutedEventArgs e)
         {
-            var newValue = (sender as ToggleSwitch).IsChecked.Value;
+            var newValue = (sender as Drive.Controls.Toolkit.ToggleSwitch).IsChecked.Value;
             // Work happens only on a real change, so re-clicking the same state neither rewrites
             // the setting nor repeats the roaming check.
             if (appSettings.Online != newValue)

@@ -6,7 +6,7 @@ namespace Drive.Presenters.Pages
 	using System.Windows;
 	using System.Windows.Navigation;
 	using Common.Assets.i18n;
-	using Controls.Toolkit;
+	using Drive.Controls.Toolkit;
 	using CommonActions;
 	using Entities;
 	using FrameworkExtensions;

@@ -652,8 +652,8 @@ namespace Drive.Presenters.Pages
                 SearchResult<Destination> results = await this.search.Search(
                                                             searchTerm: searchTerm,
                                                             searchCenter: center,
-                                                            onlineSearch: onlineSearch,
-                                                            suggestionRequestId: suggestionRequestId);
+                                                            online: onlineSearch,
+                                                            refererRequestId: suggestionRequestId);
                 
                 // The id is stored before the results are processed, because a single hit
                 // navigates right away and passes the id to the next page.

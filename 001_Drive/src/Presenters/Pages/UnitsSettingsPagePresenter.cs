@@ -11,6 +11,7 @@ using Drive.Services.Interfaces;
 using Drive.Utils;
 
 using Nokia.CALTATO;
+using UnitSystem = Drive.Entities.UnitSystem;
 
 namespace Drive.Presenters.Pages
 {

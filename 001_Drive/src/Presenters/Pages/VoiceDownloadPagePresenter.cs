@@ -8,6 +8,7 @@ using Drive.Services.Interfaces;
 using Drive.Utils;
 using Drive.Utils.Analytics.Events;
 using Nokia.CALTATO;
+using UnitSystem = Drive.Entities.UnitSystem;
 using System;
 using System.Collections;
 using Drive.Controls;

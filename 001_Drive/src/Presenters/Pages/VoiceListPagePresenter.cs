@@ -18,6 +18,7 @@ using Drive.Services.Interfaces;
 using Drive.Utils;
 using Microsoft.Phone.Controls;
 using Nokia.CALTATO;
+using UnitSystem = Drive.Entities.UnitSystem;
 
 namespace Drive.Presenters.Pages
 {

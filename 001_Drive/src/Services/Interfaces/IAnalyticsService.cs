@@ -56,7 +56,7 @@ namespace Drive.Services.Interfaces
         /// <param name="eventName">The event name</param>
         /// <param name="importanceLevel">The importance level of an event with respect to the position of the event</param>
         /// <param name="parameters">The parameters of the event</param>
-        void LogEvent(string eventName, int importanceLevel, Dictionary<string, string> parameters);
+        void LogEvent(string eventName, int importanceLevel = 0, Dictionary<string, string> parameters = null);
 
         /// <summary>
         /// Logs the exception during the application execution.

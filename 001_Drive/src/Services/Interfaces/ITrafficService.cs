@@ -44,7 +44,22 @@ namespace Drive.Services.Interfaces
         /// <summary>
         /// An non-recoverable error occurred.
         /// </summary>
-        ERROR = 0
+        ERROR = 0,
+
+        /// <summary>
+        /// The request itself failed.
+        /// </summary>
+        ERROR_REQUEST = 7,
+
+        /// <summary>
+        /// Traffic is asked for online.
+        /// </summary>
+        OnlineRequested = 8,
+
+        /// <summary>
+        /// Offline: traffic is not asked for.
+        /// </summary>
+        OfflineForced = 9
     };
 
     public enum TrafficErrors

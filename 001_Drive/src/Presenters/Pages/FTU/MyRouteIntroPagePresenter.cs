@@ -43,7 +43,7 @@ namespace Drive.Presenters.Pages.FTU
 			{
 				string stateValue = myRouteIntroPage.PageState["introState"].ToString();
 				introState = (MyRouteIntroState)Enum.Parse(typeof(MyRouteIntroState), stateValue);
-				myRouteIntroPage.GoToState(introState, executeTransition: true);
+				myRouteIntroPage.GoToState(introState, wihtoutAnimation: false);
 			}
 
 			// The timer only runs while there is a later state to move to.

@@ -18,6 +18,7 @@ namespace Drive.Presenters.Pages.FTU
 {
     using Drive.Presenters.CommonActions;
     using Nokia.CALTATO;
+    using UnitSystem = Drive.Entities.UnitSystem;
 
     /// <summary>
     /// Drives the first-run voice page through the Initial, Download, Completed and Skipped states,
