@@ -233,7 +233,7 @@ namespace Drive.Controls
                 // Vector traffic applies strictly above MinZoomLevelVectorTraffic, while raster
                 // tiles cover up to that level minus one, so exactly one source draws flow at any
                 // zoom once flow is on.
-                var result = ZoomLevel > this.ApplicationContext.Services.TrafficSettings.MinZoomLevelVectorTraffic && TrafficFlowEnabled;
+                var result = ZoomLevel > ApplicationContext.Services.TrafficSettings.MinZoomLevelVectorTraffic && TrafficFlowEnabled;
                 return result;
             }
         }
@@ -251,11 +251,11 @@ namespace Drive.Controls
             var tileProvider = new TrafficTileProvider(isChinaVariant);
             this.trafficTileSource = new RasterTileSource("TrafficTile", tileProvider);
             this.trafficTileSource.Type = RasterTileType.TRANSIT;
-            this.trafficTileSource.CacheTime = this.ApplicationContext.Services.TrafficSettings.RasterCacheTimeout;
+            this.trafficTileSource.CacheTime = ApplicationContext.Services.TrafficSettings.RasterCacheTimeout;
             this.trafficTileSource.CoordinateShift = true;
             // Raster traffic is limited to the zooms below vector traffic; see IsVectorTraffic for
             // the matching bound.
-            this.trafficTileSource.SetZoomLevelRange(this.ApplicationContext.Services.TrafficSettings.MinZoomLevelRasterTraffic, this.ApplicationContext.Services.TrafficSettings.MinZoomLevelVectorTraffic - 1);
+            this.trafficTileSource.SetZoomLevelRange(ApplicationContext.Services.TrafficSettings.MinZoomLevelRasterTraffic, ApplicationContext.Services.TrafficSettings.MinZoomLevelVectorTraffic - 1);
 
             this.mapExtension.AddRasterTileSource(this.trafficTileSource);
         }

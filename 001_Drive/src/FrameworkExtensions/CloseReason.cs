@@ -11,6 +11,10 @@ namespace Drive.FrameworkExtensions
         /// </summary>
         FirstButton,
         /// <summary>
+        /// The name one-button dialogs use for their (first) button.
+        /// </summary>
+        CloseButton = FirstButton,
+        /// <summary>
         /// The second dialog button was pressed.
         /// </summary>
         SecondButton,

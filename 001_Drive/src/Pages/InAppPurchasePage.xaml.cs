@@ -108,7 +108,7 @@ namespace Drive.Pages
             }
             else
             {
-                CommonActions.OpenInAppPurchasingAction.OpenInAppPurchaseProductPage(productId);
+                Presenters.CommonActions.OpenInAppPurchasingAction.OpenInAppPurchaseProductPage(productId);
             }
         }
     }

@@ -197,14 +197,14 @@ namespace Drive.Utils
             return nbbox;
         }
 
-        public static LocationRectangle GeoRectToLocationRect(IGeoRect box)
+        public static LocationRectangle GeoRectToLocationRect(this IGeoRect box)
         {
             // Same argument order: north, west, south, east.
             var locBox = new LocationRectangle(box.North, box.West, box.South, box.East);
             return locBox;
         }
 
-        public static GeoRect LocationRectToGeoRect(LocationRectangle box)
+        public static GeoRect LocationRectToGeoRect(this LocationRectangle box)
         {
             var geoRect = new GeoRect()
             {

@@ -14,7 +14,11 @@ namespace Drive.Controls.Interfaces
         /// </summary>
         Open,
         Closed,
-        FullscreenMap
+        FullscreenMap,
+        /// <summary>
+        /// The map's name for Open: the drawer is open and the map above it reduced.
+        /// </summary>
+        Reduced = Open
     };
 
     /// <summary>

@@ -105,20 +105,20 @@ namespace Drive.Controls.Interfaces
         /// <summary>
         /// Starts opening animation.
         /// </summary>
-        /// <param name="animate">True if animation is needed.</param>
-        void Open(bool animate = true);
+        /// <param name="useAnimation">True if animation is needed.</param>
+        void Open(bool useAnimation = true);
 
         /// <summary>
         /// Starts closing animation.
         /// </summary>
-        /// <param name="animate">True if animation is needed.</param>
-        void Close(bool animate = true);
+        /// <param name="useAnimation">True if animation is needed.</param>
+        void Close(bool useAnimation = true);
 
         /// <summary>
         /// Starts closing non updatable panels.
         /// </summary>
-        /// <param name="animate">True if animation is needed.</param>
-        void Fullscreen(bool animate = true);
+        /// <param name="useAnimation">True if animation is needed.</param>
+        void Fullscreen(bool useAnimation = true);
 
         /// <summary>
         /// Gets the height of the panel available on screen.

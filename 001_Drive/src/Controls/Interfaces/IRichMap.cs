@@ -213,7 +213,7 @@ namespace Drive.Controls.Interfaces
         /// <param name="transformedCenter">Transformed Center.</param>
         /// <param name="callback">Callback action.</param>
         /// <returns>True if the change did happen.</returns>
-        bool SetRelativeTransformedCenter(Point transformedCenter, Action callback);
+        bool SetRelativeTransformedCenter(Point transformedCenter, Action callback = null);
 
         /// <summary>
         /// Creates new BackToMyPosition control.

@@ -523,7 +523,7 @@ namespace Drive.Presenters.Pages
                 ReverseGeoCodeResult result =
                     await reverseGeoCoder.ReverseGeoCode(model.CarLocation, ReverseGeocodingMode.OfflineOnline,
                                                          REVERSE_GEOCODER_TIMEOUT_MS);
-                if (result.Error != AsyncErrorCode.OperationCancelled && result.Destination != null)
+                if (result.Error != FinderError.RequestCanceled && result.Destination != null)
                 {
                     model.CarAddress = result.Destination.FullAddressTitle;
                     SaveCarDetails();

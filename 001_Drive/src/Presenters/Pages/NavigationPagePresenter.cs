@@ -530,7 +530,7 @@ namespace Drive.Presenters.Pages
             // the observer, so the close handler must not repeat that work.
             closedBySetTrackingState = true;
             DrawerMenu.Close(useAnimation: true);
-            mapPresenter.TrafficControl.CloseDrawer(useAnimation: true);
+            mapPresenter.TrafficControl.CloseDrawer();
 
             SetupMapViewport(SLIDE_IN_OUT_ANIMATION_DURATION);
             SetupMapControlsVisibility(useAnimation: false);

@@ -66,7 +66,11 @@ namespace Drive.Services.Interfaces
     {
         DriveOffline,
         PhoneOffline,
-        NoInternet
+        NoInternet,
+        /// <summary>
+        /// No traffic data because the app is offline (the traffic presenter's name for DriveOffline).
+        /// </summary>
+        NoData = DriveOffline
     };
 
     /// <summary>

@@ -90,7 +90,7 @@ namespace Drive.Presenters.Controls.Interfaces
         /// Both return a bool and take a callback. They differ in whether the point is relative or
         /// absolute.
         /// </summary>
-        bool SetRelativeTransformedCenter(Point transformedCenter, Action callback);
+        bool SetRelativeTransformedCenter(Point transformedCenter, Action callback = null);
         bool SetAbsoluteTransformedCenter(Point transformedCenter, Action callback);
         /// <summary>
         /// The margin keeps the rectangle clear of overlays at the map edges.
