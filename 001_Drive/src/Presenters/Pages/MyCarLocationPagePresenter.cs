@@ -388,7 +388,7 @@ namespace Drive.Presenters.Pages
         /// Tapping the car icon while panning leaves panning mode. A hit counts when an icon lies
         /// within 0.01 of the car in the units DistanceTo returns.
         /// </summary>
-        private void OnCarIconTapping(object sender, EventArgs<IEnumerable<IMapObject>> e)
+        private void OnCarIconTapping(object sender, EventArgs<IEnumerable<Nokia.CALTATO.IMapObject>> e)
         {
             if (isPanning && !myCarLocationPage.PanoramaDrawer.IsOpen && e.Value != null && model.CarLocation != null)
             {
@@ -523,7 +523,7 @@ namespace Drive.Presenters.Pages
                 ReverseGeoCodeResult result =
                     await reverseGeoCoder.ReverseGeoCode(model.CarLocation, ReverseGeocodingMode.OfflineOnline,
                                                          REVERSE_GEOCODER_TIMEOUT_MS);
-                if (result.Error != AsyncErrorCode.OperationCancelled && result.Destination != null)
+                if (result.Error != FinderError.RequestCanceled && result.Destination != null)
                 {
                     model.CarAddress = result.Destination.FullAddressTitle;
                     SaveCarDetails();
