@@ -40,6 +40,16 @@ namespace Microsoft.Phone.Controls
             return true;
         }
 
+        /// <summary>A page shown for the first time takes the frame's orientation: OrientationChanged, as when it is turned.</summary>
+        internal override void Shown(Page page)
+        {
+            if (page is PhoneApplicationPage p && !p.OrientationApplied)
+            {
+                p.OrientationApplied = true;
+                p.OrientationChangedCore(new OrientationChangedEventArgs(Orientation));
+            }
+        }
+
         internal void ChangeOrientation(PageOrientation orientation)
         {
             Orientation = orientation;
@@ -70,6 +80,7 @@ namespace Microsoft.Phone.Controls
         protected virtual void OnRemovedFromJournal(JournalEntryRemovedEventArgs e) { }
 
         internal void BackKeyPressCore(CancelEventArgs e) { OnBackKeyPress(e); BackKeyPress?.Invoke(this, e); }
+        internal bool OrientationApplied;
         internal void OrientationChangedCore(OrientationChangedEventArgs e) { Orientation = e.Orientation; OnOrientationChanged(e); OrientationChanged?.Invoke(this, e); }
         internal override void RemovedFromJournal(JournalEntryRemovedEventArgs e) => OnRemovedFromJournal(e);
     }

@@ -198,6 +198,9 @@ namespace System.Windows.Controls
             page.OnNavigatedTo(e);
         }
 
+        /// <summary>After a page is navigated to (the phone frame gives a new page its orientation).</summary>
+        internal virtual void Shown(Page page) { }
+
         void NavigateCore(Uri uri, NavigationMode mode)
         {
             var old = Content as Page;
@@ -219,7 +222,7 @@ namespace System.Windows.Controls
                 {
                     var failed = new NavigationFailedEventArgs(uri, ex is TargetInvocationException t ? t.InnerException : ex);
                     NavigationFailed?.Invoke(this, failed);
-                    if (!failed.Handled) throw failed.Exception;
+                    if (!failed.Handled) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failed.Exception).Throw();
                     return;
                 }
                 if (old != null) backStack.Add(new JournalEntry(CurrentSource, old));
@@ -233,6 +236,7 @@ namespace System.Windows.Controls
             Content = page;
             Navigated?.Invoke(this, e);
             page.OnNavigatedTo(e);
+            Shown(page);
         }
 
         Page CreatePage(Uri uri)

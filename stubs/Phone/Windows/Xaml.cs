@@ -378,7 +378,8 @@ namespace System.Windows.Xaml
                     }
                     else if (node is XText text && !string.IsNullOrWhiteSpace(text.Value)) content.Add(text.Value.Trim());
                 }
-                if (content.Count > 0) SetContent(obj, content, ctx);
+                // the content property is the written element's (a component's own [ContentProperty] is for its users)
+                if (content.Count > 0) SetContent(obj, content, ctx, existing == null ? type : ResolveType(el.Name.NamespaceName, el.Name.LocalName, ctx.Assembly) ?? type);
             }
             finally
             {
@@ -395,9 +396,9 @@ namespace System.Windows.Xaml
             if (k != null) dict[k] = built;
         }
 
-        static void SetContent(object obj, List<object> content, Context ctx)
+        static void SetContent(object obj, List<object> content, Context ctx, Type written)
         {
-            var name = ContentPropertyName(obj.GetType());
+            var name = ContentPropertyName(written);
             if (obj is TextBlock tb) { foreach (var c in content) tb.Inlines.Add(c as Documents.Inline ?? new Documents.Run { Text = c.ToString() }); return; }
             if (name == null) { if (obj is IList list) foreach (var c in content) list.Add(c); return; }
             var p = obj.GetType().GetProperty(name);
