@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.IO.IsolatedStorage;
 using Host;
 using Xunit;
 
@@ -9,26 +8,28 @@ namespace Tests
     /// <summary>
     /// The navigation program started through the start program, as a new user meets it.
     /// </summary>
+    [Collection("IsolatedStorage")]
     public class StartTests
     {
-        [Fact(Skip = "Drive.App is not in the build yet: App.xaml.cs waits for 001's services (ApplicationContext, ApplicationService, UriMapper)")]
+        [Fact(Skip = "Drive.App is not in main's build yet (001 keeps App.xaml.cs out)")]
         public void StartsAtFirstUseThenAtTheMapPageWhereBackCloses()
         {
             Environment.SetEnvironmentVariable("PHONE_ISOLATED_STORAGE", Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N")));
             var host = new ProgramHost();
 
-            host.Start();
-            Assert.StartsWith("HERE.Account.Phone.Pages.", host.CurrentPage.GetType().FullName);
+            Assert.DoesNotContain("error", host.Start());
+            Assert.Equal("HERE.Account.Phone.Pages.HereSignInPage", host.CurrentPage.GetType().FullName);
 
-            // First use done: the account's first use and the program's first-use steps.
-            var settings = IsolatedStorageSettings.ApplicationSettings;
-            settings["was_app_is_ftu_after_eol"] = false;
-            foreach (var flag in new[] { "FTUNavigationLicenseShown", "ftuVoiceDownloadDone", "myRouteFTUIntroDone", "myRouteFTUSetupDone", "myRouteFTUPinToStartDone" })
-                settings[flag] = true;
-            host.Execute("nav /MainPage.xaml");
-            host.Execute("wait 300");
+            // First use as the user goes through it: no account, the voice download skipped.
+            host.Execute("tap DisagreeButton");
+            Assert.Equal("Drive.Pages.FTU.VoiceInstallationPage", host.CurrentPage.GetType().FullName);
+            host.Execute("tap LeftButton");
+            Assert.DoesNotContain("error", host.Execute("tap LeftButton"));
+            host.Execute("wait 1500");
             Assert.Equal("Drive.Pages.NavigationPage", host.CurrentPage.GetType().FullName);
 
+            // The menu opened at start-up closes first; the next back leaves the program.
+            Assert.DoesNotContain("closed", host.Execute("back"));
             Assert.Contains("closed", host.Execute("back"));
             Assert.True(host.IsClosed);
         }
