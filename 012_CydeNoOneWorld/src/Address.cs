@@ -225,6 +225,14 @@ namespace CydeNo.OneWorld
         }
 
         /// <summary>
+        /// Formats this address to the style of the identifier, ex. "PlacesHeaderAddress".
+        /// </summary>
+        public string[] GetFormattedAddress(string addressIdentifier)
+        {
+            return GetFormattedAddress(this, addressIdentifier);
+        }
+
+        /// <summary>
         /// This method formats the address of a specified country code to whatever style is requested.
         /// There are several option how the address can be formatted and these options
         /// can be seen as below:

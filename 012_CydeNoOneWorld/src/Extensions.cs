@@ -49,6 +49,24 @@ namespace CydeNo.OneWorld
             }
         }
         /// <summary>
+        /// Converts a size given for WXGA screens to WVGA.
+        /// </summary>
+        public static Size WxgaToWvga(this Size size)
+        {
+            return ScreenHelper.WxgaToWvga(size);
+        }
+
+        /// <summary>
+        /// Decodes PNG or BMP bytes to bitmap bytes and gives the bitmap's size; see MediaManipulationHelper.ToBitmapBytes.
+        /// </summary>
+        public static byte[] ToBitmapBytes(this byte[] bytes, out int width, out int height)
+        {
+            width = 0;
+            height = 0;
+            return MediaManipulationHelper.ToBitmapBytes(bytes, ref width, ref height);
+        }
+
+        /// <summary>
         /// Invoke action if the event is a flick gesture.
         /// Enough velocity in either <c>X</c> or <c>Y</c> to be defined as a flick gesture will invoke the action.
         /// </summary>

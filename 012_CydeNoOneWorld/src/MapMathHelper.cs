@@ -134,6 +134,14 @@ namespace CydeNo.OneWorld
         }
 
         /// <summary>
+        /// Gets the zoom level at which both coordinates fit into a map of the given size.
+        /// </summary>
+        public static double GetBestFitZoomLevel(GeoCoordinate a, GeoCoordinate b, double height, double width)
+        {
+            return GetBestFitZoomLevel(LocationRectangle.CreateBoundingRectangle(a, b), new Thickness(), new Size(width, height), new Point(0.5, 0.5));
+        }
+
+        /// <summary>
         /// Gets the bearing between two GeoCoordinates.
         /// </summary>
         /// <param name="a">GeoCoordinate a</param>
@@ -304,7 +312,7 @@ namespace CydeNo.OneWorld
             return (value >= min) && (value <= max);
         }
 
-        public static T Cut<T>(T value, T lowerBound, T upperBound) where T : IComparable
+        public static T Cut<T>(this T value, T lowerBound, T upperBound) where T : IComparable
         {
             T result = value;
             // The upper bound is applied first, so if lowerBound > upperBound the lower bound
@@ -321,7 +329,7 @@ namespace CydeNo.OneWorld
             return result;
         }
 
-        public static bool WithinGeoBounds(LocationRectangle bounds, GeoCoordinate point)
+        public static bool WithinGeoBounds(this LocationRectangle bounds, GeoCoordinate point)
         {
             if(point == null)
             {
@@ -474,7 +482,7 @@ namespace CydeNo.OneWorld
 
         }
 
-       public static Rect GetAdjustedViewPixelBounds(Rect rect, Thickness margin)
+       public static Rect GetAdjustedViewPixelBounds(this Rect rect, Thickness margin)
        {
            if (rect.IsEmpty)
            {
@@ -605,7 +613,14 @@ namespace CydeNo.OneWorld
 
         internal static LocationRectangle GetExtendedViewGeoBounds(Map map, int size = 1)
         {
-            LocationRectangle viewRectangle = map.GetViewGeoBounds();
+            return GetExtendedViewGeoBounds(map.GetViewGeoBounds(), size);
+        }
+
+        /// <summary>
+        /// Gets the view rectangle grown by size times its extent on each side, within the world bounds.
+        /// </summary>
+        internal static LocationRectangle GetExtendedViewGeoBounds(LocationRectangle viewRectangle, int size = 1)
+        {
             LocationRectangle worldRectangle = GetWorldBounds();
             var widthInDegrees = viewRectangle.WidthInDegrees * size;
             var heightInDegrees = viewRectangle.HeightInDegrees * size;
