@@ -93,5 +93,20 @@ namespace CydeNo.OneWorld
             this.geocoder.GetReverseLookup(handle, location);
             return completion.Task;
         }
+
+        /// <summary>
+        /// Looks the locations up one after the other (a new lookup cancels a running one); the entity of a
+        /// location without an address is null.
+        /// </summary>
+        public async Task<RevGeoEntity[]> GetReverseLookupAsync(GeoCoordinate[] locations)
+        {
+            var entities = new RevGeoEntity[locations.Length];
+            for (int i = 0; i < locations.Length; i++)
+            {
+                entities[i] = await this.GetReverseLookupAsync(locations[i]);
+            }
+
+            return entities;
+        }
     }
 }
