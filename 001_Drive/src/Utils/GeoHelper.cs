@@ -140,7 +140,7 @@ namespace Drive.Utils
             return doesContain;
         }
 
-        public static LocationRectangle ExtendBoundingBox(LocationRectangle bbox, GeoCoordinate [] points) 
+        public static LocationRectangle ExtendBoundingBox(this LocationRectangle bbox, GeoCoordinate [] points) 
         {
             // The result is a new rectangle built from the input's corners. Null in the array and
             // a null array are both skipped.

@@ -115,7 +115,7 @@ namespace Drive.Presenters.Pages.FTU
 				IsUserEnabled = true
 			};
 
-			Controls.MyRouteFakeLiveTile fakeLiveTile = new Controls.MyRouteFakeLiveTile();
+			Drive.Controls.MyRouteFakeLiveTile fakeLiveTile = new Drive.Controls.MyRouteFakeLiveTile();
 			fakeLiveTile.Update(tileInfo);
 
 			myRoutePinToStartPage.FakeMenuTile.Content = fakeLiveTile;
