@@ -4,6 +4,7 @@ namespace Drive.Services
     using HERE.Analytics;
     using HERE.Analytics.Model;
     using HERE.Analytics.Phone;
+    using Client = HERE.Analytics.Phone.Client;
     using HERE.Common;
     using CydeNo.OneWorld;
     using System;
