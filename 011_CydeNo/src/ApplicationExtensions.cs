@@ -18,6 +18,7 @@ using CydeNo.Services.Entities;
 using CydeNo.Services.Dto.Ads;
 using System.Threading.Tasks;
 using GestureEventArgs = System.Windows.Input.GestureEventArgs;
+using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 
 namespace CydeNo
 {

@@ -97,3 +97,5 @@ namespace CydeNo.Navigation.Controls.InfoBubble { internal static class Namespac
 namespace CydeNo.Navigation.Controls.UIPrimitives { internal static class NamespaceMarker { } }
 namespace CydeNo.Navigation.Commands { internal static class NamespaceMarker { } }
 namespace CydeNo.Navigation.Helpers { internal static class NamespaceMarker { } }
+namespace CydeNo.UIComponents.ListType { internal static class NamespaceMarker { } }
+namespace CydeNo.Services.Entities.Location { internal static class NamespaceMarker { } }

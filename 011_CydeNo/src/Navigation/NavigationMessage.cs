@@ -170,7 +170,7 @@ namespace CydeNo.Navigation
     /// Message for map navigation.
     /// </summary>
     [DataContract(Name = "MapNavigationMessage")]
-    [KnownType(typeof(PlaceInfoBubbleData))]
+    [KnownType(typeof(UIComponents.InfoBubble.Data.PlaceInfoBubbleData))]
     [KnownType(typeof(BubbleMarker))]
     public class MapNavigationMessage : NavigationMessage
     {
@@ -346,7 +346,8 @@ namespace CydeNo.Navigation
         /// </summary>
         /// <param name="msg">The message object.</param>
         /// <param name="copyOnlyPosition">if set to <c>true</c> copies only center and zoom level.</param>
-        public void CopyTo(MapNavigationMessage msg, bool copyOnlyPosition = false)
+        /// <param name="applyBubbleData">if set to <c>false</c> keeps the target's info bubble data.</param>
+        public void CopyTo(MapNavigationMessage msg, bool copyOnlyPosition = false, bool applyBubbleData = true)
         {
             if (msg == null)
             {
@@ -364,7 +365,10 @@ namespace CydeNo.Navigation
                 return;
             }
 
-            msg.InfoBubbleData = InfoBubbleData;
+            if (applyBubbleData)
+            {
+                msg.InfoBubbleData = InfoBubbleData;
+            }
             msg.Tracking = Tracking;
         }
     }

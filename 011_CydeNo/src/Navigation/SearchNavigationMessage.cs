@@ -27,6 +27,20 @@ namespace CydeNo.Navigation
 
 
         /// <summary>
+        /// Creates a SearchNavigationMessage that carries results found already (e.g. the places near a place).
+        /// </summary>
+        /// <param name="searchTerm">The search term shown in search page</param>
+        /// <param name="headerSubText">The header sub text</param>
+        /// <param name="results">The results to show</param>
+        public SearchNavigationMessage(string searchTerm, string headerSubText, Services.Entities.Place.SearchResult[] results)
+            : base(NavigationMessageType.SearchPlace, placesResults: results)
+        {
+            SearchTerm = searchTerm;
+            HeaderSubText = headerSubText;
+            SelectedResultIndex = -1;
+        }
+
+        /// <summary>
         /// Gets/Sets the search term.
         /// </summary>
         [DataMember(Name = "searchTerm")]

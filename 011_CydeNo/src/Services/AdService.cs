@@ -46,7 +46,7 @@ namespace CydeNo.Services
 
         private readonly AdsProvider adsProvider = new AdsProvider();
         private readonly MapTeaser cachedMapTeaser;
-        private readonly MapControl map;
+        private readonly UIComponents.MapControl map;
         private AdAction adAction;
         private CancellationTokenSource adCancellationToken = new CancellationTokenSource();
         private WeakEventListener<AdService, object, MapObjectTappedEventArgs> mapObjectTapListener;
@@ -80,7 +80,7 @@ namespace CydeNo.Services
 
         private IFlippable currentAdBubbleData;
 
-        public AdService(MapTeaser mapTeaser, MapControl map)
+        public AdService(MapTeaser mapTeaser, UIComponents.MapControl map)
         {
             // Both arguments are required. The teaser passed in is kept for the whole lifetime of
             // the service and is reattached by CreateMapTeaser.

@@ -365,7 +365,7 @@ namespace CydeNo.Services
             return MapMathHelper.CreateBoundingRectangle(north, west, south, east);
         }
 
-        public static LocationRectangle CreateBoundingRectangle(GeoCoordinate center, double widthMeters, double heightMeters)
+        public static LocationRectangle CreateBoundingRectangle(this GeoCoordinate center, double widthMeters, double heightMeters)
         {
             // A null or unknown center yields an empty rectangle instead of throwing.
             if (center == null || (center != null && center.IsUnknown))
@@ -437,7 +437,7 @@ namespace CydeNo.Services
             return (DeviceStatus.DeviceTotalMemory / 1024 / 1024) <= 512;
         }
 
-        public static int? ToInt(string minor)
+        public static int? ToInt(this string minor)
         {
             int iminor;
             // Returns null instead of throwing for null or non-numeric input.

@@ -16,6 +16,7 @@ using CydeNo.UIComponents.MapEngines.Layers;
 using CydeNo.UIComponents.MapEngines.NMAA;
 using CydeNo.UIComponents.Routes;
 using CydeNo.UIComponents.Venue;
+using MapViewChangedEventArgs = CydeNo.OneWorld.MapViewChangedEventArgs;
 
 namespace CydeNo.Services
 {

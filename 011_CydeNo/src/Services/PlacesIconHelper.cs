@@ -587,6 +587,38 @@ namespace CydeNo.Services
             return data3;
         }
 
+        /// <summary>
+        /// Asks the engine for the icon in the given usage, theme, badge, format and size (an empty
+        /// size keeps the icon's own); the bundled fallback for the usage when the engine has none.
+        /// </summary>
+        private static async Task<ImageData> GetOfflineIconData(CydeNo.Extensions.ManagedIconInfo iconInfo, string type, string theme, string badge, string format, string size, ImageTransform imageTransform)
+        {
+            iconInfo.Usage = type;
+            iconInfo.Theme = theme;
+            iconInfo.Badge = badge;
+            iconInfo.Format = format;
+            if (!string.IsNullOrEmpty(size))
+            {
+                iconInfo.Size = size;
+            }
+
+            if (!iconInfo.IsContentAvailable)
+            {
+                return await ImageProvider.Instance.RequestAppResourceFile(PlacesIconHelper.GetFallbackIconUri(type, badge == PlacesIconHelper.FavoriteIconBadge), imageTransform);
+            }
+
+            return await ImageProvider.Instance.RequestImageData(iconInfo.StoreState(), new MemoryImageDataProvider(iconInfo.GetContent()), imageTransform);
+        }
+
+        /// <summary>
+        /// A supplier's icon: the icon of the suppliers group, with no badge.
+        /// </summary>
+        private static Task<ImageData> GetSupplierIconData(CydeNo.Extensions.ManagedIconInfo iconInfo, string theme, string format, string size, ImageTransform imageTransform)
+        {
+            iconInfo.IconGroup = IconGroupSuppliers;
+            return GetOfflineIconData(iconInfo, iconInfo.Usage, theme, string.Empty, format, size, imageTransform);
+        }
+
         private static async Task<byte[]> GetTileDataAsync(CydeNo.Services.Entities.Place.ExploreResult er, string type, string badge = null)
         {
             // A null badge is turned into an empty string so the badge is never null further down.

@@ -273,7 +273,7 @@ namespace CydeNo.UIComponents
 
             // The bar attaches to the nearest PhoneApplicationPage above it. If there is none, the
             // page is left as it is.
-            PhoneApplicationPage page = (PhoneApplicationPage)Helper.GetVisualAncestors(this).
+            PhoneApplicationPage page = (PhoneApplicationPage)Services.Helper.GetVisualAncestors(this).
                 FirstOrDefault(c => c is PhoneApplicationPage);
 
             // The bar is assigned only when the page holds a different one, so repeated calls do

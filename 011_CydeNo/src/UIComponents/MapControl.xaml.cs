@@ -22,6 +22,7 @@ using CydeNo.UIProcess;
 using Microsoft.Phone.Shell;
 using CydeNo.i18n;
 using CydeNo.Annotations;
+using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 
 namespace CydeNo.UIComponents
 {
@@ -210,7 +211,7 @@ namespace CydeNo.UIComponents
                 // Add IFlippable InfoBubble data to map
                 if (!(data is MyPositionInfoBubbleData))
                 {
-                    PinLayer.MapObjects.Add(data);
+                    MapEngines.NMAA.AppLayers.PinLayer.MapObjects.Add(data);
                 }
                 await data.Open(animate);
             }
@@ -380,12 +381,12 @@ namespace CydeNo.UIComponents
                 this.LocationSource.Status == LocationStatus.Disabled &&
                 appSettings != null &&
                 !appSettings.IsUserPositioningEnabled &&
-                !CaltatoRuntime.Current.IsPositioningDisabledGlobally)
+                !NmaaRuntime.Current.IsPositioningDisabledGlobally)
             {
                 var rootFrame = Application.Current.GetRootFrame();
 
                 // Don't show the dialog if we're in the MapSettings page
-                if (rootFrame == null || !(rootFrame.Content is Settings))
+                if (rootFrame == null || !(rootFrame.Content is UIProcess.Settings))
                 {
                     var result = MessageBox.Show(
                         LocalizedResourceStrings.POSITIONING_APP_DISABLED_DIALOG_MESSAGE,

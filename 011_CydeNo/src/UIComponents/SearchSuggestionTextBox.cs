@@ -89,7 +89,7 @@ namespace CydeNo.UIComponents
         /// <summary>
         /// Timer used between text changes and suggestion request.
         /// </summary>
-        private readonly Threading.DispatcherTimer suggestionsDelayTimer;
+        private readonly Windows.Threading.DispatcherTimer suggestionsDelayTimer;
 
         /// <summary>
         /// The old search term.
@@ -126,7 +126,7 @@ namespace CydeNo.UIComponents
         public SearchSuggestionTextBox()
         {
             // Debounce interval between the last text change and the online suggestion request.
-            this.suggestionsDelayTimer = new Threading.DispatcherTimer
+            this.suggestionsDelayTimer = new Windows.Threading.DispatcherTimer
                                          {
                                              Interval = TimeSpan.FromMilliseconds(150)
                                          };
@@ -860,7 +860,7 @@ namespace CydeNo.UIComponents
             // instead of the map view.
             if (mapControl.LiveSight != null && mapControl.LiveSight.IsVisible)
             {
-                visibleRegion = Helper.CreateBoundingRectangle(mapControl.LocationSource.Location, 2000, 2000);
+                visibleRegion = Services.Helper.CreateBoundingRectangle(mapControl.LocationSource.Location, 2000, 2000);
             }
             else
             {

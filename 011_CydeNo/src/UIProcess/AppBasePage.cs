@@ -20,6 +20,7 @@ using CydeNo.UIProcess.Commands;
 using CydeNo.Services.Analytics;
 using CydeNo.Services.Entities.Place;
 using CydeNo.UIComponents.Routes;
+using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 
 namespace CydeNo.UIProcess
 {

@@ -20,7 +20,7 @@ using CydeNo.i18n;
 using CydeNo.Services;
 using CydeNo.Services.Entities;
 using CydeNo.Services.Entities.Place;
-using CydeNo.Services.Entities.GeoCoordinate;
+using System.Device.Location;
 using CydeNo.Extensions;
 using CydeNo.UIComponents;
 using CydeNo.UIComponents.Helper;
@@ -35,6 +35,7 @@ using Microsoft.Phone.Maps.Controls;
 using HERE.Common.PhoneInterop;
 using Colors = System.Windows.Media.Colors;
 using HERE.Analytics;
+using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 
 
 namespace CydeNo.UIProcess

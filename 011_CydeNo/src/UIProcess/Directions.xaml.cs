@@ -28,6 +28,8 @@ using CydeNo.UIComponents.MapEngines.NMAA;
 using CydeNo.UIComponents.Routes;
 using CydeNo.UIComponents.Routes.RouteEngines;
 using CydeNo.UIProcess.ViewModels;
+using MapControl = CydeNo.UIComponents.MapControl;
+using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 
 
 namespace CydeNo.UIProcess

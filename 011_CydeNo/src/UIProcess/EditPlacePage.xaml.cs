@@ -1,3 +1,4 @@
+using Place = CydeNo.Services.Entities.Place;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Navigation;

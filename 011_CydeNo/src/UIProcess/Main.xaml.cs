@@ -27,6 +27,7 @@ using CydeNo.OneWorld;
 using System.Device.Location;
 using CydeNo.i18n;
 using HERE.Account.Phone;
+using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 
 
 namespace CydeNo.UIProcess
@@ -222,7 +223,7 @@ namespace CydeNo.UIProcess
                     // appear with their favorite state.
                     PlacesHelper.UpdateFavoriteInfoToResults(msg.Markers, (results) =>
                     {
-                        PlacesHelper.ShowSearchResultsOnMap(results, showViewMap: false, openInfoBubble: msg.OpenInfoBubble);
+                        PlacesHelper.ShowSearchResultsOnMap(results, zoomToFirstSearchResult: false, onePinOpen: msg.OpenInfoBubble);
                     });
                 }
 
@@ -501,7 +502,7 @@ namespace CydeNo.UIProcess
             // A page-navigation change ends app-to-app mode and force-clears the shown search
             // results before the base handling runs.
             isAppToAppContext = false;
-            PlacesHelper.ClearSearchResults(forceClear: true);
+            PlacesHelper.ClearSearchResults(closeBubble: true);
             base.HandlePageNavigationChanged(backStackWillBeCleared);
         }
 

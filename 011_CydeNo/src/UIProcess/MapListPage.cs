@@ -99,7 +99,7 @@ namespace CydeNo.UIProcess
             e.Cancel = true;
 
             // Safe navigation is performed by ExpandableComponent when closing
-            ExpandableComponent.SetOpen(false, changeSite: true);
+            ExpandableComponent.SetOpen(false, userInteraction: true);
 
             // The base sees e.Cancel set and returns early, so the stored state and back stack are
             // left unchanged.

@@ -26,6 +26,7 @@ using CydeNo.UIComponents.InfoBubble.Data;
 using CydeNo.UIComponents.LiveSight;
 using CydeNo.UIComponents.Navigation;
 using CydeNo.UIProcess.ViewModels;
+using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 
 namespace CydeNo.UIProcess
 {

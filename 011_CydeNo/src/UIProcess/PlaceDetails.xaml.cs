@@ -27,6 +27,8 @@ namespace CydeNo.UIProcess
     using System.Windows.Navigation;
     using Microsoft.Phone.Controls;
     using Microsoft.Phone.Shell;
+    using MapControl = CydeNo.UIComponents.MapControl;
+    using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 
     /// <summary>
     /// Implements Place details page.

@@ -16,6 +16,7 @@ namespace CydeNo.UIProcess
     using CydeNo.UIComponents.InfoBubble.Data;
     using CydeNo.UIComponents.LiveSight;
     using CydeNo.i18n;
+    using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 
     public partial class Search : ArPage
     {
@@ -864,7 +865,7 @@ namespace CydeNo.UIProcess
             this.model.CurrentSearchView = view;
 
             // Show the correct state
-            PageStateManager.TransitionToState(this, this.ArPageLayoutRoot, this.LayoutRoot, state);
+            PageStateManager.TransitionToState(this, this.ArPageLayoutRoot, this.LayoutRoot, state, false);
         }
 
         private async void OnSearchTextChanged(object sender, System.EventArgs eventArgs)

@@ -1,5 +1,7 @@
 namespace CydeNo.UIProcess
 {
+    using MapControl = CydeNo.UIComponents.MapControl;
+    using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
     using i18n;
     using Navigation;
     using Navigation.Commands;
@@ -735,8 +737,8 @@ namespace CydeNo.UIProcess
             else
             {
                 NavigationMessage.Current = new PlacesNavigationMessage(
-                                            arExplore: null,
-                                            place: null)
+                                            exploreCategory: null,
+                                            origin: null)
                 {
                     ArData = new UIComponents.LiveSight.ArData()
                     {

@@ -33,6 +33,7 @@ using CydeNo.UIComponents.Routes.RouteEngines.NMAA;
 using CydeNo.UIProcess.ViewModels;
 using Environment = System.Environment;
 using ScreenHelper = CydeNo.OneWorld.ScreenHelper;
+using MapResolveCompletedEventArgs = CydeNo.OneWorld.MapResolveCompletedEventArgs;
 
 #endregion
 
@@ -147,7 +148,7 @@ namespace CydeNo.UIProcess
 
             base.OnNavigatedTo(e);
 
-            InfoBubble.DirectionsSecondaryActionBehavior.IsEnabled = false;
+            UIComponents.InfoBubble.DirectionsSecondaryActionBehavior.IsEnabled = false;
 
             MapService.Current.VenueWrapper.EnableVenuePageNavigation = false;
 
@@ -169,7 +170,7 @@ namespace CydeNo.UIProcess
                 {
                     // A silent check is made only when the app was launched from its main entry
                     // point. For other entry points, the user is told if location is disabled.
-                    bool locationActive = LocationHelper.CheckPositioningEnabled(silent: true, showMessageIfLocationDisabled: NokiaUriMapper.EntryPoint != AppEntrypoint.Main);
+                    bool locationActive = LocationHelper.CheckPositioningEnabled(applyDefaultHandling: false, showEnableGpsMessage: NokiaUriMapper.EntryPoint != AppEntrypoint.Main);
                     if (locationActive)
                     {
                         await MapsLocationWatcher.WaitForGpsFix();
@@ -369,7 +370,7 @@ namespace CydeNo.UIProcess
                 MapsLocationWatcher.Current.EnableMapMatching = false;
             }
 
-            InfoBubble.DirectionsSecondaryActionBehavior.IsEnabled = true;
+            UIComponents.InfoBubble.DirectionsSecondaryActionBehavior.IsEnabled = true;
         }
 
         /// <inheritdoc />

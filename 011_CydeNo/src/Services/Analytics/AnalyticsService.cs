@@ -1060,7 +1060,7 @@ namespace CydeNo.Services.Analytics{
 				// Replays a context change that picks a directions destination as a map
 				// DirectionsCommand, using a copy of the parameters. The original parameters then
 				// skip the place stack so the place is not attributed twice.
-				OnAnalyticsCommandExecuted(new DirectionsCommand(ActionContext.map,null,ActionType.DirectionsDestination),new AnalyticsEventArgs(new Dictionary<object,object>(e.CustomParameters)));
+				OnAnalyticsCommandExecuted(new DirectionsCommand(ActionContext.map,(PlacesViewModel)null,ActionType.DirectionsDestination),new AnalyticsEventArgs(new Dictionary<object,object>(e.CustomParameters)));
 				e.CustomParameters.Remove(HACObjectKeys.Context);
 				e.CustomParameters.Remove(HACObjectKeys.SearchResult);
 				e.CustomParameters.AddOrUpdate(HACObjectKeys.SkipPlaceStackCheck,true);
@@ -1859,6 +1859,7 @@ namespace CydeNo.Services.Analytics{
 			AREntryFeature,ARExitFeature,EntryPoint,TargetPage,PreviousPageName,NavMode,ArPlaybackAngle,VenueId,
 			VenueName,VenueCityCountry,VenueFloor,VenueIsUserInside,AdActionType,AdActionPlacement,AdErrorType,AdErrorDetails,
 			ExceptionMessage,ExceptionStackTrace,Exception,
+			PinnedTileMap,PinnedTileAR,
 			}
 
 		[DontObfuscate]

@@ -235,7 +235,7 @@ namespace CydeNo.Services.Analytics
 
             SettingsService settings = SettingsService.Current;
 
-            Config analyticsConfig;
+            HERE.Analytics.Config analyticsConfig;
 
             string host = (string)Application.Current.Resources["HACSegmentIOSendAddress"];
 
@@ -254,7 +254,7 @@ namespace CydeNo.Services.Analytics
                 writekey = (string)Application.Current.Resources["HACSegmentIOWriteKeyStaging"];
             }
 
-            analyticsConfig = new Config()
+            analyticsConfig = new HERE.Analytics.Config()
             {
                 Host = host,
                 IsChinaVariant = ChinaConfiguration.IsChinaVariant,

@@ -13,12 +13,12 @@ namespace CydeNo.Services.Events
         /// <summary>
         /// Initializes a new instance of the AnalyticsEventArgs class.
         /// </summary>
-        public AnalyticsEventArgs(Dictionary<object, object> eventParams)
+        public AnalyticsEventArgs(Dictionary<object, object> data)
         {
             // EventType starts as None until the sender sets it; the parameter dictionary is
             // stored as passed, including null.
             this.EventType = AnalyticsService.HACActivity.None;
-            this.CustomParameters = eventParams;
+            this.CustomParameters = data;
         }
 
         /// <summary>

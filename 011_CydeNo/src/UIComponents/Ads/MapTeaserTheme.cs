@@ -7,5 +7,7 @@ namespace CydeNo.UIComponents.Ads
     {
         Light,
         Dark,
+        Day = Light,
+        Night = Dark,
     }
 }

@@ -51,7 +51,7 @@ namespace CydeNo.UIComponents.Helper
         /// </summary>
         /// <param name="oneLinedAddress">Address to clean.</param>
         /// <returns>String: Cleaned up address</returns>
-        public static string CleanupFormattedAddress(string oneLinedAddress)
+        public static string CleanupFormattedAddress(this string oneLinedAddress)
         {
             return oneLinedAddress == null ? string.Empty : CleanHtmlRegex.Replace(oneLinedAddress, Environment.NewLine);
         }

@@ -2,7 +2,7 @@ using System.Windows;
 
 using CydeNo.Services;
 
-using Place = CydeNo.Services.Place;
+using Place = CydeNo.Services.Entities.Place.Place;
 
 namespace CydeNo.UIComponents.Helper
 {

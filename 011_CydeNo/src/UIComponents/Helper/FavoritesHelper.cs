@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using CydeNo.Services;
 
 using Collection = CydeNo.Services.Entities.Collection;
-using Place=CydeNo.Services.Place;
+using Place=CydeNo.Services.Entities.Place.Place;
 
 namespace CydeNo.UIComponents.Helper
 {

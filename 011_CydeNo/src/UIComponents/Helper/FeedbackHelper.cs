@@ -65,7 +65,7 @@ namespace CydeNo.UIComponents.Helper
                     SourceId = sourceId,
                     Release = release,
                     ApplicationName = appName ?? String.Empty,
-                    Style = FeedbackConfig.UIStyle.List,
+                    Style = FeedbackConfig.UIStyle.Default,
                     SupportedOrientations = SupportedPageOrientation.Portrait,
                     Environment = environment,
                     EmailOptIn = true
@@ -122,7 +122,7 @@ namespace CydeNo.UIComponents.Helper
         /// </summary>
         private void SetConfiguration(int config)
         {
-            environment = FeedbackConfig.FeedbackEnvironment.Production;
+            environment = FeedbackConfig.FeedbackEnvironment.PROD;
             projectId = envProdProjId;
             sourceId = Uri.EscapeUriString(envProdSourceId);
         }

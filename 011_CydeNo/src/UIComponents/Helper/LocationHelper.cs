@@ -122,7 +122,7 @@ namespace CydeNo.UIComponents.Helper
                     {
                         // If the user has already refused to have the application turn on GPS
                         // don't show a message box again if we are in the settings page.
-                        if ((rather == null || !(rather.Content is Settings)))
+                        if ((rather == null || !(rather.Content is UIProcess.Settings)))
                         {
                             // Skipped while the settings page is the root frame content, so the
                             // user is not asked again where they are editing that setting.

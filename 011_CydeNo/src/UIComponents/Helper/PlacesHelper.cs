@@ -93,7 +93,7 @@ namespace CydeNo.UIComponents.Helper
         /// <param name="results">Source Results for which want to update Favorite Information.</param>
         /// <param name="action">Action should be performed when each result gets updated.</param>
         /// <returns>Guid of SetFavoriteInfoToResults result.</returns>
-        public static Guid UpdateFavoriteInfoToResults<T>(T results, Action<T> action = null) where T : IList<SearchResult>
+        public static Guid UpdateFavoriteInfoToResults<T>(this T results, Action<T> action = null) where T : IList<SearchResult>
         {
             if (results == null || results.Count == 0)
             {
@@ -566,7 +566,7 @@ namespace CydeNo.UIComponents.Helper
         /// </summary>
         /// <param name="results">Results collection which should have distance values updated.</param>
         /// <param name="coord">Coordinate of latitude/longitude to calculate distance to.</param>
-        public static void UpdateDistanceValues(ObservableCollection<SearchResult> results, GeoCoordinate coord = null)
+        public static void UpdateDistanceValues(this ObservableCollection<SearchResult> results, GeoCoordinate coord = null)
         {
             var map = MapService.Current.MapControl;
 

@@ -35,7 +35,7 @@ namespace CydeNo.UIComponents.Helper
         /// </summary>
         /// <param name="parent">The parent.</param>
         /// <returns></returns>
-        public static ScrollViewer FindScrollViewer(DependencyObject parent)
+        public static ScrollViewer FindScrollViewer(this DependencyObject parent)
         {
             return FindUIElement(parent, typeof(ScrollViewer)) as ScrollViewer;
         }
@@ -47,7 +47,7 @@ namespace CydeNo.UIComponents.Helper
         /// <param name="parent"> The parent element. </param>
         /// <param name="targetType"> The target type. </param>
         /// <returns> Returns desired type of UI element. </returns>
-        public static UIElement FindUIElement(DependencyObject parent, Type targetType)
+        public static UIElement FindUIElement(this DependencyObject parent, Type targetType)
         {
             if (parent == null)
             {
@@ -131,7 +131,7 @@ namespace CydeNo.UIComponents.Helper
         /// <param name="distance">Distance value in meters</param>
         /// <param name="considerGpsType">Whether it should be checked if the current GPS location is based on the actual current position in which case the distances would be valid and not precalculated.</param>
         /// <returns>True is the distance should be displayed. False otherwise</returns>
-        public static bool ShowDistance(int distance, bool considerGpsType)
+        public static bool ShowDistance(int distance, bool considerGpsType = true)
         {
             var hasActualGPS = false;
             if (considerGpsType)

@@ -14,6 +14,7 @@ using CydeNo.Navigation;
 using Microsoft.Phone.Maps.Controls;
 using CydeNo.i18n;
 using System.Collections.Generic;
+using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 
 namespace CydeNo.UIComponents.InfoBubble
 {
@@ -216,7 +217,7 @@ namespace CydeNo.UIComponents.InfoBubble
                                                                 {
                                                                     Mode = directionsPage.CurrentTransportMode
                                                                 }),
-                    forceInNewInstance: true);
+                    getRoute: true);
             }
             else
             {

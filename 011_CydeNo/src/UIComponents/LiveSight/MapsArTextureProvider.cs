@@ -1,3 +1,4 @@
+using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 using System;
 using System.ComponentModel;
 using System.Device.Location;

@@ -102,7 +102,7 @@ namespace CydeNo.UIComponents.Venue
                if (this.venueLayer.BuildingCollection != null && !this.venueLayer.BuildingCollection.Buildings.Any())
                {
                    // try restoring the venue object
-                   var objectFromTombstone = Storage.GetTombstoneValue<VenueObject>(SelectedBuildingTombStoneId);
+                   var objectFromTombstone = Storage.GetTombstoneValue<VenueObject>(SelectedBuildingTombStoneId, null);
 
                    // Clear the tombstone data;
                    Storage.ClearTombstoneKey(SelectedBuildingTombStoneId);

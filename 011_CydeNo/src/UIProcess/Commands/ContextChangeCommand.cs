@@ -39,10 +39,11 @@ namespace CydeNo.UIProcess.Commands
         /// <param name="clearBackStack">States if the navigation stack has to be clear to make a new home view</param>
         /// <param name="entryPoint">The entry point where the context change is executed. 
         /// Only needed for the context acquisition service (HAC).</param>
-        public ContextChangeCommand(string pageUri, NavigationMessage message = null, bool clearBackStack = true, AnalyticsService.EntryPoint entryPoint = AnalyticsService.EntryPoint.ApplicationBar)
+        public ContextChangeCommand(string pageUri, NavigationMessage message = null, bool clearBackStack = true, AnalyticsService.EntryPoint entryPoint = AnalyticsService.EntryPoint.ApplicationBar, bool isDialogPageMessage = false, bool keepPage = true)
             : base()
         {
-            ClearBackStack = clearBackStack;
+            // A page that is not kept leaves the back stack like a cleared one.
+            ClearBackStack = clearBackStack || !keepPage;
             PageUri = pageUri;
             Message = message;
             EntryPoint = entryPoint;

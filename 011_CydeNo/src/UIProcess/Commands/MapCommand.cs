@@ -21,6 +21,9 @@ using System.Linq;
 using System.Windows;
 using CydeNo.UIComponents.Helper;
 using CydeNo.Services;
+using MapResolveCompletedEventArgs = CydeNo.OneWorld.MapResolveCompletedEventArgs;
+using MapControl = CydeNo.UIComponents.MapControl;
+using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 
 namespace CydeNo.UIProcess.Commands
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using CydeNo.Services;
+using CydeNo.OneWorld;
 
 namespace CydeNo.UIProcess.Commands
 {

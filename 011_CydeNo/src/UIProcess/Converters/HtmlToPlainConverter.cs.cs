@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Resources;
+using System.Net;
 
 using CydeNo.Annotations;
 using CydeNo.DeviceAPI;

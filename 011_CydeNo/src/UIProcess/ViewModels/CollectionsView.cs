@@ -8,6 +8,7 @@ namespace CydeNo.UIProcess.ViewModels
         PlacesView,
         FtuView,
         EmptyView,
+        NoPlacesView = EmptyView,
         LoadingView,
         CollectionsListView,
         SignInView,

@@ -25,6 +25,7 @@ namespace CydeNo.UIProcess.ViewModels
     using UIComponents.InfoBubble.Data;
     using static UIComponents.MapEngines.NMAA.AppLayers;
     using UIProcess.Commands;
+    using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 
     /// <summary>
     /// ViewModel for collections.
@@ -215,7 +216,7 @@ namespace CydeNo.UIProcess.ViewModels
             {
                 // Lists with the same names in the same order are treated as unchanged, so no
                 // change is raised and the bound list does not rebuild.
-                if (value != null && this.collections != null && value.SequenceEqual(this.collections, new Helper.CollectionNameComparer()))
+                if (value != null && this.collections != null && value.SequenceEqual(this.collections, new UIComponents.Helper.CollectionNameComparer()))
                 {
                     return;
                 }

@@ -1774,7 +1774,7 @@ namespace CydeNo.UIProcess.ViewModels
             // A place without an id, a venue, or no usable network falls back to a reverse geocode
             // of the coordinates. Only a place with an id is looked up by id.
             if (string.IsNullOrEmpty(result.Id) || result.IsVenue
-                || CommunicationHelper.CheckNetworkAvailability(true) != NetworkAvailability.Available)
+                || CommunicationHelper.CheckNetworkAvailability(true) != CommunicationFailReason.None)
             {
                 // The saved guid is only set on the by-id path, so this can cancel a by-id lookup
                 // still running. The reverse lookup started below is never saved there.

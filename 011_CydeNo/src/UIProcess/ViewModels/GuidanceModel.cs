@@ -1,3 +1,4 @@
+using MapControl = CydeNo.UIComponents.MapControl;
 using System;
 using System.Device.Location;
 using System.Linq;

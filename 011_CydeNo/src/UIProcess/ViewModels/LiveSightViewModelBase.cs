@@ -1,3 +1,5 @@
+using MapControl = CydeNo.UIComponents.MapControl;
+using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

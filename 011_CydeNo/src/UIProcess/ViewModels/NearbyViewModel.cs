@@ -28,6 +28,8 @@ using CydeNo.UIComponents.Helper;
 using CydeNo.UIComponents.MapEngines.NMAA;
 using CydeNo.UIProcess.Commands;
 using CydeNo.UIProcess.Pages;
+using MapResolveCompletedEventArgs = CydeNo.OneWorld.MapResolveCompletedEventArgs;
+using MapControl = CydeNo.UIComponents.MapControl;
 
 #endregion
 

@@ -243,7 +243,7 @@ namespace CydeNo.UIProcess.ViewModels
         public async void RestoreAd(CydeNo.Services.Dto.Ads.TeaserOfferResponse ad, MapTeaserState teaserState, bool impressionTrackingToSend)
         {
             // Nothing is restored without an ad service, an ad, or an available network.
-            if (this.adService == null || ad == null || CommunicationHelper.CheckNetworkAvailability(true) != CommunicationStatus.Available)
+            if (this.adService == null || ad == null || CommunicationHelper.CheckNetworkAvailability(true) != CommunicationFailReason.None)
             {
                 return;
             }

@@ -60,7 +60,7 @@ namespace CydeNo.Services.Dto.Places
 
             // This runs even when Icon is null or empty, so the icon info is always built and set.
             PlacesIconInfo iconInfo = new PlacesIconInfo(this.Icon);
-            Extensions.ManagedIconInfo ii = iconInfo.BuildIconInfo();
+            CydeNo.Extensions.ManagedIconInfo ii = iconInfo.BuildIconInfo();
             category.SetIcon(ii);
 
             return category;

@@ -6,6 +6,7 @@ namespace CydeNo.Services.Requests.Queries
     public enum RichTextFormat
     {
         Html,
-        Plain
+        Plain,
+        PlainText = Plain
     }
 }

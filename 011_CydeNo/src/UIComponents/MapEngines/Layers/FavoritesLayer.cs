@@ -10,6 +10,7 @@ using CydeNo.Services;
 using CydeNo.Services.Entities.Place;
 using CydeNo.UIComponents.Helper;
 using CydeNo.UIComponents.InfoBubble.Data;
+using PlaceInfoBubbleData = CydeNo.UIComponents.InfoBubble.Data.PlaceInfoBubbleData;
 
 #endregion
 

@@ -12,6 +12,9 @@ namespace CydeNo.UIComponents.MapEngines.NMAA
 {
     internal static class AppLayers
     {
+        /// <summary>Holds nothing: some files import it under an alias.</summary>
+        internal static class Data { }
+
         public static FavoritesLayer FavoritesLayer { get; internal set; }
         public static Layer PinLayer { get; internal set; }
         public static Layer MapRouteLayer { get; internal set; }

@@ -202,7 +202,7 @@ namespace CydeNo.UIComponents.Venue.Helpers
                     {
                         using (var orderingFileStream = store.OpenFile(path, FileMode.Open))
                         {
-                            return orderingFileStream.DeserializeJson<Dictionary<string, string>>();
+                            return ServiceHelper.DeserializeJson<Dictionary<string, string>>(orderingFileStream);
                         }
                     }
                 }
