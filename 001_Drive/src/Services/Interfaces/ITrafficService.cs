@@ -44,14 +44,33 @@ namespace Drive.Services.Interfaces
         /// <summary>
         /// An non-recoverable error occurred.
         /// </summary>
-        ERROR = 0
+        ERROR = 0,
+
+        /// <summary>
+        /// The request itself failed.
+        /// </summary>
+        ERROR_REQUEST = 7,
+
+        /// <summary>
+        /// Traffic is asked for online.
+        /// </summary>
+        OnlineRequested = 8,
+
+        /// <summary>
+        /// Offline: traffic is not asked for.
+        /// </summary>
+        OfflineForced = 9
     };
 
     public enum TrafficErrors
     {
         DriveOffline,
         PhoneOffline,
-        NoInternet
+        NoInternet,
+        /// <summary>
+        /// No traffic data because the app is offline (the traffic presenter's name for DriveOffline).
+        /// </summary>
+        NoData = DriveOffline
     };
 
     /// <summary>
