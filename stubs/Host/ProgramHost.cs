@@ -132,7 +132,12 @@ namespace Host
         {
             var entry = Manifest(App.GetType().Assembly).Descendants().First(e => e.Name.LocalName == "BackgroundServiceAgent");
             var name = entry.Attribute("Name").Value;
-            var task = ScheduledActionService.Find(name) as ScheduledTask ?? throw new InvalidOperationException("no periodic task " + name + " registered");
+            var task = ScheduledActionService.Find(name) as ScheduledTask;
+            if (task == null)
+            {
+                output.AppendLine("agent: the program registered no periodic task " + name);
+                return null;
+            }
             var agent = (ScheduledTaskAgent)Activator.CreateInstance(Type.GetType(entry.Attribute("Type").Value + ", " + entry.Attribute("Source").Value, true));
             agent.Invoke(task);
             return agent;
