@@ -136,6 +136,66 @@ namespace EvvoLor
         /// A list of objects that the server deleted since the last syncronized time.
         /// </summary>
         public List<T> Deleted { get; set; }
+
+        /// <summary>
+        /// Copies the other response (or starts empty when it is null) for the sender.
+        /// </summary>
+        public ScbeSynchronizeResponse(object sender, ScbeResponse other)
+            : this(other)
+        {
+        }
+
+        /// <summary>
+        /// True when the synchronization did not complete.
+        /// </summary>
+        public bool IsError
+        {
+            get { return Status != ScbeResponseStatus.Completed || ErrorException != null; }
+        }
+
+        /// <summary>
+        /// The errors met, one for the response's exception when there is one.
+        /// </summary>
+        public List<ScbeResponseError> ResponseErrors
+        {
+            get
+            {
+                var errors = new List<ScbeResponseError>();
+                if (ErrorException != null)
+                {
+                    errors.Add(new ScbeResponseError { Exception = ErrorException, Message = LastErrorMessage });
+                }
+                return errors;
+            }
+        }
+
+        /// <summary>
+        /// The error message, else the message of the response's exception.
+        /// </summary>
+        public string LastErrorMessage
+        {
+            get { return ErrorMessage ?? (ErrorException == null ? null : ErrorException.Message); }
+        }
+
+        /// <summary>
+        /// The new, updated and deleted objects by client id (a later list wins).
+        /// </summary>
+        public Dictionary<string, T> ScbeDictionary
+        {
+            get
+            {
+                var all = new Dictionary<string, T>();
+                foreach (var item in New.Concat(Updated).Concat(Deleted))
+                {
+                    var scbeObject = item as EvvoLor.DataModel.ScbeObject;
+                    if (scbeObject != null && scbeObject.clientId != null)
+                    {
+                        all[scbeObject.clientId] = item;
+                    }
+                }
+                return all;
+            }
+        }
     }
 
     /// <summary>
@@ -253,5 +313,15 @@ namespace EvvoLor
         /// Errors
         /// </summary>
         public List<MelsanorMultiCreateError> Errors { get; set; }
+    }
+
+    /// <summary>
+    /// One error met while synchronizing.
+    /// </summary>
+    public class ScbeResponseError
+    {
+        public Exception Exception { get; set; }
+
+        public string Message { get; set; }
     }
 }

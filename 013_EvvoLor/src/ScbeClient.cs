@@ -2313,5 +2313,243 @@ namespace EvvoLor
         }
 
 
+
+        #region Local store, answered at once
+
+        /// <summary>
+        /// The objects of type T in the local store; deleted ones only when asked for.
+        /// </summary>
+        public List<T> RetrieveAll<T>(bool includeDeleted) where T : ScbeObject, new()
+        {
+            List<T> result = new List<T>();
+            cache.RetrieveAll<T>(new ScbeRequestHandle(), response => { if (response.Data != null) result = response.Data; }, includeDeleted ? FilterOptions.Deleted : FilterOptions.None);
+            return includeDeleted ? result : result.Where(item => !item.deleted).ToList();
+        }
+
+        /// <summary>
+        /// Retrieves all objects of type T, as a task.
+        /// </summary>
+        public Task<ScbeListResponse<T>> RetrieveAllAsync<T>() where T : ScbeObject, new()
+        {
+            var completion = new TaskCompletionSource<ScbeListResponse<T>>();
+            RetrieveAll<T>(response => completion.TrySetResult(response));
+            return completion.Task;
+        }
+
+        /// <summary>
+        /// Deletes the object, as a task.
+        /// </summary>
+        public Task<ScbeResponse> DeleteAsync<T>(T localObject) where T : ScbeObject, new()
+        {
+            var completion = new TaskCompletionSource<ScbeResponse>();
+            Delete<T>(localObject, response => completion.TrySetResult(response));
+            return completion.Task;
+        }
+
+        /// <summary>
+        /// The stored favourite place or collection with the local id, or null.
+        /// </summary>
+        public ScbeObject Retrieve(int localId)
+        {
+            return (ScbeObject)cache.LocalScbeObject<FavoritePlace>(localId) ?? cache.LocalScbeObject<Collection>(localId);
+        }
+
+        /// <summary>
+        /// Deletes the stored favourite place or collection with the local id; false when there is none or the store refuses.
+        /// </summary>
+        public bool TryDelete(int localId)
+        {
+            ScbeResponse result = null;
+            var favorite = cache.LocalScbeObject<FavoritePlace>(localId);
+            if (favorite != null)
+            {
+                Delete(favorite, response => result = response, OperationScope.LocalScope);
+            }
+            else
+            {
+                var collection = cache.LocalScbeObject<Collection>(localId);
+                if (collection != null)
+                {
+                    Delete(collection, response => result = response, OperationScope.LocalScope);
+                }
+            }
+
+            return IsCompleted(result);
+        }
+
+        /// <summary>
+        /// Deletes each of the objects from the local store.
+        /// </summary>
+        public void DeleteAll<T>(IEnumerable<T> localObjects) where T : ScbeObject, new()
+        {
+            foreach (var localObject in localObjects.Where(item => item != null).ToList())
+            {
+                Delete(localObject, null, OperationScope.LocalScope);
+            }
+        }
+
+        /// <summary>
+        /// Gives the stored collection with the local id the name and description of the one given.
+        /// </summary>
+        public bool TryUpdate(int localId, Collection collection)
+        {
+            var stored = cache.LocalScbeObject<Collection>(localId);
+            if (stored == null || collection == null)
+            {
+                return false;
+            }
+
+            stored.name = collection.name;
+            stored.description = collection.description;
+            ScbeResponse<Collection> result = null;
+            Update(stored, response => result = response, OperationScope.LocalScope);
+            return IsCompleted(result);
+        }
+
+        /// <summary>
+        /// Stores the object under the client key: it replaces the object stored under that key, or is added
+        /// as a new one. Returns the stored object, or null when the store refuses.
+        /// </summary>
+        public T InsertUpdate<T>(T localObject, string clientKey, Action<ScbeResponse<T>> callback = null) where T : ScbeObject, new()
+        {
+            ScbeResponse<T> result = null;
+            var stored = cache.LocalScbeObject<T>(clientKey);
+            localObject.clientId = clientKey;
+            if (stored != null)
+            {
+                localObject.localId = stored.localId;
+                Update(localObject, response => result = response, OperationScope.LocalScope);
+            }
+            else
+            {
+                localObject.localId = 0;
+                Register(localObject, response => result = response, OperationScope.LocalScope);
+            }
+
+            DispatchResponse<T>(result, callback);
+            return IsCompleted(result) ? result.Data : null;
+        }
+
+        /// <summary>
+        /// Makes the object a member of the collection (one collection, many members).
+        /// </summary>
+        public bool InsertObject1N<T>(T member, Collection collection) where T : ScbeObject, new()
+        {
+            ScbeResponse<T> result = null;
+            AddToCollection(collection, member, response => result = response, OperationScope.LocalScope);
+            return IsCompleted(result);
+        }
+
+        /// <summary>
+        /// Takes the member out of the collection.
+        /// </summary>
+        public bool TryUnlinkCollectionMember<T>(Collection collection, T member) where T : ScbeObject, new()
+        {
+            ScbeResponse<T> result = null;
+            RemoveFromCollection(collection, member, response => result = response, OperationScope.LocalScope);
+            return IsCompleted(result);
+        }
+
+        /// <summary>
+        /// Deletes every collection of the user from the local store.
+        /// </summary>
+        public void TryDeleteAllMyCollection()
+        {
+            DeleteAll(RetrieveAll<Collection>(false));
+        }
+
+        /// <summary>
+        /// Takes every member of type T out of every collection.
+        /// </summary>
+        public void TryUnlinkAllCollectionMembers<T>() where T : ScbeObject, new()
+        {
+            foreach (var collection in RetrieveAll<Collection>(true))
+            {
+                foreach (var member in cache.RetrieveCollectionMembers<T>(collection))
+                {
+                    TryUnlinkCollectionMember(collection, member);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes every favourite place out of all the collections it is a member of.
+        /// </summary>
+        public void TryUnlinkAllFavoritePlacesMemberships()
+        {
+            foreach (var favorite in RetrieveAll<FavoritePlace>(true))
+            {
+                foreach (var collection in cache.RetrieveCollections(favorite))
+                {
+                    TryUnlinkCollectionMember(collection, favorite);
+                }
+            }
+        }
+
+        /// <summary>
+        /// False when two stored favourite places share a client key.
+        /// </summary>
+        public bool IsFavoritePlaceKeyUnique()
+        {
+            return cache.Count<FavoritePlace>(FilterOptions.Deleted) == RetrieveAll<FavoritePlace>(true).Count;
+        }
+
+        /// <summary>
+        /// When an object of type T was last changed (its newest update or creation time), or DateTime.MinValue when there is none.
+        /// </summary>
+        public DateTime RetrieveLatestTimeStamp<T>() where T : ScbeObject, new()
+        {
+            var objects = RetrieveAll<T>(true);
+            if (objects.Count == 0)
+            {
+                return DateTime.MinValue;
+            }
+
+            long newest = objects.Max(item => Math.Max(item.updatedTime, item.createdTime));
+            return new DateTime(newest * 10000 + 621355968000000000, DateTimeKind.Utc);
+        }
+
+        /// <summary>
+        /// Starts a change of the local store from its rows: objects kept in memory are read again.
+        /// </summary>
+        public void BeginUpdateDataStore()
+        {
+            cache.ClearCache();
+        }
+
+        /// <summary>
+        /// Forgets when objects of type T were last synchronized, so the next sync fetches them all.
+        /// </summary>
+        public void ResetSyncTime<T>() where T : ScbeObject, new()
+        {
+            UpdateLastSyncTimeLocal<T>(0);
+        }
+
+        /// <summary>
+        /// Forgets when favourite places and collections were last synchronized and the objects kept in memory.
+        /// </summary>
+        public void ClearSync()
+        {
+            ResetSyncTime<FavoritePlace>();
+            ResetSyncTime<Collection>();
+            cache.ClearCache();
+        }
+
+        /// <summary>
+        /// Synchronizes the objects of type T, as a task.
+        /// </summary>
+        public Task<ScbeSynchronizeResponse<T>> SynchronizeAsync<T>(bool refreshAccessTokenIfNeeded) where T : ScbeObject, new()
+        {
+            var completion = new TaskCompletionSource<ScbeSynchronizeResponse<T>>();
+            Synchronize<T>(response => completion.TrySetResult(response));
+            return completion.Task;
+        }
+
+        private static bool IsCompleted(ScbeResponse response)
+        {
+            return response != null && response.Status == ScbeResponseStatus.Completed;
+        }
+
+        #endregion
     }
 }

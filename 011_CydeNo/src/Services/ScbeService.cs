@@ -106,6 +106,13 @@ namespace CydeNo.Services
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        // The decompiled pieces read the events' delegates under these names.
+        private EventHandler<ScbeResultArgs> sw { get { return FavoritesRemoved; } }
+        private ScbeResultHandler ta { get { return FavoritesUpdated; } }
+        private EventHandler<ScbeResultArgs> tn { get { return CollectionsRemoved; } }
+        private ScbeResultHandler tg { get { return CollectionsUpdated; } }
+        private PropertyChangedEventHandler tq { get { return PropertyChanged; } }
+
         #endregion
 
         #region Properties

@@ -13,6 +13,14 @@ namespace EvvoLor.DataModel
     public class Collection : ScbeObject
     {
         /// <summary>
+        /// When the collection was last changed: its update time (Unix milliseconds) as a date.
+        /// </summary>
+        public System.DateTime modifiedTime
+        {
+            get { return new System.DateTime(updatedTime * 10000 + 621355968000000000, System.DateTimeKind.Utc); }
+        }
+
+        /// <summary>
         /// This hides the base deleted to make it a DataMember; storage and notifications stay in
         /// the base. A false value is omitted because of EmitDefaultValue = false.
         /// </summary>

@@ -10,5 +10,12 @@ namespace EvvoLor.DataModel
 
     public class FavoritePlace : Place
     {
+        /// <summary>
+        /// A copy of the place's data that is not stored yet (no local or client id).
+        /// </summary>
+        public object Clone()
+        {
+            return EvvoLor.JsonConverter.ScbeJsonConverter.Deserialize<FavoritePlace>(EvvoLor.JsonConverter.ScbeJsonConverter.Serialize(this));
+        }
     }
 }

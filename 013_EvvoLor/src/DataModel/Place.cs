@@ -28,6 +28,12 @@ namespace EvvoLor.DataModel
             }
         }
 
+        /// <summary>
+        /// The place's state on the server; 1 marks a deleted place. Written only when set.
+        /// </summary>
+        [DataMember(EmitDefaultValue = false)]
+        public int status { get; set; }
+
         private string _placesId;
         [DataMember(EmitDefaultValue = false)]
         public string placesId

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using CydeNo.Services.Entities.Place;
 using System.Runtime.CompilerServices;
 
 namespace CydeNo.Services.Entities
@@ -17,7 +19,29 @@ namespace CydeNo.Services.Entities
         public event PropertyChangedEventHandler PropertyChanged;
         #endregion
 
+        /// <summary>
+        /// Creates an empty collection.
+        /// </summary>
+        public Collection()
+        {
+        }
+
+        /// <summary>
+        /// Creates the collection with its name, its favourites (a new list when null) and its id.
+        /// </summary>
+        public Collection(string name, List<SearchResult> favorites, int id)
+        {
+            this.name = name;
+            Favorites = favorites ?? new List<SearchResult>();
+            Id = id;
+        }
+
         #region Properties
+        /// <summary>
+        /// The favourites in the collection.
+        /// </summary>
+        public List<SearchResult> Favorites { get; set; }
+
         
 
         /// <summary>
