@@ -2327,26 +2327,6 @@ namespace EvvoLor
         }
 
         /// <summary>
-        /// Retrieves all objects of type T, as a task.
-        /// </summary>
-        public Task<ScbeListResponse<T>> RetrieveAllAsync<T>() where T : ScbeObject, new()
-        {
-            var completion = new TaskCompletionSource<ScbeListResponse<T>>();
-            RetrieveAll<T>(response => completion.TrySetResult(response));
-            return completion.Task;
-        }
-
-        /// <summary>
-        /// Deletes the object, as a task.
-        /// </summary>
-        public Task<ScbeResponse> DeleteAsync<T>(T localObject) where T : ScbeObject, new()
-        {
-            var completion = new TaskCompletionSource<ScbeResponse>();
-            Delete<T>(localObject, response => completion.TrySetResult(response));
-            return completion.Task;
-        }
-
-        /// <summary>
         /// The stored favourite place or collection with the local id, or null.
         /// </summary>
         public ScbeObject Retrieve(int localId)
@@ -2428,6 +2408,24 @@ namespace EvvoLor
 
             DispatchResponse<T>(result, callback);
             return IsCompleted(result) ? result.Data : null;
+        }
+
+        /// <summary>
+        /// Adds the new favourite place or collection to the local store.
+        /// </summary>
+        public bool TryAdd(ScbeObject localObject)
+        {
+            ScbeResponse result = null;
+            if (localObject is FavoritePlace)
+            {
+                Register((FavoritePlace)localObject, response => result = response, OperationScope.LocalScope);
+            }
+            else if (localObject is Collection)
+            {
+                Register((Collection)localObject, response => result = response, OperationScope.LocalScope);
+            }
+
+            return IsCompleted(result);
         }
 
         /// <summary>
@@ -2533,16 +2531,6 @@ namespace EvvoLor
             ResetSyncTime<FavoritePlace>();
             ResetSyncTime<Collection>();
             cache.ClearCache();
-        }
-
-        /// <summary>
-        /// Synchronizes the objects of type T, as a task.
-        /// </summary>
-        public Task<ScbeSynchronizeResponse<T>> SynchronizeAsync<T>(bool refreshAccessTokenIfNeeded) where T : ScbeObject, new()
-        {
-            var completion = new TaskCompletionSource<ScbeSynchronizeResponse<T>>();
-            Synchronize<T>(response => completion.TrySetResult(response));
-            return completion.Task;
         }
 
         private static bool IsCompleted(ScbeResponse response)

@@ -78,6 +78,14 @@ namespace CydeNo.Services
         public string ErrorMessage { get; set; }
 
         /// <summary>
+        /// The favourites the result carries; empty when it carries none.
+        /// </summary>
+        public System.Collections.Generic.IList<Entities.Place.SearchResult> FavoritesList
+        {
+            get { return data as System.Collections.Generic.IList<Entities.Place.SearchResult> ?? new System.Collections.Generic.List<Entities.Place.SearchResult>(); }
+        }
+
+        /// <summary>
         /// Set when the local store is found inconsistent, so the caller may build it anew.
         /// </summary>
         public bool TryRecreateDatabase { get; set; }

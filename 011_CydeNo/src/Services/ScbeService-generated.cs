@@ -23,6 +23,7 @@ using System.Device.Location;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Collections.Concurrent;
+using GeoCoordinate = System.Device.Location.GeoCoordinate;
 using EvvoLor.DataModel;
 using EvvoLor.Core;
 using System.Runtime.Serialization.Json;
@@ -764,7 +765,7 @@ namespace CydeNo.Services
                 {
                     try
                     {
-	                    UpdateScbeClient(account.AccessToken, account.Pid.ToString("x"), valuesUpdateCallback);
+	                    UpdateScbeClient(account.Token, account.UserId, valuesUpdateCallback);
 	                    SynchronizeCollectionsDictAsync(true, false);
                     }
                     catch (Exception exc)

@@ -213,7 +213,7 @@ namespace CydeNo.Services
                     favPlace.location.boundingBox.topLeft != null &&
                     favPlace.location.boundingBox.bottomRight != null)
                 {
-                    searchRes.BoundingBox = HERE.Common.Helper.CreateBoundingRectangle(
+                    searchRes.BoundingBox = Helper.CreateBoundingRectangle(
                             favPlace.location.boundingBox.topLeft.latitude,
                             favPlace.location.boundingBox.topLeft.longitude,
                             favPlace.location.boundingBox.bottomRight.latitude,
@@ -346,13 +346,22 @@ namespace CydeNo.Services
             return ScbeClient.LocalScbeObject<EvvoLor.DataModel.Collection>(collection.Id);
         }
 
-        private async Task<bool> SyncWhenReady(bool forceListUpdate)
+        private async Task<int> SyncWhenReady(bool forceListUpdate = false)
         {
             // Reuses an ongoing sync instead of starting a second one in parallel.
             if (lastSyncTask != null)
-                return await lastSyncTask;
+                return await lastSyncTask ? 0 : 1;
 
-            return await Sync(forceListUpdate);
+            // Sync answers true when it failed; callers get 1 for a successful sync.
+            lastSyncTask = Sync(forceListUpdate);
+            bool failed = await lastSyncTask;
+            lastSyncTask = null;
+            var completed = ScbeOngoingSynchronizationCompleted;
+            if (completed != null)
+            {
+                completed(this, !failed);
+            }
+            return failed ? 0 : 1;
         }
 
         private async Task<bool> Sync(bool forceListUpdate)
@@ -371,7 +380,7 @@ namespace CydeNo.Services
                 // re-signs-in when a local account exists but is no longer authorized.
                 if (true == TryRefreshChinaAccount)
                 {
-                    if (null != ChinaLocalAccount && ChinaLocalAccount.Status != AccountTokenStatus.Authorized)
+                    if (null != ChinaLocalAccount && string.IsNullOrEmpty(ChinaLocalAccount.Token))
                     {
                         await InitChinaVariantScbe();
                     }
@@ -600,7 +609,7 @@ namespace CydeNo.Services
                 ScbeClient.UserId = null;
                 // An authorized cached account is reused without a network call; otherwise a
                 // silent sign-in is tried and the user stays null if it fails.
-                if (ChinaLocalAccount != null && ChinaLocalAccount.Status == AccountTokenStatus.Authorized)
+                if (ChinaLocalAccount != null && !string.IsNullOrEmpty(ChinaLocalAccount.Token))
                 {
                     // when we have award local account
                     ScbeClient.UserId = ChinaLocalAccount.UserId;
@@ -609,7 +618,7 @@ namespace CydeNo.Services
                 else
                 {
                     // when both the app and SCBE launched, SCBE will pick the UserId first
-                    ChinaLocalAccount = await HERE.Account.Phone.AccountManager.AccountService.SilentSignInAsync();
+                    ChinaLocalAccount = await HERE.Account.Phone.AccountManager.AccountService.SilentSignInAsync(CancellationToken.None);
                     if (null != ChinaLocalAccount)
                     {
                         ScbeClient.UserId = ChinaLocalAccount.UserId;

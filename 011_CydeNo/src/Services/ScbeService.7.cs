@@ -12,6 +12,7 @@ using CydeNo.Services.Entities;
 using CydeNo.Services.Entities.Place;
 using EvvoLor;
 using EvvoLor.DataModel;
+using Collection = CydeNo.Services.Entities.Collection;
 
 namespace CydeNo.Services
 {

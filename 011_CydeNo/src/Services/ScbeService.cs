@@ -17,6 +17,7 @@ namespace CydeNo.Services
     using CydeNo.Services.Entities.Place;
     using CydeNo.Services.Entities.Positioning;
     using EvvoLor;
+    using EvvoLor.Async;
     using EvvoLor.DataModel;
     using DataModel = EvvoLor.DataModel;
 
@@ -528,7 +529,7 @@ namespace CydeNo.Services
                 }
                 else
                 {
-                    IList<SearchResult> list = await this.RetrieveAllFavoritesTask(true);
+                    IList<SearchResult> list = (await this.RetrieveAllFavoritesTask(true)).ReturnValue as IList<SearchResult>;
                     // This cast assumes the retrieved list is a List<SearchResult>. Any exception
                     // here, including a failed cast, leaves returnCollection empty.
                     returnCollection = (List<SearchResult>)list;
@@ -558,6 +559,7 @@ namespace CydeNo.Services
         /// </summary>
         public async void Synchronize(bool ignoreAutoSyncProperty)
         {
+            this.ignoreAutoSyncProperty = ignoreAutoSyncProperty;
             // fallback
             if (ScbeClient == null)
             {

@@ -111,6 +111,14 @@ namespace EvvoLor.Async
             return response;
         }
 
+        /// <summary>
+        /// Synchronizes the objects of type T.
+        /// </summary>
+        public static Task<ScbeSynchronizeResponse<T>> SynchronizeAsync<T>(this ScbeClient client, bool refreshAccessTokenIfNeeded) where T : ScbeObject, new()
+        {
+            return client.SynchronizeAsync<T>();
+        }
+
         public static async Task<ScbeNotificationResponse> RequestNotificationsAsync(this ScbeClient client,
             string appChannelName, string emailAddress, string language, string phone)
         {

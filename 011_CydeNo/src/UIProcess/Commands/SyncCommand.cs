@@ -64,7 +64,7 @@ namespace CydeNo.UIProcess.Commands
             this.model.IsSyncing = true;
             this.model.IsManualSync = true;
             // Collections are included in this user-started sync.
-            ScbeService.Current.Synchronize(synchronizeCollections: true);
+            ScbeService.Current.Synchronize(ignoreAutoSyncProperty: true);
         }
     }
 }

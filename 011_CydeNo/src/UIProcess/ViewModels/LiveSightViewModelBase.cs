@@ -60,7 +60,7 @@ namespace CydeNo.UIProcess.ViewModels
         /// NavigateToPlaceCommand instance for this object.
         /// </summary>
         private readonly NavigateToPlaceCommand command =
-            new NavigateToPlaceCommand(AnalyticsService.ActionContext.ar, locateMe: true, isBeingUsedForArMapMarkers: true);
+            new NavigateToPlaceCommand(AnalyticsService.ActionContext.ar);
 
         /// <summary>
         /// The live sight stopped events.  This is a collection of functions that are subscribed to when live sight is accessed from this object.
@@ -1330,7 +1330,7 @@ namespace CydeNo.UIProcess.ViewModels
 
             if (this.HasPlacesResults && !AppLayers.PinLayer.MapObjects.Any())
             {
-                PlacesHelper.ShowSearchResultsOnMap(this.PlacesResults, resetCenter: false, updateDistance: false, fitToViewPort: true);
+                PlacesHelper.ShowSearchResultsOnMap(this.PlacesResults, zoomToFirstSearchResult: false, onePinOpen: false);
             }
             AppLayers.PinLayer.IsVisible = true;
         }
