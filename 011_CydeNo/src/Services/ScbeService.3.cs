@@ -98,7 +98,7 @@ namespace CydeNo.Services
             var syncRes = false;
             try
             {
-                syncRes = await SyncWhenReady(mustSignIn);
+                syncRes = await SyncWhenReady(mustSignIn) == 1;
             }
             catch (TaskCanceledException)
             { }

@@ -293,7 +293,7 @@ namespace CydeNo.Services
                 bool silentSignInSuccessful = false;
                 try
                 {
-                    await _silentSignInExecutor.ExecuteAsync((ct) => AccountService.SilentSignInAsync());
+                    await _silentSignInExecutor.ExecuteAsync((ct) => AccountService.SilentSignInAsync(ct));
                     silentSignInSuccessful = true;
                 }
                 catch (Exception)

@@ -22,6 +22,11 @@ namespace CydeNo.Services
         /// </summary>
         private event EventHandler<bool> ScbeOngoingSynchronizationCompleted;
 
+        /// <summary>
+        /// Raised when a change of the collections is about to be synchronized.
+        /// </summary>
+        public event ScbeResultHandler CollectionsSynchronizing;
+
         private Task<bool> lastSyncTask;
         private bool ignoreAutoSyncProperty;
         private DateTime collectionListTimeStamp;

@@ -113,6 +113,14 @@ namespace CydeNo.Services
         private EventHandler<ScbeResultArgs> tn { get { return CollectionsRemoved; } }
         private ScbeResultHandler tg { get { return CollectionsUpdated; } }
         private PropertyChangedEventHandler tq { get { return PropertyChanged; } }
+        private ScbeResultHandler favoritesRetrievedAction { get { return FavoritesUpdated; } }
+        private ScbeResultHandler collectionsUpdatedAction { get { return CollectionsUpdated; } }
+        private ScbeResultHandler CollectionContentChanged { get { return CollectionChanged; } }
+        private ScbeResultHandler CollectionsChanged { get { return CollectionChanged; } }
+        private ScbeResultHandler RenameCollectionCompleted { get { return CollectionRenamed; } }
+        private ScbeResultHandler AddToCollectionCompleted { get { return AddedToCollection; } }
+        private ScbeResultHandler UpdateCollectionsCompleted { get { return CollectionsUpdated; } }
+        private ScbeResultHandler RemoveFromCollectionCompleted { get { return RemovedFromCollection; } }
 
         #endregion
 
