@@ -17,6 +17,7 @@ namespace CydeNo.Services
     using CydeNo.Services.Entities.Place;
     using CydeNo.Services.Entities.Positioning;
     using EvvoLor;
+    using EvvoLor.Async;
     using EvvoLor.DataModel;
     using DataModel = EvvoLor.DataModel;
 
@@ -105,6 +106,21 @@ namespace CydeNo.Services
         public event ScbeResultHandler Synchronized;
 
         public event PropertyChangedEventHandler PropertyChanged;
+
+        // The decompiled pieces read the events' delegates under these names.
+        private EventHandler<ScbeResultArgs> sw { get { return FavoritesRemoved; } }
+        private ScbeResultHandler ta { get { return FavoritesUpdated; } }
+        private EventHandler<ScbeResultArgs> tn { get { return CollectionsRemoved; } }
+        private ScbeResultHandler tg { get { return CollectionsUpdated; } }
+        private PropertyChangedEventHandler tq { get { return PropertyChanged; } }
+        private ScbeResultHandler favoritesRetrievedAction { get { return FavoritesUpdated; } }
+        private ScbeResultHandler collectionsUpdatedAction { get { return CollectionsUpdated; } }
+        private ScbeResultHandler CollectionContentChanged { get { return CollectionChanged; } }
+        private ScbeResultHandler CollectionsChanged { get { return CollectionChanged; } }
+        private ScbeResultHandler RenameCollectionCompleted { get { return CollectionRenamed; } }
+        private ScbeResultHandler AddToCollectionCompleted { get { return AddedToCollection; } }
+        private ScbeResultHandler UpdateCollectionsCompleted { get { return CollectionsUpdated; } }
+        private ScbeResultHandler RemoveFromCollectionCompleted { get { return RemovedFromCollection; } }
 
         #endregion
 
@@ -521,7 +537,7 @@ namespace CydeNo.Services
                 }
                 else
                 {
-                    IList<SearchResult> list = await this.RetrieveAllFavoritesTask(true);
+                    IList<SearchResult> list = (await this.RetrieveAllFavoritesTask(true)).ReturnValue as IList<SearchResult>;
                     // This cast assumes the retrieved list is a List<SearchResult>. Any exception
                     // here, including a failed cast, leaves returnCollection empty.
                     returnCollection = (List<SearchResult>)list;
@@ -551,6 +567,7 @@ namespace CydeNo.Services
         /// </summary>
         public async void Synchronize(bool ignoreAutoSyncProperty)
         {
+            this.ignoreAutoSyncProperty = ignoreAutoSyncProperty;
             // fallback
             if (ScbeClient == null)
             {
