@@ -173,13 +173,18 @@ namespace Nokia.CALTATO
             var page = found.Skip(Offset).Take((int)Count).Select(p => (IDiscoveryResult)new DiscoveryPlaceResult
             {
                 Title = p.Name, RefId = World.Places.IndexOf(p).ToString(), Url = "place:" + World.Places.IndexOf(p),
-                Vicinity = p.Street + " " + p.House + ", " + p.City, GeoCoordinate = p.Coordinates,
+                Vicinity = p.Street + " " + p.House + ", " + p.City, GeoCoordinate = p.Coordinates, BoundingBox = GeoRect.Around(new[] { p.Coordinates }),
                 Distance = center == null ? (double?)null : center.DistanceTo(p.Coordinates), Category = Categories.Of(p.Category)
             }).ToList();
             var args = new DiscoveryEventArgs
             {
                 ResultStatus = found.Count == 0 ? ResultStatusCode.NotFound : ResultStatusCode.Ok, Results = page,
-                ResultsContext = new DiscoveryResultContext { Title = QueryString, GeoCoordinate = center == null ? null : new GeoCoordinates(center.Latitude, center.Longitude) }
+                ResultsContext = new DiscoveryResultContext
+                {
+                    Title = QueryString, GeoCoordinate = center == null ? null : new GeoCoordinates(center.Latitude, center.Longitude),
+                    // the area of the center and the results shown
+                    BoundingBox = GeoRect.Around(page.Select(r => (IGeoCoordinates)((DiscoveryPlaceResult)r).GeoCoordinate).Concat(center == null ? new IGeoCoordinates[0] : new[] { center })) ?? new GeoRect()
+                }
             };
             if (Offset + page.Count < found.Count)
                 args.NextPageRequest = new DiscoveryRequest { QueryString = QueryString, CategoryFilter = CategoryFilter, Type = Type, LocationContext = LocationContext, RequestParameters = RequestParameters, Offset = Offset + page.Count };
@@ -340,7 +345,7 @@ namespace Nokia.CALTATO
             var details = new PlaceDetails
             {
                 Id = i.ToString(), Name = p.Name, ViewUri = "place:" + i,
-                Location = new PlaceLocation { Id = i.ToString(), Label = p.Name, GeoCoordinate = p.Coordinates, Address = new Address(p) },
+                Location = new PlaceLocation { Id = i.ToString(), Label = p.Name, GeoCoordinate = p.Coordinates, BoundingBox = GeoRect.Around(new[] { p.Coordinates }), Address = new Address(p) },
                 Categories = new List<ICategory> { Categories.Of(p.Category) }, ContactDetails = new List<IContactDetail>(),
                 Attributes = new List<IPlaceAttribute>(), AlternativeNames = new Dictionary<string, IReadOnlyList<string>>(),
                 Ratings = new Ratings(), Images = empty(MediaCollectionType.MediaCollectionTypeImage), Reviews = empty(MediaCollectionType.MediaCollectionTypeReview),
