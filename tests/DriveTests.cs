@@ -6,9 +6,15 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Drive;
 using Drive.Entities;
+using Drive.Factories;
+using Drive.Model;
 using Drive.ProtocolHandlers;
 using Drive.Services;
+using Drive.Services.Interfaces;
+using Drive.Services.Settings;
+using HERE.Account.Phone;
 using Drive.Utils;
 using Xunit;
 
@@ -161,6 +167,84 @@ namespace Tests
             Assert.Equal("22" + MeasureHelper.UNIT_MILESPERHOUR, MeasureHelper.GetReadableSpeed(10, false));
             Assert.Equal("45", MeasureHelper.GetReadableElapsedTime(45).Value);
             Assert.Equal("1:05", MeasureHelper.GetReadableTimeToDestination(3900).Value);
+        }
+    }
+    /// <summary>
+    /// Where a launch URI takes the program: the app's URI mapper with its own settings services.
+    /// </summary>
+    [Collection("IsolatedStorage")]
+    public class DriveUriMapperTests : IDisposable
+    {
+        private const string DriveTo = "/Protocol?encodedLaunchUri=";
+        private readonly string store = Path.Combine(Path.GetTempPath(), "drive-uri-" + Guid.NewGuid().ToString("N"));
+        private readonly ServiceFactory services = new ServiceFactory();
+        private readonly IAppSettingsService appSettings;
+        private readonly UriMapper mapper;
+
+        public DriveUriMapperTests()
+        {
+            Environment.SetEnvironmentVariable("PHONE_ISOLATED_STORAGE", store);
+            ApplicationContext.Services = services;
+            ApplicationContext.Nmaa = new NmaaFactory();
+            AccountManager.InitializeDisabled();
+            // Offline (as stored), the commute feature's availability needs no position.
+            services.Storage.AddOrUpdateValue("online", false);
+            appSettings = services.AppSettings;
+            var guidanceSettings = new GuidanceSettingsService(services.Storage, null, null) { NeedsWorkaroundVoiceUpdate = false };
+            var myRouteAvailability = new MyRouteAvailabilityService(null, appSettings, services.NetworkInfo, ApplicationContext.Nmaa.GetMyRoute());
+            // The regional licence feature is off in Features.xml, so no licence service is asked.
+            mapper = new UriMapper(appSettings, ApplicationModel.Instance, guidanceSettings, null, myRouteAvailability);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(store, true);
+        }
+
+        private string Map(string launchUri)
+        {
+            return mapper.MapUri(new Uri(DriveTo + Uri.EscapeDataString(launchUri), UriKind.Relative)).OriginalString;
+        }
+
+        private void FirstUseDone()
+        {
+            appSettings.FTUNavigationLicenseShown = true;
+            appSettings.FTUVoiceDownloadDone = true;
+            appSettings.MyRouteFTUIntroDone = appSettings.MyRouteFTUSetupDone = appSettings.MyRouteFTUPinToStartDone = true;
+        }
+
+        [Fact]
+        public void DriveToCoordinatesOpenTheRoutePreviewThatCalculatesAtOnce()
+        {
+            FirstUseDone();
+
+            var page = Map("ms-drive-to:?destination.latitude=52.5163&destination.longitude=13.3777");
+
+            Assert.StartsWith("/Pages/RoutePlannerPage.xaml?", page);
+            Assert.Contains("forceRouteCalculation=true", page);
+            Assert.Contains("destination.latitude=52.5163", page);
+            Assert.Equal(page, ApplicationModel.Instance.CurrentPageUri.OriginalString);
+        }
+
+        [Fact]
+        public void LatitudeOutOfRangeOpensTheErrorPageNamingIt()
+        {
+            FirstUseDone();
+
+            var page = Map("ms-drive-to:?destination.latitude=95&destination.longitude=13.4");
+
+            Assert.StartsWith("/Pages/ErrorPage.xaml?", page);
+            Assert.Contains("destination.latitude", page);
+        }
+
+        [Fact]
+        public void FirstUseShowsTheLicenceBeforeTheDestination()
+        {
+            appSettings.FTUNavigationLicenseShown = false;
+
+            var page = Map("ms-drive-to:?destination.latitude=52.5163&destination.longitude=13.3777");
+
+            Assert.StartsWith("/Pages/FTU/LicensePage.xaml", page);
         }
     }
 }
