@@ -198,6 +198,8 @@ namespace Tests
 
         public void Dispose()
         {
+            // The settings stay loaded in the process: back to online, their default.
+            services.Storage.AddOrUpdateValue("online", true);
             Directory.Delete(store, true);
         }
 

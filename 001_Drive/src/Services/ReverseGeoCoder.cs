@@ -23,7 +23,8 @@ namespace Drive.Services
         public async Task<ReverseGeoCodeResult> ReverseGeoCode(
             GeoCoordinate geoCoordinates,
             ReverseGeocodingMode mode,
-            int onlineTimeoutMs = 10000)
+            int onlineTimeoutMs = 10000,
+            int regionLimitInMeters = 0)
         {
             // OnlineOffline starts with the online search; OfflineOnline starts offline and may
             // retry online below.
@@ -39,6 +40,11 @@ namespace Drive.Services
                 result.Error != FinderError.RequestFailedNotAuthenticated)
             {
                 result = await DoReverseGeoCode(geoCoordinates, true, onlineTimeoutMs);
+            }
+
+            if (regionLimitInMeters > 0 && result.Destination != null && result.Destination.Position.GetDistanceTo(geoCoordinates) > regionLimitInMeters)
+            {
+                result.ClearDestination();
             }
 
             return result;

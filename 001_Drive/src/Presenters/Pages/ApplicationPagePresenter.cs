@@ -13,6 +13,16 @@ namespace Drive.Presenters.Pages
             get { return page; }
         }
 
+        private static readonly ApplicationContext applicationContext = new ApplicationContext();
+
+        /// <summary>
+        /// The application's context; its static members are reached through this name as well.
+        /// </summary>
+        protected ApplicationContext ApplicationContext
+        {
+            get { return applicationContext; }
+        }
+
         /// <summary>
         /// The page must be stored before Setup runs, so that Setup can read Page.
         /// </summary>

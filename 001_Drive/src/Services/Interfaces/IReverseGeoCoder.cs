@@ -15,9 +15,10 @@ namespace Drive.Services.Interfaces
     {
         /// <summary>
         /// The default online timeout is 10 * 1000 = 10000 ms, which is 10 seconds. The mode sets
-        /// the order in which offline and online lookup are tried.
+        /// the order in which offline and online lookup are tried. With a region limit, a place
+        /// found farther away than that counts as none found.
         /// </summary>
-        Task<ReverseGeoCodeResult> ReverseGeoCode(GeoCoordinate geoCoordinates, ReverseGeocodingMode mode, int onlineTimeoutMs = 10 * 1000);
+        Task<ReverseGeoCodeResult> ReverseGeoCode(GeoCoordinate geoCoordinates, ReverseGeocodingMode mode, int onlineTimeoutMs = 10 * 1000, int regionLimitInMeters = 0);
 
         void CancelAll();
     }

@@ -25,5 +25,13 @@ namespace Drive.Services.Interfaces
         public FinderError Error { get; private set; }
 
         public Destination Destination { get; private set; }
+
+        /// <summary>
+        /// Makes the result one that found nothing (the place found lies outside the region asked for).
+        /// </summary>
+        internal void ClearDestination()
+        {
+            Destination = null;
+        }
     }
 }
