@@ -30,7 +30,7 @@ namespace Drive.Controls
     /// <summary>
     /// Drive's Map Control.
     /// </summary>
-    public partial class RichMap : DrawerControl, IRichMap
+    public partial class RichMap : DrawerControl, IRichMap, IDragObserver
     {
         #region Constants
 
