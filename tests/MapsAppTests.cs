@@ -1,11 +1,19 @@
 using System;
+using System.Device.Location;
+using System.Net;
+using System.Threading.Tasks;
+using System.Windows;
 using CydeNo.Navigation.Mapper.Protocol;
+using CydeNo.Services;
+using CydeNo.Services.Entities.Place;
+using Microsoft.Phone.Maps.Controls;
+using Microsoft.Phone.Shell;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// The maps app's protocol links, as other apps launch it, mapped to its pages.
+    /// The maps app's protocol links, as other apps launch it, mapped to its pages; its place search.
     /// </summary>
     public class MapsAppTests
     {
@@ -24,6 +32,42 @@ namespace Tests
         public void ProtocolLinksOpenTheirPages(string link, string page)
         {
             Assert.Equal(page, Resolve(link));
+        }
+
+        /// <summary>Search over the place file: a match comes back as search results, no match as a failed result.</summary>
+        [Fact]
+        public async Task SearchFindsThePlaceByNameAndReportsNoMatchAsNotFound()
+        {
+            var service = UiThread.Default.Invoke(() =>
+            {
+                if (Application.Current == null) new Application();
+                if (PhoneApplicationService.Current == null) new PhoneApplicationService();
+                var s = new PlaceService();
+                s.StartService(null);
+                return s;
+            });
+            var berlin = new LocationRectangle(52.6, 13.3, 52.4, 13.5);
+            var found = await Search(service, "brandenburg gate", berlin);
+            var none = await Search(service, "no such place", berlin);
+
+            var place = Assert.Single((SearchResult[])found.Result);
+            Assert.Equal("Brandenburg Gate", place.Title);
+            Assert.Equal(new GeoCoordinate(52.516275, 13.377704), place.Location);
+            Assert.True(none.Failed);
+            Assert.Equal(HttpStatusCode.NotFound, none.StatusCode);
+        }
+
+        private static async Task<CommunicationResultArgs> Search(PlaceService service, string query, LocationRectangle bbox)
+        {
+            var handle = Guid.NewGuid();
+            var result = new TaskCompletionSource<CommunicationResultArgs>();
+            CommunicationResultHandler handler = (s, e) => { if (e.RequestTicket == handle) result.TrySetResult(e); };
+            service.ResultReceived += handler;
+            service.GetSearchPlaces(handle, query, null, bbox, null);
+            var args = await result.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            service.ResultReceived -= handler;
+            Assert.Equal(CommunicationRequestType.GetSearchPlaces, args.RequestType);
+            return args;
         }
     }
 }
