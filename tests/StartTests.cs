@@ -11,7 +11,7 @@ namespace Tests
     [Collection("IsolatedStorage")]
     public class StartTests
     {
-        [Fact(Skip = "Drive.App is not in main's build yet (001 keeps App.xaml.cs out)")]
+        [Fact]
         public void StartsAtFirstUseThenAtTheMapPageWhereBackCloses()
         {
             Environment.SetEnvironmentVariable("PHONE_ISOLATED_STORAGE", Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N")));
