@@ -14,6 +14,7 @@ namespace Drive.Controls
     {
         private readonly TextBlock titleText = new TextBlock();
         private readonly ScrollViewer scrollViewer = new ScrollViewer();
+        private readonly ContentPresenter body = new ContentPresenter();
         private readonly ScrollButtonsBar scrollButtons = new ScrollButtonsBar();
 
         public ScrollableContainer()
@@ -27,7 +28,7 @@ namespace Drive.Controls
             layout.Children.Add(scrollViewer);
             layout.Children.Add(scrollButtons);
             Content = layout;
-            scrollButtons.ConnectTo(scrollViewer);
+            scrollViewer.Content = body;
         }
 
         /// <summary>
@@ -35,8 +36,13 @@ namespace Drive.Controls
         /// </summary>
         public UIElement Body
         {
-            get { return scrollViewer.Content as UIElement; }
-            set { scrollViewer.Content = value; }
+            get { return body.Content as UIElement; }
+            set
+            {
+                // The scroll buttons measure the body's items, so they connect once it is there.
+                body.Content = value;
+                scrollButtons.ConnectTo(scrollViewer);
+            }
         }
 
         public string Title

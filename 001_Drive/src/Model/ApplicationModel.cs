@@ -35,11 +35,31 @@ namespace Drive.Model
         private ApplicationModel()
         {
             FTUSelectedVoice = -1;
+            CommuteEditInfo = new CommuteEditInfo();
         }
 
         public Destination[] CurrentDestinations { get; set; }
         public GeoCoordinate LastKnownMapCenter { get; set; }
-        public Destination SelectedDestination { get; set; }
+
+        /// <summary>
+        /// The current destination at the selected index (null when there is none); setting one
+        /// makes it the only current destination.
+        /// </summary>
+        public Destination SelectedDestination
+        {
+            get
+            {
+                var destinations = CurrentDestinations;
+                return destinations != null && SelectedDestinationIndex >= 0 && SelectedDestinationIndex < destinations.Length
+                    ? destinations[SelectedDestinationIndex] : null;
+            }
+            set
+            {
+                CurrentDestinations = value == null ? null : new[] { value };
+                SelectedDestinationIndex = 0;
+            }
+        }
+
         public string SearchTerm { get; set; }
         public int SelectedDestinationIndex { get; set; }
         public bool SimulateGuidance { get; set; }
@@ -83,7 +103,6 @@ namespace Drive.Model
         public void LoadStateFrom(IDictionary<string, object> state)
         {
             CurrentDestinations = FwUtils.LoadValueFrom<Destination[]>(state, "Model.CurrentDestinations");
-            SelectedDestination = FwUtils.LoadValueFrom<Destination>(state, "Model.SelectedDestination");
             SelectedDestinationIndex = FwUtils.LoadValueFrom<int>(state, "Model.SelectedDestinationIndex");
             LastKnownMapCenter = FwUtils.LoadValueFrom<GeoCoordinate>(state, "Model.LastKnownMapCenter");
             SearchTerm = FwUtils.LoadValueFrom<string>(state, "Model.SearchTerm");
@@ -97,7 +116,6 @@ namespace Drive.Model
         public void SaveStateTo(IDictionary<string, object> state)
         {
             FwUtils.SaveValueTo(state, "Model.CurrentDestinations", CurrentDestinations);
-            FwUtils.SaveValueTo(state, "Model.SelectedDestination", SelectedDestination);
             FwUtils.SaveValueTo(state, "Model.SelectedDestinationIndex", SelectedDestinationIndex);
             FwUtils.SaveValueTo(state, "Model.LastKnownMapCenter", LastKnownMapCenter);
             FwUtils.SaveValueTo(state, "Model.SearchTerm", SearchTerm);
