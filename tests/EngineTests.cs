@@ -34,7 +34,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task RouteThroughTwoLegsHasTheirGeodesicLengthAndAManeuverAtTheEndOfEach()
+        public async Task RouteThroughTwoLegsHasTheirGeodesicLengthADepartureAndAManeuverAtTheEndOfEach()
         {
             var plan = new ManagedRoutePlan();
             plan.AddStopover(new GeoCoordinate(52.5219, 13.4132));
@@ -51,9 +51,9 @@ namespace Tests
             Assert.Equal(ManagedRouterError.ErrorNone, args.ErrorCode);
             Assert.Equal(29124, args.Route.Length);
             var maneuvers = args.Route.Maneuvers.ToList();
-            Assert.Equal(new[] { 2985, 26139 }, maneuvers.Select(m => m.DistanceFromPreviousManeuver));
-            Assert.Equal(new[] { ManagedActionId.ACTION_STOPOVER, ManagedActionId.ACTION_END }, maneuvers.Select(m => m.ActionId));
-            Assert.Equal(52.4043, maneuvers[1].GeoCoordinates.Latitude, 6);
+            Assert.Equal(new[] { 0, 2985, 26139 }, maneuvers.Select(m => m.DistanceFromPreviousManeuver));
+            Assert.Equal(new[] { ManagedActionId.Departure, ManagedActionId.ACTION_STOPOVER, ManagedActionId.ACTION_END }, maneuvers.Select(m => m.ActionId));
+            Assert.Equal(52.4043, maneuvers[2].GeoCoordinates.Latitude, 6);
         }
     }
 }

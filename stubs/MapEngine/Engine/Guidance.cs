@@ -119,7 +119,7 @@ namespace Nokia.CALTATO
             }
         }
 
-        private IRoadElement CurrentRoad { get { var m = NextManeuver; return m == null ? null : m.RouteElements[0].RoadElement; } }
+        private IRoadElement CurrentRoad { get { var m = NextManeuver; return m == null || m.RouteElements.Count == 0 ? null : m.RouteElements[0].RoadElement; } }
         private IManeuver ManeuverAt(int i) { return Route != null && i >= 0 && i < Route.Maneuvers.Count ? Route.Maneuvers[i] : null; }
 
         /// <summary>Metres from the current position along the route to maneuver i.</summary>

@@ -128,8 +128,8 @@ namespace Nokia.CALTATO
 
     /// <summary>
     /// A computed route: one road element per leg between consecutive stopovers, its length the
-    /// great-circle distance and its time from the speed of the road class, and one maneuver at the
-    /// end of each leg (the last one arrives).
+    /// great-circle distance and its time from the speed of the road class, a departure maneuver at the
+    /// first stopover and one maneuver at the end of each leg (the last one arrives).
     /// </summary>
     public class Route : IRoute
     {
@@ -171,6 +171,13 @@ namespace Nokia.CALTATO
                     Angle = turn, StartAngle = bearing, EndAngle = next, RouteElements = new List<IRouteElement> { element }
                 });
             }
+            var first = elements[0].RoadElement;
+            maneuvers.Insert(0, new Maneuver
+            {
+                ActionId = ActionId.ACTION_HEAD_TO, IconId = IconId.IcRouteStart, GeoCoordinates = stopovers[0],
+                RoadName = string.Empty, RouteName = string.Empty, NextRoadName = first.RoadName, NextRouteName = first.RouteName,
+                StartAngle = maneuvers[0].StartAngle, EndAngle = maneuvers[0].StartAngle, RouteElements = new List<IRouteElement>()
+            });
             RouteElements = elements;
             Maneuvers = maneuvers;
             Geometry = geometry;
