@@ -38,11 +38,13 @@ namespace Nokia.CALTATO
 
     /// <summary>
     /// Positioning of the engine. When enabled it takes its fix from the environment setting
-    /// PHONE_POSITION ("lat,lon"); with simulation on, only fed positions (e.g. a route simulation) are reported.
+    /// PHONE_POSITION ("lat,lon") and reports it again every second, as a receiver does; with simulation
+    /// on, only fed positions (e.g. a route simulation) are reported.
     /// </summary>
     public class SensorsAccess : ISensorsAccess
     {
         private bool enabled, simulation;
+        private System.Threading.Timer receiver;
 
         public PositioningStatus Status { get; private set; }
         public IGeoCoordinates Position { get; private set; }
@@ -59,7 +61,13 @@ namespace Nokia.CALTATO
             {
                 enabled = value;
                 Changed("PositioningEnabled");
-                if (!value) { SetStatus(PositioningStatus.Disabled); return; }
+                if (!value)
+                {
+                    if (receiver != null) { receiver.Dispose(); receiver = null; }
+                    SetStatus(PositioningStatus.Disabled);
+                    return;
+                }
+                if (receiver == null) receiver = new System.Threading.Timer(state => Receive(), null, 1000, 1000);
                 if (simulation) return;
                 var fix = FixFromSetting();
                 if (fix == null) { SetStatus(PositioningStatus.NoFix); return; }
@@ -83,6 +91,13 @@ namespace Nokia.CALTATO
             if (parts.Length < 2 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out lat)
                 || !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out lon)) return null;
             return new GeoCoordinates(lat, lon) { HorizontalAccuracy = 10, VerticalAccuracy = 10 };
+        }
+
+        /// <summary>The receiver's report of each second: the setting's fix, while enabled and not simulating.</summary>
+        private void Receive()
+        {
+            var fix = enabled && !simulation ? FixFromSetting() : null;
+            if (fix != null) Runtime.Background(() => { if (enabled && !simulation) Report(fix); });
         }
 
         public void FeedSimulatedPosition(IGeoCoordinates position) { if (enabled || simulation) Report(position); }
