@@ -100,7 +100,8 @@ namespace Nokia.CALTATO
             if (fix != null) Runtime.Background(() => { if (enabled && !simulation) Report(fix); });
         }
 
-        public void FeedSimulatedPosition(IGeoCoordinates position) { if (enabled || simulation) Report(position); }
+        /// <summary>Takes a position in; it is reported after the call has returned, as the engine works on its own thread.</summary>
+        public void FeedSimulatedPosition(IGeoCoordinates position) { if (enabled || simulation) Runtime.Background(() => Report(position)); }
         public void FeedSimulatedPositionEx(IGeoCoordinates position, long timestamp) { FeedSimulatedPosition(position); }
 
         /// <summary>No shifted coordinate system in the stand-in: coordinates stay as they are.</summary>
