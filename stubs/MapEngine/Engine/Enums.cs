@@ -307,6 +307,8 @@ namespace Nokia.CALTATO
     public enum LocationType
     {
         LT_POINT = 0,
+        LT_ADDRESS = 1,
+        LT_PLACE = 2,
     }
 
     public enum MapDetailLevel

@@ -28,12 +28,12 @@ namespace Nokia.CALTATO
         string CountryCode { get; }
     }
 
-    /// <summary>A finder result made from a place of the place file.</summary>
+    /// <summary>A finder result made from a place of the place file: the place itself, or its address.</summary>
     internal class Location : ILocation
     {
         internal Location(PlaceRecord p, bool withPlace)
         {
-            Type = LocationType.LT_POINT;
+            Type = withPlace ? LocationType.LT_PLACE : LocationType.LT_ADDRESS;
             GeoCoordinate = p.Coordinates;
             if (withPlace)
             {
