@@ -338,7 +338,7 @@ namespace Drive.Services
 
             // Sensors being Ok is not enough; without a valid map-matched position the status
             // becomes NotValid.
-            if (SensorsPositioning.Status == PositioningStatus.Ok)
+            if (SensorsPositioning.Status == PositioningStatus.Ready)
             {
                 if (HasValidMapMatchedPosition())
                     Status = PositioningStatus.Ok;
