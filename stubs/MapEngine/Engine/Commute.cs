@@ -250,6 +250,7 @@ namespace Nokia.CALTATO
         private uint lastId;
         private ICommute assisted;
         private bool following;
+        private int syncing;
         private readonly Dictionary<string, Color[]> colors = new Dictionary<string, Color[]>();
 
         public bool Enabled { get; set; }
@@ -407,11 +408,20 @@ namespace Nokia.CALTATO
         public MyRouteError Pull() { return Sync(PullCompleted); }
         public MyRouteError Push() { return Sync(PushCompleted); }
         public MyRouteError DeleteRemoteData() { return Sync(DeleteRemoteDataCompleted); }
-        public MyRouteError CancelSynchronize() { return Sync(SynchronizeCanceled); }
-
-        private MyRouteError Sync(EventHandler<MyRouteError> done)
+        /// <summary>Cancels a running pull or push (answered when it ends); with none running, answers before returning.</summary>
+        public MyRouteError CancelSynchronize()
         {
-            Runtime.Background(() => { if (done != null) done(this, MyRouteError.NetworkError); });
+            if (syncing > 0) return Sync(SynchronizeCanceled, MyRouteError.Cancelled);
+            var h = SynchronizeCanceled;
+            if (h != null) h(this, MyRouteError.Cancelled);
+            return MyRouteError.None;
+        }
+
+        /// <summary>There is no sync server: each request ends in the background with a network error.</summary>
+        private MyRouteError Sync(EventHandler<MyRouteError> done, MyRouteError result = MyRouteError.NetworkError)
+        {
+            System.Threading.Interlocked.Increment(ref syncing);
+            Runtime.Background(() => { System.Threading.Interlocked.Decrement(ref syncing); if (done != null) done(this, result); });
             return MyRouteError.None;
         }
 
