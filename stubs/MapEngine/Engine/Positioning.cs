@@ -156,12 +156,20 @@ namespace Nokia.CALTATO
         int ImsiMnc { get; }
     }
 
+    /// <summary>The device configuration; the SIM's country and network codes come from the setting PHONE_SIM ("mcc,mnc"), 0 without one.</summary>
     internal class Configuration : IConfiguration
     {
         public string Language { get { return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName; } }
         public bool IsChinaVariant { get { return false; } }
-        public int ImsiMcc { get { return 0; } }
-        public int ImsiMnc { get { return 0; } }
+        public int ImsiMcc { get { return SimCode(0); } }
+        public int ImsiMnc { get { return SimCode(1); } }
+
+        private static int SimCode(int index)
+        {
+            var parts = (Environment.GetEnvironmentVariable("PHONE_SIM") ?? string.Empty).Split(',');
+            int code;
+            return parts.Length > index && int.TryParse(parts[index].Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out code) ? code : 0;
+        }
     }
 
     public interface IMapSensor
