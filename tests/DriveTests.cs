@@ -84,6 +84,28 @@ namespace Tests
         }
 
         [Fact]
+        public void DirectionsRowShowsInstructionRoadDistanceAndTime()
+        {
+            // The row's look comes from the part's theme (its default style key).
+            var texts = System.Windows.UiThread.Default.Invoke(() =>
+            {
+                var row = new Drive.Controls.DirectionsListItem { Title = "Turn right", SubTitle = "Pariser Platz", DistanceFromStart = "1.6 km", TimeFromStart = "2 min" };
+                row.ApplyTemplate();
+                return Texts(row).ToArray();
+            });
+
+            Assert.Equal(new[] { "Turn right", "Pariser Platz", "1.6 km", "2 min" }, texts);
+        }
+
+        private static IEnumerable<string> Texts(System.Windows.DependencyObject element)
+        {
+            if (element is System.Windows.Controls.TextBlock text) yield return text.Text;
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(element); i++)
+                foreach (var t in Texts(System.Windows.Media.VisualTreeHelper.GetChild(element, i)))
+                    yield return t;
+        }
+
+        [Fact]
         public void FeatureSwitchesComeFromThePackageFile()
         {
             // Features.xml switches FullRouteSettings on and WriteLogOnCrash off.
