@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Linq;
 using Microsoft.Phone.Controls;
@@ -61,7 +62,7 @@ namespace Host
             });
         }
 
-        /// <summary>Runs one typed command: nav, tap, type, back, deactivate, activate, close, wait, show, agent.</summary>
+        /// <summary>Runs one typed command: nav, tap, type, key, back, deactivate, activate, close, wait, show, agent.</summary>
         public string Execute(string line)
         {
             var parts = line.Trim().Split(new[] { ' ' }, 2);
@@ -74,6 +75,9 @@ namespace Host
                 case "type":
                     var words = arg.Split(new[] { ' ' }, 2);
                     return Settle(() => System.Windows.PhoneHost.Type(Find(words[0]) as Control ?? throw new ArgumentException("No text box " + words[0]), words.Length > 1 ? words[1] : ""));
+                case "key":
+                    var keys = arg.Split(' ');
+                    return Settle(() => System.Windows.PhoneHost.Key(Find(keys[0]) ?? throw new ArgumentException("Nothing named " + keys[0]), (Key)Enum.Parse(typeof(Key), keys[1])));
                 case "back": return Settle(() => { if (!System.Windows.PhoneHost.PressBack()) Close(); });
                 case "deactivate": return Settle(System.Windows.PhoneHost.Deactivate);
                 case "activate": return Settle(() => System.Windows.PhoneHost.Activate(true));
