@@ -22,7 +22,7 @@ namespace Drive.FrameworkExtensions
         /// </summary>
         public static int Mcc
         {
-            get { return ReadCode("MobileCountryCode"); }
+            get { return Sim == null ? 0 : Sim.ImsiMcc; }
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace Drive.FrameworkExtensions
         /// </summary>
         public static int Mnc
         {
-            get { return ReadCode("MobileNetworkCode"); }
+            get { return Sim == null ? 0 : Sim.ImsiMnc; }
         }
 
         public static string Manufacturer
@@ -54,11 +54,12 @@ namespace Drive.FrameworkExtensions
             }
         }
 
-        private static int ReadCode(string name)
+        /// <summary>
+        /// The engine runtime's device configuration, which reads the SIM; null before the runtime is made.
+        /// </summary>
+        private static Nokia.CALTATO.IConfiguration Sim
         {
-            object value;
-            int code;
-            return DeviceExtendedProperties.TryGetValue(name, out value) && value != null && int.TryParse(value.ToString(), out code) ? code : 0;
+            get { return Drive.Services.ApplicationService.NmaaRuntime == null ? null : Drive.Services.ApplicationService.NmaaRuntime.Configuration; }
         }
     }
 }
