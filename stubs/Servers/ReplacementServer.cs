@@ -44,6 +44,23 @@ namespace Servers
         public abstract ServerResponse Handle(ServerRequest request);
     }
 
+    /// <summary>The access tokens that the account replacement hands out, shared by the servers that check them.</summary>
+    public static class Tokens
+    {
+        private static readonly Dictionary<string, string> users = new Dictionary<string, string>();
+
+        public static string Issue(string userId)
+        {
+            lock (users) { string token = Guid.NewGuid().ToString("N"); users[token] = userId; return token; }
+        }
+
+        /// <summary>The user the token was issued to, or null for an unknown token.</summary>
+        public static string UserOf(string token)
+        {
+            lock (users) { string user; return token != null && users.TryGetValue(token, out user) ? user : null; }
+        }
+    }
+
     public static class Replacements
     {
         /// <summary>Every replacement server, one instance each for the process.</summary>
