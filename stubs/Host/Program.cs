@@ -7,6 +7,8 @@ namespace Host
     {
         public static int Main(string[] args)
         {
+            // The outside hosts the code names are served by the replacement servers behind a loopback proxy (see README.md).
+            using var proxy = Servers.LoopbackProxy.StartFromSettings();
             var host = new ProgramHost(args.Length > 0 ? args[0] : ProgramHost.DefaultApp);
             Console.Write(host.Start());
             string line;
