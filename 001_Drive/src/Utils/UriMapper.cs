@@ -176,8 +176,9 @@ namespace Drive.Utils
                 string fbPage = AccountManager.PageNameResolver.GetAccountPageName(statePage);
 
                 // If the state is missing or unparsed, statePage stays None. A null page then
-                // sends the user to the entry page saved at sign-in.
-                if (fbPage == null) fbPage = AccountManager.PageNameResolver.ApplicationEntryPage;
+                // sends the user to the default page (the entry page saved at sign-in is a launch
+                // URI, no page).
+                if (fbPage == null) fbPage = "/Pages/NavigationPage.xaml";
 
                 return fbPage;
             }
@@ -192,7 +193,9 @@ namespace Drive.Utils
                 case AuthenticationState.FTU:
                     return HERE.Account.AccountPages.FacebookFtu;
                 case AuthenticationState.SignIn:
-                    return HERE.Account.AccountPages.AccountMyAccount;
+                    return HERE.Account.AccountPages.SignIn;
+                case AuthenticationState.SignUp:
+                    return HERE.Account.AccountPages.FacebookLogin;
                 default:
                     // Any other state throws, which propagates out of MapUri.
                     throw new ArgumentException("Invalid authentication state", "state");

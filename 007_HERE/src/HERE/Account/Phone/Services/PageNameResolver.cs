@@ -42,6 +42,7 @@ namespace HERE.Account.Phone.Services
                     return "/HERE.Account.Phone;component/Pages/HereLoginChoicePage.xaml";
                 case AccountPages.NoticesAndSafety:
                     return "/HERE.Account.Phone;component/Pages/HereNoticesAndSafetyPage.xaml";
+                case AccountPages.SettingsPage:
                 case AccountPages.Login:
                     return "/HERE.Account.Phone;component/Pages/HereSignInPage.xaml";
                 case AccountPages.Signup:
@@ -58,6 +59,8 @@ namespace HERE.Account.Phone.Services
                     return "/HERE.Account.Phone;component/Pages/HereWhatsNewPage.xaml";
                 case AccountPages.ApplicationEntry:
                     return this.ApplicationEntryPage;
+                case AccountPages.None:
+                    return null;
                 default:
                     throw new ArgumentOutOfRangeException("accountPage", "Not a valid account page name: " + accountPage);
             }
