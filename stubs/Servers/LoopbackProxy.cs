@@ -10,7 +10,6 @@ using System.IO;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
-using System.Security.Authentication;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -117,9 +116,10 @@ namespace Servers
                         head = await ReadHeadAsync(stream);
                     }
                 }
-                catch (IOException) { }
-                catch (SocketException) { }
-                catch (AuthenticationException) { }
+                catch (Exception)
+                {
+                    // A broken connection or handshake ends only that connection.
+                }
             }
         }
 
@@ -243,20 +243,21 @@ namespace Servers
                 if (certificates.TryGetValue(host, out certificate))
                     return certificate;
                 authority = authority ?? X509Certificate2.CreateFromPem(Resource("ca.pem"), Resource("ca.key.pem"));
-                using (var key = RSA.Create(2048))
+                using (var key = ECDsa.Create(ECCurve.NamedCurves.nistP256))
                 {
-                    var request = new CertificateRequest("CN=" + host, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                    var request = new CertificateRequest("CN=" + host, key, HashAlgorithmName.SHA256);
                     var names = new SubjectAlternativeNameBuilder();
                     names.AddDnsName(host);
                     request.CertificateExtensions.Add(names.Build());
                     request.CertificateExtensions.Add(new X509BasicConstraintsExtension(false, false, 0, false));
-                    request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.KeyEncipherment, false));
+                    request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature, false));
                     request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.1") }, false));
                     var serial = new byte[8];
                     RandomNumberGenerator.Fill(serial);
                     serial[0] &= 0x7f;
                     var now = DateTimeOffset.UtcNow;
-                    using (var issued = request.Create(authority, now.AddDays(-1), now.AddDays(30), serial))
+                    var signer = X509SignatureGenerator.CreateForRSA(authority.GetRSAPrivateKey(), RSASignaturePadding.Pkcs1);
+                    using (var issued = request.Create(authority.SubjectName, signer, now.AddDays(-1), now.AddDays(30), serial))
                     using (var withKey = issued.CopyWithPrivateKey(key))
                         certificate = X509CertificateLoader.LoadPkcs12(withKey.Export(X509ContentType.Pfx), null);
                 }

@@ -1,0 +1,138 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The jobs that talk to a server, run in the start program as the README starts it: with HTTPS_PROXY and
+    /// HTTP_PROXY at a loopback port (the start program serves the replacement servers there) and the proxy's CA
+    /// in SSL_CERT_FILE. Each run is a process of its own, so the TLS trust is the one the settings give.
+    /// </summary>
+    public class ServersTests
+    {
+        private static readonly string[] SkipFirstUse = { "tap DisagreeButton", "tap LeftButton", "tap LeftButton", "wait 500" };
+        private static readonly string[] SignUp =
+        {
+            "tap CreateAccountButton", "tap SignUpUsingEmailButton", "type FirstNameTextBox Ann", "type LastNameTextBox Lee",
+            "type EmailTextBox ann@mail.example", "type PasswordTextBox Secret-123", "tap NextButton", "wait 2000"
+        };
+
+        [Fact]
+        public void FirstUseSignInRefusesAWrongPasswordAndSignsInTheNewAccount()
+        {
+            var output = Run(null, Concat(SignUp, new[]
+            {
+                // Back on the first-use sign-in page, the account just made signs in with its own password only.
+                "back", "back", "type EmailPhoneTextBox ann@mail.example", "type HintPasswordBox wrong-one", "tap SignInButton", "wait 1000", "show",
+                "type HintPasswordBox Secret-123", "tap SignInButton", "wait 1000", "show"
+            }));
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: HERE.Account.Phone.Pages.HereSignInPage", shows[1]);
+            Assert.Contains("text: InvalidCredentials", shows[1]);
+            Assert.Contains("page: Drive.Pages.FTU.VoiceInstallationPage", shows[2]);
+        }
+
+        [Fact]
+        public void DrawerSignsInThenOut()
+        {
+            var output = Run(null, Concat(SkipFirstUse, new[] { "tap SignInTile", "wait 500" }, SignUp, new[]
+            {
+                "tap StartNowButton", "wait 1000",
+                // Signed in, the tile signs out and the map page stays; signed out, it opens the sign-in page.
+                "tap SignInTile", "wait 1000", "show", "tap SignInTile", "wait 500", "show"
+            }));
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: Drive.Pages.NavigationPage", shows[1]);
+            Assert.Contains("page: HERE.Account.Phone.Pages.HereSignInPage", shows[2]);
+        }
+
+        [Fact]
+        public void SecondAppSignsInFromItsMenu()
+        {
+            var start = Run("CydeNo.App", new[] { "tap DisagreeButton", "wait 1000", "show" });
+            var signIn = Regex.Match(start, "text: (.*sign ?in.*)", RegexOptions.IgnoreCase).Groups[1].Value.Trim();
+
+            var output = Run("CydeNo.App", Concat(new[] { "tap DisagreeButton", "wait 1000", "tap " + signIn, "wait 500", "show" }, SignUp,
+                new[] { "tap StartNowButton", "wait 1500", "show" }));
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: HERE.Account.Phone.Pages.HereSignInPage", shows[1]);
+            Assert.Contains("page: CydeNo.UIProcess.Main", shows[2]);
+            Assert.DoesNotContain("text: " + signIn + "\n", shows[2].Replace("\r", ""));
+        }
+
+        [Fact]
+        public void OnlineSearchFindsAPlaceByNameAndNoneForANameWithoutMatch()
+        {
+            var output = Run(null, Concat(SkipFirstUse, new[]
+            {
+                "tap SearchTile", "type SearchField quokka lane", "key SearchField Enter", "wait 1000", "show",
+                "type SearchField brandenburg gate", "key SearchField Enter", "wait 1000", "show"
+            }));
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: Drive.Pages.SearchPage", shows[1]);
+            Assert.DoesNotContain("Berlin,", shows[1]);
+            Assert.Contains("page: Drive.Pages.RoutePlannerPage", shows[2]);
+            Assert.Contains("text: Pariser Platz 1, 10117 Berlin", shows[2]);
+        }
+
+        [Fact]
+        public void FacebookReturnSignsUpWithTheSocialAccount()
+        {
+            var launch = "/Protocol?encodedLaunchUri=" + Uri.EscapeDataString("msft-app://authorize?access_token=eve&state=SignUp");
+
+            var output = Run(null, Concat(SkipFirstUse, new[] { "nav " + launch, "wait 3000", "show" }));
+
+            Assert.Contains("page: HERE.Account.Phone.Pages.HereAlmostDonePage", output);
+            Assert.Contains("text: eve@social.example", output);
+        }
+
+        private static string[] Concat(params string[][] parts)
+        {
+            return parts.SelectMany(p => p).ToArray();
+        }
+
+        /// <summary>Runs the start program with the proxy settings on a free port and the commands on its input; answers what it printed.</summary>
+        private static string Run(string app, string[] commands)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var proxy = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var folder = Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var authority = Path.Combine(folder, "ca.pem");
+            using (var pem = typeof(Servers.LoopbackProxy).Assembly.GetManifestResourceStream("Servers.ca.pem"))
+            using (var file = File.Create(authority))
+                pem.CopyTo(file);
+
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+            if (app != null)
+                start.ArgumentList.Add(app);
+            start.Environment["HTTPS_PROXY"] = proxy;
+            start.Environment["HTTP_PROXY"] = proxy;
+            start.Environment["SSL_CERT_FILE"] = authority;
+            start.Environment["PHONE_ISOLATED_STORAGE"] = Path.Combine(folder, "IsolatedStorage");
+            start.Environment["PHONE_POSITION"] = "52.52,13.40";
+            using (var host = Process.Start(start))
+            {
+                host.StandardInput.WriteLine(string.Join("\n", commands) + "\nquit");
+                host.StandardInput.Close();
+                var output = host.StandardOutput.ReadToEndAsync();
+                if (!host.WaitForExit(60000))
+                    host.Kill(true);
+                return output.Result;
+            }
+        }
+    }
+}
