@@ -170,13 +170,14 @@ namespace Nokia.CALTATO
         MODE_SIMULATION = 1,
         MODE_NAVIGATION = 2,
         MODE_TRACKING = 3,
-        Assistance = 4,
-        AssistanceMode = 5,
-        GuidanceMode = 6,
+        // Names the app uses for the values above.
+        Assistance = MODE_NAVIGATION,
+        AssistanceMode = MODE_TRACKING,
+        GuidanceMode = MODE_NAVIGATION,
         None = 0,
-        Simulation = 7,
-        SimulationMode = 8,
-        Tracking = 9,
+        Simulation = MODE_SIMULATION,
+        SimulationMode = MODE_SIMULATION,
+        Tracking = MODE_TRACKING,
     }
 
     public enum GuidanceUpdateMode
@@ -627,18 +628,19 @@ namespace Nokia.CALTATO
         ETypeFastest = 0,
         ETypeShortest = 1,
         ETypeEconomic = 2,
-        Economic = 3,
-        Fast = 4,
-        Short = 5,
-        TR_ECONOMIC = 6,
-        TR_FASTEST = 7,
-        TR_SHORTEST = 8,
-        TrEconomic = 9,
-        TrFastest = 10,
-        TrShortest = 11,
-        TRouteFastest = 12,
-        TRouteOptimized = 13,
-        TRouteShortest = 14,
+        // Names the app uses for the values above.
+        Economic = ETypeEconomic,
+        Fast = ETypeFastest,
+        Short = ETypeShortest,
+        TR_ECONOMIC = ETypeEconomic,
+        TR_FASTEST = ETypeFastest,
+        TR_SHORTEST = ETypeShortest,
+        TrEconomic = ETypeEconomic,
+        TrFastest = ETypeFastest,
+        TrShortest = ETypeShortest,
+        TRouteFastest = ETypeFastest,
+        TRouteOptimized = ETypeEconomic,
+        TRouteShortest = ETypeShortest,
     }
 
     public enum TextFormat
@@ -875,11 +877,11 @@ namespace Nokia.CALTATO
     public enum VoiceList_InstallationEvent
     {
         Finished = 0,
-        InstallationCompleted = 1,
-        InstallationStarted = 2,
-        Installing = 3,
-        VL_INSTALLATION_EVENT_FINISHED = 4,
-        VL_INSTALLATION_EVENT_PHRASESINSTALLING = 5,
+        InstallationCompleted = Finished,
+        InstallationStarted = 1,
+        Installing = InstallationStarted,
+        VL_INSTALLATION_EVENT_FINISHED = Finished,
+        VL_INSTALLATION_EVENT_PHRASESINSTALLING = InstallationStarted,
     }
 
     public enum VoiceState
