@@ -337,7 +337,7 @@ namespace Nokia.CALTATO
 
         public void CreatePlace(GeoCoordinates center, string name, string favouriteId, out IMyPlace place)
         {
-            place = new MyPlace { Id = ++lastId, Coordinates = center, Name = name, FavouriteId = favouriteId, Address = new Address(World.NearestPlace(center)) };
+            place = new MyPlace { Id = ++lastId, Coordinates = center, Name = name, FavouriteId = favouriteId ?? "", Address = new Address(World.NearestPlace(center)) };
             lock (places) places.Add(place);
             Save();
         }
@@ -345,7 +345,7 @@ namespace Nokia.CALTATO
         public IList<IMyPlace> GetPlaces() { lock (places) return places.ToList(); }
         public void RenamePlace(IMyPlace place, string name) { ((MyPlace)place).Name = name; Save(); }
         public void DeletePlace(IMyPlace place) { lock (places) places.Remove(place); Save(); }
-        public void SetPlaceFavourite(IMyPlace place, string favouriteId) { ((MyPlace)place).FavouriteId = favouriteId; Save(); }
+        public void SetPlaceFavourite(IMyPlace place, string favouriteId) { ((MyPlace)place).FavouriteId = favouriteId ?? ""; Save(); }
 
         /// <summary>Makes the commute in the background; the answer comes with CommuteCreated.</summary>
         public uint CreateCommute(IMyPlace start, IMyPlace end, long startTime)
@@ -447,14 +447,14 @@ namespace Nokia.CALTATO
             if (h != null) h(this, new AssistanceEnteredArgs { Commute = commute });
         }
 
-        public void StopAssistance() { assisted = null; var h = AssistanceLostEvent; if (h != null) h(); }
+        public void StopAssistance() { assisted = null; }
 
         internal void OnPosition(IGeoCoordinates position)
         {
             var commute = assisted;
             if (commute == null) return;
             double left = position.DistanceTo(commute.End.Coordinates);
-            if (commute.Tracks.All(t => left > t.Length)) { StopAssistance(); return; }
+            if (commute.Tracks.All(t => left > t.Length)) { StopAssistance(); var lost = AssistanceLostEvent; if (lost != null) lost(); return; }
             var estimations = commute.Tracks.Select(t =>
             {
                 double speed = t.TravelTime.TotalSeconds > 0 ? t.Length / t.TravelTime.TotalSeconds : 1;
