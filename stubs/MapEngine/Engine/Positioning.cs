@@ -284,7 +284,7 @@ namespace Nokia.CALTATO
         event PropertyChangedHandler PropertyChanged;
     }
 
-    /// <summary>Follows the positions of the runtime's sensors; the matched location is the input on the road guidance is on.</summary>
+    /// <summary>Follows the positions of the runtime's sensors; the matched location is the input on the road guidance is on, else on the nearest place's street.</summary>
     public class MapMatcherObserver : IMapMatcherObserver
     {
         public MapMatcherObserver()
@@ -302,7 +302,8 @@ namespace Nokia.CALTATO
         private void Update(IGeoCoordinates position)
         {
             InputLocation = position;
-            Location = new MapMatchedLocation(position, Guidance.Instance().CurrentLocation == null ? null : Guidance.Instance().CurrentLocation.Road);
+            var road = Guidance.Instance().CurrentLocation == null ? null : Guidance.Instance().CurrentLocation.Road;
+            Location = new MapMatchedLocation(position, road ?? Route.StreetAt(position));
             var h = PropertyChanged;
             if (h != null) h("Location");
         }

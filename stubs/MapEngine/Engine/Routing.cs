@@ -202,6 +202,20 @@ namespace Nokia.CALTATO
             return FormOfWay.SINGLE_CARRIAGEWAY;
         }
 
+        /// <summary>The street of the nearest place, of the road class of the distance to it, or null off the roads.</summary>
+        internal static IRoadElement StreetAt(IGeoCoordinates position)
+        {
+            if (position.IsUnknown || !World.OnRoads(position)) return null;
+            var place = World.NearestPlace(position);
+            var options = new RouteOptions();
+            var form = RoadClass(World.DistanceToNearest(position), options);
+            return new RoadElement
+            {
+                Id = "S" + World.Places.IndexOf(place), Form = form, SpeedLimit = Speed(form, options), RoadName = place.Street,
+                RouteName = string.Empty, Geometry = new List<IGeoCoordinates> { position }
+            };
+        }
+
         /// <summary>Speed in m/s of a road class.</summary>
         internal static double Speed(FormOfWay form, RouteOptions options)
         {
