@@ -88,7 +88,7 @@ namespace Nokia.CALTATO
         IGeoCoordinates Position { get; }
     }
 
-    /// <summary>Address of a point: the place of the place file nearest to it, if close enough.</summary>
+    /// <summary>Address of a point on the roads: the place of the place file nearest to it if close enough, else that place's city and country.</summary>
     public class ReverseGeocodeRequest : FinderRequest, IReverseGeocodeRequest
     {
         public ReverseGeocodeRequest(SearchType searchType, GeoCoordinates position)
@@ -102,13 +102,21 @@ namespace Nokia.CALTATO
 
         internal override IList<ILocation> Answer(out FinderError error)
         {
-            if (World.DistanceToNearest(Position) > World.AddressReach)
+            if (!World.OnRoads(Position))
             {
                 error = FinderError.NoResults;
                 return new List<ILocation>();
             }
             error = FinderError.None;
-            return new List<ILocation> { new Location(World.NearestPlace(Position), false) };
+            var place = World.NearestPlace(Position);
+            if (World.DistanceToNearest(Position) > World.AddressReach)
+                place = new PlaceRecord
+                {
+                    Name = string.Empty, Category = string.Empty, Street = string.Empty, House = string.Empty, PostalCode = string.Empty, District = string.Empty,
+                    City = place.City, State = place.State, StateCode = place.StateCode, Country = place.Country, CountryCode = place.CountryCode,
+                    Latitude = Position.Latitude, Longitude = Position.Longitude
+                };
+            return new List<ILocation> { new Location(place, false) };
         }
     }
 
@@ -144,7 +152,7 @@ namespace Nokia.CALTATO
                 .Where(p => SearchAreaCenter == null || SearchRadius == 0 || SearchAreaCenter.DistanceTo(p.Coordinates) <= SearchRadius)
                 .Take(MaxResultsCount == 0 ? int.MaxValue : (int)MaxResultsCount)
                 .Select(p => (ILocation)new Location(p, true)).ToList();
-            error = found.Count == 0 ? FinderError.NoResults : FinderError.None;
+            error = FinderError.None;
             return found;
         }
     }
@@ -178,7 +186,8 @@ namespace Nokia.CALTATO
 
     /// <summary>
     /// Answers requests in the background and raises ResultAvailableEvent with the request's id. A
-    /// request with no answer comes back with FinderError.NoResults; a cancelled one with RequestCanceled.
+    /// search with no match comes back empty with no error, a point off the roads or an empty search
+    /// with FinderError.NoResults; a cancelled one with RequestCanceled.
     /// </summary>
     public class Finder : IFinder
     {
