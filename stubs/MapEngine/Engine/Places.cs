@@ -131,6 +131,19 @@ namespace Nokia.CALTATO
         double? Weight { get; }
     }
 
+    /// <summary>A category of the places found by an explore: its request explores that category.</summary>
+    public class DiscoveryFilterCriteriaResult : IDiscoveryFilterCriteriaResult
+    {
+        public DiscoveryResultType ResultType { get { return DiscoveryResultType.Discovery; } }
+        public DiscoveryRequest DiscoveryRequest { get; internal set; }
+        public double? Weight { get; internal set; }
+        public string Id { get; internal set; }
+        public string Name { get; internal set; }
+        public string Type { get { return "category"; } }
+        public string Link { get { return "category:" + Id; } }
+        public IconInfo IconInfo { get; internal set; }
+    }
+
     public class DiscoveryResultContext
     {
         public string Title { get; internal set; }
@@ -151,8 +164,9 @@ namespace Nokia.CALTATO
 
     /// <summary>
     /// Search (places whose text holds every word of the query) or explore (places of the filter's
-    /// categories), nearest to the location context first, a page of the desired count at a time.
-    /// An empty search query answers InvalidParameters; no match answers NotFound.
+    /// categories), nearest to the location context first, a page of the desired count at a time;
+    /// an explore of all categories also answers, on its first page, the categories of that page's places.
+    /// An empty search query answers InvalidParameters; no match answers Ok with no results.
     /// </summary>
     public class DiscoveryRequest : PlacesRequest
     {
@@ -178,7 +192,7 @@ namespace Nokia.CALTATO
             }).ToList();
             var args = new DiscoveryEventArgs
             {
-                ResultStatus = found.Count == 0 ? ResultStatusCode.NotFound : ResultStatusCode.Ok, Results = page,
+                ResultStatus = ResultStatusCode.Ok, Results = page,
                 ResultsContext = new DiscoveryResultContext
                 {
                     Title = QueryString, GeoCoordinate = center == null ? null : new GeoCoordinates(center.Latitude, center.Longitude),
@@ -188,6 +202,18 @@ namespace Nokia.CALTATO
             };
             if (Offset + page.Count < found.Count)
                 args.NextPageRequest = new DiscoveryRequest { QueryString = QueryString, CategoryFilter = CategoryFilter, Type = Type, LocationContext = LocationContext, RequestParameters = RequestParameters, Offset = Offset + page.Count };
+            if (Type != DiscoveryRequestType.Search && ids.Count == 0 && Offset == 0)
+                page.AddRange(found.Take((int)Count).GroupBy(p => p.Category).Select(g =>
+                {
+                    var filter = new CategoryFilter();
+                    filter.Add(Categories.Of(g.Key));
+                    var category = filter.Categories[0];
+                    return (IDiscoveryResult)new DiscoveryFilterCriteriaResult
+                    {
+                        Id = category.Id, Name = category.Name, IconInfo = category.IconInfo, Weight = g.Count(),
+                        DiscoveryRequest = new DiscoveryRequest { Type = Type, CategoryFilter = filter, LocationContext = LocationContext, RequestParameters = RequestParameters }
+                    };
+                }));
             return args;
         }
 
@@ -195,7 +221,8 @@ namespace Nokia.CALTATO
 
         internal override Dictionary<string, string> State()
         {
-            return new Dictionary<string, string> { { "q", QueryString ?? string.Empty }, { "type", Type.ToString() }, { "offset", Offset.ToString() } };
+            var categories = CategoryFilter == null ? string.Empty : string.Join(",", CategoryFilter.Categories.Select(c => c.Id));
+            return new Dictionary<string, string> { { "q", QueryString ?? string.Empty }, { "type", Type.ToString() }, { "offset", Offset.ToString() }, { "categories", categories } };
         }
     }
 
@@ -332,6 +359,7 @@ namespace Nokia.CALTATO
     {
         public PlaceDetailsRequest() { ImageDimensions = new ImageDimensions(); }
         internal string PlaceId { get; set; }
+        internal string ServerUrl { get; set; }
         public ImageDimensions ImageDimensions { get; private set; }
         public event TypedEventHandler<PlaceDetailsRequest, PlaceDetailsEventArgs> ResultReady;
 
@@ -341,15 +369,24 @@ namespace Nokia.CALTATO
             if (!int.TryParse((PlaceId ?? string.Empty).Replace("place:", string.Empty), out i) || i < 0 || i >= World.Places.Count)
                 return new PlaceDetailsEventArgs { ResultStatus = ResultStatusCode.NotFound };
             var p = World.Places[i];
-            Func<MediaCollectionType, MediaCollectionPage> empty = t => new MediaCollectionPage { Type = t, Items = new List<IMedia>(), Available = 0, Offset = 0 };
+            // a page with no media; its create info is where the app posts new media of the place (none for editorials)
+            Func<MediaCollectionType, string, MediaCollectionPage> empty = (t, media) => new MediaCollectionPage
+            {
+                Type = t, Items = new List<IMedia>(), Available = 0, Offset = 0,
+                CreateInfo = media == null || string.IsNullOrEmpty(ServerUrl)
+                    ? new MediaCreateInfo { Title = string.Empty, Type = string.Empty, Url = string.Empty, Method = string.Empty }
+                    : new MediaCreateInfo { Title = media, Type = media, Url = ServerUrl.TrimEnd('/') + "/places/" + i + "/media/" + media, Method = "POST" }
+            };
             var details = new PlaceDetails
             {
                 Id = i.ToString(), Name = p.Name, ViewUri = "place:" + i,
                 Location = new PlaceLocation { Id = i.ToString(), Label = p.Name, GeoCoordinate = p.Coordinates, BoundingBox = GeoRect.Around(new[] { p.Coordinates }), Address = new Address(p) },
                 Categories = new List<ICategory> { Categories.Of(p.Category) }, ContactDetails = new List<IContactDetail>(),
                 Attributes = new List<IPlaceAttribute>(), AlternativeNames = new Dictionary<string, IReadOnlyList<string>>(),
-                Ratings = new Ratings(), Images = empty(MediaCollectionType.MediaCollectionTypeImage), Reviews = empty(MediaCollectionType.MediaCollectionTypeReview),
-                Editorials = empty(MediaCollectionType.MediaCollectionTypeEditorial), Related = new Dictionary<string, ILinkObject>()
+                Ratings = new Ratings(), Images = empty(MediaCollectionType.MediaCollectionTypeImage, "images"), Reviews = empty(MediaCollectionType.MediaCollectionTypeReview, "reviews"),
+                Editorials = empty(MediaCollectionType.MediaCollectionTypeEditorial, null), Related = new Dictionary<string, ILinkObject>(),
+                // every place comes from the place file
+                Supplier = new LinkObject { Id = "places.json", Name = "Place file", Type = "supplier", Link = string.Empty }
             };
             return new PlaceDetailsEventArgs { ResultStatus = ResultStatusCode.Ok, PlaceDetails = details };
         }
@@ -486,14 +523,18 @@ namespace Nokia.CALTATO
             return r;
         }
 
-        public PlaceDetailsRequest CreatePlaceDetailsRequest(string id) { return new PlaceDetailsRequest { PlaceId = id, RequestParameters = DefaultRequestParameters }; }
+        public PlaceDetailsRequest CreatePlaceDetailsRequest(string id) { return new PlaceDetailsRequest { PlaceId = id, ServerUrl = PlacesApiServerUrl, RequestParameters = DefaultRequestParameters }; }
         public PlaceDetailsRequest CreatePlaceDetailsRequestFromUrl(string url) { return CreatePlaceDetailsRequest(url); }
         public UpdateManager CreateUpdateManager() { return new UpdateManager(); }
 
         public DiscoveryRequest RestoreDiscoveryRequest(LocationContext context, string state)
         {
             var s = JsonConvert.DeserializeObject<Dictionary<string, string>>(state);
-            return new DiscoveryRequest { QueryString = s["q"], Type = (DiscoveryRequestType)Enum.Parse(typeof(DiscoveryRequestType), s["type"]), Offset = int.Parse(s["offset"]), LocationContext = context, RequestParameters = DefaultRequestParameters };
+            var filter = new CategoryFilter();
+            string categories;
+            if (s.TryGetValue("categories", out categories))
+                foreach (var id in categories.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)) filter.Add(Categories.RestoreCategory(id));
+            return new DiscoveryRequest { QueryString = s["q"], Type = (DiscoveryRequestType)Enum.Parse(typeof(DiscoveryRequestType), s["type"]), Offset = int.Parse(s["offset"]), CategoryFilter = filter, LocationContext = context, RequestParameters = DefaultRequestParameters };
         }
 
         public MediaCollectionPageRequest RestoreMediaCollectionPageRequest(string state) { return new MediaCollectionPageRequest { RequestParameters = DefaultRequestParameters }; }
