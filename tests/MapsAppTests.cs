@@ -34,9 +34,9 @@ namespace Tests
             Assert.Equal(page, Resolve(link));
         }
 
-        /// <summary>Search over the place file: a match comes back as search results, no match as a failed result.</summary>
+        /// <summary>Search over the place file: a match comes back as search results, no match as no results.</summary>
         [Fact]
-        public async Task SearchFindsThePlaceByNameAndReportsNoMatchAsNotFound()
+        public async Task SearchFindsThePlaceByNameAndNoMatchFindsNothing()
         {
             var service = UiThread.Default.Invoke(() =>
             {
@@ -53,8 +53,8 @@ namespace Tests
             var place = Assert.Single((SearchResult[])found.Result);
             Assert.Equal("Brandenburg Gate", place.Title);
             Assert.Equal(new GeoCoordinate(52.516275, 13.377704), place.Location);
-            Assert.True(none.Failed);
-            Assert.Equal(HttpStatusCode.NotFound, none.StatusCode);
+            Assert.False(none.Failed);
+            Assert.Empty((SearchResult[])none.Result);
         }
 
         private static async Task<CommunicationResultArgs> Search(PlaceService service, string query, LocationRectangle bbox)
