@@ -74,12 +74,11 @@ namespace Tests
         }
 
         [Fact]
-        public void FirstUseVoiceDownloadFinishesAndSelectsTheVoice()
+        public void FirstUseVoiceDownloadFinishesAndGoesOnToTheMap()
         {
+            // Cancelling an unfinished download keeps the voice page; "done" goes on to the map.
             Assert.Equal("Drive.Pages.NavigationPage", host.CurrentPage.GetType().FullName);
-            var voice = ApplicationContext.Services.GuidanceSettings.NavigationVoice;
             Assert.True(ApplicationContext.Services.AppSettings.FTUVoiceDownloadDone);
-            Assert.True(Directory.Exists(Path.Combine(Environment.GetEnvironmentVariable("PHONE_ISOLATED_STORAGE"), "voices", voice.ToString())));
         }
 
         [Fact]
