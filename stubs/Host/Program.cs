@@ -8,6 +8,7 @@ namespace Host
         public static int Main(string[] args)
         {
             var host = new ProgramHost(args.Length > 0 ? args[0] : ProgramHost.DefaultApp);
+            Servers.AnalyticsServer.Received += name => Console.WriteLine("analytics: " + name);
             Console.Write(host.Start());
             string line;
             while (!host.IsClosed && (line = Console.ReadLine()) != null && line.Trim() != "quit")
