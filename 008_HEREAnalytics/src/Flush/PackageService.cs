@@ -59,14 +59,14 @@ namespace HERE.Analytics.Flush
         private void AddPackageContextToEventContext(EventContext eventContext, PackageContext packageContext)
         {
             // These keys name the platform entries inside each event's "context" object.
-            eventContext.Add("app", packageContext.ApplicationInfo);
-            eventContext.Add("device", packageContext.Device);
-            eventContext.Add("screen", packageContext.Screen);
-            eventContext.Add("network", packageContext.Network);
-            eventContext.Add("library", packageContext.Library);
-            eventContext.Add("os", packageContext.OperatingSystem);
-            eventContext.Add("locale", packageContext.Locale);
-            eventContext.Add("wifi", packageContext.Wifi);
+            eventContext["app"] = packageContext.ApplicationInfo;
+            eventContext["device"] = packageContext.Device;
+            eventContext["screen"] = packageContext.Screen;
+            eventContext["network"] = packageContext.Network;
+            eventContext["library"] = packageContext.Library;
+            eventContext["os"] = packageContext.OperatingSystem;
+            eventContext["locale"] = packageContext.Locale;
+            eventContext["wifi"] = packageContext.Wifi;
         }
     }
 }

@@ -117,9 +117,9 @@ namespace HERE.Analytics.Model
                     continue;
                 }
 
-                // Any type not handled above stops the write; data written before this point stays
-                // in the stream.
-                throw new InvalidDataException( "no way to serialize data: " + value );
+                // Any type not handled above (e.g. the platform details a batch adds to the context,
+                // which the next batch adds anew) is stored like a null.
+                writer.Write( (byte) ChildType.Skipped );
             }
         }
 

@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using HERE.Analytics;
+using HERE.Analytics.Model;
+using HERE.Analytics.Settings;
+using HERE.Analytics.Util;
+using Servers;
+using Xunit;
+using EventType = HERE.Analytics.AnalyticsEvent.EventType;
+
+namespace Tests
+{
+    [Collection("IsolatedStorage")]
+    public class AnalyticsJobsTests
+    {
+        private sealed class TestPlatform : IPlatformInformationService
+        {
+            public Device DeviceInfo { get; } = new Device { Model = "Test", Manufacturer = "Test" };
+            public Network NetworkInfo { get; } = new Network { Carrier = "None" };
+            public ApplicationInfo ApplicationInfo { get; } = new ApplicationInfo { Version = "1.0.0.0" };
+            public Display DisplayInfo { get; } = new Display { Width = 480, Height = 800 };
+            public string LanguageCode { get { return "en-US"; } }
+            public HERE.Analytics.Model.OperatingSystem OperatingSystemInfo { get; } = new HERE.Analytics.Model.OperatingSystem();
+            public Orientation ScreenOrientation { get { return Orientation.Portrait; } }
+            public Wifi Wifi { get; } = new Wifi();
+            public bool IsNacOptedOut { get { return false; } }
+        }
+
+        private sealed class NoLocation : IUserLocationResolver
+        {
+            public bool Running { get; set; }
+            public Task<Location> RetrieveUserLocationAsync(CancellationToken cancellationToken) { return Task.FromResult<Location>(null); }
+        }
+
+        /// <summary>
+        /// The analytics replacement on a loopback port: each request goes to its Handle, except that the first
+        /// <see cref="Refuse"/> posts are answered 503, as a backend that is down would.
+        /// </summary>
+        private sealed class LoopbackAnalytics : IDisposable
+        {
+            private readonly HttpListener listener = new HttpListener();
+            private readonly AnalyticsServer server = new AnalyticsServer();
+            public int Refuse;
+            public int Refused;
+            public readonly string Host;
+
+            public LoopbackAnalytics()
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Host = "http://127.0.0.1:" + port;
+                listener.Prefixes.Add(Host + "/");
+                listener.Start();
+                Task.Run(Serve);
+            }
+
+            private async Task Serve()
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = await listener.GetContextAsync(); } catch { return; }
+                    var request = new ServerRequest { Method = context.Request.HttpMethod, Host = "analytics.example", Target = context.Request.Url.PathAndQuery };
+                    using (var body = new MemoryStream()) { await context.Request.InputStream.CopyToAsync(body); request.Body = body.ToArray(); }
+                    var response = Interlocked.Increment(ref Refused) <= Refuse ? ServerResponse.Text(503, "") : server.Handle(request);
+                    context.Response.StatusCode = response.Status;
+                    context.Response.ContentType = response.ContentType;
+                    await context.Response.OutputStream.WriteAsync(response.Body, 0, response.Body.Length);
+                    context.Response.Close();
+                }
+            }
+
+            public void Dispose() { listener.Stop(); }
+        }
+
+        private static IPlatformInformationService SetUp()
+        {
+            Environment.SetEnvironmentVariable("PHONE_ISOLATED_STORAGE", Path.Combine(Path.GetTempPath(), "analytics-jobs-" + Guid.NewGuid().ToString("N")));
+            lock (AnalyticsServer.Events) AnalyticsServer.Events.Clear();
+            var platform = new TestPlatform();
+            Injection.RegisterSingletonInstance<IPlatformInformationService>(platform);
+            Injection.RegisterSingletonInstance<ISettings>(new StoredSettings());
+            return platform;
+        }
+
+        private static List<string> ReceivedNames()
+        {
+            lock (AnalyticsServer.Events) return AnalyticsServer.Events.Select(e => e.GetProperty("event").GetString()).ToList();
+        }
+
+        private static AnalyticsEvent Event(EventType type, string id = null)
+        {
+            return new AnalyticsEvent { Type = type, EventId = id, HereKind = "AppUsage", CurrentScreen = "Main" };
+        }
+
+        [Fact]
+        public async Task BatchRefusedOnceIsSentAgainWhole()
+        {
+            var platform = SetUp();
+            using (var backend = new LoopbackAnalytics { Refuse = 1 })
+            using (var session = new SessionClient(new Config { Host = backend.Host }, platform, new NoLocation(), "test-write-key"))
+            {
+                await session.TrackInCurrentContextAsync(Event(EventType.StartSession));
+                await session.TrackInCurrentContextAsync(Event(EventType.UserActivity, "Tap"));
+                await session.FlushAsync().WaitAsync(TimeSpan.FromSeconds(20));
+
+                Assert.True(backend.Refused > 1);
+                Assert.Equal(new[] { "StartSession", "Tap" }, ReceivedNames());
+            }
+        }
+
+        [Fact]
+        public async Task QueueSavedAfterRefusedPostsIsSentAtTheNextStart()
+        {
+            var platform = SetUp();
+            using (var backend = new LoopbackAnalytics { Refuse = int.MaxValue })
+            {
+                var config = new Config { Host = backend.Host };
+                var client = new Client("test-write-key", config, platform);
+                using (var session = new SessionClient(config, platform, new NoLocation(), client))
+                {
+                    await session.TrackInCurrentContextAsync(Event(EventType.StartSession));
+                    await session.TrackInCurrentContextAsync(Event(EventType.UserActivity, "Tap"));
+                    var flush = client.FlushAsync();
+                    for (int i = 0; i < 200 && backend.Refused < 2; i++) await Task.Delay(50);
+                    // The phone goes offline: the batch being posted comes back to the queue.
+                    session.IsOnline = false;
+                    for (int refused = -1; refused != backend.Refused; ) { refused = backend.Refused; await Task.Delay(200); }
+                    await session.TrackInCurrentContextAsync(Event(EventType.AppClosed));
+                }
+                Assert.Empty(ReceivedNames());
+
+                backend.Refuse = 0;
+                using (var session = new SessionClient(config, platform, new NoLocation(), "test-write-key"))
+                {
+                    await session.TrackInCurrentContextAsync(Event(EventType.StartSession));
+                    await session.FlushAsync().WaitAsync(TimeSpan.FromSeconds(20));
+                }
+                Assert.Equal(new[] { "StartSession", "Tap", "AppClosed", "StartSession" }, ReceivedNames());
+            }
+        }
+    }
+}
