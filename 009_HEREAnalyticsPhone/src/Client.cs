@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using HERE.Analytics.Settings;
 using HERE.Analytics.Util;
@@ -72,7 +73,25 @@ namespace HERE.Analytics.Phone
         /// </summary>
         public void LaunchFeedback(IAnalyticsNavigator navigator, FeedbackConfig config)
         {
+            FeedbackSender = this;
             navigator.Navigate(new Uri(config.ToFeedbackNavigationUri(), UriKind.Relative));
+        }
+
+        /// <summary>
+        /// The client that opened the feedback page last; the page sends its answers through it.
+        /// </summary>
+        internal static Client FeedbackSender { get; private set; }
+
+        /// <summary>
+        /// Sends the survey answers for the configuration's project and source, with its generic
+        /// name and value pairs (e.g. the licence id) as further parameters.
+        /// </summary>
+        public Task SendFeedbackAsync(FeedbackConfig config, double rating, string comments, bool allowContact, string emailAddress)
+        {
+            var parameters = new Dictionary<string, object>();
+            if (!string.IsNullOrWhiteSpace(config.GenericName1)) parameters[config.GenericName1] = config.GenericValue1;
+            if (!string.IsNullOrWhiteSpace(config.GenericName2)) parameters[config.GenericName2] = config.GenericValue2;
+            return session.SendNpsAsync(config.ProjectId, config.SourceId, rating, comments, allowContact, emailAddress, parameters);
         }
 
         public void Dispose()

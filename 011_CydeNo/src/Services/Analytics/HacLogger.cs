@@ -138,7 +138,7 @@ namespace CydeNo.Services.Analytics
         {
             // Falls back to "appActivatedScreen" when no startup screen name is set.
             LogEvent(!string.IsNullOrEmpty(screenName) ? screenName : "appActivatedScreen", null, null, "AppUsage",
-                     AnalyticsEvent.EventType.INTERACTION);
+                     AnalyticsEvent.EventType.StartSession);
         }
 
         /// <summary>
