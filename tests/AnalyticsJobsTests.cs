@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using HERE.Analytics;
@@ -146,6 +148,105 @@ namespace Tests
                 }
                 Assert.Equal(new[] { "StartSession", "Tap", "AppClosed", "StartSession" }, ReceivedNames());
             }
+        }
+    }
+
+    /// <summary>
+    /// The analytics jobs run in the start program with the proxy settings, as a user runs them; the start program
+    /// prints each event the analytics replacement receives. The client sends a batch 30 s after its session starts
+    /// (or at 20 events), so each run waits that long at its end.
+    /// </summary>
+    public static class AnalyticsRun
+    {
+        public static readonly string[] SkipFirstUse = { "tap DisagreeButton", "tap LeftButton", "tap LeftButton", "wait 500" };
+
+        /// <summary>Runs the start program on the commands; answers what it printed.</summary>
+        public static string Run(string app, params string[] commands)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var proxy = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var folder = Path.Combine(Path.GetTempPath(), "analytics-run-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var authority = Path.Combine(folder, "ca.pem");
+            using (var pem = typeof(LoopbackProxy).Assembly.GetManifestResourceStream("Servers.ca.pem"))
+            using (var file = File.Create(authority))
+                pem.CopyTo(file);
+
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+            if (app != null)
+                start.ArgumentList.Add(app);
+            start.Environment["HTTPS_PROXY"] = proxy;
+            start.Environment["HTTP_PROXY"] = proxy;
+            start.Environment["SSL_CERT_FILE"] = authority;
+            start.Environment["PHONE_ISOLATED_STORAGE"] = Path.Combine(folder, "IsolatedStorage");
+            start.Environment["PHONE_POSITION"] = "52.52,13.40";
+            using (var host = Process.Start(start))
+            {
+                host.StandardInput.WriteLine(string.Join("\n", commands) + "\nwait 31000\nquit");
+                host.StandardInput.Close();
+                var output = host.StandardOutput.ReadToEndAsync();
+                if (!host.WaitForExit(90000))
+                    host.Kill(true);
+                return output.Result;
+            }
+        }
+
+        /// <summary>The names of the events the server received, in order of arrival.</summary>
+        public static List<string> Received(string output)
+        {
+            return Regex.Matches(output, @"^analytics: (\S+)", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToList();
+        }
+    }
+
+    public class DriveAnalyticsJobTests
+    {
+        [Fact]
+        public void SessionEventsAndANavigationFailureReachTheServer()
+        {
+            var output = AnalyticsRun.Run(null, AnalyticsRun.SkipFirstUse.Concat(new[]
+            {
+                "deactivate", "activate", "nav /Pages/NoSuchPage.xaml", "wait 500", "deactivate", "activate"
+            }).ToArray());
+
+            var received = AnalyticsRun.Received(output);
+            var order = new[] { "StartSession", "Deactivate", "StartSession", "FatalException", "Deactivate", "StartSession" };
+            int at = 0;
+            foreach (var name in received)
+                if (at < order.Length && name == order[at]) at++;
+            Assert.True(at == order.Length, string.Join(", ", received));
+        }
+    }
+
+    public class DriveFeedbackJobTests
+    {
+        [Fact]
+        public void FeedbackWithAScoreIsSentOnceAndClosesTheTile()
+        {
+            var output = AnalyticsRun.Run(null, AnalyticsRun.SkipFirstUse.Concat(new[]
+            {
+                "tap FeedbackTile", "wait 500", "tap SendButton", "tap HorizontalTrackOverlay", "type CommentsTextBox The voice is too quiet.",
+                "tap SendButton", "wait 500", "tap FeedbackTile", "wait 500", "show"
+            }).ToArray());
+
+            Assert.Single(Regex.Matches(output, "message: Please tap to score"));
+            Assert.Contains("page: Drive.Pages.NavigationPage", output);
+            var received = AnalyticsRun.Received(output);
+            Assert.Single(received, "NPS");
+            Assert.Single(received, "NPSAmplitude");
+        }
+    }
+
+    public class MapsAnalyticsJobTests
+    {
+        [Fact]
+        public void SecondAppStartsItsSessionAndSends()
+        {
+            var output = AnalyticsRun.Run("CydeNo.App", "tap DisagreeButton", "wait 1000");
+
+            Assert.Equal("StartSession", AnalyticsRun.Received(output).FirstOrDefault());
         }
     }
 }
