@@ -10,6 +10,7 @@ namespace Host
             // The outside hosts the code names are served by the replacement servers behind a loopback proxy (see README.md).
             using var proxy = Servers.LoopbackProxy.StartFromSettings();
             var host = new ProgramHost(args.Length > 0 ? args[0] : ProgramHost.DefaultApp);
+            Servers.AnalyticsServer.Received += name => Console.WriteLine("analytics: " + name);
             Console.Write(host.Start());
             string line;
             while (!host.IsClosed && (line = Console.ReadLine()) != null && line.Trim() != "quit")

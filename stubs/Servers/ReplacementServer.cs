@@ -69,6 +69,7 @@ namespace Servers
             new AccountServer(),
             new SocialServer(),
             new SearchServer(),
+            new AnalyticsServer(),
         };
 
         public static ReplacementServer For(string host)
