@@ -65,13 +65,13 @@ namespace System.IO.IsolatedStorage
             foreach (var pair in values.Where(p => p.Value != null))
             {
                 var type = pair.Value.GetType();
-                var value = new XDocument();
-                using (var writer = value.CreateWriter())
+                var value = new StringWriter();
+                using (var writer = XmlWriter.Create(value))
                 {
                     new DataContractSerializer(type).WriteObject(writer, pair.Value);
                 }
                 root.Add(new XElement("entry", new XAttribute("key", pair.Key),
-                    new XAttribute("type", type.AssemblyQualifiedName), value.Root));
+                    new XAttribute("type", type.AssemblyQualifiedName), XDocument.Parse(value.ToString()).Root));
             }
             new XDocument(root).Save(SettingsPath);
         }
