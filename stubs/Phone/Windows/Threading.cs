@@ -65,6 +65,10 @@ namespace System.Windows
 
         UiThread()
         {
+            // The phone always has a culture: en-US, or the one the setting PHONE_CULTURE names (e.g. de-DE).
+            var culture = Environment.GetEnvironmentVariable("PHONE_CULTURE");
+            Globalization.CultureInfo.DefaultThreadCurrentCulture = Globalization.CultureInfo.DefaultThreadCurrentUICulture =
+                new Globalization.CultureInfo(string.IsNullOrEmpty(culture) ? "en-US" : culture);
             Dispatcher = new Dispatcher(this);
             thread = new Thread(Loop) { IsBackground = true, Name = "UI thread" };
             thread.Start();
