@@ -212,7 +212,24 @@ namespace Windows.Storage
         public string Path { get; }
         public string Name => global::System.IO.Path.GetFileName(Path);
         public static IAsyncOperation<StorageFolder> GetFolderFromPathAsync(string path)
-            => AsyncInfo.Run(c => Directory.Exists(path) ? Task.FromResult(new StorageFolder(path)) : Task.FromException<StorageFolder>(new FileNotFoundException("No folder " + path)));
+        {
+            path = PhonePath(path);
+            return AsyncInfo.Run(c => Directory.Exists(path) ? Task.FromResult(new StorageFolder(path)) : Task.FromException<StorageFolder>(new FileNotFoundException("No folder " + path)));
+        }
+
+        /// <summary>
+        /// A phone path (c:\data\...) as a folder under the isolated storage folder (c\data\...); the phone's shared data
+        /// folder (c:\data\shareddata, e.g. its OEM public folder) is there on every phone.
+        /// </summary>
+        static string PhonePath(string path)
+        {
+            if (path == null || path.Length < 3 || path[1] != ':' || path[2] != '\\') return path;
+            var phone = path.ToLowerInvariant();
+            var mapped = global::System.IO.Path.Combine(global::System.IO.IsolatedStorage.IsolatedStorageFile.RootPath, phone.Substring(0, 1), phone.Substring(3).Replace('\\', '/'));
+            if (phone.StartsWith(@"c:\data\shareddata\", StringComparison.Ordinal)) Directory.CreateDirectory(mapped);
+            return mapped;
+        }
+
         public IAsyncOperation<StorageFolder> CreateFolderAsync(string desiredName, CreationCollisionOption options)
             => AsyncInfo.Run(c => Task.FromResult(new StorageFolder(Directory.CreateDirectory(global::System.IO.Path.Combine(Path, desiredName)).FullName)));
 
