@@ -26,7 +26,7 @@ namespace Microsoft.Phone.Controls
         public new DependencyObject GetTemplateChild(string childName) => base.GetTemplateChild(childName);
     }
 
-    /// <summary>Pages of items side by side, one selected; selecting one raises the loading/loaded events.</summary>
+    /// <summary>Pages of items side by side, one selected (the first once it is loaded); selecting one raises the loading/loaded events.</summary>
     public class Pivot : Selector
     {
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(Pivot), null);
@@ -47,7 +47,13 @@ namespace Microsoft.Phone.Controls
         protected override void OnItemsChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             base.OnItemsChanged(e);
+            if (IsLoadedRaised && SelectedIndex < 0 && Items.Count > 0) SelectedIndex = 0;
+        }
+
+        internal override void OnLoadedCore()
+        {
             if (SelectedIndex < 0 && Items.Count > 0) SelectedIndex = 0;
+            base.OnLoadedCore();
         }
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
@@ -252,6 +258,8 @@ namespace Microsoft.Phone.Controls
         public bool IsZoomEnabled { get; set; } = true;
         public bool IsFadeEnabled { get; set; } = true;
         public DependencyObject Owner { get; internal set; }
+        /// <summary>The menu takes its owner's DataContext.</summary>
+        internal override DependencyObject InheritanceParent => base.InheritanceParent ?? Owner;
         public event RoutedEventHandler Opened;
         public event RoutedEventHandler Closed;
         void OpenChanged(bool open)

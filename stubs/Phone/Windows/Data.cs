@@ -195,6 +195,15 @@ namespace System.Windows.Data
 
         DependencyObject Target() => target;
 
+        /// <summary>The target is set (TwoWay): the source is not read back meanwhile (a change handler may announce it), then pushed.</summary>
+        internal void SetFromTarget(Action set)
+        {
+            updating = true;
+            try { set(); }
+            finally { updating = false; }
+            TargetChanged();
+        }
+
         /// <summary>The target changed (TwoWay): push unless the binding updates only when asked.</summary>
         internal void TargetChanged()
         {

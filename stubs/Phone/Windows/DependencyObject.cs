@@ -104,7 +104,7 @@ namespace System.Windows
             if (value is BindingExpression be) { SetBindingExpression(dp, be); return; }
             if (Bindings.TryGetValue(dp, out var binding))
             {
-                if (binding.ParentBinding.Mode == BindingMode.TwoWay) { SetValueCore(dp, value); binding.TargetChanged(); return; }
+                if (binding.ParentBinding.Mode == BindingMode.TwoWay) { binding.SetFromTarget(() => SetValueCore(dp, value)); return; }
                 binding.Detach(); Bindings.Remove(dp);
             }
             SetValueCore(dp, value);

@@ -209,6 +209,7 @@ namespace System.Windows.Controls
             if (!navigating.Cancel) Navigating?.Invoke(this, navigating);
             if (navigating.Cancel) { NavigationStopped?.Invoke(this, new NavigationEventArgs(old, uri, mode)); return; }
 
+            var mapped = UriMapper?.MapUri(uri) ?? uri;
             Page page;
             if (mode == NavigationMode.Back)
             {
@@ -217,7 +218,7 @@ namespace System.Windows.Controls
             }
             else
             {
-                try { page = CreatePage(uri); }
+                try { page = CreatePage(mapped); }
                 catch (Exception ex)
                 {
                     var failed = new NavigationFailedEventArgs(uri, ex is TargetInvocationException t ? t.InnerException : ex);
@@ -227,7 +228,6 @@ namespace System.Windows.Controls
                 }
                 if (old != null) backStack.Add(new JournalEntry(CurrentSource, old));
             }
-            var mapped = UriMapper?.MapUri(uri) ?? uri;
             page.NavigationService = Service;
             page.NavigationContext = new NavigationContext(ParseQuery(mapped.OriginalString));
             var e = new NavigationEventArgs(page, uri, mode);
@@ -239,9 +239,8 @@ namespace System.Windows.Controls
             Shown(page);
         }
 
-        Page CreatePage(Uri uri)
+        Page CreatePage(Uri mapped)
         {
-            var mapped = UriMapper?.MapUri(uri) ?? uri;
             var type = PageType(mapped) ?? throw new InvalidOperationException("No page at " + mapped);
             return (Page)Activator.CreateInstance(type);
         }

@@ -58,9 +58,30 @@ namespace Drive.Controls.Toolkit
             get { return (int)GetValue(ItemCountThresholdProperty); }
             set { SetValue(ItemCountThresholdProperty, value); }
         }
+
+        protected override bool IsItemItsOwnContainerOverride(object item)
+        {
+            return item is ListPickerItem;
+        }
+
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new ListPickerItem();
+        }
     }
 
     public class ListPickerItem : System.Windows.Controls.ContentControl
     {
+        /// <summary>
+        /// A tap on the item picks it.
+        /// </summary>
+        protected override void OnTap(System.Windows.Input.GestureEventArgs e)
+        {
+            var picker = this.Parent as ListPicker;
+            if (picker != null)
+            {
+                picker.SelectedItem = picker.ItemFromContainer(this);
+            }
+        }
     }
 }
