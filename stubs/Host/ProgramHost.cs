@@ -13,6 +13,7 @@ using System.Xml.Linq;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Scheduler;
+using Microsoft.Phone.Tasks;
 
 namespace Host
 {
@@ -29,11 +30,17 @@ namespace Host
         readonly string appClass;
         readonly UiThread ui = UiThread.Default;
         readonly StringBuilder output = new StringBuilder();
+        /// <summary>What the phone was asked to open or pin so far (the host prints what is new after each command).</summary>
+        int tasksSeen, launchesSeen;
+        Dictionary<ShellTile, ShellTileData> tilesSeen;
 
         public ProgramHost(string appClass = DefaultApp)
         {
             this.appClass = appClass;
             MessageBox.Shown += (text, caption) => output.AppendLine("message: " + (string.IsNullOrEmpty(caption) ? text : caption + ": " + text));
+            lock (ShownTasks.Shown) tasksSeen = ShownTasks.Shown.Count;
+            lock (Windows.System.Launcher.Launched) launchesSeen = Windows.System.Launcher.Launched.Count;
+            tilesSeen = ShellTile.ActiveTiles.ToDictionary(t => t, t => t.Data);
         }
 
         public Application App { get; private set; }
@@ -44,8 +51,11 @@ namespace Host
 
         public Page CurrentPage => ui.Invoke(() => Frame?.Content as Page);
 
-        /// <summary>Starts the program as the phone launches it from its tile.</summary>
-        public string Start()
+        /// <summary>
+        /// Starts the program as the phone launches it: from its tile, or at a launch address, a page URI as a pinned tile
+        /// holds ("/Pages/...?...") or a link of the program's protocols (the phone hands it on as /Protocol?encodedLaunchUri=).
+        /// </summary>
+        public string Start(string launchAddress = null)
         {
             PrepareDevice();
             var type = FindType(appClass);
@@ -58,11 +68,11 @@ namespace Host
             {
                 App = (Application)Activator.CreateInstance(type);
                 System.Windows.PhoneHost.Launch();
-                if (!App.IsTerminated) Frame.Navigate(new Uri("/" + StartPage(type.Assembly), UriKind.Relative));
+                if (!App.IsTerminated) Frame.Navigate(new Uri(LaunchPage(launchAddress) ?? "/" + StartPage(type.Assembly), UriKind.Relative));
             });
         }
 
-        /// <summary>Runs one typed command: nav, tap, type, key, back, deactivate, activate, close, wait, show, agent.</summary>
+        /// <summary>Runs one typed command: nav, tap, hold, touch, type, key, back, deactivate, background, activate, close, wait, show, agent.</summary>
         public string Execute(string line)
         {
             var parts = line.Trim().Split(new[] { ' ' }, 2);
@@ -72,6 +82,11 @@ namespace Host
                 case "": return "";
                 case "nav": return Settle(() => Frame.Navigate(new Uri(arg, arg.StartsWith("/") || !arg.Contains(":") ? UriKind.Relative : UriKind.Absolute)));
                 case "tap": return Settle(() => Tap(arg));
+                case "hold": return Settle(() => System.Windows.PhoneHost.Hold(Find(arg) ?? throw new ArgumentException("Nothing named " + arg)));
+                case "touch":
+                    var touch = arg.Split(' ');
+                    return Settle(() => Touch.Report(Find(touch[0]) ?? throw new ArgumentException("Nothing named " + touch[0]),
+                        touch.Skip(2).Select(p => (ParsePoint(p), (TouchAction)Enum.Parse(typeof(TouchAction), touch[1]))).ToArray()));
                 case "type":
                     var words = arg.Split(new[] { ' ' }, 2);
                     return Settle(() => System.Windows.PhoneHost.Type(Find(words[0]) as Control ?? throw new ArgumentException("No text box " + words[0]), words.Length > 1 ? words[1] : ""));
@@ -80,7 +95,8 @@ namespace Host
                     return Settle(() => System.Windows.PhoneHost.Key(Find(keys[0]) ?? throw new ArgumentException("Nothing named " + keys[0]), (Key)Enum.Parse(typeof(Key), keys[1])));
                 case "back": return Settle(() => { if (!System.Windows.PhoneHost.PressBack()) Close(); });
                 case "deactivate": return Settle(System.Windows.PhoneHost.Deactivate);
-                case "activate": return Settle(() => System.Windows.PhoneHost.Activate(true));
+                case "background": return Settle(System.Windows.PhoneHost.RunInBackground);
+                case "activate": return Settle(() => System.Windows.PhoneHost.Activate(arg != "tombstoned"));
                 case "close": return Settle(Close);
                 case "wait":
                     ui.Wait(TimeSpan.FromMilliseconds(int.Parse(arg)));
@@ -114,6 +130,20 @@ namespace Host
             if (dot > 0)
                 try { Assembly.Load(new AssemblyName(name.Substring(0, dot))); } catch (FileNotFoundException) { }
             return AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name, false)).FirstOrDefault(t => t != null);
+        }
+
+        /// <summary>A point written "x,y" (view pixels over the element).</summary>
+        static Point ParsePoint(string xy)
+        {
+            var parts = xy.Split(',');
+            return new Point(double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>The page the launch address opens (null without one): a page URI as it is, a link through the phone's protocol page.</summary>
+        static string LaunchPage(string launchAddress)
+        {
+            if (string.IsNullOrEmpty(launchAddress)) return null;
+            return launchAddress.StartsWith("/") ? launchAddress : "/Protocol?encodedLaunchUri=" + Uri.EscapeDataString(launchAddress);
         }
 
         /// <summary>The default task's page in the app manifest (WMAppManifest.xml in the install folder).</summary>
@@ -165,6 +195,7 @@ namespace Host
             {
                 output.AppendLine("error: " + (e is AggregateException a ? a.InnerException : e));
             }
+            ui.Invoke(ReportPhone);
             if (App != null && App.IsTerminated) IsClosed = true;
             if (IsClosed) output.AppendLine("closed");
             var text = output.ToString();
@@ -172,16 +203,48 @@ namespace Host
             return text;
         }
 
+        /// <summary>Prints what the program newly asked the phone to do: tasks (launchers, choosers, compose and map tasks), URIs to launch, tiles.</summary>
+        void ReportPhone()
+        {
+            lock (ShownTasks.Shown)
+            {
+                foreach (var task in ShownTasks.Shown.Skip(tasksSeen)) output.AppendLine("task: " + Describe(task));
+                tasksSeen = ShownTasks.Shown.Count;
+            }
+            lock (Windows.System.Launcher.Launched)
+            {
+                foreach (var uri in Windows.System.Launcher.Launched.Skip(launchesSeen)) output.AppendLine("launch: " + uri);
+                launchesSeen = Windows.System.Launcher.Launched.Count;
+            }
+            var tiles = ShellTile.ActiveTiles.ToDictionary(t => t, t => t.Data);
+            foreach (var tile in tiles.Where(t => !tilesSeen.ContainsKey(t.Key) || tilesSeen[t.Key] != t.Value))
+                output.AppendLine("tile: " + (tilesSeen.ContainsKey(tile.Key) ? "updated " : "pinned ") + tile.Key.NavigationUri + " " + Describe(tile.Value));
+            foreach (var tile in tilesSeen.Keys.Where(t => !tiles.ContainsKey(t)))
+                output.AppendLine("tile: removed " + tile.NavigationUri);
+            tilesSeen = tiles;
+        }
+
+        /// <summary>The object's type and its set properties of plain values (texts, numbers, URIs).</summary>
+        static string Describe(object o)
+        {
+            if (o == null) return "";
+            var values = o.GetType().GetProperties()
+                .Where(p => p.GetIndexParameters().Length == 0 && (p.PropertyType == typeof(string) || p.PropertyType == typeof(Uri) || p.PropertyType.IsPrimitive || p.PropertyType.IsEnum || Nullable.GetUnderlyingType(p.PropertyType)?.IsPrimitive == true))
+                .Select(p => (p.Name, Value: p.GetValue(o)))
+                .Where(p => p.Value != null && !(p.Value is string s && s.Length == 0));
+            return o.GetType().Name + string.Concat(values.Select(p => " " + p.Name + "=" + p.Value));
+        }
+
         void Tap(string nameOrText)
         {
-            var element = Find(nameOrText) ?? Visible(Frame?.Content as UIElement).FirstOrDefault(u => Text(u) == nameOrText);
+            var element = Find(nameOrText) ?? Visible(Frame?.Content as UIElement).Concat(Visible(Frame)).FirstOrDefault(u => Text(u) == nameOrText);
             if (element != null) { System.Windows.PhoneHost.Tap(element); return; }
             var item = AppBarItems().FirstOrDefault(i => i.Text == nameOrText) ?? throw new ArgumentException("Nothing to tap: " + nameOrText);
             System.Windows.PhoneHost.Tap(item);
         }
 
-        /// <summary>A visible element of the page by its name.</summary>
-        UIElement Find(string name) => Visible(Frame?.Content as UIElement).FirstOrDefault(u => (u as FrameworkElement)?.Name == name);
+        /// <summary>A visible element of the page by its name, or else of the frame around it.</summary>
+        UIElement Find(string name) => Visible(Frame?.Content as UIElement).Concat(Visible(Frame)).FirstOrDefault(u => (u as FrameworkElement)?.Name == name);
 
         IEnumerable<ApplicationBarMenuItem> AppBarItems()
         {
@@ -204,11 +267,13 @@ namespace Host
             foreach (var item in AppBarItems()) s.AppendLine("text: " + item.Text);
             foreach (var u in Visible(page).OfType<FrameworkElement>().Where(f => !string.IsNullOrEmpty(f.Name)))
                 s.AppendLine("named: " + u.Name + " (" + u.GetType().Name + ")");
+            foreach (var u in Visible(Frame).Except(Visible(page)).OfType<FrameworkElement>().Where(f => !string.IsNullOrEmpty(f.Name)))
+                s.AppendLine("named: " + u.Name + " (" + u.GetType().Name + ", frame)");
             return s.ToString();
         }
 
         static string Text(UIElement u) =>
-            u is TextBlock t ? t.Text : u is TextBox b ? b.Text : u is ContentControl c && c.Content is string content ? content : null;
+            u is TextBlock t ? t.Text : u is TextBox b ? b.Text : u is ContentControl c && (c.Content is string || c.Content is ValueType) ? c.Content.ToString() : null;
 
         /// <summary>The element and its descendants that are shown (collapsed subtrees left out).</summary>
         static IEnumerable<UIElement> Visible(UIElement root)

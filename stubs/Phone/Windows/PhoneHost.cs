@@ -21,6 +21,16 @@ namespace System.Windows
             element.RaiseTap(new GestureEventArgs { OriginalSource = element });
         }
 
+        /// <summary>A long press on the element: pressed, the manipulation starts, the Hold gesture bubbles up, then released (no tap).</summary>
+        public static void Hold(UIElement element)
+        {
+            element.RaiseMouseLeftButtonDown(new MouseButtonEventArgs { OriginalSource = element });
+            element.RaiseManipulationStarted(new ManipulationStartedEventArgs { OriginalSource = element, ManipulationContainer = element });
+            element.RaiseHold(new GestureEventArgs { OriginalSource = element });
+            element.RaiseMouseLeftButtonUp(new MouseButtonEventArgs { OriginalSource = element });
+            element.RaiseManipulationCompleted(new ManipulationCompletedEventArgs { OriginalSource = element, ManipulationContainer = element });
+        }
+
         /// <summary>Taps an application bar button or menu item.</summary>
         public static void Tap(ApplicationBarMenuItem item) => item.PerformClick();
 
@@ -44,18 +54,24 @@ namespace System.Windows
 
         /// <summary>A fresh start: the application's services start, then Launching.</summary>
         public static void Launch() { StartServices(); PhoneApplicationService.Current?.RaiseLaunching(); }
-        /// <summary>Back from the background (instance kept) or from tombstoning (a new instance): services start when new, then Activated.</summary>
+        /// <summary>Back from the background (instance kept) or from tombstoning (a new instance): services start when new, then Activated, then the page is returned to.</summary>
         public static void Activate(bool instancePreserved)
         {
             if (!instancePreserved) StartServices();
             PhoneApplicationService.Current?.RaiseActivated(instancePreserved);
-            if (instancePreserved) (Application.Current?.RootVisual as Frame)?.ReturnFromExternal();
+            (Application.Current?.RootVisual as Frame)?.ReturnFromExternal();
         }
         /// <summary>To the background: the page is navigated from (to app://external/), then Deactivated.</summary>
         public static void Deactivate()
         {
             (Application.Current?.RootVisual as Frame)?.LeaveForExternal();
             PhoneApplicationService.Current?.RaiseDeactivated();
+        }
+        /// <summary>To the background while it keeps running (a location program): the page is navigated from, then RunningInBackground instead of Deactivated.</summary>
+        public static void RunInBackground()
+        {
+            (Application.Current?.RootVisual as Frame)?.LeaveForExternal();
+            PhoneApplicationService.Current?.RaiseRunningInBackground();
         }
         /// <summary>The program closes: Closing, then the services stop.</summary>
         public static void Close()
