@@ -139,11 +139,16 @@ namespace Host
             return new Point(double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
         }
 
-        /// <summary>The page the launch address opens (null without one): a page URI as it is, a link through the phone's protocol page.</summary>
+        /// <summary>
+        /// The page the launch address opens (null without one): a page URI as it is; a link through the phone's protocol page
+        /// (/Protocol?encodedLaunchUri=link, or the form given, e.g. /Protocol?uriFragment=link), the link escaped.
+        /// </summary>
         static string LaunchPage(string launchAddress)
         {
             if (string.IsNullOrEmpty(launchAddress)) return null;
-            return launchAddress.StartsWith("/") ? launchAddress : "/Protocol?encodedLaunchUri=" + Uri.EscapeDataString(launchAddress);
+            var page = launchAddress.StartsWith("/") ? launchAddress : "/Protocol?encodedLaunchUri=" + launchAddress;
+            int link = page.IndexOf('=') + 1;
+            return page.StartsWith("/Protocol?") && link > 0 ? page.Substring(0, link) + Uri.EscapeDataString(Uri.UnescapeDataString(page.Substring(link))) : page;
         }
 
         /// <summary>The default task's page in the app manifest (WMAppManifest.xml in the install folder).</summary>

@@ -51,9 +51,14 @@ namespace Nokia.CALTATO
         private float zoomLevel = 2;
         private float? perspectiveFrom, perspectiveTo;
         private bool locked;
+        /// <summary>The platform map control this map draws into: both show one view.</summary>
+        private readonly Microsoft.Phone.Maps.Controls.Map control;
+        private bool syncing;
 
         public MapExtension(uint controlId)
         {
+            control = Microsoft.Phone.Maps.Controls.Map.FromUniqueId((int)controlId);
+            if (control != null) control.ViewChanged += (s, e) => FromControl();
             ControlId = controlId;
             MinZoomLevel = 0;
             MaxZoomLevel = 20;
@@ -117,6 +122,7 @@ namespace Nokia.CALTATO
         private void Changed(string name)
         {
             IsInvalidated = true;
+            ToControl();
             var h = PropertyChanged;
             if (h != null) h(name);
         }
@@ -146,6 +152,30 @@ namespace Nokia.CALTATO
         public void put_FadingAnimations(bool value) { FadingAnimations = value; Changed("FadingAnimations"); }
         public void put_ExtrudedBuildingsVisible(bool value) { ExtrudedBuildingsVisible = value; Changed("ExtrudedBuildingsVisible"); }
         public void put_Language(string value) { Language = value; Changed("Language"); }
+
+        /// <summary>Shows this map's view on its control.</summary>
+        private void ToControl()
+        {
+            if (control == null || syncing) return;
+            syncing = true;
+            try { control.SetView(new System.Device.Location.GeoCoordinate(center.Latitude, center.Longitude), zoomLevel, Heading, Pitch); }
+            finally { syncing = false; }
+        }
+
+        /// <summary>The control's view was set: this map takes it.</summary>
+        private void FromControl()
+        {
+            if (syncing) return;
+            syncing = true;
+            try
+            {
+                put_Center(new GeoCoordinates(control.Center.Latitude, control.Center.Longitude));
+                put_ZoomLevel((float)control.ZoomLevel);
+                put_Heading((int)Math.Round(control.Heading));
+                put_Pitch((int)Math.Round(control.Pitch));
+            }
+            finally { syncing = false; }
+        }
 
         /// <summary>Moves at once (no frames are drawn) and reports the animation as done.</summary>
         public void MoveTo(IGeoCoordinates center, int zoomScale, int heading, int pitch, Animation animation)

@@ -142,11 +142,30 @@ namespace Microsoft.Phone.Maps.Controls
         /// <summary>The pitch the map shows now: the set one, as nothing animates here.</summary>
         public double ActualPitch => Pitch;
         /// <summary>A number of its own for each map control.</summary>
-        public int UniqueId { get; } = System.Threading.Interlocked.Increment(ref ids);
+        public int UniqueId { get; }
         static int ids;
+        static readonly List<WeakReference<Map>> maps = new List<WeakReference<Map>>();
+
+        public Map()
+        {
+            UniqueId = System.Threading.Interlocked.Increment(ref ids);
+            lock (maps) maps.Add(new WeakReference<Map>(this));
+        }
+
+        /// <summary>The map control of that number (the engine's map draws into it and shows the same view), or null.</summary>
+        public static Map FromUniqueId(int uniqueId)
+        {
+            lock (maps) return maps.Select(r => r.TryGetTarget(out var m) ? m : null).FirstOrDefault(m => m?.UniqueId == uniqueId);
+        }
         public bool LandmarksEnabled { get; set; }
         public bool PedestrianFeaturesEnabled { get; set; }
-        public Point TransformCenter { get; set; } = new Point(0.5, 0.5);
+        Point transformCenter = new Point(0.5, 0.5);
+        /// <summary>The point of the viewport (fractions of its size) that the center is shown at; a change raises TransformCenterChanged.</summary>
+        public Point TransformCenter
+        {
+            get => transformCenter;
+            set { if (transformCenter == value) return; transformCenter = value; Changed(() => TransformCenterChanged?.Invoke(this, new MapTransformCenterChangedEventArgs())); }
+        }
         public List<MapLayer> Layers { get; } = new List<MapLayer>();
         public List<MapElement> MapElements { get; } = new List<MapElement>();
 
@@ -167,6 +186,19 @@ namespace Microsoft.Phone.Maps.Controls
             ViewChanging?.Invoke(this, new MapViewChangingEventArgs());
             raise();
             ViewChanged?.Invoke(this, new MapViewChangedEventArgs());
+            Resolve();
+        }
+
+        /// <summary>The map is shown: its first draw ends with ResolveCompleted too.</summary>
+        internal override void OnLoadedCore()
+        {
+            base.OnLoadedCore();
+            Resolve();
+        }
+
+        /// <summary>One ResolveCompleted (drawing finished) once the UI thread is free.</summary>
+        void Resolve()
+        {
             if (resolvePending) return;
             resolvePending = true;
             Dispatcher.BeginInvoke(() => { resolvePending = false; ResolveCompleted?.Invoke(this, new MapResolveCompletedEventArgs()); });
