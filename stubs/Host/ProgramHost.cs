@@ -82,7 +82,7 @@ namespace Host
                 case "": return "";
                 case "nav": return Settle(() => Frame.Navigate(new Uri(arg, arg.StartsWith("/") || !arg.Contains(":") ? UriKind.Relative : UriKind.Absolute)));
                 case "tap": return Settle(() => Tap(arg));
-                case "hold": return Settle(() => System.Windows.PhoneHost.Hold(Find(arg) ?? throw new ArgumentException("Nothing named " + arg)));
+                case "hold": return Hold(arg);
                 case "touch":
                     var touch = arg.Split(' ');
                     return Settle(() => Touch.Report(Find(touch[0]) ?? throw new ArgumentException("Nothing named " + touch[0]),
@@ -208,6 +208,24 @@ namespace Host
             return text;
         }
 
+        /// <summary>
+        /// A long press ("hold name-or-text [ms]", 1000 ms unless given): pressed, the Hold gesture after a second (or at
+        /// the end when shorter), released at the end; the program runs meanwhile.
+        /// </summary>
+        string Hold(string arg)
+        {
+            var words = arg.Split(' ');
+            int time = words.Length > 1 && int.TryParse(words[words.Length - 1], out var ms) ? ms : 1000;
+            var name = time.ToString() == words[words.Length - 1] && words.Length > 1 ? string.Join(" ", words.Take(words.Length - 1)) : arg;
+            UIElement element = null;
+            var text = Settle(() => System.Windows.PhoneHost.Press(element = FindOrText(name) ?? throw new ArgumentException("Nothing to hold: " + name)));
+            if (element == null) return text;
+            ui.Wait(TimeSpan.FromMilliseconds(Math.Min(time, 1000)));
+            text += Settle(() => System.Windows.PhoneHost.Hold(element));
+            ui.Wait(TimeSpan.FromMilliseconds(Math.Max(0, time - 1000)));
+            return text + Settle(() => System.Windows.PhoneHost.Release(element));
+        }
+
         /// <summary>Prints what the program newly asked the phone to do: tasks (launchers, choosers, compose and map tasks), URIs to launch, tiles.</summary>
         void ReportPhone()
         {
@@ -242,11 +260,14 @@ namespace Host
 
         void Tap(string nameOrText)
         {
-            var element = Find(nameOrText) ?? Visible(Frame?.Content as UIElement).Concat(Visible(Frame)).FirstOrDefault(u => Text(u) == nameOrText);
+            var element = FindOrText(nameOrText);
             if (element != null) { System.Windows.PhoneHost.Tap(element); return; }
             var item = AppBarItems().FirstOrDefault(i => i.Text == nameOrText) ?? throw new ArgumentException("Nothing to tap: " + nameOrText);
             System.Windows.PhoneHost.Tap(item);
         }
+
+        /// <summary>A visible element by its name, or else by its text.</summary>
+        UIElement FindOrText(string nameOrText) => Find(nameOrText) ?? Visible(Frame?.Content as UIElement).Concat(Visible(Frame)).FirstOrDefault(u => Text(u) == nameOrText);
 
         /// <summary>A visible element of the page by its name, or else of the frame around it.</summary>
         UIElement Find(string name) => Visible(Frame?.Content as UIElement).Concat(Visible(Frame)).FirstOrDefault(u => (u as FrameworkElement)?.Name == name);

@@ -21,12 +21,16 @@ namespace System.Windows
             element.RaiseTap(new GestureEventArgs { OriginalSource = element });
         }
 
-        /// <summary>A long press on the element: pressed, the manipulation starts, the Hold gesture bubbles up, then released (no tap).</summary>
-        public static void Hold(UIElement element)
+        /// <summary>A long press on the element, in three steps with time between: Press, Hold (a second later), Release (no tap follows).</summary>
+        public static void Press(UIElement element)
         {
             element.RaiseMouseLeftButtonDown(new MouseButtonEventArgs { OriginalSource = element });
             element.RaiseManipulationStarted(new ManipulationStartedEventArgs { OriginalSource = element, ManipulationContainer = element });
-            element.RaiseHold(new GestureEventArgs { OriginalSource = element });
+        }
+        /// <summary>The Hold gesture bubbles up from the pressed element.</summary>
+        public static void Hold(UIElement element) => element.RaiseHold(new GestureEventArgs { OriginalSource = element });
+        public static void Release(UIElement element)
+        {
             element.RaiseMouseLeftButtonUp(new MouseButtonEventArgs { OriginalSource = element });
             element.RaiseManipulationCompleted(new ManipulationCompletedEventArgs { OriginalSource = element, ManipulationContainer = element });
         }
