@@ -77,11 +77,12 @@ namespace System.Windows
             (Application.Current?.RootVisual as Frame)?.LeaveForExternal();
             PhoneApplicationService.Current?.RaiseRunningInBackground();
         }
-        /// <summary>The program closes: Closing, then the services stop.</summary>
+        /// <summary>The program closes: Closing, then the services stop and its process ends (its timers stop).</summary>
         public static void Close()
         {
             PhoneApplicationService.Current?.RaiseClosing();
             foreach (var s in Services()) s.StopService();
+            UiThread.Default.StopTimers();
         }
 
         static IApplicationService[] Services() => Application.Current?.ApplicationLifetimeObjects.OfType<IApplicationService>().ToArray() ?? new IApplicationService[0];

@@ -126,6 +126,12 @@ namespace System.Windows
             WaitIdle();
         }
 
+        /// <summary>The program's process ends: its timers tick no more.</summary>
+        internal void StopTimers()
+        {
+            lock (gate) timers.Clear();
+        }
+
         internal void Schedule(DispatcherTimer timer, long generation)
         {
             // a timer ticks at most once a frame (60 per second)
