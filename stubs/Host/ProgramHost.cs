@@ -267,10 +267,21 @@ namespace Host
         }
 
         /// <summary>A visible element by its name, or else by its text.</summary>
-        UIElement FindOrText(string nameOrText) => Find(nameOrText) ?? Visible(Frame?.Content as UIElement).Concat(Visible(Frame)).FirstOrDefault(u => Text(u) == nameOrText);
+        UIElement FindOrText(string nameOrText) => Find(nameOrText) ?? Shown().FirstOrDefault(u => Text(u) == nameOrText);
 
-        /// <summary>A visible element of the page by its name, or else of the frame around it.</summary>
-        UIElement Find(string name) => Visible(Frame?.Content as UIElement).Concat(Visible(Frame)).FirstOrDefault(u => (u as FrameworkElement)?.Name == name);
+        /// <summary>A visible element by its name: of a context menu open on the page, of the page, or else of the frame around it.</summary>
+        UIElement Find(string name) => Shown().FirstOrDefault(u => (u as FrameworkElement)?.Name == name);
+
+        /// <summary>What the phone shows: the context menus open on the page (above it), the page, the frame around it.</summary>
+        IEnumerable<UIElement> Shown()
+        {
+            var page = Frame?.Content as UIElement;
+            return OpenMenus(page).Concat(Visible(page)).Concat(Visible(Frame));
+        }
+
+        /// <summary>The elements of the context menus open on the page's elements.</summary>
+        static IEnumerable<UIElement> OpenMenus(UIElement page) =>
+            Visible(page).Select(ContextMenuService.GetContextMenu).Where(m => m != null && m.IsOpen).SelectMany(m => Visible(m)).ToList();
 
         IEnumerable<ApplicationBarMenuItem> AppBarItems()
         {
@@ -285,7 +296,7 @@ namespace Host
             var page = Frame?.Content as UIElement;
             var s = new StringBuilder();
             s.AppendLine("page: " + (page == null ? "(none)" : page.GetType().FullName));
-            foreach (var u in Visible(page))
+            foreach (var u in Visible(page).Concat(OpenMenus(page)))
             {
                 var text = Text(u);
                 if (!string.IsNullOrWhiteSpace(text)) s.AppendLine("text: " + text);
@@ -299,7 +310,8 @@ namespace Host
         }
 
         static string Text(UIElement u) =>
-            u is TextBlock t ? t.Text : u is TextBox b ? b.Text : u is ContentControl c && (c.Content is string || c.Content is ValueType) ? c.Content.ToString() : null;
+            u is TextBlock t ? t.Text : u is TextBox b ? b.Text : u is ContentControl c && (c.Content is string || c.Content is ValueType) ? c.Content.ToString()
+            : u is HeaderedItemsControl h ? h.Header as string : null;
 
         /// <summary>The element and its descendants that are shown (collapsed subtrees left out).</summary>
         static IEnumerable<UIElement> Visible(UIElement root)
