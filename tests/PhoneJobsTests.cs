@@ -93,6 +93,42 @@ namespace Tests
             Assert.Contains("HereMaps.Settings.SdkSettings", File.ReadAllText(Path.Combine(store, "__ApplicationSettings")));
         }
 
+        /// <summary>D 29: a long press on a recent destination opens its menu; pin to start pins that destination.</summary>
+        [Fact]
+        public void RecentDestinationIsPinnedFromItsMenu()
+        {
+            Directory.CreateDirectory(store);
+            File.WriteAllText(Path.Combine(store, "RecentDestinations.xml"),
+                "<recentdestinations><destination timestamp=\"639328429883203935\"><title>Brandenburg Gate</title><categoryId>0</categoryId>" +
+                "<type /><geocoordinate><latitude>52.5163</latitude><longitude>13.3777</longitude></geocoordinate><address><country /><countryCode />" +
+                "<stateCode /><district /><city /><township /><postCode /><streetName /><houseNumber /><county /></address></destination></recentdestinations>");
+            var host = StartDrive();
+            host.Execute("nav /Pages/RecentsPage.xaml");
+            host.Execute("wait 500");
+
+            var menu = host.Execute("hold Brandenburg Gate") + host.Execute("show");
+            var pinned = host.Execute("tap pin to start");
+
+            Assert.True(menu.Contains("text: pin to start"), menu);
+            Assert.Contains("tile: pinned /_default", pinned);
+            Assert.Contains("Title=Brandenburg Gate", pinned);
+            host.Execute("close");
+        }
+
+        /// <summary>D 47: the traffic update interval is picked by a tap on it.</summary>
+        [Fact]
+        public void TrafficUpdateIntervalIsPickedByTap()
+        {
+            var host = StartDrive();
+            host.Execute("nav /Pages/MapOptions/TrafficFlowsSettingsPage.xaml");
+
+            var picked = host.Execute("tap 15");
+
+            Assert.DoesNotContain("error", picked);
+            Assert.Equal(TimeSpan.FromMinutes(15).Ticks, Drive.ApplicationContext.Services.TrafficSettings.PollingInterval);
+            host.Execute("close");
+        }
+
         /// <summary>M 5: a link of a newer protocol version says so once and offers the store.</summary>
         [Fact]
         public void NewerLinkVersionIsReportedOnce()
@@ -102,7 +138,7 @@ namespace Tests
 
             var output = host.Start("/Protocol?uriFragment=explore-maps://v2.9/show/map/") + host.Execute("wait 1000");
 
-            Assert.Single(output.Split('\n'), l => l.StartsWith("message:"));
+            Assert.Single(output.Split('\n'), l => l.StartsWith("message:") && l.Contains("notsupported"));
             Assert.Contains("task: MarketplaceDetailTask", output);
             host.Execute("close");
         }
