@@ -149,7 +149,7 @@ namespace Microsoft.Phone.Maps.Controls
         public Map()
         {
             UniqueId = System.Threading.Interlocked.Increment(ref ids);
-            lock (maps) maps.Add(new WeakReference<Map>(this));
+            lock (maps) { maps.RemoveAll(r => !r.TryGetTarget(out _)); maps.Add(new WeakReference<Map>(this)); }
         }
 
         /// <summary>The map control of that number (the engine's map draws into it and shows the same view), or null.</summary>
