@@ -21,6 +21,20 @@ namespace System.Windows
             element.RaiseTap(new GestureEventArgs { OriginalSource = element });
         }
 
+        /// <summary>A long press on the element, in three steps with time between: Press, Hold (a second later), Release (no tap follows).</summary>
+        public static void Press(UIElement element)
+        {
+            element.RaiseMouseLeftButtonDown(new MouseButtonEventArgs { OriginalSource = element });
+            element.RaiseManipulationStarted(new ManipulationStartedEventArgs { OriginalSource = element, ManipulationContainer = element });
+        }
+        /// <summary>The Hold gesture bubbles up from the pressed element.</summary>
+        public static void Hold(UIElement element) => element.RaiseHold(new GestureEventArgs { OriginalSource = element });
+        public static void Release(UIElement element)
+        {
+            element.RaiseMouseLeftButtonUp(new MouseButtonEventArgs { OriginalSource = element });
+            element.RaiseManipulationCompleted(new ManipulationCompletedEventArgs { OriginalSource = element, ManipulationContainer = element });
+        }
+
         /// <summary>Taps an application bar button or menu item.</summary>
         public static void Tap(ApplicationBarMenuItem item) => item.PerformClick();
 
@@ -44,12 +58,12 @@ namespace System.Windows
 
         /// <summary>A fresh start: the application's services start, then Launching.</summary>
         public static void Launch() { StartServices(); PhoneApplicationService.Current?.RaiseLaunching(); }
-        /// <summary>Back from the background (instance kept) or from tombstoning (a new instance): services start when new, then Activated.</summary>
+        /// <summary>Back from the background (instance kept) or from tombstoning (a new instance): services start when new, then Activated, then the page is returned to.</summary>
         public static void Activate(bool instancePreserved)
         {
             if (!instancePreserved) StartServices();
             PhoneApplicationService.Current?.RaiseActivated(instancePreserved);
-            if (instancePreserved) (Application.Current?.RootVisual as Frame)?.ReturnFromExternal();
+            (Application.Current?.RootVisual as Frame)?.ReturnFromExternal();
         }
         /// <summary>To the background: the page is navigated from (to app://external/), then Deactivated.</summary>
         public static void Deactivate()
@@ -57,11 +71,18 @@ namespace System.Windows
             (Application.Current?.RootVisual as Frame)?.LeaveForExternal();
             PhoneApplicationService.Current?.RaiseDeactivated();
         }
-        /// <summary>The program closes: Closing, then the services stop.</summary>
+        /// <summary>To the background while it keeps running (a location program): the page is navigated from, then RunningInBackground instead of Deactivated.</summary>
+        public static void RunInBackground()
+        {
+            (Application.Current?.RootVisual as Frame)?.LeaveForExternal();
+            PhoneApplicationService.Current?.RaiseRunningInBackground();
+        }
+        /// <summary>The program closes: Closing, then the services stop and its process ends (its timers stop).</summary>
         public static void Close()
         {
             PhoneApplicationService.Current?.RaiseClosing();
             foreach (var s in Services()) s.StopService();
+            UiThread.Default.StopTimers();
         }
 
         static IApplicationService[] Services() => Application.Current?.ApplicationLifetimeObjects.OfType<IApplicationService>().ToArray() ?? new IApplicationService[0];
