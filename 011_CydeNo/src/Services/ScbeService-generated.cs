@@ -103,7 +103,8 @@ namespace CydeNo.Services
 
 			// The key is looked up only in favoritesDict, which is in memory, so no sync happens
 			// here and the answer reflects the local copy.
-			return Task.FromResult(new ScbeResultArgs(CommunicationRequestType.CheckFavoriteStatus, false, this.favoritesDict.ContainsKey(GetSearchResultKey(result))));
+			SearchResult favorite;
+			return Task.FromResult(new ScbeResultArgs(CommunicationRequestType.CheckFavoriteStatus, false, this.favoritesDict.TryGetValue(GetSearchResultKey(result), out favorite) ? favorite : result));
 		}
 		 /// <summary>
 		/// Get all the collections available, from local.
