@@ -7,8 +7,8 @@ using CydeNo.Services.Entities.Place;
 namespace CydeNo.Navigation.Mapper
 {
     /// <summary>
-    /// Maps "/PlaceDetails" links (protocol links and place tiles) to the place page, keeping the
-    /// query; the page builds its message from it with HandleQueryString.
+    /// Maps "/PlaceDetails" links (protocol links and place tiles) to the place page with the message
+    /// built from their query (HandleQueryString), keeping the query on the page link.
     /// </summary>
     public class PlaceDetailsUriMapper : GenericUriMapper
     {
@@ -26,6 +26,7 @@ namespace CydeNo.Navigation.Mapper
                 return uri;
             }
 
+            NavigationMessage.Current = NavigationMessage.Current ?? HandleQueryString(uri);
             return Helper.FormatQueryString(new Uri(UIProcess.PlaceDetails.PageUrl, UriKind.Relative), uri.ParseQueryString());
         }
 
