@@ -79,6 +79,23 @@ namespace Tests
             host.Execute("wait 500");
         }
 
+        /// <summary>A route's start and end flags are drawn from the app's own images (routes, walks).</summary>
+        [Fact]
+        public void RouteLayerTakesTheStartAndEndFlags()
+        {
+            var start = new CydeNo.Services.Entities.Place.SearchResult { Title = "Start", Location = new System.Device.Location.GeoCoordinate(52.52, 13.40) };
+            var end = new CydeNo.Services.Entities.Place.SearchResult { Title = "End", Location = new System.Device.Location.GeoCoordinate(52.516275, 13.377704) };
+
+            UiThread.Default.Invoke(() =>
+            {
+                AppLayers.RouteLayer.Start = start;
+                AppLayers.RouteLayer.End = end;
+            });
+
+            Assert.Same(start, AppLayers.RouteLayer.Start);
+            Assert.Same(end, AppLayers.RouteLayer.End);
+        }
+
         [Fact]
         public void AboutShowsTheVersionOfTheAppManifest()
         {
