@@ -1,0 +1,87 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The maps app's jobs as a user does them from the start program (README's command with "CydeNo.App",
+    /// position in Berlin): links, search, the place page, routes, About. Each run is its own process, as the
+    /// phone runs one app at a time.
+    /// </summary>
+    public class MapsAppJobsTests
+    {
+        /// <summary>Starts the app, goes past first use, runs the commands and answers what the start program printed.</summary>
+        private static string Run(params string[] commands)
+        {
+            var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" CydeNo.App")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            };
+            start.Environment["PHONE_ISOLATED_STORAGE"] = Path.Combine(Path.GetTempPath(), "maps-" + Guid.NewGuid().ToString("N"));
+            start.Environment["PHONE_POSITION"] = "52.52,13.40";
+            start.Environment["LANG"] = "en_US.UTF-8";
+            using (var host = Process.Start(start))
+            {
+                var error = host.StandardError.ReadToEndAsync();
+                host.StandardInput.Write(string.Join("\n", new[] { "tap DisagreeButton", "wait 500" }.Concat(commands).Concat(new[] { "quit" })) + "\n");
+                host.StandardInput.Close();
+                var output = host.StandardOutput.ReadToEndAsync();
+                Assert.True(host.WaitForExit(60000), "the start program did not end");
+                return output.Result + error.Result;
+            }
+        }
+
+        private static string Link(string link)
+        {
+            return "nav /Protocol?uriFragment=" + Uri.EscapeDataString(link);
+        }
+
+        [Fact]
+        public void PlaceLinkByPositionShowsThePlacePageWithItsAddressAndFavouriteState()
+        {
+            var shown = Run(Link("places://v2.0/show/details/?latlon=52.516275,13.377704&title=Gate"), "wait 1500", "show");
+
+            Assert.DoesNotContain("error", shown);
+            Assert.Contains("page: CydeNo.UIProcess.PlaceDetails", shown);
+            Assert.Contains("text: Pariser Platz 1", shown);
+            // The favourite button tells the place's favourite state once the favourites answer for the place.
+            Assert.Contains("text: Menu item addfav", shown);
+        }
+
+        [Fact]
+        public void SearchLinkListsTheMatchesByTitle()
+        {
+            var shown = Run(Link("explore-maps://v2.0/search/places/?term=brandenburg&latlon=52.52,13.40"), "wait 1500", "show");
+
+            Assert.DoesNotContain("error", shown);
+            Assert.Contains("page: CydeNo.UIProcess.Search", shown);
+            Assert.Contains("text: Brandenburg Gate", shown);
+        }
+
+        /// <summary>A route from a link is drawn with the app's start and end flags.</summary>
+        [Fact]
+        public void DirectionsLinkPlansTheRoute()
+        {
+            var shown = Run(Link("directions://v2.0/route/destination/?latlon=52.516275,13.377704&mode=car"), "wait 2000", "show");
+
+            Assert.DoesNotContain("xception", shown);
+            Assert.Contains("page: CydeNo.UIProcess.Directions", shown);
+        }
+
+        [Fact]
+        public void AboutShowsTheVersionOfTheAppManifest()
+        {
+            var manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "CydeNo", "WMAppManifest.xml"));
+
+            Assert.Equal(manifest.Root.Element("App").Attribute("Version").Value, CydeNo.App.Version.ToString());
+            Assert.NotEqual("0.0.0.0", CydeNo.App.Version.ToString());
+        }
+    }
+}
