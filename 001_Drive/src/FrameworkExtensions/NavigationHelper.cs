@@ -127,6 +127,21 @@ namespace Drive.FrameworkExtensions
                 Frame.RemoveBackEntry();
         }
 
+        /// <summary>
+        /// Removes the newest back entry once the navigation under way has completed: a navigation is
+        /// queued, so right after Navigate the entry to remove is not on the back stack yet.
+        /// </summary>
+        public static void RemoveBackEntryWhenNavigated()
+        {
+            NavigatedEventHandler removeEntry = null;
+            removeEntry = (sender, e) =>
+            {
+                Frame.Navigated -= removeEntry;
+                RemoveBackEntry();
+            };
+            Frame.Navigated += removeEntry;
+        }
+
         public static void RemoveAllBackEntries()
         {
             while (Frame.BackStack.Any())

@@ -129,7 +129,7 @@ namespace Drive.Presenters.Pages
             // entry is then removed so Back from the list skips it.
             IDictionary<string, string> currentPageParams = UriParamHelper.ParseURIParameters(NavigationHelper.CurrentUri.OriginalString);
             NavigationHelper.Navigate("/Pages/CommuteListPage.xaml" + UriParamHelper.ToQueryString(currentPageParams));
-            NavigationHelper.RemoveBackEntry();
+            NavigationHelper.RemoveBackEntryWhenNavigated();
         }
     }
 }

@@ -50,7 +50,7 @@ namespace Drive.Presenters.Pages
             NavigationHelper.Navigate("/Pages/MyCarLocationPage.xaml");
             // The note is removed from the back stack, so Back from the parked-car page does not
             // return to it.
-            NavigationHelper.RemoveBackEntry();
+            NavigationHelper.RemoveBackEntryWhenNavigated();
         }
     }
 }
