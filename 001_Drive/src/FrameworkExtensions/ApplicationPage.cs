@@ -21,6 +21,7 @@ namespace Drive.FrameworkExtensions
             DependencyProperty.Register("Presenter", typeof(string), typeof(ApplicationPage), null);
 
         private bool isNewPageInstance = true;
+        private NavigationMode navigationMode;
 
         /// <summary>
         /// Assembly-qualified type name of the page's presenter; null when the page has none.
@@ -48,11 +49,12 @@ namespace Drive.FrameworkExtensions
         }
 
         /// <summary>
-        /// A new instance of the page while the application is activated again (its process was tombstoned).
+        /// A new instance of the page returned to while the application is activated again (its process was
+        /// tombstoned); a page navigated to anew after a resume is not one.
         /// </summary>
         public bool ComingBackFromTombstoning
         {
-            get { return isNewPageInstance && PhoneApplicationService.Current != null && PhoneApplicationService.Current.StartupMode == StartupMode.Activate; }
+            get { return isNewPageInstance && navigationMode == NavigationMode.Back && PhoneApplicationService.Current != null && PhoneApplicationService.Current.StartupMode == StartupMode.Activate; }
         }
 
         public IDictionary<string, object> PageState
@@ -92,6 +94,7 @@ namespace Drive.FrameworkExtensions
         {
             base.OnNavigatedTo(e);
             Uri = e.Uri;
+            navigationMode = e.NavigationMode;
             var handler = NavigatedTo;
             if (handler != null) handler(this, e);
             isNewPageInstance = false;
