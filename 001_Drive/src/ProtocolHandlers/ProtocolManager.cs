@@ -6,8 +6,8 @@ namespace Drive.ProtocolHandlers
     public class ProtocolManager
     {
         /// <summary>
-        /// Checks run in this order and the first match wins; the first two test the raw URI, the
-        /// last two the curated one. No match returns null.
+        /// Checks run in this order and the first match wins; the App2App check tests the curated
+        /// URI, the others the raw one. No match returns null.
         /// </summary>
         public static IProtocolHandler GetProtocolHandler(string originalURI)
         {
@@ -30,7 +30,7 @@ namespace Drive.ProtocolHandlers
                 return new App2AppProtocolHandler(curatedUri);
             }
 
-	        if (FacebookProtocolHandler.Match(curatedUri))
+	        if (FacebookProtocolHandler.Match(originalURI))
 	        {
 		        return new FacebookProtocolHandler(curatedUri);
 	        }

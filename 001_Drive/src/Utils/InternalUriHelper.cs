@@ -94,9 +94,10 @@ namespace Drive.Utils
 
         public static string PrepareUri(string uri, bool decodeUri)
         {
-            const string protocolQuery = "/Protocol" + "?";
-            // Strips the leading "/Protocol?" so only the query part is left; other URIs pass
-            // through unchanged.
+            const string protocolQuery = "/Protocol" + "?" + "encodedLaunchUri=";
+            // Strips the leading "/Protocol?encodedLaunchUri=", the form in which the phone hands
+            // over a protocol launch, so only the launch URI is left; other URIs pass through
+            // unchanged.
             if (uri.StartsWith(protocolQuery))
             {
                 uri = uri.Substring(protocolQuery.Length);
