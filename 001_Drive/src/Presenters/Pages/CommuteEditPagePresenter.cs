@@ -390,13 +390,13 @@ namespace Drive.Presenters.Pages
             this.favorites.Update(this.commuteEditInfo.StartPoint);
             this.favorites.Update(this.commuteEditInfo.EndPoint);
 
-            // The opposite commute is looked up by swapped favourite ids before
-            // AssociateFavourites runs. This way the match uses the ids the commutes had before
-            // this edit.
+            // The opposite commute is looked up by swapped place ids before AssociateFavourites
+            // runs, as the delete does. This way the match uses the places the commutes had
+            // before this edit.
             var oppositeCommute = this.myRouteStorage.GetAllCommutes().Where(
-            x => x.End.FavouriteId == commute.Start.FavouriteId
+            x => x.End.Id == commute.Start.Id
                 &&
-                x.Start.FavouriteId == commute.End.FavouriteId).FirstOrDefault();
+                x.Start.Id == commute.End.Id).FirstOrDefault();
 
             myRouteStorage.AssociateFavourites(commute, commuteEditInfo.StartPoint, commuteEditInfo.EndPoint);
             
