@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using Drive.Common.Assets.i18n;
 using Drive.Controls.Interfaces;
 using Microsoft.Phone.Controls;
 
@@ -20,7 +21,7 @@ namespace Drive.Controls
         private readonly TextBlock estimationUnitText = new TextBlock();
         private readonly TextBlock distanceValueText = new TextBlock();
         private readonly TextBlock distanceUnitText = new TextBlock();
-        private readonly Button startButton = new Button();
+        private readonly Button startButton = new Button { Name = "StartButton", Content = StringResources.wp7_drive_start_navigation_btn };
         private Storyboard slideStoryboard;
 
         public event EventHandler<EventArgs> StartButtonClick;

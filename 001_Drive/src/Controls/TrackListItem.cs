@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Drive.Common.Assets.i18n;
 using Drive.Common.Entities;
 using Drive.Controls.Interfaces;
 
@@ -14,7 +15,7 @@ namespace Drive.Controls
     /// </summary>
     public class TrackListItem : UserControl, ITrackListItem
     {
-        private readonly Button icon = new Button();
+        private readonly Button icon = new Button { Name = "StartIconButton", Content = StringResources.wp7_drive_start_navigation_btn };
         private readonly StackPanel description = new StackPanel();
         private readonly TextBlock nameText = new TextBlock();
         private readonly TextBlock travelTimeValueText = new TextBlock();
