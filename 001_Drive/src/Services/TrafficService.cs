@@ -219,7 +219,10 @@ namespace Drive.Services
 			{
 				request.Complete(this, TrafficRequestState.ERROR);
 				FireRequestStateChanged(TrafficRequestState.ERROR);
+				return;
 			}
+
+			RequestTraffic(request, discardPreviouseRequests);
 		}
 
 		#endregion

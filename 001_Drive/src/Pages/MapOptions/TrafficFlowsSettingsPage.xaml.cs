@@ -20,8 +20,17 @@ namespace Drive.Pages.MapOptions
             this.trafficSettings = ApplicationContext.Services.TrafficSettings;
             
             this.InitializeComponent();
+            this.InitTrafficSwitch();
             this.InitUpdateIntervalPicker();
             this.InitScrollableContainer();
+        }
+
+        private void InitTrafficSwitch()
+        {
+            // The switch shows the stored setting; only the user's toggles write it back.
+            Switch.IsChecked = this.trafficSettings.TrafficEnabled;
+            Switch.Checked += (s, e) => this.trafficSettings.TrafficEnabled = true;
+            Switch.Unchecked += (s, e) => this.trafficSettings.TrafficEnabled = false;
         }
 
         private void InitUpdateIntervalPicker()
