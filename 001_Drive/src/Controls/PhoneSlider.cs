@@ -8,7 +8,7 @@ namespace Drive.Controls
     /// <summary>
     /// Provides an improved UID on the Phone Slider control, including a fixed size on the handle.
     /// </summary>
-    public class PhoneSlider : Slider
+    public class PhoneSlider : System.Windows.Controls.Slider
     {
         /// <summary>
         /// Guards against re-entry while the value is reset and restored after a resize.
