@@ -114,19 +114,39 @@ namespace Tests
             Assert.Equal("SignIn", parameters["state"]);
         }
 
+        private static IEnumerable<DependencyObject> Tree(DependencyObject element)
+        {
+            yield return element;
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
+                foreach (var child in Tree(VisualTreeHelper.GetChild(element, i)))
+                    yield return child;
+        }
+
         [Fact]
-        public void CommuteAndItsReturnTripAreCreatedAndStartedFromTheList()
+        public void CommuteIsCreatedRenamedAndStartedFromTheList()
         {
             Run("tap MyRouteTile", "wait 1500", "tap My commute button 1", "wait 1500", "tap ToButton", "wait 1000", "tap SearchItem", "wait 800",
                 "type SearchField Brandenburg", "key SearchField Enter", "wait 2000", "tap FirstButton", "wait 2000", "tap SelectDestinationButton", "wait 1500",
                 "type NameTextBox Office", "tap OkButton", "wait 1500", "tap SaveButton", "wait 3000");
             // Not signed in: the sign-in page is offered, then the commute's pin to start.
             Run("tap CancelButton", "wait 1000", "back", "wait 1000");
-
             Assert.Equal("Drive.Pages.CommuteListPage", Page);
-            var list = Run("show");
-            Assert.Contains("text: Alexanderplatz 7 - Office", list);
-            Assert.Contains("named: StartIconButton", list);
+            Assert.Contains("text: Alexanderplatz 7 - Office", Run("show"));
+
+            // The row's context menu edits the commute; its end is renamed.
+            UiThread.Default.Invoke(() =>
+            {
+                var row = Tree(host.CurrentPage).OfType<Drive.Controls.CommuteListBoxItem>().First();
+                PhoneHost.Tap((UIElement)Microsoft.Phone.Controls.ContextMenuService.GetContextMenu(row).Items[0]);
+            });
+            Run("wait 1500", "tap ToButton", "wait 1500", "type NameTextBox Work", "tap OkButton", "wait 1500", "tap SaveButton", "wait 3000");
+            // Back from the sign-in page offered leads to the map; the list shows the commute in its direction.
+            Run("back", "wait 1000");
+            Assert.Equal("Drive.Pages.NavigationPage", Page);
+            Run("nav /Pages/CommuteListPage.xaml", "wait 1500");
+            Assert.Equal("Drive.Pages.CommuteListPage", Page);
+            Assert.Contains("text: Alexanderplatz 7 - Work", Run("show"));
+
             Run("tap StartIconButton", "wait 1500");
             Assert.Equal("Drive.Pages.NavigationPage", Page);
             Assert.Contains("named: StopMyRouteAssistanceButton", Run("show"));

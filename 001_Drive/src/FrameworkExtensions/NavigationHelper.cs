@@ -128,14 +128,17 @@ namespace Drive.FrameworkExtensions
         }
 
         /// <summary>
-        /// Removes the newest back entry once the navigation under way has completed: a navigation is
-        /// queued, so right after Navigate the entry to remove is not on the back stack yet.
+        /// Removes the newest back entry once the navigation to a new page under way has completed: a
+        /// navigation is queued, so right after Navigate the entry to remove is not on the back stack yet
+        /// (and a GoBack queued before it completes first).
         /// </summary>
         public static void RemoveBackEntryWhenNavigated()
         {
             NavigatedEventHandler removeEntry = null;
             removeEntry = (sender, e) =>
             {
+                if (e.NavigationMode == NavigationMode.Back)
+                    return;
                 Frame.Navigated -= removeEntry;
                 RemoveBackEntry();
             };

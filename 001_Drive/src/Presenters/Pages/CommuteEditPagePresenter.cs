@@ -172,12 +172,12 @@ namespace Drive.Presenters.Pages
         private void SyncAndGoBack()
         {
             // PopBack leaves this page. When account synchronization is not possible, one more
-            // back entry is removed as well.
+            // back entry is removed as well, once the sign-in page is shown.
             NavigationHelper.PopBack();
 
             if (!this.favorites.CheckAndHandleAccountSynchronizationPossible())
             {
-                NavigationHelper.RemoveBackEntry();
+                NavigationHelper.RemoveBackEntryWhenNavigated();
             }
         }
 
