@@ -150,6 +150,7 @@ namespace Tests
             Run("tap StartIconButton", "wait 1500");
             Assert.Equal("Drive.Pages.NavigationPage", Page);
             Assert.Contains("named: StopMyRouteAssistanceButton", Run("show"));
+            Run("tap StopMyRouteAssistanceButton", "wait 300", "tap FirstButton", "wait 500");
         }
 
         [Fact]
