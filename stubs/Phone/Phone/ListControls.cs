@@ -29,7 +29,7 @@ namespace Microsoft.Phone.Controls
     /// <summary>Pages of items side by side, one selected (the first once it is loaded); selecting one raises the loading/loaded events.</summary>
     public class Pivot : Selector
     {
-        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(Pivot), null);
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(Pivot), new PropertyMetadata((d, e) => { var p = (Pivot)d; p.RemoveChild(e.OldValue as UIElement); p.AddChild(e.NewValue as UIElement); }));
         public static readonly DependencyProperty HeaderTemplateProperty = DependencyProperty.Register("HeaderTemplate", typeof(DataTemplate), typeof(Pivot), null);
         public static readonly DependencyProperty TitleTemplateProperty = DependencyProperty.Register("TitleTemplate", typeof(DataTemplate), typeof(Pivot), null);
         public object Title { get => GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
@@ -43,6 +43,8 @@ namespace Microsoft.Phone.Controls
 
         protected override bool IsItemItsOwnContainerOverride(object item) => item is PivotItem;
         protected override DependencyObject GetContainerForItemOverride() => new PivotItem();
+        /// <summary>The title (an element) above the items.</summary>
+        internal override IEnumerable<UIElement> VisualChildren => Title is UIElement title ? base.VisualChildren.Prepend(title) : base.VisualChildren;
 
         protected override void OnItemsChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {

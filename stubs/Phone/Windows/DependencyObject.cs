@@ -61,13 +61,14 @@ namespace System.Windows
             return dp;
         }
 
-        /// <summary>The property of that name declared on the type or its bases (runs their static constructors first).</summary>
+        /// <summary>The property of that name declared on the type or its bases (runs their static constructors first), or held in their static NameProperty field (registered with another owner).</summary>
         internal static DependencyProperty Find(Type type, string name)
         {
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
             {
                 Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
                 lock (registry) if (registry.TryGetValue((t, name), out var dp)) return dp;
+                if (t.GetField(name + "Property", Reflection.BindingFlags.Public | Reflection.BindingFlags.Static | Reflection.BindingFlags.DeclaredOnly)?.GetValue(null) is DependencyProperty field) return field;
             }
             return null;
         }

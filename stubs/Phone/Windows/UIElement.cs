@@ -93,10 +93,9 @@ namespace System.Windows
             child.InheritedContextChanged();
         }
 
-        /// <summary>The inherited DataContext may have changed: tell this element and those below that inherit it.</summary>
+        /// <summary>The inherited DataContext may have changed, or the element joined the tree: tell this element and those below it (their bindings by ElementName now find their element).</summary>
         internal void InheritedContextChanged()
         {
-            if (HasLocalValue(FrameworkElement.DataContextProperty)) { RefreshBindings(); return; }
             RaiseInheritedChanged(FrameworkElement.DataContextProperty, null, GetValue(FrameworkElement.DataContextProperty));
             RefreshBindings();
             foreach (var c in VisualChildren.ToList()) c.InheritedContextChanged();
