@@ -66,6 +66,7 @@ namespace Servers
         /// <summary>Every replacement server, one instance each for the process.</summary>
         public static readonly List<ReplacementServer> All = new List<ReplacementServer>
         {
+            new SyncServer(),
         };
 
         public static ReplacementServer For(string host)
