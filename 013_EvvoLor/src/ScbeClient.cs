@@ -364,6 +364,7 @@ namespace EvvoLor
                 }
             }
 
+            ScbeResponse<T> registerResponse = null;
             if (!scope.IsRemoteOperation())
             {
                 // we're going to return to caller before calling the web service, so indicate
@@ -384,7 +385,6 @@ namespace EvvoLor
             {
                 localObject.locallyModified = true;
 
-                ScbeResponse<T> registerResponse = null;
                 cache.Register<T>(scbeReqHandle, localObject, localResponse => registerResponse = localResponse);
                 if (registerResponse.Status != ScbeResponseStatus.Completed)
                 {
@@ -403,6 +403,13 @@ namespace EvvoLor
 
                                     if (response.Status != ScbeResponseStatus.Completed)
                                     {
+                                        // In the combined scope the object stays saved and flagged locally for the
+                                        // next sync, so the caller gets the local result.
+                                        if (scope.IsLocalOperation())
+                                        {
+                                            DispatchResponse<T>(registerResponse, callback);
+                                            return;
+                                        }
                                         DispatchResponse<T>(response, callback, string.Format("Failed to register {0} object: {1}",
                                                                                               typeof(T).ScbeTypeName(), response.HttpStatusDescription));
                                         return;
