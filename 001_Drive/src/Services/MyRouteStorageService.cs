@@ -607,12 +607,12 @@ namespace Drive.Services
 
             if (accountService.SignedInAccount != null)
             {
-                myRoute.SetScbeOptions(accountService.SignedInAccount.UserId, "Bearer " + accountService.SignedInAccount.Token, scbeEndPoint);
+                myRoute.SetScbeOptions(scbeEndPoint, accountService.SignedInAccount.UserId, "Bearer " + accountService.SignedInAccount.Token);
             }
             else
             {
                 // When signed out, this sends an empty user id and a bare "Bearer " token.
-                myRoute.SetScbeOptions("", "Bearer ", scbeEndPoint);
+                myRoute.SetScbeOptions(scbeEndPoint, "", "Bearer ");
             }
         }
 
