@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.IO;
+using System.Net.Http;
 using Windows.UI;
 using Newtonsoft.Json;
 
@@ -236,7 +237,8 @@ namespace Nokia.CALTATO
     /// <summary>
     /// Keeps the places and commutes it is given (in memory). A commute's track is the route between
     /// its places; suggestions are the commutes that start within reach of a position, the one whose
-    /// time of day is nearest first. Synchronisation has no server: it answers NetworkError.
+    /// time of day is nearest first. Pull, push and remote delete exchange the data, as one object of the
+    /// user's, with the sync server given in SetScbeOptions.
     /// </summary>
     public class MyRoute : IMyRoute
     {
@@ -405,9 +407,9 @@ namespace Nokia.CALTATO
 
         public void CancelTraffic() { }
         public void CancelTraffic(uint requestId) { }
-        public MyRouteError Pull() { return Sync(PullCompleted); }
-        public MyRouteError Push() { return Sync(PushCompleted); }
-        public MyRouteError DeleteRemoteData() { return Sync(DeleteRemoteDataCompleted); }
+        public MyRouteError Pull() { return Exchange(PullCompleted, PullData); }
+        public MyRouteError Push() { return Exchange(PushCompleted, PushData); }
+        public MyRouteError DeleteRemoteData() { return Exchange(DeleteRemoteDataCompleted, () => Send(HttpMethod.Delete, "/userData/" + SyncType, null) == null ? MyRouteError.NetworkError : Exchanged(null)); }
         /// <summary>Cancels a running pull or push (answered when it ends); with none running, answers before returning.</summary>
         public MyRouteError CancelSynchronize()
         {
@@ -417,7 +419,7 @@ namespace Nokia.CALTATO
             return MyRouteError.None;
         }
 
-        /// <summary>There is no sync server: each request ends in the background with a network error.</summary>
+        /// <summary>Answers the request in the background with the given result.</summary>
         private MyRouteError Sync(EventHandler<MyRouteError> done, MyRouteError result = MyRouteError.NetworkError)
         {
             System.Threading.Interlocked.Increment(ref syncing);
@@ -425,9 +427,90 @@ namespace Nokia.CALTATO
             return MyRouteError.None;
         }
 
+        private const string SyncType = "commuteData";
+        private static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        private string scbeUrl, scbeUser, scbeToken;
+
+        /// <summary>Runs the exchange with the server off the caller's thread, then answers its result.</summary>
+        private MyRouteError Exchange(EventHandler<MyRouteError> done, Func<MyRouteError> work)
+        {
+            System.Threading.Interlocked.Increment(ref syncing);
+            Task.Run(() =>
+            {
+                MyRouteError result;
+                try { result = string.IsNullOrEmpty(scbeUrl) ? MyRouteError.NetworkError : work(); }
+                catch (Exception) { result = MyRouteError.NetworkError; }
+                Runtime.Background(() => { System.Threading.Interlocked.Decrement(ref syncing); if (done != null) done(this, result); });
+            });
+            return MyRouteError.None;
+        }
+
+        /// <summary>Takes the server's data unless the local data changed since the last exchange.</summary>
+        private MyRouteError PullData()
+        {
+            var remote = RemoteData();
+            if (remote == null) return MyRouteError.NetworkError;
+            string local = File.Exists(store) ? File.ReadAllText(store) : null;
+            bool unchanged = local == null || local == ExchangedText() || Commutes.Count == 0 && GetPlaces().Count == 0;
+            if (remote["data"] != null && unchanged)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(store));
+                File.WriteAllText(store, (string)remote["data"]);
+                Load();
+            }
+            return Exchanged(File.Exists(store) ? File.ReadAllText(store) : null);
+        }
+
+        /// <summary>Sends the local data: updates the user's object on the server, or makes it.</summary>
+        private MyRouteError PushData()
+        {
+            var remote = RemoteData();
+            if (remote == null) return MyRouteError.NetworkError;
+            Save();
+            string local = File.ReadAllText(store);
+            var body = new Newtonsoft.Json.Linq.JObject { ["data"] = local };
+            var sent = remote["id"] == null ? Send(HttpMethod.Post, "", body) : Send(HttpMethod.Put, "/" + Uri.EscapeDataString((string)remote["id"]), body);
+            return sent == null ? MyRouteError.NetworkError : Exchanged(local);
+        }
+
+        /// <summary>The user's object on the server (empty when there is none), or null when the server refused or was not reached.</summary>
+        private Newtonsoft.Json.Linq.JObject RemoteData()
+        {
+            var list = Send(HttpMethod.Get, "?q=" + Uri.EscapeDataString("creatorId=" + scbeUser) + "&startIndex=0&count=1", null);
+            if (list == null) return null;
+            var data = list["data"] as Newtonsoft.Json.Linq.JArray;
+            return data != null && data.Count > 0 ? (Newtonsoft.Json.Linq.JObject)data[0] : new Newtonsoft.Json.Linq.JObject();
+        }
+
+        /// <summary>A request to the commute data of the server; the answer, or null when it failed.</summary>
+        private Newtonsoft.Json.Linq.JObject Send(HttpMethod method, string path, Newtonsoft.Json.Linq.JObject body)
+        {
+            string url = scbeUrl.TrimEnd('/') + (path.StartsWith("/userData/") ? path : "/" + SyncType + path);
+            var message = new HttpRequestMessage(method, url);
+            message.Headers.TryAddWithoutValidation("Authorization", scbeToken);
+            if (body != null) message.Content = new StringContent(body.ToString(Formatting.None), System.Text.Encoding.UTF8, "application/json");
+            using (var reply = http.SendAsync(message).Result)
+            {
+                string text = reply.Content.ReadAsStringAsync().Result;
+                if (!reply.IsSuccessStatusCode) return null;
+                return string.IsNullOrWhiteSpace(text) ? new Newtonsoft.Json.Linq.JObject() : Newtonsoft.Json.Linq.JObject.Parse(text);
+            }
+        }
+
+        /// <summary>The local data as last pulled or pushed, kept beside it.</summary>
+        private string ExchangedText() { return File.Exists(store + ".synced") ? File.ReadAllText(store + ".synced") : null; }
+
+        private MyRouteError Exchanged(string text)
+        {
+            if (text == null) { if (File.Exists(store + ".synced")) File.Delete(store + ".synced"); }
+            else File.WriteAllText(store + ".synced", text);
+            return MyRouteError.None;
+        }
+
         public void DeleteLocalData() { lock (commutes) commutes.Clear(); lock (places) places.Clear(); Save(); }
         public MyRouteError Poll() { return MyRouteError.None; }
-        public void SetScbeOptions(string url, string user, string token) { }
+        /// <summary>The sync server's address, the user, and the Authorization header ("Bearer ...") for Pull, Push and DeleteRemoteData.</summary>
+        public void SetScbeOptions(string url, string user, string token) { scbeUrl = url; scbeUser = user; scbeToken = token; }
         public bool IsCatalogAvailable() { return false; }
         public void RequestCatalogDownload() { Runtime.Background(() => { var h = CatalogDownloadFinished; if (h != null) h(this, MyRouteError.NetworkError); }); }
         public long GetCatalogLastUpdateUtcDateTime() { return 0; }
