@@ -1141,7 +1141,7 @@ namespace CydeNo.Services
                 foreach (var fav in list)
                 {
                     searchResult = ScbeConvert.Convert(fav);
-                    tmpKey = GetFavoritePlaceKey(fav);
+                    tmpKey = GetSearchResultKey(searchResult);
                     // Favourites whose key is empty cannot be stored in the key-based
                     // dictionaries, so they are skipped entirely.
                     if (string.IsNullOrEmpty(tmpKey))
