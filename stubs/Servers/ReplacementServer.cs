@@ -70,6 +70,7 @@ namespace Servers
             new SocialServer(),
             new SearchServer(),
             new AnalyticsServer(),
+            new SyncServer(),
         };
 
         public static ReplacementServer For(string host)
