@@ -85,7 +85,8 @@ namespace Tests
         public void FreeDriveShowsTheStreetAndItsSpeedLimit()
         {
             var positioning = ApplicationContext.Services.Positioning;
-            SpinWait.SpinUntil(() => positioning.RoadName != string.Empty, TimeSpan.FromSeconds(5));
+            // The set fix is reported every second; another test's route may have left the last match elsewhere.
+            SpinWait.SpinUntil(() => positioning.RoadName == "Alexanderplatz", TimeSpan.FromSeconds(5));
 
             Assert.Equal("Alexanderplatz", positioning.RoadName);
             Assert.Equal(50, Math.Round(positioning.SpeedLimit * 3.6));
