@@ -2493,14 +2493,14 @@ namespace EvvoLor
         }
 
         /// <summary>
-        /// When an object of type T was last changed (its newest update or creation time), or DateTime.MinValue when there is none.
+        /// When an object of type T was last changed (its newest update or creation time), or the start of file times (1601) when there is none, so that callers can compare it as a file time.
         /// </summary>
         public DateTime RetrieveLatestTimeStamp<T>() where T : ScbeObject, new()
         {
             var objects = RetrieveAll<T>(true);
             if (objects.Count == 0)
             {
-                return DateTime.MinValue;
+                return DateTime.FromFileTimeUtc(0);
             }
 
             long newest = objects.Max(item => Math.Max(item.updatedTime, item.createdTime));

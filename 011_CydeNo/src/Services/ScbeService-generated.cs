@@ -1191,6 +1191,7 @@ namespace CydeNo.Services
                 {
                     tmpON(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList()));
                 }
+                FavoritesFetched = true;
                 ScbeResultArgs result = new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList());
                 retrieveFavoritesHandle.TrySetResult(result);
                 return result;
@@ -1278,6 +1279,7 @@ namespace CydeNo.Services
                 // the cached collections are returned with SynchronizationPending.
                 if (await SyncWhenReady().ConfigureAwait(false) == 1 || forceUpdate || timeStampRet.ToFileTime() != collectionListTimeStamp.ToFileTime())
                 {
+                    collectionListTimeStamp = timeStampRet;
                     // Favourites are rebuilt before collections because UpdateCollectionsDictAsync
                     // fills each collection from favoritesDict; the reverse order would leave
                     // collections holding stale or missing entries.
@@ -1439,6 +1441,7 @@ namespace CydeNo.Services
                         tmpn(this, new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, true, new[] { pair.Value }.ToList()));
                     }
                 }
+                CollectionsFetched = true;
                 ScbeResultArgs result = new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, collectionsDict.Values.ToList());
                 retrieveCollectionsHandle.TrySetResult(result);
                 return result;

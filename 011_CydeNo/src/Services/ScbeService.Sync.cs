@@ -29,7 +29,10 @@ namespace CydeNo.Services
 
         private Task<bool> lastSyncTask;
         private bool ignoreAutoSyncProperty;
-        private DateTime collectionListTimeStamp;
+        /// <summary>
+        /// The store's newest collection time when the lists were last rebuilt; none read yet is a time no store holds.
+        /// </summary>
+        private DateTime collectionListTimeStamp = DateTime.MaxValue;
 
         /// <summary>
         /// Set when the China account is to be signed in again at the end of the next sync.
