@@ -105,8 +105,9 @@ namespace CydeNo.OneWorld.Pages
         /// </summary>
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
-            MapControl mapControl;
-            this.mapControlReference.TryGetTarget(out mapControl);
+            MapControl mapControl = null;
+            if (this.mapControlReference != null)
+                this.mapControlReference.TryGetTarget(out mapControl);
             this.model.MapControl = mapControl;
             var appTheme = (Visibility)Application.Current.Resources["PhoneDarkThemeVisibility"] == Visibility.Visible ? "Dark" : "Light";
             var appOrientation = this.Orientation == PageOrientation.Landscape || this.Orientation == PageOrientation.LandscapeLeft || this.Orientation == PageOrientation.LandscapeRight ? "Landscape" : "Portrait";
