@@ -241,6 +241,12 @@ namespace CydeNo.Services
 
         public async Task ShowAdAsync(AdContext context)
         {
+            // The first offer, else the first listing, of the teaser answer; none leaves the
+            // current ad as it is.
+            var response = await this.adsProvider.GetAdsAsync(context);
+            var ads = response == null ? null : response.Ads;
+            var ad = ads == null ? null : (ads.Offers ?? new TeaserOfferResponse[0]).Concat(ads.Listings ?? new TeaserOfferResponse[0]).FirstOrDefault();
+            await this.ShowAdAsync(ad, MapTeaserState.Opened, true);
         }
 
         /// <summary>

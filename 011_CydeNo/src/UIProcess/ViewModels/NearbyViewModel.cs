@@ -1635,6 +1635,10 @@ namespace CydeNo.UIProcess.ViewModels
                     {
                         this.RemoveAd();
                     }
+                    else
+                    {
+                        this.RequestAd(onlineSearchResult, this.ExploreCategory == null || this.ExploreCategory.Category == null ? null : this.ExploreCategory.Category.Id);
+                    }
 
                     // Update UI
                     this.CurrentNearbyView = NearbyView.NormalView;

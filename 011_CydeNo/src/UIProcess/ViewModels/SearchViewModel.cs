@@ -455,6 +455,7 @@ namespace CydeNo.UIProcess.ViewModels
             // Detaches itself after the first settled view, so each search result set hooks this
             // handler at most once per camera move.
             this.MapControl.ViewChanged -= this.OnViewChangedRequestAd;
+            this.RequestAd();
         }
 
         private async void OnLiveSightIsVisibleChanged(object sender, LiveSightIsVisibleEventArgs e)
