@@ -66,6 +66,9 @@ namespace Servers
         /// <summary>Every replacement server, one instance each for the process.</summary>
         public static readonly List<ReplacementServer> All = new List<ReplacementServer>
         {
+            new ShortLinkServer(),
+            new VenueServer(),
+            new AdsServer(),
         };
 
         public static ReplacementServer For(string host)
