@@ -169,11 +169,11 @@ namespace CydeNo.Services
 			{
 				return new ScbeResultArgs(CommunicationRequestType.CollectionMembersAdded, false, this.collectionsDict.Values.ToList<Collection>().AsReadOnly(), ScbeError.InvalidParameter);
 			}
-			// Duplicates are detected by Collection equality on the current dictionary values. The
-			// stored record gets only the name and Id -1, and the store's localId is written back
-			// into the caller's object.
+			// Duplicates are detected by the collection's Id among the dictionary's keys (a new
+			// collection has none yet). The stored record gets only the name and Id -1, and the
+			// store's localId is written back into the caller's object.
 			var ret = await SynchronizeCollectionsDictAsync().ConfigureAwait(false);
-			bool length = this.collectionsDict.ContainsValue(collection);
+			bool length = this.collectionsDict.ContainsKey(collection.Id);
 			if (length)
 			{
 				return new ScbeResultArgs(CommunicationRequestType.CollectionMembersAdded, false, this.collectionsDict.Values.ToList<Collection>().AsReadOnly(), ScbeError.UnknownError);

@@ -8,6 +8,7 @@ namespace CydeNo.Services.Dto
         [DataMember(Name = "url")]
         public ShortUrlResult Url { get; set; }
 
+        [DataContract]
         public class ShortUrlResult
         {
             [DataMember(Name = "id")]
