@@ -69,6 +69,7 @@ namespace Servers
             new AccountServer(),
             new SocialServer(),
             new SearchServer(),
+            new AnalyticsServer(),
             new ShortLinkServer(),
             new VenueServer(),
             new AdsServer(),
