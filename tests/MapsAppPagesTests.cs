@@ -71,6 +71,23 @@ namespace Tests
         }
 
         [Fact]
+        public void SettingsSwitchesHaveTheirHeadersAndTheZoomSwitchSetsItsSetting()
+        {
+            var host = mapsApp.Value;
+
+            host.Execute("nav /CydeNo;component/UIProcess/SettingsPage.xaml?i=1");
+            host.Execute("wait 500");
+
+            var page = host.CurrentPage;
+            Assert.Equal(CydeNo.i18n.LocalizedResourceStrings.SETTING_SHOW_ZOOM_CONTROLS, Ui(() => ((ToggleSwitch)page.FindName("ZoomControlsSwitch")).Header));
+            Assert.Equal(CydeNo.i18n.LocalizedResourceStrings.SETTING_USE_MY_LOCATION, Ui(() => ((ToggleSwitch)page.FindName("PositioningSwitch")).Header));
+            var shown = Ui(() => ((CydeNo.OneWorld.BasicMapSettings)SettingsService.Current.SdkSettings).IsZoomControlVisible);
+            host.Execute("tap ZoomControlsSwitch");
+            Assert.Equal(!shown, Ui(() => ((CydeNo.OneWorld.BasicMapSettings)SettingsService.Current.SdkSettings).IsZoomControlVisible));
+            host.Execute("back");
+        }
+
+        [Fact]
         public void MapOptionsOpensByItsAddressWithNoMapToAttach()
         {
             var host = mapsApp.Value;
