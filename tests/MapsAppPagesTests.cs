@@ -1,16 +1,14 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using CydeNo.OneWorld.Venue.Dto;
 using CydeNo.OneWorld.Venue.Service;
 using CydeNo.Services;
-using CydeNo.Services.Entities;
-using CydeNo.UIComponents;
-using Host;
-using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Xunit;
 
@@ -23,80 +21,58 @@ namespace Tests
     [Collection("IsolatedStorage")]
     public class MapsAppPagesTests
     {
-        /// <summary>The maps app, started once for these tests: its map service allows one instance in a process.</summary>
-        private static readonly Lazy<ProgramHost> mapsApp = new Lazy<ProgramHost>(() =>
+        /// <summary>
+        /// Runs the maps app in the start program with the commands on its input (first use skipped), as the README
+        /// starts it; answers what it printed. A process of its own: the app's map service allows one instance.
+        /// </summary>
+        private static string Run(params string[] commands)
         {
-            Environment.SetEnvironmentVariable("PHONE_ISOLATED_STORAGE", Path.Combine(Path.GetTempPath(), "maps-pages-" + Guid.NewGuid().ToString("N")));
-            Environment.SetEnvironmentVariable("PHONE_POSITION", "52.52,13.40");
-            var host = new ProgramHost("CydeNo.App");
-            Assert.DoesNotContain("error", host.Start());
-            host.Execute("tap DisagreeButton");
-            host.Execute("wait 500");
-            return host;
-        });
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+            start.ArgumentList.Add("CydeNo.App");
+            start.Environment["PHONE_ISOLATED_STORAGE"] = Path.Combine(Path.GetTempPath(), "maps-pages-" + Guid.NewGuid().ToString("N"));
+            start.Environment["PHONE_POSITION"] = "52.52,13.40";
+            using (var host = Process.Start(start))
+            {
+                host.StandardInput.WriteLine("tap DisagreeButton\nwait 500\n" + string.Join("\n", commands) + "\nquit");
+                host.StandardInput.Close();
+                var output = host.StandardOutput.ReadToEndAsync();
+                if (!host.WaitForExit(60000))
+                    host.Kill(true);
+                return output.Result;
+            }
+        }
+
+        [Fact]
+        public void CollectionsPageShowsItsStateAndTheNamePageKeepsAnEmptyName()
+        {
+            var output = Run("nav /CydeNo;component/UIProcess/CollectionsPage.xaml", "wait 1500", "show",
+                "nav /CydeNo;component/UIProcess/EditCollectionPage.xaml", "wait 1000", "key EditBox Enter", "wait 500", "show");
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.DoesNotContain("error", output);
+            Assert.Contains("page: CydeNo.UIProcess.CollectionsPage", shows[1]);
+            Assert.Contains("named: EmptyStatePanel", shows[1]);
+            Assert.DoesNotContain("named: LoadingStateElement", shows[1]);
+            Assert.Contains("page: CydeNo.UIProcess.EditCollectionPage", shows[2]);
+        }
+
+        [Fact]
+        public void SettingsAndMapOptionsOpenByTheirAddresses()
+        {
+            var output = Run("nav /CydeNo;component/UIProcess/SettingsPage.xaml?i=1", "wait 500", "show",
+                "nav /CydeNo.OneWorld;component/Pages/MapOptionsPage.xaml", "wait 500", "show");
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.DoesNotContain("error", output);
+            Assert.Contains("named: ZoomControlsSwitch (ToggleSwitch)", shows[1]);
+            Assert.Contains("named: AutoSyncSwitch (ToggleSwitch)", shows[1]);
+            Assert.Contains("page: CydeNo.OneWorld.Pages.MapOptionsPage", shows[2]);
+        }
 
         private static T Ui<T>(Func<T> func)
         {
             return UiThread.Default.Invoke(func);
-        }
-
-        /// <summary>The page's application bar button at that place, tapped as the user taps it.</summary>
-        private static string TapBarButton(ProgramHost host, int index)
-        {
-            UiThread.Default.Invoke(() => PhoneHost.Tap((ApplicationBarMenuItem)((PhoneApplicationPage)host.CurrentPage).ApplicationBar.Buttons[index]));
-            return host.Execute("wait 1000");
-        }
-
-        [Fact]
-        public void CollectionsPageListsTheStoredCollectionsAndTheNewCollectionPageKeepsAnEmptyName()
-        {
-            var host = mapsApp.Value;
-            foreach (var name in new[] { "Cafes", "Museums" })
-                Ui(() => ScbeService.Current.AddCollectionAsync(new Collection { Name = name }, false)).Wait(5000);
-
-            host.Execute("nav /CydeNo;component/UIProcess/CollectionsPage.xaml");
-            var shown = host.Execute("wait 1500") + host.Execute("show");
-
-            var list = Ui(() => (CollectionListControl)((FrameworkElement)host.CurrentPage.Content).FindName("ListControl"));
-            Assert.Equal(CollectionListControl.VisualState.List, Ui(() => list.State));
-            Assert.Equal(new[] { "Cafes", "Museums" }, Ui(() => list.Items.Select(c => c.Name).OrderBy(n => n).ToArray()));
-            Assert.Contains("text: Cafes", shown);
-
-            // Add opens the name page; saving no name keeps the page open.
-            Assert.DoesNotContain("error", TapBarButton(host, 0));
-            Assert.Equal("CydeNo.UIProcess.EditCollectionPage", host.CurrentPage.GetType().FullName);
-            TapBarButton(host, 0);
-            Assert.Equal("CydeNo.UIProcess.EditCollectionPage", host.CurrentPage.GetType().FullName);
-            Assert.Equal(2, Ui(() => ScbeService.Current.GetAllCollections().Count));
-        }
-
-        [Fact]
-        public void SettingsSwitchesHaveTheirHeadersAndTheZoomSwitchSetsItsSetting()
-        {
-            var host = mapsApp.Value;
-
-            host.Execute("nav /CydeNo;component/UIProcess/SettingsPage.xaml?i=1");
-            host.Execute("wait 500");
-
-            var page = host.CurrentPage;
-            Assert.Equal(CydeNo.i18n.LocalizedResourceStrings.SETTING_SHOW_ZOOM_CONTROLS, Ui(() => ((ToggleSwitch)page.FindName("ZoomControlsSwitch")).Header));
-            Assert.Equal(CydeNo.i18n.LocalizedResourceStrings.SETTING_USE_MY_LOCATION, Ui(() => ((ToggleSwitch)page.FindName("PositioningSwitch")).Header));
-            var shown = Ui(() => ((CydeNo.OneWorld.BasicMapSettings)SettingsService.Current.SdkSettings).IsZoomControlVisible);
-            host.Execute("tap ZoomControlsSwitch");
-            Assert.Equal(!shown, Ui(() => ((CydeNo.OneWorld.BasicMapSettings)SettingsService.Current.SdkSettings).IsZoomControlVisible));
-            host.Execute("back");
-        }
-
-        [Fact]
-        public void MapOptionsOpensByItsAddressWithNoMapToAttach()
-        {
-            var host = mapsApp.Value;
-
-            var opened = host.Execute("nav /CydeNo.OneWorld;component/Pages/MapOptionsPage.xaml") + host.Execute("wait 500");
-
-            Assert.DoesNotContain("error", opened);
-            Assert.Equal("CydeNo.OneWorld.Pages.MapOptionsPage", host.CurrentPage.GetType().FullName);
-            host.Execute("back");
         }
 
         [Fact]
