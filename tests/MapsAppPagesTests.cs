@@ -70,6 +70,27 @@ namespace Tests
             Assert.Contains("page: CydeNo.OneWorld.Pages.MapOptionsPage", shows[2]);
         }
 
+        private static string Link(string link)
+        {
+            return "nav /Protocol?uriFragment=" + Uri.EscapeDataString(link);
+        }
+
+        [Fact]
+        public void DirectionsHandTheCarRouteToTheDriveAppAndWalkGuidanceShowsTheManeuver()
+        {
+            var output = Run(Link("directions://v2.0/route/destination/?latlon=52.521918,13.413215&mode=car"), "wait 3000", "show",
+                "tap StartNavigationButton", "wait 1000",
+                Link("guidance-walk://v2.0/navigate/destination/?latlon=52.5205,13.4010&title=Cafe"), "wait 3000", "show");
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: CydeNo.UIProcess.Directions", shows[1]);
+            Assert.Contains("text: " + CydeNo.i18n.LocalizedResourceStrings.DIRECTIONS_PIVOT_ROUTE_ITEM_START_NAVIGATION, shows[1]);
+            Assert.Contains("text: Alexanderplatz", shows[1]);
+            Assert.Contains("launch: ms-drive-to:?destination.latitude=52.521918&destination.longitude=13.413215", output);
+            Assert.Contains("page: CydeNo.UIProcess.WalkGuidancePage", shows[2]);
+            Assert.Matches("text: .* 96 yd", shows[2]);
+        }
+
         private static T Ui<T>(Func<T> func)
         {
             return UiThread.Default.Invoke(func);
