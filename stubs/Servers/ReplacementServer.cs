@@ -71,6 +71,9 @@ namespace Servers
             new SearchServer(),
             new AnalyticsServer(),
             new SyncServer(),
+            new ShortLinkServer(),
+            new VenueServer(),
+            new AdsServer(),
         };
 
         public static ReplacementServer For(string host)
