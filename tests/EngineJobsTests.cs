@@ -84,8 +84,9 @@ namespace Tests
         [Fact]
         public void FreeDriveShowsTheStreetAndItsSpeedLimit()
         {
+            // The set fix is reported every second; a simulated drive of an earlier program in this process may still run.
+            ApplicationService.NmaaRuntime.Sensors.PositioningSimulation = false;
             var positioning = ApplicationContext.Services.Positioning;
-            // The set fix is reported every second; another test's route may have left the last match elsewhere.
             SpinWait.SpinUntil(() => positioning.RoadName == "Alexanderplatz", TimeSpan.FromSeconds(5));
 
             Assert.Equal("Alexanderplatz", positioning.RoadName);
