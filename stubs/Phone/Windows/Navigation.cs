@@ -158,7 +158,11 @@ namespace System.Windows.Controls
         public void GoBack()
         {
             if (!CanGoBack) throw new InvalidOperationException("No entries in the back stack.");
-            Dispatcher.BeginInvoke(() => { if (CanGoBack) NavigateCore(backStack[backStack.Count - 1].Source, NavigationMode.Back); });
+            // The entry gone back to leaves the back stack when GoBack is called; back stack changes made before the
+            // navigation runs (e.g. clearing it) don't undo the going back. A cancelled navigation puts it back.
+            var entry = backStack[backStack.Count - 1];
+            backStack.RemoveAt(backStack.Count - 1);
+            Dispatcher.BeginInvoke(() => NavigateCore(entry.Source, NavigationMode.Back, entry));
         }
 
         public void GoForward() => throw new InvalidOperationException("No entries in the forward stack.");
@@ -201,21 +205,18 @@ namespace System.Windows.Controls
         /// <summary>After a page is navigated to (the phone frame gives a new page its orientation).</summary>
         internal virtual void Shown(Page page) { }
 
-        void NavigateCore(Uri uri, NavigationMode mode)
+        void NavigateCore(Uri uri, NavigationMode mode, JournalEntry back = null)
         {
             var old = Content as Page;
             var navigating = new NavigatingCancelEventArgs(uri, mode);
             old?.OnNavigatingFrom(navigating);
             if (!navigating.Cancel) Navigating?.Invoke(this, navigating);
-            if (navigating.Cancel) { NavigationStopped?.Invoke(this, new NavigationEventArgs(old, uri, mode)); return; }
+            if (navigating.Cancel) { if (back != null) backStack.Add(back); NavigationStopped?.Invoke(this, new NavigationEventArgs(old, uri, mode)); return; }
 
             var mapped = UriMapper?.MapUri(uri) ?? uri;
             Page page;
             if (mode == NavigationMode.Back)
-            {
-                page = backStack[backStack.Count - 1].Page;
-                backStack.RemoveAt(backStack.Count - 1);
-            }
+                page = back.Page;
             else
             {
                 try { page = CreatePage(mapped); }
