@@ -202,6 +202,9 @@ namespace System.Windows.Input
             int id = 0;
             foreach (var p in points) c.Add(new TouchPoint(new TouchDevice { Id = id++, DirectlyOver = over }, p.position, p.action));
             FrameReported?.Invoke(null, new TouchFrameEventArgs(c, System.Environment.TickCount));
+            // The primary point then reaches the element as the mouse: a finger put down enters it, a finger lifted leaves it.
+            if (c.Count > 0 && c[0].Action == TouchAction.Down) over.RaiseMouseEnter(new MouseEventArgs { OriginalSource = over, Position = c[0].Position });
+            if (c.Count > 0 && c[0].Action == TouchAction.Up) over.RaiseMouseLeave(new MouseEventArgs { OriginalSource = over, Position = c[0].Position });
         }
     }
 }

@@ -141,6 +141,8 @@ namespace System.Windows
         internal void RaiseGotFocus(RoutedEventArgs e) => Route(e, u => { (u as Control)?.OnGotFocus(e); u.GotFocus?.Invoke(u, e); });
         internal void RaiseLostFocus(RoutedEventArgs e) => Route(e, u => { (u as Control)?.OnLostFocus(e); u.LostFocus?.Invoke(u, e); });
         internal void RaiseMouseMove(MouseEventArgs e) => Route(e, u => { (u as Control)?.OnMouseMove(e); u.MouseMove?.Invoke(u, e); });
+        internal void RaiseMouseEnter(MouseEventArgs e) { (this as Control)?.OnMouseEnter(e); MouseEnter?.Invoke(this, e); }
+        internal void RaiseMouseLeave(MouseEventArgs e) { (this as Control)?.OnMouseLeave(e); MouseLeave?.Invoke(this, e); }
 
         void Route(RoutedEventArgs e, Action<UIElement> raise)
         {
