@@ -16,7 +16,7 @@ namespace Tests
     /// </summary>
     public class ServersTests
     {
-        private static readonly string[] SkipFirstUse = { "tap DisagreeButton", "tap LeftButton", "tap LeftButton", "wait 500" };
+        internal static readonly string[] SkipFirstUse = { "tap DisagreeButton", "tap LeftButton", "tap LeftButton", "wait 500" };
         private static readonly string[] SignUp =
         {
             "tap CreateAccountButton", "tap SignUpUsingEmailButton", "type FirstNameTextBox Ann", "type LastNameTextBox Lee",
@@ -96,13 +96,13 @@ namespace Tests
             Assert.Contains("text: eve@social.example", output);
         }
 
-        private static string[] Concat(params string[][] parts)
+        internal static string[] Concat(params string[][] parts)
         {
             return parts.SelectMany(p => p).ToArray();
         }
 
         /// <summary>Runs the start program with the proxy settings on a free port and the commands on its input; answers what it printed.</summary>
-        private static string Run(string app, string[] commands)
+        internal static string Run(string app, string[] commands)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
