@@ -23,6 +23,26 @@ namespace Tests
             Assert.Contains("text: Account 2", shown);
         }
 
+        /// <summary>D 44 offline: the drawer's sign-in tile asks to go online; no stays on the map, yes with "stay online" goes online to the sign-in page.</summary>
+        [Fact]
+        public void OfflineSignInTileAsksToGoOnline()
+        {
+            var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[]
+            {
+                "tap ConnectionTile", "wait 500", "tap OnlineConnectionItem", "back", "wait 500",
+                "tap SignInTile", "wait 500", "show", "tap No btn short", "wait 500", "show",
+                "tap SignInTile", "wait 500", "tap Online chkbox stay online", "tap Yes btn short", "wait 1500", "show",
+                "back", "wait 500", "tap ConnectionTile", "wait 500", "show"
+            }));
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("text: Wp8 drive sign in go online", shows[1]);
+            Assert.Contains("page: Drive.Pages.NavigationPage", shows[2]);
+            Assert.DoesNotContain("text: Wp8 drive sign in go online", shows[2]);
+            Assert.Contains("page: HERE.Account.Phone.Pages.HereSignInPage", shows[3]);
+            Assert.Contains("text: Online connection status on", shows[4]);
+        }
+
         /// <summary>D 21: a pan on the map (the first closes the drawer) starts pick-from-map; a long press there picks the address under the finger.</summary>
         [Fact]
         public void LongPressAfterPanningPicksTheAddressFromTheMap()
