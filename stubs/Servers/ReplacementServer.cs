@@ -70,6 +70,10 @@ namespace Servers
             new SocialServer(),
             new SearchServer(),
             new AnalyticsServer(),
+            new SyncServer(),
+            new ShortLinkServer(),
+            new VenueServer(),
+            new AdsServer(),
         };
 
         public static ReplacementServer For(string host)

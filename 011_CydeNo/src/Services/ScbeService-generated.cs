@@ -103,7 +103,8 @@ namespace CydeNo.Services
 
 			// The key is looked up only in favoritesDict, which is in memory, so no sync happens
 			// here and the answer reflects the local copy.
-			return Task.FromResult(new ScbeResultArgs(CommunicationRequestType.CheckFavoriteStatus, false, this.favoritesDict.ContainsKey(GetSearchResultKey(result))));
+			SearchResult favorite;
+			return Task.FromResult(new ScbeResultArgs(CommunicationRequestType.CheckFavoriteStatus, false, this.favoritesDict.TryGetValue(GetSearchResultKey(result), out favorite) ? favorite : result));
 		}
 		 /// <summary>
 		/// Get all the collections available, from local.
@@ -169,11 +170,11 @@ namespace CydeNo.Services
 			{
 				return new ScbeResultArgs(CommunicationRequestType.CollectionMembersAdded, false, this.collectionsDict.Values.ToList<Collection>().AsReadOnly(), ScbeError.InvalidParameter);
 			}
-			// Duplicates are detected by Collection equality on the current dictionary values. The
-			// stored record gets only the name and Id -1, and the store's localId is written back
-			// into the caller's object.
+			// Duplicates are detected by the collection's Id among the dictionary's keys (a new
+			// collection has none yet). The stored record gets only the name and Id -1, and the
+			// store's localId is written back into the caller's object.
 			var ret = await SynchronizeCollectionsDictAsync().ConfigureAwait(false);
-			bool length = this.collectionsDict.ContainsValue(collection);
+			bool length = this.collectionsDict.ContainsKey(collection.Id);
 			if (length)
 			{
 				return new ScbeResultArgs(CommunicationRequestType.CollectionMembersAdded, false, this.collectionsDict.Values.ToList<Collection>().AsReadOnly(), ScbeError.UnknownError);
@@ -1141,7 +1142,7 @@ namespace CydeNo.Services
                 foreach (var fav in list)
                 {
                     searchResult = ScbeConvert.Convert(fav);
-                    tmpKey = GetFavoritePlaceKey(fav);
+                    tmpKey = GetSearchResultKey(searchResult);
                     // Favourites whose key is empty cannot be stored in the key-based
                     // dictionaries, so they are skipped entirely.
                     if (string.IsNullOrEmpty(tmpKey))
@@ -1191,6 +1192,7 @@ namespace CydeNo.Services
                 {
                     tmpON(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList()));
                 }
+                FavoritesFetched = true;
                 ScbeResultArgs result = new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList());
                 retrieveFavoritesHandle.TrySetResult(result);
                 return result;
@@ -1278,6 +1280,7 @@ namespace CydeNo.Services
                 // the cached collections are returned with SynchronizationPending.
                 if (await SyncWhenReady().ConfigureAwait(false) == 1 || forceUpdate || timeStampRet.ToFileTime() != collectionListTimeStamp.ToFileTime())
                 {
+                    collectionListTimeStamp = timeStampRet;
                     // Favourites are rebuilt before collections because UpdateCollectionsDictAsync
                     // fills each collection from favoritesDict; the reverse order would leave
                     // collections holding stale or missing entries.
@@ -1439,6 +1442,7 @@ namespace CydeNo.Services
                         tmpn(this, new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, true, new[] { pair.Value }.ToList()));
                     }
                 }
+                CollectionsFetched = true;
                 ScbeResultArgs result = new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, collectionsDict.Values.ToList());
                 retrieveCollectionsHandle.TrySetResult(result);
                 return result;
