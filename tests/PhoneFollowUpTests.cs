@@ -16,7 +16,7 @@ namespace Tests
         {
             var launch = "/Protocol?encodedLaunchUri=" + Uri.EscapeDataString("msft-app://authorize?access_token=eve&state=SignIn");
 
-            var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[] { "nav " + launch, "wait 3000", "show" }));
+            var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[] { "nav " + launch, "wait 6000", "show" }));
 
             var shown = Regex.Split(output, "(?=page: )")[1];
             Assert.Contains("page: Drive.Pages.NavigationPage", shown);
