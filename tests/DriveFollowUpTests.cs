@@ -50,5 +50,19 @@ namespace Tests
             Assert.True(map.Center.GetDistanceTo(new GeoCoordinate(52.52, 13.40)) < 1000, map.Center.ToString());
             Assert.Equal(13, map.ZoomLevel);
         }
+
+        [Fact]
+        public void SpeedLimitOffsetIsKeptFromTheSlider()
+        {
+            Run("tap SettingsTile", "wait 800", "tap SpeedLimitItem", "wait 800");
+            Assert.Contains("text: 0 Unit milesperhour", Run("show"));
+
+            // A drag sets the slider's value from the finger's position.
+            UiThread.Default.Invoke(() => Find<Drive.Controls.Slider>(host.CurrentPage, "LowSpeedSlider").Value = 10);
+            Assert.Contains("text: 10 Unit milesperhour", Run("show"));
+
+            Run("back", "wait 500", "tap SpeedLimitItem", "wait 800");
+            Assert.Contains("text: 10 Unit milesperhour", Run("show"));
+        }
     }
 }
