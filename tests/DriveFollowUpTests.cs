@@ -1,0 +1,68 @@
+using System;
+using System.Linq;
+using System.Device.Location;
+using System.Windows;
+using System.Windows.Media;
+using Host;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Jobs of the navigation program left after the first round of its mends, each from the map page.
+    /// </summary>
+    [Collection("IsolatedStorage")]
+    public class DriveFollowUpTests : IClassFixture<DriveJobsFixture>
+    {
+        private readonly ProgramHost host;
+
+        public DriveFollowUpTests(DriveJobsFixture fixture)
+        {
+            host = fixture.Host;
+            Run("nav /Pages/NavigationPage.xaml", "wait 500");
+        }
+
+        /// <summary>Runs the commands; none may fail.</summary>
+        private string Run(params string[] commands)
+        {
+            var output = string.Concat(commands.Select(c => host.Execute(c)));
+            Assert.DoesNotContain("error", output);
+            return output;
+        }
+
+        private T Find<T>(DependencyObject root, string name) where T : FrameworkElement
+        {
+            if (root is T t && t.Name == name) return t;
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
+            {
+                var found = Find<T>(VisualTreeHelper.GetChild(root, i), name);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        [Fact]
+        public void HelicopterViewShowsTheTrafficAroundThePosition()
+        {
+            Run("tap HelicopterViewImageButton", "wait 1000");
+
+            var map = Find<Drive.Controls.RichMap>(host.CurrentPage, "RichMapControl");
+            Assert.True(map.Center.GetDistanceTo(new GeoCoordinate(52.52, 13.40)) < 1000, map.Center.ToString());
+            Assert.Equal(13, map.ZoomLevel);
+        }
+
+        [Fact]
+        public void SpeedLimitOffsetIsKeptFromTheSlider()
+        {
+            Run("tap SettingsTile", "wait 800", "tap SpeedLimitItem", "wait 800");
+            Assert.Contains("text: 0 Unit milesperhour", Run("show"));
+
+            // A drag sets the slider's value from the finger's position.
+            UiThread.Default.Invoke(() => Find<Drive.Controls.Slider>(host.CurrentPage, "LowSpeedSlider").Value = 10);
+            Assert.Contains("text: 10 Unit milesperhour", Run("show"));
+
+            Run("back", "wait 500", "tap SpeedLimitItem", "wait 800");
+            Assert.Contains("text: 10 Unit milesperhour", Run("show"));
+        }
+    }
+}
