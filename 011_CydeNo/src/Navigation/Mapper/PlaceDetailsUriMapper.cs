@@ -31,7 +31,7 @@ namespace CydeNo.Navigation.Mapper
         }
 
         /// <summary>
-        /// Returns null when the link names no place: neither an id, a link nor a position.
+        /// Returns null when the link names no place: neither an id, a link, a position nor a building.
         /// </summary>
         public PlaceDetailsNavigationMessage HandleQueryString(Uri uri)
         {
@@ -76,7 +76,7 @@ namespace CydeNo.Navigation.Mapper
                 }
             }
 
-            if (result.Id == null && result.Href == null && result.Location == null)
+            if (result.Id == null && result.Href == null && result.Location == null && result.VenueData == null)
             {
                 return null;
             }
