@@ -57,6 +57,8 @@ namespace CydeNo.OneWorld.Pages
             this.SatellitePresenter.Content = this.CreateButton(ThemeType.Satellite, converter);
             // A null theme type builds the LiveSight button, which never gets a checked binding.
             this.LiveSightPresenter.Content = this.CreateButton(null, null);
+            // Taps on the options stay on the panel; only a tap beside it goes back (OnTap).
+            this.ContentPanel.StopGesturesBubbling();
         }
 
         /// <summary>
