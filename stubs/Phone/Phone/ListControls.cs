@@ -137,9 +137,11 @@ namespace Microsoft.Phone.Controls
         internal override IEnumerable<UIElement> VisualChildren => base.VisualChildren.Concat(containers);
     }
 
+    /// <summary>A list whose items are picked several at a time: every item is realized at once; in selection mode a tap on an item adds it to SelectedItems or takes it out.</summary>
     public class LongListMultiSelector : Control
     {
-        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IList), typeof(LongListMultiSelector), null);
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IList), typeof(LongListMultiSelector), new PropertyMetadata((d, e) => ((LongListMultiSelector)d).Realize()));
+        public static readonly DependencyProperty ItemTemplateProperty = DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(LongListMultiSelector), new PropertyMetadata((d, e) => ((LongListMultiSelector)d).Realize()));
         public static readonly DependencyProperty IsSelectionEnabledProperty = DependencyProperty.Register("IsSelectionEnabled", typeof(bool), typeof(LongListMultiSelector),
             new PropertyMetadata((d, e) => ((LongListMultiSelector)d).IsSelectionEnabledChanged?.Invoke(d, e)));
         /// <summary>Keeps selection mode on (set true, it turns IsSelectionEnabled on).</summary>
@@ -148,10 +150,44 @@ namespace Microsoft.Phone.Controls
         public IList ItemsSource { get => (IList)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public bool IsSelectionEnabled { get => (bool)GetValue(IsSelectionEnabledProperty); set => SetValue(IsSelectionEnabledProperty, value); }
         public bool EnforceIsSelectionEnabled { get => (bool)GetValue(EnforceIsSelectionEnabledProperty); set => SetValue(EnforceIsSelectionEnabledProperty, value); }
-        public DataTemplate ItemTemplate { get; set; }
+        public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public IList SelectedItems { get; } = new List<object>();
         public event SelectionChangedEventHandler SelectionChanged;
         public event DependencyPropertyChangedEventHandler IsSelectionEnabledChanged;
+
+        readonly List<LongListMultiSelectorItem> containers = new List<LongListMultiSelectorItem>();
+        readonly List<System.Collections.Specialized.INotifyCollectionChanged> listening = new List<System.Collections.Specialized.INotifyCollectionChanged>();
+
+        void Realize()
+        {
+            foreach (var c in containers) RemoveChild(c);
+            containers.Clear();
+            if (ItemsSource is System.Collections.Specialized.INotifyCollectionChanged n && !listening.Contains(n)) { listening.Add(n); n.CollectionChanged += (s, e) => { if (s == ItemsSource) Realize(); }; }
+            foreach (var item in (IEnumerable)ItemsSource ?? new object[0])
+            {
+                var c = new LongListMultiSelectorItem { ContentTemplate = ItemTemplate, Content = item, DataContext = item };
+                containers.Add(c);
+                AddChild(c);
+            }
+        }
+
+        /// <summary>A tap on an item's container, in selection mode: the item is added to the selection, or taken out of it.</summary>
+        internal void Toggle(LongListMultiSelectorItem container)
+        {
+            if (!IsSelectionEnabled) return;
+            var item = container.Content;
+            var changed = new List<object> { item };
+            if (SelectedItems.Contains(item)) { SelectedItems.Remove(item); SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(changed, new List<object>())); }
+            else { SelectedItems.Add(item); SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(new List<object>(), changed)); }
+        }
+
+        internal override IEnumerable<UIElement> VisualChildren => base.VisualChildren.Concat(containers);
+    }
+
+    /// <summary>The container of one item of a LongListMultiSelector; a tap picks its item or unpicks it.</summary>
+    public class LongListMultiSelectorItem : ContentControl
+    {
+        protected internal override void OnTap(GestureEventArgs e) { (ParentObject as LongListMultiSelector)?.Toggle(this); }
     }
 
     // ---- phone toolkit controls ----
