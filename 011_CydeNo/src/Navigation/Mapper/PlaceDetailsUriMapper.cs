@@ -26,7 +26,7 @@ namespace CydeNo.Navigation.Mapper
                 return uri;
             }
 
-            NavigationMessage.Current = NavigationMessage.Current ?? HandleQueryString(uri);
+            NavigationMessage.Current = NavigationMessage.Current as PlaceDetailsNavigationMessage ?? HandleQueryString(uri);
             return Helper.FormatQueryString(new Uri(UIProcess.PlaceDetails.PageUrl, UriKind.Relative), uri.ParseQueryString());
         }
 
