@@ -416,12 +416,12 @@ namespace CydeNo.UIProcess
 
         private void OnCollectionsUpdated(object sender, ScbeResultArgs e)
         {
-            UpdateCollections();
+            this.Dispatcher.BeginInvoke(() => UpdateCollections());
         }
 
         private void OnFavoritesSynchronized(object sender, ScbeResultArgs e)
         {
-            UpdateCollections();
+            this.Dispatcher.BeginInvoke(() => UpdateCollections());
         }
 
         private async void OnSaveButtonClicked(object sender, EventArgs e)
