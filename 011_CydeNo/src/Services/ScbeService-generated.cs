@@ -197,7 +197,7 @@ namespace CydeNo.Services
 				// result returned below is built before that refresh finishes.
 				this.SynchronizeCollectionsDictAsync().ConfigureAwait(false);
 			}
-			return new ScbeResultArgs(CommunicationRequestType.CollectionMembersAdded, true, this.collectionsDict.Values.ToList<Collection>());
+			return new ScbeResultArgs(CommunicationRequestType.CollectionMembersAdded, false, collection);
 		}
 		/// <summary>
 		///  Remove a collection for the currently signed in account.
