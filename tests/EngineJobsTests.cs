@@ -84,13 +84,15 @@ namespace Tests
         [Fact]
         public void FreeDriveShowsTheStreetAndItsSpeedLimit()
         {
-            // The set fix is reported every second; a simulated drive of an earlier program in this process may still run.
-            ApplicationService.NmaaRuntime.Sensors.PositioningSimulation = false;
-            var positioning = ApplicationContext.Services.Positioning;
-            SpinWait.SpinUntil(() => positioning.RoadName == "Alexanderplatz", TimeSpan.FromSeconds(5));
+            // A program of its own: in this process an earlier program's simulated drive may still feed positions.
+            var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[] { "wait 2500", "show" }));
+            var map = output.Substring(output.LastIndexOf("page: "));
 
-            Assert.Equal("Alexanderplatz", positioning.RoadName);
-            Assert.Equal(50, Math.Round(positioning.SpeedLimit * 3.6));
+            Assert.StartsWith("page: Drive.Pages.NavigationPage", map);
+            Assert.Contains("text: Alexanderplatz\n", map);
+            // 50 km/h, shown in the en-US phone's miles per hour
+            Assert.Contains("text: 30\n", map);
+            Assert.Contains("text: Unit milesperhour", map);
         }
 
         [Fact]
