@@ -13,6 +13,7 @@ namespace Tests
     /// The maps app's jobs from the start program: started at a link on a first start, and signed in through the
     /// account replacement with its collections synced through the sync replacement (README's proxy settings).
     /// </summary>
+    [Collection("IsolatedStorage")]
     public class MapsSweepTests
     {
         [Fact]
@@ -74,7 +75,7 @@ namespace Tests
                 "nav /Protocol?uriFragment=" + Uri.EscapeDataString("places://v2.0/show/details/?latlon=52.516275,13.377704&title=Gate"), "wait 1500",
                 "tap Menu item addfav", "wait 1500", "tap Menu item done", "wait 2500", "tap Menu item add", "wait 1500",
                 "type EditBox Berlin trip", "tap Menu item save", "wait 2500", "tap Berlin trip", "tap Menu item save", "wait 1500", "show", "back", "wait 1000",
-                "tap Menu button collections", "wait 2000", "tap SyncItem", "wait 3000", "back", "wait 1000",
+                "tap Menu button collections", "wait 2000", "tap SyncItem", "wait 6000", "back", "wait 2000",
                 "tap Menu item signout", "wait 2000", "tap Menu button collections", "wait 2000", "show", "back", "wait 1000",
                 "tap Menu item signin", "wait 1000", "type EmailPhoneTextBox mia@mail.example", "type HintPasswordBox Secret-456",
                 "tap SignInButton", "wait 3000", "tap Menu button collections", "wait 3000", "show", "quit"
