@@ -15,7 +15,7 @@ namespace Tests
     public class MapsAppJobsTests
     {
         /// <summary>Starts the app, goes past first use, runs the commands and answers what the start program printed.</summary>
-        private static string Run(params string[] commands)
+        internal static string Run(params string[] commands)
         {
             var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" CydeNo.App")
             {
@@ -38,7 +38,7 @@ namespace Tests
             }
         }
 
-        private static string Link(string link)
+        internal static string Link(string link)
         {
             return "nav /Protocol?uriFragment=" + Uri.EscapeDataString(link);
         }
