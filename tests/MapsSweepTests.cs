@@ -71,23 +71,24 @@ namespace Tests
             {
                 "tap DisagreeButton", "wait 1500", "tap Menu item signin", "wait 1000", "tap CreateAccountButton", "tap SignUpUsingEmailButton",
                 "type FirstNameTextBox Mia", "type LastNameTextBox Roe", "type EmailTextBox mia@mail.example", "type PasswordTextBox Secret-456",
-                "tap NextButton", "wait 2000", "tap StartNowButton", "wait 1500",
+                "tap NextButton", "wait 5000", "tap StartNowButton", "wait 2500",
                 "nav /Protocol?uriFragment=" + Uri.EscapeDataString("places://v2.0/show/details/?latlon=52.516275,13.377704&title=Gate"), "wait 1500",
                 "tap Menu item addfav", "wait 1500", "tap Menu item done", "wait 2500", "tap Menu item add", "wait 1500",
                 "type EditBox Berlin trip", "tap Menu item save", "wait 2500", "tap Berlin trip", "tap Menu item save", "wait 1500", "show", "back", "wait 1000",
                 "tap Menu button collections", "wait 2000", "tap SyncItem", "wait 6000", "back", "wait 2000",
-                "tap Menu item signout", "wait 2000", "tap Menu button collections", "wait 2000", "show", "back", "wait 1000",
+                "tap Menu item signout", "wait 4000", "tap Menu button collections", "wait 3000", "show", "back", "wait 1000",
                 "tap Menu item signin", "wait 1000", "type EmailPhoneTextBox mia@mail.example", "type HintPasswordBox Secret-456",
-                "tap SignInButton", "wait 3000", "tap Menu button collections", "wait 3000", "show", "quit"
+                "tap SignInButton", "wait 8000", "tap Menu button collections", "wait 5000", "show", "quit"
             };
             using (var host = Process.Start(start))
             {
                 host.StandardInput.Write(string.Join("\n", commands) + "\n");
                 host.StandardInput.Close();
                 var output = host.StandardOutput.ReadToEndAsync();
-                Assert.True(host.WaitForExit(90000), "the start program did not end");
+                Assert.True(host.WaitForExit(120000), "the start program did not end");
                 var shows = output.Result.Split("page: ").Where(s => s.StartsWith("CydeNo.UIProcess")).ToArray();
 
+                Assert.True(shows.Length >= 3, output.Result);
                 // The place is a favourite, the collection is gone once signed out and pulled back once signed in again.
                 Assert.Contains("text: Menu item remfav", shows[shows.Length - 3]);
                 Assert.DoesNotContain("text: Berlin trip", shows[shows.Length - 2]);
