@@ -121,8 +121,16 @@ namespace CydeNo.Services
 		/// <returns>Task with list of all collections.</returns>
 		public async Task<IList<Collection>> GetAllCollectionsAsync()
 		{
-			var ret = await SynchronizeCollectionsDictAsync().ConfigureAwait(false);
-			return ret.ReturnValue as IList<Collection>;
+			// A refresh cancelled by sign-out or deactivation falls back to what the dictionary holds.
+			try
+			{
+				var ret = await SynchronizeCollectionsDictAsync().ConfigureAwait(false);
+				return ret.ReturnValue as IList<Collection>;
+			}
+			catch (TaskCanceledException)
+			{
+				return GetAllCollections();
+			}
 		}
 		
 		/// <summary>
