@@ -72,7 +72,7 @@ namespace Host
             });
         }
 
-        /// <summary>Runs one typed command: nav, tap, hold, touch, type, key, back, deactivate, background, activate, close, wait, show, agent.</summary>
+        /// <summary>Runs one typed command: nav, tap, hold, touch, type, key, back, deactivate, background, activate, close, wait, until, show, agent.</summary>
         public string Execute(string line)
         {
             var parts = line.Trim().Split(new[] { ' ' }, 2);
@@ -101,6 +101,7 @@ namespace Host
                 case "wait":
                     ui.Wait(TimeSpan.FromMilliseconds(int.Parse(arg)));
                     return Settle(() => { });
+                case "until": return Until(arg);
                 case "show": return ui.Invoke(Show);
                 case "agent":
                     ScheduledTaskAgent agent = null;
@@ -224,6 +225,25 @@ namespace Host
             text += Settle(() => System.Windows.PhoneHost.Hold(element));
             ui.Wait(TimeSpan.FromMilliseconds(Math.Max(0, time - 1000)));
             return text + Settle(() => System.Windows.PhoneHost.Release(element));
+        }
+
+        /// <summary>
+        /// Waits ("until name-or-text [ms]", 30000 ms unless given) while the program runs, until the page of that class
+        /// name, an element of that name or text, or an app-bar item of that text shows; says so when none does in time.
+        /// </summary>
+        string Until(string arg)
+        {
+            var words = arg.Split(' ');
+            int time = words.Length > 1 && int.TryParse(words[words.Length - 1], out var ms) ? ms : 30000;
+            var name = time.ToString() == words[words.Length - 1] && words.Length > 1 ? string.Join(" ", words.Take(words.Length - 1)) : arg;
+            var text = "";
+            for (int waited = 0; ; waited += 100)
+            {
+                text += Settle(() => { });
+                if (IsClosed || ui.Invoke(() => Frame?.Content?.GetType().Name == name || FindOrText(name) != null || AppBarItems().Any(i => i.Text == name))) return text;
+                if (waited >= time) return text + "until: " + name + " not shown after " + time + " ms" + Environment.NewLine;
+                ui.Wait(TimeSpan.FromMilliseconds(100));
+            }
         }
 
         /// <summary>Prints what the program newly asked the phone to do: tasks (launchers, choosers, compose and map tasks), URIs to launch, tiles.</summary>
