@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -158,40 +157,10 @@ namespace Tests
     /// </summary>
     public static class AnalyticsRun
     {
-        public static readonly string[] SkipFirstUse = { "tap DisagreeButton", "tap LeftButton", "tap LeftButton", "wait 500" };
-
-        /// <summary>Runs the start program on the commands; answers what it printed.</summary>
+        /// <summary>Runs the start program on the commands, then waits for the batch; answers what it printed.</summary>
         public static string Run(string app, params string[] commands)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var proxy = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var folder = Path.Combine(Path.GetTempPath(), "analytics-run-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var authority = Path.Combine(folder, "ca.pem");
-            using (var pem = typeof(LoopbackProxy).Assembly.GetManifestResourceStream("Servers.ca.pem"))
-            using (var file = File.Create(authority))
-                pem.CopyTo(file);
-
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
-            if (app != null)
-                start.ArgumentList.Add(app);
-            start.Environment["HTTPS_PROXY"] = proxy;
-            start.Environment["HTTP_PROXY"] = proxy;
-            start.Environment["SSL_CERT_FILE"] = authority;
-            start.Environment["PHONE_ISOLATED_STORAGE"] = Path.Combine(folder, "IsolatedStorage");
-            start.Environment["PHONE_POSITION"] = "52.52,13.40";
-            using (var host = Process.Start(start))
-            {
-                host.StandardInput.WriteLine(string.Join("\n", commands) + "\nwait 31000\nquit");
-                host.StandardInput.Close();
-                var output = host.StandardOutput.ReadToEndAsync();
-                if (!host.WaitForExit(90000))
-                    host.Kill(true);
-                return output.Result;
-            }
+            return ServersTests.Run(app, commands.Concat(new[] { "wait 31000" }).ToArray());
         }
 
         /// <summary>The names of the events the server received, in order of arrival.</summary>
@@ -206,7 +175,7 @@ namespace Tests
         [Fact]
         public void SessionEventsAndANavigationFailureReachTheServer()
         {
-            var output = AnalyticsRun.Run(null, AnalyticsRun.SkipFirstUse.Concat(new[]
+            var output = AnalyticsRun.Run(null, ServersTests.SkipFirstUse.Concat(new[]
             {
                 "deactivate", "activate", "nav /Pages/NoSuchPage.xaml", "wait 500", "deactivate", "activate"
             }).ToArray());
@@ -225,7 +194,7 @@ namespace Tests
         [Fact]
         public void FeedbackWithAScoreIsSentOnceAndClosesTheTile()
         {
-            var output = AnalyticsRun.Run(null, AnalyticsRun.SkipFirstUse.Concat(new[]
+            var output = AnalyticsRun.Run(null, ServersTests.SkipFirstUse.Concat(new[]
             {
                 "tap FeedbackTile", "wait 500", "tap SendButton", "tap HorizontalTrackOverlay", "type CommentsTextBox The voice is too quiet.",
                 "tap SendButton", "wait 500", "tap FeedbackTile", "wait 500", "show"

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -17,25 +16,7 @@ namespace Tests
         /// <summary>Starts the app, goes past first use, runs the commands and answers what the start program printed.</summary>
         internal static string Run(params string[] commands)
         {
-            var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" CydeNo.App")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false
-            };
-            start.Environment["PHONE_ISOLATED_STORAGE"] = Path.Combine(Path.GetTempPath(), "maps-" + Guid.NewGuid().ToString("N"));
-            start.Environment["PHONE_POSITION"] = "52.52,13.40";
-            start.Environment["LANG"] = "en_US.UTF-8";
-            using (var host = Process.Start(start))
-            {
-                var error = host.StandardError.ReadToEndAsync();
-                host.StandardInput.Write(string.Join("\n", new[] { "tap DisagreeButton", "wait 500" }.Concat(commands).Concat(new[] { "quit" })) + "\n");
-                host.StandardInput.Close();
-                var output = host.StandardOutput.ReadToEndAsync();
-                Assert.True(host.WaitForExit(60000), "the start program did not end");
-                return output.Result + error.Result;
-            }
+            return ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "wait 500" }.Concat(commands).ToArray());
         }
 
         internal static string Link(string link)

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -27,20 +26,7 @@ namespace Tests
         /// </summary>
         private static string Run(params string[] commands)
         {
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
-            start.ArgumentList.Add("CydeNo.App");
-            start.Environment["PHONE_ISOLATED_STORAGE"] = Path.Combine(Path.GetTempPath(), "maps-pages-" + Guid.NewGuid().ToString("N"));
-            start.Environment["PHONE_POSITION"] = "52.52,13.40";
-            using (var host = Process.Start(start))
-            {
-                host.StandardInput.WriteLine("tap DisagreeButton\nwait 500\n" + string.Join("\n", commands) + "\nquit");
-                host.StandardInput.Close();
-                var output = host.StandardOutput.ReadToEndAsync();
-                if (!host.WaitForExit(60000))
-                    host.Kill(true);
-                return output.Result;
-            }
+            return ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "wait 500" }.Concat(commands).ToArray());
         }
 
         [Fact]

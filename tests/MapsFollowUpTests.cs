@@ -1,6 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -19,25 +18,7 @@ namespace Tests
         /// </summary>
         private static string Run(params string[] commands)
         {
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
-            start.ArgumentList.Add("CydeNo.App");
-            var proxy = "http://127.0.0.1:" + new Random().Next(20000, 30000);
-            start.Environment["HTTPS_PROXY"] = proxy;
-            start.Environment["HTTP_PROXY"] = proxy;
-            start.Environment["NO_PROXY"] = "127.0.0.1,localhost";
-            start.Environment["SSL_CERT_FILE"] = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "stubs", "Servers", "ca.pem");
-            start.Environment["PHONE_ISOLATED_STORAGE"] = Path.Combine(Path.GetTempPath(), "maps-follow-up-" + Guid.NewGuid().ToString("N"));
-            start.Environment["PHONE_POSITION"] = "52.52,13.40";
-            using (var host = Process.Start(start))
-            {
-                host.StandardInput.WriteLine("tap DisagreeButton\nwait 500\n" + string.Join("\n", commands) + "\nquit");
-                host.StandardInput.Close();
-                var output = host.StandardOutput.ReadToEndAsync();
-                if (!host.WaitForExit(90000))
-                    host.Kill(true);
-                return output.Result;
-            }
+            return ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "wait 500" }.Concat(commands).ToArray());
         }
 
         [Fact]

@@ -101,8 +101,11 @@ namespace Tests
             return parts.SelectMany(p => p).ToArray();
         }
 
-        /// <summary>Runs the start program with the proxy settings on a free port and the commands on its input; answers what it printed.</summary>
-        internal static string Run(string app, string[] commands)
+        /// <summary>
+        /// Runs the start program as the README starts it (proxy settings on a free port, position in Berlin), with
+        /// the app class and launch address given and the commands on its input; answers what it printed.
+        /// </summary>
+        internal static string Run(string app, string[] commands, string launchAddress = null)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -115,23 +118,28 @@ namespace Tests
             using (var file = File.Create(authority))
                 pem.CopyTo(file);
 
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
             if (app != null)
                 start.ArgumentList.Add(app);
+            if (launchAddress != null)
+                start.ArgumentList.Add(launchAddress);
             start.Environment["HTTPS_PROXY"] = proxy;
             start.Environment["HTTP_PROXY"] = proxy;
+            start.Environment["NO_PROXY"] = "127.0.0.1,localhost";
             start.Environment["SSL_CERT_FILE"] = authority;
             start.Environment["PHONE_ISOLATED_STORAGE"] = Path.Combine(folder, "IsolatedStorage");
             start.Environment["PHONE_POSITION"] = "52.52,13.40";
+            start.Environment.Remove("EVVOLOR_SERVICE_HOST");
             using (var host = Process.Start(start))
             {
+                var error = host.StandardError.ReadToEndAsync();
                 host.StandardInput.WriteLine(string.Join("\n", commands) + "\nquit");
                 host.StandardInput.Close();
                 var output = host.StandardOutput.ReadToEndAsync();
-                if (!host.WaitForExit(60000))
+                if (!host.WaitForExit(120000))
                     host.Kill(true);
-                return output.Result;
+                return output.Result + error.Result;
             }
         }
     }

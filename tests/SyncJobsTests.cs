@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -99,33 +98,7 @@ namespace Tests
         /// </summary>
         private static string Run(string[] commands)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var proxy = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var folder = Path.Combine(Path.GetTempPath(), "syncjobs-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var authority = Path.Combine(folder, "ca.pem");
-            using (var pem = typeof(LoopbackProxy).Assembly.GetManifestResourceStream("Servers.ca.pem"))
-            using (var file = File.Create(authority))
-                pem.CopyTo(file);
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
-            start.Environment["HTTPS_PROXY"] = proxy;
-            start.Environment["HTTP_PROXY"] = proxy;
-            start.Environment["SSL_CERT_FILE"] = authority;
-            start.Environment["PHONE_ISOLATED_STORAGE"] = Path.Combine(folder, "IsolatedStorage");
-            start.Environment["PHONE_POSITION"] = "52.52,13.40";
-            start.Environment.Remove("EVVOLOR_SERVICE_HOST");
-            using (var host = Process.Start(start))
-            {
-                host.StandardInput.WriteLine(string.Join("\n", commands) + "\nquit");
-                host.StandardInput.Close();
-                var output = host.StandardOutput.ReadToEndAsync();
-                if (!host.WaitForExit(90000))
-                    host.Kill(true);
-                return output.Result;
-            }
+            return ServersTests.Run(null, commands);
         }
 
         private static async Task<ScbeSynchronizeResponse<FavoritePlace>> Synchronize(ScbeClient client)
