@@ -127,9 +127,10 @@ namespace Nokia.CALTATO
     }
 
     /// <summary>
-    /// A computed route: one road element per leg between consecutive stopovers, its length the
-    /// great-circle distance and its time from the speed of the road class, a departure maneuver at the
-    /// first stopover and one maneuver at the end of each leg (the last one arrives).
+    /// A computed route: one road element per part of each leg between consecutive stopovers (see Leg),
+    /// its length the great-circle distance and its time from the speed of the road class, a departure
+    /// maneuver at the first stopover, a junction maneuver between the parts of a leg and one maneuver at
+    /// the end of each leg (the last one arrives).
     /// </summary>
     public class Route : IRoute
     {
@@ -138,13 +139,15 @@ namespace Nokia.CALTATO
             var elements = new List<IRouteElement>();
             var maneuvers = new List<IManeuver>();
             var geometry = new List<IGeoCoordinates> { stopovers[0] };
+            var parts = new List<KeyValuePair<IGeoCoordinates, FormOfWay>> { new KeyValuePair<IGeoCoordinates, FormOfWay>(stopovers[0], default(FormOfWay)) };
+            for (int i = 1; i < stopovers.Count; i++) parts.AddRange(Leg(stopovers[i - 1], stopovers[i], options));
             double fromStart = 0, seconds = 0;
-            for (int i = 1; i < stopovers.Count; i++)
+            for (int i = 1; i < parts.Count; i++)
             {
-                var a = stopovers[i - 1];
-                var b = stopovers[i];
+                var a = parts[i - 1].Key;
+                var b = parts[i].Key;
                 double length = a.DistanceTo(b);
-                var form = RoadClass(length, options);
+                var form = parts[i].Value;
                 double speed = Speed(form, options);
                 var road = new RoadElement
                 {
@@ -158,15 +161,15 @@ namespace Nokia.CALTATO
                 fromStart += length;
                 seconds += length / speed;
                 int bearing = (int)GeoCoordinates.Bearing(a, b);
-                int next = i + 1 < stopovers.Count ? (int)GeoCoordinates.Bearing(b, stopovers[i + 1]) : bearing;
+                int next = i + 1 < parts.Count ? (int)GeoCoordinates.Bearing(b, parts[i + 1].Key) : bearing;
                 int turn = ((next - bearing) % 360 + 540) % 360 - 180;
-                bool last = i == stopovers.Count - 1;
+                bool last = i == parts.Count - 1;
                 maneuvers.Add(new Maneuver
                 {
-                    ActionId = last ? ActionId.ACTION_END : ActionId.ACTION_STOPOVER,
+                    ActionId = last ? ActionId.ACTION_END : stopovers.Contains(b) ? ActionId.ACTION_STOPOVER : ActionId.ACTION_JUNCTION,
                     IconId = last ? IconId.ID_ARROW_FINISH : turn > 30 ? IconId.ID_ARROW_RIGHT_1 : turn < -30 ? IconId.ID_ARROW_LEFT_1 : IconId.ID_ARROW_STRAIGHT,
                     GeoCoordinates = b, RoadName = road.RoadName, RouteName = road.RouteName,
-                    NextRoadName = last ? string.Empty : World.NearestPlace(stopovers[i + 1]).Street,
+                    NextRoadName = last ? string.Empty : World.NearestPlace(parts[i + 1].Key).Street,
                     DistanceFromStart = (uint)Math.Round(fromStart), DistanceFromPreviousManeuver = (uint)Math.Round(length),
                     Angle = turn, StartAngle = bearing, EndAngle = next, RouteElements = new List<IRouteElement> { element }
                 });
@@ -192,6 +195,52 @@ namespace Nokia.CALTATO
         public uint Length { get; private set; }
         public IList<IGeoCoordinates> Geometry { get; private set; }
         public IGeoRect BoundingBox { get; private set; }
+
+        /// <summary>
+        /// The parts of a leg, each up to its end point with its road class: straight along the streets, or
+        /// along the streets to the place nearest its start, the road between places (of the class of its
+        /// length) to the place nearest its end and the streets on, a stopover within ManeuverReach of its
+        /// place being at it. The route type picks the one of less time (fastest), less length (shortest) or
+        /// less of both, a metre counting as the time it takes on the streets (economic).
+        /// </summary>
+        internal static IList<KeyValuePair<IGeoCoordinates, FormOfWay>> Leg(IGeoCoordinates a, IGeoCoordinates b, RouteOptions options)
+        {
+            var street = RoadClass(0, options);
+            var from = Junction(a);
+            var to = Junction(b);
+            var direct = new List<KeyValuePair<IGeoCoordinates, FormOfWay>> { new KeyValuePair<IGeoCoordinates, FormOfWay>(b, street) };
+            var main = new List<KeyValuePair<IGeoCoordinates, FormOfWay>>();
+            if (from != a) main.Add(new KeyValuePair<IGeoCoordinates, FormOfWay>(from, street));
+            main.Add(new KeyValuePair<IGeoCoordinates, FormOfWay>(to, RoadClass(from.DistanceTo(to), options)));
+            if (to != b) main.Add(new KeyValuePair<IGeoCoordinates, FormOfWay>(b, street));
+            return Cost(a, main, options) <= Cost(a, direct, options) ? main : direct;
+        }
+
+        /// <summary>Where a stopover joins the roads between places: at itself near its place, else at the place.</summary>
+        private static IGeoCoordinates Junction(IGeoCoordinates stopover)
+        {
+            var place = World.NearestPlace(stopover).Coordinates;
+            return stopover.DistanceTo(place) <= Guidance.ManeuverReach ? stopover : place;
+        }
+
+        /// <summary>What the route type minimises over the parts of a leg from its start.</summary>
+        private static double Cost(IGeoCoordinates start, IList<KeyValuePair<IGeoCoordinates, FormOfWay>> parts, RouteOptions options)
+        {
+            double length = 0, seconds = 0;
+            foreach (var part in parts)
+            {
+                double l = start.DistanceTo(part.Key);
+                length += l;
+                seconds += l / Speed(part.Value, options);
+                start = part.Key;
+            }
+            switch (options.RouteType)
+            {
+                case TRouteType.ETypeShortest: return length;
+                case TRouteType.ETypeEconomic: return seconds + length / Speed(RoadClass(0, options), options);
+                default: return seconds;
+            }
+        }
 
         /// <summary>Road class of a leg: long legs run on motorways (when allowed), middle ones on main roads.</summary>
         internal static FormOfWay RoadClass(double length, RouteOptions options)
