@@ -596,7 +596,7 @@ namespace CydeNo.Services.Analytics{
 		/// time, favorite and collection counts, and the zoom setting. The tombstone is removed
 		/// because a closed app starts fresh.
 		/// </summary>
-		private async void OnPhoneServiceClosing(object sender,ClosingEventArgs e){
+		private void OnPhoneServiceClosing(object sender,ClosingEventArgs e){
 			string page=string.IsNullOrEmpty(previousPage)?CurrentPageName:previousPage;
 			CurrentPageName=page;
 
@@ -618,9 +618,9 @@ namespace CydeNo.Services.Analytics{
 				IList<SearchResult> favorites=ScbeService.Current.GetAllFavorites();
 				sessionEventParams.Add(HACLogParameters.FavoriteCount,favorites==null?0:favorites.Count);
 
-				// Collection fetch is capped at 2000 ms. On timeout it yields null and the
-				// collection counts are left out.
-				IList<Collection> collections =await TaskHelper.TryExecuteWithTimeout(ScbeService.Current.GetAllCollectionsAsync(),2000,null);
+				// The collections the fetched favorites were read with; the phone ends the app when
+				// this handler returns, so nothing here may wait for a sync.
+				IList<Collection> collections =ScbeService.Current.GetAllCollections();
 				if (collections!=null){
 					sessionEventParams.Add(HACLogParameters.CollectionCount,collections.Count);
 					if (collections.Count>0){
@@ -633,8 +633,8 @@ namespace CydeNo.Services.Analytics{
 			sessionEventParams.Add(HACLogParameters.ZoomControlsVisible,SettingsService.Current.SdkSettings.IsZoomControlVisible);
 			LogHacEvent(HACActivity.AdditionalSessionParameters,sessionEventParams);
 
-			// Because of the awaits above, this call runs after the session event. It uses the
-			// page captured at the start of the handler.
+			// This call runs after the session event. It uses the page captured at the start of
+			// the handler.
 			hacLogger.StopAnalyticsOnApplicationClose(page);
 			}
 
