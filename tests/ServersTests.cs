@@ -101,14 +101,15 @@ namespace Tests
             return parts.SelectMany(p => p).ToArray();
         }
 
-        /// <summary>Runs the start program with the proxy settings on a free port and the commands on its input; answers what it printed.</summary>
-        internal static string Run(string app, string[] commands)
+        /// <summary>Runs the start program with the proxy settings on a free port and the commands on its input; answers what it printed.
+        /// A folder given keeps the isolated storage of an earlier run there, as the phone keeps it from one start to the next.</summary>
+        internal static string Run(string app, string[] commands, string folder = null)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var proxy = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            var folder = Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
+            folder = folder ?? Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             var authority = Path.Combine(folder, "ca.pem");
             using (var pem = typeof(Servers.LoopbackProxy).Assembly.GetManifestResourceStream("Servers.ca.pem"))
