@@ -303,6 +303,8 @@ namespace Microsoft.Phone.Controls
         void OpenChanged(bool open)
         {
             var e = new RoutedEventArgs { OriginalSource = this };
+            // an opened menu shows over its owner: its items' bindings read the owner's context and names
+            if (open) InheritedContextChanged();
             if (open) Opened?.Invoke(this, e); else Closed?.Invoke(this, e);
         }
     }

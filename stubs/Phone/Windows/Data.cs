@@ -102,8 +102,9 @@ namespace System.Windows.Data
             if (b.Source != null) return b.Source;
             if (b.ElementName != null)
             {
-                foreach (var u in (target as UIElement)?.AncestorsAndSelf() ?? Enumerable.Empty<UIElement>())
-                    if (u is FrameworkElement fe && fe.FindName(b.ElementName) is object found) return found;
+                // up the tree, and on through what a context menu or an attached action takes its DataContext from
+                for (var d = target; d != null; d = d.InheritanceParent)
+                    if (d is FrameworkElement fe && fe.FindName(b.ElementName) is object found) return found;
                 return null;
             }
             if (b.RelativeSource?.Mode == RelativeSourceMode.Self) return target;

@@ -18,6 +18,7 @@ namespace System.Windows.Interactivity
     {
         public DependencyObject AssociatedObject { get; private set; }
         public void Attach(DependencyObject dependencyObject) { AssociatedObject = dependencyObject; OnAttached(); }
+        internal override DependencyObject InheritanceParent => AssociatedObject;
         public void Detach() { OnDetaching(); AssociatedObject = null; }
         protected virtual void OnAttached() { }
         protected virtual void OnDetaching() { }
@@ -33,6 +34,7 @@ namespace System.Windows.Interactivity
         public DependencyObject AssociatedObject { get; private set; }
         public bool IsEnabled { get; set; } = true;
         public void Attach(DependencyObject dependencyObject) { AssociatedObject = dependencyObject; OnAttached(); }
+        internal override DependencyObject InheritanceParent => AssociatedObject;
         public void Detach() { OnDetaching(); AssociatedObject = null; }
         protected virtual void OnAttached() { }
         protected virtual void OnDetaching() { }
@@ -76,7 +78,8 @@ namespace System.Windows.Interactivity
         public void Detach() { OnDetaching(); foreach (var a in Actions) a.Detach(); AssociatedObject = null; }
         protected virtual void OnAttached() { }
         protected virtual void OnDetaching() { }
-        protected void InvokeActions(object parameter) { foreach (var a in Actions.ToList()) a.CallInvoke(parameter); }
+        /// <summary>Each action runs with its bindings as they read now that the element is in the tree.</summary>
+        protected void InvokeActions(object parameter) { foreach (var a in Actions.ToList()) { a.RefreshBindings(); a.CallInvoke(parameter); } }
     }
 
     /// <summary>Runs its actions when the associated object raises the named event.</summary>
