@@ -379,7 +379,8 @@ namespace Nokia.CALTATO
             };
             var details = new PlaceDetails
             {
-                Id = i.ToString(), Name = p.Name, ViewUri = "place:" + i,
+                // no web page of the place to view or share (the app then shares the place's position)
+                Id = i.ToString(), Name = p.Name, ViewUri = string.Empty,
                 Location = new PlaceLocation { Id = i.ToString(), Label = p.Name, GeoCoordinate = p.Coordinates, BoundingBox = GeoRect.Around(new[] { p.Coordinates }), Address = new Address(p) },
                 Categories = new List<ICategory> { Categories.Of(p.Category) }, ContactDetails = new List<IContactDetail>(),
                 Attributes = new List<IPlaceAttribute>(), AlternativeNames = new Dictionary<string, IReadOnlyList<string>>(),
