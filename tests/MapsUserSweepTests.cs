@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The maps app's jobs as a user does them in the start program with the README's proxy settings: the
+    /// collections page's own list (rename and delete from an item's menu), sharing a place, the arrival in
+    /// walk guidance.
+    /// </summary>
+    [Collection("IsolatedStorage")]
+    public class MapsUserSweepTests
+    {
+        private static string Run(params string[] commands)
+        {
+            return ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "until Main", "wait 500" }.Concat(commands).ToArray());
+        }
+
+        [Fact]
+        public void CollectionsPageRenamesAndDeletesACollectionFromItsMenu()
+        {
+            var output = Run("tap Menu button collections", "until CollectionsPage", "wait 1000",
+                "tap Menu item add", "until EditBox", "type EditBox Trips", "tap Menu item save", "wait 2000",
+                "tap Menu item add", "until EditBox", "type EditBox Food", "tap Menu item save", "wait 2000",
+                "hold Trips", "tap rename", "until EditBox", "type EditBox Tours", "tap Menu item save", "wait 2000", "show",
+                "hold Tours", "tap delete", "wait 2000", "show");
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: CydeNo.UIProcess.CollectionsPage", shows[1]);
+            Assert.Contains("text: Tours\n", shows[1].Replace("\r", ""));
+            Assert.DoesNotContain("text: Trips", shows[1]);
+            Assert.Contains("message: Dialog deletecollection", output);
+            Assert.DoesNotContain("text: Tours", shows[2]);
+        }
+
+        [Fact]
+        public void SharedPlaceIsALinkToItsPosition()
+        {
+            var output = Run("nav /PlaceDetails?placeId=0", "until Menu item share", "wait 1000", "tap Menu item share", "until SharePage",
+                "tap Share type email", "wait 500");
+
+            Assert.Contains("task: EmailComposeTask Subject=Brandenburg Gate", output);
+            Assert.Contains("https://share.example/p/l/52.51628,13.3777/Brandenburg%20Gate", output);
+        }
+
+        [Fact]
+        public void WalkGuidanceTellsTheArrivalBeforeItsDistance()
+        {
+            var output = Run(MapsAppJobsTests.Link("guidance-walk://v2.0/navigate/destination/?latlon=52.5205,13.4010&title=Cafe"),
+                "until WalkGuidancePage", "wait 2000", "show");
+
+            var arrival = CydeNo.i18n.AppResources.ResourceManager.GetString("DIRECTIONS_MANEUVER_END_TEMPLATE");
+            Assert.NotNull(arrival);
+            Assert.Contains("page: CydeNo.UIProcess.WalkGuidancePage", output);
+            Assert.Contains(arrival + " 96 yd", output);
+        }
+    }
+}
