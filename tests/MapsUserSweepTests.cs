@@ -7,7 +7,7 @@ namespace Tests
 {
     /// <summary>
     /// The maps app's jobs as a user does them in the start program with the README's proxy settings: the
-    /// collections page's own list (rename and delete from an item's menu), sharing a place, the arrival in
+    /// collections page's own list (rename and delete from an item's menu), nearby's categories, sharing a place, the arrival in
     /// walk guidance.
     /// </summary>
     [Collection("IsolatedStorage")]
@@ -33,6 +33,25 @@ namespace Tests
             Assert.DoesNotContain("text: Trips", shows[1]);
             Assert.Contains("message: Dialog deletecollection", output);
             Assert.DoesNotContain("text: Tours", shows[2]);
+        }
+
+        [Fact]
+        public void NearbyExploresTheCategoriesItLists()
+        {
+            var output = Run("tap PositionButton", "wait 500", "tap App bar places", "until Nearby", "wait 2000",
+                "tap FilterCategoryButton", "wait 500", "show", "tap Eat Drink", "wait 2000", "show",
+                "tap FilterCategoryButton", "wait 500", "back", "wait 500", "show", "tap FilterCategoryButton", "wait 500", "tap Transport", "wait 2000", "show");
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: CydeNo.UIProcess.Nearby", shows[1]);
+            Assert.Contains("text: Transport", shows[1]);
+            Assert.Contains("text: Alexanderplatz Cafe", shows[2]);
+            Assert.DoesNotContain("text: Berlin Central Station", shows[2]);
+            // Back closes the category list and stays on the page.
+            Assert.Contains("page: CydeNo.UIProcess.Nearby", shows[3]);
+            Assert.DoesNotContain("text: Transport", shows[3]);
+            Assert.Contains("text: Berlin Central Station", shows[4]);
+            Assert.DoesNotContain("text: Alexanderplatz Cafe", shows[4]);
         }
 
         [Fact]
