@@ -7,7 +7,7 @@ namespace Tests
 {
     /// <summary>
     /// The maps app's jobs as a user does them in the start program with the README's proxy settings: the
-    /// collections page's own list (rename and delete from an item's menu), nearby's categories, sharing a place, the arrival in
+    /// collections page's own list (rename and delete from an item's menu), nearby's categories, sharing a place, the ends of a route, the arrival in
     /// walk guidance.
     /// </summary>
     [Collection("IsolatedStorage")]
@@ -62,6 +62,17 @@ namespace Tests
 
             Assert.Contains("task: EmailComposeTask Subject=Brandenburg Gate", output);
             Assert.Contains("https://share.example/p/l/52.51628,13.3777/Brandenburg%20Gate", output);
+        }
+
+        [Fact]
+        public void DirectionsNameTheStartAndEndOfARouteBetweenPositions()
+        {
+            var output = Run(MapsAppJobsTests.Link("directions://v2.0/route/destination/?latlon=52.525084,13.369402&origin.latlon=52.521918,13.413215&mode=pedestrian"),
+                "until Directions", "wait 2500", "show");
+
+            Assert.Contains("page: CydeNo.UIProcess.Directions", output);
+            Assert.Contains("text: Alexanderplatz 7, 10178 Berlin", output);
+            Assert.Contains("text: Europaplatz 1, 10557 Berlin", output);
         }
 
         [Fact]
