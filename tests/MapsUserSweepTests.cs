@@ -7,7 +7,7 @@ namespace Tests
 {
     /// <summary>
     /// The maps app's jobs as a user does them in the start program with the README's proxy settings: the
-    /// collections page's own list (rename and delete from an item's menu), nearby's categories, sharing a place, the ends of a route, the arrival in
+    /// collections page's own list (rename and delete from an item's menu), nearby's categories, a review's send, sharing a place, the ends of a route, the arrival in
     /// walk guidance.
     /// </summary>
     [Collection("IsolatedStorage")]
@@ -52,6 +52,19 @@ namespace Tests
             Assert.DoesNotContain("text: Transport", shows[3]);
             Assert.Contains("text: Berlin Central Station", shows[4]);
             Assert.DoesNotContain("text: Alexanderplatz Cafe", shows[4]);
+        }
+
+        [Fact]
+        public void ReviewPageSendsAReviewLongEnoughOnlyAndAsksToSignInFirst()
+        {
+            var output = Run("nav /PlaceDetails?placeId=2", "until Place pivot reviews addyourown", "wait 1000", "tap Place pivot reviews addyourown",
+                "until HereLoginChoicePage", "back", "until AddReviewPage", "wait 500", "type ReviewTextBox ok", "tap send", "wait 500", "show",
+                "tap Rating", "type ReviewTextBox Good coffee and a friendly place to sit by the square.", "tap send", "until HereLoginChoicePage", "show");
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: CydeNo.UIProcess.AddReviewPage", shows[1]);
+            Assert.Contains("text: send", shows[1]);
+            Assert.Contains("page: HERE.Account.Phone.Pages.HereLoginChoicePage", shows[2]);
         }
 
         [Fact]
