@@ -1,0 +1,103 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The maps app's jobs as a user does them in the start program with the README's proxy settings: the
+    /// collections page's own list (rename and delete from an item's menu), nearby's categories, a review's send, sharing a place, the ends of a route, the arrival in
+    /// walk guidance.
+    /// </summary>
+    [Collection("IsolatedStorage")]
+    public class MapsUserSweepTests
+    {
+        private static string Run(params string[] commands)
+        {
+            return ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "until Main", "wait 500" }.Concat(commands).ToArray());
+        }
+
+        [Fact]
+        public void CollectionsPageRenamesAndDeletesACollectionFromItsMenu()
+        {
+            var output = Run("tap Menu button collections", "until CollectionsPage", "wait 1000",
+                "tap Menu item add", "until EditBox", "type EditBox Trips", "tap Menu item save", "wait 2000",
+                "tap Menu item add", "until EditBox", "type EditBox Food", "tap Menu item save", "wait 2000",
+                "hold Trips", "tap rename", "until EditBox", "type EditBox Tours", "tap Menu item save", "wait 2000", "show",
+                "hold Tours", "tap delete", "wait 2000", "show");
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: CydeNo.UIProcess.CollectionsPage", shows[1]);
+            Assert.Contains("text: Tours\n", shows[1].Replace("\r", ""));
+            Assert.DoesNotContain("text: Trips", shows[1]);
+            Assert.Contains("message: Dialog deletecollection", output);
+            Assert.DoesNotContain("text: Tours", shows[2]);
+        }
+
+        [Fact]
+        public void NearbyExploresTheCategoriesItLists()
+        {
+            var output = Run("tap PositionButton", "wait 500", "tap App bar places", "until Nearby", "wait 2000",
+                "tap FilterCategoryButton", "wait 500", "show", "tap Eat Drink", "wait 2000", "show",
+                "tap FilterCategoryButton", "wait 500", "back", "wait 500", "show", "tap FilterCategoryButton", "wait 500", "tap Transport", "wait 2000", "show");
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: CydeNo.UIProcess.Nearby", shows[1]);
+            Assert.Contains("text: Transport", shows[1]);
+            Assert.Contains("text: Alexanderplatz Cafe", shows[2]);
+            Assert.DoesNotContain("text: Berlin Central Station", shows[2]);
+            // Back closes the category list and stays on the page.
+            Assert.Contains("page: CydeNo.UIProcess.Nearby", shows[3]);
+            Assert.DoesNotContain("text: Transport", shows[3]);
+            Assert.Contains("text: Berlin Central Station", shows[4]);
+            Assert.DoesNotContain("text: Alexanderplatz Cafe", shows[4]);
+        }
+
+        [Fact]
+        public void ReviewPageSendsAReviewLongEnoughOnlyAndAsksToSignInFirst()
+        {
+            var output = Run("nav /PlaceDetails?placeId=2", "until Place pivot reviews addyourown", "wait 1000", "tap Place pivot reviews addyourown",
+                "until HereLoginChoicePage", "back", "until AddReviewPage", "wait 500", "type ReviewTextBox ok", "tap send", "wait 500", "show",
+                "tap Rating", "type ReviewTextBox Good coffee and a friendly place to sit by the square.", "tap send", "until HereLoginChoicePage", "show");
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: CydeNo.UIProcess.AddReviewPage", shows[1]);
+            Assert.Contains("text: send", shows[1]);
+            Assert.Contains("page: HERE.Account.Phone.Pages.HereLoginChoicePage", shows[2]);
+        }
+
+        [Fact]
+        public void SharedPlaceIsALinkToItsPosition()
+        {
+            var output = Run("nav /PlaceDetails?placeId=0", "until Menu item share", "wait 1000", "tap Menu item share", "until SharePage",
+                "tap Share type email", "wait 500");
+
+            Assert.Contains("task: EmailComposeTask Subject=Brandenburg Gate", output);
+            Assert.Contains("https://share.example/p/l/52.51628,13.3777/Brandenburg%20Gate", output);
+        }
+
+        [Fact]
+        public void DirectionsNameTheStartAndEndOfARouteBetweenPositions()
+        {
+            var output = Run(MapsAppJobsTests.Link("directions://v2.0/route/destination/?latlon=52.525084,13.369402&origin.latlon=52.521918,13.413215&mode=pedestrian"),
+                "until Directions", "wait 2500", "show");
+
+            Assert.Contains("page: CydeNo.UIProcess.Directions", output);
+            Assert.Contains("text: Alexanderplatz 7, 10178 Berlin", output);
+            Assert.Contains("text: Europaplatz 1, 10557 Berlin", output);
+        }
+
+        [Fact]
+        public void WalkGuidanceTellsTheArrivalBeforeItsDistance()
+        {
+            var output = Run(MapsAppJobsTests.Link("guidance-walk://v2.0/navigate/destination/?latlon=52.5205,13.4010&title=Cafe"),
+                "until WalkGuidancePage", "wait 2000", "show");
+
+            var arrival = CydeNo.i18n.AppResources.ResourceManager.GetString("DIRECTIONS_MANEUVER_END_TEMPLATE");
+            Assert.NotNull(arrival);
+            Assert.Contains("page: CydeNo.UIProcess.WalkGuidancePage", output);
+            Assert.Contains(arrival + " 96 yd", output);
+        }
+    }
+}
