@@ -21,22 +21,16 @@ namespace Microsoft.Phone.Tasks
     public sealed class EmailComposeTask
     {
         public string To { get; set; }
-        public string Cc { get; set; }
-        public string Bcc { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
         public void Show() => ShownTasks.Add(this);
     }
     public sealed class SmsComposeTask { public string To { get; set; } public string Body { get; set; } public void Show() => ShownTasks.Add(this); }
     public sealed class ShareLinkTask { public string Title { get; set; } public Uri LinkUri { get; set; } public string Message { get; set; } public void Show() => ShownTasks.Add(this); }
-    public sealed class ShareStatusTask { public string Status { get; set; } public void Show() => ShownTasks.Add(this); }
     public sealed class MarketplaceDetailTask { public string ContentIdentifier { get; set; } public MarketplaceContentType ContentType { get; set; } public void Show() => ShownTasks.Add(this); }
-    public sealed class MarketplaceReviewTask { public void Show() => ShownTasks.Add(this); }
     public sealed class MapUpdaterTask { public void Show() => ShownTasks.Add(this); }
     public sealed class MapDownloaderTask { public void Show() => ShownTasks.Add(this); }
     public sealed class PhoneCallTask { public string PhoneNumber { get; set; } public string DisplayName { get; set; } public void Show() => ShownTasks.Add(this); }
-    public sealed class ConnectionSettingsTask { public ConnectionSettingsType ConnectionSettingsType { get; set; } public void Show() => ShownTasks.Add(this); }
-    public enum ConnectionSettingsType { WiFi, Bluetooth, Cellular, AirplaneMode }
 
     public class TaskEventArgs : EventArgs
     {
@@ -102,9 +96,6 @@ namespace Microsoft.Phone.Shell
     {
         public Uri IconImage { get; set; }
         public Uri SmallIconImage { get; set; }
-        public string WideContent1 { get; set; }
-        public string WideContent2 { get; set; }
-        public string WideContent3 { get; set; }
         public System.Windows.Media.Color BackgroundColor { get; set; }
     }
 
@@ -140,7 +131,6 @@ namespace Microsoft.Phone.Scheduler
         protected ScheduledAction(string name) { Name = name; }
         public string Name { get; }
         public DateTime BeginTime { get; set; } = DateTime.Now;
-        public DateTime ExpirationTime { get; set; } = DateTime.Now.AddDays(14);
         public bool IsEnabled { get; internal set; } = true;
         public bool IsScheduled { get; internal set; }
     }
@@ -149,14 +139,10 @@ namespace Microsoft.Phone.Scheduler
     {
         protected ScheduledTask(string name) : base(name) { }
         public string Description { get; set; }
-        public DateTime LastScheduledTime { get; internal set; }
-        public AgentExitReason LastExitReason { get; internal set; }
     }
 
     public sealed class PeriodicTask : ScheduledTask { public PeriodicTask(string name) : base(name) { } }
     public sealed class ResourceIntensiveTask : ScheduledTask { public ResourceIntensiveTask(string name) : base(name) { } }
-
-    public enum AgentExitReason { None, Completed, Aborted, MemoryQuotaExceeded, ExecutionTimeExceeded, UnhandledException, Terminated, Other }
 
     public class SchedulerServiceException : Exception { public SchedulerServiceException(string message) : base(message) { } }
 
@@ -242,8 +228,6 @@ namespace Microsoft.Phone.Notification
         public ChannelConnectionStatus ConnectionStatus => ChannelConnectionStatus.Disconnected;
         public event EventHandler<NotificationChannelUriEventArgs> ChannelUriUpdated;
         public event EventHandler<NotificationChannelErrorEventArgs> ErrorOccurred;
-        public event EventHandler<EventArgs> ShellToastNotificationReceived;
-        public event EventHandler<EventArgs> HttpNotificationReceived;
 
         public static HttpNotificationChannel Find(string channelName) { lock (channels) return channels.TryGetValue(channelName, out var c) ? c : null; }
         public void Open()
@@ -256,8 +240,6 @@ namespace Microsoft.Phone.Notification
         /// <summary>Binds to tiles whose remote images come from the given hosts.</summary>
         public void BindToShellTile(System.Collections.ObjectModel.Collection<Uri> baseUri) => IsShellTileBound = true;
         public void BindToShellToast() => IsShellToastBound = true;
-        public void UnbindToShellTile() => IsShellTileBound = false;
-        public void UnbindToShellToast() => IsShellToastBound = false;
         public void Dispose() => Close();
     }
 }
