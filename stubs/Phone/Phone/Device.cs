@@ -25,10 +25,7 @@ namespace Microsoft.Phone.Info
         public static long ApplicationPeakMemoryUsage => Process.GetCurrentProcess().PeakWorkingSet64;
         public static long ApplicationMemoryUsageLimit => GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
         public static PowerSource PowerSource => Windows.Phone.Devices.Power.Battery.OnBattery ? PowerSource.Battery : PowerSource.External;
-        public static bool IsKeyboardPresent => true;
-        public static bool IsKeyboardDeployed => true;
         public static event EventHandler PowerSourceChanged;
-        public static event EventHandler KeyboardDeployedChanged;
     }
 
     public static class DeviceExtendedProperties
@@ -259,7 +256,6 @@ namespace Microsoft.Devices.Sensors
     public class SensorFailedException : Exception
     {
         public SensorFailedException(string message) : base(message) { }
-        public int ErrorId { get; set; }
     }
 
     /// <summary>A sensor the host does not have: IsSupported is false and starting it fails.</summary>
@@ -274,7 +270,7 @@ namespace Microsoft.Devices.Sensors
         public void Dispose() { }
     }
 
-    public struct AccelerometerReading : ISensorReading { public DateTimeOffset Timestamp { get; set; } public Vector3 Acceleration { get; set; } }
+    public struct AccelerometerReading : ISensorReading { public DateTimeOffset Timestamp { get; set; } }
     public struct CompassReading : ISensorReading
     {
         public DateTimeOffset Timestamp { get; set; }
@@ -283,10 +279,8 @@ namespace Microsoft.Devices.Sensors
         public double TrueHeading { get; set; }
         public Vector3 MagnetometerReading { get; set; }
     }
-    public struct GyroscopeReading : ISensorReading { public DateTimeOffset Timestamp { get; set; } public Vector3 RotationRate { get; set; } }
-    public struct MotionReading : ISensorReading { public DateTimeOffset Timestamp { get; set; } public Vector3 DeviceAcceleration { get; set; } public Vector3 Gravity { get; set; } }
-
-    public class CalibrationEventArgs : EventArgs { }
+    public struct GyroscopeReading : ISensorReading { public DateTimeOffset Timestamp { get; set; } }
+    public struct MotionReading : ISensorReading { public DateTimeOffset Timestamp { get; set; } }
 
     public sealed class Accelerometer : SensorBase<AccelerometerReading> { public static bool IsSupported => false; }
     public sealed class Gyroscope : SensorBase<GyroscopeReading> { public static bool IsSupported => false; }
@@ -294,7 +288,6 @@ namespace Microsoft.Devices.Sensors
     public sealed class Compass : SensorBase<CompassReading>
     {
         public static bool IsSupported => false;
-        public event EventHandler<CalibrationEventArgs> Calibrate;
     }
 }
 
@@ -308,7 +301,6 @@ namespace Windows.Phone.Devices.Power
         internal static bool OnBattery => Dir != null && File.Exists(Path.Combine(Dir, "status")) && File.ReadAllText(Path.Combine(Dir, "status")).Trim() == "Discharging";
         public int RemainingChargePercent
             => Dir != null && int.TryParse(File.ReadAllText(Path.Combine(Dir, "capacity")).Trim(), out int p) ? p : 100;
-        public TimeSpan RemainingDischargeTime => OnBattery ? TimeSpan.FromHours(RemainingChargePercent / 10.0) : TimeSpan.MaxValue;
         public event EventHandler<object> RemainingChargePercentChanged;
     }
 }
@@ -325,7 +317,6 @@ namespace Windows.Graphics.Display
         public static float LogicalDpi => 96f;
         public static ResolutionScale ResolutionScale => ResolutionScale.Scale100Percent;
         public static DisplayOrientations CurrentOrientation { get; internal set; } = DisplayOrientations.Portrait;
-        public static DisplayOrientations NativeOrientation => DisplayOrientations.Portrait;
         public static event DisplayPropertiesEventHandler OrientationChanged;
     }
 }
