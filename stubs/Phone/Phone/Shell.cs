@@ -31,7 +31,6 @@ namespace Microsoft.Phone.Shell
 
         public IDictionary<string, object> State { get; } = new Dictionary<string, object>();
         public IdleDetectionMode UserIdleDetectionMode { get; set; }
-        public IdleDetectionMode ApplicationIdleDetectionMode { get; set; }
         public StartupMode StartupMode { get; internal set; }
 
         public event EventHandler<LaunchingEventArgs> Launching;
