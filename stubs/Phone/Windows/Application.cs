@@ -15,7 +15,7 @@ namespace System.Windows
         public bool Handled { get; set; }
     }
 
-    public class StartupEventArgs : EventArgs { public IDictionary<string, string> InitParams { get; } = new Dictionary<string, string>(); }
+    public class StartupEventArgs : EventArgs { }
 
     public sealed class ApplicationServiceContext { }
 
