@@ -77,13 +77,11 @@ namespace Microsoft.Phone.Controls
     {
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(Panorama), null);
         public object Title { get => GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-        public object DefaultItem { get => SelectedItem; set => SelectedItem = value; }
         protected override bool IsItemItsOwnContainerOverride(object item) => item is PanoramaItem;
         protected override DependencyObject GetContainerForItemOverride() => new PanoramaItem();
     }
 
     public enum LongListSelectorItemKind { Item, GroupHeader, GroupFooter, ListHeader, ListFooter }
-    public enum LongListSelectorLayoutMode { List, Grid }
 
     public class ItemRealizationEventArgs : EventArgs
     {
@@ -101,17 +99,8 @@ namespace Microsoft.Phone.Controls
         public IList ItemsSource { get => (IList)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
-        public bool IsGroupingEnabled { get; set; }
-        public DataTemplate GroupHeaderTemplate { get; set; }
-        public DataTemplate GroupFooterTemplate { get; set; }
-        public Style JumpListStyle { get; set; }
-        public LongListSelectorLayoutMode LayoutMode { get; set; }
-        public Size GridCellSize { get; set; }
-        public bool HideEmptyGroups { get; set; }
         public object ListHeader { get; set; }
         public object ListFooter { get; set; }
-        public DataTemplate ListHeaderTemplate { get; set; }
-        public DataTemplate ListFooterTemplate { get; set; }
         public event SelectionChangedEventHandler SelectionChanged;
         public event EventHandler<ItemRealizationEventArgs> ItemRealized;
         public event EventHandler<ItemRealizationEventArgs> ItemUnrealized;
@@ -205,8 +194,6 @@ namespace Microsoft.Phone.Controls
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(DateTimePickerBase), null);
         public DateTime? Value { get => (DateTime?)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
-        public string ValueStringFormat { get; set; }
-        public string ValueString => Value?.ToString(ValueStringFormat ?? "d");
         public Uri PickerPageUri { get; set; }
         public event EventHandler<DateTimeValueChangedEventArgs> ValueChanged;
     }
@@ -231,7 +218,6 @@ namespace Microsoft.Phone.Controls
         public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public DataTemplate HeaderTemplate { get; set; }
-        public Brush SwitchForeground { get; set; }
         public event EventHandler<RoutedEventArgs> Checked;
         public event EventHandler<RoutedEventArgs> Unchecked;
         public event EventHandler<RoutedEventArgs> Indeterminate;
@@ -258,10 +244,6 @@ namespace Microsoft.Phone.Controls
         public static readonly DependencyProperty ActionIconProperty = DependencyProperty.Register("ActionIcon", typeof(ImageSource), typeof(PhoneTextBox), null);
         public string Hint { get => (string)GetValue(HintProperty); set => SetValue(HintProperty, value); }
         public ImageSource ActionIcon { get => (ImageSource)GetValue(ActionIconProperty); set => SetValue(ActionIconProperty, value); }
-        public bool HidesActionItemWhenEmpty { get; set; }
-        public bool LengthIndicatorVisible { get; set; }
-        public int DisplayedMaxLength { get; set; }
-        public event EventHandler ActionIconTapped;
     }
 
     public class MenuItem : HeaderedItemsControl
@@ -293,8 +275,6 @@ namespace Microsoft.Phone.Controls
     {
         public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register("IsOpen", typeof(bool), typeof(ContextMenu), new PropertyMetadata(false, (d, e) => ((ContextMenu)d).OpenChanged((bool)e.NewValue)));
         public bool IsOpen { get => (bool)GetValue(IsOpenProperty); set => SetValue(IsOpenProperty, value); }
-        public bool IsZoomEnabled { get; set; } = true;
-        public bool IsFadeEnabled { get; set; } = true;
         public DependencyObject Owner { get; internal set; }
         /// <summary>The menu takes its owner's DataContext.</summary>
         internal override DependencyObject InheritanceParent => base.InheritanceParent ?? Owner;
@@ -323,19 +303,13 @@ namespace Microsoft.Phone.Controls
     public static class TiltEffect
     {
         public static readonly DependencyProperty IsTiltEnabledProperty = DependencyProperty.RegisterAttached("IsTiltEnabled", typeof(bool), typeof(TiltEffect), null);
-        public static readonly DependencyProperty SuppressTiltProperty = DependencyProperty.RegisterAttached("SuppressTilt", typeof(bool), typeof(TiltEffect), null);
         public static List<Type> TiltableItems { get; } = new List<Type> { typeof(ButtonBase), typeof(ListBoxItem) };
-        public static bool GetIsTiltEnabled(DependencyObject source) => (bool)source.GetValue(IsTiltEnabledProperty);
         public static void SetIsTiltEnabled(DependencyObject source, bool value) => source.SetValue(IsTiltEnabledProperty, value);
-        public static bool GetSuppressTilt(DependencyObject source) => (bool)source.GetValue(SuppressTiltProperty);
-        public static void SetSuppressTilt(DependencyObject source, bool value) => source.SetValue(SuppressTiltProperty, value);
     }
 
     public class WrapPanel : Panel
     {
         public Orientation Orientation { get; set; } = Orientation.Horizontal;
-        public double ItemWidth { get; set; } = double.NaN;
-        public double ItemHeight { get; set; } = double.NaN;
     }
 
     public class PerformanceProgressBar : ProgressBar { }
