@@ -87,6 +87,5 @@ namespace System.Windows
 
         static IApplicationService[] Services() => Application.Current?.ApplicationLifetimeObjects.OfType<IApplicationService>().ToArray() ?? new IApplicationService[0];
         static void StartServices() { foreach (var s in Services()) s.StartService(new ApplicationServiceContext()); }
-        public static void RotateTo(PageOrientation orientation) => (Application.Current?.RootVisual as PhoneApplicationFrame)?.ChangeOrientation(orientation);
     }
 }
