@@ -25,8 +25,6 @@ namespace Microsoft.Phone.Controls
         public PageOrientation Orientation { get; internal set; } = PageOrientation.PortraitUp;
         public event EventHandler<CancelEventArgs> BackKeyPress;
         public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
-        public event EventHandler<ObscuredEventArgs> Obscured;
-        public event EventHandler Unobscured;
 
         /// <summary>The back key: the page and the frame may cancel it; else back, or false when there is nothing to go back to.</summary>
         internal bool PressBack()
@@ -49,17 +47,7 @@ namespace Microsoft.Phone.Controls
                 p.OrientationChangedCore(new OrientationChangedEventArgs(Orientation));
             }
         }
-
-        internal void ChangeOrientation(PageOrientation orientation)
-        {
-            Orientation = orientation;
-            var e = new OrientationChangedEventArgs(orientation);
-            OrientationChanged?.Invoke(this, e);
-            (Content as PhoneApplicationPage)?.OrientationChangedCore(e);
-        }
     }
-
-    public class ObscuredEventArgs : EventArgs { public bool IsLocked { get; set; } }
 
     public class PhoneApplicationPage : Page
     {
