@@ -27,7 +27,6 @@ namespace System.Windows
         public Projection Projection { get => (Projection)GetValue(ProjectionProperty); set => SetValue(ProjectionProperty, value); }
         public Geometry Clip { get => (Geometry)GetValue(ClipProperty); set => SetValue(ClipProperty, value); }
         public CacheMode CacheMode { get => (CacheMode)GetValue(CacheModeProperty); set => SetValue(CacheModeProperty, value); }
-        public bool UseLayoutRounding { get; set; } = true;
         public static readonly RoutedEvent KeyUpEvent = new RoutedEvent("KeyUp");
         readonly List<(RoutedEvent routedEvent, Delegate handler, bool handledEventsToo)> added = new List<(RoutedEvent, Delegate, bool)>();
 
@@ -120,11 +119,7 @@ namespace System.Windows
         public void Measure(Size availableSize) => DesiredSize = RenderSize;
         public void Arrange(Rect finalRect) { }
         public void UpdateLayout() { }
-        public void InvalidateMeasure() { }
-        public void InvalidateArrange() { }
         public GeneralTransform TransformToVisual(UIElement visual) => new TranslateTransform();
-        public bool CaptureMouse() => true;
-        public void ReleaseMouseCapture() { }
 
         // ---- routed events: raised from this element up through its parents until handled ----
         internal void RaiseTap(GestureEventArgs e) => Route(e, u => { (u as Control)?.OnTap(e); u.Tap?.Invoke(u, e); });
@@ -213,7 +208,6 @@ namespace System.Windows
         public FlowDirection FlowDirection { get => (FlowDirection)GetValue(FlowDirectionProperty); set => SetValue(FlowDirectionProperty, value); }
         public Markup.XmlLanguage Language { get => (Markup.XmlLanguage)GetValue(LanguageProperty); set => SetValue(LanguageProperty, value); }
         public DependencyObject Parent => ParentObject;
-        public object Cursor { get; set; }
 
         ResourceDictionary resources;
         public ResourceDictionary Resources
@@ -354,7 +348,6 @@ namespace System.Windows.Input
     public sealed class ManipulationVelocities
     {
         public Point LinearVelocity { get; set; }
-        public Point ExpansionVelocity { get; set; }
     }
 
     public sealed class ManipulationStartedEventArgs : RoutedEventArgs, IHandled
@@ -373,7 +366,6 @@ namespace System.Windows.Input
         public Point ManipulationOrigin { get; set; }
         public ManipulationDelta CumulativeManipulation { get; set; } = new ManipulationDelta();
         public ManipulationDelta DeltaManipulation { get; set; } = new ManipulationDelta();
-        public ManipulationVelocities Velocities { get; set; } = new ManipulationVelocities();
         public void Complete() { }
     }
 
