@@ -76,14 +76,11 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.RegisterAttached("ColumnSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
         public Collection<RowDefinition> RowDefinitions { get; } = new Collection<RowDefinition>();
         public Collection<ColumnDefinition> ColumnDefinitions { get; } = new Collection<ColumnDefinition>();
-        public bool ShowGridLines { get; set; }
         public static int GetRow(FrameworkElement element) => (int)element.GetValue(RowProperty);
         public static void SetRow(FrameworkElement element, int value) => element.SetValue(RowProperty, value);
         public static int GetColumn(FrameworkElement element) => (int)element.GetValue(ColumnProperty);
         public static void SetColumn(FrameworkElement element, int value) => element.SetValue(ColumnProperty, value);
-        public static int GetRowSpan(FrameworkElement element) => (int)element.GetValue(RowSpanProperty);
         public static void SetRowSpan(FrameworkElement element, int value) => element.SetValue(RowSpanProperty, value);
-        public static int GetColumnSpan(FrameworkElement element) => (int)element.GetValue(ColumnSpanProperty);
         public static void SetColumnSpan(FrameworkElement element, int value) => element.SetValue(ColumnSpanProperty, value);
     }
 
@@ -91,13 +88,10 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty LeftProperty = DependencyProperty.RegisterAttached("Left", typeof(double), typeof(Canvas), null);
         public static readonly DependencyProperty TopProperty = DependencyProperty.RegisterAttached("Top", typeof(double), typeof(Canvas), null);
-        public static readonly DependencyProperty ZIndexProperty = DependencyProperty.RegisterAttached("ZIndex", typeof(int), typeof(Canvas), null);
         public static double GetLeft(UIElement element) => (double)element.GetValue(LeftProperty);
         public static void SetLeft(UIElement element, double length) => element.SetValue(LeftProperty, length);
         public static double GetTop(UIElement element) => (double)element.GetValue(TopProperty);
         public static void SetTop(UIElement element, double length) => element.SetValue(TopProperty, length);
-        public static int GetZIndex(UIElement element) => (int)element.GetValue(ZIndexProperty);
-        public static void SetZIndex(UIElement element, int value) => element.SetValue(ZIndexProperty, value);
     }
 
     public class StackPanel : Panel
@@ -361,9 +355,6 @@ namespace System.Windows.Controls
         public InputScope InputScope { get => (InputScope)GetValue(InputScopeProperty); set => SetValue(InputScopeProperty, value); }
         public int SelectionStart { get; set; }
         public int SelectionLength { get; set; }
-        public string SelectedText => (Text ?? "").Substring(Math.Min(SelectionStart, (Text ?? "").Length), Math.Min(SelectionLength, Math.Max(0, (Text ?? "").Length - SelectionStart)));
-        public Brush SelectionBackground { get; set; }
-        public Brush SelectionForeground { get; set; }
         public event TextChangedEventHandler TextChanged;
         public event RoutedEventHandler SelectionChanged;
         public void Select(int start, int length) { SelectionStart = start; SelectionLength = length; SelectionChanged?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
@@ -376,7 +367,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty MaxLengthProperty = DependencyProperty.Register("MaxLength", typeof(int), typeof(PasswordBox), null);
         public string Password { get => (string)GetValue(PasswordProperty); set => SetValue(PasswordProperty, value); }
         public int MaxLength { get => (int)GetValue(MaxLengthProperty); set => SetValue(MaxLengthProperty, value); }
-        public char PasswordChar { get; set; } = '●';
         public event RoutedEventHandler PasswordChanged;
         public void SelectAll() { }
     }
@@ -501,7 +491,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(SelectionMode), typeof(ListBox), null);
         public SelectionMode SelectionMode { get => (SelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
         public IList SelectedItems => SelectedItem == null ? new List<object>() : new List<object> { SelectedItem };
-        public void ScrollIntoView(object item) { }
         protected override bool IsItemItsOwnContainerOverride(object item) => item is ListBoxItem;
         protected override DependencyObject GetContainerForItemOverride() => new ListBoxItem();
         internal override void SelectionApplied()
@@ -520,18 +509,10 @@ namespace System.Windows.Controls
         public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); set => SetValue(VerticalScrollBarVisibilityProperty, value); }
         public double VerticalOffset => (double)GetValue(VerticalOffsetProperty);
         public double HorizontalOffset => (double)GetValue(HorizontalOffsetProperty);
-        public double ViewportWidth => ActualWidth;
         public double ViewportHeight => ActualHeight;
-        public double ExtentWidth => (Content as FrameworkElement)?.ActualWidth ?? 0;
         public double ExtentHeight => (Content as FrameworkElement)?.ActualHeight ?? 0;
-        public double ScrollableWidth => Math.Max(0, ExtentWidth - ViewportWidth);
         public double ScrollableHeight => Math.Max(0, ExtentHeight - ViewportHeight);
         public void ScrollToVerticalOffset(double offset) => SetValue(VerticalOffsetProperty, Math.Max(0, offset));
-        public void ScrollToHorizontalOffset(double offset) => SetValue(HorizontalOffsetProperty, Math.Max(0, offset));
-        public static ScrollBarVisibility GetVerticalScrollBarVisibility(DependencyObject element) => (ScrollBarVisibility)element.GetValue(VerticalScrollBarVisibilityProperty);
-        public static void SetVerticalScrollBarVisibility(DependencyObject element, ScrollBarVisibility value) => element.SetValue(VerticalScrollBarVisibilityProperty, value);
-        public static ScrollBarVisibility GetHorizontalScrollBarVisibility(DependencyObject element) => (ScrollBarVisibility)element.GetValue(HorizontalScrollBarVisibilityProperty);
-        public static void SetHorizontalScrollBarVisibility(DependencyObject element, ScrollBarVisibility value) => element.SetValue(HorizontalScrollBarVisibilityProperty, value);
     }
 
     public class ProgressBar : RangeBase
@@ -544,7 +525,6 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(Slider), new PropertyMetadata(Orientation.Horizontal));
         public Orientation Orientation { get => (Orientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
-        public bool IsDirectionReversed { get; set; }
     }
 }
 
@@ -558,7 +538,6 @@ namespace System.Windows.Controls.Primitives
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public ClickMode ClickMode { get => (ClickMode)GetValue(ClickModeProperty); set => SetValue(ClickModeProperty, value); }
-        public bool IsPressed { get; protected set; }
         public event RoutedEventHandler Click;
 
         /// <summary>Raises Click and runs the command (when it can execute).</summary>
@@ -679,7 +658,6 @@ namespace System.Windows.Controls.Primitives
 
     public sealed class Thumb : Control
     {
-        public bool IsDragging { get; private set; }
     }
 }
 
@@ -772,14 +750,6 @@ namespace System.Windows.Shapes
     }
 
     public sealed class Ellipse : Shape { }
-
-    public sealed class Line : Shape
-    {
-        public double X1 { get; set; }
-        public double Y1 { get; set; }
-        public double X2 { get; set; }
-        public double Y2 { get; set; }
-    }
 
     public sealed class Polygon : Shape
     {
