@@ -103,8 +103,6 @@ namespace System.Windows
         public GridLength(double value, GridUnitType type) { Value = value; GridUnitType = type; }
         public double Value { get; }
         public GridUnitType GridUnitType { get; }
-        public bool IsAuto => GridUnitType == GridUnitType.Auto;
-        public bool IsStar => GridUnitType == GridUnitType.Star;
         public bool IsAbsolute => GridUnitType == GridUnitType.Pixel;
         public static GridLength Auto => new GridLength(1, GridUnitType.Auto);
         public static bool operator ==(GridLength a, GridLength b) => a.Value == b.Value && a.GridUnitType == b.GridUnitType;
@@ -159,7 +157,6 @@ namespace System.Windows
 
     public static class FontStretches
     {
-        public static FontStretch Condensed => new FontStretch { Stretch = 3 };
         public static FontStretch SemiCondensed => new FontStretch { Stretch = 4 };
         public static FontStretch Normal => new FontStretch { Stretch = 5 };
         public static FontStretch Expanded => new FontStretch { Stretch = 7 };
@@ -175,13 +172,11 @@ namespace System.Windows
     public static class FontStyles
     {
         public static FontStyle Normal => new FontStyle { Style = 0 };
-        public static FontStyle Italic => new FontStyle { Style = 2 };
     }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
     public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
     public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
-    public delegate void ExceptionRoutedEventHandler(object sender, ExceptionRoutedEventArgs e);
 
     /// <summary>A routed event, for handlers added with UIElement.AddHandler.</summary>
     public sealed class RoutedEvent
