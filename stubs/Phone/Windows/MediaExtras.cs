@@ -72,8 +72,6 @@ namespace System.Windows.Media.Imaging
             Chunk(targetStream, "IEND", new byte[0]);
         }
 
-        public static void LoadJpeg(this WriteableBitmap bitmap, Stream sourceStream) => bitmap.SetSource(sourceStream);
-
         static void WriteBig(Stream s, int v) { s.WriteByte((byte)(v >> 24)); s.WriteByte((byte)(v >> 16)); s.WriteByte((byte)(v >> 8)); s.WriteByte((byte)v); }
 
         static void Chunk(Stream s, string type, byte[] data)
@@ -103,7 +101,6 @@ namespace System.Windows.Media
     {
         public Point Point { get; set; }
         public Size Size { get; set; }
-        public double RotationAngle { get; set; }
         public bool IsLargeArc { get; set; }
         public SweepDirection SweepDirection { get; set; }
     }
@@ -114,7 +111,6 @@ namespace System.Windows.Media
     {
         public Point StartPoint { get; set; }
         public bool IsClosed { get; set; }
-        public bool IsFilled { get; set; } = true;
         public PathSegmentCollection Segments { get; set; } = new PathSegmentCollection();
     }
     public sealed class PathFigureCollection : Collection<PathFigure> { }
@@ -139,7 +135,6 @@ namespace System.Windows.Media
     public sealed class VideoBrush : TileBrush
     {
         public object Source { get; private set; }
-        public Transform RelativeTransform { get; set; }
         public void SetSource(object source) => Source = source;
     }
 
@@ -185,7 +180,6 @@ namespace System.Windows.Input
         public int Timestamp { get; }
         public TouchPoint GetPrimaryTouchPoint(UIElement relativeTo) => points.FirstOrDefault();
         public TouchPointCollection GetTouchPoints(UIElement relativeTo) => points;
-        public void SuspendMousePromotionUntilTouchUp() { }
     }
 
     public delegate void TouchFrameEventHandler(object sender, TouchFrameEventArgs e);
@@ -217,7 +211,6 @@ namespace Windows.Phone.Media.Capture
     public static class KnownCameraPhotoProperties
     {
         public static Guid LockedAutoFocusParameters { get; } = new Guid("b8b3f5f1-2b6e-4e1e-a6a1-0c6a6c6e0001");
-        public static Guid ExposureTime { get; } = new Guid("b8b3f5f1-2b6e-4e1e-a6a1-0c6a6c6e0002");
     }
 
     /// <summary>A camera that delivers preview frames.</summary>
@@ -243,8 +236,6 @@ namespace Windows.Phone.Media.Capture
         public uint GetPreviewBufferYCbCr(byte[] pixels) => 0;
         public static IReadOnlyList<CameraSensorLocation> AvailableSensorLocations => new CameraSensorLocation[0];
         public static bool IsFocusSupported(CameraSensorLocation sensor) => false;
-        public static IReadOnlyList<Windows.Foundation.Size> GetAvailablePreviewResolutions(CameraSensorLocation sensor) => new Windows.Foundation.Size[0];
-        public static IReadOnlyList<Windows.Foundation.Size> GetAvailableCaptureResolutions(CameraSensorLocation sensor) => new Windows.Foundation.Size[0];
         public static IAsyncOperation<PhotoCaptureDevice> OpenAsync(CameraSensorLocation sensor, Windows.Foundation.Size initialResolution)
             => global::System.Runtime.InteropServices.WindowsRuntime.AsyncInfo.Run<PhotoCaptureDevice>(c => Task.FromException<PhotoCaptureDevice>(new InvalidOperationException("No camera.")));
         public void Dispose() { }
