@@ -152,7 +152,6 @@ namespace System
         public static System.Runtime.CompilerServices.TaskAwaiter<T> GetAwaiter<T>(this IAsyncOperation<T> source) => source.AsTask().GetAwaiter();
         public static System.Runtime.CompilerServices.TaskAwaiter GetAwaiter(this IAsyncAction source) => source.AsTask().GetAwaiter();
         public static IAsyncOperation<T> AsAsyncOperation<T>(this Task<T> source) => new TaskAsyncInfo<T>(_ => source);
-        public static IAsyncAction AsAsyncAction(this Task source) => AsyncInfo.Run(_ => source);
     }
 }
 
@@ -230,9 +229,6 @@ namespace Windows.Storage
             return mapped;
         }
 
-        public IAsyncOperation<StorageFolder> CreateFolderAsync(string desiredName, CreationCollisionOption options)
-            => AsyncInfo.Run(c => Task.FromResult(new StorageFolder(Directory.CreateDirectory(global::System.IO.Path.Combine(Path, desiredName)).FullName)));
-
         /// <summary>The file of that name in this folder; fails when there is none.</summary>
         public IAsyncOperation<StorageFile> GetFileAsync(string name)
         {
@@ -305,21 +301,16 @@ namespace Windows.ApplicationModel.Store
         public string ProductId { get; }
         /// <summary>Nothing was bought: no product licence is active.</summary>
         public bool IsActive => false;
-        public bool IsConsumable => false;
         public DateTimeOffset ExpirationDate => DateTimeOffset.MinValue;
     }
 
     public sealed class LicenseInformation
     {
         public bool IsActive => false;
-        public bool IsTrial => true;
         public DateTimeOffset ExpirationDate => DateTimeOffset.MinValue;
         /// <summary>Licences of the products asked about; none is active.</summary>
         public IReadOnlyDictionary<string, ProductLicense> ProductLicenses => new LicenseTable();
-        public event LicenseChangedEventHandler LicenseChanged;
     }
-
-    public delegate void LicenseChangedEventHandler();
 
     sealed class LicenseTable : IReadOnlyDictionary<string, ProductLicense>
     {
@@ -340,7 +331,6 @@ namespace Windows.ApplicationModel.Store
         public string Description { get; internal set; }
         public string FormattedPrice { get; internal set; }
         public Uri ImageUri { get; internal set; }
-        public IEnumerable<string> Keywords { get; internal set; } = new string[0];
         public string Tag { get; internal set; }
     }
 
