@@ -88,8 +88,6 @@ namespace System.Windows
         public Type TargetType { get; set; }
         public Style BasedOn { get; set; }
         public SetterBaseCollection Setters { get; } = new SetterBaseCollection();
-        public bool IsSealed { get; private set; }
-        public void Seal() => IsSealed = true;
 
         /// <summary>Sets each setter's value on the element where it has no value of its own.</summary>
         internal void ApplyTo(DependencyObject d)
@@ -151,7 +149,6 @@ namespace System.Windows
     {
         public string From { get; set; }
         public string To { get; set; }
-        public Duration GeneratedDuration { get; set; }
         public Storyboard Storyboard { get; set; }
     }
 
@@ -168,7 +165,6 @@ namespace System.Windows
             return list;
         }
         public static VisualStateManager GetCustomVisualStateManager(FrameworkElement obj) => (VisualStateManager)obj.GetValue(CustomVisualStateManagerProperty);
-        public static void SetCustomVisualStateManager(FrameworkElement obj, VisualStateManager value) => obj.SetValue(CustomVisualStateManagerProperty, value);
 
         public static bool GoToState(Control control, string stateName, bool useTransitions)
         {
