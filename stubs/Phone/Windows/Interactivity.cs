@@ -109,7 +109,6 @@ namespace System.Windows.Interactivity
         public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(InvokeCommandAction), null);
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public string CommandName { get; set; }
         protected override void Invoke(object parameter)
         {
             if (Command != null && Command.CanExecute(CommandParameter)) Command.Execute(CommandParameter);
