@@ -48,8 +48,6 @@ namespace System.Windows.Data
         public RelativeSource RelativeSource { get; set; }
         public UpdateSourceTrigger UpdateSourceTrigger { get; set; }
         public bool ValidatesOnExceptions { get; set; }
-        public bool ValidatesOnDataErrors { get; set; }
-        public bool ValidatesOnNotifyDataErrors { get; set; } = true;
         public bool NotifyOnValidationError { get; set; }
     }
 
