@@ -36,7 +36,6 @@ namespace System.Windows.Media.Animation
         public bool AutoReverse { get; set; }
         public RepeatBehavior RepeatBehavior { get; set; } = new RepeatBehavior(1);
         public FillBehavior FillBehavior { get; set; }
-        public double SpeedRatio { get; set; } = 1;
         public event EventHandler Completed;
 
         /// <summary>The element whose names TargetName refers to (set by the XAML loader).</summary>
