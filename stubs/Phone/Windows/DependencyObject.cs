@@ -48,7 +48,6 @@ namespace System.Windows
         public Type OwnerType { get; }
         internal bool IsAttached { get; }
         internal PropertyMetadata Metadata { get; }
-        public PropertyMetadata GetMetadata(Type forType) => Metadata;
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
             => Add(new DependencyProperty(name, propertyType, ownerType, typeMetadata, false));
@@ -97,7 +96,6 @@ namespace System.Windows
             return dp.Metadata.DefaultValue;
         }
 
-        public object ReadLocalValue(DependencyProperty dp) => values.TryGetValue(dp, out var v) ? v : DependencyProperty.UnsetValue;
         internal bool HasLocalValue(DependencyProperty dp) => values.ContainsKey(dp);
 
         public void SetValue(DependencyProperty dp, object value)
