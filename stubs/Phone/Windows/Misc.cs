@@ -15,7 +15,6 @@ namespace System.ComponentModel
     {
         /// <summary>The program runs for real, never in a designer.</summary>
         public static bool IsInDesignTool => false;
-        public static bool GetIsInDesignMode(DependencyObject element) => false;
     }
 }
 
@@ -48,21 +47,12 @@ namespace System.Windows.Controls
         internal string PlainText => string.Join("\n", Blocks.OfType<Paragraph>().Select(p => string.Concat(p.Inlines.Select(i => i.PlainText))));
     }
 
-    public class ViewportChangedEventArgs : EventArgs { }
-
-    /// <summary>Scrolls its content: the viewport is its size at the origin the program sets.</summary>
+    /// <summary>A scrolled view of its content: nothing scrolls it here, so the viewport is its size at the origin.</summary>
     [ContentProperty("Content")]
     public sealed class ViewportControl : ContentControl
     {
-        Point origin;
         public Rect Bounds { get; set; }
-        public Rect Viewport => new Rect(origin.X, origin.Y, ActualWidth, ActualHeight);
-        public event EventHandler<ViewportChangedEventArgs> ViewportChanged;
-        public void SetViewportOrigin(Point origin)
-        {
-            this.origin = origin;
-            ViewportChanged?.Invoke(this, new ViewportChangedEventArgs());
-        }
+        public Rect Viewport => new Rect(0, 0, ActualWidth, ActualHeight);
     }
 }
 
