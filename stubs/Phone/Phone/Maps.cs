@@ -157,7 +157,6 @@ namespace Microsoft.Phone.Maps.Controls
         {
             lock (maps) return maps.Select(r => r.TryGetTarget(out var m) ? m : null).FirstOrDefault(m => m?.UniqueId == uniqueId);
         }
-        public bool LandmarksEnabled { get; set; }
         public bool PedestrianFeaturesEnabled { get; set; }
         Point transformCenter = new Point(0.5, 0.5);
         /// <summary>The point of the viewport (fractions of its size) that the center is shown at; a change raises TransformCenterChanged.</summary>
@@ -167,7 +166,6 @@ namespace Microsoft.Phone.Maps.Controls
             set { if (transformCenter == value) return; transformCenter = value; Changed(() => TransformCenterChanged?.Invoke(this, new MapTransformCenterChangedEventArgs())); }
         }
         public List<MapLayer> Layers { get; } = new List<MapLayer>();
-        public List<MapElement> MapElements { get; } = new List<MapElement>();
 
         public event EventHandler<MapCenterChangedEventArgs> CenterChanged;
         public event EventHandler<MapZoomLevelChangedEventArgs> ZoomLevelChanged;
