@@ -134,8 +134,6 @@ namespace Microsoft.Phone.Controls
         public int ItemCountThreshold { get => (int)GetValue(ItemCountThresholdProperty); set => SetValue(ItemCountThresholdProperty, value); }
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public DataTemplate HeaderTemplate { get; set; }
-        public string FullModeHeader { get; set; }
-        public DataTemplate FullModeItemTemplate { get; set; }
         public ListPickerMode ListPickerMode { get; private set; }
         public bool Open() { ListPickerMode = Items.Count > ItemCountThreshold ? ListPickerMode.Full : ListPickerMode.Expanded; return true; }
         protected override void OnItemsChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
