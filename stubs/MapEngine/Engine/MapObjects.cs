@@ -193,16 +193,12 @@ namespace Nokia.CALTATO
         string Name { get; }
     }
 
-    /// <summary>Tiles drawn over the map from the URLs a provider gives.</summary>
+    /// <summary>Tiles drawn over the map from the URLs a provider gives: the stand-in map draws none, so only the settings are kept.</summary>
     public class RasterTileSource : IRasterTileSource
     {
-        private readonly IRasterTileUrlProvider provider;
-        private readonly HashSet<string> missing = new HashSet<string>();
-
         public RasterTileSource(string name, IRasterTileUrlProvider provider)
         {
             Name = name;
-            this.provider = provider;
             MaxZoomLevel = 20;
         }
 
@@ -219,14 +215,7 @@ namespace Nokia.CALTATO
             MaxZoomLevel = maxZoomLevel;
         }
 
-        /// <summary>The URL of one tile, or null outside the zoom range or for a tile known missing.</summary>
-        public string TileUrl(uint x, uint y, uint zoomLevel)
-        {
-            if (zoomLevel < MinZoomLevel || zoomLevel > MaxZoomLevel || missing.Contains(x + "/" + y + "/" + zoomLevel)) return null;
-            return provider.ProvideTileUrl(x, y, zoomLevel);
-        }
-
-        public void ClearCache(GeoRect area, uint minZoomLevel, uint maxZoomLevel) { missing.Clear(); }
-        public void ResetNonExistingTiles() { missing.Clear(); }
+        public void ClearCache(GeoRect area, uint minZoomLevel, uint maxZoomLevel) { }
+        public void ResetNonExistingTiles() { }
     }
 }
