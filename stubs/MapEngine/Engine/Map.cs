@@ -352,7 +352,7 @@ namespace Nokia.CALTATO
     public class MapTouchAndHoldEventArgs : EventArgs { public Point Position { get; internal set; } }
     public class MapTwoFingerTapEventArgs : EventArgs { public Point Position { get; internal set; } }
     public class MapPanEventArgs : EventArgs { public Point Delta { get; internal set; } }
-    public class MapFlickEventArgs : EventArgs { public Point Velocity { get; internal set; } }
+    public class MapFlickEventArgs : EventArgs { }
     public class MapPinchEventArgs : EventArgs { public double Scale { get; internal set; } }
     public class MapTwoFingerActiveEventArgs : EventArgs { public Point Position { get; internal set; } }
 
