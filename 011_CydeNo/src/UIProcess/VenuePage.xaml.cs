@@ -159,7 +159,14 @@ namespace CydeNo.UIProcess
             // this path.
             if (buildingModel == null || this.layerModel.SelectedBuilding == null)
             {
-                if (!MapService.Current.VenueWrapper.IsWaitingForVenueSelection)
+                // A venue link names the building to select ("/Venue?buildingId=...").
+                var venueMessage = NavigationMessage.Current as VenueNavigationMessage;
+                if (venueMessage != null && this.layerModel.SelectedBuilding == null)
+                {
+                    MapService.Current.VenueWrapper.SelectBuilding(venueMessage.BuildingId);
+                }
+
+                if (!MapService.Current.VenueWrapper.IsWaitingForVenueSelection && this.layerModel.SelectedBuilding == null)
                 {
                     // No building is selected: once the page is loaded,
                     // call 'ExitPage' to go back.
@@ -681,6 +688,7 @@ namespace CydeNo.UIProcess
             if (this.buildingModel != null)
             {
                 this.InitializeDataContext();
+                this.layerModel.FloorsVisibility = Visibility.Visible;
                 if (categoryFilterTemp != null)
                 {
                     // Deferred until the data context is bound. The value is checked again because

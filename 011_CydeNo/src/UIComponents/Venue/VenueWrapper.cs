@@ -123,6 +123,24 @@ namespace CydeNo.UIComponents.Venue
            }
        }
 
+        /// <summary>
+        /// Selects the building a venue link names ("/Venue?buildingId=..."), as a restore does: the
+        /// venue page waits for the selection, which the layer applies once the building is loaded.
+        /// </summary>
+        public void SelectBuilding(string buildingId)
+        {
+            if (buildingId == null || this.IsWaitingForVenueSelection)
+            {
+                return;
+            }
+
+            this.venueLayer.BuildingCollection.VenueSelected -= OnVenueSelected;
+            this.venueLayer.BuildingCollection.VenueSelected += OnVenueSelected;
+
+            this.IsWaitingForVenueSelection = true;
+            this.venueLayer.BuildingCollection.SelectVenue(new VenueObject { VenueData = new VenueData { BuildingId = buildingId } });
+        }
+
         private void OnVenueSelected(object sender, VenueSelectedEventArgs e)
         {
             // One-shot handler: it unsubscribes itself after the first selection.

@@ -182,8 +182,9 @@ namespace CydeNo.OneWorld.Venue.ViewModels
                 }
             }
            
-            // download new building
-            var boundingBox = new BuildingBox(venue.VenueData.BuildingBoundingBox)
+            // download new building; a venue named by its building id alone has no box, and the
+            // service takes the bounds from the building's levels
+            var boundingBox = venue.VenueData.BuildingBoundingBox == null ? new BuildingBox { Id = venue.VenueData.BuildingId } : new BuildingBox(venue.VenueData.BuildingBoundingBox)
             {
                 Id = venue.VenueData.BuildingId
             };
