@@ -310,7 +310,7 @@ namespace Host
             return bar.Buttons.OfType<ApplicationBarMenuItem>().Concat(bar.MenuItems.OfType<ApplicationBarMenuItem>());
         }
 
-        /// <summary>The page's class, its visible texts and its named elements.</summary>
+        /// <summary>The page's class, its visible texts (then those of the frame around it) and its named elements.</summary>
         string Show()
         {
             var page = Frame?.Content as UIElement;
@@ -322,6 +322,8 @@ namespace Host
                 if (!string.IsNullOrWhiteSpace(text)) s.AppendLine("text: " + text);
             }
             foreach (var item in AppBarItems()) s.AppendLine("text: " + item.Text);
+            foreach (var text in Visible(Frame).Except(Visible(page)).Select(Text).Where(t => !string.IsNullOrWhiteSpace(t)))
+                s.AppendLine("text: " + text + " (frame)");
             foreach (var u in Visible(page).OfType<FrameworkElement>().Where(f => !string.IsNullOrEmpty(f.Name)))
                 s.AppendLine("named: " + u.Name + " (" + u.GetType().Name + ")");
             foreach (var u in Visible(Frame).Except(Visible(page)).OfType<FrameworkElement>().Where(f => !string.IsNullOrEmpty(f.Name)))
