@@ -115,7 +115,7 @@ namespace Microsoft.Phone.Maps.Controls
     public class MapResolveCompletedEventArgs : EventArgs { }
     public class MapViewChangedEventArgs : EventArgs
     {
-        /// <summary>Whether the change was broken off before it ended (view changes here end at once).</summary>
+        /// <summary>Whether the change was broken off before it ended (none is broken off here).</summary>
         public bool Canceled { get; internal set; }
     }
     public class MapViewChangingEventArgs : EventArgs { }
@@ -179,13 +179,16 @@ namespace Microsoft.Phone.Maps.Controls
         public event EventHandler<MapViewChangingEventArgs> ViewChanging;
 
         bool resolvePending;
+        /// <summary>Set while an animated SetView changes the view: its ViewChanged waits for the animation's end.</summary>
+        bool animating, animated;
 
         /// <summary>A view property changed: its own event now; ViewChanged and one ResolveCompleted after the change settles.</summary>
         void Changed(Action raise)
         {
             ViewChanging?.Invoke(this, new MapViewChangingEventArgs());
             raise();
-            ViewChanged?.Invoke(this, new MapViewChangedEventArgs());
+            if (animating) animated = true;
+            else ViewChanged?.Invoke(this, new MapViewChangedEventArgs());
             Resolve();
         }
 
@@ -209,9 +212,15 @@ namespace Microsoft.Phone.Maps.Controls
         public void SetView(GeoCoordinate center, double zoomLevel, double heading) => SetView(center, zoomLevel, heading, Pitch, MapAnimationKind.None);
         public void SetView(GeoCoordinate center, double zoomLevel, double heading, MapAnimationKind animationKind) => SetView(center, zoomLevel, heading, Pitch, animationKind);
         public void SetView(GeoCoordinate center, double zoomLevel, double heading, double pitch) => SetView(center, zoomLevel, heading, pitch, MapAnimationKind.None);
+        /// <summary>Shows the view; animated, the view is set at once and the change ends (ViewChanged) once the UI thread is free, as an animation ends later.</summary>
         public void SetView(GeoCoordinate center, double zoomLevel, double heading, double pitch, MapAnimationKind animationKind)
         {
-            Center = center; ZoomLevel = zoomLevel; Heading = heading; Pitch = pitch;
+            animating = animationKind != MapAnimationKind.None;
+            try { Center = center; ZoomLevel = zoomLevel; Heading = heading; Pitch = pitch; }
+            finally { animating = false; }
+            if (!animated) return;
+            animated = false;
+            Dispatcher.BeginInvoke(() => ViewChanged?.Invoke(this, new MapViewChangedEventArgs()));
         }
         public void SetView(LocationRectangle boundingRectangle) => SetView(boundingRectangle, new Thickness(), MapAnimationKind.None);
         public void SetView(LocationRectangle boundingRectangle, MapAnimationKind animationKind) => SetView(boundingRectangle, new Thickness(), animationKind);
