@@ -1,0 +1,52 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The maps app's indoor venues and ad teasers as a user meets them in the start program, with the venue and ad
+    /// replacements behind the loopback proxy (through ServersTests.Run).
+    /// </summary>
+    [Collection("IsolatedStorage")]
+    public class VenueAdsTests
+    {
+        /// <summary>M 28: a venue link with an unknown building leaves the page; with the building's id the page lists its spaces, the map its floors, and a space opens its place page.</summary>
+        [Fact]
+        public void VenueLinkShowsTheBuildingAndASpaceOpensItsPlace()
+        {
+            var output = ServersTests.Run("CydeNo.App", new[]
+            {
+                "tap DisagreeButton", "wait 1000", "nav /Venue?buildingId=no-such-hall", "until Main", "wait 500", "show",
+                "nav /Venue?buildingId=berlin-example-hall", "until Hall Cafe", "show", "tap Hall Books", "until PlaceDetails", "show"
+            });
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: CydeNo.UIProcess.Main", shows[1]);
+            Assert.Contains("page: CydeNo.UIProcess.VenuePage", shows[2]);
+            Assert.Contains("text: Hall Cafe", shows[2]);
+            Assert.Contains("text: Hall Books", shows[2]);
+            Assert.Contains("text: 0 (frame)", shows[2]);
+            Assert.Contains("page: CydeNo.UIProcess.PlaceDetails", shows[3]);
+            Assert.Contains("text: Hall Books", shows[3]);
+            Assert.Contains("text: Bookshop", shows[3]);
+        }
+
+        /// <summary>M 29: a search that moves the map shows the teaser the ad server makes for it; its action gives directions to it.</summary>
+        [Fact]
+        public void SearchShowsATeaserWhoseActionGivesDirections()
+        {
+            var output = ServersTests.Run("CydeNo.App", new[]
+            {
+                "tap DisagreeButton", "wait 1000", "tap App bar search", "wait 1000", "type SearchInputTextBox gate",
+                "key SearchInputTextBox Enter", "until AdActionPanel", "show", "tap AdActionPanel", "until StartNavigationButton", "show"
+            });
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: CydeNo.UIProcess.Search", shows[1]);
+            Assert.Contains("text: Brandenburg Gate", shows[1]);
+            Assert.Contains("text: An offer for gate nearby (frame)", shows[1]);
+            Assert.Contains("page: CydeNo.UIProcess.Directions", shows[2]);
+            Assert.Contains("text: gate", shows[2]);
+        }
+    }
+}
