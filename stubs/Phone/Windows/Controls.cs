@@ -422,12 +422,16 @@ namespace System.Windows.Controls
         internal readonly List<FrameworkElement> Containers = new List<FrameworkElement>();
         bool fromSource;
 
+        /// <summary>The items are read from the source at once; a plain list (no change events) is read again once the UI
+        /// thread is free, as the phone makes the items at layout, so items added to it meanwhile show.</summary>
         void SourceChanged(IEnumerable oldSource, IEnumerable newSource)
         {
             if (oldSource is INotifyCollectionChanged o) o.CollectionChanged -= OnSourceCollectionChanged;
             if (newSource is INotifyCollectionChanged n) n.CollectionChanged += OnSourceCollectionChanged;
             OnItemsSourceChanged(oldSource, newSource);
             OnSourceCollectionChanged(null, null);
+            if (newSource != null && !(newSource is INotifyCollectionChanged))
+                Dispatcher.BeginInvoke(() => { if (ItemsSource == newSource && !Items.SequenceEqual(newSource.Cast<object>())) OnSourceCollectionChanged(null, null); });
         }
 
         void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
