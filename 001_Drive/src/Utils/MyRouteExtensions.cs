@@ -21,10 +21,9 @@ namespace Drive.Utils
         public static async Task<MyRouteError> PullAsync(this IMyRoute myRoute)
         {
             // Wraps the event-based Pull/PullCompleted pair in a task; the handler is attached
-            // before Pull is called and detached afterwards, and a result other than
-            // MyRouteError.None counts as a failure.
+            // before Pull is called and detached afterwards, and the first result ends it, a
+            // result other than MyRouteError.None being a failure the caller handles.
             return await AsyncHelper.ExecuteAsync<MyRouteError>(
-                error => error == MyRouteError.None,
                 () => myRoute.Pull(),
                 handler => myRoute.PullCompleted += handler,
                 handler => myRoute.PullCompleted -= handler);
@@ -37,7 +36,6 @@ namespace Drive.Utils
         public static async Task<MyRouteError> PushAsync(this IMyRoute myRoute)
         {
             return await AsyncHelper.ExecuteAsync<MyRouteError>(
-                error => error == MyRouteError.None,
                 () => myRoute.Push(),
                 handler => myRoute.PushCompleted += handler,
                 handler => myRoute.PushCompleted -= handler);
@@ -49,7 +47,6 @@ namespace Drive.Utils
         public static async Task<MyRouteError> DeleteRemoteDataAsync(this IMyRoute myRoute)
         {
             return await AsyncHelper.ExecuteAsync<MyRouteError>(
-                error => error == MyRouteError.None,
                 () => myRoute.DeleteRemoteData(),
                 handler => myRoute.DeleteRemoteDataCompleted += handler,
                 handler => myRoute.DeleteRemoteDataCompleted -= handler);
