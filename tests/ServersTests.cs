@@ -17,7 +17,7 @@ namespace Tests
     public class ServersTests
     {
         internal static readonly string[] SkipFirstUse = { "tap DisagreeButton", "tap LeftButton", "tap LeftButton", "wait 500" };
-        private static readonly string[] SignUp =
+        internal static readonly string[] SignUp =
         {
             "tap CreateAccountButton", "tap SignUpUsingEmailButton", "type FirstNameTextBox Ann", "type LastNameTextBox Lee",
             "type EmailTextBox ann@mail.example", "type PasswordTextBox Secret-123", "tap NextButton", "wait 2000"
@@ -101,14 +101,14 @@ namespace Tests
             return parts.SelectMany(p => p).ToArray();
         }
 
-        /// <summary>Runs the start program with the proxy settings on a free port and the commands on its input; answers what it printed.</summary>
-        internal static string Run(string app, string[] commands)
+        /// <summary>Runs the start program with the proxy settings on a free port and the commands on its input (in the folder given, with the SIM given); answers what it printed.</summary>
+        internal static string Run(string app, string[] commands, string folder = null, string sim = null)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var proxy = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            var folder = Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
+            folder = folder ?? Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             var authority = Path.Combine(folder, "ca.pem");
             using (var pem = typeof(Servers.LoopbackProxy).Assembly.GetManifestResourceStream("Servers.ca.pem"))
@@ -124,6 +124,8 @@ namespace Tests
             start.Environment["SSL_CERT_FILE"] = authority;
             start.Environment["PHONE_ISOLATED_STORAGE"] = Path.Combine(folder, "IsolatedStorage");
             start.Environment["PHONE_POSITION"] = "52.52,13.40";
+            if (sim != null)
+                start.Environment["PHONE_SIM"] = sim;
             using (var host = Process.Start(start))
             {
                 host.StandardInput.WriteLine(string.Join("\n", commands) + "\nquit");
