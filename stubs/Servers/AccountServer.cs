@@ -155,8 +155,7 @@ namespace Servers
 
         private Account Add(Account account)
         {
-            // Account ids start with "HERE": the program takes a saved id without it for an older account's (commute migration).
-            account.UserId = "HERE" + Guid.NewGuid().ToString("N");
+            account.UserId = Guid.NewGuid().ToString("N");
             accounts[account.Email] = account;
             return account;
         }
