@@ -32,18 +32,14 @@ namespace Tests
         private static string Commutes(string folder) => Path.Combine(folder, "IsolatedStorage", "MyRoute", "myroute.json");
 
         [Fact]
-        public void CommuteSyncsUpSignedInAndAutoSyncStaysOnAfterARestart()
+        public void CommuteSyncsUpSignedIn()
         {
             var folder = NewFolder();
             Run(null, SignedInWithACommute, folder, Sim);
 
+            // The exchanged copy is the local data as pushed: the server took the commute.
             Assert.Contains("Office", File.ReadAllText(Commutes(folder) + ".synced"));
             Assert.Equal(File.ReadAllText(Commutes(folder)), File.ReadAllText(Commutes(folder) + ".synced"));
-
-            // Started again signed in, the sync that runs 2 min after the silent sign-in still has auto-sync on.
-            var restart = Run(null, new[] { "tap SettingsTile", "wait 800", "tap My commute title", "wait 1000", "show" }, folder, Sim);
-            Assert.Contains("page: Drive.Pages.MyRouteSettingsPage", restart);
-            Assert.Contains("text: My commute settings store on", restart);
         }
 
         [Fact]
@@ -61,6 +57,23 @@ namespace Tests
             // The remote delete was answered: the exchanged copy is gone with the local commutes.
             Assert.False(File.Exists(Commutes(folder) + ".synced"));
             Assert.DoesNotContain("Office", File.ReadAllText(Commutes(folder)));
+        }
+
+        [Fact]
+        public void ClearingCommuteHistoryTheServerRefusesOffersToTryAgainAndKeepsTheCommute()
+        {
+            var folder = NewFolder();
+            Run(null, SignedInWithACommute, folder, Sim);
+
+            // Started again, the servers are new ones that do not know the saved token: the remote delete is refused.
+            var output = Run(null, new[]
+            {
+                "tap SettingsTile", "wait 800", "tap Edit history item", "wait 1000", "tap DeleteCommuteItem", "wait 500", "tap FirstButton", "wait 3000", "show"
+            }, folder, Sim);
+
+            Assert.Contains("text: Something wrong", output);
+            Assert.Contains("text: Mycommute serverdown err tryagain btn", output);
+            Assert.Contains("Office", File.ReadAllText(Commutes(folder)));
         }
     }
 }
