@@ -17,7 +17,7 @@ namespace Tests
     public class ServersTests
     {
         internal static readonly string[] SkipFirstUse = { "tap DisagreeButton", "tap LeftButton", "tap LeftButton", "wait 500" };
-        private static readonly string[] SignUp =
+        internal static readonly string[] SignUp =
         {
             "tap CreateAccountButton", "tap SignUpUsingEmailButton", "type FirstNameTextBox Ann", "type LastNameTextBox Lee",
             "type EmailTextBox ann@mail.example", "type PasswordTextBox Secret-123", "tap NextButton", "wait 2000"
@@ -103,10 +103,10 @@ namespace Tests
 
         /// <summary>
         /// Runs the start program as the README starts it (proxy settings on a free port, position in Berlin), with
-        /// the app class and launch address given and the commands on its input; answers what it printed. A folder
+        /// the app class, launch address and SIM given and the commands on its input; answers what it printed. A folder
         /// given keeps the isolated storage of an earlier run there, as the phone keeps it from one start to the next.
         /// </summary>
-        internal static string Run(string app, string[] commands, string launchAddress = null, string folder = null)
+        internal static string Run(string app, string[] commands, string launchAddress = null, string folder = null, string sim = null)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -132,6 +132,8 @@ namespace Tests
             start.Environment["PHONE_ISOLATED_STORAGE"] = Path.Combine(folder, "IsolatedStorage");
             start.Environment["PHONE_POSITION"] = "52.52,13.40";
             start.Environment.Remove("EVVOLOR_SERVICE_HOST");
+            if (sim != null)
+                start.Environment["PHONE_SIM"] = sim;
             using (var host = Process.Start(start))
             {
                 var error = host.StandardError.ReadToEndAsync();
