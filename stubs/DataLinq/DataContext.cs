@@ -82,7 +82,9 @@ namespace System.Data.Linq
 
         /// <summary>
         /// Writes pending inserts and deletes, and the current values of every row read, to the file.
+        /// One submit at a time, as the phone's database engine takes them.
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void SubmitChanges()
         {
             var data = Read();

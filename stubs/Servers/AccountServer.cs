@@ -155,7 +155,8 @@ namespace Servers
 
         private Account Add(Account account)
         {
-            account.UserId = Guid.NewGuid().ToString("N");
+            // Account ids start with "HERE": the program takes a saved id without it for an older account's (commute migration).
+            account.UserId = "HERE" + Guid.NewGuid().ToString("N");
             accounts[account.Email] = account;
             return account;
         }
