@@ -106,6 +106,8 @@ namespace System.Data.Linq
                 return;
             }
             Load();
+            // Queries running meanwhile go on over the rows as they were.
+            rows = new List<TEntity>(rows);
             var stored = (JArray)table["rows"];
             var key = columns.First(c => c.Value.GetCustomAttribute<ColumnAttribute>().IsPrimaryKey);
             Func<TEntity, JObject> rowOf = entity => stored.Cast<JObject>()
@@ -135,6 +137,7 @@ namespace System.Data.Linq
             inserts.Clear();
             deletes.Clear();
             table["nextId"] = nextId;
+            query = rows.AsQueryable();
             foreach (var entity in rows)
             {
                 var row = rowOf(entity);
