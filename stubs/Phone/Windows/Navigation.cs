@@ -233,7 +233,8 @@ namespace System.Windows.Controls
             page.NavigationContext = new NavigationContext(ParseQuery(mapped.OriginalString));
             var e = new NavigationEventArgs(page, uri, mode);
             old?.OnNavigatedFrom(e);
-            CurrentSource = uri;
+            // The frame keeps the page's mapped URI (its back entry's Source); the event carries the URI as asked.
+            CurrentSource = mapped;
             Content = page;
             Navigated?.Invoke(this, e);
             page.OnNavigatedTo(e);

@@ -1,0 +1,25 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Job 13: an account made during first use, then on through first use to the map page.
+    /// </summary>
+    public class FirstUseSignUpTests
+    {
+        [Fact]
+        public void SignUpDuringFirstUseGoesOnToTheVoicePageAndTheMapPageSignedIn()
+        {
+            var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SignUp, new[]
+            {
+                "tap StartNowButton", "wait 1000", "show", "tap LeftButton", "tap LeftButton", "until NavigationPage", "wait 500", "show"
+            }));
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: Drive.Pages.FTU.VoiceInstallationPage", shows[1]);
+            Assert.Contains("page: Drive.Pages.NavigationPage", shows[2]);
+            Assert.Contains("text: Account 2", shows[2]);
+        }
+    }
+}
