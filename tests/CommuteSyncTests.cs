@@ -16,7 +16,7 @@ namespace Tests
 
         private static readonly string[] SignedInWithACommute = Concat(SignUp, new[]
         {
-            "back", "back", "type EmailPhoneTextBox ann@mail.example", "type HintPasswordBox Secret-123", "tap SignInButton", "wait 1500",
+            "tap StartNowButton", "wait 1500",
             "tap LeftButton", "tap LeftButton", "wait 1500", "tap NextButton", "wait 1000", "tap FinishButton", "wait 1000",
             "tap MyRouteTile", "wait 1500", "tap My commute button 1", "wait 1500", "tap ToButton", "wait 1000", "tap SearchItem", "wait 800",
             "type SearchField Brandenburg", "key SearchField Enter", "wait 2000", "tap SelectDestinationButton", "wait 1500",

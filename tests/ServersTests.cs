@@ -24,19 +24,20 @@ namespace Tests
         };
 
         [Fact]
-        public void FirstUseSignInRefusesAWrongPasswordAndSignsInTheNewAccount()
+        public void SignInRefusesAWrongPasswordAndSignsInTheNewAccount()
         {
             var output = Run(null, Concat(SignUp, new[]
             {
-                // Back on the first-use sign-in page, the account just made signs in with its own password only.
-                "back", "back", "type EmailPhoneTextBox ann@mail.example", "type HintPasswordBox wrong-one", "tap SignInButton", "wait 1000", "show",
+                // Signed out on the map page, the account just made signs in with its own password only.
+                "tap StartNowButton", "wait 1000", "tap LeftButton", "tap LeftButton", "until NavigationPage", "wait 500", "tap SignInTile", "wait 1000",
+                "tap SignInTile", "wait 500", "type EmailPhoneTextBox ann@mail.example", "type HintPasswordBox wrong-one", "tap SignInButton", "wait 1000", "show",
                 "type HintPasswordBox Secret-123", "tap SignInButton", "wait 1000", "show"
             }));
 
             var shows = Regex.Split(output, "(?=page: )");
             Assert.Contains("page: HERE.Account.Phone.Pages.HereSignInPage", shows[1]);
             Assert.Contains("text: InvalidCredentials", shows[1]);
-            Assert.Contains("page: Drive.Pages.FTU.VoiceInstallationPage", shows[2]);
+            Assert.Contains("page: Drive.Pages.NavigationPage", shows[2]);
         }
 
         [Fact]

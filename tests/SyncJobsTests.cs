@@ -87,8 +87,8 @@ namespace Tests
         private static readonly string[] SignUpAndIn =
         {
             "tap CreateAccountButton", "tap SignUpUsingEmailButton", "type FirstNameTextBox Ann", "type LastNameTextBox Lee",
-            "type EmailTextBox ann@mail.example", "type PasswordTextBox " + Password, "tap NextButton", "wait 2000", "back", "back",
-            "type EmailPhoneTextBox ann@mail.example", "type HintPasswordBox " + Password, "tap SignInButton", "wait 1500",
+            "type EmailTextBox ann@mail.example", "type PasswordTextBox " + Password, "tap NextButton", "wait 2000", "tap StartNowButton",
+            "wait 1500",
             "tap LeftButton", "tap LeftButton", "wait 1500"
         };
 
