@@ -12,22 +12,10 @@ namespace Tests
     /// Jobs of the navigation program left after the first round of its mends, each from the map page.
     /// </summary>
     [Collection("IsolatedStorage")]
-    public class DriveFollowUpTests : IClassFixture<DriveJobsFixture>
+    public class DriveFollowUpTests : DriveFromTheMapPage, IClassFixture<DriveJobsFixture>
     {
-        private readonly ProgramHost host;
-
-        public DriveFollowUpTests(DriveJobsFixture fixture)
+        public DriveFollowUpTests(DriveJobsFixture fixture) : base(fixture)
         {
-            host = fixture.Host;
-            Run("nav /Pages/NavigationPage.xaml", "wait 500");
-        }
-
-        /// <summary>Runs the commands; none may fail.</summary>
-        private string Run(params string[] commands)
-        {
-            var output = string.Concat(commands.Select(c => host.Execute(c)));
-            Assert.DoesNotContain("error", output);
-            return output;
         }
 
         private T Find<T>(DependencyObject root, string name) where T : FrameworkElement

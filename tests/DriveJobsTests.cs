@@ -42,26 +42,34 @@ namespace Tests
         }
     }
 
-    /// <summary>
-    /// Jobs of the navigation program as a user does them in the start program, each from the map page.
-    /// </summary>
-    [Collection("IsolatedStorage")]
-    public class DriveJobsTests : IClassFixture<DriveJobsFixture>
+    /// <summary>A class of the navigation program's jobs on the start program of its fixture, each from the map page.</summary>
+    public abstract class DriveFromTheMapPage
     {
-        private readonly ProgramHost host;
+        protected readonly ProgramHost host;
 
-        public DriveJobsTests(DriveJobsFixture fixture)
+        protected DriveFromTheMapPage(DriveJobsFixture fixture)
         {
             host = fixture.Host;
             Run("nav /Pages/NavigationPage.xaml", "wait 500");
         }
 
         /// <summary>Runs the commands; none may fail.</summary>
-        private string Run(params string[] commands)
+        protected string Run(params string[] commands)
         {
             var output = string.Concat(commands.Select(c => host.Execute(c)));
             Assert.DoesNotContain("error", output);
             return output;
+        }
+    }
+
+    /// <summary>
+    /// Jobs of the navigation program as a user does them in the start program, each from the map page.
+    /// </summary>
+    [Collection("IsolatedStorage")]
+    public class DriveJobsTests : DriveFromTheMapPage, IClassFixture<DriveJobsFixture>
+    {
+        public DriveJobsTests(DriveJobsFixture fixture) : base(fixture)
+        {
         }
 
         private string Page => host.CurrentPage.GetType().FullName;

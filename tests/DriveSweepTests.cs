@@ -8,22 +8,10 @@ namespace Tests
     /// Jobs of the navigation program found wanting in a user's sweep of them, each from the map page.
     /// </summary>
     [Collection("IsolatedStorage")]
-    public class DriveSweepTests : IClassFixture<DriveJobsFixture>
+    public class DriveSweepTests : DriveFromTheMapPage, IClassFixture<DriveJobsFixture>
     {
-        private readonly ProgramHost host;
-
-        public DriveSweepTests(DriveJobsFixture fixture)
+        public DriveSweepTests(DriveJobsFixture fixture) : base(fixture)
         {
-            host = fixture.Host;
-            Run("nav /Pages/NavigationPage.xaml", "wait 500");
-        }
-
-        /// <summary>Runs the commands; none may fail.</summary>
-        private string Run(params string[] commands)
-        {
-            var output = string.Concat(commands.Select(c => host.Execute(c)));
-            Assert.DoesNotContain("error", output);
-            return output;
         }
 
         /// <summary>D 25: a long press on the speed opens the speed-alert options, picked by what they say.</summary>
