@@ -74,6 +74,7 @@ namespace Servers
             new ShortLinkServer(),
             new VenueServer(),
             new AdsServer(),
+            new PlacesServer(),
         };
 
         public static ReplacementServer For(string host)
