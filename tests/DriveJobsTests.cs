@@ -25,9 +25,13 @@ namespace Tests
             Environment.SetEnvironmentVariable("PHONE_SIM", "262,1");
             Host = new ProgramHost();
             Host.Start();
-            // The settings stay loaded in the process: first use only if no other run went through it.
+            // The settings stay loaded in the process: first use only if no other run went through it, and the
+            // commute's first steps only if no earlier run had a SIM that offers the commute.
             if (Host.CurrentPage.GetType().Name == "HereSignInPage")
-                foreach (var command in new[] { "tap DisagreeButton", "tap LeftButton", "tap LeftButton", "wait 1500", "tap NextButton", "tap FinishButton", "wait 1000" })
+                foreach (var command in new[] { "tap DisagreeButton", "tap LeftButton", "tap LeftButton", "wait 1500" })
+                    Host.Execute(command);
+            if (Host.CurrentPage.GetType().Name == "MyRouteIntroPage")
+                foreach (var command in new[] { "tap NextButton", "tap FinishButton", "wait 1000" })
                     Host.Execute(command);
         }
 
