@@ -143,7 +143,9 @@ namespace Tests
                 var output = host.StandardOutput.ReadToEndAsync();
                 if (!host.WaitForExit(120000))
                     host.Kill(true);
-                return output.Result + error.Result;
+                // Another process may take the free port found above before the start program's proxy listens on it.
+                var printed = output.Result + error.Result;
+                return printed.Contains("SocketException (98): Address already in use") ? Run(app, commands, launchAddress, folder, sim) : printed;
             }
         }
     }
