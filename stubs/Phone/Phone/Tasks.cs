@@ -1,4 +1,4 @@
-// Stand-in for the phone platform: launchers and choosers (Microsoft.Phone.Tasks), tiles, scheduled agents and push channels (Microsoft.Phone.Shell, Scheduler, Notification).
+// Stand-in for the phone platform: launchers and choosers (Microsoft.Phone.Tasks; a chooser leaves the program and comes back with the first picture of the phone's pictures folder, or cancelled), tiles, scheduled agents and push channels (Microsoft.Phone.Shell, Scheduler, Notification).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,14 +48,34 @@ namespace Microsoft.Phone.Tasks
         public string OriginalFileName { get; set; }
     }
 
-    /// <summary>A chooser: the host has no camera or photos, so each ends cancelled.</summary>
+    /// <summary>
+    /// A chooser: as on the phone, Show leaves the program (the page is navigated from to app://external/, Deactivated),
+    /// then it comes back (Activated with its instance kept, Completed, the page navigated to with Back). The user picks
+    /// the first picture of the phone's pictures folder (c:\data\users\public\pictures and below, in name order); with
+    /// none there, or for a chooser of anything else, the user cancels.
+    /// </summary>
     public abstract class ChooserBase<TTaskEventArgs> where TTaskEventArgs : TaskEventArgs, new()
     {
+        const string Pictures = @"c:\data\users\public\pictures";
         public event EventHandler<TTaskEventArgs> Completed;
         public void Show()
         {
             ShownTasks.Add(this);
-            Deployment.Current.Dispatcher.BeginInvoke(() => Completed?.Invoke(this, new TTaskEventArgs { TaskResult = TaskResult.Cancel }));
+            Deployment.Current.Dispatcher.BeginInvoke(PhoneHost.Deactivate);
+            Deployment.Current.Dispatcher.BeginInvoke(() => PhoneHost.Activate(true, () => Completed?.Invoke(this, Chosen())));
+        }
+
+        static TTaskEventArgs Chosen()
+        {
+            var result = new TTaskEventArgs { TaskResult = TaskResult.Cancel };
+            var folder = global::Windows.Storage.StorageFolder.PhonePath(Pictures);
+            var file = !Directory.Exists(folder) ? null : Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories)
+                .Where(f => new[] { ".jpg", ".jpeg", ".png" }.Contains(Path.GetExtension(f).ToLowerInvariant())).OrderBy(f => f, StringComparer.Ordinal).FirstOrDefault();
+            if (file == null || !(result is PhotoResult photo)) return result;
+            photo.TaskResult = TaskResult.OK;
+            photo.ChosenPhoto = new MemoryStream(File.ReadAllBytes(file), false);
+            photo.OriginalFileName = Pictures + file.Substring(folder.Length).Replace('/', '\\');
+            return result;
         }
     }
 

@@ -220,7 +220,7 @@ namespace Windows.Storage
         /// A phone path (c:\data\...) as a folder under the isolated storage folder (c\data\...); the phone's shared data
         /// folder (c:\data\shareddata, e.g. its OEM public folder) is there on every phone.
         /// </summary>
-        static string PhonePath(string path)
+        internal static string PhonePath(string path)
         {
             if (path == null || path.Length < 3 || path[1] != ':' || path[2] != '\\') return path;
             var phone = path.ToLowerInvariant();

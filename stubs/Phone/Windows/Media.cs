@@ -192,9 +192,10 @@ namespace System.Windows.Media.Imaging
         public int PixelWidth { get; protected set; }
         public int PixelHeight { get; protected set; }
 
-        /// <summary>Reads the picture's size from its header (PNG, JPEG); the pixels are not decoded.</summary>
+        /// <summary>Reads the picture's size from its header (PNG, JPEG), from the stream's start as the phone does; the pixels are not decoded.</summary>
         public virtual void SetSource(Stream streamSource)
         {
+            if (streamSource.CanSeek) streamSource.Position = 0;
             var head = new byte[64 * 1024];
             int n = streamSource.Read(head, 0, head.Length);
             if (n > 24 && head[0] == 0x89 && head[1] == (byte)'P')

@@ -58,11 +58,12 @@ namespace System.Windows
 
         /// <summary>A fresh start: the application's services start, then Launching.</summary>
         public static void Launch() { StartServices(); PhoneApplicationService.Current?.RaiseLaunching(); }
-        /// <summary>Back from the background (instance kept) or from tombstoning (a new instance): services start when new, then Activated, then the page is returned to.</summary>
-        public static void Activate(bool instancePreserved)
+        /// <summary>Back from the background (instance kept) or from tombstoning (a new instance): services start when new, then Activated, then (back from a chooser) its Completed, then the page is returned to.</summary>
+        public static void Activate(bool instancePreserved, Action completed = null)
         {
             if (!instancePreserved) StartServices();
             PhoneApplicationService.Current?.RaiseActivated(instancePreserved);
+            completed?.Invoke();
             (Application.Current?.RootVisual as Frame)?.ReturnFromExternal();
         }
         /// <summary>To the background: the page is navigated from (to app://external/), then Deactivated.</summary>

@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The jobs that take a photo through the phone's chooser, in the start program: the chooser leaves the program
+    /// and comes back with the first picture of the phone's pictures folder (put there in the run's isolated storage).
+    /// </summary>
+    [Collection("IsolatedStorage")]
+    public class PhotoChooserTests
+    {
+        /// <summary>A folder for a run whose phone holds one picture (120×90 PNG) at c:\data\users\public\pictures\camera roll.</summary>
+        private static (string folder, byte[] picture) PhoneWithAPicture()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
+            var pictures = Directory.CreateDirectory(Path.Combine(folder, "IsolatedStorage", "c", "data", "users", "public", "pictures", "camera roll"));
+            var picture = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAHgAAABaCAAAAABWa80zAAAAIUlEQVR42u3BMQEAAADCoPVPbQdvoAAAAAAAAAAAAADgMSqKAAFo7agbAAAAAElFTkSuQmCC");
+            File.WriteAllBytes(Path.Combine(pictures.FullName, "WP_20261214_001.png"), picture);
+            return (folder, picture);
+        }
+
+        [Fact]
+        public void PhotoChosenForAPlaceIsShownThenUploaded()
+        {
+            var (folder, _) = PhoneWithAPicture();
+
+            var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(
+                new[] { "tap DisagreeButton", "until Menu item signin", "tap Menu item signin", "until CreateAccountButton" }, ServersTests.SignUp, new[]
+                {
+                    "tap StartNowButton", "until Menu item signout", "wait 1000",
+                    "nav /PlaceDetails?placeId=2", "until Place pivot photos addyourown", "wait 1000", "tap Place pivot photos addyourown",
+                    "until ConfirmPhotoUploadPage", "wait 1000", "show", "tap ok", "until PlaceDetails", "wait 1000", "show"
+                }), folder: folder);
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("task: PhotoChooserTask", output);
+            // Back from the chooser with the picture, the page offers to send it; sent, the place shows it among its photos.
+            Assert.Contains("page: CydeNo.UIProcess.ConfirmPhotoUploadPage", shows[1]);
+            Assert.Contains("text: ok", shows[1]);
+            Assert.Contains("page: CydeNo.UIProcess.PlaceDetails", shows[2]);
+            Assert.Contains("named: ImageSource (Image)", shows[2]);
+            Assert.DoesNotContain("message:", output);
+        }
+
+        [Fact]
+        public void CarPhotoTakenIsKeptWithTheCarsDetails()
+        {
+            var (folder, picture) = PhoneWithAPicture();
+
+            var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[]
+            {
+                "tap MyCarLocationTile", "wait 500", "tap OkButton", "wait 1500", "tap DetailsItem", "wait 500",
+                "tap tap to take a photo", "wait 1000", "show"
+            }), folder: folder);
+
+            Assert.Contains("task: CameraCaptureTask", output);
+            Assert.Contains("page: Drive.Pages.MyCarLocationDetailsPage", output);
+            Assert.Contains("text: delete photo", output);
+            Assert.Equal(picture, File.ReadAllBytes(Path.Combine(folder, "IsolatedStorage", "CarLocation.Image.jpg")));
+        }
+    }
+}
