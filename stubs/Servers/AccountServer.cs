@@ -1,7 +1,7 @@
 // Stand-in for the account sign-in service (part 006's requests): sign in with a password, a social token or a
 // refresh token, create an account, user data, sign out, accept terms, password reset. A plain sign-in stand-in:
-// accounts made by sign-up are kept for the process, access tokens come from Tokens, errors carry the codes the
-// account code reads.
+// accounts made by sign-up are kept (in memory, or in SERVERS_STATE: ServerState), access tokens come from Tokens,
+// errors carry the codes the account code reads.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,10 +30,25 @@ namespace Servers
             public bool MarketingEnabled;
         }
 
-        private readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
-        /// <summary>Refresh token → the access token it was handed out with.</summary>
-        private readonly Dictionary<string, string> refreshTokens = new Dictionary<string, string>();
-        private readonly HashSet<string> signedOut = new HashSet<string>();
+        /// <summary>What the service keeps: the accounts, refresh token → the access token it was handed out with, signed-out access tokens.</summary>
+        private sealed class Kept
+        {
+            public List<Account> Accounts = new List<Account>();
+            public Dictionary<string, string> RefreshTokens = new Dictionary<string, string>();
+            public HashSet<string> SignedOut = new HashSet<string>();
+        }
+
+        private readonly Dictionary<string, Account> accounts;
+        private readonly Dictionary<string, string> refreshTokens;
+        private readonly HashSet<string> signedOut;
+
+        public AccountServer()
+        {
+            var kept = ServerState.Load("accounts.json", new Kept());
+            accounts = kept.Accounts.ToDictionary(a => a.Email, StringComparer.OrdinalIgnoreCase);
+            refreshTokens = kept.RefreshTokens;
+            signedOut = kept.SignedOut;
+        }
 
         public override IEnumerable<string> Hosts { get { return new[] { "account.example", "staging.account.example" }; } }
 
@@ -41,19 +56,27 @@ namespace Servers
         {
             lock (accounts)
             {
-                var body = request.Body.Length > 0 && (request.Header("Content-Type") ?? "").Contains("json") ? JsonNode.Parse(request.BodyText) : new JsonObject();
-                switch (request.Method + " " + request.Path)
-                {
-                    case "POST /account/sign-in": return SignIn(body);
-                    case "POST /account/user": return CreateAccount(body);
-                    case "GET /account/user/me": return UserData(request);
-                    case "PUT /account/user/me": return UpdateUserData(request, body);
-                    case "POST /account/sign-out": return SignOut(request);
-                    case "POST /account/terms/accept": return AcceptTerms(body);
-                    case "POST /account/password/reset":
-                        return AccountOf(Text(body, "email")) == null ? Error(UserNotFound, "no such account") : ServerResponse.Text(201, "{}");
-                    default: return ServerResponse.Text(404, "{}");
-                }
+                var response = Answer(request);
+                if (request.Method != "GET")
+                    ServerState.Save("accounts.json", new Kept { Accounts = accounts.Values.ToList(), RefreshTokens = refreshTokens, SignedOut = signedOut });
+                return response;
+            }
+        }
+
+        private ServerResponse Answer(ServerRequest request)
+        {
+            var body = request.Body.Length > 0 && (request.Header("Content-Type") ?? "").Contains("json") ? JsonNode.Parse(request.BodyText) : new JsonObject();
+            switch (request.Method + " " + request.Path)
+            {
+                case "POST /account/sign-in": return SignIn(body);
+                case "POST /account/user": return CreateAccount(body);
+                case "GET /account/user/me": return UserData(request);
+                case "PUT /account/user/me": return UpdateUserData(request, body);
+                case "POST /account/sign-out": return SignOut(request);
+                case "POST /account/terms/accept": return AcceptTerms(body);
+                case "POST /account/password/reset":
+                    return AccountOf(Text(body, "email")) == null ? Error(UserNotFound, "no such account") : ServerResponse.Text(201, "{}");
+                default: return ServerResponse.Text(404, "{}");
             }
         }
 

@@ -47,11 +47,11 @@ namespace Servers
     /// <summary>The access tokens that the account replacement hands out, shared by the servers that check them.</summary>
     public static class Tokens
     {
-        private static readonly Dictionary<string, string> users = new Dictionary<string, string>();
+        private static readonly Dictionary<string, string> users = ServerState.Load("tokens.json", new Dictionary<string, string>());
 
         public static string Issue(string userId)
         {
-            lock (users) { string token = Guid.NewGuid().ToString("N"); users[token] = userId; return token; }
+            lock (users) { string token = Guid.NewGuid().ToString("N"); users[token] = userId; ServerState.Save("tokens.json", users); return token; }
         }
 
         /// <summary>The user the token was issued to, or null for an unknown token.</summary>

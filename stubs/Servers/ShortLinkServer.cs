@@ -12,7 +12,7 @@ namespace Servers
     public sealed class ShortLinkServer : ReplacementServer
     {
         private const string Host = "short.example";
-        private readonly Dictionary<string, string> links = new Dictionary<string, string>();
+        private readonly Dictionary<string, string> links = ServerState.Load("links.json", new Dictionary<string, string>());
 
         public override IEnumerable<string> Hosts { get { return new[] { Host }; } }
 
@@ -29,7 +29,10 @@ namespace Servers
                     return ServerResponse.Text(400, "{\"error\":\"longUrl is not an absolute link\"}");
                 var id = Id(longUrl);
                 lock (links)
+                {
                     links[id] = longUrl;
+                    ServerState.Save("links.json", links);
+                }
                 return ServerResponse.Text(200, new JsonObject
                 {
                     ["url"] = new JsonObject { ["id"] = id, ["clientid"] = query["clientId"], ["shortUrl"] = "https://" + Host + "/" + id, ["longUrl"] = longUrl }

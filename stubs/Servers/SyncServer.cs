@@ -1,7 +1,7 @@
 // Stand-in for the sync web service that the sync library (part 013, ScbeWebServiceBackend) and the commute
 // engine call at https://[staging.|qa.]scbe.example/scbe/v20/<type>: it keeps each signed-in user's objects by
-// type (in memory, for the process) and answers create, read, update, delete, collection membership and the
-// paged "changes since" list. A request whose bearer token the account replacement did not issue gets 401.
+// type (in memory, or in SERVERS_STATE: ServerState) and answers create, read, update, delete, collection
+// membership and the paged "changes since" list. A request whose bearer token the account replacement did not issue gets 401.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,8 +14,8 @@ namespace Servers
     public sealed class SyncServer : ReplacementServer
     {
         private const string Root = "/scbe/v20/";
-        private readonly Dictionary<string, List<JsonObject>> objects = new Dictionary<string, List<JsonObject>>();
-        private long lastTime;
+        private readonly Dictionary<string, List<JsonObject>> objects = ServerState.Load("sync.json", new Dictionary<string, List<JsonObject>>());
+        private long lastTime = ServerState.Load("sync-time.json", 0L);
 
         public override IEnumerable<string> Hosts
         {
@@ -39,6 +39,11 @@ namespace Servers
             lock (objects)
             {
                 response = Answer(request, user, parts);
+                if (request.Method != "GET")
+                {
+                    ServerState.Save("sync.json", objects);
+                    ServerState.Save("sync-time.json", lastTime);
+                }
             }
             // The client takes the next "since" from the Date header.
             response.Headers["Date"] = DateTime.UtcNow.ToString("r", CultureInfo.InvariantCulture);
