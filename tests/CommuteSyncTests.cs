@@ -12,9 +12,9 @@ namespace Tests
     /// </summary>
     public class CommuteSyncTests
     {
-        private const string Sim = "262,1";
+        internal const string Sim = "262,1";
 
-        private static readonly string[] SignedInWithACommute = Concat(SignUp, new[]
+        internal static readonly string[] SignedInWithACommute = Concat(SignUp, new[]
         {
             "tap StartNowButton", "wait 1500",
             "tap LeftButton", "tap LeftButton", "wait 1500", "tap NextButton", "wait 1000", "tap FinishButton", "wait 1000",
@@ -29,7 +29,7 @@ namespace Tests
         private static string NewFolder() => Path.Combine(Path.GetTempPath(), "commute-sync-" + Guid.NewGuid().ToString("N"));
 
         /// <summary>The commute file of the engine stand-in; it keeps the last copy exchanged with the server beside it (.synced).</summary>
-        private static string Commutes(string folder) => Path.Combine(folder, "IsolatedStorage", "MyRoute", "myroute.json");
+        internal static string Commutes(string folder) => Path.Combine(folder, "IsolatedStorage", "MyRoute", "myroute.json");
 
         [Fact]
         public void CommuteSyncsUpSignedIn()

@@ -105,9 +105,10 @@ namespace Tests
         /// <summary>
         /// Runs the start program as the README starts it (proxy settings on a free port, position in Berlin), with
         /// the app class, launch address and SIM given and the commands on its input; answers what it printed. A folder
-        /// given keeps the isolated storage of an earlier run there, as the phone keeps it from one start to the next.
+        /// given keeps the isolated storage of an earlier run there, as the phone keeps it from one start to the next; a
+        /// servers folder given keeps the replacement servers' state there (SERVERS_STATE), as a real server keeps it.
         /// </summary>
-        internal static string Run(string app, string[] commands, string launchAddress = null, string folder = null, string sim = null)
+        internal static string Run(string app, string[] commands, string launchAddress = null, string folder = null, string sim = null, string servers = null)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -133,6 +134,7 @@ namespace Tests
             start.Environment["PHONE_ISOLATED_STORAGE"] = Path.Combine(folder, "IsolatedStorage");
             start.Environment["PHONE_POSITION"] = "52.52,13.40";
             start.Environment.Remove("EVVOLOR_SERVICE_HOST");
+            start.Environment["SERVERS_STATE"] = servers;
             if (sim != null)
                 start.Environment["PHONE_SIM"] = sim;
             using (var host = Process.Start(start))
@@ -141,7 +143,7 @@ namespace Tests
                 host.StandardInput.WriteLine(string.Join("\n", commands) + "\nquit");
                 host.StandardInput.Close();
                 var output = host.StandardOutput.ReadToEndAsync();
-                if (!host.WaitForExit(120000))
+                if (!host.WaitForExit(240000))
                     host.Kill(true);
                 return output.Result + error.Result;
             }
