@@ -21,5 +21,18 @@ namespace Tests
             Assert.Contains("page: Drive.Pages.NavigationPage", shows[2]);
             Assert.Contains("text: Account 2", shows[2]);
         }
+
+        [Fact]
+        public void SignUpWithAnEmailTheServerRefusesShowsTheEmailError()
+        {
+            var output = ServersTests.Run(null, new[]
+            {
+                "tap CreateAccountButton", "tap SignUpUsingEmailButton", "type FirstNameTextBox Ann", "type LastNameTextBox Lee",
+                "type EmailTextBox ann.mail.example", "type PasswordTextBox Secret-123", "tap NextButton", "wait 2000", "show"
+            });
+
+            Assert.Contains("page: HERE.Account.Phone.Pages.HereSignupPage", output);
+            Assert.Matches(@"text: ann\.mail\.example\s+text: InvalidValue", output);
+        }
     }
 }
