@@ -177,13 +177,11 @@ namespace Drive.Services
             destination.FavoriteId = this.GetFavoriteId(destination);
             FavoritePlace favoritePlace = scbeClient.LocalScbeObject<FavoritePlace>(destination.FavoriteId);
 
+            // The client takes the favourite out of its store at once but answers only after the
+            // server, so the list follows the store now and callers find it gone on return.
+            favorites.Remove(destination);
             scbeClient.Delete(favoritePlace, response =>
             {
-                if (response.Status == ScbeResponseStatus.Successful)
-                {
-                    favorites.Remove(destination);
-                }
-
                 LogScbeStatus(response, "deleteFavorite");
             });
 
