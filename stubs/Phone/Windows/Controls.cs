@@ -677,12 +677,13 @@ namespace System.Windows.Documents
     public abstract class Inline : TextElement
     {
         internal abstract string PlainText { get; }
+        internal InlineCollection Collection;
     }
 
     [ContentProperty("Text")]
     public sealed class Run : Inline
     {
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(Run), new PropertyMetadata(""));
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(Run), new PropertyMetadata("", (d, e) => ((Run)d).Collection?.Sync()));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public FlowDirection FlowDirection { get; set; }
         internal override string PlainText => Text;
@@ -717,15 +718,15 @@ namespace System.Windows.Documents
         public InlineCollection Inlines { get; }
     }
 
-    /// <summary>Inlines of a text block: the block's Text follows them.</summary>
+    /// <summary>Inlines of a text block: the block's Text follows them and their runs' texts.</summary>
     public sealed class InlineCollection : Collection<Inline>
     {
         readonly Controls.TextBlock owner;
         internal InlineCollection(Controls.TextBlock owner) { this.owner = owner; }
         /// <summary>Adds the text as a run.</summary>
         public void Add(string text) => Add(new Run { Text = text });
-        void Sync() { if (owner != null) owner.Text = string.Concat(this.Select(i => i.PlainText)); }
-        protected override void InsertItem(int index, Inline item) { base.InsertItem(index, item); Sync(); }
+        internal void Sync() { if (owner != null) owner.Text = string.Concat(this.Select(i => i.PlainText)); }
+        protected override void InsertItem(int index, Inline item) { item.Collection = this; base.InsertItem(index, item); Sync(); }
         protected override void RemoveItem(int index) { base.RemoveItem(index); Sync(); }
         protected override void ClearItems() { base.ClearItems(); Sync(); }
         protected override void SetItem(int index, Inline item) { base.SetItem(index, item); Sync(); }

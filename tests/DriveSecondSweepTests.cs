@@ -1,0 +1,26 @@
+using Drive.Common.Assets.i18n;
+using Host;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Jobs of the navigation program found wanting in a second user's sweep of them, each from the map page.
+    /// </summary>
+    [Collection("IsolatedStorage")]
+    public class DriveSecondSweepTests : DriveFromTheMapPage, IClassFixture<DriveJobsFixture>
+    {
+        public DriveSecondSweepTests(DriveJobsFixture fixture) : base(fixture)
+        {
+        }
+
+        /// <summary>D 55: About shows the engine's map version, set in a run of its text after the page is made.</summary>
+        [Fact]
+        public void AboutShowsTheMapVersion()
+        {
+            Run("tap AboutTile", "wait 800");
+
+            Assert.Contains("text: " + string.Format(StringResources.MAP_DATA_VERSION_TEMPLATE, "places-12"), Run("show"));
+        }
+    }
+}
