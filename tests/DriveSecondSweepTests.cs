@@ -22,5 +22,17 @@ namespace Tests
 
             Assert.Contains("text: " + string.Format(StringResources.MAP_DATA_VERSION_TEMPLATE, "places-12"), Run("show"));
         }
+
+        /// <summary>D 57: the improvement programme page says what it is beside its switch, and its link says where it goes.</summary>
+        [Fact]
+        public void ImprovementProgramPageShowsItsTexts()
+        {
+            Run("tap AboutTile", "wait 800", "tap ImprovementListItem", "wait 800");
+            var page = Run("show");
+            Run("back", "wait 500");
+
+            Assert.Contains("text: " + StringResources.wplegal_about_improvement_program_participation_header, page);
+            Assert.Contains("text: " + StringResources.wplegal_about_improvement_program_more_info_link, page);
+        }
     }
 }
