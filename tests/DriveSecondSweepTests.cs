@@ -34,5 +34,18 @@ namespace Tests
             Assert.Contains("text: " + StringResources.wplegal_about_improvement_program_participation_header, page);
             Assert.Contains("text: " + StringResources.wplegal_about_improvement_program_more_info_link, page);
         }
+
+        /// <summary>D 52 and 51: the GPS power saving and online pages say what their switch does.</summary>
+        [Fact]
+        public void PowerSavingAndOnlinePagesExplainTheirSwitch()
+        {
+            Run("tap SettingsTile", "wait 800", "tap GPSPowerSavingItem", "wait 800");
+            var saving = Run("show");
+            Run("nav /Pages/NavigationPage.xaml", "wait 500", "tap ConnectionTile", "wait 800");
+            var online = Run("show");
+
+            Assert.Contains("text: " + StringResources.wp7_drive_GPS_power_saving_text1, saving);
+            Assert.Contains("text: " + StringResources.WP_Drive_online_connection_Description, online);
+        }
     }
 }
