@@ -47,5 +47,17 @@ namespace Tests
             Assert.Contains("text: " + StringResources.wp7_drive_GPS_power_saving_text1, saving);
             Assert.Contains("text: " + StringResources.WP_Drive_online_connection_Description, online);
         }
+
+        /// <summary>D 56: the privacy page says what it holds and opens the privacy policy by the link's text.</summary>
+        [Fact]
+        public void PrivacyPolicyIsOpenedByItsLinkText()
+        {
+            Run("tap AboutTile", "wait 800", "tap TermsListItem", "wait 800", "tap PrivacyListItem", "wait 800");
+            var page = Run("show");
+            var opened = Run("tap " + StringResources.wplegal_nokia_privacy_policy, "wait 300");
+
+            Assert.Contains("text: " + StringResources.wplegal_about_privacy_info, page);
+            Assert.Contains("task: WebBrowserTask Uri=https://legal.vendor.example/privacy/policy/", opened);
+        }
     }
 }
