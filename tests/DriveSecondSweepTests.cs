@@ -59,5 +59,17 @@ namespace Tests
             Assert.Contains("text: " + StringResources.wplegal_about_privacy_info, page);
             Assert.Contains("task: WebBrowserTask Uri=https://legal.vendor.example/privacy/policy/", opened);
         }
+
+        /// <summary>D 25: outside guidance a long press on the distance opens the counters' reset, which resets and closes.</summary>
+        [Fact]
+        public void DistanceHeldOutsideGuidanceOffersTheCountersReset()
+        {
+            Run("hold DistancePanel", "wait 800");
+            var shown = Run("show");
+            Run("tap ResetButton", "wait 800");
+
+            Assert.Contains("text: " + StringResources.WP_Drive_Dashboard_Setup_Title_1, shown);
+            Assert.DoesNotContain("text: " + StringResources.WP_Drive_Dashboard_Setup_Title_1, Run("show"));
+        }
     }
 }

@@ -5,7 +5,7 @@ namespace Drive.Presenters.Controls.Interfaces
     /// <summary>
     /// Reset is the default group for Show. MapOrientation is the last value.
     /// </summary>
-    public enum AdvanceDashboardModes { SpeedLimit, Distance, Time, Reset, MapOrientation, DistanceAssistance }
+    public enum AdvanceDashboardModes { SpeedLimit, Distance, Time, Reset, MapOrientation, DistanceAssistance = Reset }
 
     public interface IAdvancedDashboardPresenter
     {
