@@ -1121,6 +1121,11 @@ namespace CydeNo.Services
         /// </summary>
         private async Task<ScbeResultArgs> UpdateFavoritesDictAsync()
         {
+            // One rebuild of the lists at a time: the sync's worker threads and the pages' refreshes
+            // call it side by side.
+            await rebuildListsLock.WaitAsync().ConfigureAwait(false);
+            try
+            {
             // Only one retrieval handle is kept; a pending earlier one is cancelled and replaced
             // before this run starts.
             if (retrieveFavoritesHandle != null && !retrieveFavoritesHandle.Task.IsCompleted)
@@ -1215,6 +1220,11 @@ namespace CydeNo.Services
                 ScbeResultArgs result = new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, new List<SearchResult>(), ScbeError.UnknownError);
                 retrieveFavoritesHandle.TrySetResult(result);
                 return result;
+            }
+            }
+            finally
+            {
+                rebuildListsLock.Release();
             }
         }
 
@@ -1324,6 +1334,10 @@ namespace CydeNo.Services
 
         private async Task<ScbeResultArgs> UpdateCollectionsDictAsync()
         {
+            // One rebuild of the lists at a time, as in UpdateFavoritesDictAsync.
+            await rebuildListsLock.WaitAsync().ConfigureAwait(false);
+            try
+            {
             if (retrieveCollectionsHandle != null && !retrieveCollectionsHandle.Task.IsCompleted)
             {
                 retrieveCollectionsHandle.SetCanceled();
@@ -1462,6 +1476,11 @@ namespace CydeNo.Services
                 ScbeResultArgs result = new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, false, new List<Collection>(), ScbeError.UnknownError);
                 retrieveCollectionsHandle.TrySetResult(result);
                 return result;
+            }
+            }
+            finally
+            {
+                rebuildListsLock.Release();
             }
         }
 		#endregion 

@@ -74,6 +74,9 @@ namespace CydeNo.Services
 
         private readonly object syncLock = new object();
 
+        // Held while the favourites or collections lists are rebuilt.
+        private readonly SemaphoreSlim rebuildListsLock = new SemaphoreSlim(1);
+
         private string serviceName = string.Empty;
 
         private LatestWinsTaskExecutor _silentSignInExecutor = new LatestWinsTaskExecutor();
