@@ -42,23 +42,13 @@ namespace Tests
                 "type EmailPhoneTextBox mia@mail.example", "type HintPasswordBox Secret-456", "tap SignInButton", "until Menu item signout",
                 "tap Menu button collections", "until Berlin trip", "show"
             };
-            // While the collections page is open, the app rebuilds its collections from the sync's worker threads while
-            // they change (a known race in the app's collections service): a run it upsets is tried once more.
-            string[] shows = null;
-            for (int attempt = 0; attempt < 2 && !Synced(shows); attempt++)
-                shows = ServersTests.Run("CydeNo.App", commands).Split("page: ").Where(s => s.StartsWith("CydeNo.UIProcess")).ToArray();
+            var shows = ServersTests.Run("CydeNo.App", commands).Split("page: ").Where(s => s.StartsWith("CydeNo.UIProcess")).ToArray();
 
             Assert.True(shows.Length >= 3, string.Join("page: ", shows));
             // The place is a favourite, the collection is gone once signed out and pulled back once signed in again.
             Assert.Contains("text: Menu item remfav", shows[shows.Length - 3]);
             Assert.DoesNotContain("text: Berlin trip", shows[shows.Length - 2]);
             Assert.Contains("text: Berlin trip", shows[shows.Length - 1]);
-        }
-
-        private static bool Synced(string[] shows)
-        {
-            return shows != null && shows.Length >= 3 && shows[shows.Length - 3].Contains("text: Menu item remfav")
-                && !shows[shows.Length - 2].Contains("text: Berlin trip") && shows[shows.Length - 1].Contains("text: Berlin trip");
         }
     }
 }
