@@ -800,9 +800,12 @@ namespace CydeNo.Services
             {
                 if (ScbeClient != null)
                 {
+                    // Not while a rebuild from the signed-in user's data is running: it would fill the lists again.
+                    rebuildListsLock.Wait();
                     ClearFavoriteList();
                     ClearCollectionList();
                     ScbeClient.UserId = null;
+                    rebuildListsLock.Release();
                     CancelRequests();
                 }
             });
