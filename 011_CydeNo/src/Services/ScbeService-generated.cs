@@ -800,9 +800,12 @@ namespace CydeNo.Services
             {
                 if (ScbeClient != null)
                 {
+                    // Not while a rebuild from the signed-in user's data is running: it would fill the lists again.
+                    rebuildListsLock.Wait();
                     ClearFavoriteList();
                     ClearCollectionList();
                     ScbeClient.UserId = null;
+                    rebuildListsLock.Release();
                     CancelRequests();
                 }
             });
@@ -1121,6 +1124,11 @@ namespace CydeNo.Services
         /// </summary>
         private async Task<ScbeResultArgs> UpdateFavoritesDictAsync()
         {
+            // One rebuild of the lists at a time: the sync's worker threads and the pages' refreshes
+            // call it side by side.
+            await rebuildListsLock.WaitAsync().ConfigureAwait(false);
+            try
+            {
             // Only one retrieval handle is kept; a pending earlier one is cancelled and replaced
             // before this run starts.
             if (retrieveFavoritesHandle != null && !retrieveFavoritesHandle.Task.IsCompleted)
@@ -1215,6 +1223,11 @@ namespace CydeNo.Services
                 ScbeResultArgs result = new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, new List<SearchResult>(), ScbeError.UnknownError);
                 retrieveFavoritesHandle.TrySetResult(result);
                 return result;
+            }
+            }
+            finally
+            {
+                rebuildListsLock.Release();
             }
         }
 
@@ -1324,6 +1337,10 @@ namespace CydeNo.Services
 
         private async Task<ScbeResultArgs> UpdateCollectionsDictAsync()
         {
+            // One rebuild of the lists at a time, as in UpdateFavoritesDictAsync.
+            await rebuildListsLock.WaitAsync().ConfigureAwait(false);
+            try
+            {
             if (retrieveCollectionsHandle != null && !retrieveCollectionsHandle.Task.IsCompleted)
             {
                 retrieveCollectionsHandle.SetCanceled();
@@ -1462,6 +1479,11 @@ namespace CydeNo.Services
                 ScbeResultArgs result = new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, false, new List<Collection>(), ScbeError.UnknownError);
                 retrieveCollectionsHandle.TrySetResult(result);
                 return result;
+            }
+            }
+            finally
+            {
+                rebuildListsLock.Release();
             }
         }
 		#endregion 
