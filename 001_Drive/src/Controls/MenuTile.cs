@@ -19,6 +19,11 @@ namespace Drive.Controls
 
         private bool canBeEnabled = true;
 
+        public MenuTile()
+        {
+            this.DefaultStyleKey = typeof(MenuTile);
+        }
+
         public string Title
         {
             get { return (string)GetValue(TitleProperty); }
