@@ -331,8 +331,9 @@ namespace Host
             return s.ToString();
         }
 
+        /// <summary>The element's own text; a content control's text content only where no template shows it.</summary>
         static string Text(UIElement u) =>
-            u is TextBlock t ? t.Text : u is TextBox b ? b.Text : u is ContentControl c && (c.Content is string || c.Content is ValueType) ? c.Content.ToString()
+            u is TextBlock t ? t.Text : u is TextBox b ? b.Text : u is ContentControl c && c.Template == null && (c.Content is string || c.Content is ValueType) ? c.Content.ToString()
             : u is HeaderedItemsControl h ? h.Header as string : null;
 
         /// <summary>The element and its descendants that are shown (collapsed subtrees left out).</summary>
