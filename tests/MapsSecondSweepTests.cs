@@ -1,0 +1,34 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The maps app's jobs as a user does them in the start program with the README's proxy settings, second sweep:
+    /// a long press on the map.
+    /// </summary>
+    [Collection("IsolatedStorage")]
+    public class MapsSecondSweepTests
+    {
+        private static string Run(params string[] commands)
+        {
+            return ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "until Main", "wait 1000" }.Concat(commands).ToArray());
+        }
+
+        /// <summary>M 13: a long press opens a bubble with the address there; its tap opens the place.</summary>
+        [Fact]
+        public void LongPressOnTheMapShowsTheAddressThereAndItsTapOpensThePlace()
+        {
+            var output = Run("touch MapContainer Down 240,300", "wait 1000", "touch MapContainer Move 240,301", "touch MapContainer Up 240,301",
+                "wait 3000", "show", "tap Mitte", "until PlaceDetails", "wait 1000", "show");
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("page: CydeNo.UIProcess.Main", shows[1]);
+            Assert.Contains("text: Mitte (frame)", shows[1]);
+            Assert.Contains("text: Berlin (frame)", shows[1]);
+            Assert.Contains("page: CydeNo.UIProcess.PlaceDetails", shows[2]);
+            Assert.Contains("text: Alexanderplatz 7", shows[2]);
+        }
+    }
+}
