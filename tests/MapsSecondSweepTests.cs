@@ -6,7 +6,7 @@ namespace Tests
 {
     /// <summary>
     /// The maps app's jobs as a user does them in the start program with the README's proxy settings, second sweep:
-    /// a long press on the map.
+    /// a long press on the map, walking a planned route.
     /// </summary>
     [Collection("IsolatedStorage")]
     public class MapsSecondSweepTests
@@ -29,6 +29,19 @@ namespace Tests
             Assert.Contains("text: Berlin (frame)", shows[1]);
             Assert.Contains("page: CydeNo.UIProcess.PlaceDetails", shows[2]);
             Assert.Contains("text: Alexanderplatz 7", shows[2]);
+        }
+
+        /// <summary>M 25–27: a walking route started from the directions page is guided to the point the link asked for.</summary>
+        [Fact]
+        public void WalkingRouteFromTheDirectionsPageIsGuidedToItsEnd()
+        {
+            var output = Run(MapsAppJobsTests.Link("directions://v2.0/route/destination/?latlon=52.5205,13.4010&mode=pedestrian"),
+                "until StartNavigationButton", "wait 2000", "tap StartNavigationButton", "until WalkGuidancePage", "wait 2000", "show");
+
+            var arrival = CydeNo.i18n.AppResources.ResourceManager.GetString("DIRECTIONS_MANEUVER_END_TEMPLATE");
+            Assert.DoesNotContain("Unhandled exception", output);
+            Assert.Contains("page: CydeNo.UIProcess.WalkGuidancePage", output);
+            Assert.Contains(arrival + " 96 yd", output);
         }
     }
 }

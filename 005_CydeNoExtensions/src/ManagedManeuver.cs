@@ -142,13 +142,13 @@ namespace CydeNo.Extensions
         }
 
         /// <summary>
-        /// A new ManagedSignpost is created per read.
+        /// A new ManagedSignpost is created per read; null for a maneuver without a signpost.
         /// </summary>
         public virtual ManagedSignpost Signpost
         {
             get
             {
-                return new ManagedSignpost(maneuver.Signpost);
+                return maneuver.Signpost == null ? null : new ManagedSignpost(maneuver.Signpost);
             }
         }
 

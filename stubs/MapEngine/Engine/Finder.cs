@@ -31,10 +31,10 @@ namespace Nokia.CALTATO
     /// <summary>A finder result made from a place of the place file: the place itself, or its address.</summary>
     internal class Location : ILocation
     {
-        internal Location(PlaceRecord p, bool withPlace)
+        internal Location(PlaceRecord p, bool withPlace, IGeoCoordinates at = null)
         {
             Type = withPlace ? LocationType.LT_PLACE : LocationType.LT_ADDRESS;
-            GeoCoordinate = p.Coordinates;
+            GeoCoordinate = at ?? p.Coordinates;
             if (withPlace)
             {
                 PlaceName = p.Name;
@@ -88,7 +88,7 @@ namespace Nokia.CALTATO
         IGeoCoordinates Position { get; }
     }
 
-    /// <summary>Address of a point on the roads: the place of the place file nearest to it if close enough, else that place's city and country.</summary>
+    /// <summary>Address of a point on the roads, at that point: the address of the place of the place file nearest to it if close enough, else that place's city and country.</summary>
     public class ReverseGeocodeRequest : FinderRequest, IReverseGeocodeRequest
     {
         public ReverseGeocodeRequest(SearchType searchType, GeoCoordinates position)
@@ -116,7 +116,7 @@ namespace Nokia.CALTATO
                     City = place.City, State = place.State, StateCode = place.StateCode, Country = place.Country, CountryCode = place.CountryCode,
                     Latitude = Position.Latitude, Longitude = Position.Longitude
                 };
-            return new List<ILocation> { new Location(place, false) };
+            return new List<ILocation> { new Location(place, false, Position) };
         }
     }
 
