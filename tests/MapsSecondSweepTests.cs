@@ -6,7 +6,7 @@ namespace Tests
 {
     /// <summary>
     /// The maps app's jobs as a user does them in the start program with the README's proxy settings, second sweep:
-    /// a long press on the map, walking a planned route.
+    /// a long press on the map, walking a planned route, the units picked in the settings.
     /// </summary>
     [Collection("IsolatedStorage")]
     public class MapsSecondSweepTests
@@ -42,6 +42,18 @@ namespace Tests
             Assert.DoesNotContain("Unhandled exception", output);
             Assert.Contains("page: CydeNo.UIProcess.WalkGuidancePage", output);
             Assert.Contains(arrival + " 96 yd", output);
+        }
+
+        /// <summary>M 31: metric units picked in the settings give walk guidance its distances in metres.</summary>
+        [Fact]
+        public void MetricUnitsPickedInTheSettingsShowInWalkGuidance()
+        {
+            var output = Run("tap Menu item settings", "until UnitsPicker", "tap UnitsPicker", "tap Setting units metric", "wait 500", "back", "wait 500",
+                MapsAppJobsTests.Link("guidance-walk://v2.0/navigate/destination/?latlon=52.5205,13.4010&title=Cafe"), "until WalkGuidancePage", "wait 2000", "show");
+
+            var arrival = CydeNo.i18n.AppResources.ResourceManager.GetString("DIRECTIONS_MANEUVER_END_TEMPLATE");
+            Assert.Contains("page: CydeNo.UIProcess.WalkGuidancePage", output);
+            Assert.Contains(arrival + " 88 m", output);
         }
     }
 }

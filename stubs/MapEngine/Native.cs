@@ -6,13 +6,14 @@ using Newtonsoft.Json;
 
 namespace NokiaRegistryUtils
 {
+    /// <summary>The units of the app settings' unit picker (metric, imperial UK, imperial US, in that order); metric distances are in kilometres.</summary>
     public enum UnitSystem
     {
-        None = 0,
-        Metric = 1,
-        Imperial = 2,
-        USCustomary = 3,
-        Kilometers = 4,
+        Metric = 0,
+        Imperial = 1,
+        USCustomary = 2,
+        None = 3,
+        Kilometers = Metric,
         Feet = 5,
         Yards = 6,
         ImperialUK = 7,

@@ -124,9 +124,12 @@ namespace Microsoft.Phone.Controls
     public class ListPickerItem : ContentControl
     {
         public bool IsSelected { get; set; }
+
+        /// <summary>Tapping an item picks it in its picker.</summary>
+        protected override void OnTap(System.Windows.Input.GestureEventArgs e) { if (Parent is ListPicker lp) lp.SelectedItem = lp.ItemFromContainer(this); }
     }
 
-    /// <summary>A picker of one item from a list (in place or full screen); the host picks by setting SelectedIndex.</summary>
+    /// <summary>A picker of one item from a list (in place or full screen); a tap on an item picks it.</summary>
     public class ListPicker : Selector
     {
         public static readonly DependencyProperty ItemCountThresholdProperty = DependencyProperty.Register("ItemCountThreshold", typeof(int), typeof(ListPicker), new PropertyMetadata(5));
