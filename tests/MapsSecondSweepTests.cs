@@ -6,7 +6,7 @@ namespace Tests
 {
     /// <summary>
     /// The maps app's jobs as a user does them in the start program with the README's proxy settings, second sweep:
-    /// a long press on the map, walking a planned route, the units picked in the settings.
+    /// a long press on the map, walking a planned route, the units picked in the settings, a category tile on a first start.
     /// </summary>
     [Collection("IsolatedStorage")]
     public class MapsSecondSweepTests
@@ -54,6 +54,17 @@ namespace Tests
             var arrival = CydeNo.i18n.AppResources.ResourceManager.GetString("DIRECTIONS_MANEUVER_END_TEMPLATE");
             Assert.Contains("page: CydeNo.UIProcess.WalkGuidancePage", output);
             Assert.Contains(arrival + " 88 m", output);
+        }
+
+        /// <summary>M 12: a category tile opened on a first start explores its category once first use is done.</summary>
+        [Fact]
+        public void CategoryTileOnAFirstStartExploresItsCategoryOnceFirstUseIsDone()
+        {
+            var output = ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "until Nearby", "wait 2000", "show" }, "/Nearby?categoryId=transport");
+
+            Assert.Contains("page: CydeNo.UIProcess.Nearby", output);
+            Assert.Contains("text: Berlin Central Station", output);
+            Assert.DoesNotContain("text: Alexanderplatz Cafe", output);
         }
     }
 }

@@ -94,6 +94,12 @@ namespace CydeNo.Navigation.Mapper
             }
 
             uri = this.protocolResolver.ProcessUri(uri) ?? new Uri(MapUriMapper.MapAccessUri, UriKind.Relative);
+
+            // First use ends on the page of the link it kept; its message is for the map page only.
+            if (NavigationMessage.Current is FTUNavigationMessage && !uri.OriginalString.StartsWith("/Main", StringComparison.InvariantCultureIgnoreCase))
+            {
+                NavigationMessage.Current = null;
+            }
             var query = uri.ParseQueryString();
             if (query.ContainsKey("unsupported"))
             {
