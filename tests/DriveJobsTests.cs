@@ -61,7 +61,7 @@ namespace Tests
         protected string Run(params string[] commands)
         {
             var output = string.Concat(commands.Select(c => host.Execute(c)));
-            Assert.DoesNotContain("error", output);
+            Assert.False(output.Contains("error"), output);
             return output;
         }
     }

@@ -121,7 +121,10 @@ namespace Tests
             using (var file = File.Create(authority))
                 pem.CopyTo(file);
 
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            // In a session of its own, as each app on the phone has its own named mutexes (the settings' mutex), not shared with the other runs.
+            var start = new ProcessStartInfo("setsid") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            start.ArgumentList.Add("-w");
+            start.ArgumentList.Add("dotnet");
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
             if (app != null)
                 start.ArgumentList.Add(app);
@@ -147,7 +150,7 @@ namespace Tests
                     host.Kill(true);
                 // Another process may take the free port found above before the start program's proxy listens on it.
                 var printed = output.Result + error.Result;
-                return printed.Contains("SocketException (98): Address already in use") ? Run(app, commands, launchAddress, folder, sim) : printed;
+                return printed.Contains("SocketException (98): Address already in use") ? Run(app, commands, launchAddress, folder, sim, servers) : printed;
             }
         }
     }
