@@ -64,6 +64,8 @@ namespace Tests
         [Fact]
         public void DistanceHeldOutsideGuidanceOffersTheCountersReset()
         {
+            // Outside guidance: an earlier program in this process may have left its drive mode on guidance.
+            System.Windows.UiThread.Default.Invoke(() => Drive.Model.ApplicationModel.Instance.CurrentDriveMode = Drive.Model.ApplicationModel.DriveMode.Assistance);
             Run("hold DistancePanel", "wait 800");
             var shown = Run("show");
             Run("tap ResetButton", "wait 800");
