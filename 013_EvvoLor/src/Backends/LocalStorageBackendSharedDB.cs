@@ -154,7 +154,7 @@ namespace EvvoLor.Backends
 
         protected override bool HasRemoteObjectsDB(string typeName)
         {
-            return Rows(typeName).Any(o => !string.IsNullOrEmpty(o.id));
+            return Rows(typeName).Any();
         }
 
         protected override List<IMelsanorDataObject> RetrieveLocallyModifiedDB(string typeName)
