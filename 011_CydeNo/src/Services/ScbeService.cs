@@ -284,9 +284,12 @@ namespace CydeNo.Services
                     return null;
                 }
 
-                if (scbeClient == null)
+                lock (syncLock)
                 {
-                    InitializeScbeClient();
+                    if (scbeClient == null)
+                    {
+                        InitializeScbeClient();
+                    }
                 }
 
                 return scbeClient;
