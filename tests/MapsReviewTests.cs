@@ -13,10 +13,6 @@ namespace Tests
     [Collection("IsolatedStorage")]
     public class MapsReviewTests
     {
-        private static readonly string[] SignedUp = ServersTests.Concat(
-            new[] { "tap DisagreeButton", "until Menu item signin", "tap Menu item signin", "until CreateAccountButton" },
-            ServersTests.SignUp, new[] { "tap StartNowButton", "until Menu item signout", "wait 1000" });
-
         private static readonly string[] Review =
         {
             "nav /PlaceDetails?placeId=2", "until Place pivot reviews addyourown", "wait 1000", "tap Place pivot reviews addyourown",
@@ -26,7 +22,7 @@ namespace Tests
         [Fact]
         public void ReviewLongEnoughIsSentAndShowsInThePlacesReviews()
         {
-            var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(SignedUp, Review, new[]
+            var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(ServersTests.MapsSignedUp, Review, new[]
             {
                 "type ReviewTextBox Too short", "tap send", "wait 1000", "show",
                 "type ReviewTextBox Good coffee and a friendly place to sit by the square.", "tap send", "until PlaceDetails", "wait 1000", "show"
@@ -46,7 +42,7 @@ namespace Tests
         {
             // A new start starts new servers: the saved sign-in's token is unknown to them.
             var folder = Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
-            ServersTests.Run("CydeNo.App", SignedUp, folder: folder);
+            ServersTests.Run("CydeNo.App", ServersTests.MapsSignedUp, folder: folder);
 
             var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(new[] { "until Menu item signout" }, Review, new[]
             {

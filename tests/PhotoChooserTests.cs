@@ -27,10 +27,8 @@ namespace Tests
         {
             var (folder, _) = PhoneWithAPicture();
 
-            var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(
-                new[] { "tap DisagreeButton", "until Menu item signin", "tap Menu item signin", "until CreateAccountButton" }, ServersTests.SignUp, new[]
+            var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(ServersTests.MapsSignedUp, new[]
                 {
-                    "tap StartNowButton", "until Menu item signout", "wait 1000",
                     "nav /PlaceDetails?placeId=2", "until Place pivot photos addyourown", "wait 1000", "tap Place pivot photos addyourown",
                     "until ConfirmPhotoUploadPage", "wait 1000", "show", "tap ok", "until PlaceDetails", "wait 1000", "show"
                 }), folder: folder);

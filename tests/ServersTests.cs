@@ -23,6 +23,11 @@ namespace Tests
             "type EmailTextBox ann@mail.example", "type PasswordTextBox Secret-123", "tap NextButton", "wait 2000"
         };
 
+        /// <summary>The second app's first start, signed up from its menu with the account of SignUp.</summary>
+        internal static readonly string[] MapsSignedUp = Concat(
+            new[] { "tap DisagreeButton", "until Menu item signin", "tap Menu item signin", "until CreateAccountButton" },
+            SignUp, new[] { "tap StartNowButton", "until Menu item signout", "wait 1000" });
+
         [Fact]
         public void SignInRefusesAWrongPasswordAndSignsInTheNewAccount()
         {
