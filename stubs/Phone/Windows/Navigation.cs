@@ -233,11 +233,14 @@ namespace System.Windows.Controls
             page.NavigationContext = new NavigationContext(ParseQuery(mapped.OriginalString));
             var e = new NavigationEventArgs(page, uri, mode);
             old?.OnNavigatedFrom(e);
+            var left = mode == NavigationMode.Back && old != null ? new JournalEntryRemovedEventArgs(new JournalEntry(CurrentSource, old)) : null;
             // The frame keeps the page's mapped URI (its back entry's Source); the event carries the URI as asked.
             CurrentSource = mapped;
             Content = page;
             Navigated?.Invoke(this, e);
             page.OnNavigatedTo(e);
+            // The page left with Back leaves the journal, as after RemoveBackEntry.
+            if (left != null) { old.RemovedFromJournal(left); JournalEntryRemoved?.Invoke(this, left); }
             Shown(page);
         }
 
