@@ -196,9 +196,23 @@ namespace System.Windows.Input
             int id = 0;
             foreach (var p in points) c.Add(new TouchPoint(new TouchDevice { Id = id++, DirectlyOver = over }, p.position, p.action));
             FrameReported?.Invoke(null, new TouchFrameEventArgs(c, System.Environment.TickCount));
-            // The primary point then reaches the element as the mouse: a finger put down enters it, a finger lifted leaves it.
-            if (c.Count > 0 && c[0].Action == TouchAction.Down) over.RaiseMouseEnter(new MouseEventArgs { OriginalSource = over, Position = c[0].Position });
-            if (c.Count > 0 && c[0].Action == TouchAction.Up) over.RaiseMouseLeave(new MouseEventArgs { OriginalSource = over, Position = c[0].Position });
+            // The primary point then reaches the element as the mouse and a manipulation: a finger put down enters it and presses,
+            // a moved finger moves the mouse, a finger lifted releases and leaves it.
+            if (c.Count == 0) return;
+            var at = c[0].Position;
+            if (c[0].Action == TouchAction.Down)
+            {
+                over.RaiseMouseEnter(new MouseEventArgs { OriginalSource = over, Position = at });
+                over.RaiseMouseLeftButtonDown(new MouseButtonEventArgs { OriginalSource = over, Position = at });
+                over.RaiseManipulationStarted(new ManipulationStartedEventArgs { OriginalSource = over, ManipulationContainer = over, ManipulationOrigin = at });
+            }
+            if (c[0].Action == TouchAction.Move) over.RaiseMouseMove(new MouseEventArgs { OriginalSource = over, Position = at });
+            if (c[0].Action == TouchAction.Up)
+            {
+                over.RaiseMouseLeftButtonUp(new MouseButtonEventArgs { OriginalSource = over, Position = at });
+                over.RaiseManipulationCompleted(new ManipulationCompletedEventArgs { OriginalSource = over, ManipulationContainer = over, ManipulationOrigin = at });
+                over.RaiseMouseLeave(new MouseEventArgs { OriginalSource = over, Position = at });
+            }
         }
     }
 }
