@@ -26,12 +26,12 @@ namespace Microsoft.Phone.Controls
         public event EventHandler<CancelEventArgs> BackKeyPress;
         public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
 
-        /// <summary>The back key: the page and the frame may cancel it; else back, or false when there is nothing to go back to.</summary>
+        /// <summary>The back key: the frame, then (unless it cancelled) the page may cancel it; else back, or false when there is nothing to go back to.</summary>
         internal bool PressBack()
         {
             var e = new CancelEventArgs();
-            if (Content is PhoneApplicationPage page) page.BackKeyPressCore(e);
             BackKeyPress?.Invoke(this, e);
+            if (!e.Cancel && Content is PhoneApplicationPage page) page.BackKeyPressCore(e);
             if (e.Cancel) return true;
             if (!CanGoBack) return false;
             GoBack();
