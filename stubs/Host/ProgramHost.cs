@@ -281,10 +281,14 @@ namespace Host
         void Tap(string nameOrText)
         {
             var element = FindOrText(nameOrText);
-            if (element != null) { System.Windows.PhoneHost.Tap(element); return; }
-            var item = AppBarItems().FirstOrDefault(i => i.Text == nameOrText) ?? throw new ArgumentException("Nothing to tap: " + nameOrText);
+            var declared = AppBarItems().FirstOrDefault(i => i == DeclaredItem(element));
+            if (element != null && declared == null) { System.Windows.PhoneHost.Tap(element); return; }
+            var item = declared ?? AppBarItems().FirstOrDefault(i => i.Text == nameOrText) ?? throw new ArgumentException("Nothing to tap: " + nameOrText);
             System.Windows.PhoneHost.Tap(item);
         }
+
+        /// <summary>The app-bar item an element of the page declares by its x:Name (a bindable bar's item holds it as its Element), or null.</summary>
+        static object DeclaredItem(UIElement u) => u?.GetType().GetProperty("Element")?.GetValue(u) as ApplicationBarMenuItem;
 
         /// <summary>A visible element by its name, or else by its text.</summary>
         UIElement FindOrText(string nameOrText) => Find(nameOrText) ?? Shown().FirstOrDefault(u => Text(u) == nameOrText);
