@@ -360,11 +360,11 @@ namespace CydeNo.Services.Analytics{
 				eventParams=ExtractHacObjectInfo(eventParams);
 				Dictionary<string,string> filteredParams=FilterNacParameters(eventParams);
 				string eventType=isSearchActivity?"Search":"AppUsage";
-				// A fatal exception is logged as a failed task and then shuts the logger down, so
-				// nothing is logged after it.
+				// A fatal exception is logged as a crash (saved at once, with no location lookup on
+				// the blocked UI thread) and then shuts the logger down, so nothing is logged after it.
 				if (activity==HACActivity.FatalException){
 					hacLogger.LogEvent(CurrentPageName,activity.ToString(),filteredParams,eventType,
-					                   AnalyticsEvent.EventType.TaskFailed,true);
+					                   AnalyticsEvent.EventType.Crash,true);
 					hacLogger.Shutdown();
 					}
 				else{
