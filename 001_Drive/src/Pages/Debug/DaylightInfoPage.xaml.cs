@@ -1,11 +1,14 @@
 namespace Drive.Pages.Debug
 {
+    using System;
+    using System.Device.Location;
     using System.Windows;
     using System.Windows.Navigation;
     using Drive.FrameworkExtensions;
     using Drive.Pages.Debug.Interfaces;
     using Drive.Presenters.Pages;
     using Drive.Presenters.Pages.Interfaces;
+    using Drive.Services;
 
     public partial class DaylightInfoPage : ApplicationPage, IDaylightInfoPage
     {
@@ -58,6 +61,7 @@ namespace Drive.Pages.Debug
         {
             double latitude = double.Parse(this.Latitude.Text);
             double longitude = double.Parse(this.Longitude.Text);
+            this.DaylightInfoText.Text = "Daylight: " + DaylightInfoService.HasDaylight(DateTime.UtcNow, new GeoCoordinate(latitude, longitude));
         }
     }
 }
