@@ -1,4 +1,5 @@
 using Drive.FrameworkExtensions;
+using Drive.Model;
 using Drive.Pages.Debug.Interfaces;
 using Drive.Presenters.Pages.Interfaces;
 using Drive.Services.Interfaces;
@@ -250,9 +251,9 @@ namespace Drive.Presenters.Pages
 
         public void DumpGuidanceRouteData()
         {
-            // Only the route to the final destination is written; without one, the method just
-            // shows a message.
-            IRoute route = ApplicationContext.Services.Guidance.RouteToFinalDestination;
+            // The route to the final destination is written, else the model's current route (as
+            // the navigation page draws it); without one, the method just shows a message.
+            IRoute route = ApplicationContext.Services.Guidance.RouteToFinalDestination ?? ApplicationModel.Instance.CurrentRoute;
             string message;
             if (route != null)
             {
