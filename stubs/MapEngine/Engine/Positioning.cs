@@ -45,6 +45,8 @@ namespace Nokia.CALTATO
     {
         private bool enabled, simulation;
         private System.Threading.Timer receiver;
+        private IGeoCoordinates fed;
+        private DateTime fedAt;
 
         public PositioningStatus Status { get; private set; }
         public IGeoCoordinates Position { get; private set; }
@@ -100,8 +102,15 @@ namespace Nokia.CALTATO
             if (fix != null) Runtime.Background(() => { if (enabled && !simulation) Report(fix); });
         }
 
-        /// <summary>Takes a position in; it is reported after the call has returned, as the engine works on its own thread.</summary>
-        public void FeedSimulatedPosition(IGeoCoordinates position) { if (enabled || simulation) Runtime.Background(() => Report(position)); }
+        /// <summary>Takes a position in; it is reported after the call has returned, as the engine works on its own thread. One without a speed moves at the distance from the last one fed over the time since.</summary>
+        public void FeedSimulatedPosition(IGeoCoordinates position)
+        {
+            var now = DateTime.UtcNow;
+            if (double.IsNaN(position.Speed) && fed != null) position.Speed = fed.DistanceTo(position) / (now - fedAt).TotalSeconds;
+            fed = position;
+            fedAt = now;
+            if (enabled || simulation) Runtime.Background(() => Report(position));
+        }
         public void FeedSimulatedPositionEx(IGeoCoordinates position, long timestamp) { FeedSimulatedPosition(position); }
 
         /// <summary>No shifted coordinate system in the stand-in: coordinates stay as they are.</summary>
