@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Windows;
 
 namespace Microsoft.Phone.Tasks
@@ -119,11 +120,14 @@ namespace Microsoft.Phone.Shell
         public System.Windows.Media.Color BackgroundColor { get; set; }
     }
 
-    /// <summary>Start screen tiles: the first is the program's own; pinned ones are kept by navigation URI.</summary>
+    /// <summary>Start screen tiles: the first is the program's own; pinned ones are kept by navigation URI, in the phone's storage (file __ShellTiles) across starts.</summary>
     public sealed class ShellTile
     {
-        static readonly List<ShellTile> tiles = new List<ShellTile> { new ShellTile(new Uri("/", UriKind.Relative), null) };
+        static readonly List<ShellTile> tiles = new[] { new ShellTile(new Uri("/", UriKind.Relative), null) }.Concat(!File.Exists(FilePath) ? new ShellTile[0] : JsonSerializer.Deserialize<string[][]>(File.ReadAllText(FilePath))
+            .Select(t => new ShellTile(new Uri(t[0], UriKind.RelativeOrAbsolute), t[1] == null ? null : (ShellTileData)JsonSerializer.Deserialize(t[2], Type.GetType(t[1]))))).ToList();
         ShellTile(Uri uri, ShellTileData data) { NavigationUri = uri; Data = data; }
+        static string FilePath => Path.Combine(System.IO.IsolatedStorage.IsolatedStorageFile.RootPath, "__ShellTiles");
+        static void Save() { lock (tiles) File.WriteAllText(FilePath, JsonSerializer.Serialize(tiles.Skip(1).Select(t => new[] { t.NavigationUri.OriginalString, t.Data?.GetType().FullName, t.Data == null ? null : JsonSerializer.Serialize(t.Data, t.Data.GetType()) }))); }
 
         public Uri NavigationUri { get; }
         /// <summary>What the tile shows now.</summary>
@@ -138,9 +142,10 @@ namespace Microsoft.Phone.Shell
                 if (tiles.Any(t => t.NavigationUri.OriginalString == navigationUri.OriginalString)) throw new InvalidOperationException("Tiles can only be created once for each unique NavigationUri.");
                 tiles.Add(new ShellTile(navigationUri, initialData));
             }
+            Save();
         }
-        public void Update(ShellTileData data) => Data = data;
-        public void Delete() { lock (tiles) tiles.Remove(this); }
+        public void Update(ShellTileData data) { Data = data; Save(); }
+        public void Delete() { lock (tiles) tiles.Remove(this); Save(); }
     }
 }
 
@@ -166,10 +171,13 @@ namespace Microsoft.Phone.Scheduler
 
     public class SchedulerServiceException : Exception { public SchedulerServiceException(string message) : base(message) { } }
 
-    /// <summary>The scheduled actions the program added; the host runs agents when it wants (LaunchForTest records the wish).</summary>
+    /// <summary>The scheduled actions the program added, kept in the phone's storage (file __ScheduledActions) across starts; the host runs agents when it wants (LaunchForTest records the wish).</summary>
     public static class ScheduledActionService
     {
-        static readonly Dictionary<string, ScheduledAction> actions = new Dictionary<string, ScheduledAction>();
+        static readonly Dictionary<string, ScheduledAction> actions = (!File.Exists(FilePath) ? new string[0][] : JsonSerializer.Deserialize<string[][]>(File.ReadAllText(FilePath)))
+            .Select(a => { var t = (ScheduledTask)Activator.CreateInstance(Type.GetType(a[0]), a[1]); t.Description = a[2]; t.IsScheduled = true; return t; }).ToDictionary(t => t.Name, t => (ScheduledAction)t);
+        static string FilePath => Path.Combine(System.IO.IsolatedStorage.IsolatedStorageFile.RootPath, "__ScheduledActions");
+        static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(actions.Values.OfType<ScheduledTask>().Select(t => new[] { t.GetType().FullName, t.Name, t.Description })));
         /// <summary>Names asked to run soon by LaunchForTest, with the delay.</summary>
         public static List<(string name, TimeSpan delay)> TestLaunches { get; } = new List<(string, TimeSpan)>();
 
@@ -180,6 +188,7 @@ namespace Microsoft.Phone.Scheduler
                 if (actions.ContainsKey(action.Name)) throw new InvalidOperationException("A scheduled action named " + action.Name + " already exists.");
                 action.IsScheduled = true;
                 actions[action.Name] = action;
+                Save();
             }
         }
         public static ScheduledAction Find(string name) { lock (actions) return actions.TryGetValue(name, out var a) ? a : null; }
@@ -190,9 +199,10 @@ namespace Microsoft.Phone.Scheduler
                 if (!actions.TryGetValue(name, out var a)) throw new InvalidOperationException("No scheduled action named " + name + ".");
                 a.IsScheduled = false;
                 actions.Remove(name);
+                Save();
             }
         }
-        public static void Replace(ScheduledAction action) { lock (actions) actions[action.Name] = action; }
+        public static void Replace(ScheduledAction action) { lock (actions) { actions[action.Name] = action; Save(); } }
         public static IEnumerable<T> GetActions<T>() where T : ScheduledAction { lock (actions) return actions.Values.OfType<T>().ToList(); }
         public static void LaunchForTest(string name, TimeSpan delay) { lock (TestLaunches) TestLaunches.Add((name, delay)); }
     }
