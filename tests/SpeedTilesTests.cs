@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using Xunit;
+using static Tests.ServersTests;
+
+namespace Tests
+{
+    /// <summary>
+    /// The speed of the fixes of a simulated drive and the tiles pinned to start across starts, run in the start program
+    /// as the README starts it (through ServersTests.Run).
+    /// </summary>
+    [Collection("IsolatedStorage")]
+    public class SpeedTilesTests
+    {
+        /// <summary>D 39: a simulated drive's fixes have its speed: the car's position is saved on the way, and the car page at the next start shows it away from the phone.</summary>
+        [Fact]
+        public void SimulatedDriveSavesTheCarPosition()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "speed-tiles-" + Guid.NewGuid().ToString("N"));
+            Run(null, Concat(SkipFirstUse, new[]
+            {
+                "until NavigationPage", "nav /Protocol?encodedLaunchUri=" + Uri.EscapeDataString("ms-drive-to:?destination.latitude=52.5163&destination.longitude=13.3777"),
+                "until RoutePlannerPage", "wait 1500", "hold PanelStartNavigationButton 3500", "tap Voice later btn", "wait 8000"
+            }), folder: folder);
+
+            var output = Run(null, new[] { "wait 2000", "tap MyCarLocationTile", "until ok", "tap ok", "until MyCarLocationPage", "wait 1500", "show" }, folder: folder);
+
+            Assert.Contains("page: Drive.Pages.MyCarLocationPage", output);
+            Assert.Matches(@"text: [1-9]\d* Unit feet", output);
+        }
+
+        /// <summary>D 36 and 38: the commute tile pinned from the commute settings is still pinned at the next start, and its agent registered.</summary>
+        [Fact]
+        public void PinnedCommuteTileAndItsAgentStayAfterARestart()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "speed-tiles-" + Guid.NewGuid().ToString("N"));
+            Run(null, new[]
+            {
+                "tap DisagreeButton", "tap LeftButton", "tap LeftButton", "until MyRouteIntroPage", "tap NextButton", "tap FinishButton",
+                "until NavigationPage", "tap SettingsTile", "wait 800", "tap MyRouteItem", "wait 1000", "tap PinToStartLink", "wait 1000", "close"
+            }, folder: folder, sim: CommuteSyncTests.Sim);
+
+            var output = Run(null, new[] { "tap SettingsTile", "wait 800", "tap MyRouteItem", "wait 1000", "show", "agent" }, folder: folder, sim: CommuteSyncTests.Sim);
+
+            Assert.Contains("text: My commute unpin", output);
+            Assert.Contains("agent completed", output);
+        }
+    }
+}
