@@ -245,7 +245,7 @@ namespace Nokia.CALTATO
 
         public void ResetAutomaticPerspective() { perspectiveFrom = perspectiveTo = null; }
 
-        /// <summary>Objects whose position lies within a finger's reach (20 px) of the point.</summary>
+        /// <summary>Objects, also those in layers, whose position lies within a finger's reach (20 px) of the point.</summary>
         public IList<IMapObject> SelectObjects(uint x, uint y)
         {
             return SelectObjects(new Rect(x - 20.0, y - 20.0, 40, 40));
@@ -254,7 +254,7 @@ namespace Nokia.CALTATO
         public IList<IMapObject> SelectObjects(Rect rect)
         {
             var found = new List<IMapObject>();
-            foreach (var o in MapObjects)
+            foreach (var o in MapObjects.SelectMany(m => m is MapLayer ? ((MapLayer)m).Objects.Cast<IMapObject>() : new[] { m }))
             {
                 var at = PositionOf(o);
                 if (at == null) continue;
