@@ -122,7 +122,7 @@ namespace Microsoft.Phone.Maps.Controls
 
     /// <summary>
     /// The platform map: keeps its view (center, zoom, heading, pitch) and converts between coordinates and
-    /// points of its viewport in Web Mercator (256 pixels for the world at zoom 0). It draws nothing.
+    /// points of its viewport in Web Mercator (256 pixels for the world at zoom 0). It draws nothing; its layers' overlays show their content within it.
     /// </summary>
     public class Map : Control
     {
@@ -166,6 +166,7 @@ namespace Microsoft.Phone.Maps.Controls
             set { if (transformCenter == value) return; transformCenter = value; Changed(() => TransformCenterChanged?.Invoke(this, new MapTransformCenterChangedEventArgs())); }
         }
         public List<MapLayer> Layers { get; } = new List<MapLayer>();
+        internal override IEnumerable<UIElement> VisualChildren => base.VisualChildren.Concat(Layers.SelectMany(l => l).Select(o => o.Content).OfType<UIElement>());
 
         public event EventHandler<MapCenterChangedEventArgs> CenterChanged;
         public event EventHandler<MapZoomLevelChangedEventArgs> ZoomLevelChanged;
