@@ -218,7 +218,7 @@ namespace Tests
             var nearby = (SearchResult[])Await(service, CommunicationRequestType.GetPlacesNearby, h => service.GetNearbyPlaces(h, new GeoCoordinate(52.52, 13.40), Berlin, transport.SerializedRequest, transport.Title, null)).Result;
 
             Assert.Contains(categories, c => c.Category.Id == "sights-museums");
-            Assert.Equal(new[] { "Berlin Central Station", "Helsinki Central Station", "Union Station Chicago" }, nearby.Select(p => p.Title));
+            Assert.Equal(new[] { "Berlin Central Station" }, nearby.Select(p => p.Title));
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace Tests
         [Fact]
         public void NearbyExploresTheCategoriesItLists()
         {
-            var output = Run("tap PositionButton", "wait 500", "tap App bar places", "until Nearby", "wait 2000",
+            var output = Run("tap App bar places", "until Nearby", "wait 2000",
                 "tap FilterCategoryButton", "wait 500", "show", "tap Eat Drink", "wait 2000", "show",
                 "tap FilterCategoryButton", "wait 500", "back", "wait 500", "show", "tap FilterCategoryButton", "wait 500", "tap Transport", "wait 2000", "show");
 

@@ -164,7 +164,7 @@ namespace Nokia.CALTATO
 
     /// <summary>
     /// Search (places whose text holds every word of the query) or explore (places of the filter's
-    /// categories), nearest to the location context first, a page of the desired count at a time;
+    /// categories within the context's map view), nearest to the location context first, a page of the desired count at a time;
     /// an explore of all categories also answers, on its first page, the categories of that page's places.
     /// An empty search query answers InvalidParameters; no match answers Ok with no results.
     /// </summary>
@@ -182,8 +182,9 @@ namespace Nokia.CALTATO
             if (Type == DiscoveryRequestType.Search && string.IsNullOrWhiteSpace(QueryString))
                 return new DiscoveryEventArgs { ResultStatus = ResultStatusCode.InvalidParameters, Results = new List<IDiscoveryResult>() };
             var ids = CategoryFilter == null ? new List<string>() : CategoryFilter.Categories.Select(c => c.Id).ToList();
+            var area = Type == DiscoveryRequestType.Search || LocationContext == null ? null : LocationContext.MapView;
             var found = World.Search(Type == DiscoveryRequestType.Search ? QueryString : string.Empty, center, null)
-                .Where(p => ids.Count == 0 || ids.Contains(p.Category)).ToList();
+                .Where(p => (ids.Count == 0 || ids.Contains(p.Category)) && (area == null || (p.Latitude <= area.North && p.Latitude >= area.South && p.Longitude >= area.West && p.Longitude <= area.East))).ToList();
             var page = found.Skip(Offset).Take((int)Count).Select(p => (IDiscoveryResult)new DiscoveryPlaceResult
             {
                 Title = p.Name, RefId = World.Places.IndexOf(p).ToString(), Url = "place:" + World.Places.IndexOf(p),
