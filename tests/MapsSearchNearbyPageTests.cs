@@ -29,7 +29,8 @@ namespace Tests
         {
             var output = ServersTests.Run("CydeNo.App", new[]
             {
-                "tap DisagreeButton", "wait 1000", "tap PositionButton", "wait 500", "tap App bar places", "until Nearby", "wait 2000",
+                "tap DisagreeButton", "until Main", "wait 2000", MapsAppJobsTests.Link("explore-maps://v2.0/show/map/?latlon=52.52,13.39&zoom=12"), "wait 2000",
+                "tap App bar places", "until Nearby", "wait 2000",
                 "tap FilterCategoryButton", "wait 500", "tap Transport", "wait 2000", "tap HeaderPanel", "until Menu item refresh 5000",
                 "tap Menu item pin to start", "wait 2000", "show"
             });

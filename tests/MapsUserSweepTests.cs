@@ -38,9 +38,9 @@ namespace Tests
         [Fact]
         public void NearbyExploresTheCategoriesItLists()
         {
-            var output = Run("tap App bar places", "until Nearby", "wait 2000",
+            var output = Run("wait 1500", MapsAppJobsTests.Link("explore-maps://v2.0/show/map/?latlon=52.52,13.39&zoom=12"), "wait 2000", "tap App bar places", "until Nearby", "wait 2000",
                 "tap FilterCategoryButton", "wait 500", "show", "tap Eat Drink", "wait 2000", "show",
-                "tap FilterCategoryButton", "wait 500", "back", "wait 500", "show", "tap FilterCategoryButton", "wait 500", "tap Transport", "wait 2000", "show");
+                "tap FilterCategoryButton", "wait 500", "back", "wait 500", "show", "tap FilterCategoryButton", "wait 500", "tap Transport", "until Berlin Central Station", "show");
 
             var shows = Regex.Split(output, "(?=page: )");
             Assert.Contains("page: CydeNo.UIProcess.Nearby", shows[1]);
