@@ -12,16 +12,19 @@ namespace Tests
     [Collection("IsolatedStorage")]
     public class SpeedTilesTests
     {
-        /// <summary>D 39: a simulated drive's fixes have its speed: the car's position is saved on the way, and the car page at the next start shows it away from the phone.</summary>
+        /// <summary>D 39 and 50: a simulated drive's fixes have its speed: the dashboard warns of it on a slow street, the car's position is saved on the way, and the car page at the next start shows it away from the phone.</summary>
         [Fact]
         public void SimulatedDriveSavesTheCarPosition()
         {
             var folder = Path.Combine(Path.GetTempPath(), "speed-tiles-" + Guid.NewGuid().ToString("N"));
-            Run(null, Concat(SkipFirstUse, new[]
+            var drive = Run(null, Concat(SkipFirstUse, new[]
             {
                 "until NavigationPage", "nav /Protocol?encodedLaunchUri=" + Uri.EscapeDataString("ms-drive-to:?destination.latitude=52.5163&destination.longitude=13.3777"),
-                "until RoutePlannerPage", "wait 1500", "hold PanelStartNavigationButton 3500", "tap Voice later btn", "wait 8000"
+                "until RoutePlannerPage", "wait 1500", "hold PanelStartNavigationButton 3500", "tap Voice later btn", "wait 8000", "show"
             }), folder: folder);
+            // D 50: 29 mph on the 20 mph square sounds the over-speed alert, and the drive goes on.
+            Assert.Contains("text: Pariser Platz\ntext: 20\ntext: 29\ntext: Unit milesperhour", drive.Replace("\r", ""));
+            Assert.DoesNotContain("Unhandled exception", drive);
 
             var output = Run(null, new[] { "wait 2000", "tap MyCarLocationTile", "until ok", "tap ok", "until MyCarLocationPage", "wait 1500", "show" }, folder: folder);
 

@@ -148,7 +148,7 @@ namespace Nokia.CALTATO
                 var b = parts[i].Key;
                 double length = a.DistanceTo(b);
                 var form = parts[i].Value;
-                double speed = Speed(form, options);
+                double speed = Speed(form, World.NearestPlace(b), options);
                 var road = new RoadElement
                 {
                     Id = "E" + i, Form = form, SpeedLimit = speed, IsPedestrian = options.RouteMode == TRouteMode.EModePedestrian,
@@ -260,9 +260,15 @@ namespace Nokia.CALTATO
             var form = RoadClass(World.DistanceToNearest(position), options);
             return new RoadElement
             {
-                Id = "S" + World.Places.IndexOf(place), Form = form, SpeedLimit = Speed(form, options), RoadName = place.Street,
+                Id = "S" + World.Places.IndexOf(place), Form = form, SpeedLimit = Speed(form, place, options), RoadName = place.Street,
                 RouteName = string.Empty, Geometry = new List<IGeoCoordinates> { position }
             };
+        }
+
+        /// <summary>Speed in m/s on a road class by a place: on the streets its street's own limit, where the place file gives one.</summary>
+        internal static double Speed(FormOfWay form, PlaceRecord place, RouteOptions options)
+        {
+            return form == FormOfWay.SINGLE_CARRIAGEWAY && place.SpeedLimit > 0 ? place.SpeedLimit / 3.6 : Speed(form, options);
         }
 
         /// <summary>Speed in m/s of a road class.</summary>

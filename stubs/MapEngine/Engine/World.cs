@@ -23,6 +23,8 @@ namespace Nokia.CALTATO
         [JsonProperty("countryCode")] public string CountryCode { get; set; }
         [JsonProperty("lat")] public double Latitude { get; set; }
         [JsonProperty("lon")] public double Longitude { get; set; }
+        /// <summary>The speed limit of the place's street in km/h, where it is not the streets' own.</summary>
+        [JsonProperty("speedLimit")] public double SpeedLimit { get; set; }
 
         public GeoCoordinates Coordinates { get { return new GeoCoordinates(Latitude, Longitude); } }
     }

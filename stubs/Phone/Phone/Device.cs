@@ -158,11 +158,11 @@ namespace Microsoft.Xna.Framework
         public float Y;
     }
 
-    /// <summary>The files shipped with the program.</summary>
+    /// <summary>The files shipped with the program, by their path in the package ('\' or '/' between folders).</summary>
     public static class TitleContainer
     {
         public static Stream OpenStream(string name)
-            => System.Windows.Xaml.XamlLoader.OpenResource(new Uri(name, UriKind.Relative)) ?? throw new FileNotFoundException("No file " + name + " in the program.", name);
+            => System.Windows.Xaml.XamlLoader.OpenResource(new Uri(name.Replace('\\', '/'), UriKind.Relative)) ?? throw new FileNotFoundException("No file " + name + " in the program.", name);
     }
 }
 
