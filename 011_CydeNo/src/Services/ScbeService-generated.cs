@@ -937,6 +937,9 @@ namespace CydeNo.Services
                 }
                 this.favoritesDict.Add(this.GetSearchResultKey(searchResult), searchResult);
                 this.favoritesKeysDict.Add(favPlace.localId, this.GetSearchResultKey(searchResult));
+                // The caller's result is the favourite now: the place page knows it again by its
+                // FavoriteId, as its title may differ from the name the favourite is stored under.
+                searchResult.FavoriteId = favPlace.localId;
                 if (handleUnsorted)
                 {
                     this.HandleUnsortedState(searchResult, false);

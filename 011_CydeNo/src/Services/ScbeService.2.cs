@@ -161,10 +161,10 @@ namespace CydeNo.Services
                 }
                 else
                 {
-                    // Without a places id the key falls back to the object's hash code, so such a
-                    // result is only found again through the same instance, or an equal one if
-                    // GetHashCode is overridden.
-                    resKey = sr.GetHashCode().ToString(CultureInfo.InvariantCulture);
+                    // Without a places id the key falls back to the hash code of the result as the
+                    // store reads it back (named as the favourite is stored), so a favourite given
+                    // its own name keeps the key it was added under.
+                    resKey = (ToSearchResult(ToFavoritePlace(sr)) ?? sr).GetHashCode().ToString(CultureInfo.InvariantCulture);
                 }
             }
             return resKey;
