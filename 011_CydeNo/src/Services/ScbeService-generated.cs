@@ -205,6 +205,13 @@ namespace CydeNo.Services
 				// result returned below is built before that refresh finishes.
 				this.SynchronizeCollectionsDictAsync().ConfigureAwait(false);
 			}
+			// Signed out the sync rebuilds no lists and raises nothing, so the pages hear of the new
+			// collection here.
+			ScbeResultHandler tmpON = tg;
+			if (tmpON != null)
+			{
+				tmpON(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true));
+			}
 			return new ScbeResultArgs(CommunicationRequestType.CollectionMembersAdded, false, collection);
 		}
 		/// <summary>
