@@ -1,0 +1,65 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The maps app's favourites in collections and its collections page as a user meets them in the start program
+    /// (through ServersTests.Run).
+    /// </summary>
+    [Collection("IsolatedStorage")]
+    public class MapsFavouriteCollectionTests
+    {
+        private static readonly string GateLink =
+            MapsAppJobsTests.Link("places://v2.0/show/details/?latlon=52.516275,13.377704&title=Gate");
+
+        /// <summary>M 22: a link place given its own name and put into a new collection is listed in it, and its page offers to remove it.</summary>
+        [Fact]
+        public void AFavouriteGivenItsOwnNameIsInItsCollection()
+        {
+            var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(ServersTests.MapsSignedUp, new[]
+            {
+                GateLink, "until Menu item addfav", "tap Menu item addfav", "until EditBox", "type EditBox Gate of Berlin",
+                "tap Menu item done", "until CollectionsListPage", "wait 1000", "tap Menu item add", "until EditBox", "type EditBox Trips",
+                "tap Menu item save", "until Trips", "wait 2000", "tap Menu item save", "until PlaceDetails", "wait 3000", "show",
+                "back", "until Menu button collections", "tap Menu button collections", "until Trips", "wait 2000", "tap Trips", "wait 1500", "show"
+            }));
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("text: Menu item remfav", shows[shows.Length - 2]);
+            Assert.Contains("page: CydeNo.UIProcess.CollectionsPage", shows[shows.Length - 1]);
+            Assert.Contains("text: Gate of Berlin", shows[shows.Length - 1]);
+        }
+
+        /// <summary>M 23: signed out, each collection added on the collections page is listed on coming back.</summary>
+        [Fact]
+        public void SignedOutEachCollectionAddedIsListed()
+        {
+            var output = ServersTests.Run("CydeNo.App", new[]
+            {
+                "tap DisagreeButton", "until Menu button collections", "wait 1000", "tap Menu button collections", "until CollectionsPage", "wait 1000",
+                "tap Menu item add", "until EditBox", "type EditBox Museums", "tap Menu item save", "until CollectionsPage", "until Museums 5000",
+                "tap Menu item add", "until EditBox", "type EditBox Cafes", "tap Menu item save", "until CollectionsPage", "until Cafes 5000", "show"
+            });
+
+            Assert.Contains("text: Museums", output);
+            Assert.Contains("text: Cafes", output);
+        }
+
+        /// <summary>M 23: a tapped collection lists its places.</summary>
+        [Fact]
+        public void ATappedCollectionListsItsPlaces()
+        {
+            var output = ServersTests.Run("CydeNo.App", new[]
+            {
+                "tap DisagreeButton", "until Menu item signin", GateLink, "until Menu item addfav", "tap Menu item addfav", "until Signin cancel",
+                "tap Signin cancel", "until EditBox", "tap Menu item done", "until CollectionsListPage", "wait 1000", "tap Menu item save",
+                "until Menu item remfav", "back", "until Menu button collections", "tap Menu button collections",
+                "until Collections unsorted title", "tap Collections unsorted title", "wait 1500", "show"
+            });
+
+            Assert.Contains("page: CydeNo.UIProcess.CollectionsPage", output);
+            Assert.Contains("text: Gate", output);
+        }
+    }
+}
