@@ -1300,7 +1300,8 @@ namespace CydeNo.UIProcess.ViewModels
             }
 
             // wait at least one time for scbe to finish retrieving collections before checking if they are empty
-            var scbeList = await this.scbeManager.GetAllCollectionsAsync();
+            // (only once: signed in, each retrieval syncs, and the sync's list events would rebuild this list again without end)
+            var scbeList = this.scbeManager.CollectionsFetched ? this.scbeManager.GetAllCollections() : await this.scbeManager.GetAllCollectionsAsync();
             this.areScbeCollectionsAvailable = scbeList.Any();
             list.AddRange(scbeList);
             // Favorites must be loaded before Unsorted can be checked for places.
