@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -44,6 +45,25 @@ namespace Tests
 
             Assert.Contains("text: Museums", output);
             Assert.Contains("text: Cafes", output);
+        }
+
+        /// <summary>M 23: signed in, the collections list stays shown (it is not rebuilt without end), and a collection deleted from its item's menu is no longer listed.</summary>
+        [Fact]
+        public void SignedInTheListStaysAndADeletedCollectionIsNoLongerListed()
+        {
+            var watch = Enumerable.Range(0, 30).SelectMany(i => new[] { "wait 100", "show" });
+            var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(ServersTests.MapsSignedUp, new[]
+            {
+                "tap Menu button collections", "until CollectionsPage", "wait 1000", "tap Menu item add", "until EditBox", "type EditBox Trips",
+                "tap Menu item save", "until CollectionsPage", "until Trips 5000", "tap Menu item add", "until EditBox", "type EditBox Food",
+                "tap Menu item save", "until CollectionsPage", "until Food 5000", "wait 1000"
+            }, watch.ToArray(), new[] { "hold Trips", "tap delete", "wait 3500", "show" }));
+
+            var shows = Regex.Split(output, "(?=page: )").Where(s => s.StartsWith("page: ")).ToArray();
+            Assert.All(shows.Take(30), s => Assert.Contains("text: Trips", s));
+            Assert.Contains("message: Dialog deletecollection", output);
+            Assert.Contains("text: Food", shows[30]);
+            Assert.DoesNotContain("text: Trips", shows[30]);
         }
 
         /// <summary>M 23: a tapped collection lists its places.</summary>
