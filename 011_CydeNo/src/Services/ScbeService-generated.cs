@@ -205,6 +205,13 @@ namespace CydeNo.Services
 				// result returned below is built before that refresh finishes.
 				this.SynchronizeCollectionsDictAsync().ConfigureAwait(false);
 			}
+			// Signed out the sync rebuilds no lists and raises nothing, so the pages hear of the new
+			// collection here.
+			ScbeResultHandler tmpON = tg;
+			if (tmpON != null)
+			{
+				tmpON(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true));
+			}
 			return new ScbeResultArgs(CommunicationRequestType.CollectionMembersAdded, false, collection);
 		}
 		/// <summary>
@@ -937,6 +944,9 @@ namespace CydeNo.Services
                 }
                 this.favoritesDict.Add(this.GetSearchResultKey(searchResult), searchResult);
                 this.favoritesKeysDict.Add(favPlace.localId, this.GetSearchResultKey(searchResult));
+                // The caller's result is the favourite now: the place page knows it again by its
+                // FavoriteId, as its title may differ from the name the favourite is stored under.
+                searchResult.FavoriteId = favPlace.localId;
                 if (handleUnsorted)
                 {
                     this.HandleUnsortedState(searchResult, false);
