@@ -1219,7 +1219,7 @@ namespace CydeNo.Services
                     tmpON(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList()));
                 }
                 FavoritesFetched = true;
-                ScbeResultArgs result = new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList());
+                ScbeResultArgs result = new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList(), ScbeError.OK);
                 retrieveFavoritesHandle.TrySetResult(result);
                 return result;
             }

@@ -51,9 +51,9 @@ namespace CydeNo.Services
             return await UpdateFavoritesDictAsync().ConfigureAwait(false);
         }
 
-        private Task<ScbeResultArgs> RetrieveAllFavorites(bool synchronizeFirst)
+        private void RetrieveAllFavorites(bool synchronizeFirst)
         {
-            return RetrieveAllFavoritesTask(synchronizeFirst);
+            BeginSync(ignoreAutoSyncProperty);
         }
 
         private Task<ScbeResultArgs> RetrieveAllCollections(bool forceUpdate)
