@@ -31,9 +31,12 @@ namespace Tests
                 "wait 1500", "show"
             };
 
-            var shows = ServersTests.Run("CydeNo.App", commands).Split("page: ").Where(s => s.StartsWith("CydeNo.UIProcess")).ToArray();
+            var output = ServersTests.Run("CydeNo.App", commands);
+            var shows = output.Split("page: ").Where(s => s.StartsWith("CydeNo.UIProcess")).ToArray();
 
             Assert.True(shows.Length == 2, string.Join("page: ", shows));
+            // The tapped sync ends without the no-connection message.
+            Assert.DoesNotContain("Communication no connection", output);
             // Both collections are still listed after the sync, and the place is still a favourite.
             Assert.Contains("text: Museums", shows[0]);
             Assert.Contains("text: Cafes", shows[0]);

@@ -42,9 +42,12 @@ namespace Tests
                 "type EmailPhoneTextBox mia@mail.example", "type HintPasswordBox Secret-456", "tap SignInButton", "until Menu item signout",
                 "tap Menu button collections", "until Berlin trip", "show"
             };
-            var shows = ServersTests.Run("CydeNo.App", commands).Split("page: ").Where(s => s.StartsWith("CydeNo.UIProcess")).ToArray();
+            var output = ServersTests.Run("CydeNo.App", commands);
+            var shows = output.Split("page: ").Where(s => s.StartsWith("CydeNo.UIProcess")).ToArray();
 
             Assert.True(shows.Length >= 3, string.Join("page: ", shows));
+            // The tapped sync ends without the no-connection message.
+            Assert.DoesNotContain("Communication no connection", output);
             // The place is a favourite, the collection is gone once signed out and pulled back once signed in again.
             Assert.Contains("text: Menu item remfav", shows[shows.Length - 3]);
             Assert.DoesNotContain("text: Berlin trip", shows[shows.Length - 2]);
