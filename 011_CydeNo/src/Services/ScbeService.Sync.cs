@@ -51,6 +51,10 @@ namespace CydeNo.Services
             return await UpdateFavoritesDictAsync().ConfigureAwait(false);
         }
 
+        /// <summary>
+        /// The last step of Synchronize: joins the sync under way (with the caller's auto-sync override) and then
+        /// raises Synchronized; the favourites were read just before.
+        /// </summary>
         private void RetrieveAllFavorites(bool synchronizeFirst)
         {
             BeginSync(ignoreAutoSyncProperty);

@@ -148,11 +148,12 @@ namespace Nokia.CALTATO
                 var b = parts[i].Key;
                 double length = a.DistanceTo(b);
                 var form = parts[i].Value;
-                double speed = Speed(form, World.NearestPlace(b), options);
+                var place = World.NearestPlace(b);
+                double speed = Speed(form, place, options);
                 var road = new RoadElement
                 {
                     Id = "E" + i, Form = form, SpeedLimit = speed, IsPedestrian = options.RouteMode == TRouteMode.EModePedestrian,
-                    RoadName = World.NearestPlace(b).Street, RouteName = form == FormOfWay.MOTORWAY ? "A" + i : string.Empty,
+                    RoadName = place.Street, RouteName = form == FormOfWay.MOTORWAY ? "A" + i : string.Empty,
                     Geometry = new List<IGeoCoordinates> { a, b }, TravelTime = (uint)Math.Round(length / speed)
                 };
                 var element = new RouteElement { Id = road.Id, RoadElement = road, ElementType = default(RouteElementType) };
