@@ -16,16 +16,21 @@ namespace Tests
     /// </summary>
     public class ServersTests
     {
-        internal static readonly string[] SkipFirstUse = { "tap DisagreeButton", "tap LeftButton", "tap LeftButton", "wait 500" };
+        internal static readonly string[] SkipFirstUse =
+        {
+            "until DisagreeButton 30000", "tap DisagreeButton", "until skip 30000", "tap LeftButton", "until download maps 30000", "tap LeftButton",
+            "until NavigationPage 30000"
+        };
         internal static readonly string[] SignUp =
         {
-            "tap CreateAccountButton", "tap SignUpUsingEmailButton", "type FirstNameTextBox Ann", "type LastNameTextBox Lee",
-            "type EmailTextBox ann@mail.example", "type PasswordTextBox Secret-123", "tap NextButton", "wait 2000"
+            "until CreateAccountButton 30000", "tap CreateAccountButton", "until SignUpUsingEmailButton 30000", "tap SignUpUsingEmailButton",
+            "until FirstNameTextBox 30000", "type FirstNameTextBox Ann", "type LastNameTextBox Lee",
+            "type EmailTextBox ann@mail.example", "type PasswordTextBox Secret-123", "tap NextButton", "until StartNowButton 30000"
         };
 
         /// <summary>The second app's first start, signed up from its menu with the account of SignUp.</summary>
         internal static readonly string[] MapsSignedUp = Concat(
-            new[] { "tap DisagreeButton", "until Menu item signin", "tap Menu item signin", "until CreateAccountButton" },
+            new[] { "until DisagreeButton 30000", "tap DisagreeButton", "until Menu item signin", "tap Menu item signin", "until CreateAccountButton" },
             SignUp, new[] { "tap StartNowButton", "until Menu item signout", "wait 1000" });
 
         [Fact]
