@@ -19,7 +19,8 @@ namespace Tests
         internal static readonly string[] SkipFirstUse =
         {
             "until DisagreeButton 30000", "tap DisagreeButton", "until skip 30000", "tap LeftButton", "until download maps 30000", "tap LeftButton",
-            "until NavigationPage 30000"
+            // The map page clears the back stack and opens its drawer just after it shows: nothing shows that they are done.
+            "until NavigationPage 30000", "wait 500"
         };
         internal static readonly string[] SignUp =
         {
