@@ -28,7 +28,11 @@ namespace Tests
         {
             var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(ServersTests.MapsSignedUp,
                 Review(2, "Good coffee and a friendly place to sit by the square."), Review(0, "A gate to see once, best in the evening light."),
-                new[] { "nav /PlaceDetails?placeId=2", "until Place pivot reviews addyourown", "wait 2000", "show" }));
+                new[]
+                {
+                    "nav /PlaceDetails?placeId=2", "until Place pivot reviews addyourown",
+                    "until Good coffee and a friendly place to sit by the square. 30000", "show"
+                }));
 
             var shown = Regex.Split(output, "(?=page: )")[1];
             Assert.Contains("text: Alexanderplatz Cafe", shown);
@@ -40,8 +44,9 @@ namespace Tests
         {
             return new[]
             {
-                "nav /PlaceDetails?placeId=" + placeId, "until Place pivot reviews addyourown", "wait 1000", "tap Place pivot reviews addyourown",
-                "until AddReviewPage", "wait 500", "tap Rating", "type ReviewTextBox " + text, "tap send", "until PlaceDetails", "wait 1000", "back", "wait 1000"
+                "nav /PlaceDetails?placeId=" + placeId, "until Place pivot reviews addyourown", "tap Place pivot reviews addyourown",
+                "until AddReviewPage", "tap Rating", "type ReviewTextBox " + text, "tap send", "until PlaceDetails", "until " + text + " 30000", "back",
+                "until Main 30000"
             };
         }
     }

@@ -16,9 +16,9 @@ namespace Tests
         {
             var output = ServersTests.Run("CydeNo.App", new[]
             {
-                "tap DisagreeButton", "until Main", "wait 1000",
+                "until DisagreeButton 30000", "tap DisagreeButton", "until Main", "wait 1000",
                 MapsAppJobsTests.Link("explore-maps://v2.0/show/place/?latlon=52.516275,13.377704&title=Gate&map.zoom=15"), "wait 2000",
-                "touch MapContainer Down 240,400", "touch MapContainer Up 240,400", "wait 1000", "show", "tap Gate", "until PlaceDetails", "show"
+                "touch MapContainer Down 240,400", "touch MapContainer Up 240,400", "until Gate 30000", "show", "tap Gate", "until PlaceDetails", "show"
             });
 
             var shows = Regex.Split(output, "(?=page: )");
@@ -33,8 +33,9 @@ namespace Tests
         {
             var output = ServersTests.Run("CydeNo.App", new[]
             {
-                "tap DisagreeButton", "until Main", "wait 500",
-                MapsAppJobsTests.Link("explore-maps://v2.0/search/places/?term=brandenburg&latlon=52.52,13.40"), "wait 2000", "show"
+                "until DisagreeButton 30000", "tap DisagreeButton", "until Main", "wait 500",
+                MapsAppJobsTests.Link("explore-maps://v2.0/search/places/?term=brandenburg&latlon=52.52,13.40"),
+                "until SecondaryActionControlImage 30000", "show"
             });
 
             Assert.Contains("page: CydeNo.UIProcess.Search", output);
@@ -47,7 +48,7 @@ namespace Tests
         {
             var output = ServersTests.Run("CydeNo.App", new[]
             {
-                "tap DisagreeButton", "until Main", "wait 500",
+                "until DisagreeButton 30000", "tap DisagreeButton", "until Main", "wait 500",
                 MapsAppJobsTests.Link("places://v2.0/show/details/?latlon=52.516275,13.377704&title=Gate"), "until Brandenburg Gate", "show"
             });
 

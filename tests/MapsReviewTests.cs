@@ -15,8 +15,8 @@ namespace Tests
     {
         private static readonly string[] Review =
         {
-            "nav /PlaceDetails?placeId=2", "until Place pivot reviews addyourown", "wait 1000", "tap Place pivot reviews addyourown",
-            "until AddReviewPage", "wait 500", "tap Rating"
+            "nav /PlaceDetails?placeId=2", "until Place pivot reviews addyourown", "tap Place pivot reviews addyourown",
+            "until AddReviewPage", "tap Rating"
         };
 
         [Fact]
@@ -25,7 +25,8 @@ namespace Tests
             var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(ServersTests.MapsSignedUp, Review, new[]
             {
                 "type ReviewTextBox Too short", "tap send", "wait 1000", "show",
-                "type ReviewTextBox Good coffee and a friendly place to sit by the square.", "tap send", "until PlaceDetails", "wait 1000", "show"
+                "type ReviewTextBox Good coffee and a friendly place to sit by the square.", "tap send", "until PlaceDetails",
+                "until Good coffee and a friendly place to sit by the square. 30000", "show"
             }));
 
             var shows = Regex.Split(output, "(?=page: )");

@@ -15,8 +15,9 @@ namespace Tests
         {
             var output = ServersTests.Run("CydeNo.App", new[]
             {
-                "tap DisagreeButton", "wait 1000", "tap App bar search", "wait 1000", "type SearchInputTextBox zzzz",
-                "key SearchInputTextBox Enter", "until Place search no results message 5000", "show"
+                "until DisagreeButton 30000", "tap DisagreeButton", "until App bar search 30000", "tap App bar search",
+                "until SearchInputTextBox 30000", "type SearchInputTextBox zzzz", "key SearchInputTextBox Enter",
+                "until Place search no results message 30000", "show"
             });
 
             Assert.Contains("page: CydeNo.UIProcess.Search", output);
@@ -29,10 +30,11 @@ namespace Tests
         {
             var output = ServersTests.Run("CydeNo.App", new[]
             {
-                "tap DisagreeButton", "until Main", "wait 2000", MapsAppJobsTests.Link("explore-maps://v2.0/show/map/?latlon=52.52,13.39&zoom=12"), "wait 2000",
-                "tap App bar places", "until Nearby", "wait 2000",
-                "tap FilterCategoryButton", "wait 500", "tap Transport", "wait 2000", "tap HeaderPanel", "until Menu item refresh 5000",
-                "tap Menu item pin to start", "wait 2000", "show"
+                "until DisagreeButton 30000", "tap DisagreeButton", "until Main", "wait 2000",
+                MapsAppJobsTests.Link("explore-maps://v2.0/show/map/?latlon=52.52,13.39&zoom=12"), "wait 2000",
+                "tap App bar places", "until Nearby", "until An offer for eat-drink nearby 30000",
+                "tap FilterCategoryButton", "until Transport 30000", "tap Transport", "until An offer for transport nearby 30000", "tap HeaderPanel",
+                "until Menu item pin to start 30000", "tap Menu item pin to start", "wait 2000", "show"
             });
 
             Assert.Contains("tile: pinned /Nearby?categoryId=transport&context=Transport&startAr=False", output);

@@ -16,7 +16,7 @@ namespace Tests
         {
             var output = ServersTests.Run("CydeNo.App", new[]
             {
-                "tap DisagreeButton", "wait 1000", "nav /Venue?buildingId=no-such-hall", "until Main", "wait 500", "show",
+                "until DisagreeButton 30000", "tap DisagreeButton", "until Main 30000", "nav /Venue?buildingId=no-such-hall", "until Main", "show",
                 "nav /Venue?buildingId=berlin-example-hall", "until Hall Cafe", "show", "tap Hall Books", "until PlaceDetails", "show"
             });
 
@@ -37,8 +37,9 @@ namespace Tests
         {
             var output = ServersTests.Run("CydeNo.App", new[]
             {
-                "tap DisagreeButton", "wait 1000", "tap App bar search", "wait 1000", "type SearchInputTextBox gate",
-                "key SearchInputTextBox Enter", "until AdActionPanel", "show", "tap AdActionPanel", "until StartNavigationButton", "show"
+                "until DisagreeButton 30000", "tap DisagreeButton", "until App bar search 30000", "wait 1000", "tap App bar search",
+                "until SearchInputTextBox 30000", "type SearchInputTextBox gate", "key SearchInputTextBox Enter", "until AdActionPanel", "show",
+                "tap AdActionPanel", "until StartNavigationButton", "show"
             });
 
             var shows = Regex.Split(output, "(?=page: )");
