@@ -379,8 +379,9 @@ namespace CydeNo.Services
 			}
 			// ret holds only the outcome for the last collection in the list; an earlier failure
 			// is overwritten by a later success.
+			// A favourite stored on the phone joins the collections also when its sync fails (signed out).
 			var ret = await DoAddFavoriteAsync(searchResult).ConfigureAwait(false);
-			if (ret.Status == true)
+			if (ret.Status == true || this.IsInFavoritesDict(searchResult))
 			{
 				foreach (Collection collection in collections)
 				{
