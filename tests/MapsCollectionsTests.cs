@@ -16,19 +16,20 @@ namespace Tests
         {
             var commands = new[]
             {
-                "tap DisagreeButton", "until Menu item signin", "tap Menu item signin", "until CreateAccountButton", "tap CreateAccountButton",
-                "until SignUpUsingEmailButton", "tap SignUpUsingEmailButton", "type FirstNameTextBox Ola", "type LastNameTextBox Berg",
-                "type EmailTextBox ola@mail.example", "type PasswordTextBox Secret-789", "tap NextButton", "until StartNowButton",
-                "tap StartNowButton", "until Menu item signout", "wait 4000", "tap Menu button collections", "until CollectionsPage",
+                "until DisagreeButton", "tap DisagreeButton", "until Menu item signin", "tap Menu item signin", "until CreateAccountButton",
+                "tap CreateAccountButton", "until SignUpUsingEmailButton", "tap SignUpUsingEmailButton", "until FirstNameTextBox",
+                "type FirstNameTextBox Ola", "type LastNameTextBox Berg", "type EmailTextBox ola@mail.example", "type PasswordTextBox Secret-789",
+                "tap NextButton", "until StartNowButton", "tap StartNowButton", "until Menu item signout", "wait 4000",
+                "until Menu button collections", "tap Menu button collections", "until CollectionsPage", "until Menu item add",
                 "tap Menu item add", "until EditBox", "type EditBox Museums", "tap Menu item save", "until CollectionsPage", "until Museums",
-                "wait 2000", "tap Menu item add", "until EditBox", "type EditBox Cafes", "tap Menu item save", "until CollectionsPage",
+                "until Menu item add", "tap Menu item add", "until EditBox", "type EditBox Cafes", "tap Menu item save", "until CollectionsPage",
                 "until Cafes", "wait 2000", "back", "until Menu item signout",
                 MapsAppJobsTests.Link("places://v2.0/show/details/?latlon=52.525084,13.369402&title=Station"), "until Menu item addfav",
-                "tap Menu item addfav", "until Menu item done", "tap Menu item done", "until Cafes", "wait 2000", "tap Cafes",
+                "tap Menu item addfav", "until Menu item done", "tap Menu item done", "until Cafes", "tap Cafes",
                 "tap Menu item save", "until Menu item remfav", "back", "until Menu button collections", "tap Menu button collections",
-                "until Cafes", "tap SyncItem", "wait 4000", "show", "back", "until Menu item signout",
+                "until Cafes", "until SyncItem", "tap SyncItem", "wait 4000", "show", "back", "until Menu item signout",
                 MapsAppJobsTests.Link("places://v2.0/show/details/?latlon=52.525084,13.369402&title=Station"), "until PlaceDetails",
-                "wait 1500", "show"
+                "until Menu item remfav", "show"
             };
 
             var output = ServersTests.Run("CydeNo.App", commands);

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -21,9 +23,9 @@ namespace Tests
             var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(ServersTests.MapsSignedUp, new[]
             {
                 GateLink, "until Menu item addfav", "tap Menu item addfav", "until EditBox", "type EditBox Gate of Berlin",
-                "tap Menu item done", "until CollectionsListPage", "wait 1000", "tap Menu item add", "until EditBox", "type EditBox Trips",
-                "tap Menu item save", "until Trips", "wait 2000", "tap Menu item save", "until PlaceDetails", "wait 3000", "show",
-                "back", "until Menu button collections", "tap Menu button collections", "until Trips", "wait 2000", "tap Trips", "wait 1500", "show"
+                "tap Menu item done", "until CollectionsListPage", "until Menu item add", "tap Menu item add", "until EditBox", "type EditBox Trips",
+                "tap Menu item save", "until CollectionsListPage", "until Trips", "tap Menu item save", "until PlaceDetails", "until Menu item remfav",
+                "show", "back", "until Menu button collections", "tap Menu button collections", "until Trips", "tap Trips", "until Gate of Berlin", "show"
             }));
 
             var shows = Regex.Split(output, "(?=page: )");
@@ -38,9 +40,10 @@ namespace Tests
         {
             var output = ServersTests.Run("CydeNo.App", new[]
             {
-                "tap DisagreeButton", "until Menu button collections", "wait 1000", "tap Menu button collections", "until CollectionsPage", "wait 1000",
-                "tap Menu item add", "until EditBox", "type EditBox Museums", "tap Menu item save", "until CollectionsPage", "until Museums 5000",
-                "tap Menu item add", "until EditBox", "type EditBox Cafes", "tap Menu item save", "until CollectionsPage", "until Cafes 5000", "show"
+                "until DisagreeButton", "tap DisagreeButton", "until Menu button collections", "tap Menu button collections", "until CollectionsPage",
+                "until Menu item add", "tap Menu item add", "until EditBox", "type EditBox Museums", "tap Menu item save", "until CollectionsPage",
+                "until Museums 5000", "until Menu item add", "tap Menu item add", "until EditBox", "type EditBox Cafes", "tap Menu item save",
+                "until CollectionsPage", "until Cafes 5000", "show"
             });
 
             Assert.Contains("text: Museums", output);
@@ -54,10 +57,10 @@ namespace Tests
             var watch = Enumerable.Range(0, 30).SelectMany(i => new[] { "wait 100", "show" });
             var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(ServersTests.MapsSignedUp, new[]
             {
-                "tap Menu button collections", "until CollectionsPage", "wait 1000", "tap Menu item add", "until EditBox", "type EditBox Trips",
-                "tap Menu item save", "until CollectionsPage", "until Trips 5000", "tap Menu item add", "until EditBox", "type EditBox Food",
-                "tap Menu item save", "until CollectionsPage", "until Food 5000", "wait 1000"
-            }, watch.ToArray(), new[] { "hold Trips", "tap delete", "wait 3500", "show" }));
+                "until Menu button collections", "tap Menu button collections", "until CollectionsPage", "until Menu item add", "tap Menu item add",
+                "until EditBox", "type EditBox Trips", "tap Menu item save", "until CollectionsPage", "until Trips 5000", "until Menu item add",
+                "tap Menu item add", "until EditBox", "type EditBox Food", "tap Menu item save", "until CollectionsPage", "until Food 5000", "wait 1000"
+            }, watch.ToArray(), new[] { "hold Trips", "until delete", "tap delete", "wait 3500", "show" }));
 
             var shows = Regex.Split(output, "(?=page: )").Where(s => s.StartsWith("page: ")).ToArray();
             Assert.All(shows.Take(30), s => Assert.Contains("text: Trips", s));
@@ -72,14 +75,44 @@ namespace Tests
         {
             var output = ServersTests.Run("CydeNo.App", new[]
             {
-                "tap DisagreeButton", "until Menu item signin", GateLink, "until Menu item addfav", "tap Menu item addfav", "until Signin cancel",
-                "tap Signin cancel", "until EditBox", "tap Menu item done", "until CollectionsListPage", "wait 1000", "tap Menu item save",
-                "until Menu item remfav", "back", "until Menu button collections", "tap Menu button collections",
-                "until Collections unsorted title", "tap Collections unsorted title", "wait 1500", "show"
+                "until DisagreeButton", "tap DisagreeButton", "until Menu item signin", GateLink, "until Menu item addfav", "tap Menu item addfav",
+                "until Signin cancel", "tap Signin cancel", "until EditBox", "tap Menu item done", "until CollectionsListPage", "until Menu item save",
+                "tap Menu item save", "until Menu item remfav", "back", "until Menu button collections", "tap Menu button collections",
+                "until Collections unsorted title", "tap Collections unsorted title", "until Gate", "show"
             });
 
             Assert.Contains("page: CydeNo.UIProcess.CollectionsPage", output);
             Assert.Contains("text: Gate", output);
+        }
+
+        /// <summary>M 22: signed out, two places saved into a collection are listed in it, also after a restart.</summary>
+        [Fact]
+        public void SignedOutPlacesSavedIntoACollectionAreListedInItAfterARestart()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
+            var intoMuseums = new[]
+            {
+                "until Menu item addfav", "tap Menu item addfav", "until Signin cancel", "tap Signin cancel", "until EditBox", "tap Menu item done",
+                "until CollectionsListPage", "until Museums", "tap Museums", "tap Menu item save", "until Menu item remfav", "back",
+                "until Menu button collections"
+            };
+            ServersTests.Run("CydeNo.App", ServersTests.Concat(new[]
+            {
+                "until DisagreeButton", "tap DisagreeButton", "until Menu button collections", "tap Menu button collections", "until CollectionsPage",
+                "until Menu item add", "tap Menu item add", "until EditBox", "type EditBox Museums", "tap Menu item save", "until CollectionsPage",
+                "until Museums", "back", "until Menu button collections",
+                MapsAppJobsTests.Link("places://v2.0/show/details/?latlon=52.516275,13.377704&title=Brandenburg%20Gate")
+            }, intoMuseums, new[] { MapsAppJobsTests.Link("places://v2.0/show/details/?latlon=52.525084,13.369402&title=Station") }, intoMuseums),
+                folder: folder);
+
+            var output = ServersTests.Run("CydeNo.App", new[]
+            {
+                "until Menu button collections", "tap Menu button collections", "until Museums", "tap Museums", "until Station", "show"
+            }, folder: folder);
+
+            Assert.Contains("page: CydeNo.UIProcess.CollectionsPage", output);
+            Assert.Contains("text: Brandenburg Gate", output);
+            Assert.Contains("text: Station", output);
         }
     }
 }
