@@ -196,8 +196,10 @@ namespace Tests
         {
             var output = AnalyticsRun.Run(null, ServersTests.SkipFirstUse.Concat(new[]
             {
-                "tap FeedbackTile", "wait 500", "tap SendButton", "tap HorizontalTrackOverlay", "type CommentsTextBox The voice is too quiet.",
-                "tap SendButton", "wait 500", "tap FeedbackTile", "wait 500", "show"
+                // The map page clears the back stack 100 ms after it shows (no element tells): a page opened before has no page to go back to.
+                "wait 500",
+                "tap FeedbackTile", "until SendButton 30000", "tap SendButton", "tap HorizontalTrackOverlay", "type CommentsTextBox The voice is too quiet.",
+                "tap SendButton", "until NavigationPage 30000", "tap FeedbackTile", "wait 500", "show"
             }).ToArray());
 
             Assert.Single(Regex.Matches(output, "message: Please tap to score"));
@@ -213,7 +215,7 @@ namespace Tests
         [Fact]
         public void SecondAppStartsItsSessionAndSends()
         {
-            var output = AnalyticsRun.Run("CydeNo.App", "tap DisagreeButton", "wait 1000");
+            var output = AnalyticsRun.Run("CydeNo.App", "until DisagreeButton 30000", "tap DisagreeButton", "wait 1000");
 
             Assert.Equal("StartSession", AnalyticsRun.Received(output).FirstOrDefault());
         }

@@ -14,7 +14,7 @@ namespace Tests
         public void SecondAppsCloseEventReachesTheServerWithItsNextStart()
         {
             var folder = Path.Combine(Path.GetTempPath(), "close-" + Guid.NewGuid().ToString("N"));
-            ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "wait 1000", "close" }, folder: folder);
+            ServersTests.Run("CydeNo.App", new[] { "until DisagreeButton 30000", "tap DisagreeButton", "wait 1000", "close" }, folder: folder);
 
             var output = ServersTests.Run("CydeNo.App", new[] { "wait 31000" }, folder: folder);
 

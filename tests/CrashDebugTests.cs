@@ -15,7 +15,7 @@ namespace Tests
         public void SecondAppsCrashReportReachesTheServerWithItsNextStart()
         {
             var folder = Path.Combine(Path.GetTempPath(), "crash-" + Guid.NewGuid().ToString("N"));
-            ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "wait 1000", "nav /NoSuchPage.xaml", "wait 500", "nav /Pages/Missing.xaml", "wait 500" }, folder: folder);
+            ServersTests.Run("CydeNo.App", new[] { "until DisagreeButton 30000", "tap DisagreeButton", "wait 1000", "nav /NoSuchPage.xaml", "wait 500", "nav /Pages/Missing.xaml", "wait 500" }, folder: folder);
 
             var output = ServersTests.Run("CydeNo.App", new[] { "wait 31000" }, folder: folder);
 
@@ -29,7 +29,7 @@ namespace Tests
             var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[]
             {
                 "nav /Pages/Debug/DebugMenuPage.xaml", "until DebugMenuPage", "tap Daylight info", "until DaylightInfoPage",
-                "type Latitude 89", "tap Recalculate", "wait 500", "show"
+                "type Latitude 89", "tap Recalculate", "until Daylight: False 30000", "show"
             }));
 
             Assert.Contains("text: Daylight: False", output);
@@ -42,7 +42,7 @@ namespace Tests
             var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[]
             {
                 "nav /Protocol?encodedLaunchUri=" + Uri.EscapeDataString("guidance-drive://v2.0/navigate/destination/?latlon=52.5219,13.4132&title=Alexanderplatz"),
-                "until PanelStartNavigationButton", "wait 1000", "tap PanelStartNavigationButton", "until Voice later btn", "tap Voice later btn",
+                "until PanelStartNavigationButton", "tap PanelStartNavigationButton", "until Voice later btn", "tap Voice later btn",
                 "until NavigationPage", "nav /Pages/Debug/DebugMenuPage.xaml", "until DebugMenuPage", "tap Dump route data", "wait 500"
             }));
 

@@ -36,12 +36,14 @@ namespace Tests
             Environment.SetEnvironmentVariable("PHONE_POSITION", "52.52,13.40");
             Host = new ProgramHost();
             Host.Start();
+            Host.Execute("until DisagreeButton 30000");
             Host.Execute("tap DisagreeButton");
+            Host.Execute("until RightButton 30000");
             Host.Execute("tap RightButton");
-            Host.Execute("wait 1500");
             // "done" once the voice is installed (cancel while it is still downloading).
+            Host.Execute("until done 30000");
             Host.Execute("tap LeftButton");
-            Host.Execute("wait 1500");
+            Host.Execute("until NavigationPage 30000");
         }
 
         public ProgramHost Host { get; private set; }
@@ -85,7 +87,7 @@ namespace Tests
         public void FreeDriveShowsTheStreetAndItsSpeedLimit()
         {
             // A program of its own: in this process an earlier program's simulated drive may still feed positions.
-            var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[] { "wait 2500", "show" }));
+            var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[] { "until Alexanderplatz 30000", "until 30 30000", "show" }));
             var map = output.Substring(output.LastIndexOf("page: "));
 
             Assert.StartsWith("page: Drive.Pages.NavigationPage", map);

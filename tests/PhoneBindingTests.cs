@@ -15,7 +15,7 @@ namespace Tests
         [Fact]
         public void SettingsOpenFromTheMapsMenuByItsText()
         {
-            var shown = MapsAppJobsTests.Run("tap Menu item settings", "wait 1000", "show");
+            var shown = MapsAppJobsTests.Run("until Menu item settings 30000", "tap Menu item settings", "until Settings 30000", "show");
 
             Assert.DoesNotContain("error", shown);
             Assert.Contains("page: CydeNo.UIProcess.Settings", shown);
@@ -24,7 +24,7 @@ namespace Tests
         [Fact]
         public void SearchResultRowOpensItsPlace()
         {
-            var shown = MapsAppJobsTests.Run(MapsAppJobsTests.Link("explore-maps://v2.0/search/places/?term=cafe&latlon=52.52,13.40"), "wait 1500", "tap Alexanderplatz Cafe", "wait 1500", "show");
+            var shown = MapsAppJobsTests.Run(MapsAppJobsTests.Link("explore-maps://v2.0/search/places/?term=cafe&latlon=52.52,13.40"), "until Alexanderplatz Cafe 30000", "tap Alexanderplatz Cafe", "until Eat Drink 30000", "show");
 
             Assert.DoesNotContain("error", shown);
             Assert.Contains("page: CydeNo.UIProcess.PlaceDetails", shown);
@@ -34,7 +34,7 @@ namespace Tests
         [Fact]
         public void PlacePageShowsItsTitle()
         {
-            var shown = MapsAppJobsTests.Run(MapsAppJobsTests.Link(Gate), "wait 1500", "show");
+            var shown = MapsAppJobsTests.Run(MapsAppJobsTests.Link(Gate), "until Quadriga 30000", "show");
 
             Assert.Contains("page: CydeNo.UIProcess.PlaceDetails", shown);
             Assert.Contains("text: Quadriga", shown);
@@ -43,7 +43,7 @@ namespace Tests
         [Fact]
         public void PlaceIsSharedByEmailFromItsPage()
         {
-            var shown = MapsAppJobsTests.Run(MapsAppJobsTests.Link(Gate), "wait 1500", "tap Menu item share", "wait 1000", "tap Share type email", "wait 1000");
+            var shown = MapsAppJobsTests.Run(MapsAppJobsTests.Link(Gate), "until Brandenburg Gate 30000", "until Menu item share 30000", "tap Menu item share", "until Share type email 30000", "tap Share type email", "wait 1000");
 
             Assert.DoesNotContain("error", shown);
             Assert.Contains("task: EmailComposeTask Subject=Pariser Platz 1", shown);
@@ -52,7 +52,7 @@ namespace Tests
         [Fact]
         public void PlaceIsPinnedToStartFromItsPage()
         {
-            var shown = MapsAppJobsTests.Run(MapsAppJobsTests.Link(Gate), "wait 1500", "tap Menu item pin to start", "wait 1000");
+            var shown = MapsAppJobsTests.Run(MapsAppJobsTests.Link(Gate), "until Brandenburg Gate 30000", "until Menu item pin to start 30000", "tap Menu item pin to start", "wait 1000");
 
             Assert.DoesNotContain("error", shown);
             Assert.Contains("tile: pinned /PlaceDetails?", shown);

@@ -16,7 +16,7 @@ namespace Tests
         {
             var launch = "/Protocol?encodedLaunchUri=" + Uri.EscapeDataString("msft-app://authorize?access_token=eve&state=SignIn");
 
-            var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[] { "nav " + launch, "wait 6000", "show" }));
+            var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[] { "nav " + launch, "until Account 2 30000", "show" }));
 
             var shown = Regex.Split(output, "(?=page: )")[1];
             Assert.Contains("page: Drive.Pages.NavigationPage", shown);
@@ -29,10 +29,12 @@ namespace Tests
         {
             var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[]
             {
-                "tap ConnectionTile", "wait 500", "tap OnlineConnectionItem", "back", "wait 500",
-                "tap SignInTile", "wait 500", "show", "tap No btn short", "wait 500", "show",
-                "tap SignInTile", "wait 500", "tap Online chkbox stay online", "tap Yes btn short", "wait 1500", "show",
-                "back", "wait 500", "tap ConnectionTile", "wait 500", "show"
+                // The map page clears the back stack 100 ms after it shows (no element tells): a page opened before has no page to go back to.
+                "wait 500",
+                "tap ConnectionTile", "until OnlineConnectionItem 30000", "tap OnlineConnectionItem", "back", "until SignInTile 30000",
+                "tap SignInTile", "until Wp8 drive sign in go online 30000", "show", "tap No btn short", "wait 500", "show",
+                "tap SignInTile", "until Online chkbox stay online 30000", "tap Online chkbox stay online", "tap Yes btn short", "until HereSignInPage 30000", "show",
+                "back", "until ConnectionTile 30000", "tap ConnectionTile", "until Online connection status on 30000", "show"
             }));
 
             var shows = Regex.Split(output, "(?=page: )");
@@ -50,9 +52,11 @@ namespace Tests
             const string Map = "touch MapUIElementEventProvider ";
             var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[]
             {
+                // The drawer opens a moment after the map page shows (no element tells): the first pan has to find it open.
+                "wait 500",
                 Map + "Down 200,500", Map + "Move 230,530", Map + "Up 230,530", "wait 500",
                 Map + "Down 200,500", Map + "Move 260,560", Map + "Up 260,560", "wait 500",
-                Map + "Down 240,600", Map + "Move 241,600", "wait 2500", Map + "Up 241,600", "wait 1500", "show"
+                Map + "Down 240,600", Map + "Move 241,600", "wait 2500", Map + "Up 241,600", "until Alexanderplatz 7 30000", "show"
             }));
 
             var shown = Regex.Split(output, "(?=page: )")[1];

@@ -20,7 +20,9 @@ namespace Tests
             var folder = Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
             ServersTests.Run(null, ServersTests.SkipFirstUse.Concat(new[]
             {
-                "tap FeedbackTile", "wait 500", "touch HorizontalTrackOverlay Down 437,10", "touch HorizontalTrackOverlay Up 437,10", "back", "wait 300"
+                // The map page clears the back stack 100 ms after it shows (no element tells): a page opened before has no page to go back to.
+                "wait 500",
+                "tap FeedbackTile", "until HorizontalTrackOverlay 30000", "touch HorizontalTrackOverlay Down 437,10", "touch HorizontalTrackOverlay Up 437,10", "back", "wait 300"
             }).ToArray(), folder: folder);
 
             var settings = File.ReadAllText(Path.Combine(folder, "IsolatedStorage", "__ApplicationSettings"));
@@ -33,8 +35,8 @@ namespace Tests
         {
             var output = ServersTests.Run(null, ServersTests.SkipFirstUse.Concat(new[]
             {
-                "tap SettingsTile", "wait 800", "tap SpeedLimitItem", "wait 800", "touch LowSpeedSlider Down 100,10", "wait 300",
-                "touch LowSpeedSlider Move 240,10", "touch LowSpeedSlider Up 240,10", "show"
+                "tap SettingsTile", "until SpeedLimitItem 30000", "tap SpeedLimitItem", "until LowSpeedSlider 30000", "touch LowSpeedSlider Down 100,10", "wait 300",
+                "touch LowSpeedSlider Move 240,10", "touch LowSpeedSlider Up 240,10", "until 9 Unit milesperhour 30000", "show"
             }).ToArray());
 
             Assert.Contains("text: 9 Unit milesperhour", output);
@@ -46,8 +48,8 @@ namespace Tests
         {
             var output = ServersTests.Run(null, ServersTests.SkipFirstUse.Concat(new[]
             {
-                "tap SearchTile", "type SearchField brandenburg gate", "key SearchField Enter", "wait 1500", "tap SelectDestinationButton",
-                "wait 1500", "tap PanelStartNavigationButton", "wait 1000", "show", "back", "wait 500", "show"
+                "tap SearchTile", "until SearchField 30000", "type SearchField brandenburg gate", "key SearchField Enter", "until SelectDestinationButton 30000", "tap SelectDestinationButton",
+                "until PanelStartNavigationButton 30000", "tap PanelStartNavigationButton", "until Yes btn short 30000", "show", "back", "wait 500", "show"
             }).ToArray());
 
             var shows = Regex.Split(output, "(?=page: )");
@@ -61,7 +63,7 @@ namespace Tests
         [Fact]
         public void AppBarItemTappedByItsNameOpensItsPage()
         {
-            var output = ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "until Menu item signin", "tap SettingsAppBarMenuItem", "until Settings 5000", "show" });
+            var output = ServersTests.Run("CydeNo.App", new[] { "until DisagreeButton 30000", "tap DisagreeButton", "until Menu item signin", "tap SettingsAppBarMenuItem", "until Settings 30000", "show" });
 
             Assert.Contains("page: CydeNo.UIProcess.Settings", output);
         }

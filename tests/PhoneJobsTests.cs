@@ -47,7 +47,6 @@ namespace Tests
             settings["online"] = false;
             var host = new ProgramHost();
             host.Start(launchAddress);
-            host.Execute("wait 2000");
             return host;
         }
 
@@ -56,9 +55,12 @@ namespace Tests
         public void SupportOfflineAsksToGoOnlineThenOpensTheBrowser()
         {
             var host = StartDrive();
+            host.Execute("until AboutTile 30000");
             host.Execute("tap AboutTile");
+            host.Execute("until SupportListItem 30000");
 
             var asked = host.Execute("tap SupportListItem");
+            host.Execute("until FirstButton 30000");
             var page = host.Execute("show");
             var opened = host.Execute("tap FirstButton") + host.Execute("wait 1000");
 
@@ -73,11 +75,13 @@ namespace Tests
         public void DriveToLinkThenLongPressOnStartStartsTheSimulatedDrive()
         {
             var host = StartDrive("ms-drive-to:?destination.latitude=52.5163&destination.longitude=13.3777&destination.name=Brandenburg Gate");
+            host.Execute("until PanelStartNavigationButton 30000");
             Assert.Equal("Drive.Pages.RoutePlannerPage", host.CurrentPage.GetType().FullName);
 
             var held = host.Execute("hold PanelStartNavigationButton 3500");
+            host.Execute("until Voice later btn 30000");
             host.Execute("tap Voice later btn");
-            host.Execute("wait 1000");
+            host.Execute("until NavigationPage 30000");
 
             Assert.True(!held.Contains("error"), held + host.Execute("show"));
             Assert.Equal("Drive.Pages.NavigationPage", host.CurrentPage.GetType().FullName);
@@ -104,9 +108,9 @@ namespace Tests
                 "<stateCode /><district /><city /><township /><postCode /><streetName /><houseNumber /><county /></address></destination></recentdestinations>");
             var host = StartDrive();
             host.Execute("nav /Pages/RecentsPage.xaml");
-            host.Execute("wait 500");
+            host.Execute("until Brandenburg Gate 30000");
 
-            var menu = host.Execute("hold Brandenburg Gate") + host.Execute("show");
+            var menu = host.Execute("hold Brandenburg Gate") + host.Execute("until pin to start 30000") + host.Execute("show");
             var pinned = host.Execute("tap pin to start");
 
             Assert.True(menu.Contains("text: pin to start"), menu);
@@ -121,6 +125,7 @@ namespace Tests
         {
             var host = StartDrive();
             host.Execute("nav /Pages/MapOptions/TrafficFlowsSettingsPage.xaml");
+            host.Execute("until 15 30000");
 
             var picked = host.Execute("tap 15");
 
