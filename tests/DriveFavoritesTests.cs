@@ -14,9 +14,9 @@ namespace Tests
             // Signed in, the saved spot reaches the server, so its delete is answered only after the server's reply.
             var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SignUp, new[]
             {
-                "tap StartNowButton", "wait 1000", "tap LeftButton", "tap LeftButton", "until NavigationPage", "wait 500",
-                "tap SaveLocationTile", "until Alexanderplatz 7 was saved 10000", "wait 4000", "tap FavoritesTile", "wait 1000",
-                "hold Alexanderplatz 7 1000", "tap delete", "wait 300", "tap Yes btn short", "wait 1500", "show"
+                "tap StartNowButton", "until skip 30000", "tap LeftButton", "until download maps 30000", "tap LeftButton", "until NavigationPage",
+                "tap SaveLocationTile", "until Alexanderplatz 7 was saved 10000", "wait 4000", "tap FavoritesTile", "until Alexanderplatz 7 30000",
+                "hold Alexanderplatz 7 1000", "until delete 30000", "tap delete", "until Yes btn short 30000", "tap Yes btn short", "until no favorites 30000", "show"
             }));
 
             var shows = Regex.Split(output, "(?=page: )");

@@ -32,6 +32,7 @@ namespace Tests
         [Fact]
         public void HelicopterViewShowsTheTrafficAroundThePosition()
         {
+            // The map's move to the position shows no element: a wait before reading the map.
             Run("tap HelicopterViewImageButton", "wait 1000");
 
             var map = Find<Drive.Controls.RichMap>(host.CurrentPage, "RichMapControl");
@@ -42,14 +43,14 @@ namespace Tests
         [Fact]
         public void SpeedLimitOffsetIsKeptFromTheSlider()
         {
-            Run("tap SettingsTile", "wait 800", "tap SpeedLimitItem", "wait 800");
+            Run("tap SettingsTile", "until SpeedLimitItem 30000", "tap SpeedLimitItem", "until 0 Unit milesperhour 30000");
             Assert.Contains("text: 0 Unit milesperhour", Run("show"));
 
             // A drag sets the slider's value from the finger's position.
             UiThread.Default.Invoke(() => Find<Drive.Controls.Slider>(host.CurrentPage, "LowSpeedSlider").Value = 10);
-            Assert.Contains("text: 10 Unit milesperhour", Run("show"));
+            Assert.Contains("text: 10 Unit milesperhour", Run("until 10 Unit milesperhour 30000", "show"));
 
-            Run("back", "wait 500", "tap SpeedLimitItem", "wait 800");
+            Run("back", "until SpeedLimitItem 30000", "tap SpeedLimitItem", "until 10 Unit milesperhour 30000");
             Assert.Contains("text: 10 Unit milesperhour", Run("show"));
         }
     }

@@ -28,10 +28,10 @@ namespace Tests
             // The settings stay loaded in the process: first use only if no other run went through it, and the
             // commute's first steps only if no earlier run had a SIM that offers the commute.
             if (Host.CurrentPage.GetType().Name == "HereSignInPage")
-                foreach (var command in new[] { "tap DisagreeButton", "tap LeftButton", "tap LeftButton", "wait 1500" })
+                foreach (var command in new[] { "tap DisagreeButton", "until skip 30000", "tap LeftButton", "until download maps 30000", "tap LeftButton" })
                     Host.Execute(command);
             if (Host.CurrentPage.GetType().Name == "MyRouteIntroPage")
-                foreach (var command in new[] { "tap NextButton", "tap FinishButton", "wait 1000" })
+                foreach (var command in new[] { "tap NextButton", "until FinishButton 30000", "tap FinishButton", "until NavigationPage 30000" })
                     Host.Execute(command);
         }
 
@@ -54,7 +54,9 @@ namespace Tests
         protected DriveFromTheMapPage(DriveJobsFixture fixture)
         {
             host = fixture.Host;
-            Run("nav /Pages/NavigationPage.xaml", "wait 500");
+            // The map page clears the back stack 100 ms after it shows (a timer that no element shows); a page opened
+            // before that would be taken off the back stack with it (a commute being edited ends its editing).
+            Run("nav /Pages/NavigationPage.xaml", "until NavigationPage 30000", "wait 500");
         }
 
         /// <summary>Runs the commands; none may fail.</summary>
@@ -83,16 +85,18 @@ namespace Tests
         [Fact]
         public void CarPageShowsWhereTheCarIsAndOpensItsDetails()
         {
-            Run("tap MyCarLocationTile", "wait 500", "tap OkButton", "wait 1500");
+            // The car page opens only with a position fix, which the receiver reports a second after the map page starts
+            // positioning; no element shows it.
+            Run("wait 3000", "tap MyCarLocationTile", "until OkButton 30000", "tap OkButton", "until Alexanderplatz 7, 10178 Berlin, Country deu 30000");
 
             Assert.Equal("Drive.Pages.MyCarLocationPage", Page);
             Assert.Contains("text: Alexanderplatz 7, 10178 Berlin", Run("show"));
-            Run("tap DetailsItem", "wait 500");
+            Run("tap DetailsItem", "until MyCarLocationDetailsPage 30000");
             Assert.Equal("Drive.Pages.MyCarLocationDetailsPage", Page);
 
             // Back closes the drawer the tap opened, then leaves the car page for the map: the note before
             // it is gone from the back stack.
-            Run("back", "wait 500", "back", "back", "wait 500");
+            Run("back", "until MyCarLocationPage 30000", "back", "back", "until NavigationPage 30000");
             Assert.Equal("Drive.Pages.NavigationPage", Page);
         }
 
@@ -100,7 +104,7 @@ namespace Tests
         public void DriveToAfterAResumePreviewsItsDestination()
         {
             Run("deactivate", "activate", "wait 300",
-                Launch("ms-drive-to:?destination.latitude=52.5163&destination.longitude=13.3777&destination.name=Brandenburg Gate"), "wait 2000");
+                Launch("ms-drive-to:?destination.latitude=52.5163&destination.longitude=13.3777&destination.name=Brandenburg Gate"), "until Brandenburg Gate 30000");
 
             Assert.Equal("Drive.Pages.RoutePlannerPage", Page);
             Assert.Contains("text: Brandenburg Gate", Run("show"));
@@ -109,7 +113,7 @@ namespace Tests
         [Fact]
         public void AppToAppLinkAsThePhoneHandsItOverOpensThePreview()
         {
-            Run(Launch("guidance-drive://v2.0/navigate/destination/?latlon=52.5219,13.4132&title=Alexanderplatz"), "wait 2000");
+            Run(Launch("guidance-drive://v2.0/navigate/destination/?latlon=52.5219,13.4132&title=Alexanderplatz"), "until RoutePlannerPage 30000");
 
             Assert.Equal("Drive.Pages.RoutePlannerPage", Page);
             Assert.Contains("text: Alexanderplatz", Run("show"));
@@ -137,11 +141,12 @@ namespace Tests
         [Fact]
         public void CommuteIsCreatedRenamedAndStartedFromTheList()
         {
-            Run("tap MyRouteTile", "wait 1500", "tap My commute button 1", "wait 1500", "tap ToButton", "wait 1000", "tap SearchItem", "wait 800",
-                "type SearchField Brandenburg", "key SearchField Enter", "wait 2000", "tap FirstButton", "wait 2000", "tap SelectDestinationButton", "wait 1500",
-                "type NameTextBox Office", "tap OkButton", "wait 1500", "tap SaveButton", "wait 3000");
+            Run("tap MyRouteTile", "until My commute button 1 30000", "tap My commute button 1", "until ToButton 30000", "tap ToButton", "until SearchItem 30000",
+                "tap SearchItem", "until SearchField 30000", "type SearchField Brandenburg", "key SearchField Enter", "until FirstButton 30000", "tap FirstButton",
+                "until My commute selec 30000", "tap SelectDestinationButton", "until NameTextBox 30000",
+                "type NameTextBox Office", "tap OkButton", "until SaveButton 30000", "tap SaveButton", "until HereSignInPage 30000");
             // Not signed in: the sign-in page is offered, then the commute's pin to start.
-            Run("tap CancelButton", "wait 1000", "back", "wait 1000");
+            Run("tap CancelButton", "until pin to start 30000", "back", "until Alexanderplatz 7 - Office 30000");
             Assert.Equal("Drive.Pages.CommuteListPage", Page);
             Assert.Contains("text: Alexanderplatz 7 - Office", Run("show"));
 
@@ -151,27 +156,29 @@ namespace Tests
                 var row = Tree(host.CurrentPage).OfType<Drive.Controls.CommuteListBoxItem>().First();
                 PhoneHost.Tap((UIElement)Microsoft.Phone.Controls.ContextMenuService.GetContextMenu(row).Items[0]);
             });
-            Run("wait 1500", "tap ToButton", "wait 1500", "type NameTextBox Work", "tap OkButton", "wait 1500", "tap SaveButton", "wait 3000");
-            // Back from the sign-in page offered leads to the map; the list shows the commute in its direction.
-            Run("back", "wait 1000");
+            Run("until ToButton 30000", "tap ToButton", "until NameTextBox 30000", "type NameTextBox Work", "tap OkButton", "until SaveButton 30000", "tap SaveButton",
+                "until HereSignInPage 30000");
+            // Back from the sign-in page offered leads to the map; the list shows the commute in its direction (opened once
+            // the map page has cleared the back stack, see the constructor).
+            Run("back", "until NavigationPage 30000", "wait 500");
             Assert.Equal("Drive.Pages.NavigationPage", Page);
-            Run("nav /Pages/CommuteListPage.xaml", "wait 1500");
+            Run("nav /Pages/CommuteListPage.xaml", "until Alexanderplatz 7 - Work 30000");
             Assert.Equal("Drive.Pages.CommuteListPage", Page);
             Assert.Contains("text: Alexanderplatz 7 - Work", Run("show"));
 
-            Run("tap StartIconButton", "wait 1500");
+            Run("tap StartIconButton", "until StopMyRouteAssistanceButton 30000");
             Assert.Equal("Drive.Pages.NavigationPage", Page);
             Assert.Contains("named: StopMyRouteAssistanceButton", Run("show"));
-            Run("tap StopMyRouteAssistanceButton", "wait 300", "tap FirstButton", "wait 500");
+            Run("tap StopMyRouteAssistanceButton", "until FirstButton 30000", "tap FirstButton", "wait 500");
         }
 
         [Fact]
         public void TrafficFlowsSwitchStoresTheTrafficSetting()
         {
-            Run("tap SettingsTile", "wait 800", "tap MapOptionsItem", "wait 800");
+            Run("tap SettingsTile", "until MapOptionsItem 30000", "tap MapOptionsItem", "until Map settings traffic flows status on 30000");
             Assert.Contains("text: Map settings traffic flows status on", Run("show"));
 
-            Run("tap TrafficFlowsItem", "wait 800", "tap Switch", "back", "wait 500");
+            Run("tap TrafficFlowsItem", "until Switch 30000", "tap Switch", "back", "until Map settings traffic flows status off 30000");
 
             Assert.Contains("text: Map settings traffic flows status off", Run("show"));
         }
@@ -179,7 +186,7 @@ namespace Tests
         [Fact]
         public void SpeedLimitSettingsShowTheirOffsets()
         {
-            Run("tap SettingsTile", "wait 800", "tap SpeedLimitItem", "wait 800");
+            Run("tap SettingsTile", "until SpeedLimitItem 30000", "tap SpeedLimitItem", "until LowSpeedSlider 30000");
 
             Assert.Equal("Drive.Pages.SpeedLimitSettingsPage", Page);
             Assert.Contains("named: LowSpeedSlider", Run("show"));
@@ -188,8 +195,8 @@ namespace Tests
         [Fact]
         public void ShortestRouteIsChosenOnTheOptimisationPage()
         {
-            Run("tap SettingsTile", "wait 800", "tap RouteSettingsItem", "wait 800", "tap OptimizationListItem", "wait 800",
-                "tap ShortestItem", "wait 800");
+            Run("tap SettingsTile", "until RouteSettingsItem 30000", "tap RouteSettingsItem", "until OptimizationListItem 30000", "tap OptimizationListItem",
+                "until ShortestItem 30000", "tap ShortestItem", "until Route settings shorter 30000");
 
             Assert.Equal("Drive.Pages.RouteSettingsPage", Page);
             Assert.Contains("text: Route settings shorter", Run("show"));
@@ -198,7 +205,7 @@ namespace Tests
         [Fact]
         public void DiskFullPageSaysWhy()
         {
-            Run("nav /Pages/DiskFullErrorPage.xaml", "wait 500");
+            Run("nav /Pages/DiskFullErrorPage.xaml", "until Wp7 maploader not enough disk space txt 30000");
 
             Assert.Contains("text: Wp7 maploader not enough disk space txt", Run("show"));
         }

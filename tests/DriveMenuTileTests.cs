@@ -12,13 +12,18 @@ namespace Tests
         [Fact]
         public void CommuteTileShowsItsTitleThenTheCommuteAndOpensTheCommutes()
         {
+            // The map page clears the back stack 100 ms after it shows (a timer that no element shows): the wait after it
+            // keeps the commute being made on the back stack. The traffic update's time on the tile comes a moment after
+            // the tile's time, in a text with the clock time that no until can name: the wait before the second show.
             var output = Run(null, new[]
             {
-                "tap DisagreeButton", "tap LeftButton", "tap LeftButton", "wait 1500", "tap NextButton", "tap FinishButton", "wait 1500", "show",
-                "tap my commute", "wait 1500", "tap My commute button 1", "wait 1500", "tap ToButton", "wait 1000", "tap SearchItem", "wait 800",
-                "type SearchField Brandenburg", "key SearchField Enter", "wait 2000", "tap SelectDestinationButton", "wait 1500",
-                "type NameTextBox Office", "tap OkButton", "wait 1500", "tap SaveButton", "wait 3000",
-                "nav /Pages/NavigationPage.xaml", "until Unit minute", "wait 500", "show", "tap my commute", "wait 1500", "show"
+                "until DisagreeButton 30000", "tap DisagreeButton", "until skip 30000", "tap LeftButton", "until download maps 30000", "tap LeftButton",
+                "until MyRouteIntroPage 30000", "tap NextButton", "until FinishButton 30000", "tap FinishButton", "until NavigationPage 30000", "wait 500", "show",
+                "tap my commute", "until My commute button 1 30000", "tap My commute button 1", "until ToButton 30000", "tap ToButton", "until SearchItem 30000",
+                "tap SearchItem", "until SearchField 30000", "type SearchField Brandenburg", "key SearchField Enter", "until My commute selec 30000",
+                "tap SelectDestinationButton", "until NameTextBox 30000", "type NameTextBox Office", "tap OkButton", "until SaveButton 30000", "tap SaveButton",
+                "until HereSignInPage 30000", "nav /Pages/NavigationPage.xaml", "until Unit minute", "wait 500", "show", "tap my commute",
+                "until CommuteListPage 30000", "show"
             }, sim: CommuteSyncTests.Sim);
             var shown = output.Split("page: ");
 

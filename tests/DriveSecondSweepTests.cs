@@ -18,7 +18,7 @@ namespace Tests
         [Fact]
         public void AboutShowsTheMapVersion()
         {
-            Run("tap AboutTile", "wait 800");
+            Run("tap AboutTile", "until " + string.Format(StringResources.MAP_DATA_VERSION_TEMPLATE, "places-12") + " 30000");
 
             Assert.Contains("text: " + string.Format(StringResources.MAP_DATA_VERSION_TEMPLATE, "places-12"), Run("show"));
         }
@@ -27,7 +27,8 @@ namespace Tests
         [Fact]
         public void ImprovementProgramPageShowsItsTexts()
         {
-            Run("tap AboutTile", "wait 800", "tap ImprovementListItem", "wait 800");
+            Run("tap AboutTile", "until ImprovementListItem 30000", "tap ImprovementListItem",
+                "until " + StringResources.wplegal_about_improvement_program_participation_header + " 30000");
             var page = Run("show");
             Run("back", "wait 500");
 
@@ -39,9 +40,9 @@ namespace Tests
         [Fact]
         public void PowerSavingAndOnlinePagesExplainTheirSwitch()
         {
-            Run("tap SettingsTile", "wait 800", "tap GPSPowerSavingItem", "wait 800");
+            Run("tap SettingsTile", "until GPSPowerSavingItem 30000", "tap GPSPowerSavingItem", "until " + StringResources.wp7_drive_GPS_power_saving_text1 + " 30000");
             var saving = Run("show");
-            Run("nav /Pages/NavigationPage.xaml", "wait 500", "tap ConnectionTile", "wait 800");
+            Run("nav /Pages/NavigationPage.xaml", "until NavigationPage 30000", "tap ConnectionTile", "until " + StringResources.WP_Drive_online_connection_Description + " 30000");
             var online = Run("show");
 
             Assert.Contains("text: " + StringResources.wp7_drive_GPS_power_saving_text1, saving);
@@ -52,7 +53,8 @@ namespace Tests
         [Fact]
         public void PrivacyPolicyIsOpenedByItsLinkText()
         {
-            Run("tap AboutTile", "wait 800", "tap TermsListItem", "wait 800", "tap PrivacyListItem", "wait 800");
+            Run("tap AboutTile", "until TermsListItem 30000", "tap TermsListItem", "until PrivacyListItem 30000", "tap PrivacyListItem",
+                "until " + StringResources.wplegal_about_privacy_info + " 30000");
             var page = Run("show");
             var opened = Run("tap " + StringResources.wplegal_nokia_privacy_policy, "wait 300");
 
@@ -66,8 +68,9 @@ namespace Tests
         {
             // Outside guidance: an earlier program in this process may have left its drive mode on guidance.
             System.Windows.UiThread.Default.Invoke(() => Drive.Model.ApplicationModel.Instance.CurrentDriveMode = Drive.Model.ApplicationModel.DriveMode.Assistance);
-            Run("hold DistancePanel", "wait 800");
+            Run("hold DistancePanel", "until " + StringResources.WP_Drive_Dashboard_Setup_Title_1 + " 30000");
             var shown = Run("show");
+            // Closed, the reset shows nothing new: a wait before the show that must not find it.
             Run("tap ResetButton", "wait 800");
 
             Assert.Contains("text: " + StringResources.WP_Drive_Dashboard_Setup_Title_1, shown);

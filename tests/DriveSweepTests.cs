@@ -18,9 +18,10 @@ namespace Tests
         [Fact]
         public void AdvancedDashboardSpeedAlertIsPickedByItsText()
         {
-            Run("hold SpeedPanel", "wait 500", "tap Speed alerts off", "wait 1000", "tap SettingsTile", "wait 800");
+            // The options close 500 ms after a pick (a timer; closed, they show nothing new): the waits after the picks.
+            Run("hold SpeedPanel", "until Speed alerts off 30000", "tap Speed alerts off", "wait 1000", "tap SettingsTile", "until Speed limit alert off subitem 30000");
             var settings = Run("show");
-            Run("back", "wait 500", "hold SpeedPanel", "wait 500", "tap Speed alerts on", "wait 1000");
+            Run("back", "until NavigationPage 30000", "hold SpeedPanel", "until Speed alerts on 30000", "tap Speed alerts on", "wait 1000");
 
             Assert.Contains("text: Speed limit alert off subitem", settings);
         }
@@ -29,7 +30,7 @@ namespace Tests
         [Fact]
         public void TermsPageOpensPrivacyByItsRow()
         {
-            Run("tap AboutTile", "wait 800", "tap TermsListItem", "wait 800", "tap Wplegal about privacy", "wait 800");
+            Run("tap AboutTile", "until TermsListItem 30000", "tap TermsListItem", "until Wplegal about privacy 30000", "tap Wplegal about privacy", "until PrivacyPage 30000");
 
             Assert.Equal("Drive.Pages.PrivacyPage", host.CurrentPage.GetType().FullName);
         }

@@ -29,8 +29,8 @@ namespace Tests
 
             var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(ServersTests.MapsSignedUp, new[]
                 {
-                    "nav /PlaceDetails?placeId=2", "until Place pivot photos addyourown", "wait 1000", "tap Place pivot photos addyourown",
-                    "until ConfirmPhotoUploadPage", "wait 1000", "show", "tap ok", "until PlaceDetails", "wait 1000", "show"
+                    "nav /PlaceDetails?placeId=2", "until Place pivot photos addyourown", "tap Place pivot photos addyourown",
+                    "until ConfirmPhotoUploadPage", "until ok 30000", "show", "tap ok", "until PlaceDetails", "until ImageSource 30000", "show"
                 }), folder: folder);
 
             var shows = Regex.Split(output, "(?=page: )");
@@ -48,10 +48,12 @@ namespace Tests
         {
             var (folder, picture) = PhoneWithAPicture();
 
+            // The car page opens only with a position fix, which the receiver reports a second after the map page starts
+            // positioning; no element shows it.
             var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[]
             {
-                "tap MyCarLocationTile", "wait 500", "tap OkButton", "wait 1500", "tap DetailsItem", "wait 500",
-                "tap tap to take a photo", "wait 1000", "show"
+                "wait 3000", "tap MyCarLocationTile", "until OkButton 30000", "tap OkButton", "until DetailsItem 30000", "tap DetailsItem",
+                "until tap to take a photo 30000", "tap tap to take a photo", "until delete photo 30000", "show"
             }), folder: folder);
 
             Assert.Contains("task: CameraCaptureTask", output);

@@ -34,6 +34,7 @@ namespace Tests
         {
             var fastest = Route();
             host.Execute("nav /Pages/RouteOptimizationPage.xaml");
+            host.Execute("until ShortestItem 30000");
             host.Execute("tap ShortestItem");
             try
             {
@@ -45,6 +46,7 @@ namespace Tests
             finally
             {
                 host.Execute("nav /Pages/RouteOptimizationPage.xaml");
+                host.Execute("until FastestItem 30000");
                 host.Execute("tap FastestItem");
             }
         }
