@@ -196,8 +196,6 @@ namespace Tests
         {
             var output = AnalyticsRun.Run(null, ServersTests.SkipFirstUse.Concat(new[]
             {
-                // The map page clears the back stack 100 ms after it shows (no element tells): a page opened before has no page to go back to.
-                "wait 500",
                 "tap FeedbackTile", "until SendButton 30000", "tap SendButton", "tap HorizontalTrackOverlay", "type CommentsTextBox The voice is too quiet.",
                 "tap SendButton", "until NavigationPage 30000", "tap FeedbackTile", "wait 500", "show"
             }).ToArray());

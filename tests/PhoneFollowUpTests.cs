@@ -29,8 +29,6 @@ namespace Tests
         {
             var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[]
             {
-                // The map page clears the back stack 100 ms after it shows (no element tells): a page opened before has no page to go back to.
-                "wait 500",
                 "tap ConnectionTile", "until OnlineConnectionItem 30000", "tap OnlineConnectionItem", "back", "until SignInTile 30000",
                 "tap SignInTile", "until Wp8 drive sign in go online 30000", "show", "tap No btn short", "wait 500", "show",
                 "tap SignInTile", "until Online chkbox stay online 30000", "tap Online chkbox stay online", "tap Yes btn short", "until HereSignInPage 30000", "show",
@@ -52,8 +50,6 @@ namespace Tests
             const string Map = "touch MapUIElementEventProvider ";
             var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[]
             {
-                // The drawer opens a moment after the map page shows (no element tells): the first pan has to find it open.
-                "wait 500",
                 Map + "Down 200,500", Map + "Move 230,530", Map + "Up 230,530", "wait 500",
                 Map + "Down 200,500", Map + "Move 260,560", Map + "Up 260,560", "wait 500",
                 Map + "Down 240,600", Map + "Move 241,600", "wait 2500", Map + "Up 241,600", "until Alexanderplatz 7 30000", "show"

@@ -20,8 +20,6 @@ namespace Tests
             var folder = Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
             ServersTests.Run(null, ServersTests.SkipFirstUse.Concat(new[]
             {
-                // The map page clears the back stack 100 ms after it shows (no element tells): a page opened before has no page to go back to.
-                "wait 500",
                 "tap FeedbackTile", "until HorizontalTrackOverlay 30000", "touch HorizontalTrackOverlay Down 437,10", "touch HorizontalTrackOverlay Up 437,10", "back", "wait 300"
             }).ToArray(), folder: folder);
 
