@@ -16,7 +16,7 @@ namespace Tests
         /// <summary>Starts the app, goes past first use, runs the commands and answers what the start program printed.</summary>
         internal static string Run(params string[] commands)
         {
-            return ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "wait 500" }.Concat(commands).ToArray());
+            return ServersTests.Run("CydeNo.App", new[] { "until DisagreeButton 30000", "tap DisagreeButton", "until Main 30000" }.Concat(commands).ToArray());
         }
 
         internal static string Link(string link)
@@ -27,7 +27,7 @@ namespace Tests
         [Fact]
         public void PlaceLinkByPositionShowsThePlacePageWithItsAddressAndFavouriteState()
         {
-            var shown = Run(Link("places://v2.0/show/details/?latlon=52.516275,13.377704&title=Gate"), "wait 1500", "show");
+            var shown = Run(Link("places://v2.0/show/details/?latlon=52.516275,13.377704&title=Gate"), "until Brandenburg Gate 30000", "show");
 
             Assert.DoesNotContain("error", shown);
             Assert.Contains("page: CydeNo.UIProcess.PlaceDetails", shown);
@@ -39,7 +39,7 @@ namespace Tests
         [Fact]
         public void SearchLinkListsTheMatchesByTitle()
         {
-            var shown = Run(Link("explore-maps://v2.0/search/places/?term=brandenburg&latlon=52.52,13.40"), "wait 1500", "show");
+            var shown = Run(Link("explore-maps://v2.0/search/places/?term=brandenburg&latlon=52.52,13.40"), "until Brandenburg Gate 30000", "show");
 
             Assert.DoesNotContain("error", shown);
             Assert.Contains("page: CydeNo.UIProcess.Search", shown);
@@ -50,7 +50,7 @@ namespace Tests
         [Fact]
         public void DirectionsLinkPlansTheRoute()
         {
-            var shown = Run(Link("directions://v2.0/route/destination/?latlon=52.516275,13.377704&mode=car"), "wait 2000", "show");
+            var shown = Run(Link("directions://v2.0/route/destination/?latlon=52.516275,13.377704&mode=car"), "until Pariser Platz 1, 10117 Berlin 30000", "wait 2000", "show");
 
             Assert.DoesNotContain("xception", shown);
             Assert.Contains("page: CydeNo.UIProcess.Directions", shown);

@@ -26,14 +26,14 @@ namespace Tests
         /// </summary>
         private static string Run(params string[] commands)
         {
-            return ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "wait 500" }.Concat(commands).ToArray());
+            return ServersTests.Run("CydeNo.App", new[] { "until DisagreeButton 30000", "tap DisagreeButton", "until Main 30000" }.Concat(commands).ToArray());
         }
 
         [Fact]
         public void CollectionsPageShowsItsStateAndTheNamePageKeepsAnEmptyName()
         {
-            var output = Run("nav /CydeNo;component/UIProcess/CollectionsPage.xaml", "wait 1500", "show",
-                "nav /CydeNo;component/UIProcess/EditCollectionPage.xaml", "wait 1000", "key EditBox Enter", "wait 500", "show");
+            var output = Run("nav /CydeNo;component/UIProcess/CollectionsPage.xaml", "until EmptyStatePanel 30000", "show",
+                "nav /CydeNo;component/UIProcess/EditCollectionPage.xaml", "until EditBox 30000", "key EditBox Enter", "wait 500", "show");
 
             var shows = Regex.Split(output, "(?=page: )");
             Assert.DoesNotContain("error", output);
@@ -46,8 +46,8 @@ namespace Tests
         [Fact]
         public void SettingsAndMapOptionsOpenByTheirAddresses()
         {
-            var output = Run("nav /CydeNo;component/UIProcess/SettingsPage.xaml?i=1", "wait 500", "show",
-                "nav /CydeNo.OneWorld;component/Pages/MapOptionsPage.xaml", "wait 500", "show");
+            var output = Run("nav /CydeNo;component/UIProcess/SettingsPage.xaml?i=1", "until AutoSyncSwitch 30000", "show",
+                "nav /CydeNo.OneWorld;component/Pages/MapOptionsPage.xaml", "until MapOptionsPage 30000", "show");
 
             var shows = Regex.Split(output, "(?=page: )");
             Assert.DoesNotContain("error", output);
@@ -64,9 +64,10 @@ namespace Tests
         [Fact]
         public void DirectionsHandTheCarRouteToTheDriveAppAndWalkGuidanceShowsTheManeuver()
         {
-            var output = Run(Link("directions://v2.0/route/destination/?latlon=52.521918,13.413215&mode=car"), "wait 3000", "show",
+            var maneuver = string.Format(CydeNo.i18n.LocalizedResourceStrings.GUIDANCE_MANEUVER_ACTION_DISTANCE, CydeNo.i18n.AppResources.ResourceManager.GetString("DIRECTIONS_MANEUVER_END_TEMPLATE"), "96 yd");
+            var output = Run(Link("directions://v2.0/route/destination/?latlon=52.521918,13.413215&mode=car"), "until Alexanderplatz 30000", "show",
                 "tap StartNavigationButton", "wait 1000",
-                Link("guidance-walk://v2.0/navigate/destination/?latlon=52.5205,13.4010&title=Cafe"), "wait 3000", "show");
+                Link("guidance-walk://v2.0/navigate/destination/?latlon=52.5205,13.4010&title=Cafe"), "until " + maneuver + " 30000", "show");
 
             var shows = Regex.Split(output, "(?=page: )");
             Assert.Contains("page: CydeNo.UIProcess.Directions", shows[1]);

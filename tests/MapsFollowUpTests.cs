@@ -18,18 +18,18 @@ namespace Tests
         /// </summary>
         private static string Run(params string[] commands)
         {
-            return ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "wait 500" }.Concat(commands).ToArray());
+            return ServersTests.Run("CydeNo.App", new[] { "until DisagreeButton 30000", "tap DisagreeButton", "until Main 30000" }.Concat(commands).ToArray());
         }
 
         [Fact]
         public void BuildingLinkMapOptionsTapAndCollectionsPick()
         {
-            var output = Run("nav /PlaceDetails?placeBid=berlin-example-hall", "wait 3000", "show",
-                "nav /CydeNo.OneWorld;component/Pages/MapOptionsPage.xaml", "wait 500", "tap TrafficRadioButton", "wait 500", "show",
-                "nav /PlaceDetails?placeLat=52.5163&placeLon=13.3777&placeTitle=Gate", "wait 3000", "tap CollectionsButton", "wait 2000",
-                "tap Menu item add", "wait 1000", "type EditBox Trips", "tap Menu item save", "wait 2000",
-                "tap Menu item add", "wait 1000", "type EditBox Food", "tap Menu item save", "wait 2000", "show",
-                "tap Trips", "tap Menu item save", "wait 2000", "show");
+            var output = Run("nav /PlaceDetails?placeBid=berlin-example-hall", "until Example Hall 30000", "show",
+                "nav /CydeNo.OneWorld;component/Pages/MapOptionsPage.xaml", "until TrafficRadioButton 30000", "tap TrafficRadioButton", "wait 500", "show",
+                "nav /PlaceDetails?placeLat=52.5163&placeLon=13.3777&placeTitle=Gate", "until Brandenburg Gate 30000", "tap CollectionsButton", "until Menu item add 30000",
+                "tap Menu item add", "until EditBox 30000", "type EditBox Trips", "tap Menu item save", "until CollectionsListPage 30000", "until Trips 30000",
+                "tap Menu item add", "until EditBox 30000", "type EditBox Food", "tap Menu item save", "until CollectionsListPage 30000", "until Food 30000", "show",
+                "tap Trips", "tap Menu item save", "until PlaceDetails 30000", "show");
 
             var shows = Regex.Split(output, "(?=page: )");
             Assert.Contains("page: CydeNo.UIProcess.PlaceDetails", shows[1]);

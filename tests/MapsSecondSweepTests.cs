@@ -13,7 +13,7 @@ namespace Tests
     {
         private static string Run(params string[] commands)
         {
-            return ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "until Main", "wait 1000" }.Concat(commands).ToArray());
+            return ServersTests.Run("CydeNo.App", new[] { "until DisagreeButton 30000", "tap DisagreeButton", "until Main", "wait 1000" }.Concat(commands).ToArray());
         }
 
         /// <summary>M 13: a long press opens a bubble with the address there; its tap opens the place.</summary>
@@ -21,7 +21,7 @@ namespace Tests
         public void LongPressOnTheMapShowsTheAddressThereAndItsTapOpensThePlace()
         {
             var output = Run("touch MapContainer Down 240,300", "wait 1000", "touch MapContainer Move 240,301", "touch MapContainer Up 240,301",
-                "wait 3000", "show", "tap Mitte", "until PlaceDetails", "wait 1000", "show");
+                "until Mitte 30000", "show", "tap Mitte", "until PlaceDetails", "show");
 
             var shows = Regex.Split(output, "(?=page: )");
             Assert.Contains("page: CydeNo.UIProcess.Main", shows[1]);
@@ -36,7 +36,7 @@ namespace Tests
         public void WalkingRouteFromTheDirectionsPageIsGuidedToItsEnd()
         {
             var output = Run(MapsAppJobsTests.Link("directions://v2.0/route/destination/?latlon=52.5205,13.4010&mode=pedestrian"),
-                "until StartNavigationButton", "wait 2000", "tap StartNavigationButton", "until WalkGuidancePage", "wait 2000", "show");
+                "until StartNavigationButton", "until Alexanderplatz 7, 10178 Berlin 30000", "tap StartNavigationButton", "until WalkGuidancePage", "until Alexanderplatz 30000", "show");
 
             var arrival = CydeNo.i18n.AppResources.ResourceManager.GetString("DIRECTIONS_MANEUVER_END_TEMPLATE");
             Assert.DoesNotContain("Unhandled exception", output);
@@ -48,8 +48,8 @@ namespace Tests
         [Fact]
         public void MetricUnitsPickedInTheSettingsShowInWalkGuidance()
         {
-            var output = Run("tap Menu item settings", "until UnitsPicker", "tap UnitsPicker", "tap Setting units metric", "wait 500", "back", "wait 500",
-                MapsAppJobsTests.Link("guidance-walk://v2.0/navigate/destination/?latlon=52.5205,13.4010&title=Cafe"), "until WalkGuidancePage", "wait 2000", "show");
+            var output = Run("until Menu item settings 30000", "tap Menu item settings", "until UnitsPicker", "tap UnitsPicker", "until Setting units metric 30000", "tap Setting units metric", "wait 500", "back", "wait 500",
+                MapsAppJobsTests.Link("guidance-walk://v2.0/navigate/destination/?latlon=52.5205,13.4010&title=Cafe"), "until WalkGuidancePage", "until Alexanderplatz 30000", "show");
 
             var arrival = CydeNo.i18n.AppResources.ResourceManager.GetString("DIRECTIONS_MANEUVER_END_TEMPLATE");
             Assert.Contains("page: CydeNo.UIProcess.WalkGuidancePage", output);
@@ -60,7 +60,7 @@ namespace Tests
         [Fact]
         public void CategoryTileOnAFirstStartExploresItsCategoryOnceFirstUseIsDone()
         {
-            var output = ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "until Nearby", "wait 2000", "show" }, "/Nearby?categoryId=transport");
+            var output = ServersTests.Run("CydeNo.App", new[] { "until DisagreeButton 30000", "tap DisagreeButton", "until Nearby", "until Berlin Central Station 30000", "show" }, "/Nearby?categoryId=transport");
 
             Assert.Contains("page: CydeNo.UIProcess.Nearby", output);
             Assert.Contains("text: Berlin Central Station", output);

@@ -16,7 +16,7 @@ namespace Tests
         [Fact]
         public void PlaceLinkOnAFirstStartShowsThePlaceOnceFirstUseIsDone()
         {
-            var shown = ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "until PlaceDetails", "wait 1000", "show" },
+            var shown = ServersTests.Run("CydeNo.App", new[] { "until DisagreeButton 30000", "tap DisagreeButton", "until PlaceDetails", "until Brandenburg Gate 30000", "show" },
                 "/Protocol?uriFragment=" + Uri.EscapeDataString(GateLink));
 
             Assert.Contains("page: CydeNo.UIProcess.PlaceDetails", shown);
@@ -28,16 +28,16 @@ namespace Tests
         {
             var commands = new[]
             {
-                "tap DisagreeButton", "until Menu item signin", "tap Menu item signin", "until CreateAccountButton", "tap CreateAccountButton",
-                "until SignUpUsingEmailButton", "tap SignUpUsingEmailButton", "type FirstNameTextBox Mia", "type LastNameTextBox Roe",
+                "until DisagreeButton 30000", "tap DisagreeButton", "until Menu item signin", "tap Menu item signin", "until CreateAccountButton", "tap CreateAccountButton",
+                "until SignUpUsingEmailButton", "tap SignUpUsingEmailButton", "until FirstNameTextBox 30000", "type FirstNameTextBox Mia", "type LastNameTextBox Roe",
                 "type EmailTextBox mia@mail.example", "type PasswordTextBox Secret-456", "tap NextButton", "until StartNowButton",
                 "tap StartNowButton", "until Menu item signout", "wait 4000", "tap Menu button collections", "until CollectionsPage", "tap Menu item add",
                 "until EditBox", "type EditBox Berlin trip", "tap Menu item save", "until CollectionsPage", "until Berlin trip", "back",
-                "until Menu item signout", MapsAppJobsTests.Link(GateLink), "until Menu item addfav", "tap Menu item addfav",
-                "until Menu item done", "tap Menu item done", "until Berlin trip", "wait 1000", "tap Berlin trip", "tap Menu item save",
+                "until Menu item signout", MapsAppJobsTests.Link(GateLink), "until Menu item addfav", "until Brandenburg Gate 30000", "tap Menu item addfav",
+                "until Menu item done", "tap Menu item done", "until Berlin trip", "tap Berlin trip", "tap Menu item save",
                 "until Menu item remfav", "show", "back", "until Menu button collections", "tap Menu button collections",
                 "until Berlin trip", "tap SyncItem", "wait 5000", "back", "until Menu item signout",
-                "tap Menu item signout", "until Menu item signin", "tap Menu button collections", "until CollectionsPage", "wait 1500", "show",
+                "tap Menu item signout", "until Menu item signin", "tap Menu button collections", "until CollectionsPage", "until EmptyStatePanel 30000", "show",
                 "back", "until Menu item signin", "tap Menu item signin", "until EmailPhoneTextBox",
                 "type EmailPhoneTextBox mia@mail.example", "type HintPasswordBox Secret-456", "tap SignInButton", "until Menu item signout",
                 "tap Menu button collections", "until Berlin trip", "show"

@@ -15,17 +15,17 @@ namespace Tests
     {
         private static string Run(params string[] commands)
         {
-            return ServersTests.Run("CydeNo.App", new[] { "tap DisagreeButton", "until Main", "wait 500" }.Concat(commands).ToArray());
+            return ServersTests.Run("CydeNo.App", new[] { "until DisagreeButton 30000", "tap DisagreeButton", "until Main", "wait 500" }.Concat(commands).ToArray());
         }
 
         [Fact]
         public void CollectionsPageRenamesAndDeletesACollectionFromItsMenu()
         {
-            var output = Run("tap Menu button collections", "until CollectionsPage", "wait 1000",
-                "tap Menu item add", "until EditBox", "type EditBox Trips", "tap Menu item save", "wait 2000",
-                "tap Menu item add", "until EditBox", "type EditBox Food", "tap Menu item save", "wait 2000",
-                "hold Trips", "tap rename", "until EditBox", "type EditBox Tours", "tap Menu item save", "wait 2000", "show",
-                "hold Tours", "tap delete", "wait 2000", "show");
+            var output = Run("until Menu button collections 30000", "tap Menu button collections", "until CollectionsPage", "until Menu item add 30000",
+                "tap Menu item add", "until EditBox", "type EditBox Trips", "tap Menu item save", "until CollectionsPage 30000", "until Trips 30000",
+                "tap Menu item add", "until EditBox", "type EditBox Food", "tap Menu item save", "until CollectionsPage 30000", "until Food 30000",
+                "hold Trips", "until rename 30000", "tap rename", "until EditBox", "type EditBox Tours", "tap Menu item save", "until CollectionsPage 30000", "until Tours 30000", "show",
+                "hold Tours", "until delete 30000", "tap delete", "wait 2000", "show");
 
             var shows = Regex.Split(output, "(?=page: )");
             Assert.Contains("page: CydeNo.UIProcess.CollectionsPage", shows[1]);
@@ -38,9 +38,9 @@ namespace Tests
         [Fact]
         public void NearbyExploresTheCategoriesItLists()
         {
-            var output = Run("wait 1500", MapsAppJobsTests.Link("explore-maps://v2.0/show/map/?latlon=52.52,13.39&zoom=12"), "wait 2000", "tap App bar places", "until Nearby", "wait 2000",
-                "tap FilterCategoryButton", "wait 500", "show", "tap Eat Drink", "wait 2000", "show",
-                "tap FilterCategoryButton", "wait 500", "back", "wait 500", "show", "tap FilterCategoryButton", "wait 500", "tap Transport", "until Berlin Central Station", "show");
+            var output = Run("wait 1500", MapsAppJobsTests.Link("explore-maps://v2.0/show/map/?latlon=52.52,13.39&zoom=12"), "wait 2000", "tap App bar places", "until Nearby", "until Alexanderplatz Cafe 30000",
+                "tap FilterCategoryButton", "until Transport 30000", "show", "tap Eat Drink", "until An offer for eat-drink nearby 30000", "show",
+                "tap FilterCategoryButton", "until Transport 30000", "back", "wait 500", "show", "tap FilterCategoryButton", "until Transport 30000", "tap Transport", "until Berlin Central Station", "show");
 
             var shows = Regex.Split(output, "(?=page: )");
             Assert.Contains("page: CydeNo.UIProcess.Nearby", shows[1]);
@@ -57,8 +57,8 @@ namespace Tests
         [Fact]
         public void ReviewPageSendsAReviewLongEnoughOnlyAndAsksToSignInFirst()
         {
-            var output = Run("nav /PlaceDetails?placeId=2", "until Place pivot reviews addyourown", "wait 1000", "tap Place pivot reviews addyourown",
-                "until HereLoginChoicePage", "back", "until AddReviewPage", "wait 500", "type ReviewTextBox ok", "tap send", "wait 500", "show",
+            var output = Run("nav /PlaceDetails?placeId=2", "until Place pivot reviews addyourown", "until Alexanderplatz Cafe 30000", "tap Place pivot reviews addyourown",
+                "until HereLoginChoicePage", "back", "until AddReviewPage", "until ReviewTextBox 30000", "type ReviewTextBox ok", "tap send", "wait 500", "show",
                 "tap Rating", "type ReviewTextBox Good coffee and a friendly place to sit by the square.", "tap send", "until HereLoginChoicePage", "show");
 
             var shows = Regex.Split(output, "(?=page: )");
@@ -70,8 +70,8 @@ namespace Tests
         [Fact]
         public void SharedPlaceIsALinkToItsPosition()
         {
-            var output = Run("nav /PlaceDetails?placeId=0", "until Menu item share", "wait 1000", "tap Menu item share", "until SharePage",
-                "tap Share type email", "wait 500");
+            var output = Run("nav /PlaceDetails?placeId=0", "until Menu item share", "until Brandenburg Gate 30000", "tap Menu item share", "until SharePage",
+                "until Share type email 30000", "tap Share type email", "wait 500");
 
             Assert.Contains("task: EmailComposeTask Subject=Brandenburg Gate", output);
             Assert.Contains("https://share.example/p/l/52.51628,13.3777/Brandenburg%20Gate", output);
@@ -81,7 +81,7 @@ namespace Tests
         public void DirectionsNameTheStartAndEndOfARouteBetweenPositions()
         {
             var output = Run(MapsAppJobsTests.Link("directions://v2.0/route/destination/?latlon=52.525084,13.369402&origin.latlon=52.521918,13.413215&mode=pedestrian"),
-                "until Directions", "wait 2500", "show");
+                "until Directions", "until Alexanderplatz 7, 10178 Berlin 30000", "until Europaplatz 1, 10557 Berlin 30000", "show");
 
             Assert.Contains("page: CydeNo.UIProcess.Directions", output);
             Assert.Contains("text: Alexanderplatz 7, 10178 Berlin", output);
@@ -92,7 +92,7 @@ namespace Tests
         public void WalkGuidanceTellsTheArrivalBeforeItsDistance()
         {
             var output = Run(MapsAppJobsTests.Link("guidance-walk://v2.0/navigate/destination/?latlon=52.5205,13.4010&title=Cafe"),
-                "until WalkGuidancePage", "wait 2000", "show");
+                "until WalkGuidancePage", "until Alexanderplatz 30000", "show");
 
             var arrival = CydeNo.i18n.AppResources.ResourceManager.GetString("DIRECTIONS_MANEUVER_END_TEMPLATE");
             Assert.NotNull(arrival);
