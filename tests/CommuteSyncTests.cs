@@ -16,14 +16,16 @@ namespace Tests
 
         internal static readonly string[] SignedInWithACommute = Concat(SignUp, new[]
         {
-            "tap StartNowButton", "wait 1500",
-            "tap LeftButton", "tap LeftButton", "wait 1500", "tap NextButton", "wait 1000", "tap FinishButton", "wait 1000",
-            "tap MyRouteTile", "wait 1500", "tap My commute button 1", "wait 1500", "tap ToButton", "wait 1000", "tap SearchItem", "wait 800",
-            "type SearchField Brandenburg", "key SearchField Enter", "wait 2000", "tap SelectDestinationButton", "wait 1500",
-            "type NameTextBox Office", "tap OkButton", "wait 1500", "tap SaveButton", "wait 3000",
+            "tap StartNowButton", "until skip 30000",
+            "tap LeftButton", "until download maps 30000", "tap LeftButton", "until NextButton 30000", "tap NextButton", "until FinishButton 30000", "tap FinishButton",
+            // The map page opens its menu with a one-second animation that no element shows: left before it ends, the commute made next does not start its assistance.
+            "until MyRouteTile 30000", "wait 1000",
+            "tap MyRouteTile", "until My commute button 1 30000", "tap My commute button 1", "until ToButton 30000", "tap ToButton", "until SearchItem 30000", "tap SearchItem",
+            "until SearchField 30000", "type SearchField Brandenburg", "key SearchField Enter", "until SelectDestinationButton 30000", "tap SelectDestinationButton",
+            "until NameTextBox 30000", "type NameTextBox Office", "tap OkButton", "until SaveButton 30000", "tap SaveButton", "wait 3000",
             // Stopping commute assistance lets the sync run again and runs it (MyRouteStorageService.AutomaticSync).
-            "nav /Pages/CommuteListPage.xaml", "wait 1500", "tap StartIconButton", "wait 1500",
-            "tap StopMyRouteAssistanceButton", "wait 300", "tap FirstButton", "wait 4000"
+            "nav /Pages/CommuteListPage.xaml", "until StartIconButton 30000", "tap StartIconButton", "until StopMyRouteAssistanceButton 30000",
+            "tap StopMyRouteAssistanceButton", "until FirstButton 30000", "tap FirstButton", "wait 4000"
         });
 
         private static string NewFolder() => Path.Combine(Path.GetTempPath(), "commute-sync-" + Guid.NewGuid().ToString("N"));
@@ -48,7 +50,8 @@ namespace Tests
             var folder = NewFolder();
             var output = Run(null, Concat(SignedInWithACommute, new[]
             {
-                "tap SettingsTile", "wait 800", "tap Edit history item", "wait 1000", "tap DeleteCommuteItem", "wait 500", "tap FirstButton", "wait 3000", "show"
+                "tap SettingsTile", "until Edit history item 30000", "tap Edit history item", "until DeleteCommuteItem 30000", "tap DeleteCommuteItem",
+                "until FirstButton 30000", "tap FirstButton", "wait 3000", "show"
             }), folder: folder, sim: Sim);
 
             var shows = Regex.Split(output, "(?=page: )");
@@ -68,7 +71,8 @@ namespace Tests
             // Started again, the servers are new ones that do not know the saved token: the remote delete is refused.
             var output = Run(null, new[]
             {
-                "tap SettingsTile", "wait 800", "tap Edit history item", "wait 1000", "tap DeleteCommuteItem", "wait 500", "tap FirstButton", "wait 3000", "show"
+                "until SettingsTile 30000", "tap SettingsTile", "until Edit history item 30000", "tap Edit history item", "until DeleteCommuteItem 30000",
+                "tap DeleteCommuteItem", "until FirstButton 30000", "tap FirstButton", "until Mycommute serverdown err tryagain btn 30000", "show"
             }, folder: folder, sim: Sim);
 
             Assert.Contains("text: Something wrong", output);

@@ -13,7 +13,7 @@ namespace Tests
         {
             var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SignUp, new[]
             {
-                "tap StartNowButton", "wait 1000", "show", "tap LeftButton", "tap LeftButton", "until NavigationPage", "wait 500", "show"
+                "tap StartNowButton", "until VoiceInstallationPage 30000", "show", "tap LeftButton", "until download maps 30000", "tap LeftButton", "until Account 2 30000", "show"
             }));
 
             var shows = Regex.Split(output, "(?=page: )");
@@ -27,8 +27,9 @@ namespace Tests
         {
             var output = ServersTests.Run(null, new[]
             {
-                "tap CreateAccountButton", "tap SignUpUsingEmailButton", "type FirstNameTextBox Ann", "type LastNameTextBox Lee",
-                "type EmailTextBox ann.mail.example", "type PasswordTextBox Secret-123", "tap NextButton", "wait 2000", "show"
+                "until CreateAccountButton 30000", "tap CreateAccountButton", "until SignUpUsingEmailButton 30000", "tap SignUpUsingEmailButton",
+                "until FirstNameTextBox 30000", "type FirstNameTextBox Ann", "type LastNameTextBox Lee",
+                "type EmailTextBox ann.mail.example", "type PasswordTextBox Secret-123", "tap NextButton", "until InvalidValue 30000", "show"
             });
 
             Assert.Contains("page: HERE.Account.Phone.Pages.HereSignupPage", output);

@@ -25,16 +25,16 @@ namespace Tests
             var fresh = NewFolder();
             var signedIn = Run(null, new[]
             {
-                "type EmailPhoneTextBox ann@mail.example", "type HintPasswordBox Secret-123", "tap SignInButton", "wait 2000",
-                "tap LeftButton", "tap LeftButton", "wait 1500", "tap NextButton", "wait 1000", "tap FinishButton", "wait 1000",
-                "until NavigationPage", "wait 500", "tap FavoritesTile", "until Office 10000", "show"
+                "until EmailPhoneTextBox 30000", "type EmailPhoneTextBox ann@mail.example", "type HintPasswordBox Secret-123", "tap SignInButton", "until skip 30000",
+                "tap LeftButton", "until download maps 30000", "tap LeftButton", "until NextButton 30000", "tap NextButton", "until FinishButton 30000", "tap FinishButton",
+                "until FavoritesTile 30000", "tap FavoritesTile", "until Office 30000", "show"
             }, folder: fresh, sim: Sim, servers: servers);
             var shows = Regex.Split(signedIn, "(?=page: )");
             Assert.Contains("page: Drive.Pages.FavoritesPage", shows[shows.Length - 1]);
             Assert.Contains("text: Office", shows[shows.Length - 1]);
 
             // Started again, the commute sync 2 min after the silent sign-in pulls the commute.
-            var restarted = Run(null, new[] { "wait 125000", "tap MyRouteTile", "wait 1500", "show" }, folder: fresh, sim: Sim, servers: servers);
+            var restarted = Run(null, new[] { "wait 125000", "tap MyRouteTile", "until Alexanderplatz 7 - Office 30000", "show" }, folder: fresh, sim: Sim, servers: servers);
             Assert.Contains("text: Alexanderplatz 7 - Office", restarted);
             Assert.Contains("Office", File.ReadAllText(Commutes(fresh) + ".synced"));
         }

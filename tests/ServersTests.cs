@@ -39,9 +39,10 @@ namespace Tests
             var output = Run(null, Concat(SignUp, new[]
             {
                 // Signed out on the map page, the account just made signs in with its own password only.
-                "tap StartNowButton", "wait 1000", "tap LeftButton", "tap LeftButton", "until NavigationPage", "wait 500", "tap SignInTile", "wait 1000",
-                "tap SignInTile", "wait 500", "type EmailPhoneTextBox ann@mail.example", "type HintPasswordBox wrong-one", "tap SignInButton", "wait 1000", "show",
-                "type HintPasswordBox Secret-123", "tap SignInButton", "wait 1000", "show"
+                "tap StartNowButton", "until skip 30000", "tap LeftButton", "until download maps 30000", "tap LeftButton", "until Account 2 30000", "tap SignInTile",
+                "until Dribe account 1 30000", "tap SignInTile", "until EmailPhoneTextBox 30000", "type EmailPhoneTextBox ann@mail.example", "type HintPasswordBox wrong-one",
+                "tap SignInButton", "until InvalidCredentials 30000", "show",
+                "type HintPasswordBox Secret-123", "tap SignInButton", "until NavigationPage 30000", "show"
             }));
 
             var shows = Regex.Split(output, "(?=page: )");
@@ -53,11 +54,11 @@ namespace Tests
         [Fact]
         public void DrawerSignsInThenOut()
         {
-            var output = Run(null, Concat(SkipFirstUse, new[] { "tap SignInTile", "wait 500" }, SignUp, new[]
+            var output = Run(null, Concat(SkipFirstUse, new[] { "tap SignInTile" }, SignUp, new[]
             {
-                "tap StartNowButton", "wait 1000",
+                "tap StartNowButton", "until Account 2 30000",
                 // Signed in, the tile signs out and the map page stays; signed out, it opens the sign-in page.
-                "tap SignInTile", "wait 1000", "show", "tap SignInTile", "wait 500", "show"
+                "tap SignInTile", "until Dribe account 1 30000", "show", "tap SignInTile", "until HereSignInPage 30000", "show"
             }));
 
             var shows = Regex.Split(output, "(?=page: )");
@@ -68,11 +69,11 @@ namespace Tests
         [Fact]
         public void SecondAppSignsInFromItsMenu()
         {
-            var start = Run("CydeNo.App", new[] { "tap DisagreeButton", "wait 1000", "show" });
+            var start = Run("CydeNo.App", new[] { "until DisagreeButton 30000", "tap DisagreeButton", "until Menu item signin 30000", "show" });
             var signIn = Regex.Match(start, "text: (.*sign ?in.*)", RegexOptions.IgnoreCase).Groups[1].Value.Trim();
 
-            var output = Run("CydeNo.App", Concat(new[] { "tap DisagreeButton", "wait 1000", "tap " + signIn, "wait 500", "show" }, SignUp,
-                new[] { "tap StartNowButton", "wait 1500", "show" }));
+            var output = Run("CydeNo.App", Concat(new[] { "until DisagreeButton 30000", "tap DisagreeButton", "until " + signIn + " 30000", "tap " + signIn, "until HereSignInPage 30000", "show" }, SignUp,
+                new[] { "tap StartNowButton", "until Menu item signout 30000", "show" }));
 
             var shows = Regex.Split(output, "(?=page: )");
             Assert.Contains("page: HERE.Account.Phone.Pages.HereSignInPage", shows[1]);
@@ -85,8 +86,8 @@ namespace Tests
         {
             var output = Run(null, Concat(SkipFirstUse, new[]
             {
-                "tap SearchTile", "type SearchField quokka lane", "key SearchField Enter", "wait 1000", "show",
-                "type SearchField brandenburg gate", "key SearchField Enter", "wait 1000", "show"
+                "tap SearchTile", "until SearchField 30000", "type SearchField quokka lane", "key SearchField Enter", "until No search results online err 30000", "show",
+                "type SearchField brandenburg gate", "key SearchField Enter", "until Pariser Platz 1, 10117 Berlin 30000", "show"
             }));
 
             var shows = Regex.Split(output, "(?=page: )");
@@ -101,7 +102,7 @@ namespace Tests
         {
             var launch = "/Protocol?encodedLaunchUri=" + Uri.EscapeDataString("msft-app://authorize?access_token=eve&state=SignUp");
 
-            var output = Run(null, Concat(SkipFirstUse, new[] { "nav " + launch, "wait 3000", "show" }));
+            var output = Run(null, Concat(SkipFirstUse, new[] { "nav " + launch, "until eve@social.example 30000", "show" }));
 
             Assert.Contains("page: HERE.Account.Phone.Pages.HereAlmostDonePage", output);
             Assert.Contains("text: eve@social.example", output);

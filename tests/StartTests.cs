@@ -22,9 +22,13 @@ namespace Tests
 
             // First use as the user goes through it: no account, the voice download skipped.
             host.Execute("tap DisagreeButton");
+            host.Execute("until skip 30000");
             Assert.Equal("Drive.Pages.FTU.VoiceInstallationPage", host.CurrentPage.GetType().FullName);
             host.Execute("tap LeftButton");
+            host.Execute("until download maps 30000");
             Assert.DoesNotContain("error", host.Execute("tap LeftButton"));
+            host.Execute("until NavigationPage 30000");
+            // The menu opens on the map page with a one-second animation that no element shows.
             host.Execute("wait 1500");
             Assert.Equal("Drive.Pages.NavigationPage", host.CurrentPage.GetType().FullName);
 

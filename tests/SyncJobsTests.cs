@@ -53,8 +53,9 @@ namespace Tests
         {
             var output = Run(SignUpAndIn.Concat(new[]
             {
-                "tap SaveLocationTile", "wait 1000", "show", "wait 4000", "tap SaveLocationTile", "wait 1000", "show", "wait 4000",
-                "tap FavoritesTile", "wait 1000", "tap SyncButton", "wait 1500", "show"
+                "until SaveLocationTile 30000", "tap SaveLocationTile", "until Alexanderplatz 7 was saved 30000", "show", "wait 4000", "tap SaveLocationTile",
+                "until Favorites 1 30000", "show", "wait 4000",
+                "tap FavoritesTile", "until SyncButton 30000", "tap SyncButton", "wait 1500", "show"
             }).ToArray());
 
             var shows = Regex.Split(output, "(?=page: )");
@@ -86,10 +87,11 @@ namespace Tests
 
         private static readonly string[] SignUpAndIn =
         {
-            "tap CreateAccountButton", "tap SignUpUsingEmailButton", "type FirstNameTextBox Ann", "type LastNameTextBox Lee",
-            "type EmailTextBox ann@mail.example", "type PasswordTextBox " + Password, "tap NextButton", "wait 2000", "tap StartNowButton",
-            "wait 1500",
-            "tap LeftButton", "tap LeftButton", "wait 1500"
+            "until CreateAccountButton 30000", "tap CreateAccountButton", "until SignUpUsingEmailButton 30000", "tap SignUpUsingEmailButton",
+            "until FirstNameTextBox 30000", "type FirstNameTextBox Ann", "type LastNameTextBox Lee",
+            "type EmailTextBox ann@mail.example", "type PasswordTextBox " + Password, "tap NextButton", "until StartNowButton 30000", "tap StartNowButton",
+            "until skip 30000",
+            "tap LeftButton", "until download maps 30000", "tap LeftButton"
         };
 
         /// <summary>
