@@ -52,11 +52,13 @@ namespace CydeNo.OneWorld
         }
 
         /// <summary>
-        /// Looks the location up and returns the entity found, or null when nothing was found.
+        /// Looks the location up with a geocoder of its own (the lookups of other callers do not cancel it) and
+        /// returns the entity found, or null when nothing was found.
         /// </summary>
         public Task<RevGeoEntity> GetReverseLookupAsync(GeoCoordinate location, CancellationToken cancellationToken = default(CancellationToken))
         {
             var completion = new TaskCompletionSource<RevGeoEntity>();
+            var geocoder = new NmaaRevGeocoder { Mode = this.geocoder.Mode };
             var handle = Guid.Empty;
             EventHandler<RevGeoEntityEventArgs> onResult = null;
             EventHandler<RevGeoEntityEventArgs> onCanceled = null;
@@ -67,8 +69,8 @@ namespace CydeNo.OneWorld
                     return;
                 }
 
-                this.geocoder.LookupResultReady -= onResult;
-                this.geocoder.LookupRequestCanceled -= onCanceled;
+                geocoder.LookupResultReady -= onResult;
+                geocoder.LookupRequestCanceled -= onCanceled;
                 completion.TrySetResult(e.RevGeoEntity);
             };
             onCanceled = (s, e) =>
@@ -78,24 +80,24 @@ namespace CydeNo.OneWorld
                     return;
                 }
 
-                this.geocoder.LookupResultReady -= onResult;
-                this.geocoder.LookupRequestCanceled -= onCanceled;
+                geocoder.LookupResultReady -= onResult;
+                geocoder.LookupRequestCanceled -= onCanceled;
                 completion.TrySetCanceled();
             };
-            this.geocoder.LookupResultReady += onResult;
-            this.geocoder.LookupRequestCanceled += onCanceled;
+            geocoder.LookupResultReady += onResult;
+            geocoder.LookupRequestCanceled += onCanceled;
             handle = Guid.NewGuid();
             cancellationToken.Register(() =>
             {
-                this.CancelReverseLookup(handle);
+                geocoder.CancelReverseLookup(handle);
                 completion.TrySetCanceled();
             });
-            this.geocoder.GetReverseLookup(handle, location);
+            geocoder.GetReverseLookup(handle, location);
             return completion.Task;
         }
 
         /// <summary>
-        /// Looks the locations up one after the other (a new lookup cancels a running one); the entity of a
+        /// Looks the locations up one after the other; the entity of a
         /// location without an address is null.
         /// </summary>
         public async Task<RevGeoEntity[]> GetReverseLookupAsync(GeoCoordinate[] locations)
