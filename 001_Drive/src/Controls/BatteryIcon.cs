@@ -82,6 +82,7 @@ namespace Drive.Controls
                 status = value;
                 UpdateImageUri();
                 UpdateColor();
+                UpdateRemainingChargeWidth();
             }
         }
 
