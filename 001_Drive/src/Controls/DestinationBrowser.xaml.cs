@@ -188,6 +188,21 @@ namespace Drive.Controls
 
 			if (!this.IsSingleResult)
 			{
+				if (this.previousItem != null)
+				{
+					this.Children.Remove(this.previousItem);
+				}
+
+				if (this.nextItem != null)
+				{
+					this.Children.Remove(this.nextItem);
+				}
+
+				this.currentItem.DragDelta -= this.OnDragDelta;
+				this.currentItem.DragCompleted -= this.OnDragCompleted;
+				this.currentItem.Flick -= this.OnFlick;
+				this.currentItem.AnimationCompleted -= this.OnAnimationCompleted;
+
 				this.previousItem = new DestinationBrowserItem();
 				this.nextItem = new DestinationBrowserItem();
 
