@@ -127,6 +127,7 @@ namespace Drive.Controls
             // In landscape this picks the shorter frame side and in portrait the longer one, so it
             // is the visible height despite the name.
             var screenWidth = this.GetPageHeight();
+            this.pageHeight = screenWidth;
             this.StopNavigationButton.Height = this.isLandscape ? 84 : 104;
             this.MenuGridControl.Orientation = orientation;
             int noTileRows = this.NoTileRows();
