@@ -141,11 +141,10 @@ namespace Drive.Controls
             // Each update starts from a copy of the loaded template, because Replace would
             // otherwise consume the placeholders.
             StringBuilder src = new StringBuilder(svgSrcBuilder.ToString());
-            src.Replace(HALO_SIZE_REPLACEABLE, MaxSize.ToString());
-            src.Replace(HALO_RADIUS_REPLACEABLE, maxRadius.ToString());
-            src.Replace(HALO_PITCH_REPLACEABLE, pitch.ToString());
-            // en-GB formatting guarantees a '.' decimal separator in the SVG. The other values use
-            // the current culture.
+            src.Replace(HALO_SIZE_REPLACEABLE, MaxSize.ToString(defaultCulture));
+            src.Replace(HALO_RADIUS_REPLACEABLE, maxRadius.ToString(defaultCulture));
+            src.Replace(HALO_PITCH_REPLACEABLE, pitch.ToString(defaultCulture));
+            // en-GB formatting guarantees a '.' decimal separator in the SVG for every value.
             src.Replace(HALO_SCALE_REPLACEABLE, String.Format(defaultCulture, HALO_SCALE, ratio));
 
             mapIcon.Svg = src.ToString();
@@ -161,9 +160,9 @@ namespace Drive.Controls
         public void Reset()
         {
             StringBuilder src = new StringBuilder(svgSrcBuilder.ToString());
-            src.Replace(HALO_SIZE_REPLACEABLE, MaxSize.ToString());
-            src.Replace(HALO_RADIUS_REPLACEABLE, maxRadius.ToString());
-            src.Replace(HALO_PITCH_REPLACEABLE, pitch.ToString());
+            src.Replace(HALO_SIZE_REPLACEABLE, MaxSize.ToString(defaultCulture));
+            src.Replace(HALO_RADIUS_REPLACEABLE, maxRadius.ToString(defaultCulture));
+            src.Replace(HALO_PITCH_REPLACEABLE, pitch.ToString(defaultCulture));
             src.Replace(HALO_SCALE_REPLACEABLE, String.Format(HALO_SCALE, 0));
  
             mapIcon.Svg = src.ToString();
