@@ -229,7 +229,7 @@ namespace Drive.Controls
 
                 if (isCenterAligment)
                 {
-                    textAlignment = TextAlignment.Left;
+                    textAlignment = TextAlignment.Center;
                     column = 0;
                     columnSpan = 2;
                 }
