@@ -146,6 +146,7 @@ namespace Drive.Controls
             // Replays the last Update that arrived before the template existed.
             if (pendingUpdate)
             {
+                pendingUpdate = false;
                 Update(pendingTileInfo);
                 pendingTileInfo = null;
             }
