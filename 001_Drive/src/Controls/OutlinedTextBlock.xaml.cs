@@ -41,7 +41,7 @@ namespace Drive.Controls
         {
             var c = d as OutlinedTextBlock;
             var newText = args.NewValue as string;
-            c.SetValue(newText);
+            c.SetValue(newText ?? string.Empty);
         }
 
         private static void OnUnitTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs args)
