@@ -476,7 +476,7 @@ namespace Drive.Controls
             }
 
             // if we didn't find a suitable target but we are under the first item but not at the top, scroll near top
-            if (result == -1 && bottomViewport > 0 && discreetTargetOffsets.Count > 0)
+            if (result == -1 && bottomViewport > 0 && discreetTargetOffsets.Count > 0 && discreetTargetOffsets[0] < currentOffset)
             {
                 result = discreetTargetOffsets[0];
             }
