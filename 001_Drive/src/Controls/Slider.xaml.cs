@@ -132,9 +132,9 @@ namespace Drive.Controls
 
         void SetSliderValueFromPoint(Point fingerPosition)
         {
-            // The fraction of the width times Maximum: X 120 on a 480-wide control with Maximum 10
-            // gives 2.5.
-            this.Value = (fingerPosition.X / this.ActualWidth) * this.Maximum;
+            // The fraction of the width maps onto Minimum..Maximum: X 120 on a 480-wide control
+            // with Minimum 0 and Maximum 10 gives 2.5.
+            this.Value = this.Minimum + (fingerPosition.X / this.ActualWidth) * (this.Maximum - this.Minimum);
         }
     }
 }
