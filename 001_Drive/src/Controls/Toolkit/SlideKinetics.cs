@@ -80,7 +80,7 @@ namespace Drive.Controls.Toolkit
             return
                 new ExponentialEase
                     {
-                        Exponent = (stopTime) * Math.Log(MotionParameters.Friction),
+                        Exponent = -(stopTime) * Math.Log(MotionParameters.Friction),
                         EasingMode = EasingMode.EaseOut
                     };
         }
