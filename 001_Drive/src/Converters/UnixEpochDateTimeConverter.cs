@@ -52,9 +52,12 @@ namespace Drive.Converters
 
             var dateTime = (DateTime)value;
 
-            // A DateTime whose Kind is not Utc is subtracted without conversion, so a local time
-            // is off by the zone offset.
-            return (dateTime - UnixEpoch).TotalSeconds;
+            // The value is taken as UTC when the parameter is "utc", otherwise as device time, and
+            // is brought to UTC before the seconds are counted.
+            var utcDateTime = ShouldDisplayUtc(parameter)
+                ? DateTime.SpecifyKind(dateTime, DateTimeKind.Utc)
+                : dateTime.ToUniversalTime();
+            return (utcDateTime - UnixEpoch).TotalSeconds;
         }
     }
 }
