@@ -28,9 +28,8 @@ namespace Drive.FrameworkExtensions
             var ms = new MemoryStream();
             //Now do a copy of the buffer, instead of returning an internal array buffer.
             stream.CopyTo(ms);
-            // GetBuffer returns the whole backing array, which can be longer than the written
-            // data; the tail past ms.Length is unused bytes.
-            return ms.GetBuffer();
+            // ToArray copies only the written data, exactly ms.Length bytes.
+            return ms.ToArray();
         }
 
         public static void WritePngToStream(this WriteableBitmap bitmap, Stream fileStream, string fileName)
