@@ -31,6 +31,7 @@ namespace Drive.FrameworkExtensions
         /// an earlier pass.
         /// </summary>
         private double originalFontSize;
+        private bool isClosing;
 
         /// <summary>
         /// A callback called with the cause of the dialog dismissal. Only called if the dialog was closed with <code>Close</code> method.
@@ -170,6 +171,7 @@ namespace Drive.FrameworkExtensions
             // Show assumes invokingPage is also a FrameworkElement; its size drives the dialog
             // size.
             this.parentPage = invokingPage;
+            this.isClosing = false;
             this.frame.OrientationChanged += this.OnOrientationChanged;
             this.frame.BackKeyPress += this.OnBackKeyPressed;
 
@@ -229,6 +231,13 @@ namespace Drive.FrameworkExtensions
         /// </summary>
         public void Close(CloseReason closeReason = CloseReason.Programmatic)
         {
+            // A second tap while the hide animation runs must not close the dialog again.
+            if (this.isClosing)
+            {
+                return;
+            }
+            this.isClosing = true;
+
             // Every subscription made in Show is undone here so a reused dialog doesn't receive
             // events twice.
             timer.Stop();
