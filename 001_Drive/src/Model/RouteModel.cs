@@ -7,21 +7,23 @@ namespace Drive.Model
     using Drive.Services.Interfaces;
 
     /// <summary>
-    /// Every GetEnumerator call returns the same enumerator created in the constructor, so all
-    /// enumerations share one cursor position.
+    /// Every GetEnumerator call returns a new enumerator over the route, so enumerations
+    /// do not share a cursor position.
     /// </summary>
     public class RouteModel : IEnumerable
     {
-        readonly IEnumerator enumerator;
+        readonly IRoute route;
+        readonly ITrafficService trafficService;
 
         public RouteModel(IRoute route, ITrafficService trafficService)
         {
-            enumerator = new RouteEnumerator(route, trafficService);
+            this.route = route;
+            this.trafficService = trafficService;
         }
 
         public IEnumerator GetEnumerator()
         {
-            return enumerator;
+            return new RouteEnumerator(route, trafficService);
         }
     }
 }
