@@ -41,9 +41,12 @@ namespace Drive.Pages
                 // the handler again.
                 this._positioning.PositionChanged += this.OnPositionChanged;
 
-                var distance = _lastLocation.GetDistanceTo(_carMarker.Location);
+                if (this._lastLocation != null && !this._lastLocation.IsUnknown)
+                {
+                    var distance = _lastLocation.GetDistanceTo(_carMarker.Location);
 
-                this._carMarkerControl.Distance = Converters.DistanceConverter.ConvertDistance(distance);
+                    this._carMarkerControl.Distance = Converters.DistanceConverter.ConvertDistance(distance);
+                }
                 this._carMarkerControl.Title = bubbleMarker.Title;
                 return this.CreateFrameworkElementTexture(this._carMarkerControl, DetailTextureOpacity);
             }
@@ -55,7 +58,8 @@ namespace Drive.Pages
         {
             if (e.Value != null && 
                 !e.Value.IsUnknown &&
-                this._lastLocation.GetDistanceTo(e.Value) > 10d)
+                (this._lastLocation == null || this._lastLocation.IsUnknown ||
+                 this._lastLocation.GetDistanceTo(e.Value) > 10d))
             {
                 var distance = e.Value.GetDistanceTo(_carMarker.Location);
 
