@@ -37,7 +37,7 @@ namespace Drive.Pages
         #region IVoiceDownloadPage implementation
         public bool IsNotInstalledVoicesListEmpty()
         {
-            return NotInstalledVoicesList.Children.Count > 0;
+            return NotInstalledVoicesList.Children.Count == 0;
         }
 
         public void ShowDialog(Dialog dialog)
