@@ -94,6 +94,7 @@ namespace Drive.Presenters.Controls
 
         private void OnPositionChanged(object sender, EventArgs<GeoCoordinate> e)
         {
+            backToMyPosition.HasGps = positioning.GpsReady && positioning.Position != null;
             UpdateValues();
         }
 
