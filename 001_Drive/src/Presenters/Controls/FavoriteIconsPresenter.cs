@@ -176,7 +176,7 @@ namespace Drive.Presenters.Controls
                     icon.Visible = routeDestination == null || !routeDestination.Equals(favoriteDestination);
                     icon.ZIndex = (uint)AppResources.Get<int>("UI_ZIndex_FavoritePoiIcon");
                     icon.Location = GeoHelper.ToNMAACoordinates(favoriteDestination.Position);
-                    icon.Visible = IconsVisible;
+                    icon.Visible = icon.Visible && IconsVisible;
 
                     mapPresenter.AddIcon(icon);
                 });
