@@ -160,6 +160,7 @@ namespace Drive.Presenters.Controls
             // If GPS not available :            
             if (!positioning.Enabled)
             {
+                StopNoGPSTimer();
                 locationBar.Text = StringResources.wp7_drive_gps_disabled_not;
             }
             else if (!hadGps)
