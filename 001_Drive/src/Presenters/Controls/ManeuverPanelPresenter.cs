@@ -403,9 +403,8 @@ namespace Drive.Presenters.Controls
             {
                 var signpost = maneuver.Signpost;
 
-                // ExitNumber may be null; appending to null in C# gives just the appended text, so
-                // a null number acts like an empty one.
-                nextStreetName = signpost.ExitNumber;
+                // ExitNumber may be null; a null number is treated as an empty one.
+                nextStreetName = signpost.ExitNumber ?? string.Empty;
                 if (!String.IsNullOrEmpty(signpost.ExitText))
                 {
                     // Example: exit "12" with text "Airport" gives "12 \ Airport".
