@@ -251,6 +251,10 @@ namespace Drive.Presenters.Controls
                 // The mode may have changed during the await, so it is checked again after the
                 // position arrives.
                 position = await positioning.GetPositionAsync();
+                if (currentMode == MapTrackingMode.NotTracking)
+                {
+                    return;
+                }
                 //When the position is unknown, don't animate the map, move location instantly
                 if (currentMode != MapTrackingMode.NotTracking && !positioning.GpsReady)
                 {
