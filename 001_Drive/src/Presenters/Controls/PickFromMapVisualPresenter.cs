@@ -270,19 +270,27 @@ namespace Drive.Presenters.Controls
           }
 
 		/// <summary>
-		/// The pin shows while the halo is still growing, and a release from now on no longer
-		/// reports early.
+		/// The pin shows while the halo is still growing, and a release from now until the halo
+		/// completes reports the pick at once.
 		/// </summary>
 		private void OnHaloMaxScaleReached(object sender, EventArgs e)
 		{
                poi.Icon.Visible = true;
-			listenForRelease = false;
+			listenForRelease = true;
 		}
 
 		private void OnStoryboardHaloCompleted(object sender, EventArgs e)
 		{
+			// A halo stopped by a release or a pan ends the press; a late Completed starts no drop.
+			if (!isHaloAnimating)
+			{
+				return;
+			}
+
 			StopTimers();
 			
+			// From here the drop reports the pick, not a release.
+			listenForRelease = false;
 			isPoiAnimating = true;
 
 			if (deferred != null)
