@@ -248,10 +248,8 @@ namespace Drive.Presenters.Controls
             this.destinations = destinations;
             panel.DestinationsBrowser.Bind(destinations, selectedDestinationIndex);
             ResubscribeToMapEvents();
-            // The dictionary is cleared without removing icons from the map; ResetMap below
-            // removes them first through CleanMap, but the preview branch leaves the old icons to
-            // RemoveResultsIcons, which then finds nothing.
-            mapIcons.Clear();
+            // Old result icons are removed from the map and the dictionary is cleared.
+            RemoveResultsIcons();
             
             if (!routePreviewMode)
             {
@@ -383,8 +381,8 @@ namespace Drive.Presenters.Controls
                     {
                         speedLevel.SpeedLevelChanged += OnSpeedLevelChanged;
                         speedLevel.Start();
-                        // Subscriptions here add a second handler set after the one made above,
-                        // since the button handlers were not removed in between.
+                        // Unsubscribe before subscribe keeps a single handler set.
+                        UnSubscribeFromStartNavigationButtonEvents();
                         SubscribeToStartNavigationButtonEvents();
                     }
                     else if (currentState == RoutePlannerPlanningState.RoutePreviewNoLicense)
@@ -1704,8 +1702,11 @@ namespace Drive.Presenters.Controls
             // FirstOrDefault yields a default pair with a null key and value when the selection
             // has no icon.
             selectedPOI = mapIcons.FirstOrDefault(x => x.Key.Equals(currentSelection));
-            UpdateIconPixels(selectedPOI.Value, selectedPOI.Key);
-            selectedPOI.Value.ZIndex += ACTIVE_ICON_ZINDEX_EXTRA;
+            if (selectedPOI.Key != null)
+            {
+                UpdateIconPixels(selectedPOI.Value, selectedPOI.Key);
+                selectedPOI.Value.ZIndex += ACTIVE_ICON_ZINDEX_EXTRA;
+            }
         }
 
         #endregion
