@@ -81,6 +81,7 @@ namespace Drive.Presenters.Pages
             // non-null, or the next line throws.
             if (this.currentDestinationNotCurrentPosition && this.commuteEditInfo.IsManualCreation)
             {
+                this.currentPostion = this.commuteEditInfo.SavedPosition;
                 StartReverseGeoCoding();
             }
             else
