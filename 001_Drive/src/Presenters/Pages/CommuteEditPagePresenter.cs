@@ -191,10 +191,10 @@ namespace Drive.Presenters.Pages
         private void OnCommuteCreated(ICommuteCreatedArgs e)
         {
             this.commuteEditPage.ShowCommuteCreationProgress = false;
-            // After Success or NetworkError the Save button stays disabled. After any other
-            // outcome, including Cancelled, it is re-enabled so the user can change the points and
+            // After Success the Save button stays disabled. After any other outcome, including
+            // Cancelled and NetworkError, it is re-enabled so the user can change the points and
             // try again.
-            this.commuteEditPage.IsSaveButtonEnabled = e.Error != MyRouteError.Success && e.Error != MyRouteError.NetworkError;
+            this.commuteEditPage.IsSaveButtonEnabled = e.Error != MyRouteError.Success;
 
             switch (e.Error)
             {
