@@ -107,7 +107,10 @@ namespace Drive.Presenters.Pages
         private void OnTimeBackValueChanged(object sender, DateTimeValueChangedEventArgs e)
         {
             CommuteTimePicker senderPicker = (CommuteTimePicker)sender;
-            this.commuteEditInfo.BackTime = e.NewDateTime;
+            if (this.isGoingBackEnabled)
+            {
+                this.commuteEditInfo.BackTime = e.NewDateTime;
+            }
             this.commuteEditTimePage.UpdateItems(this.commuteEditInfo);
             // The remembered time follows picker changes only while the return trip is on, so a
             // change made while it is off is not restored later.
