@@ -78,7 +78,7 @@ namespace Drive.Presenters.Pages
             // Unsubscribes so that a later Loaded event, for example when returning to the page,
             // does not rebuild the list.
             this.directionsPage.Loaded -= this.OnLoaded;
-            bool trafficReady = false;
+            bool trafficReady = true;
             if (this.route != null)
             {
                 Deferred.Execute(() =>
