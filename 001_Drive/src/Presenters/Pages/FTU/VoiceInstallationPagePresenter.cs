@@ -196,8 +196,9 @@ namespace Drive.Presenters.Pages.FTU
                 {
                     UpdateDownloadProgress();
                 }
-                else if (voiceService.State == VoiceList_EngineState.Downloading)
+                else if (voiceInstallationPage.CurrentState == VoiceInstallationPageState.Download)
                 {
+                    voiceInstallationPage.SetPageState(VoiceInstallationPageState.Initial);
                     CancelVoiceInstallation();
                 }
             }
