@@ -65,17 +65,16 @@ namespace Drive.Presenters.Pages.MapOptions
             if (poiCategoryPage.ComingBackFromTombstoning)
             {
                 // After tombstoning, the saved selection replaces the one from settings, and the
-                // checkboxes are ticked to match. Every saved category must have an item, or First
-                // throws.
-                poiCategorySelection = FwUtils.LoadValueFrom<List<PoiCategoryBundle>>(poiCategoryPage.PageState, "poiCategorySelection");
+                // checkboxes are set to match.
+                var savedSelection = FwUtils.LoadValueFrom<List<PoiCategoryBundle>>(poiCategoryPage.PageState, "poiCategorySelection");
 
-                foreach (var category in poiCategorySelection.ToArray())
+                foreach (var item in poiCategoryItems)
                 {
-                    var key = poiCategoryItems.Where(o => o.Value == category).First().Key;
-                    // Setting IsChecked raises Checked, which adds the category to the selection
-                    // again. The loop therefore iterates over a snapshot array.
-                    key.IsChecked = true;
+                    // Setting IsChecked raises Checked or Unchecked, which change only the old
+                    // selection that is replaced below.
+                    item.Key.IsChecked = savedSelection.Contains(item.Value);
                 }
+                poiCategorySelection = savedSelection;
             }
 
             // Settings failures are handled only while the page is shown. The handler is removed
