@@ -445,9 +445,9 @@ namespace Drive.Presenters.Pages
                 IDictionary<string, string> parameters;
                 var parsedParameters = protocolHandler.TryParseParameters(out parameters);
 
-                // Reads the parsed dictionary by indexer, so the parameters must contain a "view"
-                // key when a handler is found.
-                if (parsedParameters["view"] == "mycarlocation")
+                // Reads the "view" key from the parsed parameters, if present.
+                string view;
+                if (parsedParameters != null && parsedParameters.TryGetValue("view", out view) && view == "mycarlocation")
                 {
                     NavigationHelper.RemoveAllBackEntries();
                 }
