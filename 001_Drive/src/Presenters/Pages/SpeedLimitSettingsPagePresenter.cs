@@ -61,6 +61,8 @@ namespace Drive.Presenters.Pages
         private void OnNavigatedTo(object sender, NavigationEventArgs e)
         {
             AdjustUIToAppSystemUnit();
+            speedLimitSettingsPage.LowSpeedSliderValueChange -= OnLowSpeedSliderValueChanged;
+            speedLimitSettingsPage.HighSpeedSliderValueChange -= OnHighSpeedSliderValueChanged;
             RefreshValues();
             speedLimitSettingsPage.LowSpeedSliderValueChange += OnLowSpeedSliderValueChanged;
             speedLimitSettingsPage.HighSpeedSliderValueChange += OnHighSpeedSliderValueChanged;
