@@ -47,6 +47,11 @@ namespace Drive.Presenters.Pages {
         /// </summary>
         private bool pushGuidance = false;
 
+        /// <summary>
+        /// Progress restored from page state after tombstoning, used once by OnPageLoaded.
+        /// </summary>
+        private int restoredVoiceProgress = 0;
+
         private IVoiceService voiceService;
         private IAppSettingsService appSettings;
         private IAnalyticsService analytics;
@@ -477,10 +482,10 @@ namespace Drive.Presenters.Pages {
                 if (IsActiveVoiceSet()) {
                     int activeVoiceProgress = FwUtils.LoadValueFrom<int>(lastState, ACTIVE_VOICE_PROGRESS_KEY);
                     if (firstLoad) {
-                        StartDownloadOnStartup(activeVoiceId, activeVoiceProgress);
+                        restoredVoiceProgress = activeVoiceProgress;
                     }
-                    // After tombstoning with an active voice, the download is restarted and the
-                    // rest of the restore is skipped, including voiceIdToUpdate.
+                    // After tombstoning with an active voice, the download is restarted from
+                    // OnPageLoaded and the rest of the restore is skipped, including voiceIdToUpdate.
                     return;
                 } else {
                     voiceDownloadPage.PageScrollableContainer.LoadStateFrom(lastState);
@@ -513,6 +518,9 @@ namespace Drive.Presenters.Pages {
                 // LoadValueFrom later falls back to UNSET_VOICE_ID.
                 pageState[ACTIVE_VOICE_KEY] = activeVoiceId;
                 pageState[ACTIVE_VOICE_PROGRESS_KEY] = voiceService.DownloadProgress;
+            } else {
+                pageState.Remove(ACTIVE_VOICE_KEY);
+                pageState.Remove(ACTIVE_VOICE_PROGRESS_KEY);
             }
 
             voiceDownloadPage.PageScrollableContainer.SaveStateTo(pageState);
@@ -557,14 +565,15 @@ namespace Drive.Presenters.Pages {
             }
 
             // List population and resuming are delayed by STARTUP_DELAY ms after Loaded. Here
-            // StartDownloadOnStartup is called without progress, so the bar starts at 0.
+            // StartDownloadOnStartup is called with any progress restored after tombstoning.
             Deferred.Execute(() => {
                 PopulateList();
                 voiceDownloadPage.UpdateScrolButtons();
                 // Show the correct UI for the active voice if the user returns from 
                 // tombstoning state (or if we're forcing a voice update).
                 if (IsActiveVoiceSet()) {
-                    StartDownloadOnStartup(activeVoiceId);
+                    StartDownloadOnStartup(activeVoiceId, restoredVoiceProgress);
+                    restoredVoiceProgress = 0;
                     voiceDownloadPage.ScrollToVoiceItem(activeVoiceId);
                 }
 
