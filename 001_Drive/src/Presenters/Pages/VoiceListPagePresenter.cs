@@ -69,11 +69,12 @@ namespace Drive.Presenters.Pages
 				bool networkAvailable = networkInfo.IsConnectionEnabled();
 				if (appSettings.Online && networkAvailable)
 				{
-					// If a fetch is already running, no second one starts, and the handler is not
-					// attached again here.
+					// If a fetch is already running, no second one starts, but the handler is
+					// attached again so the running fetch still fills the list.
+					voice.CatalogDownloadFinished -= OnVoiceCatalogDownloadFinished;
+					voice.CatalogDownloadFinished += OnVoiceCatalogDownloadFinished;
 					if (voice.State != VoiceList_EngineState.UPDATING)
 					{
-						voice.CatalogDownloadFinished += OnVoiceCatalogDownloadFinished;
 						voice.UpdateVoiceList();
 					}
 
