@@ -373,6 +373,10 @@ namespace Drive.Presenters
                 ReverseGeoCodeResult result =
                     await rc.ReverseGeoCode(destination.Position, ReverseGeocodingMode.OfflineOnline, 5000);
 
+                // Reset or Terminate may have cleared the panel and the destination during the
+                // await; the result is then dropped.
+                if (routePanelPresenter == null || destination == null) return;
+
                 if (result.Destination != null && !string.IsNullOrWhiteSpace(result.Destination.AddressTitle))
                 {
                     // The geocoder's result gets the touched position, so the panel and the saved
@@ -381,8 +385,6 @@ namespace Drive.Presenters
                     destination = result.Destination;
                 }
 
-                // Runs after the await, so routePanelPresenter may have been cleared by Reset or
-                // Terminate in the meantime.
                 routePanelPresenter.LoadDestination(new[] {destination}, 0, false);
                 routePanelPresenter.GoToState(RoutePlannerPlanningState.DestinationBrowser);
             }
