@@ -306,8 +306,8 @@ namespace Drive.Presenters
                 }
             }
 
-            // Reached also when SelectObjects returns null, in which case Where throws.
-            var clickedTrafficEvent =
+            // Reached also when SelectObjects returns null, in which case no traffic event is found.
+            var clickedTrafficEvent = selectedMapObjects == null ? null :
                     selectedMapObjects.Where(x => x.MapObjectType == MapObjectType.TrafficEvent).
                         OfType<IMapTrafficEvent>().FirstOrDefault();
 
