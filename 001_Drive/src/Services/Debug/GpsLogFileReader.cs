@@ -35,7 +35,8 @@ namespace Drive.Services.Debug
 
         /// <summary>
         /// Reads lines until the next $GPRMC sentence with a course in 0..360 and returns it; all
-        /// other sentences and out-of-range fixes are skipped. At end of file the returned fix has
+        /// other sentences, sentences with an empty time or date and out-of-range fixes are
+        /// skipped. At end of file the returned fix has
         /// a null Position, which callers treat as end of log.
         /// </summary>
         public GpsFixInfo GetNextPosition()
@@ -58,6 +59,8 @@ namespace Drive.Services.Debug
                 {
                     //extract date time
                     DateTimeFormatInfo dti = new DateTimeFormatInfo();
+                    if (string.IsNullOrEmpty(fields[1]) || string.IsNullOrEmpty(fields[9]))
+                        continue;
                     string[] time = fields[1].Split(new char[] { '.' });
                     fixInfo.TimeStamp = ExtractTimeStamp(fields, dti, time);
 
