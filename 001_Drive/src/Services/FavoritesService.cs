@@ -566,9 +566,8 @@ namespace Drive.Services
                     : (string.IsNullOrEmpty(appSettings.SavedSignedOutAccountId)
                         ? appSettings.SavedAccountId
                         : appSettings.SavedSignedOutAccountId);
+                RetrieveFavorites();
             }
-
-            RetrieveFavorites();
         }
 
         /// <summary>
@@ -582,9 +581,10 @@ namespace Drive.Services
             if (chinaAccount == null)
             {
                 // Clearing the user with no offline account stops favourites of a previous user
-                // being read; the list is not reloaded in that case.
+                // being read; the list is emptied rather than reloaded in that case.
                 scbeClient.UserId = null;
                 scbeClient.UserCountry = null;
+                favorites.Clear();
             }
             else
             {
