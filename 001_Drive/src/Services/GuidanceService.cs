@@ -690,15 +690,15 @@ namespace Drive.Services
 					GeoHelper.SimpleGeoCoordinatesEqual(guidance.NextManeuver.GeoCoordinates, joiningManeuverInfo1.Location)
 					|| GeoHelper.SimpleGeoCoordinatesEqual(guidance.NextManeuver.GeoCoordinates,  joiningManeuverInfo2.Location);
 
-				if (vibrateOnManeuver)
+				if (vibrateOnManeuver && RouteToFinalDestination != null)
 				{
 					if (RecoveryRouteSwapBegin != null) { RecoveryRouteSwapBegin(); }
 					guidance.Stop();
 					runningRecoveryRoute = false;
 					runningRemainderRoute = true;
 					Rerouting = false;
-					// If the remainder calculation has not finished, RouteToFinalDestination may
-					// still be null here.
+					// Made only once the remainder calculation has set RouteToFinalDestination;
+					// until then the recovery route goes on.
 					guidance.Navigate(RouteToFinalDestination);
 					if (RecoveryRouteSwapEnd != null) { RecoveryRouteSwapEnd(); }
 					RecoveryRoute = null;
