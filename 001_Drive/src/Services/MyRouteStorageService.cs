@@ -257,30 +257,34 @@ namespace Drive.Services
             if (!IsSynchronizing)
             {
                 IsSynchronizing = true;
-
-                var response = await myRoute.PullAsync();
-
-                error = response;
-                
-                // The order matters: pull commutes, sync favourites, drop places whose favourite
-                // vanished, then push. Pushing first would upload orphans.
-                if (error == MyRouteError.NoError)
+                try
                 {
-                    var favoriteSyncResponse = await favorites.Syncronize();
+                    var response = await myRoute.PullAsync();
 
-                    if (favoriteSyncResponse.Succeeded)
+                    error = response;
+                
+                    // The order matters: pull commutes, sync favourites, drop places whose favourite
+                    // vanished, then push. Pushing first would upload orphans.
+                    if (error == MyRouteError.NoError)
                     {
-                        RemoveOrphanCommutes();
+                        var favoriteSyncResponse = await favorites.Syncronize();
 
-                        error = await myRoute.PushAsync();
+                        if (favoriteSyncResponse.Succeeded)
+                        {
+                            RemoveOrphanCommutes();
+
+                            error = await myRoute.PushAsync();
+                        }
+                        else
+                            error = MyRouteError.WorkerSyncError;
                     }
-                    else
-                        error = MyRouteError.WorkerSyncError;
                 }
-
-                // This is not in a finally block, so an exception from an awaited step leaves
-                // IsSynchronizing stuck at true.
-                IsSynchronizing = false;
+                finally
+                {
+                    // This is in a finally block, so an exception from an awaited step still
+                    // resets IsSynchronizing.
+                    IsSynchronizing = false;
+                }
             }
 
             analytics.LogEvent("MC_Synchronized", 1, new Dictionary<string, string>
