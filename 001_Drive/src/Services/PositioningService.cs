@@ -286,7 +286,7 @@ namespace Drive.Services
         {
             //Pass sensors position if no valid map matched position can be provided and sensor
             //position is valid.
-            if (mapMatchedPosition == null && e.Value != null && !e.Value.IsUnknown)
+            if (!HasValidMapMatchedPosition() && e.Value != null && !e.Value.IsUnknown)
             {
                 this.rawPosition = e.Value;
                 FirePositionChangedEvent(rawPosition);
