@@ -39,8 +39,7 @@ namespace Drive.Services.Settings
         #region Constructors
 
         /// <summary>
-        /// If the wait times out, settings stays null; reads then return defaults and writes would
-        /// fail on the null settings.
+        /// If the wait times out, settings are still loaded, without holding the mutex.
         /// </summary>
         static SettingsStorageService()
         {
@@ -59,10 +58,7 @@ namespace Drive.Services.Settings
                     successfulWait = true; 
                 }
 
-                if (successfulWait)
-                {
-                    settings = IsolatedStorageSettings.ApplicationSettings;
-                }
+                settings = IsolatedStorageSettings.ApplicationSettings;
             }
             finally
             {
