@@ -167,6 +167,11 @@ namespace Drive.Services
         // When we get a new position update, calculate the new level. Fire event if different from last level.
         private void OnPositionChanged(object sender, EventArgs<System.Device.Location.GeoCoordinate> e)
         {
+            if (double.IsNaN(e.Value.Speed))
+            {
+                return;
+            }
+
             // current speed in kph
             int currentSpeed = (int)(e.Value.Speed * 3.6);
             int lastAccelerationLevel = this.accelerationLevel;
