@@ -63,7 +63,8 @@ namespace Drive.Utils
 			var dist3 = Math.Pow(xc - this.Points[2].X, 2) + Math.Pow(yc - this.Points[2].Y, 2);
 			var dist4 = Math.Pow(xc - this.Points[3].X, 2) + Math.Pow(yc - this.Points[3].Y, 2);
 
-			return this.AreEqual(dist1, dist2) && this.AreEqual(dist1, dist3) && this.AreEqual(dist1, dist4);
+			var tolerance = Math.Max(Math.Max(Math.Max(dist1, dist2), Math.Max(dist3, dist4)) * 1e-9, Double.Epsilon);
+			return this.AreEqual(dist1, dist2, tolerance) && this.AreEqual(dist1, dist3, tolerance) && this.AreEqual(dist1, dist4, tolerance);
 		}
 
 		/// <summary>
