@@ -28,8 +28,9 @@ namespace Drive.Utils
 			// Converts the compass course into a math angle measured from east, matching the Atan2
 			// result below.
 			var leftBorder = 90 - this.previousPosition.Course;
-			var angle = GeoHelper.RadianToDegree(Math.Atan2(point.Latitude, point.Longitude));
-			return leftBorder + (this.ConeAngle / 2) >= angle && leftBorder - (this.ConeAngle / 2) <= angle && GeoHelper.GetDistanceBetween(this.previousPosition, point) <= this.ConeLength;
+			var angle = GeoHelper.RadianToDegree(Math.Atan2(point.Latitude - this.previousPosition.Latitude, point.Longitude - this.previousPosition.Longitude));
+			var delta = ((angle - leftBorder) % 360 + 540) % 360 - 180;
+			return Math.Abs(delta) <= this.ConeAngle / 2 && GeoHelper.GetDistanceBetween(this.previousPosition, point) <= this.ConeLength;
 		}
 
 		protected override IGeoCoordinates[] GetFovPoints(IGeoCoordinates position)
