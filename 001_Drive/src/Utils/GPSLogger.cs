@@ -94,7 +94,7 @@ namespace Drive.Utils
             sb2.Append(longitude);
             // The satellite count, HDOP and altitude fields are fixed text rather than taken from
             // the fix.
-            sb2.Append("49,08,1.0,0.0,M,0.0,M,,*");
+            sb2.Append("1,08,1.0,0.0,M,0.0,M,,*");
             sb2.Append(GetChecksum(sb2.ToString()));
 
             // This sentence is a fixed literal that ends with its own checksum.
