@@ -76,10 +76,10 @@ namespace Drive.Utils
             {   // No intersection, no overlap
                 return 0;
             }
-            var x = Math.Pow(radiusB, 2) + Math.Pow(d, 2) - Math.Pow(radiusA, 2) / radiusB * d;
-            var y = Math.Pow(radiusA, 2) + Math.Pow(d, 2) - Math.Pow(radiusB, 2) / radiusA * d;
-            var alpha = Math.Acos(x);
-            var beta = Math.Acos(y);
+            var x = (Math.Pow(radiusB, 2) + Math.Pow(d, 2) - Math.Pow(radiusA, 2)) / (2.0 * radiusB * d);
+            var y = (Math.Pow(radiusA, 2) + Math.Pow(d, 2) - Math.Pow(radiusB, 2)) / (2.0 * radiusA * d);
+            var alpha = 2.0 * Math.Acos(x);
+            var beta = 2.0 * Math.Acos(y);
             var overlap = 0.5 * Math.Pow(radiusB, 2) * (alpha - Math.Sin(alpha)) + 0.5 * Math.Pow(radiusA, 2) * (beta - Math.Sin(beta));
             return overlap;
         }
@@ -149,19 +149,19 @@ namespace Drive.Utils
                 foreach (var one in points)
                 {
                     if (one != null) {
-                        if (one.Latitude > bbox.North) {
+                        if (one.Latitude > nbbox.North) {
                             nbbox.North = one.Latitude;
                         }
 
-                        if (one.Longitude > bbox.East) {
+                        if (one.Longitude > nbbox.East) {
                             nbbox.East = one.Longitude;
                         }
 
-                        if (one.Latitude < bbox.South) {
+                        if (one.Latitude < nbbox.South) {
                             nbbox.South = one.Latitude;
                         }
 
-                        if (one.Longitude < bbox.West) {
+                        if (one.Longitude < nbbox.West) {
                             nbbox.West = one.Longitude;
                         }
                     }
