@@ -103,13 +103,16 @@ namespace Drive.Utils
                 routeBidx--;
             }
 
-            // One list ran out while every compared pair matched; the loop left routeBidx one
+            // One list ran out while every compared pair matched; the loop left both indexes one
             // before the first shared element.
-            if (!elementDoesNotExists)
+            if (!elementDoesNotExists && ((routeAidx + 1) < elementsRouteA.Length) && ((routeBidx + 1) < elementsRouteB.Count))
             {
+                routeAidx++;
                 routeBidx++;
                 return elementsRouteB[routeBidx];
             }
+            routeAidx = -1;
+            routeBidx = -1;
             return null;
         }
 
