@@ -120,13 +120,13 @@ namespace Drive.Utils
             {
                 rs = "/Pages/FTU/MyRoutePinToStartPage.xaml";
             }
-            else if (parameters["view"] == "preview")
+            else if (parameters.ContainsKey("view") && parameters["view"] == "preview")
             {
                 // This is added to parameters and so goes into the query string appended below.
                 parameters.Add("forceRouteCalculation", "true");
                 rs = "/Pages/RoutePlannerPage.xaml";
             }
-            else if (parameters["view"] == "myroute")
+            else if (parameters.ContainsKey("view") && parameters["view"] == "myroute")
             {
                 if (myRouteAvailability.CanStartCommuting)
                 {
@@ -137,7 +137,7 @@ namespace Drive.Utils
                     rs = "/Pages/CommuteErrorPage.xaml";
                 }
             }
-            else if (parameters["view"] == "mycarlocation")
+            else if (parameters.ContainsKey("view") && parameters["view"] == "mycarlocation")
             {
                 rs = "/Pages/MyCarLocationPage.xaml";
             }
