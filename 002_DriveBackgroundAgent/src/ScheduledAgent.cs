@@ -244,7 +244,7 @@ namespace Drive.BackgroundAgent
         private void UpdateTile(ICommute comute, ITrack track, bool trafficUpdated)
         {
             var tile = MyRouteTileHelper.FindCommuteTile();
-            if (tile == null) return;
+            if (tile == null || track == null) return;
 
             // Track values are copied to locals here so the dispatcher closure does not read
             // suggestedCommute, which OnComplete sets to null.
