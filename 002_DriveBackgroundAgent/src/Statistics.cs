@@ -104,10 +104,9 @@ namespace Drive.BackgroundAgent
         {
             if (suggestedCommute != null && suggestedCommute.Tracks != null)
             {
-                // Commutes with 3 or more tracks share the last slot. Example: 5 tracks gives
-                // index 3, which is outside an array of length 3, so the write throws and the
-                // counter is left as it was.
-                var counterListArrayIndex = Math.Min(suggestedCommute.Tracks.Count, nTracksCounterLength);
+                // Slot n-1 counts commutes with n tracks, as the app reports them; commutes with 3
+                // or more tracks share the last slot. Example: 5 tracks gives index 2.
+                var counterListArrayIndex = Math.Min(suggestedCommute.Tracks.Count, nTracksCounterLength) - 1;
                 return AddToSettingsCounter(settingsKey, 1, counterListArrayIndex, nTracksCounterLength);
             }
             else
