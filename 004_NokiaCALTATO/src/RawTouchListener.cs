@@ -88,10 +88,10 @@ namespace Nokia.CALTATO {
                     secondElement = parentsBottomElement.Pop();
                     if (firstElement.Equals(secondElement)) {
                         currentParent = firstElement;  // Last match  
-                        // The whole chain of the second element has matched, so the second element
-                        // is the first element itself or one of its ancestors. This counts as in
-                        // front.
-                        if (parentsBottomElement.Count == 0) {
+                        // One chain has matched as a whole, so one element is the other itself or
+                        // one of its ancestors (the second element lies inside the first one, or
+                        // the first inside the second). This counts as in front.
+                        if (parentsTopElement.Count == 0 || parentsBottomElement.Count == 0) {
                             // Absolute Top element is a Match! we possibly found a child element
                             isFirstElementInFront = true;
                         }
@@ -120,6 +120,7 @@ namespace Nokia.CALTATO {
                             // and it counts as behind.
                             isFirstElementInFront = firstElementIndex > secondElementIndex;
                         }
+                        break;
                     }
                 }
             }
