@@ -298,8 +298,9 @@ namespace HERE.Account.Implementation
             // threads or from inside callbacks.
             lock (_operationLock)
             {
-                taskWrapper = ExecuteInOrder(_currentOperationTask, action,token);
-                _currentOperationTask = taskWrapper;
+                var previousTask = _currentOperationTask;
+                taskWrapper = ExecuteInOrder(previousTask, action,token);
+                _currentOperationTask = Task.WhenAll(WaitForUnrelatedTask(previousTask), WaitForUnrelatedTask(taskWrapper));
                 // Any newly queued operation ends sharing of an earlier silent sign-in. A later
                 // SilentSignInAsync call then queues behind this operation instead of joining a
                 // result that may be out of date.
