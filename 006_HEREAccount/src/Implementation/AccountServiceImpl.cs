@@ -415,7 +415,7 @@ namespace HERE.Account.Implementation
             return SilentSignInAsync(token, 5);
         }
 
-        private async Task<IAccount> UpdateVaultAndSignInAsync(CancellationToken token, int retryCount)
+        private async Task<IAccount> UpdateVaultAndSignInAsync(CancellationToken token, int retryCount, bool forceRefresh)
         {
             // Retry after a second delay
             await TaskHelper.Delay(TimeSpan.FromSeconds(1), token);
@@ -424,22 +424,28 @@ namespace HERE.Account.Implementation
             await _accountVaultService.ForceUpdateVaultAsync();
 
             // The silent sign in will now run with massively reduced probability of failure due to an auth race condition in the account server
-            return await SilentSignInAsync(token, retryCount);
+            return await SilentSignInAsync(token, retryCount, forceRefresh);
         }
 
         /// <summary>
         /// Begins signing in the application with the last stored account and specified times to retry in the case that the authentication token expires
         /// </summary>
-        private async Task<IAccount> SilentSignInAsync(CancellationToken token, int retryCount)
+        private Task<IAccount> SilentSignInAsync(CancellationToken token, int retryCount)
+        {
+            return SilentSignInAsync(token, retryCount, false);
+        }
+
+        private async Task<IAccount> SilentSignInAsync(CancellationToken token, int retryCount, bool forceRefresh)
         {
             CheckRegionSupport();
 
             // If the token has not expired then return the active account
             var tokenCreatedTicks = _accountVaultService.AccessTokenCreated;
             // The cached account is returned without a network call while the stored token is
-            // younger than 12 hours. The ticks are read as UTC, because SetTokens stores
+            // younger than 12 hours, unless a refresh is forced. The ticks are read as UTC, because SetTokens stores
             // DateTimeOffset.UtcNow.Ticks. A null creation time always forces the refresh request.
-            if (tokenCreatedTicks != null && 
+            if (!forceRefresh &&
+                tokenCreatedTicks != null && 
                 ActiveAccount != null && 
                 DateTimeOffset.UtcNow - new DateTimeOffset(tokenCreatedTicks.Value, TimeSpan.Zero) < TimeSpan.FromHours(InternalTokenTimeoutH))
             {
@@ -496,7 +502,7 @@ namespace HERE.Account.Implementation
                 // retry waits one second and reloads the vault before it tries again.
                 if (retryCount > 0 && exception.CanRetry)
                 {
-                    return await UpdateVaultAndSignInAsync(token, retryCount - 1);
+                    return await UpdateVaultAndSignInAsync(token, retryCount - 1, forceRefresh);
                 }
 
                 // Restore the vault state prior to the acces token expiration
@@ -807,10 +813,10 @@ namespace HERE.Account.Implementation
             try
             {
                 await TaskHelper.Delay(timeToRefresh, token);
-                // This uses the public overload, so the timed refresh gets the full retry count. A
+                // The timed refresh gets the full retry count and always contacts the server. A
                 // successful silent sign-in schedules the next timed refresh from its finally
                 // block.
-                await SilentSignInAsync(token);
+                await SilentSignInAsync(token, 5, true);
             }
             catch (TaskCanceledException)
             {
@@ -991,11 +997,11 @@ namespace HERE.Account.Implementation
                     case RequestErrorType.InvalidAccessToken:
                         throw new TermsAcceptanceTokenExpiredException();
 
-                    // Other errors go to the shared handler. If that handler does not throw, the
-                    // method completes as though the terms were accepted.
+                    // Other errors go to the shared handler. If that handler does not throw, a
+                    // generic AccountException is thrown.
                     default:
                         HandleRequestErrorAsync(exception, cancellationToken);
-                        break;
+                        throw new AccountException("internal error");
                 }
             }
         }
@@ -1038,10 +1044,10 @@ namespace HERE.Account.Implementation
                     case RequestErrorType.UserNotFound:
                         throw new AccountDoesNotExistException();
 
-                    // If the shared handler does not throw, the reset request is treated as sent.
+                    // If the shared handler does not throw, a generic AccountException is thrown.
                     default:
                         HandleRequestErrorAsync(exception, cancellationToken);
-                        break;
+                        throw new AccountException("internal error");
                 }
             }
         }
