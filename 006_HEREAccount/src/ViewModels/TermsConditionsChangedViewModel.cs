@@ -55,9 +55,17 @@ namespace HERE.Account.ViewModels
             {
                 FinishFtu();
             }
+            catch (NotSignedInException)
+            {
+                // Nobody is signed in (any more), so no terms are left to accept or refuse.
+                FinishFtu();
+            }
+            catch (OperationCanceledException)
+            {
+            }
             catch (Exception)
             {
-                FinishFtu();
+                State = PageState.NetworkError;
             }
         }
 
@@ -76,9 +84,17 @@ namespace HERE.Account.ViewModels
             {
                 FinishFtu();
             }
+            catch (NotSignedInException)
+            {
+                // Nobody is signed in (any more), so no terms are left to accept or refuse.
+                FinishFtu();
+            }
+            catch (OperationCanceledException)
+            {
+            }
             catch (Exception)
             {
-                FinishFtu();
+                State = PageState.NetworkError;
             }
         }
 
