@@ -82,6 +82,10 @@ namespace HERE.Account.Phone.Controls
             if (ViewModel == null)
             {                
                 ViewModel = CreateViewModel();
+                if (ViewModel == null)
+                {
+                    return;
+                }
             }                        
 
             // A fresh navigator is attached on every visit because the NavigationService is only
