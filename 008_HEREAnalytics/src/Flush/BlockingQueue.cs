@@ -173,6 +173,7 @@ namespace HERE.Analytics.Flush
 
             if (!_continue || _disableDequeue)
             {
+                fallbackToken.Dispose();
                 return null;
             }
             CancellationToken effectiveToken = fallbackToken.Token;
@@ -219,6 +220,8 @@ namespace HERE.Analytics.Flush
                 }
                 catch (Exception) { /* no exception please */ }
             }
+
+            fallbackToken.Dispose();
 
             if (cancelDequeueToken.IsCancellationRequested || _discontinueToken.IsCancellationRequested || result == null)
             {
