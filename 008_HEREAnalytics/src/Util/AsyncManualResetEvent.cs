@@ -28,8 +28,9 @@ namespace HERE.Analytics.Util
         {
             // Cancelling one waiter's token cancels the shared task, so all current waiters see
             // cancellation, not just this one.
-            ct.Register(() => _tcs.TrySetCanceled());
-            return _tcs.Task;
+            var tcs = _tcs;
+            ct.Register(() => tcs.TrySetCanceled());
+            return tcs.Task;
         }
 
         public void Set()
