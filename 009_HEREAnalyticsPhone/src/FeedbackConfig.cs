@@ -112,7 +112,7 @@ namespace HERE.Analytics.Phone
         /// </summary>
         private FeedbackConfig()
         {
-            this.EmailOptIn = true;
+            this.EmailOptIn = false;
             this.Style = UIStyle.Default;
             this.Environment = FeedbackEnvironment.PROD;
             this.SupportedOrientations = SupportedPageOrientation.PortraitOrLandscape;
@@ -213,82 +213,81 @@ namespace HERE.Analytics.Phone
         internal static FeedbackConfig FromNavigationParameters(IDictionary<string, string> navigationParameters)
         {
             FeedbackConfig config = new FeedbackConfig();
-            // Every other parameter is read only inside this block. Without appName, the result
-            // holds nothing but the defaults.
+            // Each parameter is read on its own. Missing ones keep the defaults.
             if (navigationParameters.ContainsKey("appName"))
             {
                 config.ApplicationName = navigationParameters["appName"];
+            }
 
-                if (navigationParameters.ContainsKey("appNameCap"))
-                {
-                    config.ApplicationNameCap = navigationParameters["appNameCap"];
-                }
+            if (navigationParameters.ContainsKey("appNameCap"))
+            {
+                config.ApplicationNameCap = navigationParameters["appNameCap"];
+            }
 
-                bool forceRTLForAppName = true;
-                // Flags match only the exact lowercase "true" that GetQueryString writes.
-                // emailOptIn below is compared ignoring case.
-                if(navigationParameters.ContainsKey("forceRTLForAppName") && string.Compare(navigationParameters["forceRTLForAppName"], "true") == 0)
-                {
-                    forceRTLForAppName = false;
-                }
-                config.ForceRTLForAppName = forceRTLForAppName;
+            bool forceRTLForAppName = false;
+            // Flags match only the exact lowercase "true" that GetQueryString writes.
+            // emailOptIn below is compared ignoring case.
+            if(navigationParameters.ContainsKey("forceRTLForAppName") && string.Compare(navigationParameters["forceRTLForAppName"], "true") == 0)
+            {
+                forceRTLForAppName = true;
+            }
+            config.ForceRTLForAppName = forceRTLForAppName;
 
-                if (navigationParameters.ContainsKey("forceDarkTheme") && string.Compare(navigationParameters["forceDarkTheme"], "true") == 0)
-                {
-                    config.ForceDarkTheme = true;
-                }
+            if (navigationParameters.ContainsKey("forceDarkTheme") && string.Compare(navigationParameters["forceDarkTheme"], "true") == 0)
+            {
+                config.ForceDarkTheme = true;
+            }
 
-                if (navigationParameters.ContainsKey("projectId"))
-                {
-                    config.ProjectId = navigationParameters["projectId"];
-                }
-                if (navigationParameters.ContainsKey("sourceId"))
-                {
-                    config.SourceId = navigationParameters["sourceId"];
-                }
-                if (navigationParameters.ContainsKey("release"))
-                {
-                    config.Release = navigationParameters["release"];
-                }
-                if (navigationParameters.ContainsKey("environment"))
-                {
-                    // Throws ArgumentException when the value is not a FeedbackEnvironment member
-                    // name.
-                    config.Environment = (FeedbackEnvironment)Enum.Parse(typeof(FeedbackEnvironment), navigationParameters["environment"]);
-                }
-                else
-                {
-                    config.Environment = FeedbackEnvironment.PROD;
-                }
-                if (navigationParameters.ContainsKey("inCarUi") && string.Compare(navigationParameters["inCarUi"], "true") == 0)
-                {
-                    config.Style = UIStyle.InCar;
-                }
-                if (navigationParameters.ContainsKey("emailOptIn") && string.Compare(navigationParameters["emailOptIn"], "true", StringComparison.InvariantCultureIgnoreCase) == 0)
-                {
-                    config.EmailOptIn = true;
-                }
+            if (navigationParameters.ContainsKey("projectId"))
+            {
+                config.ProjectId = navigationParameters["projectId"];
+            }
+            if (navigationParameters.ContainsKey("sourceId"))
+            {
+                config.SourceId = navigationParameters["sourceId"];
+            }
+            if (navigationParameters.ContainsKey("release"))
+            {
+                config.Release = navigationParameters["release"];
+            }
+            if (navigationParameters.ContainsKey("environment"))
+            {
+                // Throws ArgumentException when the value is not a FeedbackEnvironment member
+                // name.
+                config.Environment = (FeedbackEnvironment)Enum.Parse(typeof(FeedbackEnvironment), navigationParameters["environment"]);
+            }
+            else
+            {
+                config.Environment = FeedbackEnvironment.PROD;
+            }
+            if (navigationParameters.ContainsKey("inCarUi") && string.Compare(navigationParameters["inCarUi"], "true") == 0)
+            {
+                config.Style = UIStyle.InCar;
+            }
+            if (navigationParameters.ContainsKey("emailOptIn") && string.Compare(navigationParameters["emailOptIn"], "true", StringComparison.InvariantCultureIgnoreCase) == 0)
+            {
+                config.EmailOptIn = true;
+            }
 
-                // A generic value is taken only together with its name. A genValue without its
-                // genName is ignored.
-                if (navigationParameters.ContainsKey("genName1"))
-                {
-                    config.GenericName1 = navigationParameters["genName1"];
+            // A generic value is taken only together with its name. A genValue without its
+            // genName is ignored.
+            if (navigationParameters.ContainsKey("genName1"))
+            {
+                config.GenericName1 = navigationParameters["genName1"];
 
-                    if (navigationParameters.ContainsKey("genValue1"))
-                    {
-                        config.GenericValue1 = navigationParameters["genValue1"];
-                    }
+                if (navigationParameters.ContainsKey("genValue1"))
+                {
+                    config.GenericValue1 = navigationParameters["genValue1"];
                 }
+            }
 
-                if (navigationParameters.ContainsKey("genName2"))
+            if (navigationParameters.ContainsKey("genName2"))
+            {
+                config.GenericName2 = navigationParameters["genName2"];
+
+                if (navigationParameters.ContainsKey("genValue2"))
                 {
-                    config.GenericName2 = navigationParameters["genName2"];
-
-                    if (navigationParameters.ContainsKey("genValue2"))
-                    {
-                        config.GenericValue2 = navigationParameters["genValue2"];
-                    }
+                    config.GenericValue2 = navigationParameters["genValue2"];
                 }
             }
 
