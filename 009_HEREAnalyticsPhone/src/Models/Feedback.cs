@@ -45,6 +45,7 @@ namespace HERE.Analytics.Phone.Models
             {
                 _ratingSelected = value;
                 Notify("RatingSelected");
+                Notify("CanSubmit");
                 // ShowButtons depends on this flag, so bound views are told to refresh it as well.
                 Notify("ShowButtons");
             }
@@ -219,6 +220,7 @@ namespace HERE.Analytics.Phone.Models
             {
                 _inCarUi = value;
                 Notify("InCarUi");
+                Notify("ShowButtons");
             }
         }
 
