@@ -53,6 +53,7 @@ namespace HERE.Common
 			var first = await Task.WhenAny(task, DelayWithResult(default(TResult), millisecondsDelay, token));
 			if (first != task)
 			{
+				token.ThrowIfCancellationRequested ();
 				throw new TimeoutException();
 			}
 			// Cancellation also ends the delay early, so a task that finishes first is still
