@@ -120,9 +120,9 @@ namespace CydeNo
             // cleanup back stack 
             if (rootFrame.BackStack.Any())
             {
-                // Passing true keeps a Main entry found in the back stack, but only once
-                // StartupUriHandled is set; before that Main entries are removed too.
-                app.ClearBackStack(true);
+                // Passing false removes every entry, including any Main entry, so the Main page
+                // shown next is the only page left in the back stack.
+                app.ClearBackStack(false);
             }
             // check if on main 
             if (app.GetCurrentPage() is UIProcess.Main)
