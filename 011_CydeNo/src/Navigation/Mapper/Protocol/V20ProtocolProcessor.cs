@@ -64,6 +64,13 @@ namespace CydeNo.Navigation.Mapper.Protocol
             var action = verbs[0];
             var noun = verbs[1];
 
+            // A link newer than the newest handler is left unhandled, so the caller reports it as
+            // unsupported.
+            if (version.HasValue && version.Value.ToVersion() > GetVersion())
+            {
+                return null;
+            }
+
             var validHandlers = GetValidHandlers(this.ActionHandlers, version);
 
             // First, get only handlers that match our scheme, action, and noun.
@@ -83,7 +90,7 @@ namespace CydeNo.Navigation.Mapper.Protocol
         {
             var validHandlers =
                 allHandlers.Where(_ => version.HasValue)
-                .Where(handler => handler.MinorVersion >= version.Value.Minor)
+                .Where(handler => handler.MinorVersion <= version.Value.Minor)
                 .OrderByDescending(handler => handler.MinorVersion);
 
             return validHandlers;
