@@ -114,14 +114,14 @@ namespace CydeNo.Services
                         // Max memory allowed for App
                         long appMax = DeviceStatus.ApplicationMemoryUsageLimit / 1024 / 1024;
                         // Control Zoom level
-                        double zoomLevel = Math.Round(MapService.Current.MapControl.ZoomLevel, 2);
+                        double zoomLevel = MapService.Current != null && MapService.Current.MapControl != null ? Math.Round(MapService.Current.MapControl.ZoomLevel, 2) : 0;
 
                         var mb = EnsureMemoryBlock();
                         if (mb != null && LocationSource != null)
                         {
                             mb.Text = string.Format(CultureInfo.InvariantCulture,
                                 status, appUsed, appPeak, total, appMax, zoomLevel, LocationSource.Location.HorizontalAccuracy, LocationSource.Status.ToString(),
-                                 MapService.Current.MapControl != null && MapService.Current.MapControl.IsTracking);
+                                 MapService.Current != null && MapService.Current.MapControl != null && MapService.Current.MapControl.IsTracking);
                         }
                     };
                     memoryTimer.Start();
