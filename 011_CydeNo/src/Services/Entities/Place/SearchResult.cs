@@ -529,7 +529,7 @@ namespace CydeNo.Services.Entities.Place
                 bool hasId = !string.IsNullOrEmpty(Id);
                 bool hasSerializedRequest = !string.IsNullOrEmpty(SerializedRequest);
                 bool hasLocation = 
-                    Location == GeoCoordinate.Unknown || (Location != null && !Location.IsUnknown);
+                    Location != null && !Location.IsUnknown;
 
                 // The result is invalid only when Id, SerializedRequest and location are all
                 // missing. Any one of them is enough.
