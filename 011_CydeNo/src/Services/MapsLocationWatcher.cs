@@ -264,9 +264,6 @@ namespace CydeNo.Services
                 return;
             }
 
-            // The field is reset directly, not through the property, to avoid a Stop/Start loop.
-            this.dataSource = LocationDataSource.PreserveExisting;
-
             // Removing before adding keeps repeated Start calls from subscribing twice.
             LocationSource.LocationChanged -= this.OnPeriodicLocationChanged;
             LocationSource.LocationChanged += this.OnPeriodicLocationChanged;
