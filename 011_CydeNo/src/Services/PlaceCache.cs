@@ -159,18 +159,33 @@ namespace CydeNo.Services
         {
             try
             {
-                // The order list is replaced outright, while places are merged in, and entries
-                // already in memory are kept.
-                ordialList = Storage.GetTombstoneValue(OrdialListTombstoneKey, new List<string>());
+                // Places are merged in and entries already in memory are kept; restored keys are
+                // placed ahead of the in-memory order list.
+                var restoredOrder = Storage.GetTombstoneValue(OrdialListTombstoneKey, new List<string>());
                 var dict = Storage.GetTombstoneValue(PlaceDictionaryTombstoneKey, new Dictionary<string, Place>());
+                var added = new List<string>();
                 foreach (var key in dict.Keys)
                 {
                     Place value = null;
                     if (!places.ContainsKey(key) && dict.TryGetValue(key, out value))
                     {
                         places.Add(key, value);
+                        added.Add(key);
                     }
                 }
+
+                var merged = new List<string>();
+                foreach (var key in restoredOrder)
+                {
+                    if (added.Remove(key))
+                    {
+                        merged.Add(key);
+                    }
+                }
+
+                merged.AddRange(added);
+                merged.AddRange(ordialList);
+                ordialList = merged;
             }
             catch (System.Exception)
             {
