@@ -1552,7 +1552,7 @@ namespace CydeNo.Services
 				ExploreResult[] exploreResults = PlacesApiHelper.PlacesApiSearchResultsToExploreResultArray(args.Results);
 				if (exploreResults != null && exploreResults.Length > 0)
 				{
-					this.cachedNearbyExplore.Add(nearbyKey, exploreResults);
+					this.cachedNearbyExplore[nearbyKey] = exploreResults;
 					this.OnSuccessfulResult(handle, title, CommunicationRequestType.GetExplorePlaces, exploreResults, HttpStatusCode.OK);
 				}
 			}
