@@ -750,8 +750,8 @@ namespace CydeNo.Services
             foreach (var placeAtribute in placeAttributes)
             {
                 // Attributes are matched by exact, case-sensitive id, and unknown ids are ignored.
-                // A later attribute with the same target replaces an earlier one. openingHours and
-                // annualClosings both write OpeningHours, so whichever comes last is kept.
+                // A later attribute with the same target replaces an earlier one. annualClosings
+                // writes OpeningHours only when no opening hours have been set yet.
                 if (placeAtribute.Id == "payment")
                 {
                     place.Payment = new ExtendedContentItem
@@ -772,7 +772,7 @@ namespace CydeNo.Services
                         Value = new List<string> { placeAtribute.Text }.ToArray()
                     };
                 }
-                else if (placeAtribute.Id == "annualClosings")
+                else if (placeAtribute.Id == "annualClosings" && place.OpeningHours == null)
                 {
                     place.OpeningHours = new ExtendedContentTimeItem
                     {
