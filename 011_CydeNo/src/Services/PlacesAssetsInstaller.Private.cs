@@ -49,11 +49,15 @@ namespace CydeNo.Services
                 UpdateManager.StatusChanged += OnDownloadUpdatesStatusChanged;
                 try
                 {
-                    // A failure thrown here is ignored; the attempt still counts toward the retry
-                    // limit.
+                    // A failure thrown here ends this attempt and the next one is tried; the attempt
+                    // still counts toward the retry limit.
                     UpdateManager.DownloadUpdates();
                 }
-                catch (Exception) { }
+                catch (Exception)
+                {
+                    UpdateManager.StatusChanged -= OnDownloadUpdatesStatusChanged;
+                    TryDownloadUpdates();
+                }
             }
             else
                 RaiseCheckForUpdatesCompleted(ManagedUpdateStatus.UpdateError);
