@@ -45,6 +45,8 @@ namespace CydeNo.Services.Requests
         private EventHandler successHandler;
         private EventHandler errorHandler;
         private Timer timeoutTimer;
+        // completes the task of a pending ExecuteAsync when Cancel is called
+        private Action cancelAsyncHandler;
 
         // private var used for caching the result because we don't want to return the result from a network thread but on the UI thread
         private TResult result;
@@ -172,6 +174,14 @@ namespace CydeNo.Services.Requests
                 }
             });
 
+            cancelAsyncHandler = () =>
+            {
+                SuccessfulRequest -= successfulHandler;
+                ErrorRequest -= errorHandler;
+                TimedOut -= timeoutHandler;
+                tcs.TrySetCanceled();
+            };
+
             SuccessfulRequest += successfulHandler;
             ErrorRequest += errorHandler;
             TimedOut += timeoutHandler;
@@ -209,6 +219,13 @@ namespace CydeNo.Services.Requests
             if (!hasRun && client != null)
             {
                 client.Abort();
+            }
+
+            var cancelHandler = cancelAsyncHandler;
+            cancelAsyncHandler = null;
+            if (cancelHandler != null)
+            {
+                cancelHandler();
             }
         }
 
@@ -402,9 +419,13 @@ namespace CydeNo.Services.Requests
                         }
 
                         // "connection closed" may occur if already cancelled (case #14752)
-                        if (executionState != ExecutionFlag.Cancelled && e.Status != WebExceptionStatus.RequestCanceled)
+                        if (executionState == ExecutionFlag.None && e.Status != WebExceptionStatus.RequestCanceled)
                         {
-                            throw;
+                            executionState = ExecutionFlag.Response;
+                            exception = e;
+                            success = false;
+                            hasRun = true;
+                            OnRequestError(this, EventArgs.Empty);
                         }
                     }
                 }, request);
