@@ -52,8 +52,8 @@ namespace CydeNo.Services.Requests.Places
         protected override void SetHeader()
         {
             base.SetHeader();
-            // The content type value carries a trailing blank line as written.
-            Client.ContentType = "application/json; charset=UTF-8\r\n\r\n";
+            // The content type value is JSON in UTF-8.
+            Client.ContentType = "application/json; charset=UTF-8";
             Client.Headers["Authorization"] = string.Format("Bearer {0}", oauthToken);
         }
 
