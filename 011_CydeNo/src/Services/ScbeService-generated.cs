@@ -71,15 +71,14 @@ namespace CydeNo.Services
 		/// <returns>Asynchronous Task</returns> 
 		public Task SynchronizeAsync(CancellationToken cancellationToken)
 		{
-			// The registration is disposed as soon as WhenAny has been built, so a cancellation
-			// that arrives later no longer completes the returned task. When it does fire, WhenAny
+			// The registration is disposed once the returned task completes, so a cancellation
+			// that arrives later still completes the returned task. When it does fire, WhenAny
 			// completes without cancelling the sync that is still running.
 			var cancelationHandle = new TaskCompletionSource<Object>();
 			Task task;
-			using(cancellationToken.Register(cancelationHandle.SetCanceled))
-			{
-				task = Task.WhenAny(SyncWhenReady(true), cancelationHandle.Task);
-			}
+			var registration = cancellationToken.Register(cancelationHandle.SetCanceled);
+			task = Task.WhenAny(SyncWhenReady(true), cancelationHandle.Task);
+			task.ContinueWith(t => registration.Dispose(), TaskContinuationOptions.ExecuteSynchronously);
 			return task;
 		}
 
@@ -272,7 +271,11 @@ namespace CydeNo.Services
                         continue;
                     }
                     
-                    await DoAddFavoriteToCollectionAsync(UnsortedCollection, fav);
+                    var unsortedKey = GetSearchResultKey(fav);
+                    if (!unsortedFavoritesDict.ContainsKey(unsortedKey))
+                    {
+                        unsortedFavoritesDict.Add(unsortedKey, fav);
+                    }
                 }
 
                 UpdateUnsortedCollectionLastModifiedDate();
@@ -350,14 +353,13 @@ namespace CydeNo.Services
 				return new ScbeResultArgs(CommunicationRequestType.FavoriteAdded, false, null, ScbeError.TypeOfItemIsNotSupported);
 			}
 			var ret = await this.DoAddFavoriteAsync(searchResult).ConfigureAwait(false);
-			if (ret.Status == true)
+			if (ret.Status == true || this.IsInFavoritesDict(searchResult))
 			{
-				// For Unsorted, success requires that DoAddFavoriteAsync actually placed the
-				// returned result in the unsorted dictionary.
+				// For Unsorted, success requires that the result is in the unsorted dictionary.
 				if (collection.Equals(UnsortedCollection))
 				{
-					var sr = ret.ReturnValue as SearchResult;
-					if (sr != null && this.unsortedFavoritesDict.ContainsValue(sr))
+					SearchResult sr;
+					if (this.unsortedFavoritesDict.TryGetValue(this.GetSearchResultKey(searchResult), out sr))
 					{
 						return new ScbeResultArgs(CommunicationRequestType.FavoriteAdded, true, new[] { sr }.ToList());
 					}
@@ -1084,8 +1086,7 @@ namespace CydeNo.Services
                     this.HandleUnsortedState(searchResult, true);
                 }
             }
-            // Without forceSync no sync runs, tmpResult stays 0, and Status is false even when the
-            // local unlink succeeded.
+            // Without forceSync no sync runs, and Status reports the local removal alone.
             int tmpResult = 0;
             if (forceSync)
             {
@@ -1096,7 +1097,7 @@ namespace CydeNo.Services
             {
                 sw(this, new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, true));
             }
-            return new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, tmpResult == 1);
+            return new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, !forceSync || tmpResult == 1);
         }
 
         private void ClearFavoriteList()
@@ -1188,9 +1189,8 @@ namespace CydeNo.Services
 							catch (ArgumentException)
 							{
 							}							
-							// A favourite counts as unsorted here when its own name equals the
-							// Unsorted collection's name.
-							if (fav.name == UnsortedCollection.Name)
+							// A favourite counts as unsorted here when it belongs to no collection.
+							if (ScbeClient.RetrieveCollections(fav).Count == 0)
 							{
 								try
 								{
@@ -1405,11 +1405,15 @@ namespace CydeNo.Services
                     currentCol = new Collection(tmpCol.Name, tmpCol.Favorites, tmpCol.Id);
 
 					// An existing Collection object is reused, and the new entry is added under
-					// the same localId, so references held by the UI stay valid. Favourites are
-					// appended to whatever list that object already has.
+					// the same localId, so references held by the UI stay valid. Its favourite
+					// list is cleared and filled again.
 					if (collectionsDict.ContainsKey(col.localId))
 					{
 						collectionsDict.TryGetValue(col.localId, out currentCol);
+						if (currentCol.Favorites != null)
+						{
+							currentCol.Favorites.Clear();
+						}
 						collectionsDict.Remove(col.localId);
 					}
 					
