@@ -150,6 +150,17 @@ namespace CydeNo.Services
             unsortedFavoritesDict.Remove(resKey);
         }
 
+        private void RemoveFavoritePlaceFromDicts(FavoritePlace favorite)
+        {
+            var storedKey = GetFavoritePlaceKey(favorite);
+            if (!string.IsNullOrEmpty(storedKey))
+            {
+                favoritesDict.Remove(storedKey);
+                unsortedFavoritesDict.Remove(storedKey);
+            }
+            favoritesKeysDict.Remove(favorite.localId);
+        }
+
         private string GetSearchResultKey(SearchResult sr)
         {
             string resKey = null;
@@ -458,7 +469,7 @@ namespace CydeNo.Services
                 if ((part.deleted || part.status == 1/*deleted*/) &&
                     favoritesDict.ContainsKey(GetFavoritePlaceKey(part)))
                 {
-                    RemoveFromFavoritesDict(ToSearchResult(part));
+                    RemoveFavoritePlaceFromDicts(part);
                 }
                 else if (!(part.deleted || part.status == 1 /*deleted*/))
                 {
@@ -469,7 +480,7 @@ namespace CydeNo.Services
                     // appeared, replacing a hash key), the old entry is removed so the same
                     // localId never maps to two keys.
                     if (String.Compare(resKey, GetFavoritePlaceKey(part), StringComparison.Ordinal) != 0)
-                        RemoveFromFavoritesDict(ToSearchResult(part));
+                        RemoveFavoritePlaceFromDicts(part);
 
                     // ToSearchResult returns null for a favourite without a location or with an
                     // invalid result, so such entries are left out of all three tables.
