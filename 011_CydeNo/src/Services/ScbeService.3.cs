@@ -439,13 +439,17 @@ namespace CydeNo.Services
             try
             {
                 var response = await ScbeClient.DeleteUserDataAsync(scbeCollection);
+                if (response.Status != ScbeResponseStatus.Ok)
+                {
+                    return new ScbeResultArgs(CommunicationRequestType.CollectionRemoved, true, response.ErrorMessage);
+                }
             }
             catch (TaskCanceledException)
             { }
 
             RemoveCollection(collection);
 
-            // The result always reports success and carries the collection that was passed in.
+            // Here the result reports success and carries the collection that was passed in.
             var resultArgs = new ScbeResultArgs(CommunicationRequestType.CollectionRemoved, false, collection);
             return resultArgs;
         }
