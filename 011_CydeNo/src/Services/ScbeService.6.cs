@@ -224,6 +224,8 @@ namespace CydeNo.Services
             // Is ready to sync only if a signed in account is available.
             if (AccountService.SignedInAccount == null || ScbeClient == null)
             {
+                IsSyncing = false;
+                syncHandle.TrySetResult(false);
                 return false;
             }
 
