@@ -509,7 +509,7 @@ namespace CydeNo.Services
                 {
                     if (this.FavoriteRenamed != null)
                     {
-                        this.FavoriteRenamed(this, new ScbeResultArgs(CommunicationRequestType.FavoriteRenamed, true, response.ErrorMessage, ScbeError.InternalError));
+                        this.FavoriteRenamed(this, new ScbeResultArgs(CommunicationRequestType.FavoriteRenamed, false, searchResult));
                     }
                 }
             }, EvvoLor.OperationScope.Synchronized);
