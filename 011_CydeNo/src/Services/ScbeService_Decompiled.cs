@@ -74,7 +74,7 @@ namespace CydeNo.Services
 			foreach (SearchResult sr in searchResults)
 			{
 				ScbeResultArgs unionResult = await DoAddFavoriteToCollectionAsync(collection, sr);
-				if (unionResult.Failed)
+				if (unionResult == null || unionResult.Failed)
 				{
 					anyError = true;
 				}
@@ -237,6 +237,10 @@ namespace CydeNo.Services
 			{
 				// When the favourite could not be made, this passes on the add's own result, which
 				// may be null.
+				if (scbeResult != null && !scbeResult.Failed)
+				{
+					return new ScbeResultArgs(CommunicationRequestType.AddedToCollection, true, keyPair, ScbeError.InternalError);
+				}
 				return scbeResult;
 			}
 			ScbeResponse response = await ScbeClient.AddToCollectionAsync<EvvoLor.DataModel.FavoritePlace>(FetchSCBECollection(collection), sfp);
