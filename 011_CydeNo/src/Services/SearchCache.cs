@@ -57,9 +57,8 @@ namespace CydeNo.Services
         /// </summary>
         public static bool RequiresRestoration(PhoneApplicationService service)
         {
-            // Only the query key is checked, and it is looked up in the service State, not in
-            // Storage where Tombstone writes.
-            return service.State.ContainsKey(SearchCache.QueryTombstoneKey);
+            // The saved results are looked up in Storage, where Tombstone writes.
+            return !string.IsNullOrEmpty(Storage.GetPersistentKey<string>(SearchCache.ResltsTombstoneKey, null));
         }
 
 
