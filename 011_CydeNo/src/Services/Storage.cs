@@ -546,8 +546,8 @@ namespace CydeNo.Services
         {
             try
             {
-                // Only backslashes are stripped here. GetCleanedFileName also strips colons.
-                filename = filename.Replace("\\", string.Empty);
+                // Cleaned the same way as when the image was saved.
+                filename = GetCleanedFileName(filename);
                 if (Store.FileExists(filename))
                 {
                     Store.DeleteFile(filename);
