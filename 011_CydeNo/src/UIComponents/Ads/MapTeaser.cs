@@ -299,7 +299,7 @@ namespace CydeNo.UIComponents.Ads
             MapTeaser teaser = (MapTeaser)d;
             Uri iconUri = (Uri)args.NewValue;
 
-            var bitmap = new BitmapImage(iconUri);
+            var bitmap = iconUri != null ? new BitmapImage(iconUri) : null;
             teaser.AdIconSource = bitmap;
         }
 
