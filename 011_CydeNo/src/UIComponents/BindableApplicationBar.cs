@@ -321,7 +321,7 @@ namespace CydeNo.UIComponents
             // hides itself if no visible button or menu item remains.
             if (AllowVisibilityChange == true)
             {
-                this.IsVisible = true;
+                ChangeVisibility(this.IsVisible);
             }
         }
 
