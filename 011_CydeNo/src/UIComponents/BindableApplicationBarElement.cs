@@ -285,8 +285,8 @@ namespace CydeNo.UIComponents
                 if (bindableElement != null)
                 {
                     T element = bindableElement.Element;
-                    // ToString is called on the new value, so Text must not be set to null.
-                    element.Text = e.NewValue.ToString();
+                    // A null value is shown as empty text.
+                    element.Text = Convert.ToString(e.NewValue);
                 }
             }
         } 
