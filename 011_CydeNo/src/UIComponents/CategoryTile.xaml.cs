@@ -202,6 +202,7 @@ namespace CydeNo.UIComponents
         /// </summary>
         private void OnManipulationStarted(object sender, ManipulationStartedEventArgs e)
         {
+            this.isLongPressExecuted = false;
             UpdateEnabled();
             if (this.isEnabled)
             {
