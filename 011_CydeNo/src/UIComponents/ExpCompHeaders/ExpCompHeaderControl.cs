@@ -329,14 +329,16 @@ namespace CydeNo.UIComponents.ExpCompHeaders
 
             // Old state and binding are read before the assignment below, because a local SetValue
             // on StateProperty replaces a one-way binding on it.
-            HeaderState oldState = State;
-
-            var stateBinding = GetBindingExpression(StateProperty);
+            if (State != HeaderState.Notification || timer == null || !timer.IsEnabled)
+            {
+                stateBeforeNotification = State == HeaderState.Notification ? HeaderState.Ready : State;
+                stateBindingBeforeNotification = GetBindingExpression(StateProperty);
+            }
 
             State = HeaderState.Notification;
 
-            // The timer and its Tick handler are created only on the first call. Every later tick
-            // restores the oldState and stateBinding captured by that first call.
+            // The timer and its Tick handler are created only on the first call. Each tick
+            // restores the state and binding saved before the current notification.
             if (timer == null)
             {
                 timer = new DispatcherTimer();
@@ -370,13 +372,13 @@ namespace CydeNo.UIComponents.ExpCompHeaders
 
                     // if a synced binding existed, set it again; do not do set state=Empty directly, 
                     // as Empty may be changed from remote afterwards and update local visual state not explicitly
-                    if (stateBinding != null && stateBinding.ParentBinding != null)
+                    if (stateBindingBeforeNotification != null && stateBindingBeforeNotification.ParentBinding != null)
                     {
-                        SetBinding(StateProperty, stateBinding.ParentBinding);
+                        SetBinding(StateProperty, stateBindingBeforeNotification.ParentBinding);
                     }
                     else
                     {
-                        State = oldState;
+                        State = stateBeforeNotification;
                     }
                 };
             }
@@ -419,12 +421,13 @@ namespace CydeNo.UIComponents.ExpCompHeaders
 
             if (rightSideControl != null)
             {
-                // Tap is subscribed only when the control goes from Collapsed to Visible, so
-                // repeated calls do not add handlers. Removing a handler that is not attached does
+                // Tap is removed before it is added, so repeated calls do not add handlers.
+                // Removing a handler that is not attached does
                 // nothing.
-                if (ShowRightSideControl == true && rightSideControl.Visibility == Visibility.Collapsed)
+                if (ShowRightSideControl == true)
                 {
                     rightSideControl.Visibility = Visibility.Visible;
+                    rightSideControl.Tap -= OnRightSideControlTapped;
                     rightSideControl.Tap += OnRightSideControlTapped;
                 }
                 else
@@ -569,6 +572,10 @@ namespace CydeNo.UIComponents.ExpCompHeaders
         private TruncationBehavior trunkBehavior;
 
         private DispatcherTimer timer;
+
+        private HeaderState stateBeforeNotification;
+
+        private BindingExpression stateBindingBeforeNotification;
 
         private TextBlock notificationTextBlock;
 
