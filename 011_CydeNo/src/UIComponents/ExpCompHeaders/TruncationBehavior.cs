@@ -27,8 +27,8 @@ namespace CydeNo.UIComponents.ExpCompHeaders
             DependencyProperty.RegisterAttached("TruncatedSubText", typeof(string), typeof(TruncationBehavior), new PropertyMetadata(OnSubTextChanged));
 
         /// <summary>
-        /// The static callbacks use the most recently attached instance, not the behavior that
-        /// belongs to the sender.
+        /// The most recently attached instance; the static callbacks look up the behavior that
+        /// belongs to the sender instead.
         /// </summary>
         private static TruncationBehavior current;
 
@@ -54,12 +54,13 @@ namespace CydeNo.UIComponents.ExpCompHeaders
         protected static void OnTextChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
             ExpCompHeaderControl headerControl = (ExpCompHeaderControl) sender;
+            TruncationBehavior behavior = headerControl != null ? FindBehavior(headerControl) : null;
 
-            if (headerControl != null)
+            if (headerControl != null && behavior != null)
             {
                 // The sender is the header control itself, because the attached properties are
                 // bound on AssociatedObject.
-                headerControl.DisplayText = current.GetUpdatedDisplayText(headerControl.Text, current.AssociatedObject.TextLine1);
+                headerControl.DisplayText = behavior.GetUpdatedDisplayText(headerControl.Text, behavior.AssociatedObject.TextLine1);
             }
         }
 
@@ -71,10 +72,11 @@ namespace CydeNo.UIComponents.ExpCompHeaders
         protected static void OnSubTextChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
             ExpCompHeaderControl headerControl = (ExpCompHeaderControl) sender;
+            TruncationBehavior behavior = headerControl != null ? FindBehavior(headerControl) : null;
 
-            if (headerControl != null)
+            if (headerControl != null && behavior != null)
             {
-                headerControl.DisplaySubText = current.GetUpdatedDisplayText(headerControl.SubText, current.AssociatedObject.TextLine2);
+                headerControl.DisplaySubText = behavior.GetUpdatedDisplayText(headerControl.SubText, behavior.AssociatedObject.TextLine2);
             }
         }
 
@@ -89,12 +91,12 @@ namespace CydeNo.UIComponents.ExpCompHeaders
             // else we can't calculate the size availability
             AssociatedObject.Loaded += OnAssociatedObjectLoaded;
 
+            textTruncation = new TextTruncationConverter();
+
             SetBindings(TruncatedTextProperty, "Text");
             SetBindings(TruncatedSubTextProperty, "SubText");
 
             current = this;
-
-            textTruncation = new TextTruncationConverter();
         }
 
         /// <summary>
@@ -103,6 +105,15 @@ namespace CydeNo.UIComponents.ExpCompHeaders
         protected override void OnDetaching()
         {
             base.OnDetaching();
+
+            AssociatedObject.Loaded -= OnAssociatedObjectLoaded;
+            AssociatedObject.ClearValue(TruncatedTextProperty);
+            AssociatedObject.ClearValue(TruncatedSubTextProperty);
+
+            if (current == this)
+            {
+                current = null;
+            }
 
             // Detaching restores the untruncated texts so nothing stays cut short.
             AssociatedObject.DisplayText = AssociatedObject.Text;
@@ -143,6 +154,20 @@ namespace CydeNo.UIComponents.ExpCompHeaders
             }
 
             return untruncatedString;
+        }
+
+        private static TruncationBehavior FindBehavior(DependencyObject control)
+        {
+            foreach (Behavior attached in Interaction.GetBehaviors(control))
+            {
+                TruncationBehavior truncation = attached as TruncationBehavior;
+                if (truncation != null && truncation.AssociatedObject != null)
+                {
+                    return truncation;
+                }
+            }
+
+            return null;
         }
 
         private void SetBindings(DependencyProperty property, string path)
