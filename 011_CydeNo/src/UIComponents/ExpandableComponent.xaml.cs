@@ -20,6 +20,7 @@ using CydeNo.UIComponents.Routes;
 using CydeNo.UIProcess;
 using CydeNo.UIProcess.Commands;
 using System.Threading;
+using System.Windows.Threading;
 
 namespace CydeNo.UIComponents
 {
@@ -156,10 +157,10 @@ namespace CydeNo.UIComponents
         private bool isRootSlideAnimationRunning;
 
         /// <summary>
-        /// Holds the enum default, Horizontal, until SetOpenOrientationLayout assigns it.
+        /// Starts as Vertical (portrait) until SetOpenOrientationLayout assigns it.
         /// ApplicationHeight and the slide axis follow it.
         /// </summary>
-        private System.Windows.Controls.Orientation orientation;
+        private System.Windows.Controls.Orientation orientation = System.Windows.Controls.Orientation.Vertical;
 
         private Point dragStartPoint;
 
@@ -1523,16 +1524,27 @@ namespace CydeNo.UIComponents
             this.Unloaded -= this.OnExpandableComponentUnloaded;
             this.Unloaded += this.OnExpandableComponentUnloaded;
 
+            this.HeaderPanel.SizeChanged -= this.OnHeaderPanelSizeChanged;
             this.HeaderPanel.SizeChanged += this.OnHeaderPanelSizeChanged;
+            this.ExpCompLayoutRoot.Tap -= this.OnRootTapped;
             this.ExpCompLayoutRoot.Tap += this.OnRootTapped;
+            this.CoverPanel.Tap -= this.OnHeaderTapped;
             this.CoverPanel.Tap += this.OnHeaderTapped;
+            this.HeaderPanel.Tap -= this.OnHeaderTapped;
             this.HeaderPanel.Tap += this.OnHeaderTapped; // Expand or collapse control when header is tapped
+            this.HeaderPanel.ManipulationStarted -= this.OnDragHeaderStarted;
             this.HeaderPanel.ManipulationStarted += this.OnDragHeaderStarted;
+            this.HeaderPanel.ManipulationDelta -= this.OnDragHeaderDelta;
             this.HeaderPanel.ManipulationDelta += this.OnDragHeaderDelta;
+            this.HeaderPanel.ManipulationCompleted -= this.OnDragHeaderCompleted;
             this.HeaderPanel.ManipulationCompleted += this.OnDragHeaderCompleted;
+            this.CoverPanel.ManipulationStarted -= this.OnDragHeaderStarted;
             this.CoverPanel.ManipulationStarted += this.OnDragHeaderStarted; // Expand or collapse control when cover is dragged
+            this.CoverPanel.ManipulationDelta -= this.OnDragHeaderDelta;
             this.CoverPanel.ManipulationDelta += this.OnDragHeaderDelta;
+            this.CoverPanel.ManipulationCompleted -= this.OnDragHeaderCompleted;
             this.CoverPanel.ManipulationCompleted += this.OnDragHeaderCompleted;
+            this.RootSlideAnimation.Completed -= this.OnRootSlideAnimationCompleted;
             this.RootSlideAnimation.Completed += this.OnRootSlideAnimationCompleted;
 
             // Count changes flow into AppBarIconButtonCountChange, which reserves app bar space
@@ -1543,6 +1555,7 @@ namespace CydeNo.UIComponents
             };
             this.SetBinding(AppBarIconButtonCountChangeProperty, iconButtonCountBinding);
 
+            this.SettingsAppBarMenuItem.Click -= this.OnSettingsAppBarMenuItemClick;
             this.SettingsAppBarMenuItem.Click += this.OnSettingsAppBarMenuItemClick;
         }
 
@@ -1623,12 +1636,17 @@ namespace CydeNo.UIComponents
 
             if (this.minimizeApplicationBarDuration != TimeSpan.Zero)
             {
-                TimerCallback cb = dummy =>
+                var timer = new DispatcherTimer { Interval = this.minimizeApplicationBarDuration };
+                EventHandler cb = null;
+                cb = (s, args) =>
                 {
+                    timer.Stop();
+                    timer.Tick -= cb;
                     this.MinimizedApplicationBar.Mode = ApplicationBarMode.Minimized;
                 };
-                // One-shot timer: a period of -1 disables repeats.
-                new Timer(cb, null, (long)this.minimizeApplicationBarDuration.TotalMilliseconds, -1);
+                // One-shot timer: it stops itself on the first tick.
+                timer.Tick += cb;
+                timer.Start();
             }
         }
         #endregion
@@ -1834,8 +1852,8 @@ namespace CydeNo.UIComponents
             }
 
             // Per-frame following is attached only when animation is asked for and the slide
-            // storyboard reports Stopped. Otherwise the map is placed once.
-            if (animatingRoot && RootSlide.GetCurrentState() == ClockState.Stopped)
+            // storyboard reports Active. Otherwise the map is placed once.
+            if (animatingRoot && RootSlide.GetCurrentState() == ClockState.Active)
             {
                 // Remove-then-add keeps exactly one subscription of each handler.
                 this.RootSlide.Completed -= this.OnRootSlideCompleted;
