@@ -195,15 +195,11 @@ namespace CydeNo.UIComponents.Helper
             if (AddressFormattingDone != null)
             {
                 // Raised after every run, cancelled or not, before the next queued list starts.
-                AddressFormattingDone(sender, new GeneralEventArgs(e.Result));
+                AddressFormattingDone(sender, new GeneralEventArgs(e.Cancelled || e.Error != null ? null : e.Result));
             }
 
-            if (e.Cancelled)
-            {
-                // After a cancellation, lists still waiting in the queue are dropped.
-                listsToFormat.Clear();
-                return;
-            }
+            // Cancelling empties the queue, so any list waiting here was queued after the
+            // cancellation and still runs.
 
             if (listsToFormat.Count > 0 && !addressWorker.IsBusy)
             {
