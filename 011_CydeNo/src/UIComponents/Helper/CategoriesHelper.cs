@@ -71,7 +71,7 @@ namespace CydeNo.UIComponents.Helper
             else
             {
                 Category category = this.GetCategory(categoryId);
-                return category.Title;
+                return category != null ? category.Title : AppResources.FILTER_SHOW_CATEGORIES;
             }
         }
 
