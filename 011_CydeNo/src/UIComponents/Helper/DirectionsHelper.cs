@@ -250,15 +250,15 @@ namespace CydeNo.UIComponents.Helper
             if (start != null && start.Location != null && end != null && end.Location != null && !start.Location.IsUnknown && !end.Location.IsUnknown)
             {
                 var distance = start.Location.GetDistanceTo(end.Location);
-                // Because MaxPtDistance is larger than MaxWalkDistance, walking is chosen only
-                // when Pt is disabled; at 800 m with usePt true, the result is Pt.
-                if (usePt && distance < MaxPtDistance)
-                {
-                    transportMode = TransportMode.Pt;
-                }
-                else if (useWalk && distance < MaxWalkDistance)
+                // Walking is chosen for trips under MaxWalkDistance when allowed; otherwise Pt is
+                // used under MaxPtDistance.
+                if (useWalk && distance < MaxWalkDistance)
                 {
                     transportMode = TransportMode.Walk;
+                }
+                else if (usePt && distance < MaxPtDistance)
+                {
+                    transportMode = TransportMode.Pt;
                 }
                 else
                 {
