@@ -50,8 +50,8 @@ namespace CydeNo.UIComponents.Helper
         }
 
         /// <summary>
-        /// Right and Bottom are not checked against the source size, so a rect that starts inside
-        /// but runs past the edge reads the wrong rows or goes out of range.
+        /// Right and Bottom, once truncated, must lie within the source size, or an
+        /// ArgumentException is thrown.
         /// </summary>
         internal static WriteableBitmap CropImage(WriteableBitmap source, Rect rect)
         {
@@ -79,6 +79,12 @@ namespace CydeNo.UIComponents.Helper
             int x2 = (int)rect.Right;
             int y1 = (int)rect.Top;
             int y2 = (int)rect.Bottom;
+
+            if (x2 > rowLength)
+                throw new ArgumentException("Rect.Right must not exceed source.PixelWidth", "rect");
+
+            if (y2 > source.PixelHeight)
+                throw new ArgumentException("Rect.Bottom must not exceed source.PixelHeight", "rect");
 
             // Calculate the size of the new image
             int newWidth = x2 - x1;
