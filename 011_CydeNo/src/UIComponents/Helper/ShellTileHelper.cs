@@ -148,6 +148,9 @@ namespace CydeNo.UIComponents.Helper
 								{
 									var id = part.Split('=')[1];
 
+									// The serialized data file is stored under the unprefixed id.
+									exploreFilesToKeep.Add(id);
+
 									// Searches the whole query, unlike the "/Nearby" branch, which
 									// matches only a complete pair.
 									if (data[1].Contains("startAr=" + true))
@@ -283,6 +286,7 @@ namespace CydeNo.UIComponents.Helper
 					using (var stream = new MemoryStream())
 					{
 						stream.Write(arMediumIconData, 0, arMediumIconData.Length);
+						stream.Position = 0;
 						mediumIconImage.SetSource(stream);
 					}
 
@@ -321,6 +325,7 @@ namespace CydeNo.UIComponents.Helper
 					using (var stream = new MemoryStream())
 					{
 						stream.Write(arSmallIconData, 0, arSmallIconData.Length);
+						stream.Position = 0;
 						smallIconImage.SetSource(stream);
 					}
 
