@@ -133,12 +133,12 @@ namespace CydeNo.UIComponents.Helper
         /// <returns>True is the distance should be displayed. False otherwise</returns>
         public static bool ShowDistance(int distance, bool considerGpsType = true)
         {
-            var hasActualGPS = false;
+            var hasActualGPS = !considerGpsType;
             if (considerGpsType)
             {
                 var settings = SettingsService.Current.ApplicationSettings;
-                // When considerGpsType is false, hasActualGPS stays false, so the result is always
-                // false.
+                // When considerGpsType is false, hasActualGPS stays true, so only the distance
+                // bounds apply.
                 hasActualGPS = MapService.Current.MapControl.LocationSource != null && settings.IsUserPositioningEnabled && MapService.Current.MapControl.LocationSource.Status == OneWorld.LocationStatus.Ready;
             }
             // Both bounds are exclusive, so a distance of 0 or of 100000 is hidden.
