@@ -43,6 +43,12 @@ namespace CydeNo.UIComponents.LiveSight
         {
             bool updated = false;
 
+            if (titleBlock == null)
+            {
+                this.Content = InitializeComponent(placeData);
+                return this.Content != null;
+            }
+
             // A null place clears the card: empty title, rating -1 and no distance.
             string title = placeData == null ? string.Empty : placeData.Title;
             if (title != titleBlock.Text)
@@ -91,7 +97,7 @@ namespace CydeNo.UIComponents.LiveSight
         }
 
         /// <summary>
-        /// Returns null for null data, and the blocks used by Update are then never made.
+        /// Returns null for null data, and the blocks used by Update are then made by a later Update with data.
         /// </summary>
         UIElement InitializeComponent(PlaceInfoBubbleData placeData)
         {
