@@ -232,13 +232,13 @@ namespace CydeNo.UIComponents
             // the world's extreme bound, so the rectangle widens rather than failing.
             if (topPoint.IsUnknown)
             {
-                topPoint = new GeoCoordinate(-LatitudeMaxValue, -LongitudeMaxValue);
+                topPoint = new GeoCoordinate(LatitudeMaxValue, -LongitudeMaxValue);
             }
 
             var bottomPoint = ConvertViewportPointToGeoCoordinate(new Point(mapSize.Width - margin.Right, mapSize.Height - margin.Bottom));
             if (bottomPoint.IsUnknown)
             {
-                bottomPoint = new GeoCoordinate(LatitudeMaxValue, LongitudeMaxValue);
+                bottomPoint = new GeoCoordinate(-LatitudeMaxValue, LongitudeMaxValue);
             }
 
             return MapMathHelper.CreateBoundingRectangle(topPoint.Latitude, topPoint.Longitude, bottomPoint.Latitude, bottomPoint.Longitude);
@@ -306,7 +306,7 @@ namespace CydeNo.UIComponents
             // When the map is scrolling away, the opacity of controls should be reduced (1 to 0) so that they are
             // nearly invisible by the time the map has scrolled off the screen.
             // When the map is scrolling back in, the opacity of controls should be increased (0 to 1).
-            var newX = (double)e.NewValue;
+            var newX = this.TranslateTransform.X;
             var distance = 0d;
             // A zero travel distance would divide by zero, so the controls then stay fully opaque.
             if (!((ExpandableComponent.ClosedTranslatePosition - ExpandableComponent.OpenTranslatePosition).Equals(0)))
