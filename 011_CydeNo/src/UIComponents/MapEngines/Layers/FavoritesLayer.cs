@@ -569,6 +569,15 @@ namespace CydeNo.UIComponents.MapEngines.Layers
                 handler = (s, a) =>
                 {
                     changePoiBackgroundWorker.RunWorkerCompleted -= handler;
+                    // Another queued restart may already have started the worker. This one then
+                    // waits for that pass to end, so the latest request is applied last.
+                    if (changePoiBackgroundWorker.IsBusy)
+                    {
+                        changePoiBackgroundWorker.RunWorkerCompleted += handler;
+                        changePoiBackgroundWorker.CancelAsync();
+                        return;
+                    }
+
                     runWorkerAction();
                 };
 
