@@ -46,6 +46,8 @@ namespace CydeNo.UIComponents
         /// </summary>
         private int previousHashCode = -1;
 
+        private bool isLoaded;
+
         public PlaceListItem()
         {
             PlaceListItemRoot = new Grid
@@ -145,6 +147,19 @@ namespace CydeNo.UIComponents
                 return;
             }
 
+            var oldItem = args.OldValue as SearchResult;
+            if (oldItem != null)
+            {
+                oldItem.PropertyChanged -= p.OnSearchItemPropertyChanged;
+            }
+
+            var newItem = args.NewValue as SearchResult;
+            if (newItem != null && p.isLoaded)
+            {
+                newItem.PropertyChanged -= p.OnSearchItemPropertyChanged;
+                newItem.PropertyChanged += p.OnSearchItemPropertyChanged;
+            }
+
             p.UpdateIconAndRating();
         }
 
@@ -158,6 +173,7 @@ namespace CydeNo.UIComponents
             }
 
             TiltEffect.SetIsTiltEnabled(this, true);
+            isLoaded = true;
             if (SearchItem != null)
             {
                 // Removing the handler before adding it keeps a single subscription when Loaded
@@ -207,6 +223,7 @@ namespace CydeNo.UIComponents
 
         private void OnPlaceListItemUnloaded(object sender, RoutedEventArgs e)
         {
+            isLoaded = false;
             if (SearchItem != null)
             {
                 SearchItem.PropertyChanged -= OnSearchItemPropertyChanged;
@@ -232,7 +249,13 @@ namespace CydeNo.UIComponents
             {
                 try
                 {
-                    var image = await PlacesIconHelper.GetListIcon(SearchItem, new NoTransform(), true);
+                    var item = SearchItem;
+                    var image = await PlacesIconHelper.GetListIcon(item, new NoTransform(), true);
+                    if (!ReferenceEquals(item, SearchItem))
+                    {
+                        return;
+                    }
+
                     BitmapImage bitImage = image;
 
                     if (bitImage != null)
@@ -251,12 +274,16 @@ namespace CydeNo.UIComponents
 
                 }
 
-                // A zero or missing average leaves any earlier rating in place; it is not cleared.
+                // A zero or missing average clears any earlier rating.
                 if (ShowRating == true && SearchItem.Ratings != null && SearchItem.Ratings.Average > 0)
                 {
                     var rating = new Rating { RateValue = SearchItem.Ratings.Average, Width = 100, HorizontalAlignment = HorizontalAlignment.Left };
                     Rating.Children.Clear();
                     Rating.Children.Add(rating);
+                }
+                else
+                {
+                    Rating.Children.Clear();
                 }
             }
 
