@@ -193,6 +193,12 @@ namespace CydeNo.UIComponents
         {
             var miniMap = sender as PlaceMiniMap;
             var result = e.NewValue as Entities.Place.SearchResult;
+            var oldResult = e.OldValue as Entities.Place.SearchResult;
+            if (miniMap != null && oldResult != null)
+            {
+                oldResult.PropertyChanged -= miniMap.OnResultPropertyChanged;
+            }
+
             if (miniMap == null || result == null
                 || (result.Location == null && result.BoundingBox == null))
             {
