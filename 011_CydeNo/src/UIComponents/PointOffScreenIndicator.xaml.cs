@@ -122,8 +122,8 @@ namespace CydeNo.UIComponents
 
 		private void OnLoaded(object sender, RoutedEventArgs e)
 		{
-			// Loaded is detached and never reattached, so the map handlers are attached at most
-			// once per instance.
+			// Loaded is detached here and reattached on Unloaded, so the map handlers are attached
+			// once per load.
 			this.Loaded -= this.OnLoaded;
 			this.Unloaded += this.OnUnloaded;
 
@@ -136,6 +136,7 @@ namespace CydeNo.UIComponents
 		private void OnUnloaded(object sender, RoutedEventArgs e)
 		{
 			this.Unloaded -= this.OnUnloaded;
+			this.Loaded += this.OnLoaded;
 
             // Both handlers must be removed, or the map control keeps this control referenced and
             // updates it after it has left the tree.
