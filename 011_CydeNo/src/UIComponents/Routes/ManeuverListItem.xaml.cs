@@ -123,7 +123,11 @@ namespace CydeNo.UIComponents.Routes
             // precedence over the plain Station and Arrival states.
             string state = "Normal";
 
-            if (DirectionsHelper.IsStartPtManeuver(ManeuverCollection.CurrentManeuver, ManeuverCollection.PreviousManeuver))
+            if (ManeuverCollection == null)
+            {
+                // No maneuver is bound, so the control shows the normal state.
+            }
+            else if (DirectionsHelper.IsStartPtManeuver(ManeuverCollection.CurrentManeuver, ManeuverCollection.PreviousManeuver))
             {
                 state = "PtStart";
             }
