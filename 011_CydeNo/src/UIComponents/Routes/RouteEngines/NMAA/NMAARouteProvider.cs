@@ -90,8 +90,12 @@ namespace CydeNo.UIComponents.Routes.RouteEngines.NMAA
             else
             {
                 failure = true;
-                // An error also resets the flag, so the stale routes become visible again through
-                // GetRoute.
+                // An error after an end point changes also drops every stale mode before the flag
+                // is reset.
+                if (ClearCacheFlag)
+                {
+                    ClearCache();
+                }
                 ClearCacheFlag = false;
             }
             // Results carrying error code -8990 are not reported to listeners.
