@@ -87,7 +87,7 @@ namespace CydeNo.UIComponents.Routes
             // an arrival station is known.
             this.Title = this.Maneuver.RoadName;
 
-            if (this.Maneuver.ActionId != ManagedActionId.PtEnd)
+            if (this.Maneuver.ActionId == ManagedActionId.PtEnd)
             {
                 this.MakePtEnd();
                 return;
