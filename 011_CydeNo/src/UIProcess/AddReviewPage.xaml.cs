@@ -42,6 +42,10 @@ namespace CydeNo.UIProcess
         /// and to put the text back after a rating change.
         /// </summary>
         string oldText;
+        /// <summary>
+        /// Position within the rating control where the current drag started.
+        /// </summary>
+        private double ratingDragStartX;
 
         public AddReviewPage()
         {
@@ -205,7 +209,9 @@ namespace CydeNo.UIProcess
                 bool success = (int)e.StatusCode == 201 || (int)e.StatusCode == 202;
                 if (success)
                 {
-                    if (this.NavigationService.CanGoBack)
+                    // Only while this page is still shown: after the user left it, going back
+                    // would leave the page now on screen.
+                    if (Application.Current.GetCurrentPage() == this && this.NavigationService.CanGoBack)
                     {
                         this.NavigationService.GoBack();
                     }
@@ -245,13 +251,14 @@ namespace CydeNo.UIProcess
         /// </summary>
         private void OnRatingDragged(object sender, System.Windows.Input.ManipulationDeltaEventArgs e)
         {
-            // This uses the drag's translation delta, not an absolute position.
-            model.SetRating(e.DeltaManipulation.Translation.X, Rating.Width);
+            // The position is where the drag started within the control plus its total translation.
+            model.SetRating(ratingDragStartX + e.CumulativeManipulation.Translation.X, Rating.Width);
             ReviewTextBox.Text = oldText ?? string.Empty;
         }
 
         private void OnRatingManipulationStarted(object sender, System.Windows.Input.ManipulationStartedEventArgs e)
         {
+            ratingDragStartX = e.ManipulationContainer.TransformToVisual(Rating).Transform(e.ManipulationOrigin).X;
             FlashRatingStoryboard.Stop();
         }
 
