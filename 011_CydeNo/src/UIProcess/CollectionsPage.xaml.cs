@@ -625,9 +625,12 @@ namespace CydeNo.UIProcess
 			{
 				return;
 			}
-            // Inserting delete and then rename at index 1 gives the order: sync, rename, delete.
-            menuItems.Insert(1, deleteCollectionMenuItem);
-            menuItems.Insert(1, renameCollectionMenuItem);
+            // Inserting delete and then rename after the sync item, or first when there is none yet,
+            // gives the order: sync, rename, delete.
+            var firstMenuItem = menuItems.Count > 0 ? menuItems[0] as BindableApplicationBarMenuItem : null;
+            var insertIndex = firstMenuItem != null && firstMenuItem.Command is SyncCommand ? 1 : 0;
+            menuItems.Insert(insertIndex, deleteCollectionMenuItem);
+            menuItems.Insert(insertIndex, renameCollectionMenuItem);
 		}
 
 		private void ResetExpandableComponent()
