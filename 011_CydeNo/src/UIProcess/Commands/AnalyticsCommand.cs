@@ -34,7 +34,7 @@ namespace CydeNo.UIProcess.Commands
         /// <param name="parameter">Data used by the command.</param>      
         public override void Execute(object parameter)
         {
-            Execute(parameter, null);
+            Execute(parameter, new Dictionary<object, object>());
         }
 
         /// <summary>
@@ -45,8 +45,8 @@ namespace CydeNo.UIProcess.Commands
         /// <see cref="AnalyticsService.HACObjectKeys.SearchResult"/> <see cref="SearchResult"/></param>
         public void Execute(object parameter, Dictionary<object, object> customParams)
         {
-            // Without custom parameters nothing is reported, so the base Execute(object) that
-            // passes null never raises Executed.
+            // Without custom parameters nothing is reported, so a null argument never raises
+            // Executed; the base Execute(object) passes an empty dictionary instead.
             if(customParams == null)
             {
                 return;
