@@ -10,12 +10,22 @@ namespace CydeNo.UIProcess.Commands
     {
         public event EventHandler CanExecuteChanged;
 
+        private bool raisingCanExecuteChanged;
+
         public virtual bool CanExecute(object parameter)
         {
-            // A bool parameter raises CanExecuteChanged when handlers are attached.
-            if (parameter is bool && CanExecuteChanged != null)
+            // A bool parameter raises CanExecuteChanged when handlers are attached and it is not already being raised.
+            if (parameter is bool && CanExecuteChanged != null && !raisingCanExecuteChanged)
             {
-                this.CanExecuteChanged(this, EventArgs.Empty);
+                raisingCanExecuteChanged = true;
+                try
+                {
+                    this.CanExecuteChanged(this, EventArgs.Empty);
+                }
+                finally
+                {
+                    raisingCanExecuteChanged = false;
+                }
             }
             return true;
         }
