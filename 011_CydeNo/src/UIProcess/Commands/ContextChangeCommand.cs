@@ -165,8 +165,11 @@ namespace CydeNo.UIProcess.Commands
             }
 
             // A MapNavigationMessage decides tracking. Any other message, or none, keeps the map
-            // control's current tracking.
-            MapService.Current.IsMapTracking = Message is MapNavigationMessage ? ((MapNavigationMessage)Message).Tracking : MapService.Current.MapControl.IsTracking;
+            // control's current tracking. Without a map control there is no tracking to set.
+            if (MapService.Current.MapControl != null)
+            {
+                MapService.Current.IsMapTracking = Message is MapNavigationMessage ? ((MapNavigationMessage)Message).Tracking : MapService.Current.MapControl.IsTracking;
+            }
             // Set before navigating, so the message is in place when the target page loads.
             NavigationMessage.Current = Message;
 
