@@ -77,7 +77,7 @@ namespace CydeNo.UIProcess.Commands
             }
 
             // Ensure proper state
-            if (place.Location == null || place.Location.IsUnknown)
+            if (place == null || place.Location == null || place.Location.IsUnknown)
             {
                 // Places without a known location cannot be routed, so the command stops before
                 // any UI change or analytics.
