@@ -75,7 +75,7 @@ namespace CydeNo.UIProcess.Commands
 
             // Matched by Href, so the index points at the set entry with the same link, not
             // necessarily the parameter instance.
-            var clicked = images.First((im) => im.Href.Equals(image.Href));
+            var clicked = images.FirstOrDefault((im) => im.Href.Equals(image.Href));
             var index = Array.IndexOf(images, clicked);
 
             if (index == -1)
