@@ -51,7 +51,7 @@ namespace CydeNo.UIProcess.Commands
             var content = parameter as EditorialContent;
             var model = viewModel;
 
-            if (model == null || model.Place == null)
+            if (model == null || model.Place == null || parameter == null)
             {
                 return;
             }
