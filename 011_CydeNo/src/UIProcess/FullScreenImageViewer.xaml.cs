@@ -241,8 +241,8 @@ namespace CydeNo.UIProcess
         // update a pivot item with an image.
         private void UpdatePivotItem(int pivotIndex, int listIndex)
         {
-            // A negative list index leaves the pivot item as it was.
-            if (0 > listIndex)
+            // A list index outside the list leaves the pivot item as it was.
+            if (0 > listIndex || imagesList.Count <= listIndex)
             {
                 return;
             }
@@ -254,9 +254,9 @@ namespace CydeNo.UIProcess
             }
 
             BitmapImage selectedImage;
-            // Fullscreen holds either a relative URI string or a bitmap already in memory. Any
+            // Fullscreen holds either a relative or absolute URI string or a bitmap already in memory. Any
             // other string or type gives a null Source.
-            if(imagesList[listIndex].Dimensions.Fullscreen is string && Uri.IsWellFormedUriString(imagesList[listIndex].Dimensions.Fullscreen as string, UriKind.Relative))
+            if(imagesList[listIndex].Dimensions.Fullscreen is string && Uri.IsWellFormedUriString(imagesList[listIndex].Dimensions.Fullscreen as string, UriKind.RelativeOrAbsolute))
             {
                 selectedImage = new BitmapImage(new Uri(imagesList[listIndex].Dimensions.Fullscreen as string, UriKind.RelativeOrAbsolute));
             }
