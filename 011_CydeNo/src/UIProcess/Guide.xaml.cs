@@ -47,8 +47,8 @@ namespace CydeNo.UIProcess
         /// </summary>
         public Guide()
         {
-            // The list is kept for the life of the page instance, so its entries survive repeated
-            // navigations to the page.
+            // The list is kept for the life of the page instance and is refilled each time the
+            // guide content is set.
             contentList = new List<EditorialContent>();
             InitializeComponent();
             LayoutRoot.FlowDirection = ScreenHelper.FlowDirection;
@@ -112,6 +112,7 @@ namespace CydeNo.UIProcess
 
             // clean out all items in the pivot control.
             GuidesPivot.Items.Clear();
+            contentList.Clear();
 
             EditorialContent[] editorialContents = null;
             if (null != prime)
@@ -126,11 +127,10 @@ namespace CydeNo.UIProcess
             }
 
             // add the items.
-            if (editorialContents != null && editorialContents.Length > contentList.Count)
+            if (editorialContents != null)
             {
-                // Entries are appended only when the new set is larger than the list; a same-size
-                // or smaller set keeps the old entries, so repeat visits do not double the pivot.
-                // A list of 1 plus a set of 3 gives 4 entries.
+                // The list was emptied above, so it holds only the new set and repeat visits do
+                // not double the pivot.
                 foreach (var ec in editorialContents)
                 {
                     contentList.Add(ec);
