@@ -58,9 +58,9 @@ namespace CydeNo.UIProcess
                 {
                     if (state.Name.Equals(stateName))
                     {
-                        // A state found on the parent is still applied with the child layout root
+                        // A state found on the parent is applied with the parent layout root
                         // as the state group root.
-                        return PageStateManager.StateManager.GoToStateCore(control, childLayoutRoot, state.Name, group, state, useTransitions);
+                        return PageStateManager.StateManager.GoToStateCore(control, parentLayoutRoot, state.Name, group, state, useTransitions);
                     }
                 }
             }
