@@ -202,6 +202,7 @@ namespace CydeNo.UIProcess
                 MapService.Current.MapControl.IsLongPressEnabled = false;
             }
 
+            PlaceService.Current.ResultReceived -= this.OnPlacesResultReceived;
             PlaceService.Current.ResultReceived += this.OnPlacesResultReceived;
             // Detaching before attaching keeps exactly one subscription across repeated visits.
             // The same pattern is used for the model, minimap, place and pivot events below.
@@ -1522,7 +1523,7 @@ namespace CydeNo.UIProcess
             ScbeService.Current.CheckIfSyncPossible();
             if (!response.Failed)
             {
-                var placeBubbleData = MapService.Current.MapControl.InfoBubbleData as PlaceInfoBubbleData;
+                var placeBubbleData = MapService.Current.MapControl != null ? MapService.Current.MapControl.InfoBubbleData as PlaceInfoBubbleData : null;
                 if (placeBubbleData != null)
                 {
                     // After a successful removal, the map bubble gets a new MarkerImage in place
