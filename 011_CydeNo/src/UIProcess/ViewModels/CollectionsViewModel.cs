@@ -1376,8 +1376,8 @@ namespace CydeNo.UIProcess.ViewModels
                 newState = scbeList.Any() ? CollectionsView.EmptyView : CollectionsView.NoPlacesView;
             }
 
-            // A settled, non-loading state closes LiveSight.
-            if (this.InArMapMode && newState != CollectionsView.LoadingView)
+            // A settled state other than loading or the places view closes LiveSight.
+            if (this.InArMapMode && newState != CollectionsView.LoadingView && newState != CollectionsView.PlacesView)
             {
                 this.CurrentLiveSightView = ArView.None;
             }
