@@ -461,10 +461,14 @@ namespace CydeNo.UIProcess.ViewModels
                                              {
                                                  request.ResultReceivedEvent -= handler;
                                                  var route = request.GetRoute(request.CurrentMode) as ManagedRoute;
-                                                 // If no route comes back, Rerouting stays true and
-                                                 // ModelRestored is never raised.
+                                                 // If no route comes back, Rerouting is cleared and
+                                                 // ModelRestored is still raised.
                                                  if (route == null)
                                                  {
+                                                     this.Rerouting = false;
+                                                     this.SendVisualStateUpdateEvent();
+                                                     if (null != ModelRestored)
+                                                         ModelRestored(this, EventArgs.Empty);
                                                      return;
                                                  }
                                                  var routeLayer = NMAA.AppLayers.RouteLayer;
@@ -527,6 +531,7 @@ namespace CydeNo.UIProcess.ViewModels
         private bool PrepareForGuidance()
         {
             bool simulate = false;
+            this.destinationReached = false;
             this.mapControl = MapService.Current.MapControl;
             if (this.mapControl == null)
             {
