@@ -1517,7 +1517,7 @@ namespace CydeNo.UIProcess.ViewModels
             {
                 if (this.ExploreCategory.Category != null)
                 {
-                    this.ExploreCategory = PlaceService.Current.CreateExploreResultFromCategoryId(this.ExploreCategory.Category.Id);
+                    browseExploreCategory = PlaceService.Current.CreateExploreResultFromCategoryId(this.ExploreCategory.Category.Id);
                 }
                 else
                 {
@@ -1538,6 +1538,7 @@ namespace CydeNo.UIProcess.ViewModels
 
             // Subscribed before the request is sent, so a reply that arrives quickly is not
             // missed. OnPlacesSearchResultReceived removes it again.
+            PlaceService.Current.ResultReceived -= this.OnPlacesSearchResultReceived;
             PlaceService.Current.ResultReceived += this.OnPlacesSearchResultReceived;
             
             // Set a flag that we have requested a nearby search. This will be useful in determining the right header state in the header text
