@@ -241,7 +241,7 @@ namespace CydeNo.UIProcess.ViewModels
                 // with at least one action.
                 this.IsAdVisible = Visibility.Collapsed;
 
-                var adPlace = navigationMessage.Result as AdPlace;
+                var adPlace = navigationMessage == null ? null : navigationMessage.Result as AdPlace;
                 // Loading paths, first match wins: venue data, then ad details, then reverse
                 // geocoding when the place has only a location, and otherwise a place query.
                 if (Place.VenueData != null)
@@ -374,6 +374,10 @@ namespace CydeNo.UIProcess.ViewModels
                 // The timeout falls back to 30 seconds when the resource is missing. When it
                 // fires, the minimap is treated as loaded so the progress indicator can still
                 // finish.
+                if (timeoutTimer != null && timeoutTimer.IsEnabled)
+                {
+                    timeoutTimer.Stop();
+                }
                 timeoutTimer = new DispatcherTimer
                 {
                     Interval = TimeSpan.FromSeconds(Application.Current.Resources.GetResource("CommunicationRequestDefaultTimeout", 30))
@@ -388,6 +392,7 @@ namespace CydeNo.UIProcess.ViewModels
                         timeoutTimer.Stop();
                     }
                 };
+                timeoutTimer.Start();
             }
         }
 
