@@ -98,13 +98,15 @@ namespace CydeNo.UIProcess
         {
             base.OnNavigatedFrom(e);
 
-            // Removing the back entry on every navigation away keeps these pages out of the back
+            // Removing the back entry on forward navigation within the app keeps these pages out of the back
             // stack.
-            Application.Current.GetRootFrame().RemoveBackEntry();
+            if (e.NavigationMode == NavigationMode.New && e.IsNavigationInitiator)
+                Application.Current.GetRootFrame().RemoveBackEntry();
 
-            // The saved redirect is cleared on leaving, so a later visit without a matching
+            // The saved redirect is cleared on leaving within the app, so a later visit without a matching
             // message does not pick up a stale path.
-            Storage.ClearTombstoneKey(this.PageType.ToString());
+            if (e.IsNavigationInitiator)
+                Storage.ClearTombstoneKey(this.PageType.ToString());
         }
     }
 }
