@@ -100,6 +100,9 @@ namespace CydeNo.UIProcess
         // Timer watching the GPS positioning timeout.
         private DispatcherTimer gpsTimeoutTimer;
 
+        // Location handlers still waiting for an Available status.
+        private readonly List<EventHandler<GeoCoordinate>> pendingLocationHandlers = new List<EventHandler<GeoCoordinate>>();
+
         /// <summary>
         /// Creates a new instance of <see cref="WalkGuidancePage" />
         /// </summary>
@@ -377,6 +380,15 @@ namespace CydeNo.UIProcess
         protected override void OnRemovedFromJournal(JournalEntryRemovedEventArgs e)
         {
             base.OnRemovedFromJournal(e);
+
+            // Detach location handlers and the timeout timer that are still waiting.
+            foreach (var pending in this.pendingLocationHandlers)
+            {
+                this.map.LocationSource.LocationChanged -= pending;
+            }
+
+            this.pendingLocationHandlers.Clear();
+            this.StopTimer();
         }
 
         /// <inheritdoc />
@@ -504,6 +516,7 @@ namespace CydeNo.UIProcess
                             }
 
                             this.map.LocationSource.LocationChanged -= handler;
+                            this.pendingLocationHandlers.Remove(handler);
                             // Stopping the timer before the action runs keeps the timeout callback
                             // from firing after the action has already executed.
                             StopTimer();
@@ -517,6 +530,7 @@ namespace CydeNo.UIProcess
                     };
 
                     this.map.LocationSource.LocationChanged += handler;
+                    this.pendingLocationHandlers.Add(handler);
                 }
             }
             catch (Exception )
