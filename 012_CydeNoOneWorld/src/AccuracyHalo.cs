@@ -325,6 +325,7 @@ namespace CydeNo.OneWorld
 
         private void Disable()
         {
+            Animation.Pause();
             IsVisible = false;
 
             UnbindUpdatingEvents();
