@@ -245,6 +245,7 @@ namespace CydeNo.OneWorld.AugmentedReality.Entities
             this.arControl.CameraStatusChanged -= this.OnCameraStatusChanged;
             this.mapControl.SizeChanged -= this.OnMapControlSizeChanged;
             this.mapControl.CompassService.CompassCalibrationStateChanged -= this.OnCompassCalibrationStateChanged;
+            this.mapControl.ViewChanged -= this.OnZoomAndCenterStatusChanged;
         }
 
         /// <summary>
