@@ -571,7 +571,9 @@ namespace CydeNo.OneWorld.AugmentedReality.Entities
                 return;
             }
 
-            this.iconTexture.DesiredSize = new Size(Texture.IconWidth, infoTexture.GetHeight());
+            this.iconTexture.DesiredSize = this.infoTexture == null
+                                               ? Size.Empty
+                                               : new Size(Texture.IconWidth, this.infoTexture.GetHeight());
             this.SyncFarIconWithNearIconTexture();
         }
 
