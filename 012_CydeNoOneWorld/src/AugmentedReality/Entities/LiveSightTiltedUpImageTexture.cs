@@ -74,10 +74,12 @@ namespace CydeNo.OneWorld.AugmentedReality.Entities
 
                 // Height is clamped to IconHeight..MaxHeight (77..154), and Size.Empty means 77.
                 // For example, 200 becomes 154 and 50 becomes 77.
+                this.desiredSize.Width = (value == Size.Empty) ? IconWidth : value.Width;
                 this.desiredSize.Height = (value == Size.Empty) ? IconHeight : Math.Min(Math.Max(IconHeight, value.Height), MaxHeight);
                 // Re-lays out the current image at the new size. It does nothing when no image is
                 // loaded yet.
-                this.AdjustSizeAndCenterImage(this.bitmapData);
+                if (this.bitmapData != null)
+                    this.UpdateImageData(this.bitmapData);
             }
         }
 
@@ -139,9 +141,11 @@ namespace CydeNo.OneWorld.AugmentedReality.Entities
         private void UpdateImageData(byte[] imageBytes)
         {
             int width = 0, height = 0;
-            this.bitmapData = MediaManipulationHelper.ToBitmapBytes(imageBytes, ref width, ref height);
-            if (this.bitmapData == null)
+            // Undecodable bytes throw before the current image is replaced.
+            var decodedData = MediaManipulationHelper.ToBitmapBytes(imageBytes, ref width, ref height);
+            if (decodedData == null)
                 throw new ArgumentException("Image data is not a valid image");
+            this.bitmapData = decodedData;
 
             // An exact size match uses the decoded pixels as they are, with no padding.
             if (this.DesiredSize.Width.Equals(width) && this.desiredSize.Height.Equals(height))
@@ -222,7 +226,7 @@ namespace CydeNo.OneWorld.AugmentedReality.Entities
 
         /// <summary>
         /// Shows the fallback only if no image is loaded, then replaces it with the provider's
-        /// result. A null result or an IOException keeps the current image.
+        /// result. A null or undecodable result or an IOException keeps the current image.
         /// </summary>
         private async void UpdateDataFromProvider()
         {
@@ -244,6 +248,9 @@ namespace CydeNo.OneWorld.AugmentedReality.Entities
                 this.UpdateImageData(imageData);
             }
             catch (IOException)
+            {
+            }
+            catch (ArgumentException)
             {
             }
         }
