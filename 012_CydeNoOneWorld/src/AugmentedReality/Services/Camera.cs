@@ -78,6 +78,8 @@ namespace CydeNo.OneWorld.AugmentedReality.Services
 
         private RunningState runningState;
 
+        private int startGeneration;
+
         private CapturingState capturingState;
 
         private LiveSightSettings settings;
@@ -257,6 +259,7 @@ namespace CydeNo.OneWorld.AugmentedReality.Services
         /// <returns>True if camera was opened, false otherwise.</returns>
         async Task<bool> InitAsync()
         {
+            var generation = ++startGeneration;
             try
             {
                 if (runningState != RunningState.Stopped)
@@ -273,13 +276,17 @@ namespace CydeNo.OneWorld.AugmentedReality.Services
 
                 ChangeRunningToState(RunningState.Starting);
 
-                openCameraOperation = PhotoCaptureDevice.OpenAsync(CameraSensorLocation.Back, CameraFrameSize);
-                var cameraInstance = await openCameraOperation;
-                openCameraOperation = null;
+                var openOperation = PhotoCaptureDevice.OpenAsync(CameraSensorLocation.Back, CameraFrameSize);
+                openCameraOperation = openOperation;
+                var cameraInstance = await openOperation;
+                if (openCameraOperation == openOperation)
+                {
+                    openCameraOperation = null;
+                }
 
                 // Stop may have run while OpenAsync was pending; the newly opened device is then
                 // disposed here because nothing else holds it.
-                if (runningState != RunningState.Starting)
+                if (runningState != RunningState.Starting || generation != startGeneration)
                 {
                     cameraInstance.Dispose();
                     return false;
@@ -322,7 +329,10 @@ namespace CydeNo.OneWorld.AugmentedReality.Services
             }
             catch (Exception)
             {
-                Stop();
+                if (generation == startGeneration)
+                {
+                    Stop();
+                }
                 return false;
             }
         }
@@ -332,7 +342,8 @@ namespace CydeNo.OneWorld.AugmentedReality.Services
         /// </summary>
         async void CancelCameraOpenAsync()
         {
-            if (openCameraOperation == null)
+            var operationToCancel = openCameraOperation;
+            if (operationToCancel == null)
             {
                 return;
             }
@@ -342,7 +353,7 @@ namespace CydeNo.OneWorld.AugmentedReality.Services
             cancelTimer.Tick += (sender, args) =>
             {
                 cancelTimer.SafeStop();
-                openCameraOperation.Cancel();
+                operationToCancel.Cancel();
             };
 
             try
@@ -350,7 +361,7 @@ namespace CydeNo.OneWorld.AugmentedReality.Services
                 cancelTimer.SafeStart();
                 // Any exception from the cancelled or failed open is ignored; the result of a late
                 // open is disposed in InitAsync.
-                await openCameraOperation;
+                await operationToCancel;
             }
             catch (Exception)
             {
@@ -358,7 +369,10 @@ namespace CydeNo.OneWorld.AugmentedReality.Services
             finally
             {
                 cancelTimer.SafeStop();
-                openCameraOperation = null;
+                if (openCameraOperation == operationToCancel)
+                {
+                    openCameraOperation = null;
+                }
             }
         }
 
