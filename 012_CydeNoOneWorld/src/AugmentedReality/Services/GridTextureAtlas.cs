@@ -178,6 +178,8 @@ namespace CydeNo.OneWorld.AugmentedReality.Services
                     textureId = -1;
                 }
 
+                Clear();
+
                 // This aims for a roughly square texture. Example: 10 slots of 96x64 gives
                 // sqrt(61440) = 247.9, and 247.9 / 96 = 2.58, which rounds to 3 columns.
                 columns = Math.Max(1, Convert.ToInt32(Math.Sqrt(maxSlots * w * h) / w));
@@ -223,9 +225,8 @@ namespace CydeNo.OneWorld.AugmentedReality.Services
             {
                 int availableSlot = 0;
 
-                // The size is checked against the whole slot, not against the icon or info part
-                // alone.
-                if (!IsValid || width < itemWidth || height < itemHeight) throw new ArgumentException();
+                // The size is checked against the slot space left from the item's offset.
+                if (!IsValid || width - (type == TextureType.Info ? Convert.ToInt32(maxIconSize.Width) : 0) < itemWidth || height < itemHeight) throw new ArgumentException();
                 // An id that already has a slot may be updated even when the atlas is full.
                 if (IsFull && !allocatedSlots.ContainsKey(itemId)) throw new IndexOutOfRangeException();
 
