@@ -721,7 +721,7 @@ namespace CydeNo.OneWorld.AugmentedReality.Services
             {
                 status = Status.GeolocatorStartOk;
             }
-            else if (locationSource != null && locationSource.Status != LocationStatus.NotAvailable)
+            else if (locationSource != null && locationSource.Status != LocationStatus.Disabled)
             {
                 // The source status is recorded before Start so that StopLocationWatcher can tell
                 // whether this class started the source. That record is what decides whether Stop
