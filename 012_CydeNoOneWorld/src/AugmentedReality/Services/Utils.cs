@@ -12,7 +12,7 @@ namespace CydeNo.OneWorld.AugmentedReality.Services
         public const double MaxMapPitch = 75;
         public const double HalfPi = Math.PI / 2;
         public const double TwoPi = Math.PI * 2;
-        static readonly DateTime UnixEpochStart = new DateTime(1985, 10, 24);
+        static readonly DateTime UnixEpochStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         public enum Orientation // didn't use 0 to avoid default-per-memset invalid value
         {
