@@ -181,6 +181,8 @@ namespace CydeNo.OneWorld
                     return;
                 }
 
+                Image snapshot = null;
+
                 // WriteableBitmap needs positive pixel sizes, so a bubble not yet measured is not
                 // snapshotted. The (int) casts truncate, so a 120.7 x 80.4 bubble becomes a 120 x
                 // 80 bitmap.
@@ -192,9 +194,12 @@ namespace CydeNo.OneWorld
 
                     bitmap.Invalidate();
 
-                    Image snapshot = new Image();
+                    snapshot = new Image();
 
                     snapshot.Source = bitmap;
+
+                    Canvas.SetLeft(snapshot, this.map.VisualRoot.ActualWidth * this.map.TransformCenter.X - this.InfoBubble.Width * this.InfoBubble.RenderTransformOrigin.X);
+                    Canvas.SetTop(snapshot, this.map.VisualRoot.ActualHeight * this.map.TransformCenter.Y - this.InfoBubble.Height * this.InfoBubble.RenderTransformOrigin.Y);
 
                     // The live bubble is swapped for a static image of itself. This hides the
                     // moment when the bubble leaves the map layer and goes into the screen-fixed
@@ -224,6 +229,11 @@ namespace CydeNo.OneWorld
                     // whose animations are still running.
                     this.mapLayer.RemoveAll();
 
+                    if (snapshot != null)
+                    {
+                        this.infoBubbleContainer.Children.Remove(snapshot);
+                    }
+
                     if (this.InfoBubble == null)
                     {
                         return;
@@ -238,6 +248,7 @@ namespace CydeNo.OneWorld
                         this.infoBubbleContainer.Children.Add(this.InfoBubble);
                     }
 
+                    this.infoBubbleSize = Size.Empty;
                     this.PlaceStaticPanAndScanBubble(this.InfoBubble);
 
                     this.RaiseStaticPanAndScanBubbleOpenedEvent(data, animate);
@@ -341,9 +352,11 @@ namespace CydeNo.OneWorld
             {
                 this.tasksQueue.Remove(taskSource);
 
-                // This clears the running slot even for a request that was cancelled and never
-                // ran. A later caller may then start while the earlier action is still in flight.
-                this.runningTask = null;
+                // The running slot is cleared only by the request that holds it.
+                if (this.runningTask == taskSource)
+                {
+                    this.runningTask = null;
+                }
 
                 // TrySetResult is used because the source may already be cancelled. Completing it
                 // releases any request waiting on it as the running task.
@@ -722,8 +735,8 @@ namespace CydeNo.OneWorld
                 return;
             }
             Size newSize = new Size(bubble.ActualWidth, bubble.ActualHeight);
-            // Placement runs only when the size really changes. The size is kept across bubbles,
-            // so a new bubble of the same size keeps the position set earlier.
+            // Placement runs only when the size really changes. The size is reset when a new
+            // pan-and-scan bubble enters the canvas, so each new bubble is placed.
             if (this.infoBubbleSize != newSize)
             {
                 this.infoBubbleSize = newSize;
