@@ -501,16 +501,28 @@ namespace CydeNo.OneWorld.ImageService
             // the id is not cached.
             var ready = new System.Threading.ManualResetEvent(false);
             ImageData data = null;
+            Exception error = null;
             System.Threading.Tasks.Task.Run(async () =>
                 {
-
-                    data = await GetImageAsync(cacheId, transform);
-
-
-                    ready.Set();
+                    try
+                    {
+                        data = await GetImageAsync(cacheId, transform);
+                    }
+                    catch (Exception ex)
+                    {
+                        error = ex;
+                    }
+                    finally
+                    {
+                        ready.Set();
+                    }
                 });
             
             ready.WaitOne();
+            if (error != null)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+            }
             return data;
         }
 
