@@ -161,7 +161,21 @@ namespace CydeNo.OneWorld.Entities
 
         private void OnCompassStateChanged(CompassService.CompassState e)
         {
-            if (e == CompassService.CompassState.Stopped)
+            if (e == CompassService.CompassState.Started)
+            {
+                // Started restores the calibration subscription and overlay on the dispatcher thread.
+                var startDispatcher = Deployment.Current.Dispatcher;
+
+                if (startDispatcher.CheckAccess())
+                {
+                    this.HandleCompassStateChanged(e);
+                }
+                else
+                {
+                    startDispatcher.BeginInvoke(() => this.HandleCompassStateChanged(e));
+                }
+            }
+            else if (e == CompassService.CompassState.Stopped)
             {
                 // StateChanged may be raised off the UI thread, and the overlay must be hidden on
                 // the dispatcher thread.
