@@ -362,13 +362,16 @@ namespace CydeNo.OneWorld
         public static void ExecuteAfter(this DispatcherTimer timer, TimeSpan after, Action action)
         {
             timer.Interval = after;
-            // Each call adds another Tick handler; reusing the same timer runs earlier actions
-            // again.
-            timer.Tick += (sender, args) =>
+            // Each call adds a Tick handler that removes itself when it runs, so an action runs
+            // only once.
+            EventHandler handler = null;
+            handler = (sender, args) =>
             {
                 timer.Stop();
+                timer.Tick -= handler;
                 action();
             };
+            timer.Tick += handler;
             timer.Start();
         }
 
