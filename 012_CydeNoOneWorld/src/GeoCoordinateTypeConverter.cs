@@ -34,10 +34,10 @@ namespace CydeNo.OneWorld
                     throw new ArgumentException("Invalid coordinate specified.");
                 }
 
-                // Parses with the current culture, so a culture using comma decimals cannot
-                // express fractional values in this form.
-                geocoord.Latitude = Double.Parse(values[0]);
-                geocoord.Longitude = Double.Parse(values[1]);
+                // The comma separates latitude and longitude, so the decimals are always dots:
+                // parsed with the invariant culture whatever the device's culture.
+                geocoord.Latitude = Double.Parse(values[0], CultureInfo.InvariantCulture);
+                geocoord.Longitude = Double.Parse(values[1], CultureInfo.InvariantCulture);
             }
 
             return geocoord;
