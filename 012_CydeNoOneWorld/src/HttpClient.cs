@@ -56,7 +56,7 @@ namespace CydeNo.OneWorld {
                 if (this.webRequest != null)
                     this.webRequest.Abort();
 
-                this.taskCompletionSource.SetResult(null); 
+                this.taskCompletionSource.TrySetResult(null); 
             }
         }
 
@@ -123,7 +123,7 @@ namespace CydeNo.OneWorld {
                 byte[] responseData = (contentLength == bitmapMemoryStream.Length && contentLength > 0)
                     ? bitmapMemoryStream.ToArray() : null;
 
-                this.taskCompletionSource.SetResult(responseData);
+                this.taskCompletionSource.TrySetResult(responseData);
             }
         }
 
