@@ -137,38 +137,67 @@ namespace CydeNo.OneWorld.ImageService
                 }
             };
 
-            var data = await dataProvider.GetDataAsync();
-            var transformedBuffer = await transform.TransformAsync(data);
-            var targetImageSize = MediaManipulationHelper.GetImageSize(transformedBuffer);
-            // A zero width or height is treated as undecodable data. Nothing is cached and no
-            // completion source is set, so the returned ImageData stays empty.
-            if (!targetImageSize.Height.Equals(0.0) && !targetImageSize.Width.Equals(0.0))
+            try
             {
-                imageData.Data = transformedBuffer;
-                imageData.Size = targetImageSize;
-                lock (this.imageDataSyncRoot)
+                var data = await dataProvider.GetDataAsync();
+                var transformedBuffer = await transform.TransformAsync(data);
+                var targetImageSize = MediaManipulationHelper.GetImageSize(transformedBuffer);
+                // A zero width or height is treated as undecodable data. Nothing is cached and a
+                // pending request completes with the returned ImageData, which stays empty.
+                if (!targetImageSize.Height.Equals(0.0) && !targetImageSize.Width.Equals(0.0))
                 {
-                    // The weak reference is reused when present, so entries whose targets were
-                    // collected get refilled rather than duplicated.
-                    if (this.transformedBuffers.ContainsKey(transform))
+                    imageData.Data = transformedBuffer;
+                    imageData.Size = targetImageSize;
+                    lock (this.imageDataSyncRoot)
                     {
-                        var weakImageTarget = this.transformedBuffers[transform];
-                        weakImageTarget.SetTarget(imageData);
-                    }
-                    else
-                    {
-                        this.transformedBuffers.Add(transform, new WeakReference<ImageData>(imageData));
-                    }
+                        // The weak reference is reused when present, so entries whose targets were
+                        // collected get refilled rather than duplicated.
+                        if (this.transformedBuffers.ContainsKey(transform))
+                        {
+                            var weakImageTarget = this.transformedBuffers[transform];
+                            weakImageTarget.SetTarget(imageData);
+                        }
+                        else
+                        {
+                            this.transformedBuffers.Add(transform, new WeakReference<ImageData>(imageData));
+                        }
 
-                    if (this.requestedTransforms.ContainsKey(transform))
-                    {
-                        var transformRetrievalTask = this.requestedTransforms[transform];
-                        // The entry is removed before SetResult, so continuations that run
-                        // synchronously and request again do not find a finished request.
-                        this.requestedTransforms.Remove(transform);
-                        transformRetrievalTask.SetResult(imageData);
+                        if (this.requestedTransforms.ContainsKey(transform))
+                        {
+                            var transformRetrievalTask = this.requestedTransforms[transform];
+                            // The entry is removed before SetResult, so continuations that run
+                            // synchronously and request again do not find a finished request.
+                            this.requestedTransforms.Remove(transform);
+                            transformRetrievalTask.SetResult(imageData);
+                        }
                     }
                 }
+                else
+                {
+                    lock (this.imageDataSyncRoot)
+                    {
+                        TaskCompletionSource<ImageData> pending;
+                        if (this.requestedTransforms.TryGetValue(transform, out pending))
+                        {
+                            this.requestedTransforms.Remove(transform);
+                            pending.SetResult(imageData);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                lock (this.imageDataSyncRoot)
+                {
+                    TaskCompletionSource<ImageData> pending;
+                    if (this.requestedTransforms.TryGetValue(transform, out pending))
+                    {
+                        this.requestedTransforms.Remove(transform);
+                        pending.SetException(ex);
+                    }
+                }
+
+                throw;
             }
 
             return imageData;
