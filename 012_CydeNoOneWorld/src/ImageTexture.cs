@@ -210,8 +210,9 @@ namespace CydeNo.OneWorld
                 // so the check after the await sees it.
                 var newDataToken = this.dataProviderCancellationToken.Token;
                 byte[] data = await this.dataProvider.GetDataAsync(newDataToken);
-                // Null data keeps the fallback or earlier image.
-                if ((data != null) && (!newDataToken.IsCancellationRequested))
+                // Null data, or data that is neither PNG nor BMP, keeps the fallback or earlier
+                // image.
+                if ((data != null) && (!newDataToken.IsCancellationRequested) && (ImageTransform.IsPng(data) || ImageTransform.IsBmp(data)))
                 {
                     this.UpdateByteArray(data);
                 }
