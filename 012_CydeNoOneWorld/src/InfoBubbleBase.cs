@@ -56,7 +56,10 @@ namespace CydeNo.OneWorld
             if (Interaction.GetBehaviors(this).Contains(behavior))
             {
                 Interaction.GetBehaviors(this).Remove(behavior);
-                behavior.Detach();
+                if (((IAttachedObject)behavior).AssociatedObject != null)
+                {
+                    behavior.Detach();
+                }
             }
         }
 
