@@ -16,6 +16,11 @@ namespace CydeNo.OneWorld
         /// Reflection generated association from data -> InfoBubble template.
         /// </summary>
         private readonly Dictionary<Type, Type> bubbleHandlers;
+
+        /// <summary>
+        /// Background task that gathers the reflection generated associations.
+        /// </summary>
+        private readonly Task mappingTask;
         
         /// <summary>
         /// Registered behaviors for a given bubble
@@ -28,9 +33,9 @@ namespace CydeNo.OneWorld
         internal InfoBubbleTemplateResolver()
         {
             this.bubbleHandlers = new Dictionary<Type, Type>();
-            // Handlers are mapped on a background thread. GetBubbleBase can run before this
-            // finishes and then find no handler.
-            Task.Run(() => this.AutoMapHandlers());
+            // Handlers are mapped on a background thread. Lookups and registrations wait until
+            // this finishes.
+            this.mappingTask = Task.Run(() => this.AutoMapHandlers());
         }
 
         /// <summary>
@@ -55,6 +60,7 @@ namespace CydeNo.OneWorld
 
             // An explicit registration overwrites an existing mapping; the automatic scan only
             // adds missing entries.
+            this.WaitForMapping();
             this.bubbleHandlers[iflippable] = iflippableCti;
         }
 
@@ -66,6 +72,7 @@ namespace CydeNo.OneWorld
         public void OverrideContentTemplate(Type infoBubbleDataType, Type bubbleTemplateType)
         {
             // Only data types that are already mapped can be overridden; other types are ignored.
+            this.WaitForMapping();
             if (this.bubbleHandlers.ContainsKey(infoBubbleDataType))
             {
                 this.bubbleHandlers[infoBubbleDataType] = bubbleTemplateType;
@@ -135,6 +142,7 @@ namespace CydeNo.OneWorld
         {
             // The data type's base classes are searched, so a subclass without its own mapping
             // uses its nearest mapped ancestor's bubble.
+            this.WaitForMapping();
             var presumedHandler = content == null ? typeof(object) : this.GetDerivedBubbleHandler(content.GetType());
 
             if (content != null && this.bubbleHandlers.ContainsKey(presumedHandler))
@@ -171,13 +179,20 @@ namespace CydeNo.OneWorld
                     continue;
                 }
 
-                // Entries that already exist are kept, for example ones added by
-                // SetContentTemplate before the scan reached them.
+                // Entries that already exist are kept.
                 if (!this.bubbleHandlers.ContainsKey(t))
                 {
                     this.bubbleHandlers.Add(t, ctt);
                 }
             }
+        }
+
+        /// <summary>
+        /// Blocks until the background mapping has completed.
+        /// </summary>
+        private void WaitForMapping()
+        {
+            ((IAsyncResult)this.mappingTask).AsyncWaitHandle.WaitOne();
         }
 
         /// <summary>
