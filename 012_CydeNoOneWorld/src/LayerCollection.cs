@@ -107,22 +107,45 @@ namespace CydeNo.OneWorld
             }
             set
             {
-                NotifyCollectionChangedEventArgs eventArgs = null;
-
-                if (this.PublicLayers[index] != value)
+                var oldLayer = this.PublicLayers[index];
+                if (oldLayer == value)
                 {
-                    eventArgs = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, this.PublicLayers[index], index);
+                    return;
                 }
 
-                // Assigns into a temporary copy only; allLayers stays as it was, although the
-                // Replace event is still raised.
-                this.PublicLayers[index] = value;
-
-                if (eventArgs != null)
+                // The old layer leaves the map as in Remove, and the new one joins it as in Add,
+                // at the position of the public layer being replaced in allLayers.
+                if (this.isLiveSightSupported)
                 {
-                    this.CollectionChanged(this, eventArgs);
-                    this.UpdateLiveSightEnabledStatus();
+                    oldLayer.IsLiveSightEnabledChanged -= this.OnLayerIsLiveSightEnabledChanged;
                 }
+
+                oldLayer.MarkersChanged -= this.OnLayerMarkersChanged;
+
+                Layer oldNodeLayer = oldLayer as Layer;
+                if (oldNodeLayer != null)
+                {
+                    this.mapExtension.RemoveMapObject(oldNodeLayer.MapLayer);
+                }
+
+                this.allLayers[this.allLayers.IndexOf(oldLayer)] = value;
+
+                Layer nodeLayer = value as Layer;
+                if (nodeLayer != null)
+                {
+                    this.mapExtension.AddMapObject(nodeLayer.MapLayer);
+                }
+
+                this.AssignBubbleLayer(value.MapObjects.OfType<BubbleMarker>().ToList());
+                value.MarkersChanged += this.OnLayerMarkersChanged;
+
+                if (this.isLiveSightSupported)
+                {
+                    value.IsLiveSightEnabledChanged += this.OnLayerIsLiveSightEnabledChanged;
+                }
+
+                this.CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, oldLayer, index));
+                this.UpdateLiveSightEnabledStatus();
             }
         }
 
