@@ -234,8 +234,8 @@ namespace CydeNo.OneWorld
 
                 int[] pixels = RenderOffscreen(element);
 
-                texture.Width = Convert.ToInt32(element.Width);
-                texture.Height = Convert.ToInt32(element.Height);
+                texture.Width = (int)element.Width;
+                texture.Height = (int)element.Height;
                 texture.Pixels = pixels;
 
                 return;
@@ -308,9 +308,9 @@ namespace CydeNo.OneWorld
             {
                 var element = texture.Element;
 
-                texture.Width = Convert.ToInt32(element.Width);
-                texture.Height = Convert.ToInt32(element.Height);
-                texture.Pixels = SubTexture(fullTexture, Convert.ToInt32(Canvas.GetLeft(element)), Convert.ToInt32(Canvas.GetTop(element)), Convert.ToInt32(element.Width), Convert.ToInt32(element.Height), Convert.ToInt32(textureSize.Width));
+                texture.Width = (int)element.Width;
+                texture.Height = (int)element.Height;
+                texture.Pixels = SubTexture(fullTexture, (int)Canvas.GetLeft(element), (int)Canvas.GetTop(element), (int)element.Width, (int)element.Height, (int)textureSize.Width);
             }
 
             // Dispose composited container
@@ -374,6 +374,8 @@ namespace CydeNo.OneWorld
             bitmap.Render(element, null);
             bitmap.Invalidate();
 
+            element.RenderTransform = null;
+
             return bitmap.Pixels; ;
         }
 
@@ -418,10 +420,15 @@ namespace CydeNo.OneWorld
 
             List<FrameworkElementTexture> textures = new List<FrameworkElementTexture>();
 
-            // Takes a snapshot so the sequence is enumerated only once. A null marker maps to a
-            // null texture.
+            // Takes a snapshot so the sequence is enumerated only once. A null marker is
+            // skipped.
             foreach (var marker in markers.ToList())
             {
+                if (marker == null)
+                {
+                    continue;
+                }
+
                 var texture = InternalGetTexture(marker);
                 markersDictionary[marker] = texture;
 
