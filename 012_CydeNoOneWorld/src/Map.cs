@@ -1975,6 +1975,11 @@ namespace CydeNo.OneWorld
                 return;
             }
 
+            if (touchPoint == null)
+            {
+                return;
+            }
+
             // TouchFrameEventReported is raised for every frame, before the long-press and
             // two-finger handling below.
             var newEventArg = new MapGestureEventArgs(sender, e, touchPoint.Position);
