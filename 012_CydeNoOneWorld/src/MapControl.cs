@@ -1550,14 +1550,14 @@ namespace CydeNo.OneWorld
                     var isFirstInstance = (page != null)
                         && (args.NavigationMode == NavigationMode.New);
 
-                    // A back navigation that lands on the options page ends the listening and
-                    // reports the navigation; both parts of this test require a back navigation
-                    // initiated by this app.
-                    var isFirstLevel = (page != null)
-                        && ((args.NavigationMode == NavigationMode.Back && args.IsNavigationInitiator)
+                    // A back navigation that lands on the options page, or on a page other than
+                    // the options page, ends the listening and reports the navigation; both parts
+                    // of this test require a back navigation initiated by this app.
+                    var isFirstLevel = ((page != null)
+                        && (args.NavigationMode == NavigationMode.Back && args.IsNavigationInitiator))
                             || ((args.Uri.OriginalString != "/CydeNo.OneWorld;component/Pages/MapOptionsPage.xaml")
                         && (args.NavigationMode == NavigationMode.Back)
-                        && args.IsNavigationInitiator));
+                        && args.IsNavigationInitiator);
 
                     if (isFirstInstance)
                     {
