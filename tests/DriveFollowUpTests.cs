@@ -53,5 +53,22 @@ namespace Tests
             Run("back", "until SpeedLimitItem 30000", "tap SpeedLimitItem", "until 10 Unit milesperhour 30000");
             Assert.Contains("text: 10 Unit milesperhour", Run("show"));
         }
+
+        [Fact]
+        public void ADialogButtonTappedTwiceQuicklyClosesTheDialogOnce()
+        {
+            int closes = 0;
+            UiThread.Default.Invoke(() =>
+            {
+                var dialog = new Drive.FrameworkExtensions.Dialog { Message = "Once?", FirstButtonText = "ok", CloseCallback = reason => closes++ };
+                dialog.Show((Drive.FrameworkExtensions.IDialogPage)host.CurrentPage);
+                // The second tap comes while the hide animation still shows the dialog.
+                var button = Find<System.Windows.Controls.Button>(dialog, "FirstButton");
+                PhoneHost.Tap(button);
+                PhoneHost.Tap(button);
+            });
+            Run("wait 500");
+            Assert.Equal(1, closes);
+        }
     }
 }
