@@ -185,7 +185,7 @@ namespace HERE.Analytics.Phone.Controls
 
             // Calculate the value. Note that we also have to account for the Thumb's Width when calculating the value.
             // Therefore we use ActualWidth instead of this.Maximum to calculate the value.
-            this.Value = Math.Round(xPos / (this.ActualWidth - this.HorizontalThumb.ActualWidth) * Maximum);
+            this.Value = Math.Round(Minimum + xPos / (this.ActualWidth - this.HorizontalThumb.ActualWidth) * (Maximum - Minimum));
         }
 
         /// <summary>
@@ -216,11 +216,11 @@ namespace HERE.Analytics.Phone.Controls
         {
             Point point = e.GetPosition(this.HorizontalTrackOverlay);
 
-            // Maps the touch onto 0..Maximum from the overlay's left edge and does not use
-            // Minimum. With ActualWidth 400, a 48-wide thumb and Maximum 10, X 224 gives (224 − 24
-            // − 24) / 352 × 10 = 5. Results outside Minimum..Maximum are dropped, so dragging past
+            // Maps the touch onto Minimum..Maximum from the overlay's left edge. With ActualWidth
+            // 400, a 48-wide thumb, Minimum 0 and Maximum 10, X 224 gives (224 − 24 − 24) / 352 ×
+            // 10 = 5. Results outside Minimum..Maximum are dropped, so dragging past
             // an end leaves the last in-range value.
-            double value = (point.X - PhoneVerticalMargin - this.HorizontalThumb.ActualWidth / 2) / (this.ActualWidth - this.HorizontalThumb.ActualWidth) * Maximum;
+            double value = Minimum + (point.X - PhoneVerticalMargin - this.HorizontalThumb.ActualWidth / 2) / (this.ActualWidth - this.HorizontalThumb.ActualWidth) * (Maximum - Minimum);
 
             // Stay within our boundaries
             if ((value != this.Value) && (value <= this.Maximum) && (value >= this.Minimum))
