@@ -172,6 +172,7 @@ namespace Drive.Controls
 
             if (pendingUpdate)
             {
+                pendingUpdate = false;
                 Update(pendingTileInfo);
                 UpdateOrientation(isLandscape);
                 pendingTileInfo = null;
