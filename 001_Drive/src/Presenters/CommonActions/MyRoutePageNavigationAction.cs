@@ -25,9 +25,9 @@ namespace Drive.Presenters.CommonActions
             {
                 IDictionary<string, string> innerParams;
                 var protocolParams = protocolHandlerFromUrl.TryParseParameters(out innerParams);
-                // The indexer throws if the parsed parameters have no "view" key, so every handled
-                // protocol URI is expected to carry one.
-                if (protocolParams["view"] == "myroute")
+                // Reads the "view" key from the parsed parameters, if present.
+                string view;
+                if (protocolParams != null && protocolParams.TryGetValue("view", out view) && view == "myroute")
                 {
                     // Clearing the back stack here lets the route page open on the right pivot
                     // item instead of one restored from earlier navigation.
