@@ -202,9 +202,9 @@ namespace Drive.Utils
                 IDictionary<string, string> parameters;
                 var parsedParameters = handler.TryParseParameters(out parameters);
 
-                // The indexer throws if the handler gave no "view" parameter; any other view
-                // counts as a pinned tile.
-                result = parsedParameters["view"] != "navigation";
+                // Any view other than navigation counts as a pinned tile; no parsed view does not.
+                string view;
+                result = parsedParameters != null && parsedParameters.TryGetValue("view", out view) && view != "navigation";
             }
 
             return result;
