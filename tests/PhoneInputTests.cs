@@ -57,6 +57,22 @@ namespace Tests
             Assert.Contains("text: Start navigation btn", shows[shows.Length - 1]);
         }
 
+        /// <summary>D 20: back from the directions to the route preview, one tap on Start asks the no-voice question once and stays.</summary>
+        [Fact]
+        public void StartAfterTheDirectionsAsksTheNoVoiceQuestion()
+        {
+            var output = ServersTests.Run(null, ServersTests.SkipFirstUse.Concat(new[]
+            {
+                "tap SearchTile", "until SearchField 30000", "type SearchField brandenburg gate", "key SearchField Enter", "until SelectDestinationButton 30000", "tap SelectDestinationButton",
+                "until PanelStartNavigationButton 30000", "tap directions", "until DirectionsPage 30000", "back", "until PanelStartNavigationButton 30000",
+                "tap PanelStartNavigationButton", "until Voice later btn 30000", "show"
+            }).ToArray());
+
+            var shown = Regex.Split(output, "(?=page: )").Last();
+            Assert.Contains("page: Drive.Pages.RoutePlannerPage", shown);
+            Assert.Contains("text: Voice later btn", shown);
+        }
+
         /// <summary>M 31: an app-bar menu item tapped by its x:Name does what a tap on its text does (settings open).</summary>
         [Fact]
         public void AppBarItemTappedByItsNameOpensItsPage()
