@@ -160,7 +160,8 @@ namespace CydeNo.OneWorld
             }
 
             /// <summary>
-            /// Lines that are not $GPRMC are skipped. A matching line needs at least ten
+            /// Lines that are not $GPRMC, and those with an empty time or date (recorded before a
+            /// fix), are skipped. A matching line needs at least ten
             /// comma-separated fields: field 9 is ddMMyy and field 1 is HHmmss with optional
             /// fractional seconds. For example, "123519.50" gives 12:35:19 plus 0.5 s.
             /// </summary>
@@ -178,6 +179,11 @@ namespace CydeNo.OneWorld
                         case 0:
                             {
                                 var dtFormat = new DateTimeFormatInfo();
+                                if (string.IsNullOrEmpty(dataElements[1]) || string.IsNullOrEmpty(dataElements[9]))
+                                {
+                                    continue;
+                                }
+
                                 var timeElements = dataElements[1].Split('.');
 
                                 var timestamp = DateTime.ParseExact(dataElements[9] + timeElements[0], "ddMMyyHHmmss", dtFormat);
