@@ -39,6 +39,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ReviewLeftByBackWhileItUploadsLeavesThePlaceShown()
+        {
+            var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(ServersTests.MapsSignedUp, Review, new[]
+            {
+                "type ReviewTextBox Good coffee and a friendly place to sit by the square.", "tap send", "back", "wait 3000", "show"
+            }));
+
+            // The upload ends after the user went back: its success does not go back a second time.
+            Assert.Contains("page: CydeNo.UIProcess.PlaceDetails", output);
+        }
+
+        [Fact]
         public void ReviewWithATokenTheServerDoesNotKnowIsRefused()
         {
             // A new start starts new servers: the saved sign-in's token is unknown to them.
