@@ -17,6 +17,8 @@ namespace CydeNo.UIComponents.Routes.Commands
     {
         private readonly TransportModeChangedEventHandler handler;
 
+        private bool raisingCanExecuteChanged;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="TransportModeCommand" /> class.
         /// </summary>
@@ -40,11 +42,19 @@ namespace CydeNo.UIComponents.Routes.Commands
         /// </returns>
         public bool CanExecute(object parameter)
         {
-            // A bool parameter only serves to raise CanExecuteChanged; whatever the parameter, the
-            // command always reports that it can run.
-            if (parameter is bool && this.CanExecuteChanged != null)
+            // A bool parameter only serves to raise CanExecuteChanged, unless it is already being
+            // raised; whatever the parameter, the command always reports that it can run.
+            if (parameter is bool && this.CanExecuteChanged != null && !this.raisingCanExecuteChanged)
             {
-                this.CanExecuteChanged(this, EventArgs.Empty);
+                this.raisingCanExecuteChanged = true;
+                try
+                {
+                    this.CanExecuteChanged(this, EventArgs.Empty);
+                }
+                finally
+                {
+                    this.raisingCanExecuteChanged = false;
+                }
             }
 
             return true;
