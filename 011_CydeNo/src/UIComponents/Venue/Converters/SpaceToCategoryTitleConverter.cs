@@ -7,15 +7,16 @@ namespace CydeNo.UIComponents.Venue.Converters
     public class SpaceToCategoryTitleConverter : IValueConverter
     {
         /// <summary>
-        /// Gives the title of the space's category, or null for non-Space values. GetCategory must
-        /// return non-null for any Space.
+        /// Gives the title of the space's category, or null for non-Space values and for a space
+        /// whose category is unknown.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             var space = value as Space;
             if (space != null)
             {
-                return Helper.CategoriesHelper.Current.GetCategory(space).Title;
+                var category = Helper.CategoriesHelper.Current.GetCategory(space);
+                return category != null ? category.Title : null;
             }
             return null;
         }
