@@ -744,12 +744,12 @@ namespace CydeNo.OneWorld.Venue.Controls
 
         internal bool ShowDistance(int distance, bool considerGpsType)
         {
-            bool canShowDistanceForCurretGpsState = false;
+            bool canShowDistanceForCurretGpsState = !considerGpsType;
             if (considerGpsType)
             {
                 // A distance is only shown with positioning enabled in the settings and a location
-                // source reporting Ready. With considerGpsType false, this method never returns
-                // true.
+                // source reporting Ready. With considerGpsType false, only the distance bounds
+                // apply.
                 canShowDistanceForCurretGpsState = this.Map != null && this.Map.LocationSource != null
                   && this.enablerSettings.IsPositioningEnabled && this.Map.LocationSource.Status == LocationStatus.Ready;
             }
