@@ -33,9 +33,10 @@ namespace CydeNo.OneWorld
                     throw new ArgumentException("Invalid point specified.");
                 }
 
-                // Parses in the current culture, ignoring the culture argument.
-                point.X = Double.Parse(values[0]);
-                point.Y = Double.Parse(values[1]);
+                // The comma separates x and y, so the decimals are always dots: parsed with the
+                // invariant culture whatever the device's culture.
+                point.X = Double.Parse(values[0], CultureInfo.InvariantCulture);
+                point.Y = Double.Parse(values[1], CultureInfo.InvariantCulture);
             }
 
             return point;
