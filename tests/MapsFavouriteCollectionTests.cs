@@ -34,6 +34,29 @@ namespace Tests
             Assert.Contains("text: Gate of Berlin", shows[shows.Length - 1]);
         }
 
+        /// <summary>M 22: signed in, a place saved into no collection is listed in Unsorted after a restart.</summary>
+        [Fact]
+        public void SignedInAPlaceSavedIntoNoCollectionIsListedInUnsortedAfterARestart()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
+            var servers = Path.Combine(folder, "Servers");
+            Directory.CreateDirectory(servers);
+            ServersTests.Run("CydeNo.App", ServersTests.Concat(ServersTests.MapsSignedUp, new[]
+            {
+                GateLink, "until Menu item addfav", "tap Menu item addfav", "until EditBox", "type EditBox Gate of Berlin",
+                "tap Menu item done", "until CollectionsListPage", "until Menu item save", "tap Menu item save", "until Menu item remfav", "wait 1000"
+            }), folder: folder, servers: servers);
+
+            var output = ServersTests.Run("CydeNo.App", new[]
+            {
+                "until Menu button collections", "tap Menu button collections", "until Collections unsorted title",
+                "tap Collections unsorted title", "until Gate of Berlin", "show"
+            }, folder: folder, servers: servers);
+
+            Assert.Contains("page: CydeNo.UIProcess.CollectionsPage", output);
+            Assert.Contains("text: Gate of Berlin", output);
+        }
+
         /// <summary>M 23: signed out, each collection added on the collections page is listed on coming back.</summary>
         [Fact]
         public void SignedOutEachCollectionAddedIsListed()
