@@ -488,10 +488,10 @@ namespace CydeNo.OneWorld
            {
                return rect;
            }
-           // Height subtracts the left and right margins and width subtracts the top and bottom
+           // Height subtracts the top and bottom margins and width subtracts the left and right
            // ones; the rect is left unchanged when either result is not positive.
-           double height = rect.Height - (margin.Left + margin.Right);
-           double width = rect.Width - (margin.Top + margin.Bottom);
+           double height = rect.Height - (margin.Top + margin.Bottom);
+           double width = rect.Width - (margin.Left + margin.Right);
            if (height > 0 && width > 0)
            {
                rect.Height = height;
