@@ -187,10 +187,11 @@ namespace CydeNo.OneWorld
                     this.markerImage.RenderTransformOriginChanged += OnMarkerImageRenderTransformOriginChanged;
                 }
 
-                // Both events are raised even when the new value is null, so listeners always
+                // The events are raised even when the new value is null, so listeners always
                 // re-read the image after a swap.
                 this.OnMarkerImageRenderTransformOriginChanged(this, EventArgs.Empty);
                 this.OnMarkerImageDataChanged(this, EventArgs.Empty);
+                this.InternalMarkerImageChanged(this, EventArgs.Empty);
             }
         }
 
