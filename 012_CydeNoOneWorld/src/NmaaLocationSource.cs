@@ -395,7 +395,8 @@ namespace CydeNo.OneWorld
             if( this.IsMapMatchingEnabled && propertyName == "Location" )
             {
                 // Filter invalid locations
-                if( this.mapMatcherObserver.Location.Latitude >= -90 && this.mapMatcherObserver.Location.Latitude <= 90 &&
+                if( this.mapMatcherObserver.Location != null &&
+                    this.mapMatcherObserver.Location.Latitude >= -90 && this.mapMatcherObserver.Location.Latitude <= 90 &&
                     this.mapMatcherObserver.Location.Longitude >= -180 && this.mapMatcherObserver.Location.Longitude <= 180)
                 {
                     Location = this.GetMapMatcherLocation();
