@@ -166,10 +166,14 @@ namespace CydeNo.OneWorld
                         {
                             FireLookupRequestCanceled(new RevGeoEntityEventArgs(handle, startLocation));
                         }
-
-                        if ((int)finderResultArgs.ErrorCode == NoResultErrorCode)
+                        else if ((int)finderResultArgs.ErrorCode == NoResultErrorCode)
                         {
                             FireLookupResultReady(new RevGeoEntityEventArgs(handle, startLocation, new KeyNotFoundException()));
+                        }
+                        else
+                        {
+                            FireLookupResultReady(new RevGeoEntityEventArgs(handle, startLocation,
+                                new InvalidOperationException("Reverse geocoding failed with error code " + finderResultArgs.ErrorCode)));
                         }
 
                         return;
