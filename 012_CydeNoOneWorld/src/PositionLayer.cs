@@ -269,6 +269,10 @@ namespace CydeNo.OneWorld
             // Visibility is restored to the real positioning state after the add. The toggle above
             // hides the layer during the add when the marker is the cone.
             IsVisible = IsPositioningAllowed();
+            if (marker == PositionMarker)
+            {
+                positionMarkerAdded(this, EventArgs.Empty);
+            }
         }
 
         /// <summary>
