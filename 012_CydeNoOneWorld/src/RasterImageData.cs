@@ -163,15 +163,21 @@ namespace CydeNo.OneWorld
         public void SetData(IImageDataProvider dataProvider)
         {
             var inProgress = true;
-            // Runs on the thread pool and busy-waits in 1 ms steps; the flag is not volatile, and
-            // if SetDataAsync throws the flag never clears and this loop never ends.
+            // Runs on the thread pool and busy-waits in 1 ms steps; the flag is cleared even if
+            // SetDataAsync throws.
             Task.Run(async () =>
             {
-                await this.SetDataAsync(dataProvider);
-                inProgress = false;
+                try
+                {
+                    await this.SetDataAsync(dataProvider);
+                }
+                finally
+                {
+                    Volatile.Write(ref inProgress, false);
+                }
             });
 
-            while (inProgress)
+            while (Volatile.Read(ref inProgress))
             {
                 System.Threading.Thread.Sleep(1);
             }
@@ -273,7 +279,14 @@ namespace CydeNo.OneWorld
 
                         // The older task's finally also locks this object, so it must not resume
                         // on this thread while waiting, or the wait never returns.
-                        Task.WaitAll(this.updateImageTask);
+                        try
+                        {
+                            Task.WaitAll(this.updateImageTask);
+                        }
+                        catch (AggregateException)
+                        {
+                            // the older request observes its own outcome
+                        }
 
                         this.updateImageCancel = null;
                         this.updateImageTask = null;
