@@ -66,6 +66,13 @@ namespace CydeNo.OneWorld
                     };
 
                 }
+                else
+                {
+                    rating.frontLayer.Clip = new RectangleGeometry()
+                    {
+                        Rect = new Rect(0, 0, 0, ElementWidth)
+                    };
+                }
 
             }
         }
