@@ -33,6 +33,8 @@ namespace CydeNo.OneWorld.Services
 
         private readonly List<IDisposable> localResources = new List<IDisposable>();
 
+        private int disposed;
+
         /// <summary>
         /// Every disposer counts as one active map, and Dispose takes that count away.
         /// </summary>
@@ -60,6 +62,11 @@ namespace CydeNo.OneWorld.Services
         /// </summary>
         public void Dispose()
         {
+            if (Interlocked.Exchange(ref this.disposed, 1) != 0)
+            {
+                return;
+            }
+
             // Global counter handles multiple ResourceDisposer.
             Interlocked.Decrement(ref activeMapInstances);
 
