@@ -27,6 +27,8 @@ namespace CydeNo.OneWorld
         private volatile TrafficRequest lastRequest;
         private double lastDecodingProgress;
         private volatile bool clearNeeded;
+        private volatile bool closed;
+        private readonly ManualResetEvent trafficCreated = new ManualResetEvent(false);
 
         #endregion
 
@@ -43,8 +45,9 @@ namespace CydeNo.OneWorld
             mapExtension = mapExt;
 
             // traffic is created on this thread in PollTrafficLoop. The members below that lock it
-            // need that step to have run first.
+            // need that step to have run first, so the constructor waits for it.
             pollThread.Start();
+            trafficCreated.WaitOne();
         }
 
         ~TrafficEngine()
@@ -123,6 +126,13 @@ namespace CydeNo.OneWorld
 
         public void Close()
         {
+            if (!closed)
+            {
+                closed = true;
+                waitHandle.Set();
+                pollThread.Join();
+            }
+
             waitHandle.Dispose();
         }
 
@@ -134,11 +144,12 @@ namespace CydeNo.OneWorld
 
         public bool RequestTraffic(IGeoCoordinates center, uint radiusKm)
         {
-            if (nextRequest != null)
+            var pending = nextRequest;
+            if (pending != null)
             {
                 // Locks the request object the poll thread may be holding. The swap waits until
                 // the poll thread has finished with the old request.
-                lock (nextRequest)
+                lock (pending)
                 {
                     nextRequest = new TrafficRequest(center, radiusKm);
                 }
@@ -311,6 +322,7 @@ namespace CydeNo.OneWorld
                 traffic.DecodingProgressEvent += OnDecodingProgressEvent;
                 traffic.RequestStateEvent += OnRequestStateEvent;
                 traffic.Init();
+                trafficCreated.Set();
 
                 // With nothing to do yet, block until RequestTraffic or Clear signals.
                 if (nextRequest == null)
@@ -319,7 +331,7 @@ namespace CydeNo.OneWorld
                 }
             }
 
-            while (true)
+            while (!closed)
             {
                 // A new request is submitted only when traffic is idle (ready, error or
                 // initialising).
@@ -330,7 +342,7 @@ namespace CydeNo.OneWorld
                         lock (nextRequest)
                         {
                             //Check if request is not too close to the last
-                            if ((lastRequest != null) && (nextRequest.Center.DistanceTo(lastRequest.Center) < (lastRequest.RadiusKm + nextRequest.RadiusKm) * 500))
+                            if ((lastRequest != null) && !ReferenceEquals(nextRequest, lastRequest) && (nextRequest.Center.DistanceTo(lastRequest.Center) < (lastRequest.RadiusKm + nextRequest.RadiusKm) * 500))
                             {
                                 // The request is too close to the last one, so it is discarded
                                 // without fetching. Two 10 km requests give a threshold of
@@ -361,7 +373,7 @@ namespace CydeNo.OneWorld
                     }
                 }
 
-                while ((traffic.State == RequestState.StateDecoding) || (traffic.State == RequestState.StateRequestingResp))
+                while (!closed && ((traffic.State == RequestState.StateDecoding) || (traffic.State == RequestState.StateRequestingResp)))
                 {
                     PollTraffic();
                     if (traffic.State == RequestState.StateRequestingResp)
