@@ -517,9 +517,10 @@ namespace CydeNo.OneWorld.Venue.Controls
         internal void InitializeMapControl(MapControl mapControl)
         {
             this.MapControl = mapControl;
+            var wasEnabled = this.IsEnabled;
             this.IsEnabled = mapControl.AreVenuesEnabled;
 
-            if (this.IsEnabled)
+            if (this.IsEnabled && wasEnabled)
             {
                 this.GetIndexBoundingBoxesData();
             }
@@ -725,7 +726,7 @@ namespace CydeNo.OneWorld.Venue.Controls
 	        }
 
 	        var ls = this.Map.LocationSource;
-	        if (ls.Location == null || ls.Location.IsUnknown)
+	        if (ls == null || ls.Location == null || ls.Location.IsUnknown)
 	        {
 		        return -1;
 	        }
