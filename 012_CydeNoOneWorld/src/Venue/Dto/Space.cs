@@ -231,10 +231,15 @@ namespace CydeNo.OneWorld.Venue.Dto
                 : Visibility.Collapsed;
         }
         /// <summary>
-        /// Content must be set: Name copes with null Content, but the Address read does not.
+        /// Returns null when Content is not set, since the Address read needs it.
         /// </summary>
         public VenueObject ToVenueObject(string buildingId, LocationRectangle buildingBoundingBox)
         {
+            if (this.Content == null)
+            {
+                return null;
+            }
+
             var venue = new VenueObject
             {
                 Id = this.Id,
