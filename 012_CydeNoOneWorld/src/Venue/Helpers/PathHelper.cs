@@ -78,18 +78,19 @@ namespace CydeNo.OneWorld.Venue.Helpers
         }
 
         /// <summary>
-        /// Tests every pair of segments, O(n²). Neighbouring segments share an endpoint, so any
-        /// pair that is not parallel counts as intersecting under the inclusive test.
+        /// Tests every pair of segments, O(n²). Neighbouring segments share an endpoint, so such
+        /// pairs are skipped by the inclusive test.
         /// </summary>
         public static bool CheckPathIsSelfIntersected(List<double[]> path)
         {
+            bool closed = path.Count > 2 && path[0][0] == path[path.Count - 1][0] && path[0][1] == path[path.Count - 1][1];
             for (int i = 0; i < path.Count - 1; i++)
             {
                 Point start1 = new Point(path[i][1], path[i][0]);
                 Point end1 = new Point(path[i + 1][1], path[i + 1][0]);
                 for (int j = 0; j < path.Count - 1; j++)
                 {
-                    if (i != j)
+                    if (Math.Abs(i - j) > 1 && !(closed && Math.Abs(i - j) == path.Count - 2))
                     {
                         Point start2 = new Point(path[j][1], path[j][0]);
                         Point end2 = new Point(path[j + 1][1], path[j + 1][0]);
