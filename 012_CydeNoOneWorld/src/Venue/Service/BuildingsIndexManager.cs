@@ -258,7 +258,11 @@ namespace CydeNo.OneWorld.Venue.Service
                 }
             }
             catch (Exception)
-            { }
+            {
+                // the update check failed - use the cached index
+                InitializeBuildingBoxesFromCache();
+                OnGetIndexCompleted(false);
+            }
         }
 
         private void BeginLoading()
@@ -328,7 +332,18 @@ namespace CydeNo.OneWorld.Venue.Service
 
             }
             catch (Exception)
-            { }
+            {
+                // use the cached index if it is readable, otherwise try loading again
+                if (LastModifiedDate != DateTime.MinValue && InitializeBuildingBoxesFromCache())
+                {
+                    OnGetIndexCompleted(false);
+                }
+                else if (indexCallsCount < IndexCallsMaxCount)
+                {
+                    indexCallsCount++;
+                    indexFileTimer = new Timer(BeginDelayLoading, null, 10000, -1);
+                }
+            }
         }
 
         /// <summary>
