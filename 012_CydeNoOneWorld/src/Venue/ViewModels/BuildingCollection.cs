@@ -126,7 +126,7 @@ namespace CydeNo.OneWorld.Venue.ViewModels
         {
             // Returns a snapshot so callers can enumerate while other threads add or remove
             // buildings under the lock.
-            get { return new SafeCollection<BuildingViewModel>(buildings); }
+            get { lock (locker) { return new SafeCollection<BuildingViewModel>(buildings); } }
         }
 
         #region [private class] SafeCollection<T>
