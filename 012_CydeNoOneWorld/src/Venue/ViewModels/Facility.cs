@@ -37,10 +37,16 @@ namespace CydeNo.OneWorld.Venue.ViewModels
         /// <summary>
         /// Keyed by Floor, so every lookup depends on how Floor compares for equality.
         /// </summary>
-        private readonly Dictionary<Floor, FloorFacility> floorFacilities;
+        private Dictionary<Floor, FloorFacility> floorFacilities;
         private System.Windows.Media.Imaging.BitmapImage icon;
 
         public Facility()
+        {
+            this.floorFacilities                    = new Dictionary<Floor, FloorFacility>();
+        }
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
         {
             this.floorFacilities                    = new Dictionary<Floor, FloorFacility>();
         }
@@ -335,7 +341,7 @@ namespace CydeNo.OneWorld.Venue.ViewModels
         private void Initialize(Space space)
         {
             Id                                          = GetId(space);
-            Name                                        = GetNameFromId(Id);
+            Name                                        = Id == null ? null : GetNameFromId(Id);
             Floor                                       = space.Floor;
             IconUrl                                     = space.IconUrl;
         }
