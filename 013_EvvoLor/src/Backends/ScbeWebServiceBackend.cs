@@ -671,13 +671,13 @@ namespace EvvoLor.Backends
                         scbeResponse.ErrorMessage = String.Format("Failed to retrieve {0} list : {1}, ", typeof(T).Name, scbeResponse.HttpStatusDescription);
                         callback(scbeResponse, false);
                     }
-                    else if (scbeResponse.Data != null && callback != null)
+                    else if (callback != null)
                     {
                         scbeResponse.Status = ScbeResponseStatus.Completed;
                         // The server's Date header, not the device clock, sets the timestamp. It
                         // is -1 when the header is absent.
                         scbeResponse.Timestamp = LastSyncTimeHttp(response);
-                        scbeResponse.Data = scbeResponse.Data;
+                        scbeResponse.Data = scbeResponse.Data ?? new List<T>();
                         response = null; //Free memory
 
                         //True if there is (or may be) another page to retrieve after this one
