@@ -176,8 +176,8 @@ namespace EvvoLor.DataContext
             sqlComp.SQLExecute("Begin Exclusive;");
             // Get the list of Entries in the database at this version state
             MelsanorDataContext context = new MelsanorDataContext(MelsanorDataContextBase.DBConnectionString);
-            // Deleted rows that are also locally modified are read too, but the loop below skips
-            // every deleted row.
+            // Deleted rows that are also locally modified are read too, and the loop below copies
+            // them so the pending deletion is kept.
             IQueryable<LinqDataObject> ParseableDataObjectJSON = context.DataObjects.Select(t => t).Where(t => t.deleted == false || (t.deleted == true && t.locallyModified == true));
 
             // append strings for LINQ
@@ -186,7 +186,7 @@ namespace EvvoLor.DataContext
                 // dont try to parse dataobject s that are marked completely deleted.  Its not that the server wont accept things like POST ID:xxxx or PUT ID:xxxx the 
                 // server as of 2.61 will balk with a 403 without auth.  locally modded, deleted objects are like recipe deleted, and need reinserted
 
-                if (!ddo.deleted )
+                if (!ddo.deleted || ddo.locallyModified)
                 {
                     // version 2.6: DONT REMOVE prefixed TYPE with '_' because they need not be UPLOADED until offline Sync()
                     String type = ddo.type;
