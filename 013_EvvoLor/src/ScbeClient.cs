@@ -679,9 +679,6 @@ namespace EvvoLor
 
                 if (scope == OperationScope.LocalScope)
                 {
-                    // Local Scope: update the object in the local cache only and return
-                    cache.Update(scbeReqHandle, localObject, callback);
-
                     // Update timestamp associated with local object.   No point updating it for localFirst (ie,AutomaticScope), 
                     // since the object is returned to the client without the update to the timestamp.
                     var properties = typeof(T).GetMemberLimitOrderProperty();
@@ -689,6 +686,9 @@ namespace EvvoLor
                     {
                         properties.SetValue(localObject, ScbeWebServiceBackend.Timestamp(), null);
                     }
+
+                    // Local Scope: update the object in the local cache only and return
+                    cache.Update(scbeReqHandle, localObject, callback);
 
                     return scbeReqHandle;
                 }
@@ -803,6 +803,11 @@ namespace EvvoLor
             if (scope.IsLocalOperation() && (localObject.localId > 0)) 
             {
                 cache.Delete(scbeReqHandle, localObject, cacheResponse => response = cacheResponse);
+                if (response.Status != ScbeResponseStatus.Completed)
+                {
+                    DispatchResponse(response, callback);
+                    return scbeReqHandle;
+                }
             }
 
             // No server id means the object never reached the server, so there is nothing to
