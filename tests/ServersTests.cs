@@ -119,12 +119,14 @@ namespace Tests
         /// the app class, launch address and SIM given and the commands on its input; answers what it printed. A folder
         /// given keeps the isolated storage of an earlier run there, as the phone keeps it from one start to the next; a
         /// servers folder given keeps the replacement servers' state there (SERVERS_STATE), as a real server keeps it.
+        /// Unreachable servers: the proxy settings name localhost, where the start program starts no proxy, so every
+        /// request to a server fails as on a phone that cannot reach them.
         /// </summary>
-        internal static string Run(string app, string[] commands, string launchAddress = null, string folder = null, string sim = null, string servers = null)
+        internal static string Run(string app, string[] commands, string launchAddress = null, string folder = null, string sim = null, string servers = null, bool unreachable = false)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            var proxy = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            var proxy = "http://" + (unreachable ? "localhost" : "127.0.0.1") + ":" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             folder = folder ?? Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -162,7 +164,7 @@ namespace Tests
                     host.Kill(true);
                 // Another process may take the free port found above before the start program's proxy listens on it.
                 var printed = output.Result + error.Result;
-                return printed.Contains("SocketException (98): Address already in use") ? Run(app, commands, launchAddress, folder, sim, servers) : printed;
+                return printed.Contains("SocketException (98): Address already in use") ? Run(app, commands, launchAddress, folder, sim, servers, unreachable) : printed;
             }
         }
     }

@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -29,6 +32,21 @@ namespace Tests
             Assert.Contains("page: CydeNo.UIProcess.PlaceDetails", shows[3]);
             Assert.Contains("text: Hall Books", shows[3]);
             Assert.Contains("text: Bookshop", shows[3]);
+        }
+
+        /// <summary>M 28: started again when the venue server cannot be reached, the map still opens the building it loaded before from its stored index.</summary>
+        [Fact]
+        public void UnreachableVenueServerLeavesTheStoredBuildingsTappable()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
+            // A tap on the building opens its page once the index and the building have loaded; nothing else shows that they have.
+            var tapBuilding = Enumerable.Repeat(new[] { "touch MapContainer Down 298,400", "touch MapContainer Up 298,400", "until VenuePage 2000" }, 8).SelectMany(c => c).ToArray();
+            var first = ServersTests.Run("CydeNo.App", ServersTests.Concat(new[] { "until DisagreeButton 30000", "tap DisagreeButton", "until Main 30000" }, tapBuilding, new[] { "show" }), folder: folder);
+            var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(new[] { "until Main 30000", "tap PositionButton" }, tapBuilding, new[] { "show" }), folder: folder, unreachable: true);
+
+            Assert.Contains("page: CydeNo.UIProcess.VenuePage", first);
+            Assert.Contains("page: CydeNo.UIProcess.VenuePage", output);
+            Assert.Contains("text: Hall Cafe", output);
         }
 
         /// <summary>M 29: a search that moves the map shows the teaser the ad server makes for it; its action gives directions to it.</summary>
