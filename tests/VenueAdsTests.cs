@@ -40,13 +40,13 @@ namespace Tests
         {
             var folder = Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
             // A tap on the building opens its page once the index and the building have loaded; nothing else shows that they have.
-            var tapBuilding = Enumerable.Repeat(new[] { "touch MapContainer Down 298,400", "touch MapContainer Up 298,400", "until VenuePage 2000" }, 8).SelectMany(c => c).ToArray();
-            var first = ServersTests.Run("CydeNo.App", ServersTests.Concat(new[] { "until DisagreeButton 30000", "tap DisagreeButton", "until Main 30000" }, tapBuilding, new[] { "show" }), folder: folder);
-            var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(new[] { "until Main 30000", "tap PositionButton" }, tapBuilding, new[] { "show" }), folder: folder, unreachable: true);
+            // The taps go on after the page shows (a tap there may open more), so each try is shown.
+            var tapBuilding = Enumerable.Repeat(new[] { "touch MapContainer Down 298,400", "touch MapContainer Up 298,400", "until VenuePage 2000", "show" }, 15).SelectMany(c => c).ToArray();
+            var first = ServersTests.Run("CydeNo.App", ServersTests.Concat(new[] { "until DisagreeButton 30000", "tap DisagreeButton", "until Main 30000" }, tapBuilding), folder: folder);
+            var output = ServersTests.Run("CydeNo.App", ServersTests.Concat(new[] { "until Main 30000", "tap PositionButton" }, tapBuilding), folder: folder, unreachable: true);
 
             Assert.Contains("page: CydeNo.UIProcess.VenuePage", first);
-            Assert.Contains("page: CydeNo.UIProcess.VenuePage", output);
-            Assert.Contains("text: Hall Cafe", output);
+            Assert.Contains(Regex.Split(output, "(?=page: )"), show => show.StartsWith("page: CydeNo.UIProcess.VenuePage") && show.Contains("text: Hall Cafe"));
         }
 
         /// <summary>M 29: a search that moves the map shows the teaser the ad server makes for it; its action gives directions to it.</summary>
