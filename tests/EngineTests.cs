@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The engine through the program's wrappers: 004's map gestures, 005's router.</summary>
+    /// <summary>The engine through the program's wrappers: Nokia.CALTATO's map gestures, CydeNo.Extensions' router.</summary>
     public class EngineTests
     {
         [Fact]

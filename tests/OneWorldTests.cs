@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The map engine stand-in through the map library's own classes (012).</summary>
+    /// <summary>The map engine stand-in through the map library's own classes (CydeNo.OneWorld).</summary>
     public class OneWorldTests
     {
         /// <summary>The program's lifetime service, which its App.xaml declares; the network service subscribes to it.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the account sign-in service (part 006's requests): sign in with a password, a social token or a
+// Stand-in for the account sign-in service (HERE.Account's requests): sign in with a password, a social token or a
 // refresh token, create an account, user data, sign out, accept terms, password reset. A plain sign-in stand-in:
 // accounts made by sign-up are kept (in memory, or in SERVERS_STATE: ServerState), access tokens come from Tokens,
 // errors carry the codes the account code reads.
@@ -11,7 +11,7 @@ namespace Servers
 {
     public sealed class AccountServer : ReplacementServer
     {
-        // Error codes of the account service, as part 006 reads them.
+        // Error codes of the account service, as HERE.Account reads them.
         private const int FieldValueInvalid = 400200;
         private const int FieldValueCannotBeEmpty = 400202;
         private const int FieldValueNotValid = 400203;

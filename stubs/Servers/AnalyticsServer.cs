@@ -1,4 +1,4 @@
-// Stand-in for the usage analytics backend (part 008's Config.Host, https://analytics.example): takes the batches that
+// Stand-in for the usage analytics backend (HERE.Analytics' Config.Host, https://analytics.example): takes the batches that
 // the analytics client posts to /v1/import, keeps their events, and tells of each event's name as it arrives.
 using System;
 using System.Collections.Generic;

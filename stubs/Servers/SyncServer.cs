@@ -1,4 +1,4 @@
-// Stand-in for the sync web service that the sync library (part 013, ScbeWebServiceBackend) and the commute
+// Stand-in for the sync web service that the sync library (EvvoLor, ScbeWebServiceBackend) and the commute
 // engine call at https://[staging.|qa.]scbe.example/scbe/v20/<type>: it keeps each signed-in user's objects by
 // type (in memory, or in SERVERS_STATE: ServerState) and answers create, read, update, delete, collection
 // membership and the paged "changes since" list. A request whose bearer token the account replacement did not issue gets 401.

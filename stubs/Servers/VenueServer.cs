@@ -1,4 +1,4 @@
-// Stand-in for the venue CDN (cdn.example) that the maps app's indoor maps (012 VenueService, BuildingsIndexManager)
+// Stand-in for the venue CDN (cdn.example) that the maps app's indoor maps (CydeNo.OneWorld's VenueService, BuildingsIndexManager)
 // read: /p/d/mdoors/fbld_gz/<name>.json.gz answers the file <name>.json of the data folder stubs/Servers/Venues
 // gzipped, with its time as Last-Modified (a HEAD answers the headers only); index_bb.json lists the buildings'
 // boxes. Other paths (the floor tiles) answer 404.
