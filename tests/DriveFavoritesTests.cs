@@ -4,7 +4,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 27: the favourites list of the navigation program, run in the start program with the proxy settings.
+    /// The favourites list of the navigation program, run in the start program with the proxy settings.
     /// </summary>
     public class DriveFavoritesTests
     {

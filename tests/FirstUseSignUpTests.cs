@@ -4,7 +4,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 13: an account made during first use, then on through first use to the map page.
+    /// An account made during first use, then on through first use to the map page.
     /// </summary>
     public class FirstUseSignUpTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 46: the route type chosen on the route optimisation page is the route the program plans.</summary>
+    /// <summary>The route type chosen on the route optimisation page is the route the program plans.</summary>
     [Collection("IsolatedStorage")]
     public class RouteTypeTests : IClassFixture<DriveHostFixture>
     {

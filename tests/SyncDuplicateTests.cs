@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 26-28: a favourite saved signed in, synced while its own register is still on its way, is stored once.
+    /// A favourite saved signed in, synced while its own register is still on its way, is stored once.
     /// </summary>
     public class SyncDuplicateTests
     {
