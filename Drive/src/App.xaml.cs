@@ -249,7 +249,7 @@ namespace Drive
             // up.
             if (ApplicationContext.Services.Analytics != null && e.Exception != null)
             {
-                // Bug 82232 - Exception doesn't appear in logs 
+                // Logged so that the exception appears in the logs
                 ApplicationContext.Services.Analytics.LogError(e.Exception);
             }
 
@@ -271,7 +271,7 @@ namespace Drive
 
             if (ApplicationContext.Services.Analytics != null && e.ExceptionObject != null)
             {
-                // Bug 82232 - Exception doesn't appear in logs 
+                // Logged so that the exception appears in the logs
                 ApplicationContext.Services.Analytics.LogError(e.ExceptionObject);
             }
         }
@@ -449,7 +449,7 @@ namespace Drive
             if (RootVisual != RootFrame)
                 RootVisual = RootFrame;
 
-            // Bug 81959, refactored to not wait on the remote analytic service
+            // Does not wait on the remote analytics service
             AnalyticsHelper.LogStartupSettingsEvent(e.NavigationMode, e.Uri);
 
             // Turns off idle detection so the screen does not lock during navigation.
