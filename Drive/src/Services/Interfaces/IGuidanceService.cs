@@ -80,13 +80,13 @@ namespace Drive.Services.Interfaces
 
         int DestinationDistance { get; }
 
-        IGeoCoordinates FirstIntersectionPoint { get; } // [EGDGOS-189]
+        IGeoCoordinates FirstIntersectionPoint { get; }
 
-        IGeoCoordinates SecondIntersectionPoint { get; } // [EGDGOS-189]
+        IGeoCoordinates SecondIntersectionPoint { get; }
 
-        IGeoCoordinates JoiningManeuverPoint1 { get; } // [EGDGOS-189]
+        IGeoCoordinates JoiningManeuverPoint1 { get; }
 
-        IGeoCoordinates JoiningManeuverPoint2 { get; } // [EGDGOS-189]
+        IGeoCoordinates JoiningManeuverPoint2 { get; }
 
         IRoute RecoveryRoute { get; }
 
