@@ -50,7 +50,7 @@ namespace WPCommon
                         // gets null.
                         if (response.StatusCode == System.Net.HttpStatusCode.NoContent)
                         {
-                            //Guaranteed 100% SATMAP blockage. DRIVE4-315
+                            //Guaranteed 100% SATMAP blockage.
                             return null;
                         }
                         else if (response.StatusCode == System.Net.HttpStatusCode.OK)
