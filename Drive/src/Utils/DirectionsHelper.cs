@@ -22,136 +22,136 @@ namespace Drive.Utils
         /// </summary>
         public static string GetManeuverText(IconId id)
         {
-            string directionMinomator = "";
+            string maneuverText = "";
             switch (id)
             {
                 case IconId.ID_ARROW_HEAD:
-                    directionMinomator = StringResources.WP_directions_man_START;
+                    maneuverText = StringResources.WP_directions_man_START;
                     break;
                 case IconId.ID_ARROW_FINISH:
-                    directionMinomator = StringResources.WP_directions_man_END;
+                    maneuverText = StringResources.WP_directions_man_END;
                     break;
 
                 case IconId.ID_ARROW_STRAIGHT:
-                    directionMinomator = StringResources.WP_directions_man_CONTINUE;
+                    maneuverText = StringResources.WP_directions_man_CONTINUE;
                     break;
                 case IconId.ID_ARROW_KEEP_LEFT:
-                    directionMinomator = StringResources.WP_directions_man_TURN_KEEP_LEFT;
+                    maneuverText = StringResources.WP_directions_man_TURN_KEEP_LEFT;
                     break;
                 case IconId.ID_ARROW_KEEP_RIGHT:
-                    directionMinomator = StringResources.WP_directions_man_TURN_KEEP_RIGHT;
+                    maneuverText = StringResources.WP_directions_man_TURN_KEEP_RIGHT;
                     break;
 
                 case IconId.ID_ARROW_RIGHT_1:
-                    directionMinomator = StringResources.WP_directions_man_TURN_SLIGHTLY_RIGHT;
+                    maneuverText = StringResources.WP_directions_man_TURN_SLIGHTLY_RIGHT;
                     break;
                 case IconId.ID_ARROW_RIGHT_2:
-                    directionMinomator = StringResources.WP_directions_man_TURN_RIGHT;
+                    maneuverText = StringResources.WP_directions_man_TURN_RIGHT;
                     break;
                 case IconId.ID_ARROW_RIGHT_3:
-                    directionMinomator = StringResources.WP_directions_man_TURN_SHARPLY_RIGHT;
+                    maneuverText = StringResources.WP_directions_man_TURN_SHARPLY_RIGHT;
                     break;
                 case IconId.ID_ARROW_MIDDLE:
-                    directionMinomator = StringResources.WP_directions_man_TURN_KEEP_MIDDLE;
+                    maneuverText = StringResources.WP_directions_man_TURN_KEEP_MIDDLE;
                     break;
                 case IconId.ID_ARROW_LEFT_1:
-                    directionMinomator = StringResources.WP_directions_man_TURN_SLIGHTLY_LEFT;
+                    maneuverText = StringResources.WP_directions_man_TURN_SLIGHTLY_LEFT;
                     break;
                 case IconId.ID_ARROW_LEFT_2:
-                    directionMinomator = StringResources.WP_directions_man_TURN_LEFT;
+                    maneuverText = StringResources.WP_directions_man_TURN_LEFT;
                     break;
                 case IconId.ID_ARROW_LEFT_3:
-                    directionMinomator = StringResources.WP_directions_man_TURN_SHARPLY_LEFT;
+                    maneuverText = StringResources.WP_directions_man_TURN_SHARPLY_LEFT;
                     break;
 
                 case IconId.ID_FERRY:
-                    directionMinomator = StringResources.WP_directions_man_ENTER_FERRY;
+                    maneuverText = StringResources.WP_directions_man_ENTER_FERRY;
                     break;
                 // Highway exits reuse the keep-left and keep-right phrases rather than having
                 // their own text.
                 case IconId.ID_ARROW_HIGHWAY_EXIT_LEFT:
-                    directionMinomator = StringResources.WP_directions_man_TURN_KEEP_LEFT;
+                    maneuverText = StringResources.WP_directions_man_TURN_KEEP_LEFT;
                     break;
                 case IconId.ID_ARROW_HIGHWAY_EXIT_RIGHT:
-                    directionMinomator = StringResources.WP_directions_man_TURN_KEEP_RIGHT;
+                    maneuverText = StringResources.WP_directions_man_TURN_KEEP_RIGHT;
                     break;
                 // Only the left U-turn icon is mapped; any other U-turn id falls through to the
                 // empty default.
                 case IconId.ID_ARROW_LEFT_U_TURN:
 
-                    directionMinomator = StringResources.WP_directions_man_UTURN;
+                    maneuverText = StringResources.WP_directions_man_UTURN;
                     break;
 
                 // Both right ramp variants are spoken as entering the highway.
                 case IconId.ID_ARROW_RAMP_RIGHT_1:
                 case IconId.ID_ARROW_RAMP_RIGHT_2:
-                    directionMinomator = StringResources.WP_directions_man_ENTER_HIGHWAY;
+                    maneuverText = StringResources.WP_directions_man_ENTER_HIGHWAY;
                     break;
 
                 // Both left ramp variants are spoken as leaving the highway.
                 case IconId.ID_ARROW_RAMP_LEFT_1:
                 case IconId.ID_ARROW_RAMP_LEFT_2:
-                    directionMinomator = StringResources.WP_directions_man_LEAVE_HIGHWAY;
+                    maneuverText = StringResources.WP_directions_man_LEAVE_HIGHWAY;
                     break;
 
                 // Left and right roundabouts share text; only the exit number matters, from 1 to
                 // 12.
                 case IconId.ID_ARROW_RIGHT_ROUNDABOUT_1:
                 case IconId.ID_ARROW_LEFT_ROUNDABOUT_1:
-                    directionMinomator = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_1;
+                    maneuverText = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_1;
                     break;
                 case IconId.ID_ARROW_RIGHT_ROUNDABOUT_2:
                 case IconId.ID_ARROW_LEFT_ROUNDABOUT_2:
-                    directionMinomator = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_2;
+                    maneuverText = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_2;
                     break;
                 case IconId.ID_ARROW_RIGHT_ROUNDABOUT_3:
                 case IconId.ID_ARROW_LEFT_ROUNDABOUT_3:
-                    directionMinomator = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_3;
+                    maneuverText = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_3;
                     break;
                 case IconId.ID_ARROW_RIGHT_ROUNDABOUT_4:
                 case IconId.ID_ARROW_LEFT_ROUNDABOUT_4:
-                    directionMinomator = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_4;
+                    maneuverText = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_4;
                     break;
                 case IconId.ID_ARROW_RIGHT_ROUNDABOUT_5:
                 case IconId.ID_ARROW_LEFT_ROUNDABOUT_5:
-                    directionMinomator = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_5;
+                    maneuverText = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_5;
                     break;
                 case IconId.ID_ARROW_RIGHT_ROUNDABOUT_6:
                 case IconId.ID_ARROW_LEFT_ROUNDABOUT_6:
-                    directionMinomator = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_6;
+                    maneuverText = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_6;
                     break;
                 case IconId.ID_ARROW_RIGHT_ROUNDABOUT_7:
                 case IconId.ID_ARROW_LEFT_ROUNDABOUT_7:
-                    directionMinomator = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_7;
+                    maneuverText = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_7;
                     break;
                 case IconId.ID_ARROW_RIGHT_ROUNDABOUT_8:
                 case IconId.ID_ARROW_LEFT_ROUNDABOUT_8:
-                    directionMinomator = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_8;
+                    maneuverText = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_8;
                     break;
                 case IconId.ID_ARROW_RIGHT_ROUNDABOUT_9:
                 case IconId.ID_ARROW_LEFT_ROUNDABOUT_9:
-                    directionMinomator = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_9;
+                    maneuverText = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_9;
                     break;
                 case IconId.ID_ARROW_RIGHT_ROUNDABOUT_10:
                 case IconId.ID_ARROW_LEFT_ROUNDABOUT_10:
-                    directionMinomator = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_10;
+                    maneuverText = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_10;
                     break;
                 case IconId.ID_ARROW_RIGHT_ROUNDABOUT_11:
                 case IconId.ID_ARROW_LEFT_ROUNDABOUT_11:
-                    directionMinomator = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_11;
+                    maneuverText = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_11;
                     break;
                 case IconId.ID_ARROW_RIGHT_ROUNDABOUT_12:
                 case IconId.ID_ARROW_LEFT_ROUNDABOUT_12:
-                    directionMinomator = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_12;
+                    maneuverText = StringResources.WP_directions_man_TURN_ROUNDABOUT_EXIT_12;
                     break;
 
                 // Unknown ids yield an empty string, so callers must handle blank text rather than
                 // null.
                 default:
-                    directionMinomator = "";
+                    maneuverText = "";
                     break;
             }
-            return directionMinomator;
+            return maneuverText;
         }
 
         /// <summary>
