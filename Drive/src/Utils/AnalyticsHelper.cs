@@ -91,10 +91,10 @@ namespace Drive.Utils
             // reported as "None".
             if (voiceService.HasInstalledVoices && guidanceSettings.NavigationVoice != AnyVoiceId)
             {
-                var point = voiceService.GetVoiceById(guidanceSettings.NavigationVoice);
-                if (point != null)
+                var voice = voiceService.GetVoiceById(guidanceSettings.NavigationVoice);
+                if (voice != null)
                 {
-                    selectedVoice = point.ToReadableString();
+                    selectedVoice = voice.ToReadableString();
                 }
             }
 
