@@ -298,10 +298,10 @@ namespace Drive.Services
                     IsChinaVariant = ApplicationService.IsChinaVariant ? true : false,
                 };
 
-            var signal = ApplicationContext.Services.Positioning;
+            var positioning = ApplicationContext.Services.Positioning;
             var geocoder = ApplicationContext.Services.CreateReverseGeoCoder();
             UserLocationResolver<GeoCoordinate> userLocationResolver = new UserLocationResolver<GeoCoordinate>(
-                new UserLocationService(signal),
+                new UserLocationService(positioning),
                 new ReverseGeocodingService(geocoder));
 
             _client = new Client(hacKey, config, userLocationResolver);
