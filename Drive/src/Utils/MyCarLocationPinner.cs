@@ -22,26 +22,24 @@ namespace Drive.Utils
 
         static ShellTileData CreateIconicTileData()
         {                       
-            IconicTileData temp = new IconicTileData
+            return new IconicTileData
             {
                 IconImage = new Uri("Assets/Images/MyCarLocation/pintostart_tile_mycar_159.png", UriKind.Relative),
                 SmallIconImage = new Uri("Assets/Images/MyCarLocation/pintostart_tile_mycar_159.png", UriKind.Relative),
                 Title = StringResources.wp_drive_myCarLocation_featureName_e00
             };
-            return temp;
         }
 
         static ShellTileData CreateFlipTileData()
         {
             // Small, medium and wide images are separate assets sized for each tile size.
-            FlipTileData temp = new FlipTileData
+            return new FlipTileData
             {
                 SmallBackgroundImage = new Uri("Assets/Images/MyCarLocation/pintostart_tile_mycar_159.png", UriKind.Relative),
                 BackgroundImage = new Uri("Assets/Images/MyCarLocation/pintostart_mycar_336.png", UriKind.Relative),
                 WideBackgroundImage = new Uri("Assets/Images/MyCarLocation/pintostart_tile_mycar_691.png", UriKind.Relative),
                 Title = StringResources.wp_drive_myCarLocation_featureName_e00,                
             };
-            return temp;
         }
 
         protected override string Uri
