@@ -34,8 +34,7 @@ namespace Drive.Converters
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var result = string.Format(Expression, value);
-            return result;
+            return string.Format(Expression, value);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
