@@ -57,8 +57,7 @@ namespace Drive.ProtocolHandlers
         /// </summary>
         public static bool Match(string uri)
         {
-            bool result = uri.Contains("guidance-drive") || uri.Contains("guidancedrive");
-            return result;
+            return uri.Contains("guidance-drive") || uri.Contains("guidancedrive");
         }
 
         private void ValidateUri(IDictionary<string, string> errors)
