@@ -127,11 +127,10 @@ namespace Drive.Services
 
             // A null address here, for example when geocoding finds no destination, makes
             // CompleteRouteCalculation return an InternalProblem error.
-            var result = CompleteRouteCalculation(calculateTask.Result,
+            return CompleteRouteCalculation(calculateTask.Result,
                     startPointAddress ?? GetAddress(startTask),
                     endPointAddress ?? GetAddress(endTask)
                 );
-            return result;
         }
 
         /// <summary>
