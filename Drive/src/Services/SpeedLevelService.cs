@@ -102,8 +102,7 @@ namespace Drive.Services
         // Helper method to get the current "acceleration" level
         private int GetAccelerationLevel(int speed)
         {
-            int res = GetLevel(this.accelerationTable, speed);
-            return res;
+            return GetLevel(this.accelerationTable, speed);
         }
 
         // Helper method to get the current "breaking" level
