@@ -106,8 +106,7 @@ namespace Drive.Services
 
 		public IEnumerable<ITrafficEvent> RelevantTrafficEvents(IRoadElement roadElement, DrivingDirection direction)
 		{
-			IList<ITrafficEvent> result = traffic.RelevantTrafficEvents(roadElement, direction);
-			return result;
+			return traffic.RelevantTrafficEvents(roadElement, direction);
 		}
 
 		// double is delay time
@@ -338,8 +337,7 @@ namespace Drive.Services
 		private bool IsTrafficAvailable(VicinityRequest request)
 		{
 			// True if at least one vicinity has traffic available.
-			bool result = request.Vicinities.Any(x => traffic.GetAvailability(x.GeoCoordinates));
-			return result;
+			return request.Vicinities.Any(x => traffic.GetAvailability(x.GeoCoordinates));
 		}
 
 		private void FireRequestStateChanged(TrafficRequestState newState)
@@ -472,8 +470,7 @@ namespace Drive.Services
 		{
 			get
 			{
-				bool result = appSettings.Online && networkService.IsConnectionAvailableCached();
-				return result;
+				return appSettings.Online && networkService.IsConnectionAvailableCached();
 			}
 		}
 
@@ -539,17 +536,15 @@ namespace Drive.Services
 		{
 			// Uses only the first vicinity's radius, so the test is not symmetric: radius 2 means
 			// centers closer than 1500 count as intersecting.
-			bool result = second.GeoCoordinates.DistanceTo(first.GeoCoordinates)
+			return second.GeoCoordinates.DistanceTo(first.GeoCoordinates)
 				< first.Radius * IntersectionCoefficient;
-			return result;
 		}
 
 		public static IEnumerable<IVicinity> GetDifference(
 			IEnumerable<IVicinity> first, IEnumerable<IVicinity> second)
 		{
 			// Keeps the vicinities of first that intersect none of second.
-			IEnumerable<IVicinity> result = first.Where(x => !second.Any(y => IsIntersected(x, y)));
-			return result;
+			return first.Where(x => !second.Any(y => IsIntersected(x, y)));
 		}
 	}
 
