@@ -177,14 +177,13 @@ namespace Drive.Utils
 
         public static string ToReadableString(this IVoice voice)
 		{
-			var result = string.Format("ID: {0}; LanguageCode: {1}; " +
+			return string.Format("ID: {0}; LanguageCode: {1}; " +
 									"Language: {2}; Gender: {3}; TTS: {4}",
 				voice.ID,
 				voice.LanguageCode,
 				voice.LanguageName,
 				voice.Gender,
 				voice.TTS);
-			return result;
 		}
 
         private static string ToEventString(this bool value)
