@@ -15,9 +15,7 @@ namespace Drive.Utils
             Action<EventHandler<T>> subscribeHandler,
             Action<EventHandler<T>> unsubscribeHandler)
         {
-            T returnValue = await ExecuteAsync((T e) => true, action, subscribeHandler, unsubscribeHandler);
-
-            return returnValue;
+            return await ExecuteAsync((T e) => true, action, subscribeHandler, unsubscribeHandler);
         }
 
         public static async Task<T> ExecuteAsync<T>(
@@ -48,8 +46,7 @@ namespace Drive.Utils
             subscribeHandler(handler);
             action();
 
-            T returnResult = await taskSource.Task;
-            return returnResult;
+            return await taskSource.Task;
         }
 
         public static async Task<T> ExecuteAsync<TSender, T>(
@@ -73,9 +70,7 @@ namespace Drive.Utils
             subscribeHandler(handler);
             action();
 
-            T returnResult = await taskSource.Task;
-
-            return returnResult;
+            return await taskSource.Task;
         }
 
         /// <summary>
@@ -109,8 +104,7 @@ namespace Drive.Utils
                 return result;
             }
 
-            T returnResult = await taskSource.Task;
-            return returnResult;
+            return await taskSource.Task;
         }
     }
 }
