@@ -99,7 +99,7 @@ namespace Drive.Utils
 
         public static GenericMeasure GetReadableElapsedTime(int elapsedTime)
         {
-            return TimeHelper.GetReadableMeasure((int) elapsedTime, false);
+            return TimeHelper.GetReadableMeasure(elapsedTime, false);
         }
 
         public static GenericMeasure GetReadableDistanceToDestination(int distanceToDestination, UnitSystem unitSystem)
@@ -162,7 +162,7 @@ namespace Drive.Utils
 
         public static GenericMeasure GetReadableTimeToDestination(int timeToArrival)
         {
-            return TimeHelper.GetReadableMeasure((int) timeToArrival, false);
+            return TimeHelper.GetReadableMeasure(timeToArrival, false);
         }
 
         private static string TimeOfArrivalPlus1DayContentSelectorFormat()
