@@ -724,7 +724,7 @@ namespace Drive.Services
 		{
 			var speedOffset = guidanceSettings.GetSpeedWarnerOffsetForSpeed(speed);
 			var roundedSpeedLimit = MeasureHelper.GetRoundedSpeedLimit(positioningService.SpeedLimit, appSettings.IsMetric); 
-			var factor = appSettings.IsMetric ? 3.6 : 2.23693629; // m/s ->  kmph or mph
+			var factor = appSettings.IsMetric ? MeasureHelper.UNIT_MPS_TO_KPH : MeasureHelper.UNIT_MPS_TO_MPH; // m/s ->  kmph or mph
 			speedOffset = Math.Round(speedOffset*factor);
 			speed = Math.Round(speed*factor);
 			// All three conditions gate only the begin and end events, not the comparison. A
