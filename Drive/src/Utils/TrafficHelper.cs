@@ -104,7 +104,7 @@ namespace Drive.Utils
             }
 
             // Convert speed limit to meters per second
-            speedLimit = speedLimit / 3.6;
+            speedLimit = speedLimit / MeasureHelper.UNIT_MPS_TO_KPH;
 
             var length = roadElement.CalculateLength();
             // The max fixes the scenario where the delay goes under zero
