@@ -36,7 +36,7 @@ namespace Drive.Services.Debug
             double distance = GeoHelper.GetDistanceBetween(startPosition, endPosition);
             // Truncates to whole metres per second, so any speed below 3.6 km/h gives 0 and the
             // step-count division below divides by zero.
-            this.speedMps = (int)(speedKmh / 3.6);
+            this.speedMps = (int)(speedKmh / MeasureHelper.UNIT_MPS_TO_KPH);
             this.currentStepIndex = 0;
             // One step per second of travel: 1000 m at 36 km/h (10 m/s) gives 100 steps.
             this.totalStepCount = (int)(distance / this.speedMps);
