@@ -141,15 +141,15 @@ namespace Drive.Services
 					roadElement = null;
 
 					double delayEntry = 0;
-					RoadCacheEntity delayEntry2 = default(RoadCacheEntity);
-					if (!routeDealysCache.TryGetValue(routeRoadElement.Id, out delayEntry2))
+					RoadCacheEntity cachedEntry = default(RoadCacheEntity);
+					if (!routeDealysCache.TryGetValue(routeRoadElement.Id, out cachedEntry))
 					{
 						delayEntry = TrafficHelper.CalculateDelay(this, route, routeRoadElement);
 						routeDealysCache[routeRoadElement.Id] = new RoadCacheEntity(delayEntry);
 					}
 					else
 					{
-						delayEntry = delayEntry2.Delay;
+						delayEntry = cachedEntry.Delay;
 					}
 
 					segmentDelays.Add(new KeyValuePair<string, double>(routeRoadElement.Id, delayEntry));
