@@ -446,8 +446,8 @@ namespace Drive.Services
             Context.Services.Guidance.Stop();
             Model.ApplicationModel.Instance.CurrentDriveMode = Model.ApplicationModel.DriveMode.Assistance;
             Context.Services.Guidance.StartAssistance();
-            IAppSettingsService app = Context.Services.AppSettings;
-            if (app.RunningInBackground && app.GPSPowerSavingEnabled)
+            IAppSettingsService settings = Context.Services.AppSettings;
+            if (settings.RunningInBackground && settings.GPSPowerSavingEnabled)
             {
                 DisableCBE();
             }
