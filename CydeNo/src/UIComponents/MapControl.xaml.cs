@@ -167,7 +167,7 @@ namespace CydeNo.UIComponents
 
         public async Task ShowInfoBubble(IFlippable data, bool animate = true)
         {
-            // #3113 When opening a POI from LiveSight, do not show
+            // When opening a POI from LiveSight, do not show
             if (LiveSight.IsVisible)
                 return;
 
@@ -376,7 +376,7 @@ namespace CydeNo.UIComponents
         {
             var appSettings = SettingsService.Current.ApplicationSettings;
 
-            // #3202 Only show when position status is Disabled and user has positioning disabled
+            // Only show when position status is Disabled and user has positioning disabled
             if (this.LocationSource != null &&
                 this.LocationSource.Status == LocationStatus.Disabled &&
                 appSettings != null &&

@@ -139,7 +139,7 @@ namespace CydeNo.UIProcess
                         // that flag still decides the infobubble step below.
                         if (frame != null && !frame.BackStack.Any() && NokiaUriMapper.EntryPoint == AppEntrypoint.Main)
                         {
-                            // MAPSMC-3547, open directly the tile
+                            // Open the tile directly
                             message.ArData.InArMapMode = false;
                             message.ArData.StartInArMapMode = false;
                         }
@@ -283,7 +283,7 @@ namespace CydeNo.UIProcess
                     // Exit from AR with animation if AR is visible.
                     this.StopLiveSight(isLsVisible);
 
-                    // First press will cancel the places, second one will exit from the AR page (Bug #18488)
+                    // First press will cancel the places, second one will exit from the AR page
                     if (!this.ArViewModel.IsLiveSightStarted)
                     {
                         // If LiveSight is not running, the first press only clears the places and

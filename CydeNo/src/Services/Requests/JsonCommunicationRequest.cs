@@ -418,7 +418,7 @@ namespace CydeNo.Services.Requests
                             resp.Close();
                         }
 
-                        // "connection closed" may occur if already cancelled (case #14752)
+                        // "connection closed" may occur if already cancelled
                         if (executionState == ExecutionFlag.None && e.Status != WebExceptionStatus.RequestCanceled)
                         {
                             executionState = ExecutionFlag.Response;

@@ -328,7 +328,7 @@ namespace CydeNo.UIComponents.Helper
                     {
                         // The line and direction are shown only where the user boards; later
                         // transit steps on the same line get no text.
-                        if (IsTransferManeuver(maneuver.CurrentManeuver, maneuver.PreviousManeuver) || IsStartPtManeuver(maneuver.CurrentManeuver, maneuver.PreviousManeuver)) //To implement issue-530: Allow to see where to get in instead of get out
+                        if (IsTransferManeuver(maneuver.CurrentManeuver, maneuver.PreviousManeuver) || IsStartPtManeuver(maneuver.CurrentManeuver, maneuver.PreviousManeuver)) // Allow to see where to get in instead of get out
                         {
                             var transitRouteInfo = NMAAHelper.GetTransitRouteElement(maneuver.CurrentManeuver);
                             maneuverAction = transitRouteInfo == null ? (string)string.Empty : (string.IsNullOrEmpty(transitRouteInfo.Destination) ? 

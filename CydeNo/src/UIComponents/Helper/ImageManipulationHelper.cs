@@ -107,7 +107,6 @@ namespace CydeNo.UIComponents.Helper
             return target;
         }
 
-        //issue-492
         internal static void CropImage(Size size, Image source, int xoffset = 0, int yoffset = 0)
         {
             // A zero size, a null image or a source that is not a BitmapImage leaves the image

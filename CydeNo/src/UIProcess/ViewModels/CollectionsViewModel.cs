@@ -627,7 +627,7 @@ namespace CydeNo.UIProcess.ViewModels
                 this.Dispatcher.BeginInvoke(
                     () =>
                     {
-                        // Jira-id: COL-26: Double check if everything is ok, so we would not pass the wrong list of
+                        // Double check if everything is ok, so we would not pass the wrong list of
                         // results to the UI.
                         if (this.scbeManager.FavoritesFetched)
                         {

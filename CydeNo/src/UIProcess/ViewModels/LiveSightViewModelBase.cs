@@ -1574,7 +1574,7 @@ namespace CydeNo.UIProcess.ViewModels
             // real icon arrives.
             if (fallbackArViewFavIconBitmap == null && marker.SearchResult.IsFavorite)
             {
-                // no resizing, NAVXS-3907
+                // no resizing
                 fallbackArViewFavIconBitmap =
                                     MediaManipulationHelper.ScaleImage(
                                         MediaManipulationHelper.GetResourceBytes(
@@ -1583,7 +1583,7 @@ namespace CydeNo.UIProcess.ViewModels
             }
             else if (fallbackArViewIconBitmap == null && !marker.SearchResult.IsFavorite)
             {
-                // no resizing, NAVXS-3907
+                // no resizing
                 fallbackArViewIconBitmap =
                                     MediaManipulationHelper.ScaleImage(
                                         MediaManipulationHelper.GetResourceBytes(

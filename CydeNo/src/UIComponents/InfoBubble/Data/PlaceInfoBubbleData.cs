@@ -151,7 +151,7 @@ namespace CydeNo.UIComponents.InfoBubble.Data
 
         internal void AssignDistance()
         {
-            // issue-438 If the location is unknown there is nothing we can do.
+            // If the location is unknown there is nothing we can do.
             if (Location == null || Location.IsUnknown) 
             { 
                 return;
