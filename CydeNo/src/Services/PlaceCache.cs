@@ -11,7 +11,7 @@ namespace CydeNo.Services
         #region constants
 
         private const string PlaceDictionaryTombstoneKey = "PlaceDictionaryTombstoneKey";
-        private const string OrdialListTombstoneKey = "OrdialListTombstoneKey";
+        private const string InsertionOrderTombstoneKey = "OrdialListTombstoneKey";
         /// <summary>
         /// The cache holds up to MaxItems entries; when full, the NumToRemove oldest are dropped at
         /// once.
@@ -25,7 +25,7 @@ namespace CydeNo.Services
         public PlaceCache()
         {
             this.places = new Dictionary<string, SearchResult>();
-            this.ordialList = new List<string>();
+            this.insertionOrderKeys = new List<string>();
         }
 
         #endregion
@@ -36,7 +36,7 @@ namespace CydeNo.Services
         /// Keys in insertion order, oldest first; this list must stay in step with the places
         /// dictionary for eviction to remove the right entries.
         /// </summary>
-        private List<string> ordialList;
+        private List<string> insertionOrderKeys;
 
         #endregion
 
@@ -107,13 +107,13 @@ namespace CydeNo.Services
             {
                 for (int i = 0; i < NumToRemove; ++i)
                 {
-                    string toRemove = ordialList[0];
+                    string toRemove = insertionOrderKeys[0];
                     // If an empty key sits at the front it is not removed, so later iterations see
                     // it again and eviction stops early.
                     if (!string.IsNullOrEmpty(toRemove))
                     {
                         places.Remove(toRemove);
-                        ordialList.RemoveAt(0);
+                        insertionOrderKeys.RemoveAt(0);
                     }
                 }
             }
@@ -128,7 +128,7 @@ namespace CydeNo.Services
                 if (places.TryGetValue(place.Id, out byId))
                 {
                     places.Remove(place.Id);
-                    ordialList.Remove(place.Id);
+                    insertionOrderKeys.Remove(place.Id);
                 }
             }
 
@@ -137,7 +137,7 @@ namespace CydeNo.Services
                 if (places.TryGetValue(place.Href, out byHref))
                 {
                     places.Remove(place.Href);
-                    ordialList.Remove(place.Href);
+                    insertionOrderKeys.Remove(place.Href);
                 }
             }
 
@@ -152,7 +152,7 @@ namespace CydeNo.Services
             // Storing under the Id, which was removed above if present, prevents a duplicate-key
             // failure.
             places.Add(key, place);
-            ordialList.Add(key);
+            insertionOrderKeys.Add(key);
         }
 
         public void Restore()
@@ -161,7 +161,7 @@ namespace CydeNo.Services
             {
                 // Places are merged in and entries already in memory are kept; restored keys are
                 // placed ahead of the in-memory order list.
-                var restoredOrder = Storage.GetTombstoneValue(OrdialListTombstoneKey, new List<string>());
+                var restoredOrder = Storage.GetTombstoneValue(InsertionOrderTombstoneKey, new List<string>());
                 var dict = Storage.GetTombstoneValue(PlaceDictionaryTombstoneKey, new Dictionary<string, Place>());
                 var added = new List<string>();
                 foreach (var key in dict.Keys)
@@ -184,15 +184,15 @@ namespace CydeNo.Services
                 }
 
                 merged.AddRange(added);
-                merged.AddRange(ordialList);
-                ordialList = merged;
+                merged.AddRange(insertionOrderKeys);
+                insertionOrderKeys = merged;
             }
             catch (System.Exception)
             {
                 // Any failure during restore leaves an empty cache rather than a partially filled
                 // one.
                 places = new Dictionary<string, SearchResult>();
-                ordialList = new List<string>();
+                insertionOrderKeys = new List<string>();
             }
         }
 
@@ -212,14 +212,14 @@ namespace CydeNo.Services
                     }
                 }
 
-                Storage.SetTombstoneKey(OrdialListTombstoneKey, ordialList);
+                Storage.SetTombstoneKey(InsertionOrderTombstoneKey, insertionOrderKeys);
                 Storage.SetTombstoneKey(PlaceDictionaryTombstoneKey, dict);
             }
             catch (System.Exception)
             {
                 // A failure while saving also clears the in-memory cache.
                 places = new Dictionary<string, SearchResult>();
-                ordialList = new List<string>();
+                insertionOrderKeys = new List<string>();
             }
         }
 
