@@ -227,7 +227,7 @@ namespace CydeNo.Services
             return result;
         }
 
-        // A repeat of RemoveFromCollectionAsync in ScbeService-generated.cs: kept out of the build.
+        // A repeat of RemoveFromCollectionAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
         /// <summary>
         /// Remove the searchResult from the specified collection.

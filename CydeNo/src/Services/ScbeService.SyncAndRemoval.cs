@@ -191,7 +191,7 @@ namespace CydeNo.Services
                 matchingResult ?? result);
         }
 
-        // A repeat of GetAllCollectionsAsync in ScbeService-generated.cs: kept out of the build.
+        // A repeat of GetAllCollectionsAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
         /// <summary>Gets all registered collections.</summary>
         /// <returns>The asynchronous task.</returns>
@@ -246,7 +246,7 @@ namespace CydeNo.Services
             return collectionsDict.Values.FirstOrDefault(coll => coll.Name == name);
         }
 
-        // A repeat of IsCollectionRegisteredAsync in ScbeService-generated.cs: kept out of the build.
+        // A repeat of IsCollectionRegisteredAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
         /// <summary>Gets whether the collection is already present on the server.</summary>
         /// <param name="collection">The given collection.</param>
@@ -267,7 +267,7 @@ namespace CydeNo.Services
         }
 #endif
 
-        // A repeat of AddCollectionAsync in ScbeService-generated.cs: kept out of the build.
+        // A repeat of AddCollectionAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
         /// <summary>Adds the specified collection to the remote server if it is not already there.</summary>
         /// <param name="collection">The specified collection.</param>
@@ -326,7 +326,7 @@ namespace CydeNo.Services
         }
 #endif
 
-        // A repeat of RemoveCollectionAsync in ScbeService-generated.cs: kept out of the build.
+        // A repeat of RemoveCollectionAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
         /// <summary>Removes the specified collection from the remote server.</summary>
         /// <param name="collection">The specified collection.</param>
@@ -417,7 +417,7 @@ namespace CydeNo.Services
 
         }
 
-        // A repeat of DoRemoveCollectionAsync in ScbeService-generated.cs: kept out of the build.
+        // A repeat of DoRemoveCollectionAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
         /// <summary>Removes the specified collection from the remote server.</summary>
         /// <param name="collection">The specified collection.</param>

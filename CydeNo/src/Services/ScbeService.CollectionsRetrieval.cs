@@ -123,7 +123,7 @@ namespace CydeNo.Services
             return sra;
         }
 
-        // A repeat of RenameCollectionAsync in ScbeService-generated.cs: kept out of the build.
+        // A repeat of RenameCollectionAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
         async Task<ScbeResultArgs> RenameCollectionAsync(Entities.Collection collection)
         {
@@ -185,7 +185,7 @@ namespace CydeNo.Services
             }
         }
 
-        // A repeat of Sync in ScbeService.2.cs: kept out of the build.
+        // A repeat of Sync in ScbeService.Favorites.cs: kept out of the build.
 #if SCBE_REPEAT
         /// <summary>
         /// Synchronizes the local dictionary with the collection from SCBE.

@@ -14,7 +14,7 @@ namespace CydeNo.Services
 {
 	public partial class ScbeService : IApplicationService, INotifyPropertyChanged, IScbeManager, HERE.Account.IScbeService
 	{
-		// A repeat of RemoveAllUserDataAsync in ScbeService-generated.cs: kept out of the build.
+		// A repeat of RemoveAllUserDataAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
 		public async Task<bool> RemoveAllUserDataAsync()
 		{
@@ -109,7 +109,7 @@ namespace CydeNo.Services
 			return scbeResult;
 		}
 
-		// A repeat of DoAddFavoriteAsync in ScbeService-generated.cs: kept out of the build.
+		// A repeat of DoAddFavoriteAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
 		/// <summary>
 		/// Every path except a missing client raises FavoriteAdded, so listeners hear about
@@ -193,7 +193,7 @@ namespace CydeNo.Services
 		}
 #endif
 
-		// A repeat of DoAddFavoriteToCollectionAsync in ScbeService-generated.cs: kept out of the build.
+		// A repeat of DoAddFavoriteToCollectionAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
 		private async Task<ScbeResultArgs> DoAddFavoriteToCollectionAsync(Collection collection, SearchResult searchResult)
 		{
@@ -256,7 +256,7 @@ namespace CydeNo.Services
 		}
 #endif
 
-		// A repeat of DoRemoveCollectionAsync in ScbeService-generated.cs: kept out of the build.
+		// A repeat of DoRemoveCollectionAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
 		private async Task<ScbeResultArgs> DoRemoveCollectionAsync(Collection collection)
 		{
