@@ -206,10 +206,10 @@ namespace CydeNo.Services
 			}
 			// Signed out the sync rebuilds no lists and raises nothing, so the pages hear of the new
 			// collection here.
-			ScbeResultHandler tmpON = tg;
-			if (tmpON != null)
+			ScbeResultHandler collectionsUpdated = CollectionsUpdated;
+			if (collectionsUpdated != null)
 			{
-				tmpON(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true));
+				collectionsUpdated(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true));
 			}
 			return new ScbeResultArgs(CommunicationRequestType.CollectionMembersAdded, false, collection);
 		}
@@ -526,15 +526,15 @@ namespace CydeNo.Services
 					this.HandleUnsortedState(new Place("My Place", new GeoCoordinate(0.0, 0.0)), true);
 					this.collectionsDict.Clear();
 					await this.SyncWhenReady(true).ConfigureAwait(false);
-					EventHandler<ScbeResultArgs> tmpEvent = this.tn;
-					if (tmpEvent != null)
+					EventHandler<ScbeResultArgs> collectionsRemoved = this.CollectionsRemoved;
+					if (collectionsRemoved != null)
 					{
-						tmpEvent(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
+						collectionsRemoved(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
 					}
-				ScbeResultHandler tmpON = tg;
-				if (tmpON != null)
+				ScbeResultHandler collectionsUpdated = CollectionsUpdated;
+				if (collectionsUpdated != null)
 				{
-					tmpON(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
+					collectionsUpdated(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
 				}
 				return true;
 			}
@@ -568,13 +568,13 @@ namespace CydeNo.Services
 				favoritesKeysDict.Clear();
 				await DoAddFavoriteAsync(new Place()).ConfigureAwait(false); 
 				await SyncWhenReady(true).ConfigureAwait(false);
-				if (sw != null)
+				if (FavoritesRemoved != null)
 				{
-					sw.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesRemoved, true));
+					FavoritesRemoved.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesRemoved, true));
 				}
-				if (ta != null)
+				if (FavoritesUpdated != null)
 				{
-					ta.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesRemoved, true));
+					FavoritesUpdated.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesRemoved, true));
 				}
 				return true;
 			}
@@ -655,10 +655,10 @@ namespace CydeNo.Services
 		
 		protected void OnPropertyChanged(string propertyName)
 		{
-			var tmpEvent = this.tq;
-			if (tmpEvent != null && !string.IsNullOrEmpty(propertyName))
+			var propertyChanged = this.PropertyChanged;
+			if (propertyChanged != null && !string.IsNullOrEmpty(propertyName))
 			{
-				tmpEvent(this, new PropertyChangedEventArgs(propertyName));
+				propertyChanged(this, new PropertyChangedEventArgs(propertyName));
 			}
 		}
 		#endregion INotifyPropertyChanged
@@ -957,10 +957,10 @@ namespace CydeNo.Services
                 // Status is true only when the sync returns 1, so a favourite that was stored
                 // locally can still report false while the server is out of reach.
                 int tmpResult = await this.SyncWhenReady(false).ConfigureAwait(false);
-                var sw = this.sw;
-                if (sw != null)
+                var favoritesRemoved = this.FavoritesRemoved;
+                if (favoritesRemoved != null)
                 {
-                    sw(this, new ScbeResultArgs(CommunicationRequestType.FavoriteAdded, true, new[] { this.favoritesDict[this.GetSearchResultKey(searchResult)] }.ToList()));
+                    favoritesRemoved(this, new ScbeResultArgs(CommunicationRequestType.FavoriteAdded, true, new[] { this.favoritesDict[this.GetSearchResultKey(searchResult)] }.ToList()));
                 }
                 return new ScbeResultArgs(CommunicationRequestType.FavoriteAdded, tmpResult == 1);
             }
@@ -1028,17 +1028,17 @@ namespace CydeNo.Services
                     collectionsDict.Remove(element.Key);
                 }
             }
-            EventHandler<ScbeResultArgs> tmpEvent;
-            tmpEvent = this.tn;
-            if (tmpEvent != null)
+            EventHandler<ScbeResultArgs> collectionsRemoved;
+            collectionsRemoved = this.CollectionsRemoved;
+            if (collectionsRemoved != null)
             {
-                tmpEvent(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
+                collectionsRemoved(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
             }
-            ScbeResultHandler tmpON;
-            tmpON = tg;
-            if (tmpON != null)
+            ScbeResultHandler collectionsUpdated;
+            collectionsUpdated = CollectionsUpdated;
+            if (collectionsUpdated != null)
             {
-                tmpON(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
+                collectionsUpdated(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
             }
             return new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true);
         }
@@ -1092,10 +1092,10 @@ namespace CydeNo.Services
             {
                 tmpResult = await this.SyncWhenReady(false).ConfigureAwait(false);
             }
-            var sw = this.sw;
-            if (sw != null)
+            var favoritesRemoved = this.FavoritesRemoved;
+            if (favoritesRemoved != null)
             {
-                sw(this, new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, true));
+                favoritesRemoved(this, new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, true));
             }
             return new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, !forceSync || tmpResult == 1);
         }
@@ -1105,26 +1105,26 @@ namespace CydeNo.Services
             favoritesDict.Clear();
             favoritesKeysDict.Clear();
             unsortedFavoritesDict.Clear();
-            if (sw != null)
+            if (FavoritesRemoved != null)
             {
-                sw.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, false, null, ScbeError.UnknownError));
+                FavoritesRemoved.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, false, null, ScbeError.UnknownError));
             }
-            if (ta != null)
+            if (FavoritesUpdated != null)
             {
-                ta.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, false, null, ScbeError.UnknownError));
+                FavoritesUpdated.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, false, null, ScbeError.UnknownError));
             }
         }
 
         private void ClearCollectionList()
         {
             collectionsDict.Clear();
-            if (tn != null)
+            if (CollectionsRemoved != null)
             {
-                tn.Invoke(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, false, null, ScbeError.UnknownError));
+                CollectionsRemoved.Invoke(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, false, null, ScbeError.UnknownError));
             }
-            if (tg != null)
+            if (CollectionsUpdated != null)
             {
-                tg.Invoke(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, false, null, ScbeError.UnknownError));
+                CollectionsUpdated.Invoke(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, false, null, ScbeError.UnknownError));
             }
         }
 
@@ -1209,15 +1209,15 @@ namespace CydeNo.Services
 					}
                     
                 }
-                EventHandler<ScbeResultArgs> tmpEvent = sw;
-                if (tmpEvent != null)
+                EventHandler<ScbeResultArgs> favoritesRemoved = FavoritesRemoved;
+                if (favoritesRemoved != null)
                 {
-                    tmpEvent(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList()));
+                    favoritesRemoved(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList()));
                 }
-                ScbeResultHandler tmpON = ta;
-                if (tmpON != null)
+                ScbeResultHandler favoritesUpdated = FavoritesUpdated;
+                if (favoritesUpdated != null)
                 {
-                    tmpON(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList()));
+                    favoritesUpdated(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList()));
                 }
                 FavoritesFetched = true;
                 ScbeResultArgs result = new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList(), ScbeError.OK);
@@ -1449,37 +1449,37 @@ namespace CydeNo.Services
 					}
 				}
                 
-				EventHandler<ScbeResultArgs> tmpEvent = sw;
-                if (tmpEvent != null)
+				EventHandler<ScbeResultArgs> favoritesRemoved = FavoritesRemoved;
+                if (favoritesRemoved != null)
                 {
-                    tmpEvent(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, collectionsDict.Values.ToList()));
+                    favoritesRemoved(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, collectionsDict.Values.ToList()));
                 }
-                ScbeResultHandler tmpON = ta;
-                if (tmpON != null)
+                ScbeResultHandler favoritesUpdated = FavoritesUpdated;
+                if (favoritesUpdated != null)
                 {
-                    tmpON(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true, collectionsDict.Values.ToList()));
+                    favoritesUpdated(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true, collectionsDict.Values.ToList()));
                 }
-                EventHandler<ScbeResultArgs> tmpEv = tn;
-                if (tmpEv != null)
+                EventHandler<ScbeResultArgs> collectionsRemoved = CollectionsRemoved;
+                if (collectionsRemoved != null)
                 {
-                    tmpEv(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
+                    collectionsRemoved(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
                 }
-                ScbeResultHandler tmpn = tg;
-                if (tmpn != null)
+                ScbeResultHandler collectionsUpdated = CollectionsUpdated;
+                if (collectionsUpdated != null)
                 {
-                    tmpn(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true));
+                    collectionsUpdated(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true));
                 }
                 foreach (KeyValuePair<int, Collection> pair in temp)
                 {
-                    tmpEv = tn;
-                    if (tmpEv != null)
+                    collectionsRemoved = CollectionsRemoved;
+                    if (collectionsRemoved != null)
                     {
-                        tmpEv(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true, new[] { pair.Value }.ToList()));
+                        collectionsRemoved(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true, new[] { pair.Value }.ToList()));
                     }
-                    tmpn = tg;
-                    if (tmpn != null)
+                    collectionsUpdated = CollectionsUpdated;
+                    if (collectionsUpdated != null)
                     {
-                        tmpn(this, new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, true, new[] { pair.Value }.ToList()));
+                        collectionsUpdated(this, new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, true, new[] { pair.Value }.ToList()));
                     }
                 }
                 CollectionsFetched = true;

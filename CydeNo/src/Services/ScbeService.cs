@@ -111,11 +111,6 @@ namespace CydeNo.Services
         public event PropertyChangedEventHandler PropertyChanged;
 
         // The decompiled pieces read the events' delegates under these names.
-        private EventHandler<ScbeResultArgs> sw { get { return FavoritesRemoved; } }
-        private ScbeResultHandler ta { get { return FavoritesUpdated; } }
-        private EventHandler<ScbeResultArgs> tn { get { return CollectionsRemoved; } }
-        private ScbeResultHandler tg { get { return CollectionsUpdated; } }
-        private PropertyChangedEventHandler tq { get { return PropertyChanged; } }
         private ScbeResultHandler favoritesRetrievedAction { get { return FavoritesUpdated; } }
         private ScbeResultHandler collectionsUpdatedAction { get { return CollectionsUpdated; } }
         private ScbeResultHandler CollectionContentChanged { get { return CollectionChanged; } }
