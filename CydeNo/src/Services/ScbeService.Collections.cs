@@ -309,10 +309,10 @@ namespace CydeNo.Services
 			// Iterates over a snapshot so that the assignment to collectionsDict does not
 			// invalidate an enumerator. The rename sync is started without awaiting, so success
 			// means only that the local update was made.
-			var caOfCollectionsDict = this.collectionsDict.ToArray();
-			for (int i = 0; i < caOfCollectionsDict.Length; ++i)
+			var collectionEntries = this.collectionsDict.ToArray();
+			for (int i = 0; i < collectionEntries.Length; ++i)
 			{
-				var element = caOfCollectionsDict[i];	
+				var element = collectionEntries[i];	
 				if (element.Value.Equals(collection))
 				{
 					if (this.ScbeClient.TryUpdate(element.Key, ScbeConvert.Convert(collection)))
@@ -885,12 +885,12 @@ namespace CydeNo.Services
                 return new ScbeResultArgs(CommunicationRequestType.CollectionMembersAdded, false, this.collectionsDict.Values.ToList<Collection>().AsReadOnly());
             }
             List<FavoritePlace> favList = this.ScbeClient.RetrieveCollectionMembers<FavoritePlace>(this.FetchSCBECollection(collection));
-            var caOfSearchResults = searchResults.ToArray<SearchResult>();
-            for (int i = 0; i < caOfSearchResults.Length; ++i)
+            var searchResultArray = searchResults.ToArray<SearchResult>();
+            for (int i = 0; i < searchResultArray.Length; ++i)
             {
-                var result = caOfSearchResults[i];
+                var result = searchResultArray[i];
                 FavoritePlace fav = null;
-                string GetSearchResultKey = this.GetSearchResultKey(result);
+                string searchResultKey = this.GetSearchResultKey(result);
                 bool isInNonUnsortedCollection = this.IsInNonUnsortedCollection(favList);
                 if (!searchResults.GetType().Equals(typeof(List<SearchResult>)))
                 {
@@ -898,7 +898,7 @@ namespace CydeNo.Services
                 }
                 if (this.IsInFavoritesDict(result))
                 {
-                    fav = this.FetchSCBEFavorite(this.favoritesDict[GetSearchResultKey]);
+                    fav = this.FetchSCBEFavorite(this.favoritesDict[searchResultKey]);
                 }
                 // Processing stops at the first result with no stored favourite. Members already
                 // linked in this call stay linked, and no sync runs for them.
@@ -906,16 +906,16 @@ namespace CydeNo.Services
                 {
                     return new ScbeResultArgs(CommunicationRequestType.CollectionMembersAdded, false, this.collectionsDict.Values.ToList<Collection>().AsReadOnly(), ScbeError.TypeOfItemIsNotSupported);
                 }
-                if (isInNonUnsortedCollection && !this.unsortedFavoritesDict.ContainsKey(GetSearchResultKey))
+                if (isInNonUnsortedCollection && !this.unsortedFavoritesDict.ContainsKey(searchResultKey))
                 {
-                    this.unsortedFavoritesDict.Add(GetSearchResultKey, this.favoritesDict[GetSearchResultKey]);
+                    this.unsortedFavoritesDict.Add(searchResultKey, this.favoritesDict[searchResultKey]);
                     this.ScbeClient.InsertObject1N(fav, this.FetchSCBECollection(UnsortedCollection));
-                    FavoritePlace caOfFAv = fav;
+                    FavoritePlace unsortedFav = fav;
                     fav = null;
-                    fav = (FavoritePlace)caOfFAv.Clone();
+                    fav = (FavoritePlace)unsortedFav.Clone();
                     this.ScbeClient.InsertUpdate<FavoritePlace>(fav, string.Concat(new object[]
                     {
-                        this.RemoveClientIdFromSearchResultKey(GetSearchResultKey),
+                        this.RemoveClientIdFromSearchResultKey(searchResultKey),
                         ".",
                         Guid.NewGuid().ToString()
                     }), null);
@@ -995,9 +995,9 @@ namespace CydeNo.Services
 				{
 					unsortedFavoritesDict.Add(tmpKey, favoritesDict[tmpKey]);
 					ScbeClient.InsertObject1N(fav, FetchSCBECollection(UnsortedCollection));
-					FavoritePlace updatedFav = fav;
+					FavoritePlace unsortedFav = fav;
 					fav = null;
-					fav = (FavoritePlace)updatedFav.Clone();
+					fav = (FavoritePlace)unsortedFav.Clone();
 					ScbeClient.InsertUpdate(fav, RemoveClientIdFromSearchResultKey(tmpKey) + "." + Guid.NewGuid().ToString());
 				}
                 ScbeClient.InsertObject1N(fav, FetchSCBECollection(collection));
@@ -1018,10 +1018,10 @@ namespace CydeNo.Services
             {
                 return new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, false);
             }
-            var caOfCollectionsDict = collectionsDict.ToArray();
-            for (var i = 0; i < caOfCollectionsDict.Length; ++i)
+            var collectionEntries = collectionsDict.ToArray();
+            for (var i = 0; i < collectionEntries.Length; ++i)
             {
-                var element = caOfCollectionsDict[i];
+                var element = collectionEntries[i];
                 if (element.Value.Equals(collection))
                 {
                     ScbeClient.TryDelete(element.Key);
@@ -1387,10 +1387,10 @@ namespace CydeNo.Services
 					// Members with an empty name are unlinked from the collection before the
 					// members are read again for the rebuild, so nameless favourites never appear
 					// in a collection.
-					var caOfFavlist = ScbeClient.RetrieveCollectionMembers<FavoritePlace>(col).ToArray();
-                    for (int i = 0; i < caOfFavlist.Length; ++i)
+					var memberArray = ScbeClient.RetrieveCollectionMembers<FavoritePlace>(col).ToArray();
+                    for (int i = 0; i < memberArray.Length; ++i)
                     {
-                        var fav = caOfFavlist[i];
+                        var fav = memberArray[i];
                         if (fav == null)
                         {
                             continue;

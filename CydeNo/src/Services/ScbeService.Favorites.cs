@@ -379,13 +379,13 @@ namespace CydeNo.Services
         {
             try
             {                
-                var res1 = await SynchronizeFavoritesDictAsync(forceListUpdate);
-                bool res2;
+                var favoritesSyncResult = await SynchronizeFavoritesDictAsync(forceListUpdate);
+                bool listsSynced;
 
-                if (res1.IsError == false)
-                    res2 = await SynchronizeListsFromScbeAsync();
+                if (favoritesSyncResult.IsError == false)
+                    listsSynced = await SynchronizeListsFromScbeAsync();
                 else
-                    res2 = false;
+                    listsSynced = false;
 
                 // The China account refresh runs once per request, after both syncs, and only
                 // re-signs-in when a local account exists but is no longer authorized.
@@ -398,9 +398,9 @@ namespace CydeNo.Services
                     TryRefreshChinaAccount = false;
                 }
 
-                // The value is res1.IsError, so true means the favourite sync failed; the
-                // collections result res2 does not affect it.
-                return res1.IsError;
+                // The value is favoritesSyncResult.IsError, so true means the favourite sync failed; the
+                // collections result listsSynced does not affect it.
+                return favoritesSyncResult.IsError;
             }
             finally
             {

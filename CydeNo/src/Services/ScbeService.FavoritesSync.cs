@@ -24,7 +24,7 @@ namespace CydeNo.Services
         /// </summary>
         private async Task<ScbeResultArgs> SyncFavoritesAsync(bool forceListUpdate, bool refreshAccessTokenIfNeeded)
         {
-            var alreadySyncingWithAccountConflict = false;
+            var alreadySyncing = false;
 
             // The check and the creation of a new handle happen under one lock so that two callers
             // can never both start a sync.
@@ -32,7 +32,7 @@ namespace CydeNo.Services
             {
                 if (this.syncFavoritesHandle != null && !this.syncFavoritesHandle.Task.IsCompleted)
                 {
-                    alreadySyncingWithAccountConflict = true;
+                    alreadySyncing = true;
                 }
                 else
                 {
@@ -40,7 +40,7 @@ namespace CydeNo.Services
                 }
             }
 
-            if (alreadySyncingWithAccountConflict)
+            if (alreadySyncing)
             {
                 // Awaits the running sync. If that handle is cancelled, this await throws
                 // TaskCanceledException rather than returning.

@@ -73,14 +73,14 @@ namespace CydeNo.Services
 			bool anyError = false;
 			foreach (SearchResult sr in searchResults)
 			{
-				ScbeResultArgs unionResult = await DoAddFavoriteToCollectionAsync(collection, sr);
-				if (unionResult == null || unionResult.Failed)
+				ScbeResultArgs addResult = await DoAddFavoriteToCollectionAsync(collection, sr);
+				if (addResult == null || addResult.Failed)
 				{
 					anyError = true;
 				}
 				else
 				{
-					resultsList.Add((KeyValuePair<Collection, SearchResult>)unionResult.Data);
+					resultsList.Add((KeyValuePair<Collection, SearchResult>)addResult.Data);
 					sr.Collections = GetAllCollectionsForFavorite(sr);
 					HandleUnsortedState(sr, false);
 				}
