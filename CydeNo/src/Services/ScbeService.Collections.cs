@@ -1358,8 +1358,7 @@ namespace CydeNo.Services
             }
             if (ScbeClient == null)
             {
-                ScbeResultArgs result = new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, false, null, ScbeError.InvalidParameter);
-                return result;
+                return new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, false, null, ScbeError.InvalidParameter);
             }
             retrieveCollectionsHandle = new TaskCompletionSource<ScbeResultArgs>();
             Collection currentCol;

@@ -173,8 +173,7 @@ namespace CydeNo.Services
                     await UpdateFavoritesDictAsync();
                 }
 
-                bool result = await Sync(forceListUpdate);
-                return result;
+                return await Sync(forceListUpdate);
             }
             catch (TaskCanceledException)
             {

@@ -44,8 +44,7 @@ namespace CydeNo.Services
             {
                 // Awaits the running sync. If that handle is cancelled, this await throws
                 // TaskCanceledException rather than returning.
-                ScbeResultArgs cancelledResult = await this.syncFavoritesHandle.Task;
-                return cancelledResult;
+                return await this.syncFavoritesHandle.Task;
             }
 
             ScbeSynchronizeResponse<FavoritePlace> response = await this.SynchronizeFromScbe<FavoritePlace>(refreshAccessTokenIfNeeded);
