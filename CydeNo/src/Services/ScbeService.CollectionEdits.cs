@@ -325,7 +325,7 @@ namespace CydeNo.Services
 
             // The callback may never fire, so the wait is capped at 30000 ms; the guard on
             // IsCompleted keeps a late callback from setting the result twice.
-            return await taskCompletionSource.Task.WithTimeout(TimeSpan.FromMilliseconds(30000));
+            return await taskCompletionSource.Task.WithTimeout(TimeSpan.FromMilliseconds(Timeout));
         }
 
         private async Task<bool> DeleteAllFavoritesAsyncInternal()
@@ -345,7 +345,7 @@ namespace CydeNo.Services
                 }
             }, OperationScope.All);
 
-            return await taskCompletionSource.Task.WithTimeout(TimeSpan.FromMilliseconds(30000));
+            return await taskCompletionSource.Task.WithTimeout(TimeSpan.FromMilliseconds(Timeout));
         }
 
         #endregion IScbeManager Implementation

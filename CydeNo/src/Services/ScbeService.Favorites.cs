@@ -27,7 +27,7 @@ namespace CydeNo.Services
         // default collections
         public static readonly Entities.Collection UnsortedCollection = new Entities.Collection
         { 
-            Id = -100, 
+            Id = UnsortedCollectionId, 
             Name = CydeNo.i18n.LocalizedResourceStrings.COLLECTIONS_UNSORTED_TITLE,
             Description = CydeNo.i18n.LocalizedResourceStrings.COLLECTIONS_UNSORTED_DESCRIPTION,
             LastUpdated = SettingsService.Current.ApplicationSettings.UnsortedCollectionLastModificationDate
@@ -39,7 +39,7 @@ namespace CydeNo.Services
         /// </summary>
         public static readonly Entities.Collection RecentsCollection = new Entities.Collection
         { 
-            Id = -101, 
+            Id = RecentCollectionId, 
             Name = CydeNo.i18n.LocalizedResourceStrings.COLLECTIONS_RECENT_TITLE,
             Description = CydeNo.i18n.LocalizedResourceStrings.COLLECTIONS_RECENT_DESCRIPTION,
             LastUpdated = DateTime.MaxValue
