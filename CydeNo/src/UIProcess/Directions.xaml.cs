@@ -1115,8 +1115,8 @@ namespace CydeNo.UIProcess
       this.DirectionsExpComp.SetOpen(false, false, false, false, false, true, -1);
 
       // A non-Guid result is passed on as an empty id.
-      Guid reelId = e.Result is Guid ? (Guid)e.Result : Guid.Empty;
-      this.model.SetSearchStarted(this.SearchTextBox.SearchTerm, true, reelId);
+      Guid requestHandle = e.Result is Guid ? (Guid)e.Result : Guid.Empty;
+      this.model.SetSearchStarted(this.SearchTextBox.SearchTerm, true, requestHandle);
       this.model.VisualState = DirectionsViewModel.DirectionsState.PickerResultsLoading;
     }
 

@@ -322,9 +322,9 @@ namespace CydeNo.UIProcess
                 // with an Id are fetched as place details. A result that has neither an Id nor a
                 // known location is dropped.
                 SearchResult[] locationsToReverse = searchResults.Where(x => string.IsNullOrEmpty(x.Id) && x.Location != null && !x.Location.IsUnknown).ToArray();
-                var locendLocations = locationsToReverse.Select(x => x.Location).ToArray();
+                var locations = locationsToReverse.Select(x => x.Location).ToArray();
 
-                var revGeoCoderResult = await CydeNo.Services.MapService.Current.RevGeoCoderService.GetReverseLookupAsync(locendLocations);
+                var revGeoCoderResult = await CydeNo.Services.MapService.Current.RevGeoCoderService.GetReverseLookupAsync(locations);
 
                 // Null lookups are skipped, so the marker list may be shorter than the number of
                 // locations sent.

@@ -904,7 +904,7 @@ namespace CydeNo.UIProcess
             accentBg.Color = (Color)Application.Current.Resources["PhoneAccentColor"];
             g.Background = accentBg;
 
-            Storyboard opacityaNmation = new Storyboard();
+            Storyboard opacityAnimation = new Storyboard();
 
             // fade-in the uploaded image
             DoubleAnimation fadeInOpacityAni = new DoubleAnimation
@@ -915,9 +915,9 @@ namespace CydeNo.UIProcess
             };
             Storyboard.SetTarget(fadeInOpacityAni, img);
             Storyboard.SetTargetProperty(fadeInOpacityAni, new PropertyPath(UIElement.OpacityProperty));
-            opacityaNmation.Children.Add(fadeInOpacityAni);
+            opacityAnimation.Children.Add(fadeInOpacityAni);
 
-            opacityaNmation.Begin();
+            opacityAnimation.Begin();
         }
 
         private void OnPageLoaded(object sender, RoutedEventArgs e)
