@@ -331,7 +331,7 @@ namespace CydeNo.UIComponents.Helper
                         if (IsTransferManeuver(maneuver.CurrentManeuver, maneuver.PreviousManeuver) || IsStartPtManeuver(maneuver.CurrentManeuver, maneuver.PreviousManeuver)) // Allow to see where to get in instead of get out
                         {
                             var transitRouteInfo = NMAAHelper.GetTransitRouteElement(maneuver.CurrentManeuver);
-                            maneuverAction = transitRouteInfo == null ? (string)string.Empty : (string.IsNullOrEmpty(transitRouteInfo.Destination) ? 
+                            maneuverAction = transitRouteInfo == null ? string.Empty : (string.IsNullOrEmpty(transitRouteInfo.Destination) ? 
                                 String.Format(CultureInfo.InvariantCulture, LocalizedResourceStrings.DIRECTIONS_MANEUVER_PT_TRAVEL_START, transitRouteInfo.LineName) : 
                                 String.Format(CultureInfo.InvariantCulture, LocalizedResourceStrings.DIRECTIONS_MANEUVER_PT_TRAVEL_SIMPLIFIED, transitRouteInfo.LineName, transitRouteInfo.Destination));
                         }
