@@ -34,8 +34,7 @@ namespace CydeNo
         /// <returns>Application's RootFrame as PhoneApplicationFrame.</returns>
         public static PhoneApplicationFrame GetRootFrame(this Application app)
         {
-            PhoneApplicationFrame frame = app.RootVisual as PhoneApplicationFrame;
-            return frame;
+            return app.RootVisual as PhoneApplicationFrame;
         }
 
         /// <summary>

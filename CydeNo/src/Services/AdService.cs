@@ -144,8 +144,7 @@ namespace CydeNo.Services
         {
             var detailsUri = new Uri(detailUri, UriKind.Absolute);
             var request = new AdsDetailRequest(detailsUri);
-            var response = await request.ExecuteAsync();
-            return response;
+            return await request.ExecuteAsync();
         }
 
         private MapTeaser MapTeaser { get; set; }
@@ -216,8 +215,7 @@ namespace CydeNo.Services
                         int width = batmap.PixelWidth / 2;
                         try
                         {
-                            var cropped = ImageManipulationHelper.CropImage(writeableBatmap, new Rect(width, 0, width, height));
-                            return cropped;
+                            return ImageManipulationHelper.CropImage(writeableBatmap, new Rect(width, 0, width, height));
                         }
                         catch (ArgumentException)
                         {

@@ -441,8 +441,7 @@ namespace CydeNo.Services
         {
             int iminor;
             // Returns null instead of throwing for null or non-numeric input.
-            var result = Int32.TryParse(minor, out iminor) ? (int?)iminor : null;
-            return result;
+            return Int32.TryParse(minor, out iminor) ? (int?)iminor : null;
         }
 
         public static int Max<TSource>(this IEnumerable<TSource> source, Func<TSource, int> selector, int defaultlValue)

@@ -144,8 +144,7 @@ namespace CydeNo.Services
         /// <returns>True if user could be positioned successfully</returns>
         public static async Task<bool> WaitForGpsFix()
         {
-            bool result = await WaitForGpsFix(DefaultGpsTimeout);
-            return result;
+            return await WaitForGpsFix(DefaultGpsTimeout);
         }
 
         /// <summary>

@@ -1929,8 +1929,7 @@ namespace CydeNo.Services
 		/// </returns>
 		private Guid FindRequestGuid(ManagedPlacesRequest request)
 		{
-			Guid requestGuid = this.placesApiRequests.Cast<KeyValuePair<Guid, PlacesRequestData>>().Where(requestPair => requestPair.Value.Request == request).FirstOrDefault().Key;
-			return requestGuid;
+			return this.placesApiRequests.Cast<KeyValuePair<Guid, PlacesRequestData>>().Where(requestPair => requestPair.Value.Request == request).FirstOrDefault().Key;
 		}
 
 		/// <summary>

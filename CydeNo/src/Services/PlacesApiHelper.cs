@@ -12,8 +12,7 @@ namespace CydeNo.Services
     {
         public static CydeNo.Extensions.ManagedIconInfo CreateServiceIconInfo(string identifier)
         {
-            CydeNo.Extensions.ManagedIconInfo icon = PlaceService.Current.PlacesApi.Icons.CreateServiceIconInfo(identifier);
-            return icon;
+            return PlaceService.Current.PlacesApi.Icons.CreateServiceIconInfo(identifier);
         }
 
         /// <summary>

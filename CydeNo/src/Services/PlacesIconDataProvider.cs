@@ -28,8 +28,7 @@ namespace CydeNo.Services
             // A cached icon is returned at once, even when the token is already cancelled.
             if (iconInfoVar.IsContentAvailable)
             {
-                byte[] cachedIcon = iconInfoVar.GetContent();
-                return cachedIcon;
+                return iconInfoVar.GetContent();
             }
 
             // After cancellation the bundled image is returned instead of throwing, so callers

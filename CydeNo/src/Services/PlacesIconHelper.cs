@@ -136,14 +136,12 @@ namespace CydeNo.Services
         public static async Task<BitmapImage> GetMapIcon(CydeNo.Services.Entities.Place.SearchResult sr, ImageTransform imageTransform, bool handleFavoriteState = true)
         {
             CydeNo.OneWorld.ImageData data = await GetMapIconData(sr, imageTransform, handleFavoriteState);
-            var retVal = data.ToBitmapImage();
-            return retVal;
+            return data.ToBitmapImage();
         }
 
         public static async Task<BitmapImage> GetMapIconAsync(CydeNo.Services.Entities.Place.SearchResult sr, bool handleFavoriteState = true)
         {
-            var mapIcon = await GetMapIcon(sr, new NoTransform(), handleFavoriteState);
-            return mapIcon;
+            return await GetMapIcon(sr, new NoTransform(), handleFavoriteState);
         }
 
         public static async Task<ImageData> GetMapIconData(CydeNo.Services.Entities.Place.SearchResult sr, ImageTransform imageTransform, bool handleFavoriteState = true)
@@ -158,22 +156,19 @@ namespace CydeNo.Services
         public static IImageDataProvider GetMapIconDataProvider(CydeNo.Services.Entities.Place.SearchResult sr, ImageTransform imageTransform, bool handleFavoriteState = true)
         {
             var data = PlacesIconHelper.GetOfflineIconData(sr, PlacesIconHelper.IconTypeMap, PlacesIconHelper.IconThemeMaps, imageTransform, handleFavoriteState);
-            var retVal = new MemoryImageDataProvider(data);
-            return retVal;
+            return new MemoryImageDataProvider(data);
         }
 
         public static IImageDataProvider GetArMapIconDataProvider(CydeNo.Services.Entities.Place.SearchResult sr, ImageTransform imageTransform, bool handleFavoriteState = true)
         {
             var data = PlacesIconHelper.GetOfflineIconData(sr, PlacesIconHelper.IconTypeArMap, PlacesIconHelper.IconThemeMaps, imageTransform, handleFavoriteState);
-            var retVal = new MemoryImageDataProvider(data);
-            return retVal;
+            return new MemoryImageDataProvider(data);
         }
 
         public static IImageDataProvider GetArViewIconDataProvider(CydeNo.Services.Entities.Place.SearchResult sr, ImageTransform imageTransform, bool handleFavoriteState = true)
         {
             var data = PlacesIconHelper.GetOfflineIconData(sr, PlacesIconHelper.IconTypeArView, PlacesIconHelper.IconThemeMaps, imageTransform, handleFavoriteState);
-            var retVal = new MemoryImageDataProvider(data);
-            return retVal;
+            return new MemoryImageDataProvider(data);
         }
 
         /// <summary>
@@ -225,26 +220,22 @@ namespace CydeNo.Services
         /// </summary>
         public static async Task<byte[]> GetMediumTileDataAsync(CydeNo.Services.Entities.Place.ExploreResult er)
         {
-            var data = await GetTileDataAsync(er, IconTypeLiveTileMedium);
-            return data;
+            return await GetTileDataAsync(er, IconTypeLiveTileMedium);
         }
 
         public static async Task<byte[]> GetSmallTileDataAsync(CydeNo.Services.Entities.Place.ExploreResult er)
         {
-            var data = await GetTileDataAsync(er, IconTypeLiveTileSmall);
-            return data;
+            return await GetTileDataAsync(er, IconTypeLiveTileSmall);
         }
 
         public static async Task<byte[]> GetARMediumTileDataAsync(CydeNo.Services.Entities.Place.ExploreResult er)
         {
-            var data = await GetTileDataAsync(er, IconTypeARLiveTileMedium, LiveSightIconBadge);
-            return data;
+            return await GetTileDataAsync(er, IconTypeARLiveTileMedium, LiveSightIconBadge);
         }
 
         public static async Task<byte[]> GetARSmallTileDataAsync(CydeNo.Services.Entities.Place.ExploreResult er)
         {
-            var data = await GetTileDataAsync(er, IconTypeARLiveTileSmall, LiveSightIconBadge);
-            return data;
+            return await GetTileDataAsync(er, IconTypeARLiveTileSmall, LiveSightIconBadge);
         }
 
         /// <summary>
@@ -284,8 +275,7 @@ namespace CydeNo.Services
 
         public static async Task<BitmapImage> GetFavoriteIconAsync(CydeNo.Services.Entities.Place.SearchResult sr)
         {
-            var favoriteIcon = await GetFavoriteIcon(sr, new NoTransform());
-            return favoriteIcon;
+            return await GetFavoriteIcon(sr, new NoTransform());
         }
 
         public static BitmapImage GetFilterIconEx(CydeNo.Extensions.ManagedIconInfo iconInfo, ImageTransform imageTransform)
@@ -503,8 +493,7 @@ namespace CydeNo.Services
                 // With no categories this overload never tries the network. It goes straight to
                 // the bundled image.
                 var fallbackUri = PlacesIconHelper.GetFallbackIconUri(type, badge.Equals(PlacesIconHelper.FavoriteIconBadge));
-                var fallbackData = await ImageProvider.Instance.RequestAppResourceFile(fallbackUri, imageTransform);
-                return fallbackData;
+                return await ImageProvider.Instance.RequestAppResourceFile(fallbackUri, imageTransform);
             }
 
             var category = sr.Categories.FirstOrDefault();
@@ -516,13 +505,11 @@ namespace CydeNo.Services
                     iconTheme = PlacesIconHelper.IconThemeMaps;
                 }
 
-                var data = await PlacesIconHelper.GetOfflineIconData(category.Icon, type, iconTheme, badge, PlacesIconHelper.IconImageFormat, string.Empty, imageTransform);
-                return data;
+                return await PlacesIconHelper.GetOfflineIconData(category.Icon, type, iconTheme, badge, PlacesIconHelper.IconImageFormat, string.Empty, imageTransform);
             }
 
             var fallbackUri2 = PlacesIconHelper.GetFallbackIconUri(type, badge.Equals(PlacesIconHelper.FavoriteIconBadge));
-            var data2 = await ImageProvider.Instance.RequestAppResourceFile(fallbackUri2, imageTransform);
-            return data2;
+            return await ImageProvider.Instance.RequestAppResourceFile(fallbackUri2, imageTransform);
         }
 
         /// <summary>
@@ -545,15 +532,13 @@ namespace CydeNo.Services
                 {
                     bool isFavourite = handleFavoriteState && sr.IsFavorite;
                     var fallbackUri = PlacesIconHelper.GetFallbackIconUri(type, isFavourite);
-                    var fallbackData = await ImageProvider.Instance.RequestAppResourceFile(fallbackUri, imageTransform);
-                    return fallbackData;
+                    return await ImageProvider.Instance.RequestAppResourceFile(fallbackUri, imageTransform);
                 }
 
                 var iconUri = new Uri(sr.IconUrl, UriKind.Absolute);
                 bool favourite = handleFavoriteState && sr.IsFavorite;
                 var fallbackUri2 = PlacesIconHelper.GetFallbackIconUri(type, favourite);
-                var iconData = await PlacesIconHelper.GetInternetImage(iconUri, fallbackUri2, imageTransform);
-                return iconData;
+                return await PlacesIconHelper.GetInternetImage(iconUri, fallbackUri2, imageTransform);
             }
 
             // Only the first category decides the icon. Any further categories are ignored.
@@ -577,14 +562,12 @@ namespace CydeNo.Services
                     badge = PlacesIconHelper.PrimeIconBadge;
                 }
 
-                var data = await PlacesIconHelper.GetOfflineIconData(category.Icon, usageType, iconTheme, badge, PlacesIconHelper.IconImageFormat, string.Empty, imageTransform);
-                return data;
+                return await PlacesIconHelper.GetOfflineIconData(category.Icon, usageType, iconTheme, badge, PlacesIconHelper.IconImageFormat, string.Empty, imageTransform);
             }
 
             // Reached when the first category or its icon is null.
             var fallbackUri3 = PlacesIconHelper.GetFallbackIconUri(type, handleFavoriteState && sr.IsFavorite);
-            var data3 = await ImageProvider.Instance.RequestAppResourceFile(fallbackUri3, imageTransform);
-            return data3;
+            return await ImageProvider.Instance.RequestAppResourceFile(fallbackUri3, imageTransform);
         }
 
         /// <summary>

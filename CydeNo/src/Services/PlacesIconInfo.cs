@@ -31,8 +31,7 @@ namespace CydeNo.Services
             get
             {
                 var usage = this.GetRawUsage();
-                var result = PlacesIconHelper.GetFallbackIconUri(usage, this.IsFavorite);
-                return result;
+                return PlacesIconHelper.GetFallbackIconUri(usage, this.IsFavorite);
             }
         }
 

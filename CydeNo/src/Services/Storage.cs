@@ -297,8 +297,7 @@ namespace CydeNo.Services
         {
             var phoneApplicationService = PhoneApplicationService.Current;
             // Here a type mismatch is not caught and throws InvalidCastException to the caller.
-            var value = phoneApplicationService.State.ContainsKey(key) ? (TValue)phoneApplicationService.State[key] : defaultValue;
-            return value;
+            return phoneApplicationService.State.ContainsKey(key) ? (TValue)phoneApplicationService.State[key] : defaultValue;
         }
 
         public static bool ContainsKey(string key)

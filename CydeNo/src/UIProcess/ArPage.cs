@@ -438,8 +438,7 @@ namespace CydeNo.UIProcess
         /// <returns>An IARViewModel instance</returns>
         private IArViewModel GetARViewModel()
         {
-            var viewModel = this.GetViewModel();
-            return viewModel;
+            return this.GetViewModel();
         }
 
         /// <summary>

@@ -189,8 +189,7 @@ namespace CydeNo.UIProcess.Converters
 
                     // For example, 1,250 meters from the start minus 900 meters for the previous
                     // maneuver gives 350.
-                    var distanceFromPreviousManeuver = distance - previousManeuverDistance;
-                    return distanceFromPreviousManeuver;
+                    return distance - previousManeuverDistance;
                 }
             }
 

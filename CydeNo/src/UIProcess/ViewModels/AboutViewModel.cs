@@ -16,8 +16,7 @@ namespace CydeNo.UIProcess.ViewModels {
             get {
                 // The China variant adds a trailing "." to App.Version before it is put into the
                 // localized template.
-                string VersionInfo = string.Format(i18n.AppResources.ABOUT_VERSION, App.Version + ((OneWorld.ChinaConfiguration.IsChinaVariant) ? "." : string.Empty));
-                return VersionInfo;
+                return string.Format(i18n.AppResources.ABOUT_VERSION, App.Version + ((OneWorld.ChinaConfiguration.IsChinaVariant) ? "." : string.Empty));
             }
         }
 
