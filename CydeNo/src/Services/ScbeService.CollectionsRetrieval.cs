@@ -123,7 +123,7 @@ namespace CydeNo.Services
             return sra;
         }
 
-        // A repeat of RenameCollectionAsync in ScbeService-generated.cs: kept out of the build.
+        // A repeat of RenameCollectionAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
         async Task<ScbeResultArgs> RenameCollectionAsync(Entities.Collection collection)
         {
@@ -173,8 +173,7 @@ namespace CydeNo.Services
                     await UpdateFavoritesDictAsync();
                 }
 
-                bool result = await Sync(forceListUpdate);
-                return result;
+                return await Sync(forceListUpdate);
             }
             catch (TaskCanceledException)
             {
@@ -185,7 +184,7 @@ namespace CydeNo.Services
             }
         }
 
-        // A repeat of Sync in ScbeService.2.cs: kept out of the build.
+        // A repeat of Sync in ScbeService.Favorites.cs: kept out of the build.
 #if SCBE_REPEAT
         /// <summary>
         /// Synchronizes the local dictionary with the collection from SCBE.

@@ -206,10 +206,10 @@ namespace CydeNo.Services
 			}
 			// Signed out the sync rebuilds no lists and raises nothing, so the pages hear of the new
 			// collection here.
-			ScbeResultHandler tmpON = tg;
-			if (tmpON != null)
+			ScbeResultHandler collectionsUpdated = CollectionsUpdated;
+			if (collectionsUpdated != null)
 			{
-				tmpON(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true));
+				collectionsUpdated(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true));
 			}
 			return new ScbeResultArgs(CommunicationRequestType.CollectionMembersAdded, false, collection);
 		}
@@ -309,10 +309,10 @@ namespace CydeNo.Services
 			// Iterates over a snapshot so that the assignment to collectionsDict does not
 			// invalidate an enumerator. The rename sync is started without awaiting, so success
 			// means only that the local update was made.
-			var caOfCollectionsDict = this.collectionsDict.ToArray();
-			for (int i = 0; i < caOfCollectionsDict.Length; ++i)
+			var collectionEntries = this.collectionsDict.ToArray();
+			for (int i = 0; i < collectionEntries.Length; ++i)
 			{
-				var element = caOfCollectionsDict[i];	
+				var element = collectionEntries[i];	
 				if (element.Value.Equals(collection))
 				{
 					if (this.ScbeClient.TryUpdate(element.Key, ScbeConvert.Convert(collection)))
@@ -526,15 +526,15 @@ namespace CydeNo.Services
 					this.HandleUnsortedState(new Place("My Place", new GeoCoordinate(0.0, 0.0)), true);
 					this.collectionsDict.Clear();
 					await this.SyncWhenReady(true).ConfigureAwait(false);
-					EventHandler<ScbeResultArgs> tmpEvent = this.tn;
-					if (tmpEvent != null)
+					EventHandler<ScbeResultArgs> collectionsRemoved = this.CollectionsRemoved;
+					if (collectionsRemoved != null)
 					{
-						tmpEvent(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
+						collectionsRemoved(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
 					}
-				ScbeResultHandler tmpON = tg;
-				if (tmpON != null)
+				ScbeResultHandler collectionsUpdated = CollectionsUpdated;
+				if (collectionsUpdated != null)
 				{
-					tmpON(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
+					collectionsUpdated(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
 				}
 				return true;
 			}
@@ -568,13 +568,13 @@ namespace CydeNo.Services
 				favoritesKeysDict.Clear();
 				await DoAddFavoriteAsync(new Place()).ConfigureAwait(false); 
 				await SyncWhenReady(true).ConfigureAwait(false);
-				if (sw != null)
+				if (FavoritesRemoved != null)
 				{
-					sw.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesRemoved, true));
+					FavoritesRemoved.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesRemoved, true));
 				}
-				if (ta != null)
+				if (FavoritesUpdated != null)
 				{
-					ta.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesRemoved, true));
+					FavoritesUpdated.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesRemoved, true));
 				}
 				return true;
 			}
@@ -655,10 +655,10 @@ namespace CydeNo.Services
 		
 		protected void OnPropertyChanged(string propertyName)
 		{
-			var tmpEvent = this.tq;
-			if (tmpEvent != null && !string.IsNullOrEmpty(propertyName))
+			var propertyChanged = this.PropertyChanged;
+			if (propertyChanged != null && !string.IsNullOrEmpty(propertyName))
 			{
-				tmpEvent(this, new PropertyChangedEventArgs(propertyName));
+				propertyChanged(this, new PropertyChangedEventArgs(propertyName));
 			}
 		}
 		#endregion INotifyPropertyChanged
@@ -885,12 +885,12 @@ namespace CydeNo.Services
                 return new ScbeResultArgs(CommunicationRequestType.CollectionMembersAdded, false, this.collectionsDict.Values.ToList<Collection>().AsReadOnly());
             }
             List<FavoritePlace> favList = this.ScbeClient.RetrieveCollectionMembers<FavoritePlace>(this.FetchSCBECollection(collection));
-            var caOfSearchResults = searchResults.ToArray<SearchResult>();
-            for (int i = 0; i < caOfSearchResults.Length; ++i)
+            var searchResultArray = searchResults.ToArray<SearchResult>();
+            for (int i = 0; i < searchResultArray.Length; ++i)
             {
-                var result = caOfSearchResults[i];
+                var result = searchResultArray[i];
                 FavoritePlace fav = null;
-                string GetSearchResultKey = this.GetSearchResultKey(result);
+                string searchResultKey = this.GetSearchResultKey(result);
                 bool isInNonUnsortedCollection = this.IsInNonUnsortedCollection(favList);
                 if (!searchResults.GetType().Equals(typeof(List<SearchResult>)))
                 {
@@ -898,7 +898,7 @@ namespace CydeNo.Services
                 }
                 if (this.IsInFavoritesDict(result))
                 {
-                    fav = this.FetchSCBEFavorite(this.favoritesDict[GetSearchResultKey]);
+                    fav = this.FetchSCBEFavorite(this.favoritesDict[searchResultKey]);
                 }
                 // Processing stops at the first result with no stored favourite. Members already
                 // linked in this call stay linked, and no sync runs for them.
@@ -906,16 +906,16 @@ namespace CydeNo.Services
                 {
                     return new ScbeResultArgs(CommunicationRequestType.CollectionMembersAdded, false, this.collectionsDict.Values.ToList<Collection>().AsReadOnly(), ScbeError.TypeOfItemIsNotSupported);
                 }
-                if (isInNonUnsortedCollection && !this.unsortedFavoritesDict.ContainsKey(GetSearchResultKey))
+                if (isInNonUnsortedCollection && !this.unsortedFavoritesDict.ContainsKey(searchResultKey))
                 {
-                    this.unsortedFavoritesDict.Add(GetSearchResultKey, this.favoritesDict[GetSearchResultKey]);
+                    this.unsortedFavoritesDict.Add(searchResultKey, this.favoritesDict[searchResultKey]);
                     this.ScbeClient.InsertObject1N(fav, this.FetchSCBECollection(UnsortedCollection));
-                    FavoritePlace caOfFAv = fav;
+                    FavoritePlace unsortedFav = fav;
                     fav = null;
-                    fav = (FavoritePlace)caOfFAv.Clone();
+                    fav = (FavoritePlace)unsortedFav.Clone();
                     this.ScbeClient.InsertUpdate<FavoritePlace>(fav, string.Concat(new object[]
                     {
-                        this.RemoveClientIdFromSearchResultKey(GetSearchResultKey),
+                        this.RemoveClientIdFromSearchResultKey(searchResultKey),
                         ".",
                         Guid.NewGuid().ToString()
                     }), null);
@@ -957,10 +957,10 @@ namespace CydeNo.Services
                 // Status is true only when the sync returns 1, so a favourite that was stored
                 // locally can still report false while the server is out of reach.
                 int tmpResult = await this.SyncWhenReady(false).ConfigureAwait(false);
-                var sw = this.sw;
-                if (sw != null)
+                var favoritesRemoved = this.FavoritesRemoved;
+                if (favoritesRemoved != null)
                 {
-                    sw(this, new ScbeResultArgs(CommunicationRequestType.FavoriteAdded, true, new[] { this.favoritesDict[this.GetSearchResultKey(searchResult)] }.ToList()));
+                    favoritesRemoved(this, new ScbeResultArgs(CommunicationRequestType.FavoriteAdded, true, new[] { this.favoritesDict[this.GetSearchResultKey(searchResult)] }.ToList()));
                 }
                 return new ScbeResultArgs(CommunicationRequestType.FavoriteAdded, tmpResult == 1);
             }
@@ -995,9 +995,9 @@ namespace CydeNo.Services
 				{
 					unsortedFavoritesDict.Add(tmpKey, favoritesDict[tmpKey]);
 					ScbeClient.InsertObject1N(fav, FetchSCBECollection(UnsortedCollection));
-					FavoritePlace updatedFav = fav;
+					FavoritePlace unsortedFav = fav;
 					fav = null;
-					fav = (FavoritePlace)updatedFav.Clone();
+					fav = (FavoritePlace)unsortedFav.Clone();
 					ScbeClient.InsertUpdate(fav, RemoveClientIdFromSearchResultKey(tmpKey) + "." + Guid.NewGuid().ToString());
 				}
                 ScbeClient.InsertObject1N(fav, FetchSCBECollection(collection));
@@ -1018,27 +1018,27 @@ namespace CydeNo.Services
             {
                 return new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, false);
             }
-            var caOfCollectionsDict = collectionsDict.ToArray();
-            for (var i = 0; i < caOfCollectionsDict.Length; ++i)
+            var collectionEntries = collectionsDict.ToArray();
+            for (var i = 0; i < collectionEntries.Length; ++i)
             {
-                var element = caOfCollectionsDict[i];
+                var element = collectionEntries[i];
                 if (element.Value.Equals(collection))
                 {
                     ScbeClient.TryDelete(element.Key);
                     collectionsDict.Remove(element.Key);
                 }
             }
-            EventHandler<ScbeResultArgs> tmpEvent;
-            tmpEvent = this.tn;
-            if (tmpEvent != null)
+            EventHandler<ScbeResultArgs> collectionsRemoved;
+            collectionsRemoved = this.CollectionsRemoved;
+            if (collectionsRemoved != null)
             {
-                tmpEvent(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
+                collectionsRemoved(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
             }
-            ScbeResultHandler tmpON;
-            tmpON = tg;
-            if (tmpON != null)
+            ScbeResultHandler collectionsUpdated;
+            collectionsUpdated = CollectionsUpdated;
+            if (collectionsUpdated != null)
             {
-                tmpON(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
+                collectionsUpdated(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
             }
             return new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true);
         }
@@ -1092,10 +1092,10 @@ namespace CydeNo.Services
             {
                 tmpResult = await this.SyncWhenReady(false).ConfigureAwait(false);
             }
-            var sw = this.sw;
-            if (sw != null)
+            var favoritesRemoved = this.FavoritesRemoved;
+            if (favoritesRemoved != null)
             {
-                sw(this, new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, true));
+                favoritesRemoved(this, new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, true));
             }
             return new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, !forceSync || tmpResult == 1);
         }
@@ -1105,26 +1105,26 @@ namespace CydeNo.Services
             favoritesDict.Clear();
             favoritesKeysDict.Clear();
             unsortedFavoritesDict.Clear();
-            if (sw != null)
+            if (FavoritesRemoved != null)
             {
-                sw.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, false, null, ScbeError.UnknownError));
+                FavoritesRemoved.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, false, null, ScbeError.UnknownError));
             }
-            if (ta != null)
+            if (FavoritesUpdated != null)
             {
-                ta.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, false, null, ScbeError.UnknownError));
+                FavoritesUpdated.Invoke(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, false, null, ScbeError.UnknownError));
             }
         }
 
         private void ClearCollectionList()
         {
             collectionsDict.Clear();
-            if (tn != null)
+            if (CollectionsRemoved != null)
             {
-                tn.Invoke(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, false, null, ScbeError.UnknownError));
+                CollectionsRemoved.Invoke(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, false, null, ScbeError.UnknownError));
             }
-            if (tg != null)
+            if (CollectionsUpdated != null)
             {
-                tg.Invoke(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, false, null, ScbeError.UnknownError));
+                CollectionsUpdated.Invoke(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, false, null, ScbeError.UnknownError));
             }
         }
 
@@ -1209,15 +1209,15 @@ namespace CydeNo.Services
 					}
                     
                 }
-                EventHandler<ScbeResultArgs> tmpEvent = sw;
-                if (tmpEvent != null)
+                EventHandler<ScbeResultArgs> favoritesRemoved = FavoritesRemoved;
+                if (favoritesRemoved != null)
                 {
-                    tmpEvent(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList()));
+                    favoritesRemoved(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList()));
                 }
-                ScbeResultHandler tmpON = ta;
-                if (tmpON != null)
+                ScbeResultHandler favoritesUpdated = FavoritesUpdated;
+                if (favoritesUpdated != null)
                 {
-                    tmpON(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList()));
+                    favoritesUpdated(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList()));
                 }
                 FavoritesFetched = true;
                 ScbeResultArgs result = new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList(), ScbeError.OK);
@@ -1358,8 +1358,7 @@ namespace CydeNo.Services
             }
             if (ScbeClient == null)
             {
-                ScbeResultArgs result = new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, false, null, ScbeError.InvalidParameter);
-                return result;
+                return new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, false, null, ScbeError.InvalidParameter);
             }
             retrieveCollectionsHandle = new TaskCompletionSource<ScbeResultArgs>();
             Collection currentCol;
@@ -1387,10 +1386,10 @@ namespace CydeNo.Services
 					// Members with an empty name are unlinked from the collection before the
 					// members are read again for the rebuild, so nameless favourites never appear
 					// in a collection.
-					var caOfFavlist = ScbeClient.RetrieveCollectionMembers<FavoritePlace>(col).ToArray();
-                    for (int i = 0; i < caOfFavlist.Length; ++i)
+					var memberArray = ScbeClient.RetrieveCollectionMembers<FavoritePlace>(col).ToArray();
+                    for (int i = 0; i < memberArray.Length; ++i)
                     {
-                        var fav = caOfFavlist[i];
+                        var fav = memberArray[i];
                         if (fav == null)
                         {
                             continue;
@@ -1449,37 +1448,37 @@ namespace CydeNo.Services
 					}
 				}
                 
-				EventHandler<ScbeResultArgs> tmpEvent = sw;
-                if (tmpEvent != null)
+				EventHandler<ScbeResultArgs> favoritesRemoved = FavoritesRemoved;
+                if (favoritesRemoved != null)
                 {
-                    tmpEvent(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, collectionsDict.Values.ToList()));
+                    favoritesRemoved(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, collectionsDict.Values.ToList()));
                 }
-                ScbeResultHandler tmpON = ta;
-                if (tmpON != null)
+                ScbeResultHandler favoritesUpdated = FavoritesUpdated;
+                if (favoritesUpdated != null)
                 {
-                    tmpON(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true, collectionsDict.Values.ToList()));
+                    favoritesUpdated(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true, collectionsDict.Values.ToList()));
                 }
-                EventHandler<ScbeResultArgs> tmpEv = tn;
-                if (tmpEv != null)
+                EventHandler<ScbeResultArgs> collectionsRemoved = CollectionsRemoved;
+                if (collectionsRemoved != null)
                 {
-                    tmpEv(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
+                    collectionsRemoved(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true));
                 }
-                ScbeResultHandler tmpn = tg;
-                if (tmpn != null)
+                ScbeResultHandler collectionsUpdated = CollectionsUpdated;
+                if (collectionsUpdated != null)
                 {
-                    tmpn(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true));
+                    collectionsUpdated(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true));
                 }
                 foreach (KeyValuePair<int, Collection> pair in temp)
                 {
-                    tmpEv = tn;
-                    if (tmpEv != null)
+                    collectionsRemoved = CollectionsRemoved;
+                    if (collectionsRemoved != null)
                     {
-                        tmpEv(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true, new[] { pair.Value }.ToList()));
+                        collectionsRemoved(this, new ScbeResultArgs(CommunicationRequestType.CollectionsRemoved, true, new[] { pair.Value }.ToList()));
                     }
-                    tmpn = tg;
-                    if (tmpn != null)
+                    collectionsUpdated = CollectionsUpdated;
+                    if (collectionsUpdated != null)
                     {
-                        tmpn(this, new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, true, new[] { pair.Value }.ToList()));
+                        collectionsUpdated(this, new ScbeResultArgs(CommunicationRequestType.CollectionMembersRemoved, true, new[] { pair.Value }.ToList()));
                     }
                 }
                 CollectionsFetched = true;

@@ -24,7 +24,7 @@ namespace CydeNo.Services
         /// </summary>
         private async Task<ScbeResultArgs> SyncFavoritesAsync(bool forceListUpdate, bool refreshAccessTokenIfNeeded)
         {
-            var alreadySyncingWithAccountConflict = false;
+            var alreadySyncing = false;
 
             // The check and the creation of a new handle happen under one lock so that two callers
             // can never both start a sync.
@@ -32,7 +32,7 @@ namespace CydeNo.Services
             {
                 if (this.syncFavoritesHandle != null && !this.syncFavoritesHandle.Task.IsCompleted)
                 {
-                    alreadySyncingWithAccountConflict = true;
+                    alreadySyncing = true;
                 }
                 else
                 {
@@ -40,12 +40,11 @@ namespace CydeNo.Services
                 }
             }
 
-            if (alreadySyncingWithAccountConflict)
+            if (alreadySyncing)
             {
                 // Awaits the running sync. If that handle is cancelled, this await throws
                 // TaskCanceledException rather than returning.
-                ScbeResultArgs cancelledResult = await this.syncFavoritesHandle.Task;
-                return cancelledResult;
+                return await this.syncFavoritesHandle.Task;
             }
 
             ScbeSynchronizeResponse<FavoritePlace> response = await this.SynchronizeFromScbe<FavoritePlace>(refreshAccessTokenIfNeeded);

@@ -14,7 +14,7 @@ namespace CydeNo.Services
 {
 	public partial class ScbeService : IApplicationService, INotifyPropertyChanged, IScbeManager, HERE.Account.IScbeService
 	{
-		// A repeat of RemoveAllUserDataAsync in ScbeService-generated.cs: kept out of the build.
+		// A repeat of RemoveAllUserDataAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
 		public async Task<bool> RemoveAllUserDataAsync()
 		{
@@ -73,14 +73,14 @@ namespace CydeNo.Services
 			bool anyError = false;
 			foreach (SearchResult sr in searchResults)
 			{
-				ScbeResultArgs unionResult = await DoAddFavoriteToCollectionAsync(collection, sr);
-				if (unionResult == null || unionResult.Failed)
+				ScbeResultArgs addResult = await DoAddFavoriteToCollectionAsync(collection, sr);
+				if (addResult == null || addResult.Failed)
 				{
 					anyError = true;
 				}
 				else
 				{
-					resultsList.Add((KeyValuePair<Collection, SearchResult>)unionResult.Data);
+					resultsList.Add((KeyValuePair<Collection, SearchResult>)addResult.Data);
 					sr.Collections = GetAllCollectionsForFavorite(sr);
 					HandleUnsortedState(sr, false);
 				}
@@ -109,7 +109,7 @@ namespace CydeNo.Services
 			return scbeResult;
 		}
 
-		// A repeat of DoAddFavoriteAsync in ScbeService-generated.cs: kept out of the build.
+		// A repeat of DoAddFavoriteAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
 		/// <summary>
 		/// Every path except a missing client raises FavoriteAdded, so listeners hear about
@@ -193,7 +193,7 @@ namespace CydeNo.Services
 		}
 #endif
 
-		// A repeat of DoAddFavoriteToCollectionAsync in ScbeService-generated.cs: kept out of the build.
+		// A repeat of DoAddFavoriteToCollectionAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
 		private async Task<ScbeResultArgs> DoAddFavoriteToCollectionAsync(Collection collection, SearchResult searchResult)
 		{
@@ -256,7 +256,7 @@ namespace CydeNo.Services
 		}
 #endif
 
-		// A repeat of DoRemoveCollectionAsync in ScbeService-generated.cs: kept out of the build.
+		// A repeat of DoRemoveCollectionAsync in ScbeService.Collections.cs: kept out of the build.
 #if SCBE_REPEAT
 		private async Task<ScbeResultArgs> DoRemoveCollectionAsync(Collection collection)
 		{

@@ -27,7 +27,7 @@ namespace CydeNo.Services
         // default collections
         public static readonly Entities.Collection UnsortedCollection = new Entities.Collection
         { 
-            Id = -100, 
+            Id = UnsortedCollectionId, 
             Name = CydeNo.i18n.LocalizedResourceStrings.COLLECTIONS_UNSORTED_TITLE,
             Description = CydeNo.i18n.LocalizedResourceStrings.COLLECTIONS_UNSORTED_DESCRIPTION,
             LastUpdated = SettingsService.Current.ApplicationSettings.UnsortedCollectionLastModificationDate
@@ -39,7 +39,7 @@ namespace CydeNo.Services
         /// </summary>
         public static readonly Entities.Collection RecentsCollection = new Entities.Collection
         { 
-            Id = -101, 
+            Id = RecentCollectionId, 
             Name = CydeNo.i18n.LocalizedResourceStrings.COLLECTIONS_RECENT_TITLE,
             Description = CydeNo.i18n.LocalizedResourceStrings.COLLECTIONS_RECENT_DESCRIPTION,
             LastUpdated = DateTime.MaxValue
@@ -379,13 +379,13 @@ namespace CydeNo.Services
         {
             try
             {                
-                var res1 = await SynchronizeFavoritesDictAsync(forceListUpdate);
-                bool res2;
+                var favoritesSyncResult = await SynchronizeFavoritesDictAsync(forceListUpdate);
+                bool listsSynced;
 
-                if (res1.IsError == false)
-                    res2 = await SynchronizeListsFromScbeAsync();
+                if (favoritesSyncResult.IsError == false)
+                    listsSynced = await SynchronizeListsFromScbeAsync();
                 else
-                    res2 = false;
+                    listsSynced = false;
 
                 // The China account refresh runs once per request, after both syncs, and only
                 // re-signs-in when a local account exists but is no longer authorized.
@@ -398,9 +398,9 @@ namespace CydeNo.Services
                     TryRefreshChinaAccount = false;
                 }
 
-                // The value is res1.IsError, so true means the favourite sync failed; the
-                // collections result res2 does not affect it.
-                return res1.IsError;
+                // The value is favoritesSyncResult.IsError, so true means the favourite sync failed; the
+                // collections result listsSynced does not affect it.
+                return favoritesSyncResult.IsError;
             }
             finally
             {
