@@ -42,7 +42,7 @@ namespace Drive.Pages
         /// </summary>
         public void CloseSoftwareKeyboard()
         {
-            //Fix: CR#28068 [UX][WP7.14]The soft keyboard can't be dismissed by back key during edit the landmark name. 
+            // Lets the back key dismiss the soft keyboard while the landmark name is edited.
             NameTextBox.IsEnabled = false;
             NameTextBox.IsEnabled = true;
         }

@@ -1017,7 +1017,7 @@ namespace Drive.Presenters.Controls
 
 		#region Workarounds
 
-		// Workaround for Bug 6114 
+		// Workaround for a map fault:
 		// "Map: Color scheme changed after execution of a method and reset of a property value
 		//  Steps to reproduce: 
 		//  1. Set properties of nokia MapExtension object

@@ -59,7 +59,7 @@ namespace Drive.Presenters.Pages
         /// </summary>
         private IPositionIconPresenter positionIcon;
 
-		// Bug 459, store the ui elements when we are launching an external application.
+		// Stores the ui elements when we are launching an external application.
         private IList<UIElement> visualTreeSafe = null;
         private IPositioningService positioning;
 
@@ -238,7 +238,7 @@ namespace Drive.Presenters.Pages
             pickFromMapPresenter.Terminate();
         }
 
-		// Bug 459, when resuming from the background, we add the ui elements back.
+		// When resuming from the background, we add the ui elements back.
         private void OnResumingFromBackground(object sender, EventArgs e)
         {
             RestoreVisualTree();
