@@ -56,7 +56,7 @@ namespace Drive.Presenters.Pages
         /// </summary>
         private string GetMessage()
         {
-            string picture = null;
+            string message = null;
             MyCarLocationModel model = GetCarLocationModel();
             if (model != null)
             {
@@ -68,10 +68,10 @@ namespace Drive.Presenters.Pages
                                                    coordinate.Latitude.ToString(CultureInfo.InvariantCulture),
                                                    coordinate.Longitude.ToString(CultureInfo.InvariantCulture),
                                                    encodedLabel);
-                picture = string.Format(StringResources.wp_drive_myCarLocation_share_text_e0r, address, fallbackUrl);
+                message = string.Format(StringResources.wp_drive_myCarLocation_share_text_e0r, address, fallbackUrl);
             }
 
-            return picture;
+            return message;
         }
 
         #endregion
