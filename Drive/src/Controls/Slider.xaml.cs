@@ -15,7 +15,7 @@ namespace Drive.Controls
         /// Starts with an empty handler so the event always has a target, even before anyone
         /// subscribes.
         /// </summary>
-        private event EventHandler<RoutedPropertyChangedEventArgs<Double>> pc = delegate { };
+        private event EventHandler<RoutedPropertyChangedEventArgs<Double>> valueChanged = delegate { };
         private DispatcherTimer eventTimer;
 
         private const String DEFAULT_VALUE_FORMAT = "{0}";
@@ -25,11 +25,11 @@ namespace Drive.Controls
         {
             add
             {
-                this.pc += value;
+                this.valueChanged += value;
             }
             remove
             {
-                this.pc -= value;
+                this.valueChanged -= value;
             }
         }
 
@@ -118,9 +118,9 @@ namespace Drive.Controls
         {
             UpdateValueTextBlockText();
 
-            if(this.pc != null)
+            if(this.valueChanged != null)
             {
-                this.pc(this, e);
+                this.valueChanged(this, e);
             }
         }
 
