@@ -233,8 +233,7 @@ namespace Drive.Controls
                 // Vector traffic applies strictly above MinZoomLevelVectorTraffic, while raster
                 // tiles cover up to that level minus one, so exactly one source draws flow at any
                 // zoom once flow is on.
-                var result = ZoomLevel > ApplicationContext.Services.TrafficSettings.MinZoomLevelVectorTraffic && TrafficFlowEnabled;
-                return result;
+                return ZoomLevel > ApplicationContext.Services.TrafficSettings.MinZoomLevelVectorTraffic && TrafficFlowEnabled;
             }
         }
 

@@ -172,14 +172,12 @@ namespace Drive.Presenters.Controls
         private IEnumerable<TrafficInfo> GetUITrafficPatternFromTrack(ITrack track)
         {
             // Selection is deferred, so the pattern is read from the track graph each time it is
-            // enumerated, not when it is assigned.
-            var resultants = track.TrafficLevelGraph.Select(x => 
+            // enumerated, not when it is returned.
+            return track.TrafficLevelGraph.Select(x => 
                 new TrafficInfo(
                     ((uint)x.Level),
                     x.PercentLength
                 ));
-
-            return resultants;
         }
 
         /// <summary>

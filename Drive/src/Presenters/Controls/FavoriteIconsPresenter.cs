@@ -230,16 +230,14 @@ namespace Drive.Presenters.Controls
         private Destination GetDestination(IMapIcon icon)
         {
             // Matches on icon Id, not on reference. Returns null when no icon matches.
-            var destination = favorites.FirstOrDefault(x => x.Key.Id == icon.Id).Value;
-            return destination;
+            return favorites.FirstOrDefault(x => x.Key.Id == icon.Id).Value;
         }
 
         private IMapIcon GetIcon(Destination destination)
         {
             // Uses Destination.Equals, so an equal copy of a favourite finds its icon. Returns
             // null when no icon matches.
-            var destinationIcon = favorites.FirstOrDefault(x => x.Value.Equals(destination)).Key;
-            return destinationIcon;
+            return favorites.FirstOrDefault(x => x.Value.Equals(destination)).Key;
         }
 
     }

@@ -206,8 +206,7 @@ namespace Drive.Presenters.Pages
         private Destination GetDestination(object sender)
         {
             FrameworkElement favoriteElement = sender as FrameworkElement;
-            Destination destination = favoriteElement.DataContext as Destination;
-            return destination;
+            return favoriteElement.DataContext as Destination;
 
         }
     }

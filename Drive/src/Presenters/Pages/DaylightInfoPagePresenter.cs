@@ -35,8 +35,7 @@ namespace Drive.Presenters.Pages
             double minutes = Math.Abs(value - degrees) * 60;
             long minutesLong = (long)minutes;
             long secondsLong = (long)(Math.Abs(minutes - minutesLong) * 60);
-            string displayValue = degrees + ":" + minutesLong + ":" + secondsLong;
-            return displayValue;
+            return degrees + ":" + minutesLong + ":" + secondsLong;
         }
     }
 }

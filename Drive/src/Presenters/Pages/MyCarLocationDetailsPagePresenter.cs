@@ -84,9 +84,7 @@ namespace Drive.Presenters.Pages
         private MyCarLocationModel GetModel()
         {
             MyCarLocationStore carStore = new MyCarLocationStore();
-            MyCarLocationModel model = carStore.GetCarLocationModel();
-
-            return model;
+            return carStore.GetCarLocationModel();
         }
 
         /// <summary>

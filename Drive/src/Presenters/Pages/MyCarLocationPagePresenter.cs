@@ -461,8 +461,7 @@ namespace Drive.Presenters.Pages
         private MyCarLocationModel GetCarLocationModel()
         {
             var store = new MyCarLocationStore();
-            MyCarLocationModel model = store.GetCarLocationModel();
-            return model;
+            return store.GetCarLocationModel();
         }
 
         /// <summary>

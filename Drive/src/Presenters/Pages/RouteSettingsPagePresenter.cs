@@ -150,8 +150,7 @@ namespace Drive.Presenters.Pages {
             // For example, "highways" while inactive resolves to
             // "/Assets/Images/RouteOptions/ListIcons/highways_inactive.png".
             string resource = ICONS_FOLDER + iconName + (active ? "" : "_inactive") + ".png";
-            ImageSource image = new BitmapImage(new System.Uri(resource, UriKind.Relative));
-            return image;
+            return new BitmapImage(new System.Uri(resource, UriKind.Relative));
         }        
 
         private void OnMotorwaysClick(object sender, RoutedEventArgs e) {

@@ -424,9 +424,7 @@ namespace Drive.Presenters.Pages
 
         private Uri GetImageUri(string path)
         {
-            var pathUri = new Uri(path, UriKind.Relative);
-
-            return pathUri;
+            return new Uri(path, UriKind.Relative);
         }
 
         #endregion

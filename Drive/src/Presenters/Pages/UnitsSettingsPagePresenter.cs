@@ -47,9 +47,7 @@ namespace Drive.Presenters.Pages
 
             int currentVoiceId = guidanceSettingsService.NavigationVoice;
             IVoice currentVoice = voiceService.GetVoiceById(currentVoiceId);
-            bool isImpUsSupported = VoiceHelper.SupportsImpUS(currentVoice);
-
-            return isImpUsSupported;
+            return VoiceHelper.SupportsImpUS(currentVoice);
         }
 
         private void UpdateImpUsItem()
