@@ -275,7 +275,7 @@ namespace Drive.Controls
 
         private static void OnAnimatedScrollOffsetPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((d as ScrollButtonsBar).ScrollViewer as ScrollViewer).ScrollToVerticalOffset((double)e.NewValue);
+            (d as ScrollButtonsBar).ScrollViewer.ScrollToVerticalOffset((double)e.NewValue);
         }
 
         private void OnScrollAnimationCompleted(object sender, EventArgs e)

@@ -19,7 +19,7 @@ namespace Drive.Presenters.Controls
             : base(mapPresenter)
         {
             SolidColorBrush gpsColor =
-                new SolidColorBrush(Color.FromArgb((byte) 0, (byte) 0, (byte) 0, (byte) 0));
+                new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
             // All three colours are set equal so the colour never changes from GPS state or day
             // mode, after the base constructor has already read its own values.
             noGpsColor = hasGpsColorDay = hasGpsColorNight = gpsColor.GetRGBString();

@@ -87,7 +87,7 @@ namespace Drive.Presenters.Pages
 
         private void ResolveAppSettingsService()
         {
-            appSettings = (IAppSettingsService)ApplicationContext.Services.AppSettings;
+            appSettings = ApplicationContext.Services.AppSettings;
         }
     }
 }

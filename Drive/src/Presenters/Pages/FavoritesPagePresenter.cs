@@ -357,7 +357,7 @@ namespace Drive.Presenters.Pages
             var pinToStartMenue = (sender as ContextMenu).Items[2] as MenuItem;
             if (pinToStartMenue != null)
             {
-                var destination = (pinToStartMenue as FrameworkElement).DataContext as Destination;
+                var destination = pinToStartMenue.DataContext as Destination;
                 if (destination != null)
                 {
                     // Pin is disabled for a destination that already has a tile, so the same

@@ -92,7 +92,7 @@ namespace Drive.Presenters.Pages
             routePlannerPage.NavigatingFrom += OnNavigatingFrom;
             routePlannerPage.ResumingFromBackground += OnResumingFromBackground;
 
-            roamingCheckPresenter = new RoamingCheckPresenter((IDialogPage)routePlannerPage);
+            roamingCheckPresenter = new RoamingCheckPresenter(routePlannerPage);
             roamingCheckPresenter.CheckRoaming();
         }
 

@@ -146,7 +146,7 @@ namespace Drive.Presenters.Pages
 			}
 			else
 			{
-				((ToggleButton)voiceListPage.SelectedVoiceListItem).IsChecked = true;
+				voiceListPage.SelectedVoiceListItem.IsChecked = true;
 			}
 		}
 
@@ -244,7 +244,7 @@ namespace Drive.Presenters.Pages
 					}
 					else
 					{
-						((ToggleButton)voiceListPage.SelectedVoiceListItem).IsChecked = true;
+						voiceListPage.SelectedVoiceListItem.IsChecked = true;
 					}
 				}
 			};
