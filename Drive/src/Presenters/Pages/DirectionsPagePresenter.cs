@@ -262,7 +262,7 @@ namespace Drive.Presenters.Pages
                             if (speed != 0)
                             {
                                 //km/h to m/s
-                                speed = speed / 3.6;
+                                speed = speed / MeasureHelper.UNIT_MPS_TO_KPH;
                                 // Traffic can only lengthen an element. For example, 500 m at 36
                                 // km/h (10 m/s) takes 50 s. If TravelTime is 30 s, 50 s is used.
                                 var currentSegmentTime = Math.Max(TrafficHelper.CalculateLength(routeElement.RoadElement) / speed, routeElement.RoadElement.TravelTime);

@@ -158,7 +158,7 @@ namespace Drive.Presenters.Pages
 		{
 			voiceListPage.ClearVoiceList();
 
-			var voiceItem = VoiceHelper.CreateNoneItem(voiceId == 1055);
+			var voiceItem = VoiceHelper.CreateNoneItem(voiceId == VoiceHelper.NONE_ID);
 			voiceItem.Click += OnVoiceClicked;
 			voiceListPage.AddVoiceItem(voiceItem);
 
@@ -351,7 +351,7 @@ namespace Drive.Presenters.Pages
 
 			// 1055 is the same ID that marks the "none" entry, so it is selected without a lookup,
 			// update prompt or unit check.
-			if (voiceId == 1055)
+			if (voiceId == VoiceHelper.NONE_ID)
 			{
 				SelectAndGoBack(voiceId);
 				return;

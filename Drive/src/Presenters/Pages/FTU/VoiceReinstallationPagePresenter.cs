@@ -13,6 +13,7 @@ namespace Drive.Presenters.Pages.FTU
     using Drive.Pages.Interfaces.FTU;
     using Services;
     using Services.Interfaces;
+    using Utils;
 
     #endregion
 
@@ -282,7 +283,7 @@ namespace Drive.Presenters.Pages.FTU
             // 1055.
             if (!voiceService.InstalledVoices.Any(x => x.ID == guidanceSettings.NavigationVoice))
             {
-                guidanceSettings.NavigationVoice = 1055;
+                guidanceSettings.NavigationVoice = VoiceHelper.NONE_ID;
             }
 
             // The connection mode that was forced for the download is restored to the user's
