@@ -125,15 +125,15 @@ namespace Drive.Presenters.Pages
                 return;
             }
 
-            Destination drivedDst = FavoritesHelper.GetFavoriteById(favoritesService, id);
+            Destination favorite = FavoritesHelper.GetFavoriteById(favoritesService, id);
 
-            if (drivedDst != null)
+            if (favorite != null)
             {
-                drivedDst.CustomTitle = renameFavoritePage.NameText;
+                favorite.CustomTitle = renameFavoritePage.NameText;
                 // Type is cleared so that the custom title is the one shown.
-                drivedDst.Type = string.Empty;
+                favorite.Type = string.Empty;
 
-                favoritesService.Update(drivedDst);
+                favoritesService.Update(favorite);
             }
 
             // The page pops back even when no favourite with that ID exists.
