@@ -173,7 +173,7 @@ namespace CydeNo.OneWorld
                             SdkResources.MAPSSDK_DISTANCE_UNIT_MI);
                     }
 
-                    // Display 1.x mile if the distance exceed by 10% else display same distance into yards, feet [BUG 45611]
+                    // Display 1.x mile if the distance exceed by 10% else display same distance into yards, feet
                     if (dMile >= 1.1 || !dist2Time || (regionUnit == NokiaRegistryUtils.UnitSystem.Feet && feet > 500) || (regionUnit == NokiaRegistryUtils.UnitSystem.Yards && yard > 200))
                     {
                         // Reached for any distance of 1000 m or more, and below that once feet
