@@ -156,8 +156,7 @@ namespace CydeNo.Extensions
 		
 		public static global::CydeNo.OneWorld.IMapObject GetManagedMapObjectData(this global::CydeNo.OneWorld.MapObjectCollection collection, ManagedMapIcon mapIcon)
 		{
-			var mapObject = collection.GetMapObjectData(mapIcon.Icon);
-			return mapObject;
+			return collection.GetMapObjectData(mapIcon.Icon);
 		}
 		
 		public static ManagedRasterTileSource GetVenueTileSource(object venueCoreLayer)
@@ -252,15 +251,13 @@ namespace CydeNo.Extensions
 		{
 			var runtime = global::CydeNo.OneWorld.NmaaRuntime.Current.Runtime;
 			// The mobile country code is returned unchanged from the runtime configuration.
-			var value = runtime.Configuration.ImsiMcc;
-			return value;
+			return runtime.Configuration.ImsiMcc;
 		}
 		
 		public static int GetMnc()
 		{
 			var runtime = global::CydeNo.OneWorld.NmaaRuntime.Current.Runtime;
-			var value = runtime.Configuration.ImsiMnc;
-			return value;
+			return runtime.Configuration.ImsiMnc;
 		}
 	}
 	
@@ -268,15 +265,13 @@ namespace CydeNo.Extensions
 	{
 		public static String GetLastSuccessfulFeedbackTime(String projectId)
 		{
-			String value = global::NokiaRegistryUtils.Registry.GetLastSuccessfulFeedbackTime(projectId);
-			return value;
+			return global::NokiaRegistryUtils.Registry.GetLastSuccessfulFeedbackTime(projectId);
 		}
 		
 		public static int GetRegionUnits(this global::CydeNo.OneWorld.IMapSettings enablerSettings)
 		{
 			// The unit enum is returned as its integer value.
-			int value = (int)enablerSettings.RegionUnits;
-			return value;
+			return (int)enablerSettings.RegionUnits;
 		}
 		
 		public static void SetRegionUnits(object enablerSettings, int value)
