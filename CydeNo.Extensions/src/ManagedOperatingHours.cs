@@ -96,8 +96,7 @@ namespace CydeNo.Extensions
         protected IEnumerable<ManagedTimeInterval> GetManagedIntervals(IList<Nokia.CALTATO.ITimeInterval> timeIntervals)
         {
             // Select is deferred; no wrapper exists until the caller enumerates.
-            IEnumerable<ManagedTimeInterval> mgndIntervals = timeIntervals.Select(x => new ManagedTimeInterval(x));
-        return mgndIntervals;
+            return timeIntervals.Select(x => new ManagedTimeInterval(x));
         }
     }
 }
