@@ -36,8 +36,7 @@ namespace CydeNo.Extensions
             {
                 // A deferred query: coordinates are converted on each enumeration, and a null
                 // native geometry throws.
-                IEnumerable<GeoCoordinate> rez = this.routeElement.Geometry.Select(x => x.ToDeviceGeoCoordinate());
-                return rez;
+                return this.routeElement.Geometry.Select(x => x.ToDeviceGeoCoordinate());
             }
         }
 
