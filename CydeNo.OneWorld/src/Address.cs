@@ -504,8 +504,7 @@ namespace CydeNo.OneWorld
                          where entityAttribute != null && idAttribute != null && idAttribute.Value.Equals(entityAttribute.Value)
                          select entry;
 
-            XElement entityElement = result.FirstOrDefault();
-            return entityElement;
+            return result.FirstOrDefault();
         }
 
         private static IEnumerable<string> BuildCountryCodeFormats(string countryCode, Address address, CultureInfo cultureInfo)
@@ -544,9 +543,7 @@ namespace CydeNo.OneWorld
                          where nameAttribute != null && attribute != null && attribute.Value == nameAttribute.Value
                          select res;
 
-            XElement localizedAddressFormat = result.FirstOrDefault();
-
-            return localizedAddressFormat;
+            return result.FirstOrDefault();
         }
 
         private static XElement GetIdentifier(string addressIdentifier)
@@ -558,9 +555,7 @@ namespace CydeNo.OneWorld
                          where nameAttribute != null && nameAttribute.Value.Equals(addressIdentifier)
                          select id;
 
-            XElement identifier = result.FirstOrDefault();
-
-            return identifier;
+            return result.FirstOrDefault();
         }
 
         /// <summary>
