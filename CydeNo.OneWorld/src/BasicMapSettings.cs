@@ -65,8 +65,7 @@ namespace CydeNo.OneWorld
         {
             get
             {
-                var result = this.SerializableSettings.GetValue(IsPositioningEnabledKey, true);
-                return result;
+                return this.SerializableSettings.GetValue(IsPositioningEnabledKey, true);
             }
         }
 
@@ -74,8 +73,7 @@ namespace CydeNo.OneWorld
         {
             get
             {
-                var result = this.SerializableSettings.GetValue(IsMyPositionInfoBubbleOpenedKey, false);
-                return result;
+                return this.SerializableSettings.GetValue(IsMyPositionInfoBubbleOpenedKey, false);
             }
         }
 
@@ -121,8 +119,7 @@ namespace CydeNo.OneWorld
         {
             get 
             {
-                var result = this.SerializableSettings.GetValue(IsZoomControlVisibleKey, DefaultIsZoomControlVisible);
-                return result;
+                return this.SerializableSettings.GetValue(IsZoomControlVisibleKey, DefaultIsZoomControlVisible);
             }
         }
 
@@ -155,8 +152,7 @@ namespace CydeNo.OneWorld
                 // ReverseGeoCoderMode, or the cast throws.
                 if (Application.Current.Resources.Contains(ReverseGeoCoderModeKey))
                 {
-                    var tmp = (ReverseGeoCoderMode)Application.Current.Resources[ReverseGeoCoderModeKey];
-                    return tmp;
+                    return (ReverseGeoCoderMode)Application.Current.Resources[ReverseGeoCoderModeKey];
                 }
 
                 return DefaultReverseGeoCoderMode;
