@@ -139,8 +139,7 @@ namespace CydeNo.OneWorld
             get
             {
                 // Tracking is off until it has been stored as on.
-                var isTracking = this.SerializableSettings.GetValue(IsTrackingKey, false);
-                return isTracking;
+                return this.SerializableSettings.GetValue(IsTrackingKey, false);
             }
         }
 
@@ -152,8 +151,7 @@ namespace CydeNo.OneWorld
             get
             {
                 // The AR prompts are shown until turned off, so each one defaults to true.
-                var isTiltMessageEnabled = this.SerializableSettings.GetValue(IsTiltMessageEnabledKey, true);
-                return isTiltMessageEnabled;
+                return this.SerializableSettings.GetValue(IsTiltMessageEnabledKey, true);
             }
         }
 
@@ -164,8 +162,7 @@ namespace CydeNo.OneWorld
         {
             get
             {
-                var isDragMessageEnabled = this.SerializableSettings.GetValue(IsDragMessageEnabledKey, true);
-                return isDragMessageEnabled;
+                return this.SerializableSettings.GetValue(IsDragMessageEnabledKey, true);
             }
         }
 
@@ -176,8 +173,7 @@ namespace CydeNo.OneWorld
         {
             get
             {
-                var isPauseSceneMessageEnabled = this.SerializableSettings.GetValue(IsPauseSceneMessageEnabledKey, true);
-                return isPauseSceneMessageEnabled;
+                return this.SerializableSettings.GetValue(IsPauseSceneMessageEnabledKey, true);
             }
         }
 
@@ -189,8 +185,7 @@ namespace CydeNo.OneWorld
             get
             {
                 // With no stored zoom level, Map.DefaultZoom is used.
-                var zoomLevel = this.SerializableSettings.GetValue(ZoomLevelKey, Map.DefaultZoom);
-                return zoomLevel;
+                return this.SerializableSettings.GetValue(ZoomLevelKey, Map.DefaultZoom);
             }
         }
 
@@ -207,15 +202,13 @@ namespace CydeNo.OneWorld
                 if (this.SerializableSettings.Contains(AreVenuesEnabledKey))
                 {
                     // read the key from the settings store
-                    var result = this.SerializableSettings.GetValue(AreVenuesEnabledKey, AreVenuesEnabledDefaultValue);
-                    return result;
+                    return this.SerializableSettings.GetValue(AreVenuesEnabledKey, AreVenuesEnabledDefaultValue);
                 }
 
                 if (Application.Current.Resources.Contains(AreVenuesEnabledKey))
                 {
                     // The cast throws if the resource under this key is not a bool.
-                    var result = (bool)Application.Current.Resources[AreVenuesEnabledKey];
-                    return result;
+                    return (bool)Application.Current.Resources[AreVenuesEnabledKey];
                 }
 
                 return AreVenuesEnabledDefaultValue;
@@ -232,8 +225,7 @@ namespace CydeNo.OneWorld
                 // read the key from the settings store
                 if (this.SerializableSettings.Contains(AreLandmarksVisibleKey))
                 {
-                    var areLandmarksVisible = this.SerializableSettings.GetValue(AreLandmarksVisibleKey, AreLandmarksVisibleDefaultValue);
-                    return areLandmarksVisible;
+                    return this.SerializableSettings.GetValue(AreLandmarksVisibleKey, AreLandmarksVisibleDefaultValue);
                 }
 
                 return AreLandmarksVisibleDefaultValue;
@@ -269,9 +261,7 @@ namespace CydeNo.OneWorld
                 // The centre is stored as a string. An unset key is read through the same
                 // conversion as a stored one, so the default and stored values take the same path.
                 string serializedValue = this.SerializableSettings.GetValue(MapCenterKey, defaultCenterValue);
-                GeoCoordinate value = MapMathHelper.ConvertStringToGeoCoordinate(serializedValue);
-
-                return value;
+                return MapMathHelper.ConvertStringToGeoCoordinate(serializedValue);
             }
         }
 
