@@ -470,8 +470,7 @@ namespace CydeNo.OneWorld
             // After a timeout the following await still waits for the task to complete, so the
             // result is always that of the task.
             await ((Task)task).WithTimeout(timeout);
-            var result = await task;
-            return result;
+            return await task;
         }
 
         /// <summary>
