@@ -12,8 +12,7 @@ namespace CydeNo.OneWorld
             // The cast to long comes before the multiply so the uint cannot overflow. A second is
             // 10,000,000 ticks.
             long timelong = unixTimestamp * (long)10000000;
-            DateTime val1 = new DateTime(time.Ticks + timelong);
-            return val1;
+            return new DateTime(time.Ticks + timelong);
         }
 
         internal static T[] CreateAndFillArray<T>(int size, T fillValue)
