@@ -46,8 +46,7 @@ namespace CydeNo.OneWorld.ImageService
 
             // The await happens outside the lock, so a slow fetch never blocks requests for other
             // images.
-            var imageData = await imageDataRequestTask;
-            return imageData;
+            return await imageDataRequestTask;
         }
     }
 }
