@@ -34,8 +34,7 @@ namespace CydeNo.OneWorld
         {
             // Cancelling the token aborts the client's download.
             token.Register(AbortDownload);
-            byte[] result = await GetDataAsync().ConfigureAwait(true);
-            return result;
+            return await GetDataAsync().ConfigureAwait(true);
         }
 
         private void AbortDownload()
