@@ -154,8 +154,7 @@ namespace CydeNo.OneWorld
             }
             // This is a flat atan2 over the degree differences, measured clockwise from north, in
             // radians; it is not a great-circle bearing.
-            double bearing = DegreeToRadian(90) - Math.Atan2(b.Latitude - a.Latitude, b.Longitude - a.Longitude);
-            return bearing;
+            return DegreeToRadian(90) - Math.Atan2(b.Latitude - a.Latitude, b.Longitude - a.Longitude);
         }
 
         /// <summary>
@@ -240,8 +239,7 @@ namespace CydeNo.OneWorld
             // multiplied by 1000 to give meters.
             var c = 2 * Math.Atan2(Math.Sqrt(ha), Math.Sqrt(1 - ha));
 
-            var distance = 6371 * c * 1000;
-            return distance;
+            return 6371 * c * 1000;
         }
 
         public static bool IsLocationRectangleValid(LocationRectangle boundingBox)
@@ -420,8 +418,7 @@ namespace CydeNo.OneWorld
             var upperLeft = NormalizedToGeo(new Point(0, 0));
             var lowerRight = NormalizedToGeo(new Point(1, 1));
 
-            var res = CreateBoundingRectangle(upperLeft.Latitude, upperLeft.Longitude, lowerRight.Latitude, lowerRight.Longitude);
-            return res;
+            return CreateBoundingRectangle(upperLeft.Latitude, upperLeft.Longitude, lowerRight.Latitude, lowerRight.Longitude);
         }
 
         public static GeoCoordinate NormalizedToGeo(Point coordinate)
@@ -627,11 +624,10 @@ namespace CydeNo.OneWorld
 
             // The view is grown by size times its own extent on each side and limited to the
             // Mercator world bounds.
-            var extendedBox = CreateBoundingRectangle(Math.Min(viewRectangle.North + heightInDegrees, worldRectangle.North),
+            return CreateBoundingRectangle(Math.Min(viewRectangle.North + heightInDegrees, worldRectangle.North),
                                               Math.Max(viewRectangle.West - widthInDegrees, worldRectangle.West),
                                               Math.Max(viewRectangle.South - heightInDegrees, worldRectangle.South),
                                               Math.Min(viewRectangle.East + widthInDegrees, worldRectangle.East));
-            return extendedBox;
         }
         internal static bool IsInside(this LocationRectangle box, GeoCoordinate point)
         {
@@ -673,8 +669,7 @@ namespace CydeNo.OneWorld
             {
                 return Map.MinimumZoom;
             }
-            var zoom = extension.ZoomScaleToZoomLevel(Convert.ToInt32(zoomScale));
-            return zoom;
+            return extension.ZoomScaleToZoomLevel(Convert.ToInt32(zoomScale));
         }
     }
 }
