@@ -79,8 +79,7 @@ namespace CydeNo.OneWorld
         public static byte[] ToBitmapBytes(this UIElement content)
         {
             var renderer = new WriteableBitmap(content, null);
-            var data = ImageUtils.BufferToBitmap(renderer.Pixels, (uint)renderer.PixelWidth, (uint)renderer.PixelHeight);
-            return data;
+            return ImageUtils.BufferToBitmap(renderer.Pixels, (uint)renderer.PixelWidth, (uint)renderer.PixelHeight);
         }
 
         public static byte[] ToBitmapBytes(byte[] byteArray, ref int width, ref int height)
