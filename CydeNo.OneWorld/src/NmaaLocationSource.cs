@@ -480,7 +480,7 @@ namespace CydeNo.OneWorld
 
             if( inLocation.Latitude >= -90 && inLocation.Latitude <= 90 && inLocation.Longitude >= -180 && inLocation.Longitude <= 180 )
             {
-                GeoCoordinate loc = new GeoCoordinate(inLocation.Latitude, inLocation.Longitude)
+                return new GeoCoordinate(inLocation.Latitude, inLocation.Longitude)
                 {
                     Altitude = inLocation.Altitude,
                     HorizontalAccuracy = inLocation.HorizontalAccuracy,
@@ -488,8 +488,6 @@ namespace CydeNo.OneWorld
                     Course = inLocation.Course > 360 ? 0 : inLocation.Course,
                     Speed = inLocation.Speed > double.MaxValue ? 0 : inLocation.Speed
                 };
-
-                return loc;
             }
 
             return this.Location;
@@ -507,15 +505,13 @@ namespace CydeNo.OneWorld
                 return Location;
             }
 
-            var loc = new GeoCoordinate(inLocation.Latitude, inLocation.Longitude)
+            return new GeoCoordinate(inLocation.Latitude, inLocation.Longitude)
             {
                 Course = inLocation.Course,
                 Speed = inLocation.Speed,
                 HorizontalAccuracy = double.IsNaN(inLocation.HorizontalAccuracy) ? horizontalAccuracyFromSensors : inLocation.HorizontalAccuracy,
                 VerticalAccuracy = inLocation.VerticalAccuracy
             };
-
-            return loc;
         }
 
         private bool AllowLocationUpdate(GeoCoordinate newLocation)
