@@ -200,23 +200,20 @@ namespace CydeNo.OneWorld
                 return wvgaSize;
             }
 
-            Size nativeSize = new Size
+            return new Size
             {
                 Width = ScreenHelper.CurrentToWvgaScale * wvgaSize.Width,
                 Height = ScreenHelper.CurrentToWvgaScale * wvgaSize.Height
             };
-
-            return nativeSize;
         }
 
         public static Size WxgaToWvga(Size size)
         {
-            Size convertedSize = new Size
+            return new Size
             {
                 Width = size.Width * 0.625,
                 Height = size.Height * 0.625
             };
-            return convertedSize;
         }
     }
 }
