@@ -84,8 +84,7 @@ namespace CydeNo.OneWorld
                     serializer.WriteObject(ms, this.InternalStorage);
                     // The stream is rewound after writing so ReadFully copies from the start.
                     ms.Position = 0;
-                    var result = ReadFully(ms);
-                    return result;
+                    return ReadFully(ms);
                 }
                 catch (SerializationException)
                 {
@@ -458,8 +457,7 @@ namespace CydeNo.OneWorld
                 var serializer = GetSerializer();
                 try
                 {
-                    var result = serializer.ReadObject(ms) as Dictionary<string, object>;
-                    return result;
+                    return serializer.ReadObject(ms) as Dictionary<string, object>;
                 }
                 catch (SerializationException)
                 {
@@ -512,8 +510,7 @@ namespace CydeNo.OneWorld
 
             // A new serializer is built on each call; reading and writing must use the same known
             // types or old bytes will not read.
-            var serializer = new DataContractSerializer(typeof(Dictionary<string, object>), knownTypes);
-            return serializer;
+            return new DataContractSerializer(typeof(Dictionary<string, object>), knownTypes);
         }
 
         /// <summary>
