@@ -303,13 +303,12 @@ namespace CydeNo.OneWorld.Venue.Controls
             // Without a prior tap, the bubble anchors at the center of the building's first level,
             // which must therefore exist.
             GeoCoordinate location = LastTapLocation ?? building.Levels[0].Center;
-            var data = new BuildingInfoBubbleData(building, this.enablerSettings)
+            return new BuildingInfoBubbleData(building, this.enablerSettings)
             {
                 Location = location,
                 Title = building.Content.DefaultName,
                 Distance = AssignDistance(location)
             };
-            return data;
         }
 
         /// <summary>
@@ -340,13 +339,12 @@ namespace CydeNo.OneWorld.Venue.Controls
             bool tapIsOnIconImage = space.IconUrl != null && tapScreenDistance <= IconRadius;
             location = tapIsOnIconImage ? space.Center : location;
 
-            var data = new SpaceInfoBubbleData(space, this.enablerSettings, buildingId)
+            return new SpaceInfoBubbleData(space, this.enablerSettings, buildingId)
             {
                 Location = location,
                 AnchorOffset = tapIsOnIconImage ? new Point(0, -10) : new Point(0, 0),
                 Distance = AssignDistance(location)
             };
-            return data;
         }
 
         /// <summary>
@@ -360,12 +358,11 @@ namespace CydeNo.OneWorld.Venue.Controls
         {
             if (facility != null)
             {
-                var data = new FacilityInfoBubbleData(facility)
+                return new FacilityInfoBubbleData(facility)
                 {
                     Location = facility.Center,
                     Title = facility.Name
                 };
-                return data;
             }
 
             return null;
