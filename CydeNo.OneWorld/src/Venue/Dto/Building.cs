@@ -95,7 +95,7 @@ namespace CydeNo.OneWorld.Venue.Dto
         {
             // Content must be set and Levels must hold at least one level. Location comes from the
             // first level's Center, which is not deserialized and must be filled in beforehand.
-            var venue = new ViewModels.VenueObject
+            return new ViewModels.VenueObject
             {
                 Id = this.Id,
                 VenueData = new VenueData()
@@ -107,8 +107,6 @@ namespace CydeNo.OneWorld.Venue.Dto
                 Location = this.Levels[0].Center,
                 Address = this.Content.DefaultVenueAddress
             };
-
-            return venue;
         }
         #endregion // Methods
     }
