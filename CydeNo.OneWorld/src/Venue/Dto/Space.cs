@@ -240,7 +240,7 @@ namespace CydeNo.OneWorld.Venue.Dto
                 return null;
             }
 
-            var venue = new VenueObject
+            return new VenueObject
             {
                 Id = this.Id,
                 VenueData = new VenueData()
@@ -255,8 +255,6 @@ namespace CydeNo.OneWorld.Venue.Dto
                 Location = this.Center,
                 Address = this.Content.DefaultVenueAddress
             };
-
-            return venue;   
         }
     }
 }
