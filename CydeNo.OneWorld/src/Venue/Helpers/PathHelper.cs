@@ -253,12 +253,11 @@ namespace CydeNo.OneWorld.Venue.Helpers
                     locationPath.Add(location);
                 }
             }
-            var polygon = new MapPolygon()
+            return new MapPolygon()
             {
                 Path = locationPath,
                 FillColor = color
             };
-            return polygon;
         }
 
         public static double GetPolylineThickness(double zoomLevel)
