@@ -252,8 +252,7 @@ namespace CydeNo.OneWorld.Venue.Helpers
                 appId = Application.Current.Resources["AppID"].ToString();
             }
             // Missing resources leave the values empty, giving "?app_code=&app_id=".
-            string uriParams = string.Format("?app_code={0}&app_id={1}", appName, appId);
-            return uriParams;
+            return string.Format("?app_code={0}&app_id={1}", appName, appId);
         }
     }
 }
