@@ -548,8 +548,7 @@ namespace CydeNo.OneWorld.Venue.Service
                     {
                         using (var file = store.OpenFile(IndexLastModDateFileName, FileMode.Open))
                         {
-                            var lmd = ServiceHelper.DeserializeJson<DateTime>(file);
-                            return lmd;
+                            return ServiceHelper.DeserializeJson<DateTime>(file);
                         }
                     }
 
