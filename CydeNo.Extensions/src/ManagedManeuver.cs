@@ -39,7 +39,7 @@ namespace CydeNo.Extensions
         {
             get
             {
-                return (int)maneuver.Angle;
+                return maneuver.Angle;
             }
         }
 
@@ -85,7 +85,7 @@ namespace CydeNo.Extensions
         {
             get
             {
-                return (int)maneuver.StartAngle;
+                return maneuver.StartAngle;
             }
         }
 
@@ -93,7 +93,7 @@ namespace CydeNo.Extensions
         {
             get
             {
-                return (int)maneuver.EndAngle;
+                return maneuver.EndAngle;
             }
         }
 
