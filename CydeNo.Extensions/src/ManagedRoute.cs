@@ -97,7 +97,7 @@ namespace CydeNo.Extensions
         {
             // Lookup uses the native maneuver object, so a wrapper of a maneuver from another
             // route returns -1. A null maneuver throws.
-            return this.route == null || this.route.Maneuvers == null ? -1 : this.route.Maneuvers.IndexOf((Nokia.CALTATO.IManeuver) maneuver.Maneuver);
+            return this.route == null || this.route.Maneuvers == null ? -1 : this.route.Maneuvers.IndexOf(maneuver.Maneuver);
         }
     }
 }
