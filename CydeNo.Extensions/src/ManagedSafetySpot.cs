@@ -33,7 +33,7 @@ namespace CydeNo.Extensions
         public int Heading1
         {
             // The native heading is cast to int; the same cast is used for Heading2.
-            get { return (int)safetySpot.Heading1; }
+            get { return safetySpot.Heading1; }
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public int Heading2
         {
-            get { return (int)safetySpot.Heading2; }
+            get { return safetySpot.Heading2; }
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace CydeNo.Extensions
         public int SpeedLimit1
         {
             // The native speed limit is cast to int; the same cast is used for SpeedLimit2.
-            get { return (int)safetySpot.SpeedLimit1; }
+            get { return safetySpot.SpeedLimit1; }
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace CydeNo.Extensions
         /// </summary>
         public int SpeedLimit2
         {
-            get { return (int)safetySpot.SpeedLimit2; }
+            get { return safetySpot.SpeedLimit2; }
         }
 
         /// <summary>
