@@ -407,13 +407,13 @@ namespace CydeNo.OneWorld
             {
                 decimal angleInRadians = ((decimal)angle) * Converter.DegreesToRadians;
 
-                decimal latDiff = (decimal)Math.Cos((double)angleInRadians) * (decimal)latAccuracy;
-                decimal longDiff = (decimal)Math.Sin((double)angleInRadians) * (decimal)longAccuracy;
+                decimal latDiff = (decimal)Math.Cos((double)angleInRadians) * latAccuracy;
+                decimal longDiff = (decimal)Math.Sin((double)angleInRadians) * longAccuracy;
 
                 decimal latitude = (decimal)platformGeoCoordinate.Latitude + latDiff;
                 decimal longitude = (decimal)platformGeoCoordinate.Longitude + longDiff;
 
-                (coordinates as List<System.Device.Location.GeoCoordinate>).Add(new System.Device.Location.GeoCoordinate((double)latitude, (double)longitude));
+                coordinates.Add(new System.Device.Location.GeoCoordinate((double)latitude, (double)longitude));
             }
 
             polygon.Points = coordinates;
@@ -682,7 +682,7 @@ namespace CydeNo.OneWorld
 
             internal static decimal MetersToLongitude(double latitude, double meters)
             {
-                decimal longAccurancy = (decimal)EarthRadius * (decimal)Math.Cos((double)((decimal)latitude * DegreesToRadians));
+                decimal longAccurancy = EarthRadius * (decimal)Math.Cos((double)((decimal)latitude * DegreesToRadians));
                 return (decimal)meters / longAccurancy * RadiansToDegrees;
             }
 
