@@ -14,7 +14,7 @@ namespace CydeNo.OneWorld.AugmentedReality.Controls
         /// Defaults to false to match the bar's XAML Opacity of 0. The callback runs only on a
         /// change, so nothing animates at construction.
         /// </summary>
-        public static readonly DependencyProperty IsVisibleProperty = DependencyProperty.Register("IsVisible", typeof(bool), typeof(ArItemsScrollBar), new PropertyMetadata((bool)false, new PropertyChangedCallback(OnIsVisibleChanged)));
+        public static readonly DependencyProperty IsVisibleProperty = DependencyProperty.Register("IsVisible", typeof(bool), typeof(ArItemsScrollBar), new PropertyMetadata(false, new PropertyChangedCallback(OnIsVisibleChanged)));
 
         public ArItemsScrollBar()
         {
