@@ -34,7 +34,7 @@ namespace CydeNo.OneWorld
             // If the root content has children, the first child is taken as the grid that holds
             // the visual state groups. Otherwise the root content itself must be that grid.
             Grid rootGrid = bubble.RootContent.Children.Count > 0 ? 
-                bubble.RootContent.Children[0] as Grid : bubble.RootContent as Grid;
+                bubble.RootContent.Children[0] as Grid : bubble.RootContent;
 
             var visualStateGroups = VisualStateManager.GetVisualStateGroups(rootGrid);
             foreach (VisualStateGroup visualGroup in visualStateGroups)
