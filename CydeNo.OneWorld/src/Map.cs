@@ -626,9 +626,9 @@ namespace CydeNo.OneWorld
                 if (value == this.CurrentMapMode) return;
 
                 // Cleanup for previous mode
-                bool newUsingTransit = ((ThemeType)value).HasFlag(ThemeType.Transit);
-                bool newUsingTraffic = ((ThemeType)value).HasFlag(ThemeType.Traffic);
-                bool oldUsingTraffic = ((ThemeType)CurrentMapMode).HasFlag(ThemeType.Traffic);
+                bool newUsingTransit = value.HasFlag(ThemeType.Transit);
+                bool newUsingTraffic = value.HasFlag(ThemeType.Traffic);
+                bool oldUsingTraffic = CurrentMapMode.HasFlag(ThemeType.Traffic);
 
                 // Traffic tiles are removed only when switching from a traffic theme to a
                 // non-traffic theme.
@@ -637,7 +637,7 @@ namespace CydeNo.OneWorld
                     HideTrafficTiles();
                 }
 
-                if (((ThemeType)value).HasFlag(ThemeType.Map))
+                if (value.HasFlag(ThemeType.Map))
                 {
                     this.CurrentMapMode = (ThemeType)(newUsingTransit ? TileType.MapTransitView : (newUsingTraffic ? TileType.MapTrafficView : TileType.MapView));
 
@@ -646,11 +646,11 @@ namespace CydeNo.OneWorld
                         this.IsPedestrianFeatureEnabled = true;
                     }
                 }
-                else if (((ThemeType)value).HasFlag(ThemeType.Satellite))
+                else if (value.HasFlag(ThemeType.Satellite))
                 {
                     this.CurrentMapMode = (ThemeType)(newUsingTransit ? TileType.SatelliteTransitView : (newUsingTraffic ? TileType.SatelliteTrafficView : TileType.SatelliteView));
                 }
-                else if (((ThemeType)value).HasFlag(ThemeType.SatelliteDay))
+                else if (value.HasFlag(ThemeType.SatelliteDay))
                 {
                     this.CurrentMapMode = (ThemeType)(newUsingTransit ? TileType.SatelliteDayTransitView : (newUsingTraffic ? TileType.SatelliteDayTrafficView : TileType.SatelliteDayView));
                 }
@@ -1206,19 +1206,19 @@ namespace CydeNo.OneWorld
         {
             // Each theme combination maps to one rendering scheme. Transit is checked before
             // traffic.
-            bool newUsingTransit = ((ThemeType)themeType).HasFlag(ThemeType.Transit);
-            bool newUsingTraffic = ((ThemeType)themeType).HasFlag(ThemeType.Traffic);
+            bool newUsingTransit = themeType.HasFlag(ThemeType.Transit);
+            bool newUsingTraffic = themeType.HasFlag(ThemeType.Traffic);
             Nokia.CALTATO.MapScheme result;
 
-            if (((ThemeType)themeType).HasFlag(ThemeType.Map))
+            if (themeType.HasFlag(ThemeType.Map))
             {
                 result = newUsingTransit ? Nokia.CALTATO.MapScheme.NormalNight : (newUsingTraffic ? Nokia.CALTATO.MapScheme.TrafficDay : Nokia.CALTATO.MapScheme.NormalDay);
             }
-            else if (((ThemeType)themeType).HasFlag(ThemeType.Satellite))
+            else if (themeType.HasFlag(ThemeType.Satellite))
             {
                 result = newUsingTransit ? Nokia.CALTATO.MapScheme.SatelliteDayTransit : Nokia.CALTATO.MapScheme.SatelliteDay;
             }
-            else if (((ThemeType)themeType).HasFlag(ThemeType.SatelliteDay))
+            else if (themeType.HasFlag(ThemeType.SatelliteDay))
             {
                 result = Nokia.CALTATO.MapScheme.DarkNight;
             }
@@ -1694,7 +1694,7 @@ namespace CydeNo.OneWorld
             // Any previous selection is cleared first, then the transit layer is shown for transit
             // themes and for the schemes used by transit themes.
             this.MapExtension.ClearTransitSelection();
-            bool hasTransit = ((ThemeType)this.Theme).HasFlag(ThemeType.Transit);
+            bool hasTransit = this.Theme.HasFlag(ThemeType.Transit);
             // Transit lines are visible for any transit theme.
             this.MapExtension.TransitLayerVisible = hasTransit || this.MapExtension.ConfigurationScheme == Nokia.CALTATO.MapScheme.NormalNight || this.MapExtension.ConfigurationScheme == Nokia.CALTATO.MapScheme.SatelliteDayTransit;
 
