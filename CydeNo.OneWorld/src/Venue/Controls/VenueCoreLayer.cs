@@ -1090,7 +1090,7 @@ namespace CydeNo.OneWorld.Venue.Controls
                     data is BuildingInfoBubbleData ||
                     data is SpaceInfoBubbleData)
                 {
-                    ((IFlippable)data).Close(false); 
+                    data.Close(false); 
                 }
 
                 if (this.tileSource != null)
