@@ -35,7 +35,7 @@ namespace CydeNo.OneWorld
 
         static TrafficTileProvider()
         {
-            TrafficMinZoomlevel = 7;
+            TrafficMinZoomlevel = DefaultTrafficMinZoomlevel;
             TrafficMaxZoomlevel = DefaultTrafficMaxZoomlevel;
             CacheTimeout = DefaultCacheTimeout;
         }
