@@ -269,10 +269,10 @@ namespace CydeNo.OneWorld.Venue.Helpers
         public static List<GeoCoordinate> GetPath(List<double[]> list)
         {
             var result = new List<GeoCoordinate>();
-            foreach (var nlCoordinatse in list)
+            foreach (var coordinatePair in list)
             {
-                double latitude = nlCoordinatse[0];
-                double longitude = nlCoordinatse[1];
+                double latitude = coordinatePair[0];
+                double longitude = coordinatePair[1];
                 // Drops points within 1e-8 degrees of the one before them.
                 if (result.Count == 0 || Math.Abs(result.Last().Latitude - latitude) > 1e-8 || Math.Abs(result.Last().Longitude - longitude) > 1e-8)
                 {
