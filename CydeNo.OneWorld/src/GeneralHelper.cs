@@ -11,8 +11,8 @@ namespace CydeNo.OneWorld
             DateTime time = new DateTime(1970, 1, 1);
             // The cast to long comes before the multiply so the uint cannot overflow. A second is
             // 10,000,000 ticks.
-            long timelong = unixTimestamp * (long)10000000;
-            return new DateTime(time.Ticks + timelong);
+            long ticks = unixTimestamp * (long)10000000;
+            return new DateTime(time.Ticks + ticks);
         }
 
         internal static T[] CreateAndFillArray<T>(int size, T fillValue)
