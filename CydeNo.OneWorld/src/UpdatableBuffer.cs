@@ -9,7 +9,7 @@ namespace CydeNo.OneWorld
     internal class UpdatableBuffer
     {
         private byte[] data;
-        private EventHandler sm;
+        private EventHandler dataChanged;
 
         public readonly object SyncRoot = new object();
 
@@ -67,9 +67,9 @@ namespace CydeNo.OneWorld
                 // handler list between the read and the swap, so no subscription is lost.
                 do
                 {
-                    initialValue = this.sm;
+                    initialValue = this.dataChanged;
                     newValue = (EventHandler)System.Delegate.Combine(initialValue, value);
-                } while (initialValue != System.Threading.Interlocked.CompareExchange(ref this.sm, newValue, initialValue));
+                } while (initialValue != System.Threading.Interlocked.CompareExchange(ref this.dataChanged, newValue, initialValue));
             }
 
             remove
@@ -79,9 +79,9 @@ namespace CydeNo.OneWorld
                 // Same retry pattern for removal, so a concurrent add is not overwritten.
                 do
                 {
-                    initialValue = this.sm;
+                    initialValue = this.dataChanged;
                     newValue = (EventHandler)System.Delegate.Remove(initialValue, value);
-                } while (initialValue != System.Threading.Interlocked.CompareExchange(ref this.sm, newValue, initialValue));
+                } while (initialValue != System.Threading.Interlocked.CompareExchange(ref this.dataChanged, newValue, initialValue));
             }
         }
 
@@ -166,7 +166,7 @@ namespace CydeNo.OneWorld
         {
             // Copied to a local so an unsubscribe between the null check and the call cannot cause
             // a null invocation.
-            var handler = sm;
+            var handler = dataChanged;
 
             if (handler != null)
             {
