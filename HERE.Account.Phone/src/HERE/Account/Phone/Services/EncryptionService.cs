@@ -14,15 +14,15 @@ namespace HERE.Account.Phone.Services
 
             try
             {
-                using (var cryptoStartFoundation = new AesManaged())
+                using (var aes = new AesManaged())
                 {
-                    cryptoStartFoundation.Key = aesKey;
-                    stream.Write(BitConverter.GetBytes(cryptoStartFoundation.IV.Length), 0, sizeof(int));
-                    stream.Write(cryptoStartFoundation.IV, 0, cryptoStartFoundation.IV.Length);
+                    aes.Key = aesKey;
+                    stream.Write(BitConverter.GetBytes(aes.IV.Length), 0, sizeof(int));
+                    stream.Write(aes.IV, 0, aes.IV.Length);
 
-                    using (var cryptoUserProfile = new CryptoStream(inputstream, cryptoStartFoundation.CreateEncryptor(), CryptoStreamMode.Read))
+                    using (var cryptoStream = new CryptoStream(inputstream, aes.CreateEncryptor(), CryptoStreamMode.Read))
                     {
-                        await cryptoUserProfile.CopyToAsync(stream, 256, token);
+                        await cryptoStream.CopyToAsync(stream, 256, token);
                     }
                 }
             }
@@ -36,12 +36,12 @@ namespace HERE.Account.Phone.Services
 
         internal static async Task<byte[]> DecryptAsync(Stream stream, byte[] aesKey, CancellationToken token)
         {
-            byte[] errorCipher = null;
+            byte[] decryptedBytes = null;
             try
             {
-                using (var cryptoStartFoundation = new AesManaged())
+                using (var aes = new AesManaged())
                 {
-                    cryptoStartFoundation.Key = aesKey;
+                    aes.Key = aesKey;
 
                     // Read and parse IV length
                     var ivLengthBytes = new byte[sizeof(int)];
@@ -58,13 +58,13 @@ namespace HERE.Account.Phone.Services
                         throw new InvalidDataException("Unexpected data in stream");
                     }
 
-                    cryptoStartFoundation.IV = iv;
+                    aes.IV = iv;
 
-                    using (var cryptoUserProfile = new CryptoStream(stream, cryptoStartFoundation.CreateDecryptor(), CryptoStreamMode.Read))
-                    using (var cipherStream = new MemoryStream())
+                    using (var cryptoStream = new CryptoStream(stream, aes.CreateDecryptor(), CryptoStreamMode.Read))
+                    using (var decryptedStream = new MemoryStream())
                     {
-                        await cryptoUserProfile.CopyToAsync(cipherStream, 256, token);
-                        errorCipher = cipherStream.ToArray();
+                        await cryptoStream.CopyToAsync(decryptedStream, 256, token);
+                        decryptedBytes = decryptedStream.ToArray();
                     }
                 }
             }
@@ -72,7 +72,7 @@ namespace HERE.Account.Phone.Services
             {
             }
 
-            return errorCipher;
+            return decryptedBytes;
         }
     }
 }
