@@ -15,7 +15,7 @@ namespace HERE.Account.ViewModels
         private readonly IAccountService _accountService;
 
         public WelcomeViewModel(IAnalyticsService analytics, IFtuService ftuService,
-            IAccountService accountService, TextService textService, IPageNameResolver pageNameResolver, Version osVersion, bool eofDataPassed) :
+            IAccountService accountService, TextService textService, IPageNameResolver pageNameResolver, Version osVersion, bool eofDatePassed) :
                 base(analytics, ftuService, textService, pageNameResolver)
         {
             _accountService = accountService;
@@ -24,8 +24,8 @@ namespace HERE.Account.ViewModels
             // Acceptance is recorded before navigating, so Loaded skips this page next time.
             FtuService.AcceptTerms();
 
-            // The EOF page is shown unless the EOF data passed and the OS major version is not 10.
-            if ((eofDataPassed) && (osVersion.Major != 10))
+            // The EOF page is shown unless the EOF date passed and the OS major version is not 10.
+            if ((eofDatePassed) && (osVersion.Major != 10))
             {
                 // An unsupported region goes straight to what's new. A signed-in user skips the
                 // login choice.
