@@ -100,11 +100,11 @@ namespace HERE.Account.ViewModels
     {
       // The broker is asked in sign-up state, and the same state is passed on below, so both steps
       // treat this as a sign-up.
-      string token1 = await _loginBroker.SignInAsync(AuthenticationState.SignUp, token);
+      string facebookToken = await _loginBroker.SignInAsync(AuthenticationState.SignUp, token);
       // A null or empty token ends the flow quietly, with no error flag set.
-      if (string.IsNullOrEmpty(token1))
+      if (string.IsNullOrEmpty(facebookToken))
         return;
-      await SignInWithFacebookTokenAndStartAsync(token1, AuthenticationState.SignUp);
+      await SignInWithFacebookTokenAndStartAsync(facebookToken, AuthenticationState.SignUp);
     }
   }
 }
