@@ -452,8 +452,7 @@ namespace EvvoLor.Backends
             IMelsanorDataObject dataObject = RetrieveDataObjectByMelsanorIdDB<T>(filter, id, userId);
             // Get the business object with that server id
 
-            T businessObject = melsanorDataObjectToBusinessObject<T>(dataObject);
-            return businessObject;
+            return melsanorDataObjectToBusinessObject<T>(dataObject);
         }
 
         public override void RetrieveById<T>(ScbeRequestHandle melsanorReqHandle, string id, Action<ScbeResponse<T>> callback, FilterOptions filter = 0)
@@ -483,8 +482,7 @@ namespace EvvoLor.Backends
         {
             IMelsanorDataObject dataObject = RetrieveDataObjectByLocalIdDB<T>(id);
 
-            T businessObject = melsanorDataObjectToBusinessObject<T>(dataObject);
-            return businessObject;
+            return melsanorDataObjectToBusinessObject<T>(dataObject);
         }
 
         internal T LocalScbeObject<T>(string clientId) where T : ScbeObject, new()
@@ -495,8 +493,7 @@ namespace EvvoLor.Backends
             }
 
             IMelsanorDataObject dataObject = RetrieveDataObjectByClientIdDB<T>(clientId);
-            T businessObject = melsanorDataObjectToBusinessObject<T>(dataObject);
-            return businessObject;
+            return melsanorDataObjectToBusinessObject<T>(dataObject);
         }
 
         public override void Update<T>(ScbeRequestHandle melsanorReqHandle, T localObject, Action<ScbeResponse<T>> callback = null)
