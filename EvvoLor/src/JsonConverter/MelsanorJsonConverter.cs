@@ -24,8 +24,7 @@ namespace EvvoLor.JsonConverter
                     // WriteObject leaves the stream at its end; without rewinding, ReadToEnd
                     // returns an empty string.
                     memoryStream.Position = 0;
-                    string serializedString = streamReader.ReadToEnd();
-                    return serializedString;
+                    return streamReader.ReadToEnd();
                 }
             }
         }
