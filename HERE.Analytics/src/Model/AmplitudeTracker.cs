@@ -36,8 +36,7 @@ namespace HERE.Analytics.Model
         {
             // Milliseconds since the Unix epoch in UTC, so a session id also records when the
             // session began.
-            long timestamp = (long) ( DateTime.UtcNow - new DateTime( 1970, 1, 1 ) ).TotalMilliseconds;
-            return timestamp;
+            return (long) ( DateTime.UtcNow - new DateTime( 1970, 1, 1 ) ).TotalMilliseconds;
         }
     }
 
