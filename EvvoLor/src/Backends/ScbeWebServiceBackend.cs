@@ -592,7 +592,7 @@ namespace EvvoLor.Backends
         {
             // 621355968000000000 is the number of .NET ticks from year 1 to 1970-01-01 UTC. One
             // millisecond is 10,000 ticks, so the result is Unix time in milliseconds.
-            return (DateTime.UtcNow.Ticks - (long)621355968000000000) / 10000;
+            return (DateTime.UtcNow.Ticks - 621355968000000000) / 10000;
         }
 
         /// <summary>
@@ -810,7 +810,7 @@ namespace EvvoLor.Backends
                 var DateParsed = DateTime.Parse(response.DateHeader, culture);
                 // This uses the same epoch conversion as Timestamp(). The header is parsed with
                 // the en-US culture so the date format does not depend on the device's locale.
-                long lastSyncTimeInMs = (DateParsed.ToUniversalTime().Ticks - (long)621355968000000000) / 10000;
+                long lastSyncTimeInMs = (DateParsed.ToUniversalTime().Ticks - 621355968000000000) / 10000;
                 return lastSyncTimeInMs;
             }
             else
