@@ -810,8 +810,7 @@ namespace EvvoLor.Backends
                 var DateParsed = DateTime.Parse(response.DateHeader, culture);
                 // This uses the same epoch conversion as Timestamp(). The header is parsed with
                 // the en-US culture so the date format does not depend on the device's locale.
-                long lastSyncTimeInMs = (DateParsed.ToUniversalTime().Ticks - 621355968000000000) / 10000;
-                return lastSyncTimeInMs;
+                return (DateParsed.ToUniversalTime().Ticks - 621355968000000000) / 10000;
             }
             else
             {
