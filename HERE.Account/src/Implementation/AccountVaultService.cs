@@ -244,7 +244,7 @@ namespace HERE.Account.Implementation
                 isNewSignInRequired = false;
             }
 
-            var acc =  new HERE.Account.Model.Account
+            return new HERE.Account.Model.Account
             {
                 FirstName = _vaultService.Retrieve(VaultKeyFirstName),
                 LastName = _vaultService.Retrieve(VaultKeyLastName),
@@ -255,7 +255,6 @@ namespace HERE.Account.Implementation
                 PhotoUri = _vaultService.Retrieve(VaultKeyPhotoUri).ToUri(),
                 IsNewSignInRequired = isNewSignInRequired
             };
-            return acc;
         }
 
         /// <summary>
