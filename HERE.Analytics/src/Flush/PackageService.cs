@@ -42,7 +42,7 @@ namespace HERE.Analytics.Flush
         // Create a Package Context
         private PackageContext CreateContext()
         {
-            var context = new PackageContext
+            return new PackageContext
             {
                 ApplicationInfo = _platformService.ApplicationInfo,
                 Device = _platformService.DeviceInfo,
@@ -53,7 +53,6 @@ namespace HERE.Analytics.Flush
                 Locale = _platformService.LanguageCode,
                 Wifi = _platformService.Wifi
             };
-            return context;
         }
 
         private void AddPackageContextToEventContext(EventContext eventContext, PackageContext packageContext)
