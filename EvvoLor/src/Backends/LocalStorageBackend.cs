@@ -210,7 +210,7 @@ namespace EvvoLor.Backends
             {
                 // This relies on the insert having cached each object under its clientId. If the
                 // cache has no entry, the lookup returns null and the next line throws.
-                T localObject = businessObjectCache.GetObject<T>(sdo.clientId) as T;
+                T localObject = businessObjectCache.GetObject<T>(sdo.clientId);
                 localObject.localId = sdo.localId;
                 localObject.clientId = sdo.clientId;
             }
@@ -257,7 +257,7 @@ namespace EvvoLor.Backends
                     localObjects = localObjects.Where(child => ((child is IScbeChildObject) &&
                         (((IScbeChildObject)child).parent != null) &&
                         (((IScbeChildObject)child).parent.id == ScbeClient.parentFilterId) &&
-                        ((string)((IScbeChildObject)child).parent.type == ScbeClient.parentFilterType))).ToList<T>();
+                        (((IScbeChildObject)child).parent.type == ScbeClient.parentFilterType))).ToList<T>();
                 }
             }
 
