@@ -210,7 +210,7 @@ namespace EvvoLor.Backends
             {
                 // This relies on the insert having cached each object under its clientId. If the
                 // cache has no entry, the lookup returns null and the next line throws.
-                T localObject = businessObjectCache.GetObject<T>(sdo.clientId) as T;
+                T localObject = businessObjectCache.GetObject<T>(sdo.clientId);
                 localObject.localId = sdo.localId;
                 localObject.clientId = sdo.clientId;
             }
@@ -257,7 +257,7 @@ namespace EvvoLor.Backends
                     localObjects = localObjects.Where(child => ((child is IScbeChildObject) &&
                         (((IScbeChildObject)child).parent != null) &&
                         (((IScbeChildObject)child).parent.id == ScbeClient.parentFilterId) &&
-                        ((string)((IScbeChildObject)child).parent.type == ScbeClient.parentFilterType))).ToList<T>();
+                        (((IScbeChildObject)child).parent.type == ScbeClient.parentFilterType))).ToList<T>();
                 }
             }
 
@@ -452,8 +452,7 @@ namespace EvvoLor.Backends
             IMelsanorDataObject dataObject = RetrieveDataObjectByMelsanorIdDB<T>(filter, id, userId);
             // Get the business object with that server id
 
-            T businessObject = melsanorDataObjectToBusinessObject<T>(dataObject);
-            return businessObject;
+            return melsanorDataObjectToBusinessObject<T>(dataObject);
         }
 
         public override void RetrieveById<T>(ScbeRequestHandle melsanorReqHandle, string id, Action<ScbeResponse<T>> callback, FilterOptions filter = 0)
@@ -483,8 +482,7 @@ namespace EvvoLor.Backends
         {
             IMelsanorDataObject dataObject = RetrieveDataObjectByLocalIdDB<T>(id);
 
-            T businessObject = melsanorDataObjectToBusinessObject<T>(dataObject);
-            return businessObject;
+            return melsanorDataObjectToBusinessObject<T>(dataObject);
         }
 
         internal T LocalScbeObject<T>(string clientId) where T : ScbeObject, new()
@@ -495,8 +493,7 @@ namespace EvvoLor.Backends
             }
 
             IMelsanorDataObject dataObject = RetrieveDataObjectByClientIdDB<T>(clientId);
-            T businessObject = melsanorDataObjectToBusinessObject<T>(dataObject);
-            return businessObject;
+            return melsanorDataObjectToBusinessObject<T>(dataObject);
         }
 
         public override void Update<T>(ScbeRequestHandle melsanorReqHandle, T localObject, Action<ScbeResponse<T>> callback = null)
