@@ -43,9 +43,10 @@ namespace Tests
         private sealed class RecordingClient : IClient
         {
             public readonly List<string> Tracked = new List<string>();
+            public readonly List<SerializeableDictionary> Properties = new List<SerializeableDictionary>();
             public bool Running { get; set; }
             public bool IsOnline { get; set; }
-            public void Track(string userId, string hereSessionId, string eventName, SerializeableDictionary properties, Options options) { Tracked.Add(eventName + ":" + userId); }
+            public void Track(string userId, string hereSessionId, string eventName, SerializeableDictionary properties, Options options) { Tracked.Add(eventName + ":" + userId); Properties.Add(properties); }
             public Task FlushAsync() { return Task.CompletedTask; }
             public Task RefreshPersistentSendQueueAsync() { return Task.CompletedTask; }
             public void ClearSendingQueue() { }
@@ -105,6 +106,23 @@ namespace Tests
             var events = batch.SelectMany(b => b["batch"]).ToList();
             Assert.Equal(new[] { "StartSession", "Tap" }, events.Select(e => (string)e["event"]));
             Assert.Equal(events[0]["userId"], events[1]["userId"]);
+        }
+
+        [Fact]
+        public async Task FirstEventOnANewScreenNamesTheScreenBeforeIt()
+        {
+            var platform = SetUp();
+            var client = new RecordingClient();
+            var session = new SessionClient(new Config(), platform, new NoLocation(), client);
+
+            await session.TrackInCurrentContextAsync(new AnalyticsEvent { Type = EventType.UserActivity, EventId = "Tap", HereKind = "AppUsage", CurrentScreen = "Main" });
+            await session.TrackInCurrentContextAsync(new AnalyticsEvent { Type = EventType.UserActivity, EventId = "Tap", HereKind = "AppUsage", CurrentScreen = "Settings" });
+            await session.TrackInCurrentContextAsync(new AnalyticsEvent { Type = EventType.UserActivity, EventId = "Tap", HereKind = "AppUsage", CurrentScreen = "Settings" });
+
+            Assert.Equal(3, client.Properties.Count);
+            Assert.False(client.Properties[0].ContainsKey("previousScreenName"));
+            Assert.Equal("Main", client.Properties[1]["previousScreenName"]);
+            Assert.Equal("Main", client.Properties[2]["previousScreenName"]);
         }
 
         [Fact]

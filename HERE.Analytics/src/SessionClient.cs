@@ -147,13 +147,6 @@ namespace HERE.Analytics
                     { "screenName", analyticsEvent.CurrentScreen ?? string.Empty },
                 };
 
-                // The previous screen is read before the update below, so the event carries the
-                // screen seen before the last change, not its own.
-                if (!string.IsNullOrEmpty(_previousScreenName))
-                {
-                    properties.Add("previousScreenName", _previousScreenName);
-                }
-
                 // The previous screen only moves when the screen changes, so repeated events on
                 // screen "B" after "A" all report "A" as previous instead of "B".
                 if (_currentScreenName != analyticsEvent.CurrentScreen)
@@ -161,6 +154,13 @@ namespace HERE.Analytics
                     _previousScreenName = _currentScreenName;
                 }
                 _currentScreenName = analyticsEvent.CurrentScreen;
+
+                // The previous screen is read after the update above, so the first event on a new
+                // screen already carries the screen seen before it.
+                if (!string.IsNullOrEmpty(_previousScreenName))
+                {
+                    properties.Add("previousScreenName", _previousScreenName);
+                }
                 properties.Add("screenRotation", _platformService.ScreenOrientation.ToString());
 
                 if (analyticsEvent.Parameters != null)
