@@ -109,6 +109,21 @@ namespace Tests
         }
 
         [Fact]
+        public void QueuedTrackEventKeepsItsSessionWhenReadBack()
+        {
+            var stored = new MemoryStream();
+            using (var writer = new BinaryWriter(stored, System.Text.Encoding.UTF8, true))
+                new Track("user-1", "session-1", "Tap", null, new Options()).Serialize(writer);
+            stored.Position = 0;
+
+            var restored = Assert.IsType<Track>(BaseAnalyticsEvent.DeserializeFrom(new BinaryReader(stored)));
+
+            Assert.Equal("session-1", restored.HereSessionId);
+            Assert.Equal("user-1", restored.UserId);
+            Assert.Equal("Tap", restored.EventName);
+        }
+
+        [Fact]
         public async Task FirstEventOnANewScreenNamesTheScreenBeforeIt()
         {
             var platform = SetUp();

@@ -10,7 +10,7 @@ namespace HERE.Analytics.Model
     internal abstract class BaseAnalyticsEvent : IBinarySerializable
     {
         // The version of the action that will be cached. To be updated whenever the object is updated.
-        const int Version = 4;
+        const int Version = 5;
         // The format of date when parsing the string from cache.
         const string DateFormat = "yyyy-MM-ddTHH:mm:ss.fffffffzzz";
 

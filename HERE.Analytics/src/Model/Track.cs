@@ -73,9 +73,10 @@ namespace HERE.Analytics.Model
 		{
 			base.Serialize (writer);
 
-			// The binary layout is base fields, UserId, EventName, then properties. Deserialize
-			// must read them in this same order. Null strings become "".
+			// The binary layout is base fields, UserId, HereSessionId, EventName, then properties.
+			// Deserialize must read them in this same order. Null strings become "".
 			writer.Write (UserId ?? "");
+			writer.Write (HereSessionId ?? "");
 			writer.Write (EventName ?? "");
 			Properties.Serialize (writer);
 		}
@@ -90,6 +91,7 @@ namespace HERE.Analytics.Model
 			base.Deserialize (reader);
 
 			UserId = reader.ReadString ();
+			HereSessionId = reader.ReadString ();
 			EventName = reader.ReadString ();
 			Properties = new SerializeableDictionary ();
 			Properties.Deserialize (reader);
