@@ -34,6 +34,16 @@ namespace Tests
         }
 
         [Fact]
+        public async Task WaitWithATimeoutEndsWithATimeoutWhenTheTaskRunsLonger()
+        {
+            var waiting = new TaskCompletionSource<bool>().Task.WithTimeout(System.TimeSpan.FromMilliseconds(100));
+
+            Assert.Same(waiting, await Task.WhenAny(waiting, Task.Delay(10000)));
+            await Assert.ThrowsAsync<System.TimeoutException>(() => waiting);
+            Assert.True(await Task.FromResult(true).WithTimeout(System.TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
         public async Task PointOfThePlaceFileComesBackWithItsAddressInItsCountrysFormat()
         {
             var service = UiThread.Default.Invoke(() => new RevGeoCoderService(ReverseGeoCoderMode.Offline));

@@ -467,9 +467,12 @@ namespace CydeNo.OneWorld
         /// <returns>Result of the <see cref="Task{T}"/></returns>
         public static async Task<T> WithTimeout<T>(this Task<T> task, TimeSpan timeout)
         {
-            // After a timeout the following await still waits for the task to complete, so the
-            // result is always that of the task.
+            // After a timeout a TimeoutException is thrown instead of waiting for the task.
             await ((Task)task).WithTimeout(timeout);
+            if (!task.IsCompleted)
+            {
+                throw new TimeoutException();
+            }
             return await task;
         }
 
