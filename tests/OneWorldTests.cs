@@ -44,6 +44,16 @@ namespace Tests
         }
 
         [Fact]
+        public void EqualLineAttributesFindEachOtherInAHashSet()
+        {
+            var color = System.Windows.Media.Color.FromArgb(255, 0, 0, 0);
+            var set = new HashSet<LineAttribute> { new LineAttribute { Width = 3, Color = color } };
+
+            Assert.Contains(new LineAttribute { Width = 3, Color = color }, set);
+            Assert.False(set.Add(new LineAttribute { Width = 3, Color = color }));
+        }
+
+        [Fact]
         public async Task PointOfThePlaceFileComesBackWithItsAddressInItsCountrysFormat()
         {
             var service = UiThread.Default.Invoke(() => new RevGeoCoderService(ReverseGeoCoderMode.Offline));

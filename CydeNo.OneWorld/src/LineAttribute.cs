@@ -73,13 +73,6 @@ namespace CydeNo.OneWorld
             hashCode ^= JointStyle.GetHashCode();
             hashCode ^= Width.GetHashCode();
 
-            // The hash also mixes in the wrapped object's own hash, so two equal instances with
-            // different wrapped objects may hash differently.
-            if (this.lineAttributes != null)
-            {
-                hashCode ^= lineAttributes.GetHashCode();
-            }
-
             return hashCode;
         }
 
