@@ -34,6 +34,26 @@ namespace Tests
         }
 
         [Fact]
+        public async Task WaitWithATimeoutEndsWithATimeoutWhenTheTaskRunsLonger()
+        {
+            var waiting = new TaskCompletionSource<bool>().Task.WithTimeout(System.TimeSpan.FromMilliseconds(100));
+
+            Assert.Same(waiting, await Task.WhenAny(waiting, Task.Delay(10000)));
+            await Assert.ThrowsAsync<System.TimeoutException>(() => waiting);
+            Assert.True(await Task.FromResult(true).WithTimeout(System.TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public void EqualLineAttributesFindEachOtherInAHashSet()
+        {
+            var color = System.Windows.Media.Color.FromArgb(255, 0, 0, 0);
+            var set = new HashSet<LineAttribute> { new LineAttribute { Width = 3, Color = color } };
+
+            Assert.Contains(new LineAttribute { Width = 3, Color = color }, set);
+            Assert.False(set.Add(new LineAttribute { Width = 3, Color = color }));
+        }
+
+        [Fact]
         public async Task PointOfThePlaceFileComesBackWithItsAddressInItsCountrysFormat()
         {
             var service = UiThread.Default.Invoke(() => new RevGeoCoderService(ReverseGeoCoderMode.Offline));
