@@ -35,6 +35,25 @@ namespace Tests
             Assert.Equal(page, Resolve(link));
         }
 
+        /// <summary>A place link's href gets the app credentials only when it points at the places service.</summary>
+        [Fact]
+        public void PlaceLinkSignsOnlyAnHrefToThePlacesService()
+        {
+            UiThread.Default.Invoke(() =>
+            {
+                if (Application.Current == null) new Application();
+                Application.Current.Resources["PlacesServiceURL"] = "https://places.example/places/v1/";
+            });
+
+            var outside = Uri.UnescapeDataString(Resolve("places://v2.0/show/details/?title=Cafe&href=" + Uri.EscapeDataString("https://other.example/p?x=1")));
+            var service = Uri.UnescapeDataString(Resolve("places://v2.0/show/details/?title=Cafe&href=" + Uri.EscapeDataString("https://places.example/places/v1/places/p-1?x=1")));
+
+            Assert.Contains("placeHref=https://other.example/p?x=1", outside);
+            Assert.DoesNotContain("app_id", outside);
+            Assert.Contains("placeHref=https://places.example/places/v1/places/p-1?", service);
+            Assert.Contains("app_id=", service);
+        }
+
         /// <summary>Search over the place file: a match comes back as search results, no match as no results.</summary>
         [Fact]
         public async Task SearchFindsThePlaceByNameAndNoMatchFindsNothing()

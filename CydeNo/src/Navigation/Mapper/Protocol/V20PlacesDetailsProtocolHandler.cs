@@ -77,8 +77,8 @@ namespace CydeNo.Navigation.Mapper.Protocol
 
                 if (!string.IsNullOrEmpty(href))
                 {
-                    // The href is only used after the app credentials have been added to its
-                    // query. A non-absolute href makes the Uri constructor throw.
+                    // An href to the places service gets the app credentials added to its query;
+                    // any other href is kept as given. A non-absolute href makes the Uri constructor throw.
                     parameters.AddOrUpdate("placeHref", SignPlacesHref(href));
                 }
             }
@@ -96,6 +96,14 @@ namespace CydeNo.Navigation.Mapper.Protocol
         private string SignPlacesHref(string href)
         {
             var uri = new Uri(href, UriKind.Absolute);
+            Uri placesServer;
+            // The app credentials go only to the places service's own scheme, host and port.
+            if (!Uri.TryCreate(Application.Current.Resources.GetServer("PlacesServiceURL"), UriKind.Absolute, out placesServer)
+                || Uri.Compare(uri, placesServer, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) != 0)
+            {
+                return href;
+            }
+
             var parameters = uri.ParseQueryString();
             
             // Any credentials already in the href are overwritten. When the resource is missing,
