@@ -54,6 +54,25 @@ namespace Tests
             Assert.Contains("app_id=", service);
         }
 
+        /// <summary>The same for a version 1 places link's placeHref.</summary>
+        [Fact]
+        public void VersionOnePlaceLinkSignsOnlyAnHrefToThePlacesService()
+        {
+            UiThread.Default.Invoke(() =>
+            {
+                if (Application.Current == null) new Application();
+                Application.Current.Resources["PlacesServiceURL"] = "https://places.example/places/v1/";
+            });
+
+            var outside = Uri.UnescapeDataString(Resolve("places://v1.0/?placeHref=" + Uri.EscapeDataString("https://other.example/p?x=1")));
+            var service = Uri.UnescapeDataString(Resolve("places://v1.0/?placeHref=" + Uri.EscapeDataString("https://places.example/places/v1/places/p-1?x=1")));
+
+            Assert.Contains("placeHref=https://other.example/p?x=1", outside);
+            Assert.DoesNotContain("app_id", outside);
+            Assert.Contains("placeHref=https://places.example/places/v1/places/p-1?", service);
+            Assert.Contains("app_id=", service);
+        }
+
         /// <summary>Search over the place file: a match comes back as search results, no match as no results.</summary>
         [Fact]
         public async Task SearchFindsThePlaceByNameAndNoMatchFindsNothing()

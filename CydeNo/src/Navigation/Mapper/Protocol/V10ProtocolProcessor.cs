@@ -108,7 +108,7 @@ namespace CydeNo.Navigation.Mapper.Protocol
                         string placeHref = queryParams["placeHref"];
                         if (!string.IsNullOrEmpty(placeHref))
                         {
-                            // Add the app id and token to the following Uri
+                            // Add the app id and token to a Uri of the places service
                             queryParams.AddOrUpdate("placeHref", SignPlacesHref(placeHref));
                         }
                     }
@@ -167,6 +167,14 @@ namespace CydeNo.Navigation.Mapper.Protocol
         private string SignPlacesHref(string href)
         {
             var uri = new Uri(href, UriKind.Absolute);
+            Uri placesServer;
+            // The app credentials go only to the places service's own scheme, host and port.
+            if (!Uri.TryCreate(Application.Current.Resources.GetServer("PlacesServiceURL"), UriKind.Absolute, out placesServer)
+                || Uri.Compare(uri, placesServer, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) != 0)
+            {
+                return href;
+            }
+
             var queryParams = uri.ParseQueryString();
             queryParams.AddOrUpdate("app_id", Application.Current.Resources.GetResource("AppID", "0"));
             queryParams.AddOrUpdate("app_code", Application.Current.Resources.GetResource("AppToken", "0"));
