@@ -1018,9 +1018,9 @@ namespace CydeNo.Services.Analytics{
 					e.CustomParameters.AddOrUpdate(HACLogParameters.Context,searchResult);
 					// A directions command adds the place to the stack only from a list context,
 					// or from a map context that marks the place as the destination.
-					if (((ctx==ActionContext.list.ToString())||(ctx==ActionContext.map.ToString()
-						&&e.CustomParameters.TryGetValue(HACObjectKeys.IsDirectionsDestination,out searchResult)))
-						&&((searchResult is bool)&&((bool)searchResult))){
+					if ((ctx==ActionContext.list.ToString())||(ctx==ActionContext.map.ToString()
+						&&e.CustomParameters.TryGetValue(HACObjectKeys.IsDirectionsDestination,out searchResult)
+						&&((searchResult is bool)&&((bool)searchResult)))){
 						AddPlaceToStack(e.CustomParameters);
 						}
 					}
