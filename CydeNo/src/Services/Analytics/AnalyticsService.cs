@@ -1334,7 +1334,8 @@ namespace CydeNo.Services.Analytics{
 						// read there. That is why logging repeats inside the lambda. The outer
 						// check sees a null requestInfo for this case.
 						Deployment.Current.Dispatcher.BeginInvoke(() => {
-							placeRequest.RequestQuery=GetLastRequestIdInBackstack(place)??placeRequest.RequestQuery;
+							string backstackRequestId=GetLastRequestIdInBackstack(place);
+							placeRequest.RequestQuery=string.IsNullOrEmpty(backstackRequestId)?placeRequest.RequestQuery:backstackRequestId;
 							activity=HACActivity.PDCAccessed;
 							// A place without an id is an "Address" online, but offline it is a
 							// "Region" or "Place" depending on the bounding box.
