@@ -1018,9 +1018,9 @@ namespace CydeNo.Services.Analytics{
 					e.CustomParameters.AddOrUpdate(HACLogParameters.Context,searchResult);
 					// A directions command adds the place to the stack only from a list context,
 					// or from a map context that marks the place as the destination.
-					if (((ctx==ActionContext.list.ToString())||(ctx==ActionContext.map.ToString()
-						&&e.CustomParameters.TryGetValue(HACObjectKeys.IsDirectionsDestination,out searchResult)))
-						&&((searchResult is bool)&&((bool)searchResult))){
+					if ((ctx==ActionContext.list.ToString())||(ctx==ActionContext.map.ToString()
+						&&e.CustomParameters.TryGetValue(HACObjectKeys.IsDirectionsDestination,out searchResult)
+						&&((searchResult is bool)&&((bool)searchResult)))){
 						AddPlaceToStack(e.CustomParameters);
 						}
 					}
@@ -1334,7 +1334,8 @@ namespace CydeNo.Services.Analytics{
 						// read there. That is why logging repeats inside the lambda. The outer
 						// check sees a null requestInfo for this case.
 						Deployment.Current.Dispatcher.BeginInvoke(() => {
-							placeRequest.RequestQuery=GetLastRequestIdInBackstack(place)??placeRequest.RequestQuery;
+							string backstackRequestId=GetLastRequestIdInBackstack(place);
+							placeRequest.RequestQuery=string.IsNullOrEmpty(backstackRequestId)?placeRequest.RequestQuery:backstackRequestId;
 							activity=HACActivity.PDCAccessed;
 							// A place without an id is an "Address" online, but offline it is a
 							// "Region" or "Place" depending on the bounding box.
