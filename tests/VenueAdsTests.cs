@@ -49,6 +49,26 @@ namespace Tests
             Assert.Contains(Regex.Split(output, "(?=page: )"), show => show.StartsWith("page: CydeNo.UIProcess.VenuePage") && show.Contains("text: Hall Cafe"));
         }
 
+        /// <summary>A search's teaser shown with the place's bubble open: a tap on the map closes the bubble, the next tap the teaser.</summary>
+        [Fact]
+        public void MapTapAfterTheBubbleClosesDismissesTheTeaser()
+        {
+            var output = ServersTests.Run("CydeNo.App", new[]
+            {
+                "until DisagreeButton 30000", "tap DisagreeButton", "until App bar search 30000", "wait 1000", "tap App bar search",
+                "until SearchInputTextBox 30000", "type SearchInputTextBox gate", "key SearchInputTextBox Enter", "until AdActionPanel", "wait 1000", "show",
+                "touch MapContainer Down 100,600", "touch MapContainer Up 100,600", "wait 1000", "show",
+                "touch MapContainer Down 100,600", "touch MapContainer Up 100,600", "wait 1000", "show"
+            });
+
+            var shows = Regex.Split(output, "(?=page: )");
+            Assert.Contains("text: Brandenburg Gate (frame)", shows[1]);
+            Assert.Contains("text: An offer for gate nearby (frame)", shows[1]);
+            Assert.DoesNotContain("text: Brandenburg Gate (frame)", shows[2]);
+            Assert.Contains("text: An offer for gate nearby (frame)", shows[2]);
+            Assert.DoesNotContain("text: An offer for gate nearby (frame)", shows[3]);
+        }
+
         /// <summary>M 29: a search that moves the map shows the teaser the ad server makes for it; its action gives directions to it.</summary>
         [Fact]
         public void SearchShowsATeaserWhoseActionGivesDirections()

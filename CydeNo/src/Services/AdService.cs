@@ -801,13 +801,13 @@ namespace CydeNo.Services
 
         private void OnInfoBubbleOpenStateChanging(InfoBubbleStatusEventArgs args)
         {
-            if (args.Action == InfoBubbleStatusEventArgs.Status.Opened)
-            {
-                this.AttachMapTapEvent();
-            }
-            else if (args.Action == InfoBubbleStatusEventArgs.Status.Closed)
+            if (args.Action == InfoBubbleStatusEventArgs.Status.Opening)
             {
                 this.DetachMapTapEvent();
+            }
+            else if (args.Action == InfoBubbleStatusEventArgs.Status.Closing)
+            {
+                this.AttachMapTapEvent();
             }
         }
 
