@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Device.Location;
 using System.Net;
 using System.Threading.Tasks;
@@ -33,6 +34,20 @@ namespace Tests
         public void ProtocolLinksOpenTheirPages(string link, string page)
         {
             Assert.Equal(page, Resolve(link));
+        }
+
+        /// <summary>A category with an id and a title and one with the same title only are equal, also in hashed lookups: a set holds them once, and results of those categories compare equal.</summary>
+        [Fact]
+        public void CategoriesThatAreEqualAreFoundInHashedLookups()
+        {
+            var full = new Category { Id = "sights-museums", Title = "Sights & Museums" };
+            var titleOnly = new Category { Title = "Sights & Museums" };
+            var gate = new GeoCoordinate(52.516275, 13.377704);
+
+            Assert.True(full.Equals(titleOnly));
+            Assert.Contains(titleOnly, new HashSet<Category> { full });
+            Assert.Equal(new SearchResult { Title = "Brandenburg Gate", Location = gate, Categories = new[] { full } },
+                new SearchResult { Title = "Brandenburg Gate", Location = gate, Categories = new[] { titleOnly } });
         }
 
         /// <summary>Search over the place file: a match comes back as search results, no match as no results.</summary>

@@ -68,28 +68,10 @@ namespace CydeNo.Services.Entities.Place
         /// <returns>Hash code of the category</returns>
         public override int GetHashCode()
         {
-            // Hashes the first non-empty field on this instance, in the same order that Equals
-            // checks them. A category with none set hashes to 0.
-            if (!string.IsNullOrEmpty(Id))
-            {
-                return Id.GetHashCode();
-            }
-            else if (!string.IsNullOrEmpty(Title))
-            {
-                return Title.GetHashCode();
-            }
-            else if (!string.IsNullOrEmpty(Href))
-            {
-                return Href.GetHashCode();
-            }
-            else if (!string.IsNullOrEmpty(SerializedCategory))
-            {
-                return SerializedCategory.GetHashCode();
-            }
-            else
-            {
-                return 0;
-            }
+            // Equals matches on whichever field both sides have set, so two equal categories may
+            // share no field at all (one with Id and Title, one with the same Title only). Only a
+            // hash that is the same for every category agrees with it.
+            return 0;
         }
 
         /// <summary>
