@@ -526,7 +526,7 @@ namespace CydeNo.UIComponents.Helper
             // callback thread.
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
-                ErrorHelper.ShowErrorMessage(new CommunicationFailure(e.FailReason, e.StatusCode,suppressMessage));
+                ErrorHelper.ShowErrorMessage(e == null ? new CommunicationFailure(CommunicationFailReason.Unknown, suppressMessage) : new CommunicationFailure(e.FailReason, e.StatusCode,suppressMessage));
             });
         }
 
