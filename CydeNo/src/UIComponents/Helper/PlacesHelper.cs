@@ -788,10 +788,10 @@ namespace CydeNo.UIComponents.Helper
                 }
             }
 
-            // As a last resort, bubble data is built from the result itself and compared back
-            // against it.
+            // As a last resort, bubble data is built from the result and compared with the open
+            // bubble.
             data = result.GetPlaceInfoBubbleData() as PlaceInfoBubbleData;
-            return data != null && result.Equals(data.SearchResult);
+            return data != null && data.Equals(marker);
         }
 
         /// <summary>
