@@ -180,6 +180,7 @@ namespace CydeNo.Services
                     using (var imageStream = new MemoryStream())
                     {
                         imageStream.Write(icon.Data, 0, icon.Data.Length);
+                        imageStream.Position = 0;
                         BitmapImage image = new BitmapImage();
                         image.SetSource(imageStream);
                         return image;
@@ -206,6 +207,7 @@ namespace CydeNo.Services
                     using (var imageStream = new MemoryStream())
                     {
                         imageStream.Write(icon.Data, 0, icon.Data.Length);
+                        imageStream.Position = 0;
                         BitmapImage batmap = new BitmapImage();
                         batmap.SetSource(imageStream);
                         var writeableBatmap = new WriteableBitmap(batmap);
