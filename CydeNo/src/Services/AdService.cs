@@ -180,6 +180,7 @@ namespace CydeNo.Services
                     using (var imageStream = new MemoryStream())
                     {
                         imageStream.Write(icon.Data, 0, icon.Data.Length);
+                        imageStream.Position = 0;
                         BitmapImage image = new BitmapImage();
                         image.SetSource(imageStream);
                         return image;
@@ -206,6 +207,7 @@ namespace CydeNo.Services
                     using (var imageStream = new MemoryStream())
                     {
                         imageStream.Write(icon.Data, 0, icon.Data.Length);
+                        imageStream.Position = 0;
                         BitmapImage batmap = new BitmapImage();
                         batmap.SetSource(imageStream);
                         var writeableBatmap = new WriteableBitmap(batmap);
@@ -801,13 +803,13 @@ namespace CydeNo.Services
 
         private void OnInfoBubbleOpenStateChanging(InfoBubbleStatusEventArgs args)
         {
-            if (args.Action == InfoBubbleStatusEventArgs.Status.Opened)
-            {
-                this.AttachMapTapEvent();
-            }
-            else if (args.Action == InfoBubbleStatusEventArgs.Status.Closed)
+            if (args.Action == InfoBubbleStatusEventArgs.Status.Opening)
             {
                 this.DetachMapTapEvent();
+            }
+            else if (args.Action == InfoBubbleStatusEventArgs.Status.Closing)
+            {
+                this.AttachMapTapEvent();
             }
         }
 
