@@ -108,6 +108,27 @@ namespace Tests
             Assert.Contains("text: Gate", output);
         }
 
+        /// <summary>M 22: signed out, a place's collections opened again from its page and saved unchanged keep it listed in its collection.</summary>
+        [Fact]
+        public void SignedOutAPlaceSavedAgainUnchangedStaysInItsCollection()
+        {
+            var output = ServersTests.Run("CydeNo.App", new[]
+            {
+                "until DisagreeButton", "tap DisagreeButton", "until Menu button collections", "tap Menu button collections", "until CollectionsPage",
+                "until Menu item add", "tap Menu item add", "until EditBox", "type EditBox Museums", "tap Menu item save", "until CollectionsPage",
+                "until Museums", "back", "until Menu button collections",
+                MapsAppJobsTests.Link("places://v2.0/show/details/?latlon=52.516275,13.377704&title=Brandenburg%20Gate"),
+                "until Menu item addfav", "tap Menu item addfav", "until Signin cancel", "tap Signin cancel", "until EditBox", "tap Menu item done",
+                "until CollectionsListPage", "until Museums", "tap Museums", "tap Menu item save", "until Menu item remfav", "wait 1000",
+                "tap CollectionsButton", "until CollectionsListPage", "until Museums", "wait 1000", "tap Menu item save", "until Menu item remfav",
+                "wait 1000", "back", "until Menu button collections", "tap Menu button collections", "until Museums", "tap Museums",
+                "until Brandenburg Gate 5000", "show"
+            });
+
+            Assert.Contains("page: CydeNo.UIProcess.CollectionsPage", output);
+            Assert.Contains("text: Brandenburg Gate", output);
+        }
+
         /// <summary>M 22: signed out, two places saved into a collection are listed in it, also after a restart.</summary>
         [Fact]
         public void SignedOutPlacesSavedIntoACollectionAreListedInItAfterARestart()

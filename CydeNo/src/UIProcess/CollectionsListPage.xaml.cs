@@ -233,11 +233,12 @@ namespace CydeNo.UIProcess
             }
             else
             {
-                this.UpdateCollections();
                 // The initial selection is the set of collections the place already belongs to,
-                // which SavePlaceToSelectedCollections later diffs against.
+                // which SavePlaceToSelectedCollections later diffs against. It is handed to the
+                // reload, which sets it again once the list is loaded.
                 selected = ScbeService.Current.GetAllCollectionsForFavorite(collectionsListNavigationMessage.Result);
                 this.SelectedCollections = selected;
+                this.UpdateCollections(selected);
             }
         }
 
