@@ -211,6 +211,15 @@ namespace Tests
         }
 
         [Fact]
+        public void PlacesRequestsGoOnlineWhileTheDeviceIsOnline()
+        {
+            var service = Service();
+
+            Assert.Equal(CydeNo.OneWorld.NetworkConnectivityService.NetworkMode.Online, CydeNo.OneWorld.NetworkConnectivityService.Current.CurrentNetworkMode);
+            Assert.Equal(ManagedConnectivityMode.Online, service.PlacesApi.DefaultRequestParameters.ConnectivityMode);
+        }
+
+        [Fact]
         public void ExploreAnswersCategoriesWhoseNearbyPlacesAreOfThatCategory()
         {
             var service = Service();

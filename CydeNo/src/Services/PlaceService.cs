@@ -1953,7 +1953,7 @@ namespace CydeNo.Services
 		/// <returns>The correct search connectivity mode to use for Places Requests</returns>
 		private ManagedConnectivityMode GetSearchConnectivityMode() 
 		{
-			return NetworkConnectivityService.Current.CurrentNetworkMode == NetworkConnectivityService.NetworkMode.Online ? ManagedConnectivityMode.CacheOnly : ManagedConnectivityMode.Offline;
+			return NetworkConnectivityService.Current.CurrentNetworkMode == NetworkConnectivityService.NetworkMode.Online ? ManagedConnectivityMode.Online : ManagedConnectivityMode.Offline;
 		}
 		#endregion Request Management
 
