@@ -362,17 +362,9 @@ namespace CydeNo.UIComponents.Routes
 			var service = sender as RevGeoCoderService;
 			if (service != null)
 			{
-				// The handler is detached only on success. On error the same lookup is repeated
-				// with the handler still attached.
-				if (e.Error == null)
-				{
-					// OK
-					service.LookupResultReady -= this.OnRevGeoLookupResultReady;
-				}
-				else
-				{
-					service.GetReverseLookup(e.StartLocation);
-				}
+				// The handler is detached once the lookup ends, on success or on error; a failed
+				// lookup is not repeated.
+				service.LookupResultReady -= this.OnRevGeoLookupResultReady;
 			}
 
 			// The address is written into the shared SearchResult object. A flag without a
