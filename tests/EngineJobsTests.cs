@@ -245,6 +245,51 @@ namespace Tests
         }
 
         [Fact]
+        public void PreviousManeuverThatChangesLineHasTheChangeText()
+        {
+            var first = new TransitStep { RouteName = "S1" };
+            var change = new TransitStep { RouteName = "U2" };
+            var walk = new TransitStep { ActionId = ActionId.ACTION_JUNCTION, RouteName = string.Empty };
+            var route = (ManagedRoute)Activator.CreateInstance(typeof(ManagedRoute), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { new TransitRoute { Maneuvers = new List<IManeuver> { first, change, walk } } }, null);
+            var maneuvers = route.Maneuvers.ToList();
+
+            var text = new CydeNo.UIProcess.Converters.ManeuverStationTextConverter().Convert(new UIManeuver { Route = route, PreviousManeuver = maneuvers[1], CurrentManeuver = maneuvers[2] }, typeof(string), "previous-action", null);
+
+            Assert.Equal(CydeNo.i18n.LocalizedResourceStrings.DIRECTIONS_MANEUVER_PT_CHANGE, text);
+        }
+
+        /// <summary>A transit step of a route by itself (ActionId 17 is the app's transit action).</summary>
+        private sealed class TransitStep : IManeuver
+        {
+            public ActionId ActionId { get; set; } = (ActionId)ManagedActionId.Transit;
+            public IconId IconId { get { return default(IconId); } }
+            public TurnId TurnId { get { return default(TurnId); } }
+            public TrafficDir TrafficDir { get { return default(TrafficDir); } }
+            public IGeoCoordinates GeoCoordinates { get { return null; } }
+            public string RoadName { get { return RouteName; } }
+            public string RouteName { get; set; }
+            public string NextRoadName { get { return null; } }
+            public string NextRouteName { get { return null; } }
+            public ISignpost Signpost { get { return null; } }
+            public uint DistanceFromStart { get { return 0; } }
+            public uint DistanceFromPreviousManeuver { get { return 0; } }
+            public int Angle { get { return 0; } }
+            public int StartAngle { get { return 0; } }
+            public int EndAngle { get { return 0; } }
+            public IList<IRouteElement> RouteElements { get { return new List<IRouteElement>(); } }
+        }
+
+        private sealed class TransitRoute : IRoute
+        {
+            public IList<IManeuver> Maneuvers { get; set; }
+            public IList<IRouteElement> RouteElements { get { return new List<IRouteElement>(); } }
+            public uint Duration { get { return 0; } }
+            public uint Length { get { return 0; } }
+            public IList<IGeoCoordinates> Geometry { get { return new List<IGeoCoordinates>(); } }
+            public IGeoRect BoundingBox { get { return null; } }
+        }
+
+        [Fact]
         public async Task EveryManeuverOfACarRouteHasItsText()
         {
             var plan = new ManagedRoutePlan();

@@ -38,10 +38,10 @@ namespace CydeNo.UIProcess.Converters
                     original_value_only = options.Contains("original");
 
                     // Shifting to the previous or next maneuver builds a new wrapper so the
-                    // shifted step still has a neighbour for the transit checks; the neighbour on
-                    // the far side is left unset.
+                    // shifted step still has its previous neighbour for the transit checks; for the
+                    // previous maneuver that is the one before it in the route, if known.
                     if (options.Contains("previous"))
-                        maneuver = new UIManeuver { CurrentManeuver = maneuver.PreviousManeuver, NextManeuver = maneuver.CurrentManeuver };
+                        maneuver = new UIManeuver { CurrentManeuver = maneuver.PreviousManeuver, NextManeuver = maneuver.CurrentManeuver, PreviousManeuver = maneuver.Route == null || maneuver.PreviousManeuver == null ? null : maneuver.Route.Maneuvers.ElementAtOrDefault(maneuver.Route.GetManeuverIndex(maneuver.PreviousManeuver) - 1) };
                     else if (options.Contains("next"))
                         maneuver = new UIManeuver { CurrentManeuver = maneuver.NextManeuver, PreviousManeuver = maneuver.CurrentManeuver };
                 }
