@@ -233,14 +233,15 @@ namespace Tests
         }
 
         [Fact]
-        public void EndFlagAtAPointWithNoAddressLooksItUpOnce()
+        public void EndFlagAtAPointWithNoAddressStopsLookingItUp()
         {
+            Service();
             var before = new ReverseGeocodeRequest(SearchType.Offline, new GeoCoordinates(0.0, -30.0)).Id;
 
             UiThread.Default.Invoke(() => new RouteFlagData(null) { Location = new GeoCoordinate(0.0, -30.0), Type = RouteFlagData.FlagType.End });
             Thread.Sleep(2000);
 
-            // The flag's lookup and the few of other tests running meanwhile, not a lookup repeated without end.
+            // The flag's lookup, its one repeat and the few of other tests running meanwhile, not a lookup repeated without end.
             Assert.InRange(new ReverseGeocodeRequest(SearchType.Offline, new GeoCoordinates(0.0, -30.0)).Id - before, 2u, 1000u);
         }
 

@@ -90,6 +90,11 @@ namespace CydeNo.UIComponents.Routes
 		private HereSearchResult result;
 
 		/// <summary>
+		/// Tells whether a failed address lookup has been repeated.
+		/// </summary>
+		private bool revGeoLookupRepeated;
+
+		/// <summary>
 		/// Initializes a new instance of the <see cref="RouteFlagData"/> class.
 		/// </summary>
 		/// <param name="settings">Map settings.</param>
@@ -362,9 +367,18 @@ namespace CydeNo.UIComponents.Routes
 			var service = sender as RevGeoCoderService;
 			if (service != null)
 			{
-				// The handler is detached once the lookup ends, on success or on error; a failed
-				// lookup is not repeated.
-				service.LookupResultReady -= this.OnRevGeoLookupResultReady;
+				// The handler is detached on success or once a failed lookup has been repeated;
+				// a failed lookup is repeated once.
+				if (e.Error == null || this.revGeoLookupRepeated)
+				{
+					// OK
+					service.LookupResultReady -= this.OnRevGeoLookupResultReady;
+				}
+				else
+				{
+					this.revGeoLookupRepeated = true;
+					service.GetReverseLookup(e.StartLocation);
+				}
 			}
 
 			// The address is written into the shared SearchResult object. A flag without a
