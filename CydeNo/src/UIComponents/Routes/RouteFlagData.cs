@@ -90,6 +90,11 @@ namespace CydeNo.UIComponents.Routes
 		private HereSearchResult result;
 
 		/// <summary>
+		/// Tells whether a failed address lookup has been repeated.
+		/// </summary>
+		private bool revGeoLookupRepeated;
+
+		/// <summary>
 		/// Initializes a new instance of the <see cref="RouteFlagData"/> class.
 		/// </summary>
 		/// <param name="settings">Map settings.</param>
@@ -362,15 +367,16 @@ namespace CydeNo.UIComponents.Routes
 			var service = sender as RevGeoCoderService;
 			if (service != null)
 			{
-				// The handler is detached only on success. On error the same lookup is repeated
-				// with the handler still attached.
-				if (e.Error == null)
+				// The handler is detached on success or once a failed lookup has been repeated;
+				// a failed lookup is repeated once.
+				if (e.Error == null || this.revGeoLookupRepeated)
 				{
 					// OK
 					service.LookupResultReady -= this.OnRevGeoLookupResultReady;
 				}
 				else
 				{
+					this.revGeoLookupRepeated = true;
 					service.GetReverseLookup(e.StartLocation);
 				}
 			}
