@@ -35,6 +35,20 @@ namespace Tests
             Assert.Contains("text: Daylight: False", output);
         }
 
+        /// <summary>Non-numeric text in a coordinate field leaves the daylight info page working.</summary>
+        [Fact]
+        public void DaylightInfoKeepsWorkingAfterNonNumericText()
+        {
+            var output = ServersTests.Run(null, ServersTests.Concat(ServersTests.SkipFirstUse, new[]
+            {
+                "nav /Pages/Debug/DebugMenuPage.xaml", "until DebugMenuPage", "tap Daylight info", "until DaylightInfoPage",
+                "type Latitude abc", "tap Recalculate", "type Latitude 89", "tap Recalculate", "until Daylight: False 30000", "show"
+            }));
+
+            Assert.DoesNotContain("FormatException", output);
+            Assert.Contains("text: Daylight: False", output);
+        }
+
         /// <summary>D 63: during guidance started without a reroute the debug menu dumps the guided route.</summary>
         [Fact]
         public void RouteDataIsDumpedDuringGuidance()

@@ -55,12 +55,16 @@ namespace Drive.Pages.Debug
         }
 
         /// <summary>
-        /// double.Parse throws FormatException on non-numeric text, and nothing here catches it.
+        /// Non-numeric text in either field leaves the shown answer as it was.
         /// </summary>
         private void UpdateDaylightInfo()
         {
-            double latitude = double.Parse(this.Latitude.Text);
-            double longitude = double.Parse(this.Longitude.Text);
+            double latitude;
+            double longitude;
+            if (!double.TryParse(this.Latitude.Text, out latitude) || !double.TryParse(this.Longitude.Text, out longitude))
+            {
+                return;
+            }
             this.DaylightInfoText.Text = "Daylight: " + DaylightInfoService.HasDaylight(DateTime.UtcNow, new GeoCoordinate(latitude, longitude));
         }
     }
