@@ -105,6 +105,27 @@ namespace Tests
                     yield return t;
         }
 
+        private sealed class LineRoute : Nokia.CALTATO.IRoute
+        {
+            public IList<Nokia.CALTATO.IManeuver> Maneuvers => new List<Nokia.CALTATO.IManeuver>();
+            public IList<Nokia.CALTATO.IRouteElement> RouteElements => new List<Nokia.CALTATO.IRouteElement>();
+            public uint Duration => 0;
+            public uint Length => 0;
+            public IList<Nokia.CALTATO.IGeoCoordinates> Geometry { get; set; }
+            public Nokia.CALTATO.IGeoRect BoundingBox => null;
+        }
+
+        [Fact]
+        public void TrafficAreasAlongARouteCoverARadiusUnderAKilometre()
+        {
+            var route = new LineRoute { Geometry = new List<Nokia.CALTATO.IGeoCoordinates> { new Nokia.CALTATO.GeoCoordinates(52.52, 13.40), new Nokia.CALTATO.GeoCoordinates(52.53, 13.40) } };
+
+            var areas = TrafficHelper.RouteToVicinity(route, new GeoCoordinate(52.52, 13.40), 500, 50000);
+
+            Assert.NotEmpty(areas);
+            Assert.All(areas, area => Assert.Equal(1u, area.Radius));
+        }
+
         [Fact]
         public void FeatureSwitchesComeFromThePackageFile()
         {

@@ -162,8 +162,9 @@ namespace Drive.Utils
                     distanceCovered += nextDistance;
                 }
 
-                // This is integer division: a radius under 1000 gives 0, and 1500 gives 1.
-                Vicinity vicinity = new Vicinity(routeGeo[index], radius / 1000);
+                // The vicinity takes whole kilometres, rounded up so it covers the radius: 500 gives
+                // 1, and 1500 gives 2.
+                Vicinity vicinity = new Vicinity(routeGeo[index], (uint)Math.Ceiling(radius / 1000.0));
                 vicinityList.Add(vicinity);
             }
 
