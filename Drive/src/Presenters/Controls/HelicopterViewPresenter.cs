@@ -24,8 +24,8 @@ namespace Drive.Presenters.Controls
         {
             this.mapPresenter = mapPresenter;
 
-            // The centre and zero pitch keep the view flat over the same spot while only the zoom
-            // changes.
+            // The zero is the heading, so the view turns north-up over the same spot; the pitch
+            // derived for this zoom level is flat.
             mapPresenter.MoveTo(mapPresenter.Center, HELICOPTER_VIEW_ZOOM_LEVEL, 0, Animation.lerp);
 
             mapPresenter.SetTrafficHelicopterView(true, trafficState);
