@@ -36,6 +36,8 @@ namespace Tests
         [Fact]
         public async Task WaitWithATimeoutEndsWithATimeoutWhenTheTaskRunsLonger()
         {
+            // the helpers' class reads the app's resources when first used, as in the program
+            UiThread.Default.Invoke(() => { if (Application.Current == null) new Application(); });
             var waiting = new TaskCompletionSource<bool>().Task.WithTimeout(System.TimeSpan.FromMilliseconds(100));
 
             Assert.Same(waiting, await Task.WhenAny(waiting, Task.Delay(10000)));
