@@ -14,8 +14,9 @@ namespace Tests
         [Fact]
         public void SecondAppsCrashReportReachesTheServerWithItsNextStart()
         {
+            // the analytics queue keeps a crash only once it has loaded its stored copy, and its saves run in the background
             var folder = Path.Combine(Path.GetTempPath(), "crash-" + Guid.NewGuid().ToString("N"));
-            ServersTests.Run("CydeNo.App", new[] { "until DisagreeButton 30000", "tap DisagreeButton", "wait 1000", "nav /NoSuchPage.xaml", "wait 500", "nav /Pages/Missing.xaml", "wait 500" }, folder: folder);
+            ServersTests.Run("CydeNo.App", new[] { "until DisagreeButton 30000", "tap DisagreeButton", "wait 5000", "nav /NoSuchPage.xaml", "wait 500", "nav /Pages/Missing.xaml", "wait 3000" }, folder: folder);
 
             var output = ServersTests.Run("CydeNo.App", new[] { "wait 31000" }, folder: folder);
 
