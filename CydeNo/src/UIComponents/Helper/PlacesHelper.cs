@@ -113,9 +113,8 @@ namespace CydeNo.UIComponents.Helper
                     // Writes the result back at its original index, so the caller's list keeps its
                     // order regardless of the order in which the lookups finish.
                     results[index] = retResult;
-                    // The batch action runs only after every result has reported back. A result
-                    // whose reply did not match never reports, so this count would not be reached
-                    // for that batch.
+                    // The batch action runs only after every result has reported back, which
+                    // every result does, updated or not.
                     if (++retCount == results.Count)
                     {
                         if (action != null)
@@ -145,12 +144,17 @@ namespace CydeNo.UIComponents.Helper
         /// Update Favorite Information to the search result.
         /// </summary>
         /// <param name="result">Source Result for which want to update Favorite Information.</param>
-        /// <param name="action">Action should be performed when result gets updated.</param>
+        /// <param name="action">Action should be performed when result has been checked, updated or not.</param>
         public static async void UpdateFavoriteInfoToResult(SearchResult result, Action<SearchResult, int> action = null, int index = -1)
         {
-            // With no favourites service the per-result action is never invoked.
+            // With no favourites service the result is reported unchanged.
             if (ScbeService.Current == null)
             {
+                if (action != null)
+                {
+                    action(result, index);
+                }
+
                 return;
             }
 
@@ -165,7 +169,7 @@ namespace CydeNo.UIComponents.Helper
                 {
                     var scbeResultData = scbeResult.Data as SearchResult;
                     // The reply must describe the same place that was sent. On a mismatch the
-                    // result is neither updated nor reported.
+                    // result is not updated, but is still reported unchanged.
                     retresultMismatch = scbeResultData == null || !scbeResultData.Equals(result);
 
                     if (!retresultMismatch)
@@ -179,12 +183,9 @@ namespace CydeNo.UIComponents.Helper
                 }
             }
 
-            if (!retresultMismatch)
+            if (action != null)
             {
-                if (action != null)
-                {
-                    action(result, index);
-                }
+                action(result, index);
             }
         }
 
