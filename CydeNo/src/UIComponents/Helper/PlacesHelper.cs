@@ -863,6 +863,7 @@ namespace CydeNo.UIComponents.Helper
             lastUpdatePos = currentLocation;
             
                 var bw = new BackgroundWorker();
+                SearchResult[] results = null;
                 // The cache can be cleared between scheduling and running, so it is checked again
                 // on the worker thread.
                 bw.DoWork += (s, a) =>
@@ -872,15 +873,21 @@ namespace CydeNo.UIComponents.Helper
                         return;
                     }
                     
-                    var results = PlaceService.SearchCache.Result;
+                    results = PlaceService.SearchCache.Result;
                     foreach (var result in results)
                     {
                         UpdateDistanceThroughBinding(result, currentLocation);
                     }
-
-                    // Re-setting the same query and results pushes the refreshed distances to
-                    // whatever observes the cache.
-                    PlaceService.SearchCache.SetSearch(PlaceService.SearchCache.Query, results);
+                };
+                // Back on the UI thread, where the location events arrive, re-setting the same query
+                // and results pushes the refreshed distances to whatever observes the cache. A search
+                // that replaced the results meanwhile is left as it is.
+                bw.RunWorkerCompleted += (s, a) =>
+                {
+                    if (results != null && results == PlaceService.SearchCache.Result)
+                    {
+                        PlaceService.SearchCache.SetSearch(PlaceService.SearchCache.Query, results);
+                    }
                 };
                 bw.RunWorkerAsync();
 
