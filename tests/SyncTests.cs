@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using EvvoLor;
+using EvvoLor.Async;
 using EvvoLor.DataContext;
 using EvvoLor.DataModel;
 using Newtonsoft.Json.Linq;
@@ -114,6 +115,21 @@ namespace Tests
                 Assert.True(refused.Status == ScbeResponseStatus.Failure && refused.HttpStatusCode == 401);
                 Assert.Equal("TOKEN_EXPIRED", refused.ServerErrorCode);
             }
+        }
+
+        [Fact]
+        public async Task AsyncCall_FailsWhenTheClientMethodThrows_AndTheNextCallStillRuns()
+        {
+            var client = new ScbeClient { UserId = "user-1" };
+            client.Register(Place("Home"), r => { }, OperationScope.LocalScope);
+
+            // The list overload throws on a null entry instead of dispatching an error.
+            var failing = client.RegisterAsync(new List<FavoritePlace> { null });
+
+            Assert.Same(failing, await Task.WhenAny(failing, Task.Delay(TimeSpan.FromSeconds(5))));
+            await Assert.ThrowsAsync<NullReferenceException>(() => failing);
+            var listed = await client.RetrieveAllAsync<FavoritePlace>();
+            Assert.Equal("Home", Assert.Single(listed.Data).name);
         }
 
         private static async Task<ScbeSynchronizeResponse<FavoritePlace>> Synchronize(ScbeClient client)

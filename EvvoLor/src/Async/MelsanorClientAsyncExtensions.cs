@@ -13,7 +13,8 @@ namespace EvvoLor.Async
     {
         /// <summary>
         /// Turns a callback-style call into a Task. The action receives a completion delegate and
-        /// must call it exactly once with the result, or the returned task never completes.
+        /// must call it exactly once with the result, or the returned task never completes. If the
+        /// action throws, the returned task fails with that exception.
         /// </summary>
         private static async Task<T> RunSequentialOperationAsync<T>(Action<Action<T>> action)
         {
@@ -21,14 +22,26 @@ namespace EvvoLor.Async
                 await ScbeClient.asyncTask.ConfigureAwait(continueOnCapturedContext: false);
             var tcs = new TaskCompletionSource<T>();
             // The stored task is the Task.Run task, so a later caller waits until the client
-            // method has returned and the action has finished.
-            ScbeClient.asyncTask = Task.Run(() => action(response =>
+            // method has returned and the action has finished. An exception from the action is
+            // caught within the stored task, so that task never faults and later calls do not see it.
+            ScbeClient.asyncTask = Task.Run(() =>
             {
-                // Cleared before SetResult, so code resumed by the result that starts the next
-                // operation finds no pending task to wait on.
-                ScbeClient.asyncTask = null;
-                tcs.SetResult(response);
-            }));
+                try
+                {
+                    action(response =>
+                    {
+                        // Cleared before SetResult, so code resumed by the result that starts the next
+                        // operation finds no pending task to wait on.
+                        ScbeClient.asyncTask = null;
+                        tcs.SetResult(response);
+                    });
+                }
+                catch (Exception e)
+                {
+                    ScbeClient.asyncTask = null;
+                    tcs.TrySetException(e);
+                }
+            });
             await tcs.Task.ConfigureAwait(false);
             // The task has already completed at this point, so reading Result does not block.
             return tcs.Task.Result;
