@@ -148,6 +148,35 @@ namespace Tests
                 Assert.Equal(new[] { "StartSession", "Tap", "AppClosed", "StartSession" }, ReceivedNames());
             }
         }
+
+        [Fact]
+        public async Task PlaceSharedAfterReactivationIsThePlaceShown()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N"));
+            ServersTests.Run("CydeNo.App", new[]
+            {
+                "until DisagreeButton 30000", "tap DisagreeButton", "wait 1000",
+                "nav /PlaceDetails?placeId=0", "until Brandenburg Gate 30000", "nav /PlaceDetails?placeId=2", "until Alexanderplatz Cafe 30000",
+                "deactivate", "activate tombstoned", "until Alexanderplatz Cafe 30000", "tap Menu item share", "until SharePage", "deactivate"
+            }, folder: folder);
+
+            // The maps app's saved queue goes to the server here, with the events' properties.
+            var platform = SetUp();
+            Environment.SetEnvironmentVariable("PHONE_ISOLATED_STORAGE", Path.Combine(folder, "IsolatedStorage"));
+            using (var backend = new LoopbackAnalytics())
+            using (var session = new SessionClient(new Config { Host = backend.Host }, platform, new NoLocation(), "test-write-key"))
+            {
+                await session.TrackInCurrentContextAsync(Event(EventType.StartSession));
+                await session.FlushAsync().WaitAsync(TimeSpan.FromSeconds(20));
+            }
+            List<string> shared;
+            lock (AnalyticsServer.Events)
+                shared = AnalyticsServer.Events.Where(e => e.GetProperty("event").GetString() == "SharePlace")
+                    .Select(e => e.GetProperty("properties").GetProperty("PlaceId").GetString()).ToList();
+
+            Assert.NotEmpty(shared);
+            Assert.All(shared, id => Assert.Equal("2", id));
+        }
     }
 
     /// <summary>

@@ -687,14 +687,14 @@ namespace CydeNo.Services.Analytics{
 
 			CurrentPageName=data.CurrentPageName;
 			startupTime=data.StartupTime;
-			// new Stack(array) pushes items in array order, while ToArray returned them top-first.
-			// The restored stack is therefore in reverse order.
+			// ToArray returned the stacks top-first and new Stack(items) pushes in order, so the saved
+			// arrays are pushed reversed to bring back the same top.
 			placeRequestStack=(data.PlaceRequests==null)
 				?new Stack<AnalyticsRequestInfo>()
-				:new Stack<AnalyticsRequestInfo>(data.PlaceRequests);
+				:new Stack<AnalyticsRequestInfo>(data.PlaceRequests.Reverse());
 			recRequestStack=(data.RecommendationRequests==null)
 				?new Stack<AnalyticsRequestInfo>()
-				:new Stack<AnalyticsRequestInfo>(data.RecommendationRequests);
+				:new Stack<AnalyticsRequestInfo>(data.RecommendationRequests.Reverse());
 			aroundMeRequest=data.AroundMeRequest??new AnalyticsRequestInfo();
 			searchRequest=data.SearchRequest??new AnalyticsRequestInfo();
 			nearbyRequest=data.NearbyRequest??new AnalyticsRequestInfo();
