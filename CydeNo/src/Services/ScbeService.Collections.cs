@@ -1456,7 +1456,7 @@ namespace CydeNo.Services
                 ScbeResultHandler favoritesUpdated = FavoritesUpdated;
                 if (favoritesUpdated != null)
                 {
-                    favoritesUpdated(this, new ScbeResultArgs(CommunicationRequestType.CollectionsUpdated, true, collectionsDict.Values.ToList()));
+                    favoritesUpdated(this, new ScbeResultArgs(CommunicationRequestType.FavoritesUpdated, true, favoritesDict.Values.ToList()));
                 }
                 EventHandler<ScbeResultArgs> collectionsRemoved = CollectionsRemoved;
                 if (collectionsRemoved != null)
